@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Collectable item carrying an int colour value.
+/// </summary>
+public class ColourItem : CollectableItem
+{
+	public int colour;
+}

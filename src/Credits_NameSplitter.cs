@@ -1,0 +1,11 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+/// <summary>
+/// Holds no members or behaviour.
+/// </summary>
+public class Credits_NameSplitter : MonoBehaviour
+{
+}

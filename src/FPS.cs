@@ -1,0 +1,21 @@
+using UnityEngine;
+
+public class FPS : MonoBehaviour
+{
+	private float unscaledDeltaTime;
+
+	private void Update()
+	{
+		// Moves 10% toward each new frame's time, smoothing spikes; unaffected by Time.timeScale.
+		unscaledDeltaTime += (Time.unscaledDeltaTime - unscaledDeltaTime) * 0.1f;
+	}
+
+	public string GetFPS()
+	{
+		float num = unscaledDeltaTime * 1000f;
+		// Reports 16.7 ms as 60 fps; before the first Update the value is 0, which gives an
+		// infinite fps.
+		float num2 = 1f / unscaledDeltaTime;
+		return string.Format("{0:0.0} ms ({1:0.} fps)", num, num2);
+	}
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace Minigames.ArcadeWeave
+{
+  /// <summary>
+  /// Marker component with no behaviour.
+  /// </summary>
+  public class ArcadeWeaverPickup : MonoBehaviour
+  {
+
+  }
+}

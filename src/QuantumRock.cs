@@ -1,0 +1,78 @@
+using System;
+using Steamworks;
+using Rewired;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using UnityEngine.Events;
+using TMPro;
+using System.Collections.Generic;
+using UnityEngine.Rendering.PostProcessing;
+using Prime31.ZestKit;
+using UnityEngine.SceneManagement;
+using System.Linq;
+using Facepunch.Steamworks;
+
+/// <summary>
+/// Moves the rock to another unseen spot once it has been seen and then leaves the screen.
+/// </summary>
+public class QuantumRock : MonoBehaviour
+{
+	public Transform[] rockPositions;
+
+	public GameObject rockObj;
+
+	private int quantumIndex = -1;
+
+	private bool rockSeen;
+
+	private const float offsetSize = 0.5f;
+
+	public void Update()
+	{
+		// -1 means no spot is held, so placement is retried every frame until an off-screen spot
+		// exists.
+		if (quantumIndex == -1)
+		{
+			MoveRock();
+		}
+		else if (rockSeen)
+		{
+			// Moves only after being seen and then leaving view, so it never jumps on screen.
+			if (!HelperMonkey.PositionIsOnScreenWithRadius(rockPositions[quantumIndex].position, 0.5f))
+			{
+				MoveRock();
+			}
+		}
+		else if (HelperMonkey.PositionIsOnScreenWithRadius(rockPositions[quantumIndex].position, 0.5f))
+		{
+			rockSeen = true;
+		}
+	}
+
+	public bool MoveRock()
+	{
+		List<Transform> list = new List<Transform>();
+		for (int i = 0; i < rockPositions.Length; i++)
+		{
+			// Candidates exclude the current spot and any spot on screen within a 0.5 radius.
+			if (i != quantumIndex && !HelperMonkey.PositionIsOnScreenWithRadius(rockPositions[i].position, 0.5f))
+			{
+				list.Add(rockPositions[i]);
+			}
+		}
+		quantumIndex = -1;
+		rockSeen = false;
+		// With no candidate, the rock keeps its old transform and the index stays -1.
+		if (list.Count == 0)
+		{
+			return false;
+		}
+		Transform transform = list[UnityEngine.Random.Range(0, list.Count)];
+		// IndexOf returns the first match, so a duplicated transform maps to its first entry.
+		quantumIndex = Array.IndexOf(rockPositions, transform);
+		rockObj.transform.position = transform.transform.position;
+		rockObj.transform.rotation = transform.transform.rotation;
+		return true;
+	}
+}

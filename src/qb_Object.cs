@@ -1,0 +1,11 @@
+using Facepunch.Steamworks;
+using Rewired;
+using Steamworks;
+using UnityEngine;
+
+/// <summary>
+/// Empty component with no fields or methods of its own.
+/// </summary>
+public class qb_Object : MonoBehaviour
+{
+}
