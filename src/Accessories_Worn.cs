@@ -47,7 +47,7 @@ public class Accessories_Worn : MonoBehaviour
     public void Refresh()
     {
         wornLbh.FillList(AccessoryLength());
-        Scroller scroller = GetComponentInChildren<Scroller>();
+        SimpleScroller2 scroller = GetComponentInChildren<SimpleScroller2>();
         if (scroller)
         {
             scroller.FetchButtons();

@@ -1,6 +1,4 @@
-using SoldeNix.Platform;
 using Rewired;
-using Rewired.Data.Mapping;
 using TMPro;
 using UnityEngine;
 
@@ -56,13 +54,13 @@ public class ActionBinderObject : MonoBehaviour
         // "UI_Remapping/elementName_ForwardSlash". The raw name is the fallback text.
         if (el.elementIdentifierName.Contains("/"))
         {
-            final += el.elementIdentifierName.Replace("/", "forward slash").CamelCaseString(true);
+            final += HelperMonkey.CamelCaseString(el.elementIdentifierName.Replace("/", "forward slash"), true);
         }
         else if (el.elementIdentifierName.Contains("\\"))
         {
-            final += el.elementIdentifierName.Replace("\\", "back slash").CamelCaseString(true);
+            final += HelperMonkey.CamelCaseString(el.elementIdentifierName.Replace("\\", "back slash"), true);
         }
-        else final += el.elementIdentifierName.CamelCaseString(true);
+        else final += HelperMonkey.CamelCaseString(el.elementIdentifierName, true);
         return TextObject.Create(final, el.elementIdentifierName, "");
     }
 
@@ -77,7 +75,7 @@ public class ActionBinderObject : MonoBehaviour
         }
 
         if (basicString.Length == 1) return basicString;
-        return TextObject.Create("UI_Remapping/actionName_" + basicString.CamelCaseString(false), basicString, "");
+        return TextObject.Create("UI_Remapping/actionName_" + HelperMonkey.CamelCaseString(basicString, false), basicString, "");
     }
 
     /// <summary>

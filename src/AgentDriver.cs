@@ -127,7 +127,7 @@ public class AgentDriver : MonoBehaviour
 			SetAgentAvoidance(agent, DataLibrary.AvoidanceLevel.staticNPC);
 		}
 
-		if (b == NPCController.BehaviourType.standing || b == NPCController.BehaviourType.none)
+		if (b == NPCController.BehaviourType.standing || b == NPCController.BehaviourType.nope)
 		{
 			agent.speed = 2f;
 			agent.autoBraking = true;

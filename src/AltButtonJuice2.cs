@@ -50,7 +50,7 @@ public class AltButtonJuice2 : MonoBehaviour
         disabled = true;
         if (greyout)
         {
-            GraphicsLibrary.GreyOut(gameObject);
+            GraphicsLibrary.GreyOut(gameObject, true);
         }
     }
 
@@ -265,7 +265,7 @@ public class AltButtonJuice2 : MonoBehaviour
     /// </summary>
     float RotateAmt()
     {
-        if (MetaManager.I().ControlScheme() != ControllerType.Keyboard)
+        if (MetaManager.I().ControlScheme() == DeveloperSettings.ControlScheme.controller)
         {
             return rotateAmt * 0.25f;
         }

@@ -45,7 +45,7 @@ public class AltDropdownJuice : MonoBehaviour
     public void Disable()
     {
         disabled = true;
-        GraphicsLibrary.GreyOut(gameObject);
+        GraphicsLibrary.GreyOut(gameObject, true);
     }
 
     public void UnDisable()
@@ -225,7 +225,7 @@ public class AltDropdownJuice : MonoBehaviour
 
     float RotateAmt()
     {
-        if (MetaManager.I().ControlScheme() != ControllerType.Keyboard)
+        if (MetaManager.I().ControlScheme() == DeveloperSettings.ControlScheme.controller)
         {
             return rotateAmt * 0.25f;
         }

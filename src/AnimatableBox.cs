@@ -37,7 +37,7 @@ public class AnimatableBox : MonoBehaviour
         if (ServiceSingleton<GameManager>.I().currentState == GameManager.GameState.normal)
             ServiceSingleton<GameManager>.I().TransitionState(GameManager.GameState.cutscene, 0f);
 
-        CameraLerp.InstantSwitch(transform.CopyTransform(true, true, true), cs, true);
+        CameraLerp.InstantSwitch(HelperMonkey.CopyTransform(transform, true, true, true), cs, true);
 
         ServiceSingleton<AudioManager>.I().PlaySequence(boxLand);
 

@@ -148,7 +148,7 @@ public class AreaTriggerToScene2 : MonoBehaviour
 		ServiceSingleton<GameManager>.I().TransitionState(GameManager.GameState.cutscene);
 		sceneIsChanging = true;
 
-		ServiceSingleton<GameManager>.I().sceneTransition = new SceneTransition(leadsToScene, 0.4f, longFade ? 2f : 0.4f);
+		ServiceSingleton<GameManager>.I().sceneTransition = new SceneTransition(leadsToScene, 0.4f, longFade ? 2f : 0.4f, SceneTransition.TravelMode.walk);
 		ServiceSingleton<GameManager>.I().BeginLoadScene();
 	}
 

@@ -158,7 +158,7 @@ public class AreaTriggerToScene3 : MonoBehaviour
 
 		sceneIsChanging = true;
 
-		ServiceSingleton<GameManager>.I().sceneTransition = new SceneTransition(leadsToScene, 0.4f, 0.4f);
+		ServiceSingleton<GameManager>.I().sceneTransition = new SceneTransition(leadsToScene, 0.4f, 0.4f, SceneTransition.TravelMode.walk);
 		ServiceSingleton<GameManager>.I().BeginLoadScene();
 	}
 

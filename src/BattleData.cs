@@ -129,7 +129,7 @@ public class BattleData
         for (int i = 0; i < involvedOoblets.Count; i++)
         {
             // Returns the first match in list order; opponents are added before players in Create.
-            if (involvedOoblets[i].battleOobletType == BattleableOoblet.BattleOobletType.wildFromPatch ||
+            if (involvedOoblets[i].battleOobletType == BattleableOoblet.BattleOobletType.primaryWild_fromHerd ||
                 involvedOoblets[i].battleOobletType == BattleableOoblet.BattleOobletType.primaryAgressor ||
                 involvedOoblets[i].battleOobletType == BattleableOoblet.BattleOobletType.primaryWild_fromShrine)
             {
@@ -171,7 +171,7 @@ public class BattleData
         bd.shouldLevelMatch = true;
 
         //DATA should level match if is an NPC
-        if (bd.enemyNPC_whom != NPCName.none && StaticNPCData.Get(bd.enemyNPC_whom) != null)
+        if (bd.enemyNPC_whom != NPCName.nobody && StaticNPCData.Get(bd.enemyNPC_whom) != null)
         {
             if (StaticNPCData.Get(bd.enemyNPC_whom).levelMatchMode ==
                 StaticNPCData.LevelMatchMode.dontLevelMatch)
@@ -284,11 +284,6 @@ public class BattleData
         if (ServiceSingleton<GameManager>.I().WhatSceneAreWeIn() == SceneTag.newBadgetown_whitebox)
         {
             return WB_Cap;
-        }
-        if (ServiceSingleton<GameManager>.I().WhatSceneAreWeIn() == SceneTag.tutorial)
-        {
-            // The tutorial cap equals the general cap of 5; the whitebox scenes cap at 3.
-            return 5;
         }
 
         return OverriddenCap;

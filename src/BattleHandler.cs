@@ -1,13 +1,9 @@
-using LaundryBear.ServiceLocator;
-using LaundryBear.Steamworks;
-using LaundryBear.Utilities;
 using Rewired;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using static BattleData;
 using static BattleMove_New;
-using static Constants;
 /// <summary>
 /// Drives one battle from arena setup to teardown. It is not persistent and destroys its own
 /// GameObject at the end of EndBattle, so every battle gets a fresh instance with fresh counters.
@@ -194,7 +190,7 @@ public class BattleHandler : ManagerSingleton<BattleHandler>
     {
         if (GUILayout.Button("<color=green>re-deal player hand</color>"))
         {
-            playerTeam.ReDealHand();
+            playerTeam.ReDealHand(false);
         }
         if (GUILayout.Button("<color=green>re-deal player hand bigger</color>"))
         {
@@ -334,7 +330,7 @@ public class BattleHandler : ManagerSingleton<BattleHandler>
 
     void TeleportNPC(Transform hook, NPCName whom)
     {
-        if (whom == NPCName.none)
+        if (whom == NPCName.nobody)
         {
             return;
         }
@@ -1551,7 +1547,7 @@ public class BattleHandler : ManagerSingleton<BattleHandler>
                 {
                     return move.team == 0 ? enemyTeam.LivingMembers() : playerTeam.LivingMembers();
                 }
-            case TargetAnimationOn.allyTeam:
+            case TargetAnimationOn.ownTeam:
             default:
                 {
                     return move.team == 1 ? enemyTeam.LivingMembers() : playerTeam.LivingMembers();
@@ -1960,7 +1956,7 @@ public class BattleHandler : ManagerSingleton<BattleHandler>
 
     bool SeedBattle()
     {
-        return BD().plan.battleType == BattlePlan.BattleType.aggressiveWild || BD().plan.battleType == BattlePlan.BattleType.oobletSeed || BD().plan.battleType == BattlePlan.BattleType.specialWild;
+        return BD().plan.battleType == BattlePlan.BattleType.aggressiveWild || BD().plan.battleType == BattlePlan.BattleType.voluntaryWild || BD().plan.battleType == BattlePlan.BattleType.specialWild;
     }
 
     bool TournamentBattle()

@@ -1,12 +1,11 @@
-using NumberLibrary;
+using static NumberLibrary;
 using OobSave;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UI_KapowText;
+using static UI_KapowText;
 using UnityEngine;
-using static Stats;
-using static StatusManager;
+using Stats;
 using Random = UnityEngine.Random;
 
 /// <summary>
@@ -295,7 +294,7 @@ public class BattleLibrary : ScriptableObject
     {
         var useThisScene = RegionLog.SubSceneToRegionScene(sceneTag);
 
-        if (useThisScene == SceneTag.none)
+        if (useThisScene == SceneTag.notApplicable)
         {
             useThisScene = sceneTag;
         }

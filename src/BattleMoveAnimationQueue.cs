@@ -23,7 +23,7 @@ public class BattleMoveAnimationQueue : ScriptableObject
     {
         switch (rigType)
         {
-            case OobletSpeciesData.RigType.stubby:
+            case OobletSpeciesData.RigType.stubbyBoy:
                 return stubby;
             case OobletSpeciesData.RigType.longLeg:
                 return longLeg;

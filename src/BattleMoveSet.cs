@@ -1,4 +1,3 @@
-using BayatGames.SaveGameFree.Encoders;
 using OobSave;
 using System;
 using System.Collections.Generic;
@@ -81,7 +80,7 @@ public class BattleMoveSet : ScriptableObject, SaveableClass
 
         for(int i = 0; i < thisInstanceOnly.moves.Length; i++)
         {
-            thisInstanceOnly.moves[i].hasBeenUnlocked = OobletStats.MoveCanBeUnlocked(level, i);
+            thisInstanceOnly.moves[i].hasBeenUnlocked = OobletStats.MoveCanBeUnlocked(level, i, false);
         }
 
         return thisInstanceOnly;

@@ -1,11 +1,9 @@
-using NumberLibrary;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.AI;
 using static BattleMove_New;
-using static Oobi_Expression;
 
 /// <summary>
 /// A creature taking part in a battle. It walks to its hook point, shows effect visuals and idles,
@@ -111,12 +109,12 @@ public class BattleOoblet : OobletBehaviour {
             }
         }
 
-        // Spacy overrides the busy and baby visuals, so those two are switched off when spacy is
+        // Stun overrides the busy and babbify visuals, so those two are switched off when stun is
         // present.
-        if (shouldFX[(int)BattleMove_New.BattleMoveDo.spacy])
+        if (shouldFX[(int)BattleMove_New.BattleMoveDo.stun])
         {
             shouldFX[(int)BattleMove_New.BattleMoveDo.busy] = false;
-            shouldFX[(int)BattleMove_New.BattleMoveDo.baby] = false;
+            shouldFX[(int)BattleMove_New.BattleMoveDo.babbify] = false;
         }
 
         // Only changes are applied. An existing visual stays as it is and is not rebuilt, and a

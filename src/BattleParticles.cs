@@ -94,7 +94,7 @@ public class BattleParticles : ScriptableObject
 			obj.transform.localScale *= scaleMultiplier;
 			if (doRecolor)
 			{
-				GraphicsLibrary.RecolourParticles(obj.transform, recolor, ignoreAlpha: true, ignoreSwatchy: true);
+				GraphicsLibrary.RecolourParticles(obj.transform, recolor);
 			}
 			return obj;
 		}

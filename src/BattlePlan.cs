@@ -246,7 +246,7 @@ public class BattlePlan
 
 		for (int i = 0; i < numberOfParticipants; i++)
 		{
-			plannedOpponents[i] = new BattleableOoblet(ooblets[i].GetStats(), 1, (i == 0 ? BattleableOoblet.BattleOobletType.specialPrimary : BattleableOoblet.BattleOobletType.wildFriend));
+			plannedOpponents[i] = new BattleableOoblet(ooblets[i].GetStats(), 1, (i == 0 ? BattleableOoblet.BattleOobletType.primaryAgressor : BattleableOoblet.BattleOobletType.wildFriend));
 			plannedOpponents[i].oob.level = 0;
 			spawnJustForBattle[i] = true;
 		}
@@ -333,7 +333,7 @@ public class BattlePlan
 		spawnJustForBattle = new bool[plannedOpponents.Length];
 
 		// the shrine
-		plannedOpponents[0] = new BattleableOoblet(srcOoblet, 1, shrineOoblet ? BattleableOoblet.BattleOobletType.TreabieShrine : BattleableOoblet.BattleOobletType.primaryAgressor);
+		plannedOpponents[0] = new BattleableOoblet(srcOoblet, 1, shrineOoblet ? BattleableOoblet.BattleOobletType.primaryWild_fromShrine : BattleableOoblet.BattleOobletType.primaryAgressor);
 		
 		
 		for (int i = 1; i < numberOfParticipants; i++)
@@ -474,7 +474,7 @@ public class BattlePlan
 	/// </summary>
 	public static int NumberOfParticipants(NPCName npc, HerdLog herd)
 	{
-		if  (npc == NPCName.mamoonia_bryter || npc == NPCName.mamoonia_team || npc == NPCName.madomilldom_bryter || npc == NPCName.madomilldom_team) 
+		if  (npc == NPCName.mamoonia_bryter) 
 		{
 			return StaticNPCData.Get(npc).ooblets.Length;
 		}

@@ -280,7 +280,7 @@ public class BattleSpectatorSystem : ManagerSingleton<BattleSpectatorSystem>
                     }
                     else
                     {
-                        species = OobletLibrary.RandomOobletForBiome(bm, OobletSpecies.whirlitzer, OobletSpecies.jama, OobletSpecies.wuddlin);
+                        species = OobletLibrary.RandomOobletForBiome(bm, new[] { OobletSpecies.whirlitzer, OobletSpecies.jama, OobletSpecies.wuddlin });
                     }
                 }
                 break;
@@ -294,7 +294,7 @@ public class BattleSpectatorSystem : ManagerSingleton<BattleSpectatorSystem>
                 }
                 else
                 {
-                    species = OobletLibrary.RandomOobletForBiome(bm, OobletSpecies.whirlitzer, OobletSpecies.jama, OobletSpecies.wuddlin);
+                    species = OobletLibrary.RandomOobletForBiome(bm, new[] { OobletSpecies.whirlitzer, OobletSpecies.jama, OobletSpecies.wuddlin });
                 }
                 break;
         }

@@ -237,8 +237,8 @@ public class BattleTeam
 
     private void AddOpponentAdditionals(NPCName who)
     {
-        // NPCName.NULL means a wild fight, which has no additional moves.
-        if (who == NPCName.NULL) { return; }
+        // NPCName.nobody means a wild fight, which has no additional moves.
+        if (who == NPCName.nobody) { return; }
         try
         {
             var data = StaticNPCData.Get(who);

@@ -53,7 +53,7 @@ public class BirthdayEvent : MonoBehaviour
 
         // Any existing hat wins; the birthday hat is only added to a hatless outfit.
         for(int i=0; i<originalAccessories.Count; i++) {
-            if(originalAccessories[i].type == OobletAccessory.Type.hat) {
+            if(originalAccessories[i].type == OobletAccessory.AccessoryType.hat) {
                 return;
             }
         }

@@ -34,11 +34,11 @@ public class BungleMineCageDoor : MonoBehaviour, IInteractable
         if (i.btnPress == 0)
         {
             var es = EventChain_BungleMine.GetES();
-            if (es < EventChain_BungleMine.EventState.gotAPadlockKey && !EventChain_BungleMine.instance.HaveMetDrinsley())
+            if (es < EventChain_BungleMine.EventState.openCageDoor && !EventChain_BungleMine.instance.HaveMetDrinsley())
             {
                 i.completeAction += Look;
             }
-            else if (es < EventChain_BungleMine.EventState.cageDoorOpen)
+            else if (es < EventChain_BungleMine.EventState.done)
             {
                 i.completeAction += Open;
             }

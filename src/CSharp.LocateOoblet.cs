@@ -22,7 +22,7 @@ public class LocateOoblet : MonoBehaviour, IInteractable
     {
         get
         {
-            if (npcIBelongTo == NPCName.notSet)
+            if (npcIBelongTo == NPCName.nobody)
             {
                 return oobletNpcInfo;
             }

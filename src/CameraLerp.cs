@@ -396,7 +396,7 @@ public class CameraLerp : MonoBehaviour {
 	}
 
 	float SceneOrientation() {
-		if (ServiceSingleton<GameManager>.I().WhatSceneAreWeIn() == SceneTag.none)
+		if (ServiceSingleton<GameManager>.I().WhatSceneAreWeIn() == SceneTag.notApplicable)
 			return 0;
 		return SceneInfo.Get(ServiceSingleton<GameManager>.I().WhatSceneAreWeIn()).sceneOrientation;
 	}

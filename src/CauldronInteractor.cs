@@ -62,7 +62,7 @@ public class CauldronInteractor : MonoBehaviour, IInteractable
 
     public void DetermineAction(PlayerInteraction i)
     {
-        if (i.btnPress == PlayerInteraction.ButtonPressType.press)
+        if (i.btnPress == 0)
         {
             i.completeAction += Brew;
         }
@@ -288,7 +288,7 @@ public class CauldronInteractor : MonoBehaviour, IInteractable
         instancedDrips = Instantiate(drips.gameObject).GetComponent<ParticleSystem>();
         // The drips attach to the mesh's first child, with its own or a child's mesh as the
         // emission shape, so they drip from the item's surface.
-        instancedDrips.transform.ZeroParent(raiseFrom.GetChild(0), true);
+        HelperMonkey.ZeroParent(instancedDrips.transform, raiseFrom.GetChild(0), true);
         var shape = instancedDrips.shape;
         MeshFilter meshFilter = instancedDrips.transform.parent.GetComponent<MeshFilter>();
         if (meshFilter == null)

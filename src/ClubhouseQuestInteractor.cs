@@ -1,4 +1,3 @@
-using QuestLibrary_Enums;
 using UnityEngine;
 
 public class ClubhouseQuestInteractor : MonoBehaviour , IInteractable, IStandHelper

@@ -238,13 +238,13 @@ public class CollectableItem : OobletsItem {
     /// </summary>
     public int Price(int percentMultiplier = 100, PurchaseHook.Currency wantedCurrency = PurchaseHook.Currency.gummies) {
         float percent = (percentMultiplier * 0.01f);
-        int price = ItemCostLibrary.GetItemCost(this, wantedCurrency);
+        int price = (int)ItemCostLibrary.GetItemCost(this, wantedCurrency);
         return Mathf.FloorToInt((float)price * percent);
     }
 
     public float FloatPrice(float percent, PurchaseHook.Currency wantedCurrency = PurchaseHook.Currency.gummies) {
         percent *= 0.01f;
-        int price = ItemCostLibrary.GetItemCost(this, wantedCurrency);
+        int price = (int)ItemCostLibrary.GetItemCost(this, wantedCurrency);
         return ((float)price * percent);
     }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using LB;
 
 public class ComputerScreenController : MonoBehaviour
 {
@@ -16,9 +15,9 @@ public class ComputerScreenController : MonoBehaviour
 
     public void Start()
     {
-        // From the Cassie event state onward, the boot is skipped and the home screen shows at
+        // From the sawOobnetPetition state onward, the boot is skipped and the home screen shows at
         // once.
-        if (EventChain_Oobnet.GetES() >= EventChain_Oobnet.ES.Cassie) ForceHomeScreen();
+        if (EventChain_Oobnet.GetES() >= EventChain_Oobnet.EventState.sawOobnetPetition) ForceHomeScreen();
     }
 
     [ContextMenu("DebugStartUp")]

@@ -108,16 +108,16 @@ public class ConditionalToggler : MonoBehaviour
                 toggleThis.SetActive(EventChain_Oobnet.EvictionSignsVisible());
                 break;
             case Condition.prePostScript:
-                // Relies on the order of the ESs enum: every stage declared before postScript
+                // Relies on the order of the EventState enum: every stage declared before celebration
                 // counts as before it.
-                toggleThis.SetActive(EventChain_StoryFinale.GetES() < EventChain_StoryFinale.ESs.postScript);
+                toggleThis.SetActive(EventChain_StoryFinale.GetES() < EventChain_StoryFinale.EventState.celebration);
                 break;
             case Condition.postScript:
-                toggleThis.SetActive(EventChain_StoryFinale.GetES() >= EventChain_StoryFinale.ESs.postScript);
+                toggleThis.SetActive(EventChain_StoryFinale.GetES() >= EventChain_StoryFinale.EventState.celebration);
                 break;
             case Condition.bulldozers:
-                // Shows only in the stages strictly between the first one and postScript.
-                toggleThis.SetActive(EventChain_StoryFinale.GetES() > 0 && EventChain_StoryFinale.GetES() < EventChain_StoryFinale.ESs.postScript);
+                // Shows only in the stages strictly between the first one and celebration.
+                toggleThis.SetActive(EventChain_StoryFinale.GetES() > 0 && EventChain_StoryFinale.GetES() < EventChain_StoryFinale.EventState.celebration);
                 break;
             case Condition.badgetownDayActive:
                 toggleThis.SetActive(EventChain_BadgetownDay.IsBadgetownDayActive());
@@ -135,7 +135,7 @@ public class ConditionalToggler : MonoBehaviour
                 toggleThis.SetActive(DeveloperSettings.Get().buildType == DeveloperSettings.BuildType.xboxOne || DeveloperSettings.Get().buildType == DeveloperSettings.BuildType.xboxSeries);
                 break;
             case Condition.mamooniaKeycapsGotten:
-                toggleThis.SetActive(EventChain_Mamoonia.GetES() >= EventChain_Mamoonia.ESs.ringsGotten);
+                toggleThis.SetActive(EventChain_Mamoonia.GetES() >= EventChain_Mamoonia.EventState.finishedCollect);
                 break;
             case Condition.rehomingBegan:
                 toggleThis.SetActive(TownProjectState.Get(TownProjects.TownProjectTag.level2Wildlands).IsDoableOrDone());

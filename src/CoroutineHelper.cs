@@ -70,7 +70,7 @@ public class CoroutineHelper : MonoBehaviour
 
         // A timeout returns true just like completion, so callers cannot tell the two apart from
         // the result.
-        if(timeOutObject.TimedOut(timeOutSeconds)) {
+        if(timeOutObject.TimedOut(timeOutSeconds, null)) {
             if(cancelIfTimedOut) {
                 for(int i=0; i<helpers.Length; i++) {
                     if(helpers[i] == null) {

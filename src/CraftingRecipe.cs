@@ -29,9 +29,9 @@ public class CraftingRecipe : OobletsItem {
                 numbah = numbah.Replace("[color]", IsMet(InventoryManager.PlayerInv()) ? "#38c19f" : "#ff4343");
             }
             if (amt == 1) {
-				return TextObject.Create("UI_GlimmyGlobe/quantifiedAmt_singular", "{1} x {0}", "").ToString(VisualName(), numbah);
+				return TextObject.Create("UI_GlimmyGlobe/quantifiedAmt_singular", "{1} x {0}", "").ToString(new string[] { VisualName(), numbah });
 			} else {
-				return TextObject.Create("UI_GlimmyGlobe/quantifiedAmt_plural", "{1} x {0}", "").ToString(VisualName(), numbah);
+				return TextObject.Create("UI_GlimmyGlobe/quantifiedAmt_plural", "{1} x {0}", "").ToString(new string[] { VisualName(), numbah });
 			}
         }
 
@@ -209,7 +209,7 @@ public class CraftingRecipe : OobletsItem {
         for (int i = 0; i < inItems.Length; i++) {
             HelperMonkey.SetText("desc", ingredientz.items[i].transform, inItems[i].VisualName() + " x" + inItems[i].amt);
             if (inItems[i].type == CraftingRecipe.ProcessorRecipeItem.ItemType.item) {
-                HelperMonkey.SetSprite("sprite", ingredientz.items[i].transform, inItems[i].itm.Sprite);
+                HelperMonkey.SetSprite("sprite", ingredientz.items[i].transform, inItems[i].itm.Sprite, 70);
             }
         }
     }

@@ -40,7 +40,7 @@ public class CutsceneTemplate : ScriptableObject
     public CameraSetting preWarmCamOverride;
     public string preWarmCamOverrideTarget;
 
-    public MusicName music;
+    public MusicTag music;
     public bool fo_beginning;
     public bool fi_beginning;
 
@@ -76,7 +76,7 @@ public class CutsceneTemplate : ScriptableObject
     public List<DITAACommandV2> commandsUtilityConversions;
 
     [Space]
-    public FirstPersonToTalk firstPersonToTalk;
+    public NPCName firstPersonToTalk;
 
     /// <summary>
     /// Actors of this scene plus any actors of the chained scene, with no duplicates; used as the

@@ -232,7 +232,7 @@ public class DMVCounter : MonoBehaviour, IInteractable {
 		yield return StartCoroutine(bx.GoRout(chosenVehicle.prefab, true));
 		oob.PlayStarjump();
 		yield return new WaitForSeconds(2f);
-		oob.stats.WearAccessory(chosenVehicle);
+		oob.stats.WearAccessory(chosenVehicle, null);
 		CameraLerp.InstantSwitch(bx.obj.transform, cs4);
 		oob.Teleport(bx.obj.transform);
 		// Following is paused during the spin so the ooblet isn't pulled off the car spot, then
@@ -320,8 +320,8 @@ public class DMVCounter : MonoBehaviour, IInteractable {
 		Quaternion prevRot = Camera.main.transform.rotation;
 		PhotoGenerator.instance.SetupCamera(cam, Camera.main);
 		PhotoGenerator.instance.OverrideCamPosition(cameraLens.position, cameraLens.rotation, 54);
-		PhotoGenerator.instance.CaptureImages();
-		PhotoGenerator.instance.ShowPhotoAsLicense(ooblet, null);
+		PhotoGenerator.instance.CaptureImages(Camera.main, null);
+		PhotoGenerator.instance.ShowPhotoAsLicense(ooblet);
 		ServiceSingleton<AudioManager>.I().PlaySequence(lookAtIDSound);
 		while(UI_ShowLicense.instance!=null){
 			yield return null;

@@ -86,7 +86,7 @@ public class DMVKiosk : MonoBehaviour, IInteractable {
 		ServiceSingleton<AudioManager>.I().PlaySequence3D(shutters, carDoor.Find("shutter").position);
 		yield return new WaitForSeconds(3f);
 		Destroy(car);
-		ShopItem().SimpleBuy(null);
+		ShopItem().SimpleBuy(null, 1);
 		CameraLerp.InstantDefault();
 		ServiceSingleton<GameManager>.I().GoToNormalState();
 		Exit();
@@ -160,7 +160,7 @@ public class DMVKiosk : MonoBehaviour, IInteractable {
         CameraLerp.InstantSwitch(camTarget, cs);
         carForScreen = DrawCar(true, TodaysOobmobile() as OobletAccessory);
 		Player.BeInvisible();
-        HelperMonkey.I().DoThisInXSeconds(1f, delegate { UIManager.I().GetPanel<UI_DMVKiosk>(closeScreenContext: 122).Init(this); });
+        HelperMonkey.I().DoThisInXSeconds(1f, delegate { UIManager.I().GetPanel<UI_DMVKiosk>(knownCollection: 122).Init(this); });
     }
     internal void Exit()
     {

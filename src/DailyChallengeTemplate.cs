@@ -37,7 +37,7 @@ public class DailyChallengeTemplate : ReferenceableObject
             case ActionType.plantedSeed_specific:
                     return FullItemLibrary.Get().GetCropItem(quest.cropTag).sprite;
             case ActionType.talkedToNPC_specific:
-                if (quest.npcTag != NPCName.none)
+                if (quest.npcTag != NPCName.nobody)
                 {
                     return StaticNPCData.Get(quest.npcTag).portrait;
                 }
@@ -63,7 +63,7 @@ public class DailyChallengeTemplate : ReferenceableObject
             case ActionType.plantedSeed_specific:
                 return description_obj.Replace("[crop]", FullItemLibrary.Get().GetCropItem(sub.cropTag).DisplayName(false));
             case ActionType.talkedToNPC_specific:
-                if (sub.npcTag != NPCName.none)
+                if (sub.npcTag != NPCName.nobody)
                 {
                     return description_obj.Replace("[npc]", StaticNPCData.Get(sub.npcTag).npcName_obj);
                 }

@@ -71,8 +71,8 @@ public class DanceBarnPracticeMatch : SaveableClass
         untilTime = GameManager.I().timeOfDayInTicks + new_epochTimeInTicks;
 
         // Wraps past midnight: 1300 plus 420 with a 1440-tick day gives 280 on the next day.
-        if(untilTime > GameManager.EPOCH_MINUTES_PER_DAY) {
-            untilTime -= GameManager.EPOCH_MINUTES_PER_DAY;
+        if(untilTime > 1440) {
+            untilTime -= 1440;
             untilDay++;
         }
     }

@@ -1,18 +1,8 @@
-using DayShopPsuedo;
-using GameData;
-using gui;
-using patootBos;
-using ralvorio;
 using UnityEngine;
 using Prime31.ZestKit;
-using UnityEngine.Rendering.PostProcessing;
-using GameData.Quests;
 using System;
-using Items.SaucePropertyStuff;
-using characters;
 using UnityEngine.AI;
 using Stats;
-using SomethingMusical;
 
 public class DataLibrary : ScriptableObject
 {

@@ -1,21 +1,13 @@
-using FeelTheFlow.ExtensionMethods;
 using System.Collections;
 using System.Collections.Generic;
 using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Status;
-using PreviewSystem;
-using Sticker;
 using UnityEngine.Rendering;
-using QuestActions;
-using Files;
 using System.IO;
-using LaundryBear.Platform;
 using TMPro;
 using Patoots;
-using static BoardStatus;
 using LaundryBear;
 public class DebugGUI : MonoBehaviour
 {
@@ -336,7 +328,7 @@ public class DebugGUI : MonoBehaviour
             DateTime dateTime = new DateTime(developerSettings.dateOfBuild);
 
 
-            string versionString = DeveloperSettings.VersionString();
+            string versionString = DeveloperSettings.VersionString(true);
 
             GUILayout.Box(versionString);
 
@@ -358,7 +350,7 @@ public class DebugGUI : MonoBehaviour
             }
             if (GUILayout.Button("random patoot"))
             {
-                ManagerSingleton<PatootManager>.I().AddPatoot(HelperMonkey.RandomFromArray(PatootLibrary.Get().patoots).name);
+                ManagerSingleton<PatootManager>.I().AddPatoot(HelperMonkey.RandomFromArray(PatootLibrary.Get().patoots).name, false);
             }
             if (GUILayout.Button("patoot groups"))
             {
@@ -895,7 +887,7 @@ public class DebugGUI : MonoBehaviour
     }
     public IEnumerator Move_PlayAnimationQueue(BattleMoveAnimationQueue.AnimationQueueClip[] queue, string srcAnimationName, OobletController oc)
     {
-        Animator animator = oc.GetAnimator();
+        oc.GetAnimator();
 
         for (int i = 0; i < queue.Length; i++)
         {
@@ -1035,7 +1027,7 @@ public class DebugGUI : MonoBehaviour
                                     UI_NewMainMenu.instance.DrawDebugScenarioButtons();
                                 break;
                             case "llllldddrudldudlr":
-                                ManagerSingleton<UIManager>.I().GetPanel<UI_NewOnScreenKeyboard>(null, 0, -1).Init("");
+                                ManagerSingleton<UIManager>.I().GetPanel<UI_NewOnScreenKeyboard>(null, 0, -1).Init("", true);
 
                                 UI_NewOnScreenKeyboard.instance.action += ResetDialogueTree;
 

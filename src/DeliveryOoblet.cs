@@ -1,5 +1,3 @@
-using LaundryBear.Steamworks;
-using NumberLibrary;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -149,7 +147,7 @@ public class DeliveryOoblet : OobletBehaviour
         if (HelperMonkey.PositionIsOnScreen(pos + Vector3.up * 1.5f))
             return false;
 
-        if (!HelperMonkey.I().FindDownwardPositionOnPath(pos + Vector3.up, 1000, out Vector3 spawnPosition, dropSpaceBetweenChecks : 0.25f))
+        if (!HelperMonkey.I().FindDownwardPositionOnPath(pos + Vector3.up, 1000, out Vector3 spawnPosition, rayWidth : 0.25f))
         {
             return false;
         }

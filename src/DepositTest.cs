@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
-using QuestLibrary;
 using TownProjects;
 using System.Collections;
-using LaundryBear.Utilities;
 using Prime31.ZestKit;
 using Stats;
 using System;

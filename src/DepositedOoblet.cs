@@ -1,4 +1,4 @@
-using NumberLibrary;
+using static NumberLibrary;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.AI;

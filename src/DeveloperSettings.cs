@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using ExtraLore;
 
 /// <summary>
 /// Design-time settings asset, reached through Get() from the data library; build type and branch

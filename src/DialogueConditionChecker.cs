@@ -29,7 +29,7 @@ public class DialogueConditionChecker : MonoBehaviour
 		if (text == "HouseIsSizeZero") { return ManagerSingleton<WorldItemManager>.I().playerHouse.buildingSize == 0; }
 		if (text == "HouseIsSizeOne") { return ManagerSingleton<WorldItemManager>.I().playerHouse.buildingSize == 1; }
 		if (text == "HouseIsSizeTwo") { return ManagerSingleton<WorldItemManager>.I().playerHouse.buildingSize == 2; }
-		if (text == "PlayerBelongsToClubhouse") { return ManagerSingleton<InventoryManager>.I().playerClub != Clubhouse.notApplicable; }
+		if (text == "PlayerBelongsToClubhouse") { return ManagerSingleton<InventoryManager>.I().playerClub != Clubhouse.none; }
 		// Compares against the club of whoever is currently talking, so it only makes sense while
 		// a dialogue is running.
 		if (text == "BelongsToSameClubhouse") {	return ManagerSingleton<InventoryManager>.I().playerClub == StaticNPCData.Get(DialogueGroup.whoIsCurrentlyTalking).clubhouse; }

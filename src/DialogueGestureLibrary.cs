@@ -1,5 +1,4 @@
 using UnityEngine;
-using LoreAnim;
 
 public class DialogueGestureLibrary : ScriptableObject
 {

@@ -6,7 +6,6 @@ using UnityEngine;
 
 
 #region
-using LaundryBear.Steamworks;
 #endregion
 
 [CreateAssetMenu(menuName = "Dialogue Dealio", fileName = "new Dialogue Group")]
@@ -423,7 +422,7 @@ public class DialogueGroup : ReferenceableObject
 		var l = new List<NPCName>();
 		for(int i = 0; i < nodes.Length; i++)
 		{
-			if(nodes[i].secondaryNPC != NPCName.none)
+			if(nodes[i].secondaryNPC != NPCName.nobody)
 			{
 				if(!l.Contains(nodes[i].secondaryNPC))
 					l.Add(nodes[i].secondaryNPC);
@@ -547,7 +546,7 @@ public class DialogueGroup : ReferenceableObject
 				{
 					DialogueHelper.CloseIfInstanced();
 					DialogueHandler.I().EndDialogue((node.action == DialogueAction.endDialogue || (NewCutsceneSystem.instance == null && !ManagerSingleton<BattleRewarder>.I().Going()))
-						? GameManager.GameState.world : GameManager.GameState.cutscene);
+						? GameManager.GameState.normal : GameManager.GameState.cutscene);
 					DialogueHandler.I().talkyOrder = null;
 					NewCutsceneSystem.TreeEnded(false);
 				}

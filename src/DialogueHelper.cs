@@ -119,7 +119,7 @@ public class DialogueHelper : MonoBehaviour
             return;
         }
 
-        if (whom == NPCName.noNPC)
+        if (whom == NPCName.nobody)
         {
             DialogueGroup.currentDialogue = DialogueHandler.noNPCTalkingDialogueStatus;
 
@@ -219,7 +219,7 @@ public class DialogueHelper : MonoBehaviour
     private NPCName GetNPCFromNPC(NPCName who)
 
     {
-        if (who == NPCName.noNPC)
+        if (who == NPCName.nobody)
         {
             return DialogueGroup.whoIsCurrentlyTalking;
         }
@@ -232,7 +232,7 @@ public class DialogueHelper : MonoBehaviour
         if (node.type == DialogueGroup.NodeType.dialogue)
         {
             NPCName whoTalking = DialogueGroup.whoIsCurrentlyTalking;
-            if (node.secondaryNPC != NPCName.noNPC)
+            if (node.secondaryNPC != NPCName.nobody)
             {
                 whoTalking = node.secondaryNPC;
             }
@@ -266,7 +266,7 @@ public class DialogueHelper : MonoBehaviour
             // Uses the head hook as the sound position; this relies on GetHeadHelper not returning
             // null for this speaker.
             soundPos = NPCHeadPosition(node).position;
-            if (node.secondaryNPC != NPCName.noNPC)
+            if (node.secondaryNPC != NPCName.nobody)
             {
                 voice = StaticNPCData.Get(node.secondaryNPC).voiceTag;
             }
@@ -311,7 +311,7 @@ public class DialogueHelper : MonoBehaviour
     public NPCController NPC(DialogueGroup.DialogueNode node)
 
     {
-        return NPCController.Get(node.secondaryNPC == NPCName.noNPC
+        return NPCController.Get(node.secondaryNPC == NPCName.nobody
             ? DialogueGroup.whoIsCurrentlyTalking
             : node.secondaryNPC);
     }
@@ -328,7 +328,7 @@ public class DialogueHelper : MonoBehaviour
             return Player.instance.head.position;
         }
 
-        return NPCController.Get(currentNode.secondaryNPC == NPCName.noNPC
+        return NPCController.Get(currentNode.secondaryNPC == NPCName.nobody
                 ? DialogueGroup.whoIsCurrentlyTalking
                 : currentNode.secondaryNPC).Mouth()
             .position;
@@ -511,14 +511,14 @@ private IEnumerator ZoomSlightlyInASec()
 
 
     {
-        Sprite icon = ManagerSingleton<InputController>.I().GetIconForActionInCurrentContext(actionName, axisRange);
+        Sprite icon = ManagerSingleton<InputController>.I().GetIconForAction(actionName, axisRange, false);
 
         string richText = "";
         if (InputSpritesLibrary.Get().emptyKeySprites.Contains(icon))
         {
             string visualName = "";
             InputSpritesLibrary.GlyphEntry getGlyphEntry =
-                ManagerSingleton<InputController>.I().GetGlyphEntryForActionInCurrentContext(actionName, axisRange);
+                ManagerSingleton<InputController>.I().GetGlyphEntryForAction(actionName, axisRange, false);
             if (getGlyphEntry != null)
             {
                 // Uses the element name when the glyph has no visual name.
@@ -541,11 +541,11 @@ private IEnumerator ZoomSlightlyInASec()
         string[] responseText = currentNode.GetResponses(DG());
         bool[] responseEnable = currentNode.GetResponsesPossible(DG());
 
-        // Picks the zoomed bubble unless the mode is stayClose; only NPC bubbles receive
+        // Picks the zoomed bubble unless the mode is none; only NPC bubbles receive
         // responses.
         if (player)
         {
-            if (DialogueHandler.zoomDialogue != DialogueHandler.ZoomType.stayClose)
+            if (DialogueHandler.zoomDialogue != DialogueHandler.ZoomType.none)
             {
                 ManagerSingleton<UIManager>.I().GetPanel<UI_DialogueBubble_Player_Zoom>()
                     .Write_Player(text);
@@ -558,7 +558,7 @@ private IEnumerator ZoomSlightlyInASec()
         }
         else
         {
-            if (DialogueHandler.zoomDialogue != DialogueHandler.ZoomType.stayClose)
+            if (DialogueHandler.zoomDialogue != DialogueHandler.ZoomType.none)
             {
                 ManagerSingleton<UIManager>.I().GetPanel<UI_DialogueBubble_NPC_Zoom>()
                     .Write_NPC(text, who);

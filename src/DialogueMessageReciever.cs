@@ -2,14 +2,10 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Minigames.Actions;
-using Minigames.UI;
 using TownProjects;
 using Badges;
 using Minigames;
 using System;
-using Facepunch.Steamworks;
-using LaundryBear.Steamworks;
 
 /// <summary>
 /// Receives named actions from dialogue nodes and runs them, then advances the current NPC's
@@ -268,7 +264,7 @@ public class DialogueMessageReciever : MonoBehaviour
     IEnumerator ShowDeposit_Routine(TownProjectTag tpTag)
     {
         ManagerSingleton<UIManager>.I().GetPanel<UI_DepositTest>().Init(tpTag);
-        ManagerSingleton<UIManager>.I().TutorialGuidiance(UI_DepositTest.instance, "panelB/deposit_bg");
+        ManagerSingleton<UIManager>.I().TutorialGuidiance(UI_DepositTest.instance, "panelB/deposit_bg", true);
         // Colour and size override the tutorial highlight that TutorialGuidiance placed on the
         // deposit background.
         UI_LookAtThis.instance.OverrideSizeAndColour(HelperMonkey.HexToColor(0x0C003Du), 3, 0.4f);
@@ -711,7 +707,7 @@ public class DialogueMessageReciever : MonoBehaviour
     IEnumerator OpenMerchantPanel_Routine()
     {
         // The shop comes from the current scene's merchant settings.
-        Shop shopParams = SceneInfo.Get(ServiceSingleton<GameManager>.I().WhatSceneAreWeIn()).merchant;
+        MerchantData shopParams = SceneInfo.Get(ServiceSingleton<GameManager>.I().WhatSceneAreWeIn()).merchant;
         ManagerSingleton<UIManager>.I().GetPanel<UI_Seller>().Init(shopParams);
 
         while (UI_Seller.instance != null)
@@ -986,7 +982,7 @@ public class DialogueMessageReciever : MonoBehaviour
 
             // Same as the untimed version, but waiting for the NPC to be destroyed offscreen gives
             // up after a timeout of 8.
-            while(!CoroutineHelper.HelpersDoneOrTimedOut(rts, tm, timeout: 8))
+            while(!CoroutineHelper.HelpersDoneOrTimedOut(rts, tm, 8, false))
             {
                 yield return null;
             }
@@ -1052,11 +1048,11 @@ public class DialogueMessageReciever : MonoBehaviour
 
         if (who == NPCName.playersOwnThoughts)
         {
-            Player.instance.PA().PerformGesture(gest);
+            Player.instance.PA().PerformGesture(gest, DialogueGroup.DialogueFX.none);
             return;
         }
 
-        if (npc != null) npc.PerformGesture(gest);
+        if (npc != null) npc.PerformGesture(gest, DialogueGroup.DialogueFX.none);
     }
 
     /// <summary>
@@ -1599,7 +1595,7 @@ public class DialogueMessageReciever : MonoBehaviour
     {
         if (NewCutsceneSystem.instance != null)
         {
-            StartCoroutine(DialogueYieldWhileRoutine(NewCutsceneSystem.instance.CamLookAt(parameter, switchLookAt: false),false));
+            StartCoroutine(DialogueYieldWhileRoutine(NewCutsceneSystem.instance.CamLookAt(parameter, instant: false),false));
             return;
         }
     }
@@ -1607,7 +1603,7 @@ public class DialogueMessageReciever : MonoBehaviour
     {
         if (NewCutsceneSystem.instance != null)
         {
-            StartCoroutine(DialogueYieldWhileRoutine(NewCutsceneSystem.instance.CamLookAt(parameter, switchLookAt: true),false));
+            StartCoroutine(DialogueYieldWhileRoutine(NewCutsceneSystem.instance.CamLookAt(parameter, instant: true),false));
             return;
         }
     }

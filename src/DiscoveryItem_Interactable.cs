@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using QuestLibrary;
 using System.Collections;
 using Prime31.ZestKit;
 using Stats;
@@ -412,7 +411,7 @@ public class DiscoveryItem_Interactable : MonoBehaviour, IInteractable, IStandHe
             transform.ZKlocalScaleTo(Vector3.zero, 0.3f).start();
         }
 
-        ManagerSingleton<Statistics>.I().LogAction_SpecificItem(ActionType.forageableCollected_specific, discoveryItem.Resource());
+        ManagerSingleton<Statistics>.I().LogAction_SpecificItem(ActionType.forageableCollected_specific, discoveryItem.Resource(), 1);
 
     }
 

@@ -60,7 +60,7 @@ public class DiscoveryLibrary : ScriptableObject
             if(discoveries[d].discoveryType == RegionData.DiscoveryObject.DiscoveryType.container || discoveries[d].discoveryType == RegionData.DiscoveryObject.DiscoveryType.resource) continue;
 
             if(UnityEngine.GUILayout.Button(discoveries[d].id)) {
-                ManagerSingleton<UIManager>.I().GetPanel<UI_LoreItem>().Init(discoveries[d]);
+                ManagerSingleton<UIManager>.I().GetPanel<UI_LoreItem>().Init(discoveries[d], null);
                 
             }
         }

@@ -2,12 +2,10 @@ using UnityEngine;
 using System.Collections;
 
 using Stats;
-using LaundryBear.Steamworks;
 
 using Prime31.ZestKit;
 
 using TMPro;
-using UI.ListSelect;
 
 /// <summary>
 /// Door script for the player: checks locks, opening hours, quest state and the player's own shop
@@ -113,7 +111,7 @@ public class DoorOpener_Player : MonoBehaviour
         if (leadsToScene == SceneTag.badgetownWilds && !TownProjectState.Get(TownProjects.TownProjectTag.level2Wildlands).IsDoableOrDone())
             return false;
 
-        if (leadsToScene == SceneTag.none)
+        if (leadsToScene == SceneTag.notApplicable)
             return false;
 
         if (leadsToScene == SceneTag.mamoonia_towerRoom)
@@ -140,7 +138,7 @@ public class DoorOpener_Player : MonoBehaviour
             return true;
         }
 
-        if (leadsToScene == SceneTag.playerHouse && ManagerSingleton<QuestManager>.I().cola_B_state < QuestManager.ColaB_State.beginMaura)
+        if (leadsToScene == SceneTag.playerHouse && ManagerSingleton<QuestManager>.I().cola_B_state < EventChain_Cola_B.EventState.goSleep)
         {
             DialogueHandler.I().JustSpeak_String(NPCName.playersOwnThoughts, TextLibrary.tutorial_dontLeaveBadgetown);
             return true;
@@ -223,7 +221,7 @@ public class DoorOpener_Player : MonoBehaviour
     {
         // A door with no target scene has no opening hours to look up, so it reads as locked
         // instead.
-        if (scene == SceneTag.none)
+        if (scene == SceneTag.notApplicable)
         {
             SeemsLocked();
             return;
@@ -248,7 +246,7 @@ public class DoorOpener_Player : MonoBehaviour
 
     private static bool OpeningSoon(SceneTag scene)
     {
-        if (scene == SceneTag.none) return false;
+        if (scene == SceneTag.notApplicable) return false;
 
         // Sets the static timeTilOpen as a side effect; SeemsClosed reads it right after this
         // call, so the call must come before that read.
@@ -261,7 +259,7 @@ public class DoorOpener_Player : MonoBehaviour
 
     private static bool RecentlyClosed(SceneTag scene)
     {
-        if (scene == SceneTag.none) return false;
+        if (scene == SceneTag.notApplicable) return false;
 
         // Ticks since closing, wrapped over midnight: opening max 1380 and time 60 gives -1320,
         // plus 1440 is 120, which is not under 120, so this counts as not recently closed.

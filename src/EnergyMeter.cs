@@ -102,7 +102,7 @@ public class EnergyMeter : MonoBehaviour {
     {
         StaminaMeter(true);
         modularInstance.Refresh(true);
-        ManagerSingleton<UIManager>.I().SlideSection_Instant(transform.parent, offPosition);
+        ManagerSingleton<UIManager>.I().SlideSection_Instant(transform.parent, offPosition, false);
     }
 
     internal void Modular_DoDisplay(bool onOrOff, float duration)

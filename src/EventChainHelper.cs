@@ -1,7 +1,6 @@
 #pragma warning disable 0168
 using UnityEngine;
 using System;
-using LaundryBear.Utilities;
 using TownProjects;
 
 [System.Serializable]

@@ -94,7 +94,7 @@ public class EventChain_AfterHq : WorldEventChain
     }
     void Update()
     {
-        if (ServiceSingleton<GameManager>.I().currentState != GameManager.State.playing)
+        if (ServiceSingleton<GameManager>.I().currentState != GameManager.GameState.normal)
         {
             return;
         }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using LaundryBear.Steamworks;
 
 public class EventChain_BadgetownDay : WorldEventChain
 {

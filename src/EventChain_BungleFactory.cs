@@ -116,7 +116,7 @@ public class EventChain_BungleFactory : WorldEventChain
 
     public void Update()
     {
-        if (ServiceSingleton<GameManager>.I().currentState != GameManager.State.playing)
+        if (ServiceSingleton<GameManager>.I().currentState != GameManager.GameState.normal)
         {
             return;
         }
@@ -136,7 +136,7 @@ public class EventChain_BungleFactory : WorldEventChain
                         // The teleport is queued for the end of the cutscene, but the state and
                         // quest change at once.
                         NewCutsceneSystem.instance.endAction_beforeCutsceneEnd += () =>
-                        Player.instance.Teleport(ET().triggerList.Get("marcotArea").appropriateExit);
+                        Player.instance.Teleport(ET().triggerList.Get("marcotArea").appropriateExit, Player.instance.transform.rotation);
                         SetES(EventState.metMarcot);
                         ManagerSingleton<QuestManager>.I().InitiateQuest(NPCName.nobody, ET().QuestTemplate("factory_distraction"), true);
                         break;

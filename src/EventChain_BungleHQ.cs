@@ -78,13 +78,13 @@ public class EventChain_BungleHQ : WorldEventChain
 
     public static EventState GetES ()
     {
-        return ManagerSingleton<QuestManager>.Instance.bungleHQ_state;
+        return ManagerSingleton<QuestManager>.I().bungleHQ_state;
     }
 
     public void SetES (EventState state)
     {
-        if (ManagerSingleton<QuestManager>.Instance.bungleHQ_state != state)
-            ManagerSingleton<QuestManager>.Instance.bungleHQ_state = state;
+        if (ManagerSingleton<QuestManager>.I().bungleHQ_state != state)
+            ManagerSingleton<QuestManager>.I().bungleHQ_state = state;
 
         // Runs the side effects even when the state is unchanged, so setting done twice starts the
         // returnEvidence quest twice.
@@ -97,7 +97,7 @@ public class EventChain_BungleHQ : WorldEventChain
         {
             case EventState.done:
 			{
-                ManagerSingleton<QuestManager>.Instance.InitiateQuest (NPCName.nobody, EventLibrary.Get ().bungleHq_returnEvidence);
+                ManagerSingleton<QuestManager>.I().InitiateQuest (NPCName.nobody, EventLibrary.Get ().bungleHq_returnEvidence);
                 // 12 * 60 is passed as 720, presumably minutes, i.e. noon.
                 EventChain_AfterHq.LockGameAtTime(12 * 60);
             } break;
@@ -106,9 +106,9 @@ public class EventChain_BungleHQ : WorldEventChain
 
     void Update()
     {
-        if (ServiceSingleton<GameManager>.Instance.WhatSceneAreWeIn() == SceneTag.bungleHQ)
+        if (ServiceSingleton<GameManager>.I().WhatSceneAreWeIn() == SceneTag.bungleHQ)
         {
-            if (ServiceSingleton<GameManager>.Instance.currentState == GameManager.GameState.normal)
+            if (ServiceSingleton<GameManager>.I().currentState == GameManager.GameState.normal)
                 SceneUpdate_BungleHQ();
         }
     }
@@ -133,7 +133,7 @@ public class EventChain_BungleHQ : WorldEventChain
         {
             // Before serverBattle (value 8), or once Yosore has been met, a room change fades the
             // lighting over 2 seconds. Otherwise it snaps in 0.1 seconds.
-            if ((int)GetES() < 8 || ManagerSingleton<QuestManager>.Instance.CustomEventOccured(LOG_MET_YOSORE))
+            if ((int)GetES() < 8 || ManagerSingleton<QuestManager>.I().CustomEventOccured(LOG_MET_YOSORE))
                 mLightingOverrideTimer.StartTimer(2f);
             else 
                 mLightingOverrideTimer.StartTimer(0.1f);
@@ -161,14 +161,14 @@ public class EventChain_BungleHQ : WorldEventChain
         }
         else if ((int)GetES() <= (int)EventState.getSeal && Trigger("officeArea", TL()))
         {
-            DialogueHandler.Instance().JustSpeak(NPCName.playersOwnThoughts, ET().NonDefaultDialogue("player_hq_officeBlock_dg"), DialogueHandler.ZoomType.none, DialogueHandler.TravelMode.playerStay);
+            DialogueHandler.I().JustSpeak(NPCName.playersOwnThoughts, ET().NonDefaultDialogue("player_hq_officeBlock_dg"), DialogueHandler.ZoomType.none, DialogueHandler.TravelMode.playerStay);
         }
 
         if (GetES() == EventState.lookAtSeal && Trigger("seal", TL()))
         {
-            DialogueHandler.Instance().JustSpeak(NPCName.playersOwnThoughts, ET().NonDefaultDialogue("player_hq_sealLook_dg"), DialogueHandler.ZoomType.none, DialogueHandler.TravelMode.playerStay);
+            DialogueHandler.I().JustSpeak(NPCName.playersOwnThoughts, ET().NonDefaultDialogue("player_hq_sealLook_dg"), DialogueHandler.ZoomType.none, DialogueHandler.TravelMode.playerStay);
             SetES(EventState.getSeal);
-            ManagerSingleton<QuestManager>.Instance.InitiateQuest(NPCName.nobody, EventLibrary.Get().bungleHq_getStampQuest);
+            ManagerSingleton<QuestManager>.I().InitiateQuest(NPCName.nobody, EventLibrary.Get().bungleHq_getStampQuest);
         }
         if (GetES() == EventState.serverRoom && Trigger("serverBabbum", TL()))
         {
@@ -178,29 +178,29 @@ public class EventChain_BungleHQ : WorldEventChain
             NewCutsceneSystem.instance.endAction_afterFade += TalkedServerBabbum;
         }
         // Fires once: the logged event closes the branch. It is only reachable after serverRoom.
-        if (!ManagerSingleton<QuestManager>.Instance.CustomEventOccured(LOG_MET_YOSORE) && (int)GetES() > (int)EventState.serverRoom && Trigger("yosore", TL()))
+        if (!ManagerSingleton<QuestManager>.I().CustomEventOccured(LOG_MET_YOSORE) && (int)GetES() > (int)EventState.serverRoom && Trigger("yosore", TL()))
         {
-            ManagerSingleton<QuestManager>.Instance.LogCustomQuestEvent(LOG_MET_YOSORE);
+            ManagerSingleton<QuestManager>.I().LogCustomQuestEvent(LOG_MET_YOSORE);
             NewCutsceneSystem.StaticGO(ET().Cutscene("bungleHQ_yosore"));
         }
     }
 
     public void MetBabbum()
     {
-        ManagerSingleton<QuestManager>.Instance.CompleteQuest(EventLibrary.Get().bungleHq_contactIncogbeetoQuest.questData);
-        ManagerSingleton<QuestManager>.Instance.InitiateQuest(NPCName.nobody, EventLibrary.Get().bungleHq_reconveneBabbumQuest);
+        ManagerSingleton<QuestManager>.I().CompleteQuest(EventLibrary.Get().bungleHq_contactIncogbeetoQuest.questData);
+        ManagerSingleton<QuestManager>.I().InitiateQuest(NPCName.nobody, EventLibrary.Get().bungleHq_reconveneBabbumQuest);
     }
 
     public void TalkedServerBabbum()
     {
-        ManagerSingleton<QuestManager>.Instance.CompleteQuest(EventLibrary.Get().bungleHq_reconveneBabbumQuest.questData);
+        ManagerSingleton<QuestManager>.I().CompleteQuest(EventLibrary.Get().bungleHq_reconveneBabbumQuest.questData);
         SetES(EventState.serverBattle);
-        ManagerSingleton<QuestManager>.Instance.InitiateQuest(NPCName.nobody, EventLibrary.Get().bungleHq_serverBattleQuest);
+        ManagerSingleton<QuestManager>.I().InitiateQuest(NPCName.nobody, EventLibrary.Get().bungleHq_serverBattleQuest);
     }
 
     public void TalkedWinServer()
     {
-        ManagerSingleton<QuestManager>.Instance.CompleteQuest(EventLibrary.Get().bungleHq_serverBattleQuest.questData);
+        ManagerSingleton<QuestManager>.I().CompleteQuest(EventLibrary.Get().bungleHq_serverBattleQuest.questData);
         SetES(EventState.done);
     }
 
@@ -214,12 +214,12 @@ public class EventChain_BungleHQ : WorldEventChain
 
     static internal bool CanBattleServer()
     {
-        return GetES() == EventState.serverBattle && !ManagerSingleton<QuestManager>.Instance.CustomEventOccured(LOG_WON_SERVER_BATTLE);
+        return GetES() == EventState.serverBattle && !ManagerSingleton<QuestManager>.I().CustomEventOccured(LOG_WON_SERVER_BATTLE);
     }
 
     static internal bool TrashUnlocked ()
     {
-        return ManagerSingleton<QuestManager>.Instance.CustomEventOccured(LOG_MET_YOSORE);
+        return ManagerSingleton<QuestManager>.I().CustomEventOccured(LOG_MET_YOSORE);
     }
 
     // API
@@ -232,12 +232,12 @@ public class EventChain_BungleHQ : WorldEventChain
 
     public bool AlreadyHasSeal()
     {
-        return ManagerSingleton<QuestManager>.Instance.CustomEventOccured(LOG_OBTAIN_SEAL);
+        return ManagerSingleton<QuestManager>.I().CustomEventOccured(LOG_OBTAIN_SEAL);
     }
 
     public void ObtainSeal()
     {
-        ManagerSingleton<UIManager>.Instance.GetPanel<UI_JunkGet_Simple>().Go(UnlockLibrary.Get().ochSeal, true);
+        ManagerSingleton<UIManager>.I().GetPanel<UI_JunkGet_Simple>().Go(UnlockLibrary.Get().ochSeal, true);
         LogEvent(LOG_OBTAIN_SEAL);
 
         SetES(EventState.serverRoom);
@@ -256,8 +256,8 @@ public class EventChain_BungleHQ : WorldEventChain
 
             if (GetES() == EventState.enterHQ)
             {
-                ManagerSingleton<QuestManager>.Instance.CompleteQuest(EventLibrary.Get().oobnet_meetIncogbeeto.questData);
-                ManagerSingleton<QuestManager>.Instance.InitiateQuest(NPCName.nobody, EventLibrary.Get().bungleHq_contactIncogbeetoQuest);
+                ManagerSingleton<QuestManager>.I().CompleteQuest(EventLibrary.Get().oobnet_meetIncogbeeto.questData);
+                ManagerSingleton<QuestManager>.I().InitiateQuest(NPCName.nobody, EventLibrary.Get().bungleHq_contactIncogbeetoQuest);
                 SetES(EventState.meetTroppo);
             }
         }
@@ -267,7 +267,7 @@ public class EventChain_BungleHQ : WorldEventChain
 
     public override void ModifyLighting (LightingSettings lightingSetting)
     {
-        if (ServiceSingleton<GameManager>.Instance.WhatSceneAreWeIn() != SceneTag.bungleHQ)
+        if (ServiceSingleton<GameManager>.I().WhatSceneAreWeIn() != SceneTag.bungleHQ)
             return;
 
         LightingSettings overrideLightingSetting = EventLibrary.Get().bungleHQ_serverRoomLighting;
@@ -289,7 +289,7 @@ public class EventChain_BungleHQ : WorldEventChain
         SceneTag[] sceneTags = new SceneTag[] { SceneTag.bungleHQ };
         bool ret = false;
         foreach (SceneTag s in sceneTags)
-            if (s == ServiceSingleton<GameManager>.Instance.WhatSceneAreWeIn())
+            if (s == ServiceSingleton<GameManager>.I().WhatSceneAreWeIn())
                 ret = true;
 
         return ret;
@@ -321,9 +321,9 @@ public class EventChain_BungleHQ : WorldEventChain
 
     public override void ReturnedFromBattle_Instance(bool won)
     {
-        if (ServiceSingleton<GameManager>.Instance.WhatSceneAreWeIn() == SceneTag.bungleHQ)
+        if (ServiceSingleton<GameManager>.I().WhatSceneAreWeIn() == SceneTag.bungleHQ)
         {
-            NPCName whom = ManagerSingleton<OobletManager>.Instance.playerLastBattledWhom;
+            NPCName whom = ManagerSingleton<OobletManager>.I().playerLastBattledWhom;
             switch (GetES ())
             {
                 case EventState.meetTroppo:
@@ -347,12 +347,12 @@ public class EventChain_BungleHQ : WorldEventChain
         // Stored so the result is still known when the UI panel later calls ServerUIDone.
         wonServerBattle = won;
         if (won)
-            ManagerSingleton<UIManager>.Instance.GetPanel<UI_SecurityServer>().Init(UI_SecurityServer.DisplayTypes.win, 0.5f);
+            ManagerSingleton<UIManager>.I().GetPanel<UI_SecurityServer>().Init(UI_SecurityServer.DisplayTypes.win, 0.5f);
         else
-            ManagerSingleton<UIManager>.Instance.GetPanel<UI_SecurityServer>().Init(UI_SecurityServer.DisplayTypes.lose, 0.5f);
+            ManagerSingleton<UIManager>.I().GetPanel<UI_SecurityServer>().Init(UI_SecurityServer.DisplayTypes.lose, 0.5f);
         // Holds the game in cutscene state, so Update stops until ServerTransition returns to
         // normal or the cutscene ends.
-        ServiceSingleton<GameManager>.Instance.TransitionState(GameManager.GameState.cutscene);
+        ServiceSingleton<GameManager>.I().TransitionState(GameManager.GameState.cutscene);
     }
 
     public void ServerUIDone ()
@@ -362,7 +362,7 @@ public class EventChain_BungleHQ : WorldEventChain
 
     IEnumerator ServerTransition ()
     {
-        yield return StartCoroutine(FadeInFadeOut.Instance().BeginFadeToBlack(0.75f, 0.2f, FadeInFadeOut.fademode.tv));
+        yield return StartCoroutine(FadeInFadeOut.I().BeginFadeToBlack(0.75f, 0.2f, FadeInFadeOut.fademode.tv));
         if (UI_SecurityServer.instance != null)
             UI_SecurityServer.instance.BeginInstantClose();
         // The win is logged before the cutscene plays, so CanBattleServer turns false right away,
@@ -377,9 +377,9 @@ public class EventChain_BungleHQ : WorldEventChain
         {
             // A loss fades back in, returns control and leaves the state at serverBattle, so a
             // rematch stays possible.
-            yield return StartCoroutine(FadeInFadeOut.Instance().BeginFadeToNotBlack(0.5f, 0.5f, FadeInFadeOut.fademode.circle));
-            ServiceSingleton<GameManager>.Instance.TransitionState(GameManager.GameState.normal);
-            DialogueHandler.Instance().JustSpeak(NPCName.bungleHQ_babbum, ET().NonDefaultDialogue("babbum_hq_serverLose_dg"), DialogueHandler.ZoomType.none, DialogueHandler.TravelMode.playerWalk);
+            yield return StartCoroutine(FadeInFadeOut.I().BeginFadeToNotBlack(0.5f, 0.5f, FadeInFadeOut.fademode.circle));
+            ServiceSingleton<GameManager>.I().TransitionState(GameManager.GameState.normal);
+            DialogueHandler.I().JustSpeak(NPCName.bungleHQ_babbum, ET().NonDefaultDialogue("babbum_hq_serverLose_dg"), DialogueHandler.ZoomType.none, DialogueHandler.TravelMode.playerWalk);
         }
     }
 }

@@ -94,13 +94,13 @@ public class EventChain_BungleMine : WorldEventChain
 
 	public static EventState GetES ()
 	{
-		return ManagerSingleton<QuestManager>.Instance.bungleMine_state;
+		return ManagerSingleton<QuestManager>.I().bungleMine_state;
 	}
 
 	public void SetES (EventState state)
 	{
-		if (ManagerSingleton<QuestManager>.Instance.bungleMine_state != state)
-			ManagerSingleton<QuestManager>.Instance.bungleMine_state = state;
+		if (ManagerSingleton<QuestManager>.I().bungleMine_state != state)
+			ManagerSingleton<QuestManager>.I().bungleMine_state = state;
 
 		ESChanged(state);
 	}
@@ -122,15 +122,15 @@ public class EventChain_BungleMine : WorldEventChain
 			} break;
 			case EventState.useMineCart:
 			{
-				ManagerSingleton<QuestManager>.Instance.InitiateQuest (NPCName.nobody, EventLibrary.Get ().bungleMine_useMineCart);
+				ManagerSingleton<QuestManager>.I().InitiateQuest (NPCName.nobody, EventLibrary.Get ().bungleMine_useMineCart);
 			} break;
 			case EventState.openCageDoor:
 			{
-				ManagerSingleton<QuestManager>.Instance.CompleteQuest (EventLibrary.Get ().bungleMine_useMineCart.questData);
+				ManagerSingleton<QuestManager>.I().CompleteQuest (EventLibrary.Get ().bungleMine_useMineCart.questData);
 			} break;
 			case EventState.done:
 			{
-				ManagerSingleton<QuestManager>.Instance.CompleteQuest (EventLibrary.Get ().afterHq_unlockCages.questData);
+				ManagerSingleton<QuestManager>.I().CompleteQuest (EventLibrary.Get ().afterHq_unlockCages.questData);
                 if (cageLightCulling != null)
                     cageLightCulling.CanUpdate = true;
 			} break;
@@ -139,10 +139,10 @@ public class EventChain_BungleMine : WorldEventChain
 
 	void Update()
 	{
-		if (ServiceSingleton<GameManager>.Instance.currentState != GameManager.GameState.normal)
+		if (ServiceSingleton<GameManager>.I().currentState != GameManager.GameState.normal)
 			return;
 
-		if (ServiceSingleton<GameManager>.Instance.WhatSceneAreWeIn() == SceneTag.bungleMine)
+		if (ServiceSingleton<GameManager>.I().WhatSceneAreWeIn() == SceneTag.bungleMine)
 		{
 			SceneUpdate_BungleMine();
 		}
@@ -233,7 +233,7 @@ public class EventChain_BungleMine : WorldEventChain
             if ((Player.instance.transform.position - ardrellStatus.npcInScene.transform.position).sqrMagnitude <= 6f && ShouldArdrellReactToPlayer())
 			{
 				this.mLastArdellCommentTime = Time.time;
-                DialogueHandler.Instance().BeginTriggeredDialogue(NPCController.Get(NPCName.bungleMine_ardrell), false, false);
+                DialogueHandler.I().BeginTriggeredDialogue(NPCController.Get(NPCName.bungleMine_ardrell), false, false);
 			}
 		}
 	}
@@ -260,7 +260,7 @@ public class EventChain_BungleMine : WorldEventChain
             yield return null;
         }
         // Input is taken away only after a 0.33-second pause.
-        ServiceSingleton<GameManager>.Instance.TransitionState(GameManager.GameState.cutscene_noFrame);
+        ServiceSingleton<GameManager>.I().TransitionState(GameManager.GameState.cutscene_noFrame);
         Transform exitPoint = GameObject.Find("clobbytrimTriggerExit").transform;
         Player.instance.SetPathTarget(exitPoint.position, false, 0f);
         // The walk gives up after 3 seconds if the exit point is not reached, so the coroutine
@@ -273,8 +273,8 @@ public class EventChain_BungleMine : WorldEventChain
         }
         // Cleared before control returns, so the trigger can start a new Shoo next time.
         this.mIEShoo = null;
-        DialogueHandler.Instance().JustSpeak_String(NPCName.playersOwnThoughts, TextLibrary.wearUniform, DialogueHandler.ZoomType.none, DialogueHandler.TravelMode.playerStay);
-        ServiceSingleton<GameManager>.Instance.TransitionState(GameManager.GameState.normal);
+        DialogueHandler.I().JustSpeak_String(NPCName.playersOwnThoughts, TextLibrary.wearUniform, DialogueHandler.ZoomType.none, DialogueHandler.TravelMode.playerStay);
+        ServiceSingleton<GameManager>.I().TransitionState(GameManager.GameState.normal);
     }
 
     public override bool DisallowDialogue_Instance(NPCName whom)
@@ -304,7 +304,7 @@ public class EventChain_BungleMine : WorldEventChain
         SceneTag[] sceneTags = new SceneTag[] { SceneTag.bungleMine };
         bool ret = false;
         foreach (SceneTag s in sceneTags)
-            if (s == ServiceSingleton<GameManager>.Instance.WhatSceneAreWeIn())
+            if (s == ServiceSingleton<GameManager>.I().WhatSceneAreWeIn())
                 ret = true;
 
         if (!ret)
@@ -348,7 +348,7 @@ public class EventChain_BungleMine : WorldEventChain
 
 	public override void ReturnedFromBattle_Instance (bool won)
 	{
-		switch (ManagerSingleton<OobletManager>.Instance.playerLastBattledWhom)
+		switch (ManagerSingleton<OobletManager>.I().playerLastBattledWhom)
 		{
 			case NPCName.bungleMine_yerbert:
 			{
@@ -400,31 +400,31 @@ public class EventChain_BungleMine : WorldEventChain
 
     public static bool PlayerIsWearingUniform()
     {
-        if (ManagerSingleton<InventoryManager>.Instance.wornItems == null)
+        if (ManagerSingleton<InventoryManager>.I().wornItems == null)
             return false;
        
-        return (ManagerSingleton<InventoryManager>.Instance.wornItems.Contains(WorkerUniformItem()));
+        return (ManagerSingleton<InventoryManager>.I().wornItems.Contains(WorkerUniformItem()));
     }
 
     private static WearableItem mCachedHardHatItem;
 
     public static bool PlayerIsWearingHardHat()
     {
-        if (ManagerSingleton<InventoryManager>.Instance.wornItems == null)
+        if (ManagerSingleton<InventoryManager>.I().wornItems == null)
             return false;
         
-        return (ManagerSingleton<InventoryManager>.Instance.wornItems.Contains(HardHatItem()));
+        return (ManagerSingleton<InventoryManager>.I().wornItems.Contains(HardHatItem()));
     }
 
     public static bool PlayerIsWearingSkates()
     {
-        if (ManagerSingleton<InventoryManager>.Instance.wornItems == null)
+        if (ManagerSingleton<InventoryManager>.I().wornItems == null)
             return false;
 
         // Matches on move mode rather than a specific item, so any worn roller skates count.
-        for (int i = 0; i < ManagerSingleton<InventoryManager>.Instance.wornItems.Count; i++) 
+        for (int i = 0; i < ManagerSingleton<InventoryManager>.I().wornItems.Count; i++) 
         {
-            if (ManagerSingleton<InventoryManager>.Instance.wornItems[i].wearableProperties.moveMode == MoveMode.ROLLER_SKATES)
+            if (ManagerSingleton<InventoryManager>.I().wornItems[i].wearableProperties.moveMode == MoveMode.ROLLER_SKATES)
                 return true;
         }
 
@@ -459,20 +459,20 @@ public class EventChain_BungleMine : WorldEventChain
     private static CollectableItem CageKeyItem()
     {
         if (mCachedCageKeyItem == null)
-            mCachedCageKeyItem = FullItemLibrary.Get().GetItemByUUID<CollectableItem> ("796697c4df3ff6043b8befb8e46b6c6e");
+            mCachedCageKeyItem = FullItemLibrary.Get().GetItemByUUID("796697c4df3ff6043b8befb8e46b6c6e");
         return mCachedCageKeyItem;
     }
 
     public static bool CageDoorCanOpen()
     {
-        return (ManagerSingleton<InventoryManager>.Instance.playerInventory.HasItem(CageKeyItem()));
+        return (ManagerSingleton<InventoryManager>.I().playerInventory.HasItem(CageKeyItem()));
     }
 
     public void OnCageDoorOpenFirstTime()
     {
         // Removes the key and then finishes the chain, which completes the unlockCages quest and
         // turns on the cage light.
-        ManagerSingleton<InventoryManager>.Instance.playerInventory.ConsumeThis(CageKeyItem());
+        ManagerSingleton<InventoryManager>.I().playerInventory.ConsumeThis(CageKeyItem());
         SetES(EventState.done);
     }
 }

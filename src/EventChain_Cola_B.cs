@@ -41,15 +41,15 @@ public class EventChain_Cola_B : WorldEventChain {
 
 	private void OnStateChanged() {
 		switch (GetES()) {
-			case EventState.goToFarm: ManagerSingleton<QuestManager>.I().InitiateQuest(NPCName.tinstle, questData: QuestLibrary.Get().intro_goToFarm); break;
+			case EventState.goToFarm: ManagerSingleton<QuestManager>.I().InitiateQuest(NPCName.tinstle, quest: QuestLibrary.Get().intro_goToFarm); break;
 			case EventState.enteredFarm: TML(17f); NPCStatus.Get(NPCName.meed).PauseDailyos(); NPCStatus.Get(NPCName.tinstle).PauseDailyos(); ManagerSingleton<QuestManager>.I().CompleteQuest(QuestLibrary.Get().intro_goToFarm.questData); break;
-			case EventState.doFarmingQuests: TML(18f); ManagerSingleton<QuestManager>.I().InitiateQuest(NPCName.meed, questData: EventLibrary.Get().cola_farmingQuest); break;
+			case EventState.doFarmingQuests: TML(18f); ManagerSingleton<QuestManager>.I().InitiateQuest(NPCName.meed, quest: EventLibrary.Get().cola_farmingQuest); break;
 			// Done states finish their quest and advance at once, so they are never the resting
 			// state.
 			case EventState.farmingQuestDone: TML(19f); ManagerSingleton<QuestManager>.I().CompleteQuest(EventLibrary.Get().cola_farmingQuest.questData); NextState(); break;
-			case EventState.doWateringQuest: TML(20f); ManagerSingleton<QuestManager>.I().InitiateQuest(NPCName.meed, questData: EventLibrary.Get().cola_wateringQuest); NewCutsceneSystem.StaticGO(CutsceneLibrary.Get().wateringIntroCutscene); break;
+			case EventState.doWateringQuest: TML(20f); ManagerSingleton<QuestManager>.I().InitiateQuest(NPCName.meed, quest: EventLibrary.Get().cola_wateringQuest); NewCutsceneSystem.StaticGO(CutsceneLibrary.Get().wateringIntroCutscene); break;
 			case EventState.wateringQuestDone: TML(21f); ManagerSingleton<QuestManager>.I().CompleteQuest(EventLibrary.Get().cola_wateringQuest.questData); NewCutsceneSystem.StaticGO(CutsceneLibrary.Get().cola_wateringDone); NextState(); break;
-			case EventState.goSleep: TML(21.3f); DefaultSchedule(NPCName.meed); DefaultSchedule(NPCName.tinstle); ManagerSingleton<QuestManager>.I().InitiateQuest(NPCName.tinstle, questData: EventLibrary.Get().newIntro_quests[2]); break;
+			case EventState.goSleep: TML(21.3f); DefaultSchedule(NPCName.meed); DefaultSchedule(NPCName.tinstle); ManagerSingleton<QuestManager>.I().InitiateQuest(NPCName.tinstle, quest: EventLibrary.Get().newIntro_quests[2]); break;
 			case EventState.goSleepDone: ManagerSingleton<QuestManager>.I().CompleteQuest(EventLibrary.Get().newIntro_quests[2].questData); SystemToggle.Get().sleepForDuration = true; NextState(); break;
 			case EventState.endChain: EventChainHelper.EndEC(EventChainType.colaB, this); EventChainHelper.BeginEC(EventChainType.colaC); break;
 		}

@@ -1,4 +1,3 @@
-using LaundryBear.Utilities;
 using UnityEngine;
 
 /// <summary>

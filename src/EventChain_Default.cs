@@ -1,7 +1,5 @@
-using LaundryBear.Platform;
 using System.Collections;
 using UnityEngine;
-using UI_TutorialSystem;
 using Stats;
 
 /// <summary>
@@ -211,7 +209,7 @@ public class EventChain_Default : WorldEventChain
         Debug.Log("splain2");
         UIManager.I().GetPanel<UI_SparkleSpend>().Init();
         // The empty string is passed with the guidance target.
-        UIManager.I().TutorialGuidiance(UI_SparkleSpend.instance, "");
+        UIManager.I().TutorialGuidiance(UI_SparkleSpend.instance, "", true);
         UI_LookAtThis.instance.OverrideSizeAndColour(HelperMonkey.HexToColor(0xc003d), 6f, 0.7f);
         TTL().splainWishies2.ShowIfNotShowing();
         UI_TutorializedText.instance.doneAction +=SplainWishies3;

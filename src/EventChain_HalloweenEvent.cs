@@ -1,7 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using UI_TutorialSystem;
-using HerdAccessories;
 
 /// <summary>
 /// Autumn festival: xanaboo herds at night in town, NPC costumes and pails, the candy pail tutorial

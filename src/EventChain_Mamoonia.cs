@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using Zelo;
 using TownProjects;
 using Prime31.ZestKit;
 using static UnityEngine.Debug;
@@ -196,7 +195,7 @@ public class EventChain_Mamoonia : WorldEventChain
                 // Inside the tower, leaving is answered with a thought line until the lever is
                 // pulled.
                 if(Trigger("towerTrigger", EventLibrary.Get().townProject_triggers))
-                    DialogueHandler.I().JustSpeak(NPCName.playersOwnThoughts, Zelo.UnlockLibrary.Get().oobnet_dontLeave, DialogueHandler.ZoomType.none,
+                    DialogueHandler.I().JustSpeak(NPCName.playersOwnThoughts, UnlockLibrary.Get().oobnet_dontLeave, DialogueHandler.ZoomType.none,
                      DialogueHandler.TravelMode.playerStay);
             }
         }

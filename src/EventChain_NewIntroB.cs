@@ -1,5 +1,4 @@
 using UnityEngine;
-using Zelo;
 using static UnityEngine.Debug;
 
 public class EventChain_NewIntroB : WorldEventChain

@@ -1,5 +1,3 @@
-using SoldeNix.ServiceLocator;
-using SoldeNix.Utilities;
 using UnityEngine;
 
 public class EventChain_Oobnet : WorldEventChain
@@ -277,9 +275,9 @@ public class EventChain_Oobnet : WorldEventChain
     }
     public static bool EvictionSignsVisible()
     {
-        // Signs show from TippyTop completion until the story finale reaches its try-to-leave-town
+        // Signs show from TippyTop completion until the story finale reaches its returnBack
         // stage, independent of this chain's own state.
-        return EventChain_TippyTop.GetES() == EventChain_TippyTop.EventState.done && EventChain_StoryFinale.GetES() < EventChain_StoryFinale.EventState.beginStoryFinale_tryToLeaveTown;
+        return EventChain_TippyTop.GetES() == EventChain_TippyTop.EventState.done && EventChain_StoryFinale.GetES() < EventChain_StoryFinale.EventState.returnBack;
     }
     public void DestroyEvictionObject()
     {

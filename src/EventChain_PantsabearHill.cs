@@ -103,7 +103,7 @@ public class EventChain_PantsabearHill : WorldEventChain
     /// </summary>
     void AllDone()
     {
-        TownProjectState.Get(TownProjects.TownProjectTag.pantsabearHillTower, firstTime: true).BeDone();
+        TownProjectState.Get(TownProjects.TownProjectTag.pantsabearHillTower, fixIfMissing: true).BeDone();
         ManagerSingleton<QuestManager>.I().CompleteQuest(EventLibrary.Get().pbh_badgetownTower.questData);
         SetES(EventState.done);
     }

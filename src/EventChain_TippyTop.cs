@@ -1,4 +1,3 @@
-using LaundryBear.Utilities;
 using Prime31.ZestKit;
 using Rewired;
 using System.Collections;
@@ -277,7 +276,7 @@ public class EventChain_TippyTop : WorldEventChain
                 if (ManagerSingleton<InputController>.I().CancelBtn(rewPlayer))
                 {
                     var dialog = ManagerSingleton<UIManager>.I().GetPanel<UI_ConfirmationDialog>();
-                    dialog.Init("Skip cutscene?", allowControlOnShow: false);
+                    dialog.Init("Skip cutscene?");
                     dialog.action += () =>
                     {
                         mSummitBench.GetComponentInChildren<FurnitureInteractable>().StopSitting();
@@ -944,9 +943,9 @@ public class EventChain_TippyTop : WorldEventChain
                     ManagerSingleton<WorldManager>.I().ForceLoadNPCsInScene(ServiceSingleton<GameManager>.I().WhatSceneAreWeIn());
                 } break;
 
-            // A won battle against NPCName.none is treated as a boulder herd; every boulder in the
+            // A won battle against NPCName.nobody is treated as a boulder herd; every boulder in the
             // scene is told it was defeated.
-            case NPCName.none:
+            case NPCName.nobody:
                 {
                     var boulders = GameObject.FindObjectsOfType<TippyTopBoulder>();
                     foreach (var b in boulders)
@@ -1169,7 +1168,7 @@ public class EventChain_TippyTop : WorldEventChain
         // mIEShoo is cleared before the spoken line, so a new turn-back can start as soon as the
         // game returns to the normal state.
         mIEShoo = null;
-        DialogueHandler.I().JustSpeak_String(NPCName.playersOwnThoughts, GetShooString(), zoomType: DialogueHandler.ZoomType.none, travelMode: DialogueHandler.TravelMode.playerStay);
+        DialogueHandler.I().JustSpeak_String(NPCName.playersOwnThoughts, GetShooString(), zoom: DialogueHandler.ZoomType.none, travelMode: DialogueHandler.TravelMode.playerStay);
         while (ManagerSingleton<UIManager>.I().GetOpenPanel<UI_DialogueBubble_Player>() != null)
         {
             yield return null;
@@ -1425,6 +1424,6 @@ public class EventChain_TippyTop : WorldEventChain
 
     public override bool IsAlmostFinished()
     {
-        return GetES() == EventState.done && EventChain_Oobnet.GetES() < EventChain_Oobnet.EventState.allDone;
+        return GetES() == EventState.done && EventChain_Oobnet.GetES() < EventChain_Oobnet.EventState.done;
     }
 }

@@ -201,7 +201,7 @@ public class EventChain_TownProjects : WorldEventChain {
 	void OverrideSceneTransitionForCutscene(bool doShowPlayerABit = false) {
 		GameManager.I().sceneTransition.enterNormalMode = false;
 		GameManager.I().sceneTransition._fifoTime = 2;
-		GameManager.I().sceneTransition._modeOfTravel = doShowPlayerABit ? SceneTransition.TravelMode.travelWithPlayerStay : SceneTransition.TravelMode.playerStay;
+		GameManager.I().sceneTransition._modeOfTravel = doShowPlayerABit ? SceneTransition.TravelMode.simplestWalk : SceneTransition.TravelMode.notApplicable;
 		GameManager.I().sceneTransition.fadeMode = FadeInFadeOut.fademode.alpha;
 	}
 
@@ -227,7 +227,7 @@ public class EventChain_TownProjects : WorldEventChain {
 
 		StartCoroutine(FadeInFadeOut.I().BeginFadeToNotBlack(0.5f, 0.5f, FadeInFadeOut.fademode.alpha));
 
-		CoroutineHelper[] rts = CoroutineHelper.InitArr(cs.Goooo(false));
+		CoroutineHelper[] rts = CoroutineHelper.InitArr(new[] { cs.Goooo(false) }, true);
 
 		while (!CoroutineHelper.HelpersDone(rts))
 			yield return null;
@@ -495,7 +495,6 @@ public class EventChain_TownProjects : WorldEventChain {
 			// The second hint shows only while the fishing UI is waiting to cast. Any other
 			// fishing state hides the tutorial text.
 			switch (UI_Fishing.instance.state) {
-				case UI_Fishing.State.showMsgMode:
 				case UI_Fishing.State.readyToFish:
 					TutorialTextLibrary.Get().splainFishing2.ShowIfNotShowing();
 					break;

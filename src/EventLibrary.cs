@@ -1,4 +1,3 @@
-using LaundryBear.Utility;
 using UnityEngine;
 
 /// <summary>

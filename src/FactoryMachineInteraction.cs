@@ -33,10 +33,10 @@ public class FactoryMachineInteraction : MonoBehaviour, IInteractable
     public AudioSequence audio;
 
     /// <summary>
-    /// Blocked after its own use and once the quest has reached doneFixMachines.
+    /// Blocked after its own use and once the quest has reached machinesTriggered.
     /// </summary>
-    public bool CanBeInteractedWith() { return !activated && ManagerSingleton<QuestManager>.I().bungleFactory_state < QuestManager.BungleFactory_State.doneFixMachines; }
-    public void DetermineAction(PlayerInteraction i) { if (i.btnPress == PlayerInteraction.ButtonPress.OK) i.completeAction += Interact; }
+    public bool CanBeInteractedWith() { return !activated && ManagerSingleton<QuestManager>.I().bungleFactory_state < EventChain_BungleFactory.EventState.machinesTriggered; }
+    public void DetermineAction(PlayerInteraction i) { if (i.btnPress == 0) i.completeAction += Interact; }
 
     void Awake()
     {

@@ -54,8 +54,8 @@ public class FishingSpot : MonoBehaviour, IInteractable
             ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(
                 UI_ErrorTip.dontHaveBait.ToString(),
                 -1,
-                playSound: true,
-                flash: true);
+                playGenericSound: true,
+                doShake: true);
             return;
         }
         StartCoroutine(BeginFishing_Routine());

@@ -249,9 +249,9 @@ public class FollowBaby : OobletBehaviour, IFollower
     Vector3 src = transform.position;
     Vector3 dest = target.position;
 
-    // The block check only runs while the status is Unchecked; the helper decides when that status
+    // The block check only runs while the status is Unknown; the helper decides when that status
     // is reset.
-    if (navHelper.NavStatus == NavAgentHelper.NavmeshStatus.Unchecked)
+    if (navHelper.NavStatus == NavAgentHelper.NavmeshStatus.Unknown)
       navHelper.CheckBlocked(dest, src);
 
     if (navHelper.NavStatus == NavAgentHelper.NavmeshStatus.NotBlocked)
@@ -282,7 +282,7 @@ public class FollowBaby : OobletBehaviour, IFollower
     Vector3 src = transform.position;
     Vector3 dest = target.position;
 
-    if (navHelper.NavStatus == NavAgentHelper.NavmeshStatus.Unchecked)
+    if (navHelper.NavStatus == NavAgentHelper.NavmeshStatus.Unknown)
       navHelper.CheckBlocked(dest, src);
 
     float speed = GetSpeed();

@@ -177,7 +177,7 @@ public class GameLoader : MonoBehaviour
 		yield return StartCoroutine(FadeAlpha(1f, 1f));
 		LaundryBear.ServiceLocator.TryGetService<SceneService>(out var service);
 		// Addressable scene loads expose a handle to poll; any other result is yielded as it is.
-		object obj = service.LoadSceneAsync("NewMainMenu");
+		object obj = service.LoadSceneAsync("NewMainMenu", LoadSceneMode.Single);
 		if (obj is SceneService.AddressableYield<SceneInstance> addressableYield)
 		{
 			while (!addressableYield.Handle.IsDone)

@@ -18,7 +18,7 @@ public class GameManager : ServiceSingleton<GameManager>, IService, SaveableClas
 {
     #region singleton
     public string Name => "Game Manager";
-    public ServiceInitializationStatus InitializationStatus { get; private set; } = ServiceInitializationStatus.NotInitialized;
+    public ServiceInitializationStatus InitializationStatus { get; private set; } = ServiceInitializationStatus.NOT_INITIALIZED;
     #endregion
     
     #region service
@@ -26,7 +26,7 @@ public class GameManager : ServiceSingleton<GameManager>, IService, SaveableClas
     {
         ServiceLocator.ManagersInitializedEvent += OnManagersInitialized;
 
-        InitializationStatus = ServiceInitializationStatus.Initialized;
+        InitializationStatus = ServiceInitializationStatus.INITIALIZING;
 
         yield break;
     }
@@ -40,7 +40,7 @@ public class GameManager : ServiceSingleton<GameManager>, IService, SaveableClas
         
         Cursor.visible = false;
 
-        InitializationStatus = ServiceInitializationStatus.Complete;
+        InitializationStatus = ServiceInitializationStatus.INITIALIZED;
     }
 
     public void OnLoad()
@@ -170,7 +170,7 @@ public class GameManager : ServiceSingleton<GameManager>, IService, SaveableClas
                     return new DateTime(overrideVal[2], /*year*/overrideVal[0], /*mo*/overrideVal[1], /*day*/1,/*h*/1, 1);
                 }catch(Exception e)
                 {
-                    ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(e.ToString(), -1, autoDestructs: false, ffsLamplight: true);
+                    ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(e.ToString(), -1);
                 }
             }
         }
@@ -413,7 +413,7 @@ public class GameManager : ServiceSingleton<GameManager>, IService, SaveableClas
                 }
                 if (GUILayout.Button("<color=[col]>[scene]</color>".Replace("[col]", c).Replace("[scene]", inf)))
                 {
-                    sceneTransition = new SceneTransition(i.sceneTag, 0, atFadePointSecondsDelay: 0.4f, afterFadePointSecondsDelay: 0.4f);
+                    sceneTransition = new SceneTransition(i.sceneTag, 0, 0.4f, 0.4f, SceneTransition.TravelMode.walk);
                     BeginLoadScene();
                 }
             }
@@ -898,7 +898,7 @@ public class GameManager : ServiceSingleton<GameManager>, IService, SaveableClas
                 }
             }
             
-            ManagerSingleton<AmbienceManager>.I().RefreshTimeOfDay(this.IsNight() ? AmbienceManager.TimeTag.night : AmbienceManager.TimeTag.day);
+            ManagerSingleton<AmbienceManager>.I().RefreshTimeOfDay(this.IsNight() ? 2 : 1);
             ManagerSingleton<InventoryManager>.I().EnergyTick();
         }
 
@@ -1014,7 +1014,7 @@ public class GameManager : ServiceSingleton<GameManager>, IService, SaveableClas
     public const bool includeGimble = false;
     public void Ticker()
     {
-        if(InitializationStatus != ServiceInitializationStatus.Complete)
+        if(InitializationStatus != ServiceInitializationStatus.INITIALIZED)
             return;
 
         if(regularTickSuspended)
@@ -1047,7 +1047,7 @@ public class GameManager : ServiceSingleton<GameManager>, IService, SaveableClas
     }
     private void Update()
     {
-        if(InitializationStatus != ServiceInitializationStatus.Complete)
+        if(InitializationStatus != ServiceInitializationStatus.INITIALIZED)
         {
             return;
         }
@@ -1114,7 +1114,7 @@ public class GameManager : ServiceSingleton<GameManager>, IService, SaveableClas
 
             if(Player.HasInstance && mode == SceneTransition.TravelMode.walk)
             {
-                Player.instance.ForceMoveStraight();
+                Player.instance.ForceMoveStraight(true);
             }
         }
         catch (Exception e)
@@ -1429,7 +1429,7 @@ public class GameManager : ServiceSingleton<GameManager>, IService, SaveableClas
 
         try
         {
-            if(mode == SceneTransition.TravelMode.undefined)
+            if(mode == SceneTransition.TravelMode.notApplicable)
             {
                 CompleteLoadScene();
                 return;
@@ -1558,7 +1558,7 @@ public class GameManager : ServiceSingleton<GameManager>, IService, SaveableClas
             {
                 completion = NormalState;
             }
-            FadeInFadeOut.I().FadeToNotBlack(sceneTransition._fifoTime, 0.5f, sceneTransition.fadeMode, canMove_completion:completion);
+            FadeInFadeOut.I().FadeToNotBlack(sceneTransition._fifoTime, 0.5f, sceneTransition.fadeMode, del:completion);
         }
         catch (Exception e)
         {
@@ -1603,7 +1603,7 @@ public class GameManager : ServiceSingleton<GameManager>, IService, SaveableClas
 
     void EndLoadScene_Balloon()
     {
-        Transform _balloonstation = SceneData.instance.GetSceneConnection().transform;
+        Transform _balloonstation = SceneData.instance.GetSceneConnection(sceneTransition._sceneFrom).transform;
 
         MakePlayer(_balloonstation.position, _balloonstation.rotation);
 
@@ -1725,7 +1725,7 @@ public class GameManager : ServiceSingleton<GameManager>, IService, SaveableClas
         MakePlayer(lastCoopEnteredPositionRotation[0], Quaternion.Euler(lastCoopEnteredPositionRotation[1]) * Quaternion.Euler(0,180,0));
 
         Player.instance.SimpleArrive();
-        Player.instance.GetComponent<PlayerAnimator>().OverrideIdleAnimation();
+        Player.instance.GetComponent<PlayerAnimator>().OverrideIdleAnimation((AnimationClip)null);
 
         ManagerSingleton<OobletManager>.I().LoadTheBabies(this.sceneTransition);
 
@@ -1844,11 +1844,11 @@ public class GameManager : ServiceSingleton<GameManager>, IService, SaveableClas
 
     void ClearSleepyEffect()
     {
-        var slot = HelperMonkey.SafeFetch<HarvestedItem.PlayerEffect>((int)InventoryManager.PlayerEffectSlot.sleeping, ManagerSingleton<InventoryManager>.I().playerEffectSlots);
+        var slot = HelperMonkey.SafeFetch<HarvestedItem.PlayerEffect>((int)HarvestedItem.ItemConsumeEffect.sleepyTea, ManagerSingleton<InventoryManager>.I().playerEffectSlots);
 
         if(slot != null)
         {
-            ManagerSingleton<InventoryManager>.I().playerEffectSlots[(int)InventoryManager.PlayerEffectSlot.sleeping] = null;
+            ManagerSingleton<InventoryManager>.I().playerEffectSlots[(int)HarvestedItem.ItemConsumeEffect.sleepyTea] = null;
         }
     }
 

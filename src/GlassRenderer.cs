@@ -62,7 +62,7 @@ public class GlassRenderer : MonoBehaviour
         
         // Medium and above keep the camera rendering every frame; lower settings render one frame
         // and then disable the camera, so the texture stays frozen.
-        if (qual == MetaManager.Quality.ultra || qual == MetaManager.Quality.max || qual == MetaManager.Quality.med)
+        if (qual == MetaManager.Quality.pc_fantastic || qual == MetaManager.Quality.pc_beautiful || qual == MetaManager.Quality.pc_good)
         { 
             glassCamera.gameObject.SetActive(true);
             

@@ -116,7 +116,7 @@ public class GlimmyGlobeLibrary : ScriptableObject
         if (GUILayout.Button("random glimmy"))
         {
             // Builds a random glimmy globe item for debugging and adds it to the player inventory.
-            var runtimeItem = RuntimeItem.Generate(RuntimeItem.DataToID("gg", Random.Range(0, 3), (int)OobletLibrary.Get().AppropriateOoblets()[Random.Range(0, OobletLibrary.Get().AppropriateOoblets().Count)], Random.Range(0, 3)));
+            var runtimeItem = RuntimeItem.Generate(RuntimeItem.DataToID("gg", new int[] { Random.Range(0, 3), (int)OobletLibrary.Get().AppropriateOoblets()[Random.Range(0, OobletLibrary.Get().AppropriateOoblets().Count)], Random.Range(0, 3) }));
             InventoryManager.PlayerInventoryGetItem(runtimeItem, false, 0, 1);
         }
     }

@@ -39,7 +39,7 @@ public class GlimmyGlobeSpot : MonoBehaviour
         // Only regular refs add clumps, one per unit of amount; other ref types add none.
         for (int i = 0; i < rec.inItems.Length; i++)
         {
-            if (rec.inItems[i].type == CollectableRef.RefType.regular)
+            if (rec.inItems[i].type == CraftingRecipe.ProcessorRecipeItem.ItemType.item)
             {
                 CollectableItem singlePartType = rec.inItems[i].itm;
 

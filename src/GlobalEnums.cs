@@ -414,6 +414,8 @@ public enum OobletJobType
 	till,
 	process,
 	process_wait,
+	clean_experiment,
+	clean_paint,
 }
 
 public enum OobletRarity

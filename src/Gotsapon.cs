@@ -60,7 +60,7 @@ public class Gotsapon : MonoBehaviour, IInteractable
 
 	private IEnumerator OpenGotsaponUIR()
 	{
-		AudioLibrary.OneAudio gotsaponInteractSound = AudioLibrary.Get().gotsaponInteractSound;
+		AudioSequence gotsaponInteractSound = AudioLibrary.Get().gotsaponInteractSound;
 		ServiceSingleton<AudioManager>.I().PlaySequence(gotsaponInteractSound);
 		ServiceSingleton<GameManager>.I().TransitionState(GameManager.GameState.cutscene);
 		CameraLerp.instance.ChangeTarget(base.transform);
@@ -101,7 +101,7 @@ public class Gotsapon : MonoBehaviour, IInteractable
     }
 	private IEnumerator GimmeR()
 	{
-		AudioLibrary.OneAudio gotsaponUseSound = AudioLibrary.Get().gotsaponUseSound;
+		AudioSequence gotsaponUseSound = AudioLibrary.Get().gotsaponUseSound;
 		ServiceSingleton<AudioManager>.I().PlaySequence(gotsaponUseSound);
 		GetComponentInChildren<Animation>().Play();
 		CameraLerp.instance.SwitchState("gotsapon2");

@@ -1,11 +1,3 @@
-using FMODUnity;
-using Facepunch.Steamworks;
-using HighlightPlus;
-using LaundryBear.Platform;
-using LaundryBear.ServiceLocator;
-using LaundryBear.Steamworks;
-using LaundryBear.Utilities;
-using Pathfinding.RVO.Sampled;
 using Rewired;
 using TMPro;
 using System.Collections;
@@ -15,14 +7,10 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.Playables;
-using static FoodLibrary;
 using static GraphicsLibrary;
-using static MMO_ProceduralRoom;
 using static NumberLibrary;
 using static RenderUIMesh;
-using static UIGenericPage;
 using Random = UnityEngine.Random;
-using static NPCCharacterSelector;
 using static UnityEngine.ParticleSystem;
 using Prime31.ZestKit;
 
@@ -835,7 +823,7 @@ public class GraphicsLibrary : ScriptableObject
                 {
                     if (item.stats.oobletType.species == OobletSpecies.quabbo)
                     {
-                        if (item.stats.rarity == OobletRarity.Common)
+                        if (item.stats.rarity == OobletSpeciesData.SpeciesVariation.Rarity.common)
                         {
                             var dude = GameObject.Find("fibbiusPos");
                             Vector3 targetPosition = dude.transform.position;

@@ -412,7 +412,7 @@ public class GraveSecret : MonoBehaviour
         UI_ConfirmationDialog d = UIManager.I().GetPanel<UI_ConfirmationDialog>();
         // Accept starts the battle; cancel restores normal state and resets the zone so items can
         // be offered again.
-        d.Init(graveBattlePlan.GetMsg(), panelYOffset: -300);
+        d.Init(graveBattlePlan.GetMsg(), yPos: -300);
         UI_ConfirmationDialog.instance.action += new UI_ConfirmationDialog.DoThis(this.InitiateBattle);
         UI_ConfirmationDialog.instance.cancelAction += new UI_ConfirmationDialog.DoThis(this.ResetSecret);
     }
@@ -428,9 +428,9 @@ public class GraveSecret : MonoBehaviour
     {
         graveBattlePlan = new BattlePlan();
         graveBattlePlan.shouldBeChallengingBattle = challengingBattle;
-        graveBattlePlan.CreateBattlePlan_ForceEvent(amount: ooblets.Length, ooblets: ooblets, battleType: BattlePlan.BattleType.specialWild);
+        graveBattlePlan.CreateBattlePlan_ForceEvent(numberOfParticipants: ooblets.Length, ooblets: ooblets, newBattleType: BattlePlan.BattleType.specialWild);
         graveBattlePlan.CreatePreviewScene(selectedGraveZone.transform);
-        OobletController graveRiser = graveBattlePlan.GetOobletController(0);
+        OobletController graveRiser = graveBattlePlan.GetOobletController(0, selectedGraveZone.transform);
         return graveRiser;
     }
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using SoldeNix;
 
 /// <summary>
 /// Hat and hair item that builds its preview from a hair mesh on the hair mannequin head plus any

@@ -157,7 +157,7 @@ public class HarvestedItem : CollectableItem
 		}
 		string yellow = GraphicsLibrary.Get().HighlightRichText_Yellow(DisplayName());
 		ManagerSingleton<UIManager>.I().GetPanel<UI_InfoDialog>().ShowText("[name] has made you very sleepy, you can now sleep in your bed until tomorrow morning.".Replace("[name]", yellow));
-		ManagerSingleton<Patoots.PatootManager>.I().ActionOcurred(Patoots.PatootAction.drankTea);
+		ManagerSingleton<Patoots.PatootManager>.I().ActionOcurred(Patoots.PatootAction.drankTea, 1);
 		// Each man-made entity must sleep in bed; stamina is set to full, and music and AFK
 		// strength are cleared where those effects exist.
 		foreach (ManMadeEntity manMadeEntity in FindObjectsOfType<ManMadeEntity>())

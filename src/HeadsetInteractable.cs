@@ -19,7 +19,7 @@ public class HeadsetInteractable : MonoBehaviour, IInteractable
 
     public void DetermineAction(PlayerInteraction i)
     {
-        if(i.btnPress == PlayerInteraction.ButtonPress.A)
+        if(i.btnPress == 0)
         { 
             i.completeAction += UseHeadset;
         }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using Prime31.ZestKit;
-using LaundryBear.SaveSystem;
 using UnityEngine.AI;
 using TMPro;
 using UnityEngine.UI;
@@ -343,7 +342,7 @@ public class HelperMonkey : MonoBehaviour
                 case PurchaseHook.Currency.arcadeTickets: s = ItemLibrary.Get().arcadeTicket.Sprite; break;
                 case PurchaseHook.Currency.gummies: default: s = FullItemLibrary.Get().GetItem("GummiesItem").Sprite; break;
             }
-            shooter.Go_New(s);
+            shooter.Go_New(s, false);
             
             yield return new WaitForSeconds(0.1f);
         }
@@ -353,7 +352,7 @@ public class HelperMonkey : MonoBehaviour
             shooter2.SetPositions(worldPosition, true, Player.instance.transform.position + Vector3.up, true);
         else
             shooter2.SetPositions(Player.instance.transform.position + Vector3.up, true, worldPosition, true);        
-        shooter2.Go_New(itm.Sprite);
+        shooter2.Go_New(itm.Sprite, false);
         
     }
     internal static T AddOrGetComponent<T>(Component to) where T : Component

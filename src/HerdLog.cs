@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using NumberLibrary;
+using static NumberLibrary;
 using OobSave;
 
 [System.Serializable]

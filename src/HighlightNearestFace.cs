@@ -1,5 +1,4 @@
 using ProBuilder2.Common;
-using ProBuilder2.MeshOperations;
 using UnityEngine;
 
 public class HighlightNearestFace : MonoBehaviour

@@ -1,5 +1,4 @@
 using UnityEngine;
-using SoldeNix;
 
 [System.Serializable]
 public class HoldableItemProperties

@@ -223,7 +223,7 @@ public class HomeBuddy : OobletBehaviour, IDynamicInteractable
     DelayNextTick(1, 6);
 
     // trigger some sort of chance for something to happen
-    if (Stats().status == OobletStats.Status.withPlayer)
+    if (Stats().status == OobletStats.Status.following)
     {
       state = oobstate.needTarget;
     }

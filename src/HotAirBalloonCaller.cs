@@ -151,7 +151,7 @@ public class HotAirBalloonCaller : MonoBehaviour, IInteractable
             balloonManner = ManagerSingleton<WorldManager>.I().InstanceNPC(NPCName.gimble, npcStand, false, true);
         }
         balloonManner.DisableNavAgent();
-        balloonManner.transform.ZeroParent(npcStand, false);
+        HelperMonkey.ZeroParent(balloonManner.transform, npcStand, false);
 
         if (!andHookOoblets) { return; }
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Helpers;
 
 public class IluminateAtNight2 : MonoBehaviour {
 

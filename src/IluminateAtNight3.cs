@@ -17,7 +17,7 @@ public class IluminateAtNight3 : MonoBehaviour
     {
       MetaManager.Quality setting = MetaManager.GetCurrentQuality();
       // High and very high quality shrink the enable radius to 70%: 20 becomes 14.
-      if(setting == MetaManager.Quality.High || setting == MetaManager.Quality.VeryHigh)
+      if(setting == MetaManager.Quality.pc_beautiful || setting == MetaManager.Quality.pc_fantastic)
         return distanceToEnable * 0.7f;
       else
         return distanceToEnable;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using RegionLog;
+using static RegionLog;
 
 /// <summary>
 /// Keeps a player-placed prop's saved record in step with its transform every frame after setup.

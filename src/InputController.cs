@@ -6,8 +6,7 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using System.Collections;
 using System.Collections.Generic;
-using Services;
-using SoldeNix.PlatformServices;
+using LaundryBear.PlatformServices;
 using Rewired.ControllerExtensions;
 
 public class InputController : ManagerSingleton<InputController>
@@ -150,7 +149,7 @@ public class InputController : ManagerSingleton<InputController>
 
         // Keyboard and mouse is forced at startup only if no joystick is connected and the user
         // service requires controller binding.
-        bool steamDeckKb = SoldeNix.ServiceLocator.TryGetService(out IUserService ius);
+        bool steamDeckKb = LaundryBear.ServiceLocator.TryGetService(out IUserService ius);
         if (ReInput.controllers.Joysticks.Count == 0)
         {
             if (steamDeckKb && ius.RequiresControllerUserBinding)
@@ -188,7 +187,7 @@ public class InputController : ManagerSingleton<InputController>
                 toGo = UI_Settings.controllerConnected_generic.ToString();
             }
 
-            UIManager.I().GetPanel<UI_ErrorTip>().Init(toGo, 3f, false, true, false);
+            UIManager.I().GetPanel<UI_ErrorTip>().Init(toGo, 3, false, true, false);
             StartCoroutine(UpdateControllersDelay());
         }
     }
@@ -196,7 +195,7 @@ public class InputController : ManagerSingleton<InputController>
     void ControllerDisconnected(ControllerStatusChangedEventArgs args)
     {
         GameManager gm;
-        if (SoldeNix.ServiceLocator.TryGetService(out gm))
+        if (LaundryBear.ServiceLocator.TryGetService(out gm))
         {
             if (gm.gameRunning)
             {
@@ -215,7 +214,7 @@ public class InputController : ManagerSingleton<InputController>
                 toGo = UI_Settings.controllerDisconnected_generic.ToString();
             }
 
-            UIManager.I().GetPanel<UI_ErrorTip>().Init(toGo, 3f, false, true, false);
+            UIManager.I().GetPanel<UI_ErrorTip>().Init(toGo, 3, false, true, false);
             StartCoroutine(UpdateControllersDelay());
         }
     }
@@ -464,7 +463,7 @@ public class InputController : ManagerSingleton<InputController>
             return false;
         }
 
-        if (SoldeNix.ServiceLocator.IsInitialized != SoldeNix.ServiceLocator.ServiceInitializationStatus.Initialized)
+        if (LaundryBear.ServiceLocator.IsInitialized != LaundryBear.ServiceLocator.ServiceInitializationStatus.INITIALIZED)
         {
             return false;
         }
@@ -493,7 +492,7 @@ public class InputController : ManagerSingleton<InputController>
                 return false;
             case DeveloperSettings.BuildType.steam:
                 ServiceManager sm;
-                if (SoldeNix.ServiceLocator.TryGetService(out sm))
+                if (LaundryBear.ServiceLocator.TryGetService(out sm))
                 {
                     return (sm.IsSteamDeck() == false);
                 }
@@ -1299,7 +1298,7 @@ public class InputController : ManagerSingleton<InputController>
 
         // With no joysticks left, keyboard and mouse is forced only where the platform supports
         // non-joystick controllers.
-        if (ReInput.controllers.joystickCount == 0 && SoldeNix.ServiceLocator.GetService<ServiceManager>().SupportsNonJoystickControllers())
+        if (ReInput.controllers.joystickCount == 0 && LaundryBear.ServiceLocator.GetService<ServiceManager>().SupportsNonJoystickControllers())
         {
             MetaManager.I().SetControlSchemeTo(DeveloperSettings.ControlScheme.keyboardAndMouse);
         }

@@ -1,7 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using LaundryBear;
-using LaundryBear.ServiceLocator;
+using static LaundryBear.ServiceLocator;
 
 public class InputService : MonoBehaviour, IService {
 	public string Name => "Input Service";
@@ -10,7 +10,7 @@ public class InputService : MonoBehaviour, IService {
 	/// Sets status before yield break, so the first MoveNext completes with SUCCESS already set.
 	/// </summary>
 	public IEnumerator Initialize() {
-		InitializationStatus = ServiceInitializationStatus.SUCCESS;
+		InitializationStatus = ServiceInitializationStatus.INITIALIZED;
 		yield break;
 	}
 }

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using Rewired;
-using SoldeNix;
 
 /// <summary>
 /// Maps controller hardware GUIDs to button glyph sprites and returns the sprite for whatever

@@ -1,7 +1,5 @@
 using UnityEngine;
-using RegionLog;
 using Rewired;
-using Manager;
 
 public class InteractionHook : MonoBehaviour, IInteractable {
 	public AnimationClip clip;
@@ -39,7 +37,7 @@ public class InteractionHook : MonoBehaviour, IInteractable {
 		if (sp.loggedHook_special != null) {
 			return sp.loggedHook_special;
 		}
-		if (sp.scene == SceneTag.NotYetSet || sp.scene != ServiceSingleton<GameManager>.I().WhatSceneAreWeIn()) {
+		if (sp.scene == SceneTag.notApplicable || sp.scene != ServiceSingleton<GameManager>.I().WhatSceneAreWeIn()) {
 			return null;
 		}
 		if (sp.interactionHook_cached == null) {

@@ -212,7 +212,7 @@ public class InventoryCell : SaveableClass
 	private void RecipeAlert()
 	{
 		string replacement = ManagerSingleton<InputController>.I().UsingMouse() ? "*ctrl_RightClick*" : "*ctrl_MenuAction*";
-		UI_QueuedAlert.NewAlert_B(DialogueHelper.CtrlModeSpecificReplacements(UI_QueuedAlert.recipePieceAlert.ToString(GraphicsLibrary.Get().HighlightRichText_Yellow("4"), replacement)));
+		UI_QueuedAlert.NewAlert_B(DialogueHelper.CtrlModeSpecificReplacements(UI_QueuedAlert.recipePieceAlert.ToString(new string[] { GraphicsLibrary.Get().HighlightRichText_Yellow("4"), replacement })));
 	}
 
 	public void OnItemAdded(CollectableItem item, int amtAdded, bool playerInventory)

@@ -198,7 +198,7 @@ public class InventoryContainer : SaveableClass
 	/// Finds the stack again for each unit, so consuming can move on to a later stack of the same
 	/// item once one runs out.
 	/// </summary>
-	public void ConsumeThis(CollectableItem itm, int amount)
+	public void ConsumeThis(CollectableItem itm, int amount = 1)
 	{
 		for (int i = 0; i < amount; i++)
 		{
@@ -572,7 +572,7 @@ public class InventoryContainer : SaveableClass
 		return num;
 	}
 
-	public bool HasItem(CollectableItem item, int amt)
+	public bool HasItem(CollectableItem item, int amt = 1)
 	{
 		// For the player, gummies are checked against money, not cells.
 		if (((UnityEngine.Object)item).name == "GummiesItem" && isPlayerInventory)

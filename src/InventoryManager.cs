@@ -532,7 +532,7 @@ public class InventoryManager : ManagerSingleton<InventoryManager>, SaveableClas
                     photo.thumb = newImg;
                 }, () =>
                 {
-                    UIManager.I().GetPanel<UI_ErrorTip>().Init(UI_ErrorTip.fileDoesntExist.ToString(), onlyOneIconHackTry: true);
+                    UIManager.I().GetPanel<UI_ErrorTip>().Init(UI_ErrorTip.fileDoesntExist.ToString());
                 });
             }
         }
@@ -548,7 +548,7 @@ public class InventoryManager : ManagerSingleton<InventoryManager>, SaveableClas
         OobletsItem item1 = items[0];
         if (!junkGet)
         {
-            HelperMonkey.I().NewItemGet_Player(item1);
+            HelperMonkey.I().NewItemGet_Player(item1, 0);
             if(item1 is CollectableItem coll)
                 PlayerInv().Add(coll, 1, true);
         } else
@@ -654,7 +654,7 @@ public class InventoryManager : ManagerSingleton<InventoryManager>, SaveableClas
 
         // A held item that changed while the game was not running is refreshed on the first frame
         // the game runs again.
-        if (itmNeedsRefreshing && ServiceSingleton<GameManager>.I().currentState == GameState.running)
+        if (itmNeedsRefreshing && ServiceSingleton<GameManager>.I().currentState == GameManager.GameState.normal)
         {
             itmNeedsRefreshing = false;
             Refresh();
@@ -917,7 +917,7 @@ public class InventoryManager : ManagerSingleton<InventoryManager>, SaveableClas
         }
         if (!CanRemoveBackpack(itm))
         {
-            UIManager.I().GetPanel<UI_ErrorTip>().Init(UI_ErrorTip.pocketsFull.ToString(), onlyOneIconHackTry: true);
+            UIManager.I().GetPanel<UI_ErrorTip>().Init(UI_ErrorTip.pocketsFull.ToString());
             return;
         }
 
@@ -1604,7 +1604,7 @@ public class InventoryManager : ManagerSingleton<InventoryManager>, SaveableClas
     public void SelectHotbarItem(int i)
     {
         int hotbarSize = NumberLibrary.PlayerCharacterProperties.HotbarSize();
-        if (HelperMonkey.OutOfRange(i, range: hotbarSize))
+        if (HelperMonkey.OutOfRange(i, length: hotbarSize))
         {
             return;
         }
@@ -1645,7 +1645,7 @@ public class InventoryManager : ManagerSingleton<InventoryManager>, SaveableClas
         {
             return;
         }
-        if (ServiceSingleton<GameManager>.I().currentState != GameState.running)
+        if (ServiceSingleton<GameManager>.I().currentState != GameManager.GameState.normal)
         {
             itmNeedsRefreshing = true;
             return;
@@ -1764,13 +1764,13 @@ public class InventoryManager : ManagerSingleton<InventoryManager>, SaveableClas
         public static string FormatForThisPlatform()
         {
             switch (DeveloperSettings.Get().buildType) {
-                case DeveloperSettings.BuildType.buildFORWindows:
-                case DeveloperSettings.BuildType.buildForSteam:
-                case DeveloperSettings.BuildType.buildForPs4:
+                case DeveloperSettings.BuildType.none:
+                case DeveloperSettings.BuildType.steam:
+                case DeveloperSettings.BuildType.egs:
                     //must check...
                     return "png";
-                case DeveloperSettings.BuildType.buildAndroid:
-                case DeveloperSettings.BuildType.buildApple:
+                case DeveloperSettings.BuildType.Switch:
+                case DeveloperSettings.BuildType.xboxOne:
                     return "jpg";
             }
             return "jpg";
@@ -1864,7 +1864,7 @@ public class InventoryManager : ManagerSingleton<InventoryManager>, SaveableClas
                 onImageLoad(newImg);
             }, () =>
             {
-                UIManager.I().GetPanel<UI_ErrorTip>().Init(UI_ErrorTip.fileDoesntExist.ToString(), onlyOneIconHackTry: true);
+                UIManager.I().GetPanel<UI_ErrorTip>().Init(UI_ErrorTip.fileDoesntExist.ToString());
             });
         }
 

@@ -1,9 +1,5 @@
 using Badges;
-using Fishing;
-using Interaction;
 using OobSave;
-using QuestCreator;
-using Rendering;
 using Stats;
 using System;
 using System.Collections.Generic;
@@ -450,7 +446,7 @@ public class ItemLibrary : ScriptableObject
 
         internal bool Contains(CollectableItem item)
         {
-            return items.ArrayContains(item);
+            return HelperMonkey.ArrayContains(items, item);
         }
 
         /// <summary>
@@ -479,7 +475,7 @@ public class ItemLibrary : ScriptableObject
                 }
             }
 
-            return rs.ToArray().ArrayContains(item);
+            return HelperMonkey.ArrayContains(rs.ToArray(), item);
         }
     }
 

@@ -3,7 +3,6 @@ using UnityEngine.AI;
 using System.Collections;
 using System;
 using Rewired;
-using Localization;
 
 
 /// <summary>

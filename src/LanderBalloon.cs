@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using SoldeNix;
+using LaundryBear;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
@@ -16,7 +16,7 @@ public class LanderBalloon : MonoBehaviour, IInteractable, IStandHelper
 
     public void DetermineAction(PlayerInteraction i)
     {
-        if (i.btnPress == XboxCtrlrInput.XboxButton.A)
+        if (i.btnPress == 0)
         {
             // Subscribed rather than called directly, so the balloon is used only once the
             // interaction completes.
@@ -49,7 +49,7 @@ public class LanderBalloon : MonoBehaviour, IInteractable, IStandHelper
         var status = TownProjectState.Get(TownProjects.TownProjectTag.mamooniaTower).Status;
         // Only these two statuses trigger the cutscene; MarkAsSeen runs right after, so a later
         // use goes straight to OpenUI.
-        if (status == TownProjects.TownProjectStatus.becameUnavailable || status == TownProjects.TownProjectStatus.available)
+        if (status == TownProjects.TownProjectStatus.active || status == TownProjects.TownProjectStatus.available)
         {
             NewCutsceneSystem.StaticGO(UnlockLibrary.Get().tp_gettingOnBalloon_mamoonia);
             // OpenUI waits for the cutscene's fade so the map does not open over it.

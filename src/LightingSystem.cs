@@ -435,7 +435,7 @@ public partial class LightingSystem : MonoBehaviour
         // distances are kept.
         if ((int) ls.fogMode != 0 && tag != LightingSceneTag.tippyTop && !fogOverride)
         {
-            RenderSettings.fogMode = ls.fogMode;
+            RenderSettings.fogMode = (UnityEngine.FogMode)ls.fogMode;
             RenderSettings.fogStartDistance = ls.fogStartDistance;
             RenderSettings.fogEndDistance = ls.fogEndDistance;
         }

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityStandardAssets.ImageEffects;
 using UnityEngine.Rendering;
-using SoldeNix.DataSorcery;
 public partial class LightingSystem : MonoBehaviour
 {
 	public int npcs;

@@ -128,7 +128,7 @@ public class ListBehaviourHandler : MonoBehaviour {
         }
 
         InputController i;
-        Player p;
+        Rewired.Player p;
         InputController.GetInputObjects(out i, out p);
         if (i.RightClickDown()) {
             RightClick();
@@ -136,7 +136,7 @@ public class ListBehaviourHandler : MonoBehaviour {
         if (i.MenuActionBtn(p)) {
             XButton();
         }
-        if (i.SplitStackBtn() && MetaManager.I().ControlScheme() == CustomInput.InputType.Keyboard) {
+        if (i.SplitStackBtn() && MetaManager.I().ControlScheme() == DeveloperSettings.ControlScheme.keyboardAndMouse) {
             StackClicked();
         }
 

@@ -6,7 +6,6 @@ using System.Linq;
 using System;
 using LaundryBear.PlatformServices;
 using OobSave;
-using OT2;
 using TMPro;
 using LaundryBear;
 
@@ -225,7 +224,7 @@ public class MetaManager : MonoBehaviour, SaveableClass
            
         }, true);
     }
-    internal void WaitForUserPrefsAndThen(System.Action andThen, bool andLoad)
+    internal void WaitForUserPrefsAndThen(System.Action andThen, bool andLoad = false)
     {
         StartCoroutine(WaitForUserPrefsAndThen_R(andThen, andLoad));
     }
@@ -365,7 +364,7 @@ public class MetaManager : MonoBehaviour, SaveableClass
         {
             // Platform storage must be up before a file read; otherwise this logs and returns
             // without setting loadingUserPrefs, so a later call can try again.
-            if (ServiceLocator.IsInitialized != ServiceLocator.ServiceInitializationStatus.initialized || m == null || !m.storageExists)
+            if (ServiceLocator.IsInitialized != ServiceLocator.ServiceInitializationStatus.INITIALIZED || m == null || !m.storageExists)
             {
                 Debug.LogError("we can't load user prefs yet, services or storage hasn't started");
                 return;
@@ -466,7 +465,7 @@ public class MetaManager : MonoBehaviour, SaveableClass
             Debug.LogError("why are you trying to load user prefs here");
 
             if (BuildProperties.pc)
-                OobletsExceptionDisplayer.OobletsException("prefs err");
+                OobletsExceptionDisplayer.OobletsException("prefs err", null);
 
             if (BuildProperties.console)
                 OobletsExceptionDisplayer.OobletsException("*", null, false, true);
@@ -615,7 +614,7 @@ public class MetaManager : MonoBehaviour, SaveableClass
 
         
         OobletsTOCHolder.I().New();
-        NewSaveManager.WriteFile_TOC();
+        NewSaveManager.WriteFile_TOC(null);
     }
 
     public static void GetExistingSaves(Action<string[]> onGetSavesComplete, bool doTruncate = true)
@@ -818,11 +817,11 @@ public class MetaManager : MonoBehaviour, SaveableClass
                             break;
 
                         case StorageResult.OutOfQuota:
-                            ManagerSingleton<UIManager>.I().GetPanel<UI_PlatformSaveError>(null, 0, -1).SetErrorType(UI_PlatformSaveError.SaveErrorType.OutOfQuota);
+                            ManagerSingleton<UIManager>.I().GetPanel<UI_PlatformSaveError>(null, 0, -1).SetErrorType(UI_PlatformSaveError.SaveErrorType.OutOfQuota, null);
                             break;
 
                         default:
-                            ManagerSingleton<UIManager>.I().GetPanel<UI_PlatformSaveError>(null, 0, -1).SetErrorType(UI_PlatformSaveError.SaveErrorType.Generic);
+                            ManagerSingleton<UIManager>.I().GetPanel<UI_PlatformSaveError>(null, 0, -1).SetErrorType(UI_PlatformSaveError.SaveErrorType.Generic, null);
                             break;
                     }
                 });

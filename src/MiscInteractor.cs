@@ -1,4 +1,3 @@
-using Astar;
 using UnityEngine;
 using static PlayerInteraction;
 

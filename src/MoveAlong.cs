@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.AI;
-using Buffalo;
 
 public class MoveAlong : MonoBehaviour
 {

@@ -68,7 +68,7 @@ public class MoveInBattle
     {
         // The default looks up this move's own team; passing opposing=true flips the comparison so
         // the other team comes back.
-        if( team == (int)(opposing ? BattleTeam.Side.enemy : BattleTeam.Side.player ))
+        if( team == (opposing ? 1 : 0))
             return ManagerSingleton< BattleHandler >.I().playerTeam;
         else return ManagerSingleton< BattleHandler >.I().enemyTeam;
     }
@@ -147,13 +147,13 @@ public class MoveInBattle
         int count = 1;
         // A movePlayedTwice team modifier for this turn makes the move apply twice and count as
         // two moves performed.
-        BattleTeam.TurnModification multiUseTeamMod = (team == (int)BattleTeam.Side.player ? ManagerSingleton<BattleHandler>.I().playerTeam : ManagerSingleton<BattleHandler>.I().enemyTeam).GetModificationOfType(BattleTeam.Modification.movePlayedTwice, ManagerSingleton<BattleHandler>.I().currentTurnID);
+        BattleTeam.TurnModification multiUseTeamMod = (team == 0 ? ManagerSingleton<BattleHandler>.I().playerTeam : ManagerSingleton<BattleHandler>.I().enemyTeam).GetModificationOfType(BattleTeam.Modification.movePlayedTwice, ManagerSingleton<BattleHandler>.I().currentTurnID);
         if( multiUseTeamMod != null )
             count = 2;
         for( int i=0; i< count; i++)
         {
             move.ApplyMove( this );
-            BattleTeam t = team == (int)BattleTeam.Side.player ? ManagerSingleton< BattleHandler >.instance.playerTeam : ManagerSingleton< BattleHandler >.instance.enemyTeam;
+            BattleTeam t = team == 0 ? ManagerSingleton< BattleHandler >.instance.playerTeam : ManagerSingleton< BattleHandler >.instance.enemyTeam;
             t.movesPerformed ++;
             t.movesPerformedThisTurn ++;
             performedThisBattle = true;
@@ -310,10 +310,10 @@ public class MoveInBattle
             return CantPerformReason.alreadyPerformedToday;
         }
 
-        if( move.AIShouldntChoose && ( team == (int)BattleTeam.Side.enemy))
+        if( move.AIShouldntChoose && ( team == 1))
             return CantPerformReason.cantBePerformedByAI;
 
-        if( move.AIOnlyUseOncePerBattle && performedThisBattle && (team == (int)BattleTeam.Side.enemy))
+        if( move.AIOnlyUseOncePerBattle && performedThisBattle && (team == 1))
             return CantPerformReason.cantBePerformedByAIAgainThisBattle;
 
         var participants = ManagerSingleton< BattleHandler >.I().GetPerformingParticipants( move, team, owner );
@@ -322,9 +322,9 @@ public class MoveInBattle
         if( participants == null
         || participants.Count <= 0 )
             return CantPerformReason.nobodyCanPerformThisCard;
-        // Self-targeting moves stay playable with no other valid target.
+        // Moves without a target (moot) stay playable with no valid target.
         if(( appropriate == null
-        || appropriate.Count <= 0 ) && move.targetType != BattleMove_New.TargetType.self)
+        || appropriate.Count <= 0 ) && move.targetType != BattleMove_New.TargetType.moot)
             return CantPerformReason.nobodyToTarget;
         BattleTeam t = BattleTeam.Get(team); 
         // The beat check comes last, so any earlier reason takes precedence when several apply.

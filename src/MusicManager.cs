@@ -163,7 +163,7 @@ public class MusicManager : ManagerSingleton<MusicManager> {
 
         SceneTag ourscene = ServiceSingleton<GameManager>.I().WhatSceneAreWeIn();
 
-        if (ourscene == SceneTag.none)
+        if (ourscene == SceneTag.notApplicable)
             return -1;
 
         MusicTag nextTrack = AudioLibrary.Get().GetAmbienceFor(ourscene).RandomMusicBecauseItsTime();

@@ -180,7 +180,7 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 		{
 			return null;
 		}
-		if (whose == NPCName.monsieur)
+		if (whose == NPCName.nobody)
 		{
 			return null;
 		}
@@ -198,7 +198,7 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 		{
 			return null;
 		}
-		if (whose == NPCName.monsieur)
+		if (whose == NPCName.nobody)
 		{
 			return null;
 		}
@@ -396,7 +396,7 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 	public void CreateBattlePlan()
 	{
 		battlePlan = new BattlePlan();
-		battlePlan.CreateBattlePlan(whom);
+		battlePlan.CreateBattlePlan(whom, false);
 	}
 
 	public void MakeBattle(string label)
@@ -613,10 +613,10 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 		if (amShopInstance)
 		{
 			CustomerState.PurchaseState purchaseState = ManagerSingleton<PlayerShopManager>.I().GetCustomerState(whom).purchaseState;
-			// Purchase states None and the three values from 5 to 7 block interaction. The
+			// Purchase states Entering and the three values from 5 to 7 block interaction. The
 			// unsigned cast turns any value below 5 into a huge number, so one comparison covers
 			// the range 5..7 (for example 4 - 5 wraps to 4294967295, which fails the test).
-			if (purchaseState == CustomerState.PurchaseState.None || (uint)(purchaseState - 5) <= 2u)
+			if (purchaseState == CustomerState.PurchaseState.Entering || (uint)(purchaseState - 5) <= 2u)
 			{
 				return false;
 			}
@@ -743,7 +743,7 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 			{
 				return;
 			}
-			if (NPCStatus.Get(whom).dialogueRunningMode == NPCStatus.DialogueRunningMode.fallback && NPCStatus.Get(whom).TalkedToRecently())
+			if (NPCStatus.Get(whom).dialogueRunningMode == NPCStatus.DialogueRunningMode.fallback && NPCStatus.Get(whom).TalkedToRecently(1))
 			{
 				return;
 			}
@@ -1027,7 +1027,7 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 				agentDriver.SwitchState(BehaviourType.journey, this);
 				// A finished path starts the journey's walk anew. Otherwise a paused path resumes
 				// where it stopped.
-				if (agentDriver.followPathStatus == AgentDriver.followingPathStatus.done)
+				if (agentDriver.followPathStatus == AgentDriver.followingPathStatus.none)
 				{
 					npcStatus.currentJourney.WalkMe(this);
 				}
@@ -1075,14 +1075,14 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 			UnityEngine.Debug.LogError("passed a null hook " + whom);
 			return;
 		}
-		agentDriver.SetDestination(hook, matchRotation ? AgentDriver.DriveRotationMode.lookAtHook : AgentDriver.DriveRotationMode.lookAtDestination, run);
+		agentDriver.SetDestination(hook, matchRotation ? AgentDriver.DriveRotationMode.matchHook : AgentDriver.DriveRotationMode.none, run);
 	}
 
 	public void MakeNPCStandForDialogue()
 	{
 		SwitchState(BehaviourType.talkingToPlayer);
 		// A finished path is left alone so it is not marked paused and later resumed as running.
-		if (agentDriver.followPathStatus != AgentDriver.followingPathStatus.done)
+		if (agentDriver.followPathStatus != AgentDriver.followingPathStatus.none)
 		{
 			agentDriver.followPathStatus = AgentDriver.followingPathStatus.paused;
 		}
@@ -1739,7 +1739,7 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 				UnityEngine.Object.Destroy(gameObject);
 			}
 		}
-		npcLayerController.SetWeights(4);
+		npcLayerController.SetWeights(4, 0f);
 	}
 
 	public void RemoveLeftHandProp()
@@ -1753,7 +1753,7 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 				UnityEngine.Object.Destroy(gameObject);
 			}
 		}
-		npcLayerController.SetWeights(3);
+		npcLayerController.SetWeights(3, 0f);
 	}
 
 	private Transform GetChildContainsName(string name, Transform cached)

@@ -229,7 +229,7 @@ public class NPCJourney : ScriptableObject {
 			return;
 		}
 		// Progress only advances while the agent is actively following a path.
-		if (npc.agentDriver.followPathStatus != AgentDriver.FollowPathResult.followingPath)
+		if (npc.agentDriver.followPathStatus != AgentDriver.followingPathStatus.running)
 			return;
 		var distBetweenSegments = HelperMonkey.FlattenedDistance(segment.startHook.position, segment.endHook.position);
 		var distToNPC = HelperMonkey.FlattenedDistance(npc.transform.position, segment.startHook.position);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using LaundryBear.Platform;
 using UnityEngine;
 
 public class NPCLibrary : ScriptableObject

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using LaundryBear.Platform;
 using System;
 
 //not a component but a template, many npc's use same template

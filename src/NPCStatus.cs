@@ -103,7 +103,7 @@ public class NPCStatus : ScriptableObject, SaveableClass
 			num = NPCLibrary.Get().hankers.Length - 1;
 		}
 		ItemLibrary.ItemAndAmountGroup obj = NPCLibrary.Get().hankers[num];
-		ItemLibrary.CollectableItemAmount[] items = obj.items;
+		ItemLibrary.ItemAndAmount[] items = obj.items;
 		return items[Random.Range(0, items.Length)].itm;
 	}
 
@@ -317,7 +317,7 @@ public class NPCStatus : ScriptableObject, SaveableClass
 			{
 				ManagerSingleton<Stats.Statistics>.I().LogAction(Stats.ActionType.talkedToBadgetownResident);
 			}
-			ManagerSingleton<Stats.Statistics>.I().LogAction_SpecificDetails(Stats.ActionType.talkedToNPC_specific, (int)npc);
+			ManagerSingleton<Stats.Statistics>.I().LogAction_SpecificDetails(Stats.ActionType.talkedToNPC_specific, (int)npc, 1);
 			lastTimeSpokenTo_logged = OobletsTime.Now();
 		}
 		lastTimeSpokenTo = OobletsTime.Now();
@@ -613,7 +613,7 @@ public class NPCStatus : ScriptableObject, SaveableClass
 		{
 			return currentSchedule;
 		}
-		if (npc == NPCName.none)
+		if (npc == NPCName.nobody)
 		{
 			return null;
 		}
@@ -699,7 +699,7 @@ public class NPCStatus : ScriptableObject, SaveableClass
 
 	public bool BeginJourney(SceneTag to, SceneTag from, string sceneHookFrom, string sceneHookTo)
 	{
-		if (to == SceneTag.none || from == SceneTag.none)
+		if (to == SceneTag.notApplicable || from == SceneTag.notApplicable)
 		{
 			return false;
 		}

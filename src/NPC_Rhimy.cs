@@ -7,8 +7,8 @@ public class NPC_Rhimy : MonoBehaviour
 
     void Awake()
     {
-        // The coat is shown from the gotoRhimy story step onward.
-        ToggleCoat(EventChain_TippyTop.GetES() >= EventChain_TippyTop.EventState.gotoRhimy);
+        // The coat is shown from the rhimy story step onward.
+        ToggleCoat(EventChain_TippyTop.GetES() >= EventChain_TippyTop.EventState.rhimy);
     }
 
     public void ToggleCoat(bool enabled)

@@ -150,7 +150,7 @@ public class NewBoatCutscene : MonoBehaviour
         Destroy(gameObject);
         // Runs after Destroy, which takes effect only at the end of the frame, so the rest of this
         // frame's code still runs.
-        Player.instance.PA().OverrideIdleAnimation(null);
+        Player.instance.PA().OverrideIdleAnimation((AnimationClip)null);
 
         LightingSystem.instance.FogOverride(false, -1, -1);
     }

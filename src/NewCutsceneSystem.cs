@@ -153,7 +153,7 @@ public class NewCutsceneSystem : MonoBehaviour
         // Set again after any running fade completes.
         ServiceSingleton<GameManager>.I().TransitionState(GameManager.GameState.cutscene);
 
-        if (template.music != MusicName.none)
+        if (template.music != MusicTag.none)
         {
             ManagerSingleton<MusicManager>.I().TransitionToThisMusic(template.music);
             didChangeMusic = true;

@@ -177,8 +177,8 @@ public class NewFollowbabyTest : MonoBehaviour {
 
     void PositionHooks_TightMode(float dTime)
     {
-        // Tight mode switches itself off once the game state is none, from the next frame on.
-        if (ServiceSingleton<GameManager>.I().currentState == GameState.none)
+        // Tight mode switches itself off once the game state is back to normal, from the next frame on.
+        if (ServiceSingleton<GameManager>.I().currentState == GameManager.GameState.normal)
             tightMode = false;
 
         for (int _i = 0; _i < hooks.Count; _i++)

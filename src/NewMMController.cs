@@ -176,7 +176,7 @@ public class NewMMController : MonoBehaviour {
     }
 
     public static void MainMenuPanelsA() {
-        string myLanguage = MetaManager.lang;
+        string myLanguage = MetaManager.lang.ToString();
         ManagerSingleton<UIManager>.I().GetPanel<UI_DevNews>(null, GameManager.SpringDate() ? 1 : 0);
         UI_Eula.OpenIfNeverAgreed();
 

@@ -68,9 +68,9 @@ public class NewReconstitooter : MonoBehaviour, IInteractable {
 
     public void DetermineAction(PlayerInteraction i) {
 
-		if (TownProjectState.Get(TownProjects.TownProjectTag.reconstitooterNew).Status == TownProjects.TownProjectStatus.unavailable)
+		if (TownProjectState.Get(TownProjects.TownProjectTag.reconstitooterNew).Status == TownProjects.TownProjectStatus.hidden)
 		{
-			// While the project is unavailable, neither button registers an action.
+			// While the project is hidden, neither button registers an action.
 			return;
 		}
 

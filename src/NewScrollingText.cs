@@ -173,7 +173,7 @@ public class NewScrollingText : MonoBehaviour {
 
         if (currentAudio == null)
         {
-            AudioSource result = ServiceSingleton<AudioManager>.I().Play2D_SrcSupplied(ServiceSingleton<AudioManager>.I().UnPooled2D(), toPlay);
+            AudioSource result = ServiceSingleton<AudioManager>.I().Play2D_SrcSupplied(ServiceSingleton<AudioManager>.I().UnPooled2D(), toPlay, 1f, 1f);
             setAudioAction.Invoke(result);
             currentAudio = result;
         }

@@ -9,7 +9,6 @@ using UnityEngine.Events;
 using static FaceAnimator;
 using Prime31.ZestKit;
 using static OobletSpeciesData;
-using static FaceLibrary;
 using static BattleHandler;
 using static UnityEngine.UI.GridLayoutGroup;
 

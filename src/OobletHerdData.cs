@@ -102,7 +102,7 @@ public class OobletHerdData : ScriptableObject
 
                     // Before the hill quest reaches its post-quest state, the herd's rarity is
                     // rolled with the second flag set.
-                    if (ManagerSingleton<QuestManager>.I().pantsabearHill_state < QuestManager.PantsabearHillState.postQuestNormalHill)
+                    if (ManagerSingleton<QuestManager>.I().pantsabearHill_state < EventChain_PantsabearHill.EventState.done)
                     {
                         rar = OobletStats.GetRandomRarity(false, true);
                     }

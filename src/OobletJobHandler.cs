@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using PlayerOoblet;
-using Placing;
-using Placing.PlaceabilityConstraint;
-using ItemLibrary;
+using static PlayerOoblet;
+using static ItemLibrary;
 using TileStuff;
-using MapStuff;
 
 public class OobletJobHandler : MonoBehaviour
 {
@@ -85,7 +82,6 @@ public class OobletJobHandler : MonoBehaviour
                 duration = 4;
                 break;
             case OobletJobType.sleep:
-            case OobletJobType.stay:
                 duration = 10000;
                 break;
         }
@@ -615,8 +611,8 @@ public class OobletJobHandler : MonoBehaviour
     {
         if (tile == null) return false;
         if (tile.status == TileStatus.furniture) return false;
-        // farmEmpty tiles may have no farm data and still count as tillable.
-        if (tile.status == TileStatus.farmEmpty || tile.status == TileStatus.farm)
+        // empty tiles may have no farm data and still count as tillable.
+        if (tile.status == TileStatus.empty || tile.status == TileStatus.farm)
         {
             if (tile.FarmData(true) != null)
             {

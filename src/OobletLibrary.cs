@@ -90,7 +90,7 @@ public class OobletLibrary : ScriptableObject
         if (ManagerSingleton<BattleHandler>.I() != null &&
             ManagerSingleton<BattleHandler>.I().BD() != null &&
             ManagerSingleton<BattleHandler>.I().BD().plan != null &&
-            ManagerSingleton<BattleHandler>.I().BD().plan.tournamentStage == BattleMode1v1.TournamentStage.none)
+            ManagerSingleton<BattleHandler>.I().BD().plan.tournamentStage == -1)
 		{
             for (int i = 0; i < inappropriateOoblets_forTournament1v1.Length; i++)
             {

@@ -35,7 +35,7 @@ public class OobletManager : ManagerSingleton<OobletManager>, SaveableClass
         guestOoblets = new List<PlayerOoblet>();
         guestOobOwners = new List<string>();
     }
-    public int NumberOfFollowBabies(bool excludeTooSad)
+    public int NumberOfFollowBabies(bool excludeTooSad = false)
     {
         // A null list counts as zero.
         if (playerOoblets == null) { return 0; }
@@ -165,7 +165,7 @@ public class OobletManager : ManagerSingleton<OobletManager>, SaveableClass
         yield return new WaitForSeconds(0.3f);
         Player.instance.PA().PlayClip("pettingOoblet");
         yield return new WaitForSeconds(1);
-        oc.AnimateFaceAndThenRevert(oc.stats.oobletType.happyFace);
+        oc.AnimateFaceAndThenRevert(oc.stats.oobletType.happyFace, 2f);
         oc.PlayPetting();
         oc.Lovehearts();
         yield return new WaitForSeconds(1);
@@ -407,8 +407,8 @@ public class OobletManager : ManagerSingleton<OobletManager>, SaveableClass
                 case OobletStats.Status.atHome:
                     LoadHomeBuddy(st);
                     continue;
-                case OobletStats.Status.inHerd:
-                case OobletStats.Status.roaming:
+                case OobletStats.Status.oobcoop:
+                case OobletStats.Status.oobcoop_new:
                     LoadHomeBuddy2(st, OobletLibrary.Get().homebuddyHerd);
                     break;
             }
@@ -449,7 +449,7 @@ public class OobletManager : ManagerSingleton<OobletManager>, SaveableClass
     {
         // The position is chosen in this order: the job tile, then the first non-null tile near
         // the ooblet's coop, then a random point inside the herd radii.
-        if (stats.job != null && stats.job.jobType != JobType.none && stats.job.jobLocation_tile != null)
+        if (stats.job != null && stats.job.jobType != OobletJobType.none && stats.job.jobLocation_tile != null)
         {
             return stats.job.jobLocation_tile.position;
         }
@@ -902,11 +902,11 @@ public class OobletManager : ManagerSingleton<OobletManager>, SaveableClass
     {
         OobletSpeciesData os = OobletLibrary.Get().GetOobletType(species);
         // The tier array is resized to the enum length so that newly added tiers can be indexed.
-        // The none tier and tier zero are always treated as unlocked.
+        // The two auto tiers are always treated as unlocked.
         ManagerSingleton<WorldManager>.I().oobletTiers =
             HelperMonkey.ResizeArray(ManagerSingleton<WorldManager>.I().oobletTiers, System.Enum.GetNames(typeof(OobletTier)).Length);
-        ManagerSingleton<WorldManager>.I().oobletTiers[(int)OobletTier.none] = true;
-        ManagerSingleton<WorldManager>.I().oobletTiers[(int)OobletTier.tierZero] = true;
+        ManagerSingleton<WorldManager>.I().oobletTiers[(int)OobletTier.regions_auto] = true;
+        ManagerSingleton<WorldManager>.I().oobletTiers[(int)OobletTier.badgetown_auto] = true;
         return ManagerSingleton<WorldManager>.I().oobletTiers[(int)os.tier];
     }
 

@@ -2,11 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Prime31;
-using LaundryBear.Platform.SaveData;
-using LaundryBear.Utilities;
-using LaundryBear.ServiceLocator;
 using static WorldManager;
-using Reward = EventChain.Reward;
 
 /// <summary>
 /// Scanner interactable: depending on the scanner town project's state it either offers the project
@@ -129,7 +125,7 @@ public class OobletScanner : MonoBehaviour, IInteractable
         npc.WalkToHere(dialogueHook);
         OobletManager.Timeout tm = new OobletManager.Timeout();
         // The timeout stops the cutscene hanging if pathing never reaches the hook.
-        while (!npc.ReachedTarget() && !tm.TimedOut())
+        while (!npc.ReachedTarget() && !tm.TimedOut(20))
         {
             yield return null;
         }

@@ -1,8 +1,6 @@
-using DanielLochner.Assets.SimpleScrollSnap;
 using LaundryBear.PlatformServices;
-using LaundryBear.ServiceLocator;
+using LaundryBear;
 using System.Collections.Generic;
-using Pellatia.Common;
 using UnityEngine;
 
 public class OobletStats : ScriptableObject, SaveableClass
@@ -365,9 +363,9 @@ public class OobletStats : ScriptableObject, SaveableClass
         List<OobletAccessory> newAccessories = new List<OobletAccessory>();
         for (int i = 0; i < accessoryTypeCount; i++)
         {
-            // Each accessory type rolls percentAccessoryChance on its own. A baby that passes its
-            // roll is then kept only 25% of the time, so at 40% the real baby chance is 10%.
-            bool getBaby = i == (int)OobletAccessory.AccessoryType.baby;
+            // Each accessory type rolls percentAccessoryChance on its own. A car that passes its
+            // roll is then kept only 25% of the time, so at 40% the real car chance is 10%.
+            bool getBaby = i == (int)OobletAccessory.AccessoryType.car;
             bool dice = HelperMonkey.PercentBasedChance(percentAccessoryChance, 100);
             if (getBaby && dice)
             {

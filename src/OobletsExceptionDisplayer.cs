@@ -1,4 +1,4 @@
-using DebugGUI;
+using static DebugGUI;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -33,7 +33,7 @@ public class OobletAnimationGroup
     /// </summary>
     public bool isEmpty(OobletSpeciesData.RigType rigType)
     {
-        if(rigType == OobletSpeciesData.RigType.stubby)
+        if(rigType == OobletSpeciesData.RigType.stubbyBoy)
         {
             return stubby == null;
         }
@@ -53,7 +53,7 @@ public class OobletAnimationGroup
     /// </summary>
     public float DanceMultiplier(OobletSpeciesData.RigType rigType)
     {
-        if(rigType == OobletSpeciesData.RigType.stubby)
+        if(rigType == OobletSpeciesData.RigType.stubbyBoy)
         {
             return danceMultiplier;
         }
@@ -75,7 +75,7 @@ public class OobletAnimationGroup
     {
         AnimationClip a = null;
 
-        if (rigType == OobletSpeciesData.RigType.stubby)
+        if (rigType == OobletSpeciesData.RigType.stubbyBoy)
         {
             a = Stubby();
         }
@@ -106,7 +106,7 @@ public class OobletAnimationArray
     /// </summary>
     public AnimationClip Get(OobletSpeciesData.RigType rigType)
     {
-        if (rigType == OobletSpeciesData.RigType.stubby)
+        if (rigType == OobletSpeciesData.RigType.stubbyBoy)
         {
             return stubby[UnityEngine.Random.Range(0, stubby.Length)];
         }

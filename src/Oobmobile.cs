@@ -5,8 +5,6 @@ using UnityEngine.AI;
 using UnityEngine.Serialization;
 using System;
 using System.Runtime.ExceptionServices;
-using SoldeNix.Utilities;
-using Facepunch.Steamworks;
 using System.Linq;
 
 /// <summary>

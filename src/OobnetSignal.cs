@@ -64,10 +64,10 @@ public class OobnetSignal : MonoBehaviour
         return new bool[] { 
             CheckLever(SceneTag.badgetownTowerRoom) || TownProjectState.Get(TownProjects.TownProjectTag.badgetownOobnetTower).IsDone(), //badgetown
             CheckLever(SceneTag.mamoonia_towerRoom) || (int)ManagerSingleton<QuestManager>.I().mamoonia_state >= (int)EventChain_Mamoonia.EventState.runToBadgetownTower, //mamoonia
-            CheckLever(SceneTag.nullwhere_towerRoom) || (int)ManagerSingleton<QuestManager>.I().nullwhere_state >= (int)EventChain_NullwhereTrail3.EventState.finished, //nullwhere
+            CheckLever(SceneTag.nullwhere_towerRoom) || (int)ManagerSingleton<QuestManager>.I().nullwhere_state >= (int)EventChain_NullwhereTrail3.EventState.runToBadgetownTower, //nullwhere
             CheckLever(SceneTag.portforwardTowerRoom) || (int)ManagerSingleton<QuestManager>.I().portforward2_state >= (int)EventChain_PortForward.EventState.runToBadgetownTower, //portforward
             CheckLever(SceneTag.pantsabearHillTowerRoom) || (int)ManagerSingleton<QuestManager>.I().pantsabearHill_state >= (int)EventChain_PantsabearHill.EventState.runToBadgetownTower, //pantsabearHill
-            CheckLever(SceneTag.tippytop) || (int)ManagerSingleton<QuestManager>.I().tippyTop_state >= (int)EventChain_TippyTop.EventState.finished//tippytop
+            CheckLever(SceneTag.tippytop) || (int)ManagerSingleton<QuestManager>.I().tippyTop_state >= (int)EventChain_TippyTop.EventState.turnedOn//tippytop
         };
     }
 

@@ -1,11 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using LaundryBear.Platform.SaveData;
-using LaundryBear.Utilities;
 
 /// <summary>
-/// Computer terminal; usable only once the creature-network chain is past dulivoBefriended_turnOn.
+/// Computer terminal; usable only once the creature-network chain is past deliverServerParts.
 /// </summary>
 public class Oobnet_Interactor : MonoBehaviour, IInteractable
 {
@@ -22,7 +20,7 @@ public class Oobnet_Interactor : MonoBehaviour, IInteractable
     {
         Debug.Log("Start called");
         gottenState = EventChain_Oobnet.GetES();
-        if (gottenState > EventChain_Oobnet.EventState.dulivoBefriended_turnOn)
+        if (gottenState > EventChain_Oobnet.EventState.deliverServerParts)
             oobnetSignal.DisableParticles();
     }
 
@@ -34,7 +32,7 @@ public class Oobnet_Interactor : MonoBehaviour, IInteractable
 
     public bool CanBeInteractedWith()
     {
-        return gottenState > EventChain_Oobnet.EventState.dulivoBefriended_turnOn;
+        return gottenState > EventChain_Oobnet.EventState.deliverServerParts;
     }
 
     public void DetermineAction(PlayerInteraction i)

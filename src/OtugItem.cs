@@ -1,4 +1,3 @@
-using LaundryBear.Platform;
 using UnityEngine;
 
 public class OtugItem : CollectableItem
@@ -44,7 +43,7 @@ public class OtugItem : CollectableItem
         // make a new battle move dealie
         GameObject newCard = GameObject.Instantiate(BattleLibrary.Get().cardPrefab, renderedMesh.transform);
         UI_BattleMoveRenderer2 newCardRenderer = newCard.GetComponent<UI_BattleMoveRenderer2>();
-        newCardRenderer.Render(move, false);
+        newCardRenderer.Render(move, false, null, 0);
         renderedMesh.GetComponent<MeshRenderer>().enabled = false;
         newCard.transform.localScale = Vector3.one * 0.006f;
     }

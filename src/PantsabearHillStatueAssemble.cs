@@ -93,7 +93,7 @@ public class PantsabearHillStatueAssemble : MonoBehaviour
         {
             ToggleAssembledVisuals(false);
         }
-        else if (EventChain_PantsabearHill.GetES() >= EventChain_PantsabearHill.EventState.lookAtStatueParts)
+        else if (EventChain_PantsabearHill.GetES() >= EventChain_PantsabearHill.EventState.turnOn)
         {
             ToggleAssembledVisuals(true);
         }
@@ -301,7 +301,7 @@ public class PantsabearHillStatueAssemble : MonoBehaviour
         var cDG = DialogueGroup.currentDialogue;
         // Dialogue goes ahead only after another 2 s, continuing from the node now stored in
         // currentDialogue.
-        cDG.dg.SetNextDialogueItem(cDG.dg.GetNode(cDG.node));
+        cDG.dg.SetNextDialogueItem(cDG.dg.GetNode(cDG.node), 0);
 
 
         ManagerSingleton<MusicManager>.I().BeginFadein((int)ManagerSingleton<MusicManager>.I().currentMusic);

@@ -160,7 +160,7 @@ public class PatootBehav : OobletBehaviour, IFollower
 
         Vector3 mypos = transform.position;
         Vector3 myTargetPos = target.position;
-        if (navHelper.NavStatus == NavAgentHelper.NavmeshStatus.ready)
+        if (navHelper.NavStatus == NavAgentHelper.NavmeshStatus.Unknown)
         {
             navHelper.CheckBlocked(myTargetPos, mypos);
         }

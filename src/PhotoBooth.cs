@@ -275,7 +275,7 @@ public class PhotoBooth : MonoBehaviour, IInteractable, IStandHelper {
     void PoseHuman(PhotoBoothPoseGrp pose, NPCName npcIfApplicable) {
         Transform poseHook = pose.transform.Find("human") == null ? fallbackHumanHook : pose.transform.Find("human");
 
-        if (npcIfApplicable == NPCName.none) {
+        if (npcIfApplicable == NPCName.nobody) {
             humanClone = GameObject.Instantiate(Player.instance.transform.Find("allPieces").gameObject, poseHook);
         }
         else {

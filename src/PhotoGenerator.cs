@@ -236,13 +236,13 @@ public class PhotoGenerator : MonoBehaviour {
     }
 
     public void ShowPhoto() {
-        ManagerSingleton<UIManager>.I().GetPanel<UI_ShowPhoto>().Init(instance.main);
+        ManagerSingleton<UIManager>.I().GetPanel<UI_ShowPhoto>().Init(instance.main, 1);
         UI_ShowPhoto.instance.keepDelegate += KeepPhoto;
         UI_ShowPhoto.instance.downloadToPCDelegate += DownloadCurrentPhoto;
     }
 
     public void ShowPhotoAsLicense(OobletController oc) {
-        ManagerSingleton<UIManager>.I().GetPanel<UI_ShowLicense>(null, 0, 112).Init(instance.main, oc: oc);
+        ManagerSingleton<UIManager>.I().GetPanel<UI_ShowLicense>(null, 0, 112).Init(instance.main, 0, oc);
     }
 
     public static PhotoGenerator instance;

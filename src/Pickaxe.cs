@@ -1,5 +1,4 @@
 using UnityEngine;
-using DialogV3;
 
 public class Pickaxe : MonoBehaviour
 {
@@ -71,7 +70,7 @@ public class Pickaxe : MonoBehaviour
         SplodeItems();
         ManagerSingleton<Stats.Statistics>.I().LogAction(Stats.ActionType.mine);
         // Each swing moves the game clock forward 10 ticks.
-        ServiceSingleton<GameManager>.I().FastTickForward(_ticks:10);
+        ServiceSingleton<GameManager>.I().FastTickForward(amt:10);
         ManagerSingleton<InventoryManager>.I().SetEnergyByDelta(-energyCost);
         SmashRockSoundAndEffects(Pickaxe_Interactor.instance.particlePosition);
     }

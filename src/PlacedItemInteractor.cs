@@ -1,12 +1,8 @@
-using OobletOverrides;
-using PlayerManagement;
 using Prime31.ZestKit;
 using System;
 using System.Collections.Generic;
 using TileStuff;
 using TMPro;
-using UI;
-using UiTags;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -274,7 +270,7 @@ public class PlacedItemInteractor : MonoBehaviour, IInteractable, IStandHelper
             GetComponent<NeighbourAware>().End();
             return;
         }
-        ManagerSingleton<UIManager>.I().GetPanel<UI_ProgressMeters>(null).RemoveMeter<PlacedItemInteractor>(this);
+        ManagerSingleton<UIManager>.I().GetPanel<UI_ProgressMeters>(null).RemoveMeter(this);
         UnityEngine.Object.Destroy(gameObject);
     }
 
@@ -292,7 +288,7 @@ public class PlacedItemInteractor : MonoBehaviour, IInteractable, IStandHelper
         }
         if (template.IsTaggedAs(ItemTag.processor))
         {
-            ManagerSingleton<UIManager>.I().GetPanel<UI_ProgressMeters>(null).MeImHere<PlacedItemInteractor>(this);
+            ManagerSingleton<UIManager>.I().GetPanel<UI_ProgressMeters>(null).MeImHere(this);
         }
         pwi2 = p;
         item = template;
@@ -308,7 +304,7 @@ public class PlacedItemInteractor : MonoBehaviour, IInteractable, IStandHelper
         }
         if (template.IsTaggedAs(ItemTag.processor))
         {
-            ManagerSingleton<UIManager>.I().GetPanel<UI_ProgressMeters>(null).MeImHere<PlacedItemInteractor>(this);
+            ManagerSingleton<UIManager>.I().GetPanel<UI_ProgressMeters>(null).MeImHere(this);
         }
         pwi2 = p;
         item = template;

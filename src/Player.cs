@@ -1,9 +1,3 @@
-using BiomeStuff;
-using CarStuff;
-using CritterStuff;
-using InventoryStuff;
-using NPCStuff;
-using ParcelBox;
 using TileStuff;
 using UnityEngine;
 using UnityEngine.AI;
@@ -597,7 +591,7 @@ public class Player : MonoBehaviour, IFollowee
         interaction.PlayAudioIfSuccess();
         var target_StandRequirement = this.interaction.GetStandRequirement();
         Debug.Log($"<color=yellow>{target_StandRequirement.ToString()}</color>");
-        if (target_StandRequirement == PlayerInteraction.StandRequirement.immediate)
+        if (target_StandRequirement == PlayerInteraction.StandRequirement.none)
         {
             this.interaction.Begin();
         }
@@ -677,7 +671,7 @@ public class Player : MonoBehaviour, IFollowee
     /// (1,0,0). If the player stands right on the target, the zero direction normalizes to zero and
     /// the goal stays on the target.
     /// </summary>
-    public void SetPathTarget(Vector3 targetPosition, bool standNear, float standNearDistance)
+    public void SetPathTarget(Vector3 targetPosition, bool standNear = false, float standNearDistance = 0f)
     {
         this.pathingTarget = targetPosition;
         this.navMeshAgent.ResetPath();

@@ -114,7 +114,7 @@ public class PlayerAnimator : MonoBehaviour, IMoveMode
             {
                 continue;
             }
-            if(wornItems[i].wearableProperties.moveMode != MoveMode.None)
+            if(wornItems[i].wearableProperties.moveMode != MoveMode.DEFAULT)
             {
                 SetMoveMode(wornItems[i].wearableProperties.moveMode);
             }
@@ -583,7 +583,7 @@ public class PlayerAnimator : MonoBehaviour, IMoveMode
         }
 
         Interactable lookingAt = InputController.I().lookingAt;
-        if (st != GameManager.GameState.play)
+        if (st != GameManager.GameState.normal)
         {
             lookingAt = null;
         }

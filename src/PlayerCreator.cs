@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
-using CollectableItem;
+using static CollectableItem;
 using static ItemLibrary;
 /// <summary>
 /// this script creates the visual representation of the player (inventory widget etc)
@@ -892,7 +892,7 @@ public class PlayerCreator : MonoBehaviour
     /// </summary>
     public Transform GetHook(WearableHook h)
     {
-        if (h == WearableHook.chest)
+        if (h == WearableHook.spine2)
         {
             return spine2Hook;
         }

@@ -2,7 +2,6 @@ using Prime31.ZestKit;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using UI;
 using UnityEngine;
 
 /// <summary>

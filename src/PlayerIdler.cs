@@ -31,7 +31,7 @@ public class PlayerIdler : MonoBehaviour
     void Update()
     {
         //input = gui on, dialogue on, mouse pressed (held down too), movement keys pressed, 
-        if (GameManager.I().currentState != GameManager.GameState.play)
+        if (GameManager.I().currentState != GameManager.GameState.normal)
         {
             OnInput();
             return;

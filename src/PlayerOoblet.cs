@@ -1,5 +1,4 @@
 using UnityEngine;
-using LaundryBear.Utilities;
 using System;
 
 [System.Serializable]

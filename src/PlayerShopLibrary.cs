@@ -1,7 +1,5 @@
 using UnityEngine;
 using static BattleMove_New;
-using static BattleMove_New.MoveData;
-using static BattleMove_Represented;
 
 [CreateAssetMenu(menuName = "PlayerShopLibrary", order = 1)]
 public class PlayerShopLibrary : ScriptableObject

@@ -1822,7 +1822,7 @@ public class PlayerShopManager : ManagerSingleton<PlayerShopManager>, SaveableCl
                 gesture = DialogueGroup.DialogueGesture.bigThink;
             }
 
-            NPCController.GetShopVersion(customer.customerNpc).PerformGesture(gesture);
+            NPCController.GetShopVersion(customer.customerNpc).PerformGesture(gesture, DialogueGroup.DialogueFX.none);
         }
 
         if (lookTowards != null && lookTowards.Length == 1)
@@ -2021,7 +2021,7 @@ public class PlayerShopManager : ManagerSingleton<PlayerShopManager>, SaveableCl
     private IEnumerator GrabItemAndMove(CustomerState customer, Transform targetTransform, TileStuff.TileObject_Furniture furnitureData)
     {
         customer.isGrabbingItem = true;
-        customer.npcController.PerformGesture(DialogueGroup.DialogueGesture.chooseItem);
+        customer.npcController.PerformGesture(DialogueGroup.DialogueGesture.chooseItem, DialogueGroup.DialogueFX.none);
 
         yield return new WaitForSeconds(1.7f);
 

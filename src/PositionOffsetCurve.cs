@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Runs in edit mode but only moves the object while playing or during an editor test run.

@@ -153,7 +153,7 @@ public class PotionHelper : MonoBehaviour
          
         oobletChosen = ooblet;
 
-        string confirmStr = areYouSure.ToString(oobletChosen.NickName, GraphicsLibrary.Highlight(potionBeingUsed.template.DisplayName()));
+        string confirmStr = areYouSure.ToString(new string[] { oobletChosen.NickName, GraphicsLibrary.Highlight(potionBeingUsed.template.DisplayName()) });
         ManagerSingleton<UIManager>.I().GetPanel<UI_ConfirmationDialog>(null, 1).Init(confirmStr);
 
         UI_ConfirmationDialog.instance.action += ConfirmPotion;

@@ -24,7 +24,7 @@ public class PurchaseableItem : MonoBehaviour, IInteractable
 
 	public void DetermineAction(PlayerInteraction i)
 	{
-		if (i.btnPress == BtnPress.A)
+		if (i.btnPress == 0)
 		{
 			// Only the A button queues opening the purchase screen; other buttons add no action.
 			i.completeAction += new PlayerInteraction.InteractionDelegate(OpenPurchaseUI);

@@ -1,5 +1,4 @@
 using System;
-using Steamworks;
 using Rewired;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -7,11 +6,9 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using TMPro;
 using System.Collections.Generic;
-using UnityEngine.Rendering.PostProcessing;
 using Prime31.ZestKit;
 using UnityEngine.SceneManagement;
 using System.Linq;
-using Facepunch.Steamworks;
 
 /// <summary>
 /// Moves the rock to another unseen spot once it has been seen and then leaves the screen.

@@ -99,13 +99,13 @@ public class QuestBoardQuestsComponent : MonoBehaviour
 		QuestBoardQuest order = quests[index];
 
 		int itemWantedAmt = order.wanted_amt[0];
-		InventoryItem wantedItem = order.wanted_itm[0];
+		CollectableItem wantedItem = order.wanted_itm[0];
 
 		UI_Panel.SetText("itmName", root, itemWantedAmt.ToString() + " " + wantedItem.DisplayName(true));
 		UI_Panel.SetText("value", root, order.payment.ToString());
 
 
-		FastSpeakerKey fromWhomSpeakerKey = order.getOrderFrom;
+		string fromWhomSpeakerKey = order.getOrderFrom;
 
 		UI_Panel.SetText("from", root, UI_QuestBoardQuests.fromWhomPrefix.ToString (fromWhomSpeakerKey));
 

@@ -1,4 +1,3 @@
-using HelpBotStuff;
 using Prime31.ZestKit;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,8 +1,6 @@
-using LaundryBear.ServiceLocator;
+using LaundryBear;
 using UnityEngine;
 using static NumberLibrary;
-using static Quest_New;
-using static BoardQuestSystems;
 
 public class QuestLibrary : ScriptableObject
 {
@@ -20,7 +18,7 @@ public class QuestLibrary : ScriptableObject
             var running = false;
             try
             {
-                running = ServiceLocator.IsInitialized == ServiceLocator.ServiceInitializationStatus.Complete;
+                running = ServiceLocator.IsInitialized == ServiceLocator.ServiceInitializationStatus.INITIALIZED;
             }
             catch
             {

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using DynamicObjectManagement;
 using OobSave;
 using TMPro;
 using UnityEngine;
@@ -641,7 +640,7 @@ public class QuestManager : ManagerSingleton<QuestManager>, SaveableClass
             {
                 // An untagged scene means the quest shows everywhere. Otherwise it shows only
                 // inside the matching scene, and the first match in list order wins.
-                if (quests[j].questData.fancyHUD_ifApplicable == SceneTag.untagged)
+                if (quests[j].questData.fancyHUD_ifApplicable == SceneTag.notApplicable)
                     return quests[j];
                 else if (GameManager.I().WhatSceneAreWeIn() == quests[j].questData.fancyHUD_ifApplicable)
                     return quests[j];
@@ -914,7 +913,7 @@ public class QuestManager : ManagerSingleton<QuestManager>, SaveableClass
 
         for (int i = 0; i < retArray.Length; i++)
         {
-            retArray[i].DoBroadcastMethod(retArray[i].questData.broadcastMethod_onTick); //send a message every tick if the quest is told
+            retArray[i].DoBroadcastMethod(retArray[i].questData.broadcastMethod_onTick, ""); //send a message every tick if the quest is told
             retArray[i].Tick();
         }
     }
@@ -1302,7 +1301,7 @@ public class QuestManager : ManagerSingleton<QuestManager>, SaveableClass
                             DailyChallengeTemplate.CustomizeSubquest_AnyCraftableItem(subq);
                         break;
                     case Stats.ActionType.plantedSeed_specific:
-                        if (subq.cropTag == CropTag.none)
+                        if (subq.cropTag == WorldItemManager.CropTag.notApplicable)
                             DailyChallengeTemplate.CustomizeSubquest_AnyPlantableSeed(subq);
                         break;
                     case Stats.ActionType.talkedToNPC_specific:

@@ -1,15 +1,12 @@
 using System;
-using Steamworks;
 using Rewired;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using TMPro;
-using UnityEngine.Rendering.PostProcessing;
 using Prime31.ZestKit;
 using UnityEngine.SceneManagement;
-using Facepunch.Steamworks;
 
 public class QuestRenderer : MonoBehaviour
 {

@@ -224,7 +224,7 @@ public class QuestSection : MonoBehaviour
             SubQuest firstIncompleteSubQuest = firstIncompleteSubQuestIndex == -1 ? null : quest.SubQuests()[firstIncompleteSubQuestIndex];
             string concatenatedString = firstIncompleteSubQuest.SubQuestDescription(quest, quest.subquestStatuses[firstIncompleteSubQuestIndex], false);
 
-            if (quest.findOobSpecies != OoblektType.kr_Normato)
+            if (quest.findOobSpecies != OobletSpecies.none)
             {
                 concatenatedString = concatenatedString.Replace("[QuestOobName]", OobletSpeciesData.Get(quest.findOobSpecies).visualName);
             }
@@ -296,7 +296,7 @@ public class QuestSection : MonoBehaviour
 	public void RenderQuest(int index, Transform root)
     {
         bool canCancel = quests[index].CanPlayerCancel();
-        ToolTipper ttp = root.GetComponentInChildren<Button>().AddOrGetComponent<ToolTipper>();
+        ToolTipper ttp = HelperMonkey.AddOrGetComponent<ToolTipper>(root.GetComponentInChildren<Button>());
         if (ttp != null)
         {
             // The cancel hint appears only when the quest can be cancelled.

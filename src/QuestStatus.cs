@@ -102,9 +102,9 @@ public class QuestStatus : ScriptableObject, SaveableClass
 
 	public Clubhouse GetClubhouse()
 	{
-		// Clubhouse.None means no runtime override was set, so the static clubhouse from questData
+		// Clubhouse.none means no runtime override was set, so the static clubhouse from questData
 		// applies.
-		if (this.runtime_Clubhouse == Clubhouse.None)
+		if (this.runtime_Clubhouse == Clubhouse.none)
 		{
 			return this.questData.clubhouseIfClubhouseQuest;
 		}
@@ -140,7 +140,7 @@ public class QuestStatus : ScriptableObject, SaveableClass
 			{
 				if (subQuest.type == SubQuest.SubQuestType.findOoblet)
 				{
-					if (this.findOobSpecies != OobletSpecies.nullspecies)
+					if (this.findOobSpecies != OobletSpecies.none)
 					{
 						if (this.npc != NPCName.nobody)
 						{
@@ -251,7 +251,7 @@ public class QuestStatus : ScriptableObject, SaveableClass
 			{
 				// Only picks a species once; a species already set (for example by QuestInit) is
 				// kept.
-				if (this.findOobSpecies == OobletSpecies.nullspecies)
+				if (this.findOobSpecies == OobletSpecies.none)
 				{
 					if (subQuest.randomSpot)
 					{

@@ -29,9 +29,9 @@ public class ReadableEventGrave : MonoBehaviour, IInteractable
         CameraLerp.instance.SwitchState("readingASign");
         // Zooming out, snapping, then zooming in makes the snap land on a known zoom before
         // returning to the normal zoom.
-        CameraLerp.instance.Zoom(-1f, snap: true);
+        CameraLerp.instance.Zoom(-1f, true);
         CameraLerp.instance.InstantSnapToState();
-        CameraLerp.instance.Zoom(1f, snap: true);
+        CameraLerp.instance.Zoom(1f, true);
         ServiceSingleton<GameManager>.I().TransitionState(GameManager.GameState.dialogue);
 
         var ec = EventChain_HalloweenEvent.instance;

@@ -20,7 +20,7 @@ public class ReadableSign : MonoBehaviour, IInteractable, IStandHelper
         if (ServiceSingleton<GameManager>.instance != null && ServiceSingleton<GameManager>.instance.gameRunning)
             textToRead_localized = TextObject.Create("UI_SignsAndReadables/ReadableSign_" + TextObject.GeneratedAddress_CamelCase(textToRead), textToRead);
         else
-            textToRead_localized = TextObject.Create("ignoreMe");
+            textToRead_localized = TextObject.Create("ignoreMe", textToRead);
     }
 
     public void DetermineAction(PlayerInteraction i)
@@ -54,9 +54,9 @@ public class ReadableSign : MonoBehaviour, IInteractable, IStandHelper
         if(overrideCameraIfApplicable == null)
         {
             CameraLerp.instance.SwitchState("readingASign");
-            CameraLerp.instance.Zoom(-1f, snap: true);
+            CameraLerp.instance.Zoom(-1f, true);
             CameraLerp.instance.InstantSnapToState();
-            CameraLerp.instance.Zoom(1f, snap: true);
+            CameraLerp.instance.Zoom(1f, true);
         }
         else
         {
@@ -85,7 +85,7 @@ public class ReadableSign : MonoBehaviour, IInteractable, IStandHelper
 
     public NumberLibrary.MinMax GetStandDistance()
     {
-        return new NumberLibrary.MinMax(1);
+        return new NumberLibrary.MinMax(1, 1);
     }
 
     public PlayerInteraction.StandRequirement GetStandRequirement()

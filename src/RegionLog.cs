@@ -214,8 +214,8 @@ public class RegionLog : ScriptableObject,SaveableClass
                 return;
             case SceneTag.pantsabearHill:
                 // Pantsabear Hill only accepts gleamy summoning after its quest reaches
-                // availableForSummoning; otherwise an error tip is shown for 2 seconds.
-                if (ManagerSingleton<QuestManager>.I().pantsabearHill_state >= QuestManager.PantsabearHillState.availableForSummoning)
+                // runToBadgetownTower; otherwise an error tip is shown for 2 seconds.
+                if (ManagerSingleton<QuestManager>.I().pantsabearHill_state >= EventChain_PantsabearHill.EventState.runToBadgetownTower)
                     AddANewGleamyHerd(region);
                 else
                     ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(UI_ErrorTip.cantSummonGleamies.ToString(), 2, false);
@@ -240,7 +240,7 @@ public class RegionLog : ScriptableObject,SaveableClass
         var log = rl.InitializeHerd(si,ind, forceRadUse);
         // The gleamy herd always has exactly three ooblets of one random species for the region's
         // biome.
-        log.ooblets = OobletHerdData.GetOoblets(OobletLibrary.Get().GetRandomSpeciesForWorld(si.biome), OobletSpeciesData.SpeciesVariation.Rarity.gleamy, new NumberLibrary.MinMaxInt(3, 3));
+        log.ooblets = OobletHerdData.GetOoblets(OobletLibrary.Get().GetRandomSpeciesForWorld(si.biome), OobletSpeciesData.SpeciesVariation.Rarity.gleamy, new NumberLibrary.MinMaxInt(3, 3), null);
         log.SpawnIfScene(scene, si.srcHerdForThisScene);
     }
 
@@ -571,7 +571,7 @@ public class RegionLog : ScriptableObject,SaveableClass
                     challengeScene = availableScenes[i];
                     // Pantsabear Hill is swapped for the town while its quest has not reached
                     // summoning, so the day still gets a gleamy region.
-                    if(challengeScene == SceneTag.pantsabearHill && ManagerSingleton<QuestManager>.I().pantsabearHill_state < QuestManager.PantsabearHillState.availableForSummoning)
+                    if(challengeScene == SceneTag.pantsabearHill && ManagerSingleton<QuestManager>.I().pantsabearHill_state < EventChain_PantsabearHill.EventState.runToBadgetownTower)
                     { challengeScene = SceneTag.newBadgetown_whitebox; }
                 }
             }
@@ -607,7 +607,7 @@ public class RegionLog : ScriptableObject,SaveableClass
         pickupsEverGenerated = true;
         if (!SystemToggle.Get().wildGrowth)
             return;
-        if (scene == SceneTag.__)
+        if (scene == SceneTag.notApplicable)
             return;
         var sceneInfo = SceneInfo.Get(scene);
         if (sceneInfo == null)

@@ -1,4 +1,3 @@
-using GraphicsManagement;
 using Rewired;
 using System;
 using UnityEngine;

@@ -95,7 +95,7 @@ public class RuntimeItem : CollectableItem
 			}
 			catch
 			{
-				OobletsExceptionDisplayer.OobletsException("err glimmy");
+				OobletsExceptionDisplayer.OobletsException("err glimmy", null);
 				return null;
 			}
 		}

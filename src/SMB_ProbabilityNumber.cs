@@ -1,4 +1,3 @@
-using Quariro;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using OobSave;
-using OobString;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.SceneManagement;
@@ -285,7 +284,7 @@ public class SceneData : MonoBehaviour
     public SceneEntrance GetSceneConnection(SceneTag connectedScene)
     {
         var ents = sceneEntrances.GetComponentsInChildren<SceneEntrance>();
-        if (connectedScene == SceneTag.none)
+        if (connectedScene == SceneTag.notApplicable)
         {
             return ents[0];
         }

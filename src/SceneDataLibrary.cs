@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
-using AnotherRain;
 using Stats;
-using AnotherRain.Eros;
 using UnityEngine.SceneManagement;
-using UnimeVfx;
 
 public class SceneDataLibrary : ScriptableObject
 {

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using AnotherRain;
-using LaundryBear.Fridge;
 using Stats;
-using LaundryBear.Spline;
 using TMPro;
 using System.Linq;
 
@@ -45,7 +42,8 @@ public class SceneInfo : ScriptableObject
         {
             NONE,
             IS_TIMID,
-            NOT_TIMID
+            NOT_TIMID,
+            IF_GLITCHED_SCARE_PLAYER
         }
     }
 

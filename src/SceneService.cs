@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
-using SoldeNix;
-using SoldeNix.ServiceLocator;
+using LaundryBear;
+using static LaundryBear.ServiceLocator;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
@@ -62,7 +62,7 @@ public class SceneService : MonoBehaviour, IService
 	public IEnumerator Initialize()
 	{
 		SceneManager.sceneUnloaded += SceneManager_sceneUnloaded;
-		InitializationStatus = ServiceInitializationStatus.SIS_Initialized;
+		InitializationStatus = ServiceInitializationStatus.INITIALIZED;
 		yield break;
 	}
 

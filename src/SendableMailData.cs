@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using OobString;
 using UnityEngine;
 
 [System.Serializable]
@@ -57,7 +56,7 @@ public class SendableMailData : ReferenceableObject
     /// <summary>
     /// Records every send, even repeats, so everSentMail can hold duplicates.
     /// </summary>
-    public SentMail Send(NPCName npc, int inDays)
+    public SentMail Send(NPCName npc, int inDays = 1)
     {
         var m = SentMail.SendMailMessage(this, npc, inDays);
 
@@ -68,7 +67,7 @@ public class SendableMailData : ReferenceableObject
         return m;
     }
 
-    public SentMail Send(string senderName, int inDays)
+    public SentMail Send(string senderName, int inDays = 1)
     {
         var m = SentMail.SendMailMessage(this, senderName, inDays);
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using OobSave;
-using OobString;
 
 [System.Serializable]
 public class SentMail : SaveableClass

@@ -3,9 +3,8 @@ using Rewired;
 using LaundryBear;
 using System;
 using LaundryBear.PlatformServices;
-using LaundryBear.ServiceLocator;
+using static LaundryBear.ServiceLocator;
 using System.IO;
-using Microsoft.Win32.SafeHandles;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -26,7 +25,7 @@ public class ServiceManager : MonoBehaviour, IService
     {
         ServiceLocator.ManagersInitializedEvent += SubscribeToEvents;
 
-        InitializationStatus = ServiceInitializationStatus.Ready;
+        InitializationStatus = ServiceInitializationStatus.INITIALIZED;
 
         yield break;
     }
@@ -329,7 +328,7 @@ public class ServiceManager : MonoBehaviour, IService
         IUserService userService = ServiceLocator.GetService<IUserService>();
         if (userService.SupportsMultipleUsers() && userService.RequiresControllerUserBinding)
         {
-            Player player = GetRewiredPlayer();
+            Rewired.Player player = GetRewiredPlayer();
 
             player.controllers.ClearAllControllers();
 
@@ -360,7 +359,7 @@ public class ServiceManager : MonoBehaviour, IService
         }
     }
 
-    void OnRewiredPlayerActiveControllerChanged(Player player, Controller controller)
+    void OnRewiredPlayerActiveControllerChanged(Rewired.Player player, Controller controller)
     {
         // Only joysticks with a non-negative id are tracked, matching the -1 "none" value used by
         // the disconnect check.
@@ -407,7 +406,7 @@ public class ServiceManager : MonoBehaviour, IService
     /// <summary>
     /// The game drives a single Rewired player at index 0.
     /// </summary>
-    public Player GetRewiredPlayer()
+    public Rewired.Player GetRewiredPlayer()
     {
         return ReInput.players.GetPlayer(0);
     }

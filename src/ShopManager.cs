@@ -6,7 +6,6 @@ using Badges;
 using System.Linq;
 using OobSave;
 using HairTuple = System.Tuple<int, int, int>;
-using MonoBehaviourExtension;
 using static HelperMonkey;
 
 
@@ -143,7 +142,7 @@ public class ShopManager : ManagerSingleton<ShopManager>, SaveableClass
 
     IEnumerator ShopPackAddedRoutine(string shopName)
     {
-        while (ServiceSingleton<GameManager>.I().currentState != State.normal)
+        while (ServiceSingleton<GameManager>.I().currentState != GameManager.GameState.normal)
         {
             yield return null;
         }
@@ -326,7 +325,7 @@ public class ShopManager : ManagerSingleton<ShopManager>, SaveableClass
             return;
         }
 
-        if (shop == null) { DebugGUI.OobletsException("shop is null"); return; }
+        if (shop == null) { DebugGUI.OobletsException("shop is null", null); return; }
         Debug.Log("loading " + shop.name);
         ShopInventory.ShopItem[] items = shop.GetTodaysItems();
         Debug.Log((items == null) ? "todays items null" : "todays items length = " + items.Length);
@@ -581,7 +580,7 @@ public class ShopManager : ManagerSingleton<ShopManager>, SaveableClass
         if (item == null) { return false; }
         if (item.item == null) { return false; }
         // Items with no display type have no kind of hook to go on and are never shown.
-        if (item.item.displayType == PurchaseDisplayType.none) { return false; }
+        if (item.item.displayType == PurchaseDisplayType.notDefined) { return false; }
         PurchaseHook hk = PurchaseHook.Get(item.item.displayType, hkIndex, hkGrp);
         return CreateSellable(item, hk);
     }

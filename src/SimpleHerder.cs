@@ -311,7 +311,7 @@ public class SimpleHerder : OobletBehaviour, IDynamicInteractable
         Vector3                  me      = transform.position;
         Vector3                  targ    = target.position;
 
-        if (navHelper.NavStatus == NavAgentHelper.NavmeshStatus.NotChecked)
+        if (navHelper.NavStatus == NavAgentHelper.NavmeshStatus.Unknown)
         {
             navHelper.CheckBlocked(targ, me);
         }
@@ -322,7 +322,7 @@ public class SimpleHerder : OobletBehaviour, IDynamicInteractable
             // makes it re-bind to the NavMesh.
             if (!OC().NavAgent().isOnNavMesh)
             {
-                me = HelperMonkey.GetClosestPathablePosition(me);
+                me = HelperMonkey.GetClosestPathablePosition(me, 10f);
                 OC().NavAgent().enabled = false;
                 OC().NavAgent().enabled = true;
             }

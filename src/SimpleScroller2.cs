@@ -65,6 +65,17 @@ public class SimpleScroller2 : MonoBehaviour
         scrollRect.anchoredPosition = scrollPos;
     }
 
+    /// <summary>
+    /// Called after the scrolled list is refilled: keeps the scroll position inside the new
+    /// content height, back at the top when everything fits.
+    /// </summary>
+    public void FetchButtons()
+    {
+        Vector2 scrollPos = scrollRect.anchoredPosition;
+        scrollPos.y = NoScroll() ? 0 : Mathf.Clamp(scrollPos.y, 0, MaxScroll());
+        scrollRect.anchoredPosition = scrollPos;
+    }
+
     public void Scrollbar_Scroll(float progress)
     {
         Vector2 scrollPos = scrollRect.anchoredPosition;

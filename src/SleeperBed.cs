@@ -315,7 +315,7 @@ public class SleeperBed : MonoBehaviour, IInteractable
 
     IEnumerator WakeUp_Routine()
     {
-        StartCoroutine(FadeInFadeOut.I().BeginFadeToNotBlack());
+        StartCoroutine(FadeInFadeOut.I().BeginFadeToNotBlack(0.5f));
         currentBed = null;
         SleepHook hk = FindBestHook();
         yield return new WaitForSeconds(wait);
@@ -346,7 +346,7 @@ public class SleeperBed : MonoBehaviour, IInteractable
         WorldEventChain.WokeUp();
         if (sleptPoorly) {
             // Oversleeping applies groggy for 720, half of the 1440-minute day.
-            InventoryManager.I().SlotEffect(HarvestedItem.ItemConsumeEffect.groggy, 720);
+            InventoryManager.I().SlotEffect(HarvestedItem.ItemConsumeEffect.groggy, 720, -25f);
             OpenWarningDialog(overSlept.ToString());
         }
 

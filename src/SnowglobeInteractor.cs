@@ -145,7 +145,7 @@ public class SnowglobeInteractor : MonoBehaviour, IInteractable
                         null);
                     sg.transform.position = hooks[hkIndex].position;
                     GraphicsLibrary.ResizeMesh(sg.transform, sg.GetComponent<MeshRenderer>(),
-                        RenderUIMesh.SizeAdjusterMethod.width);
+                        RenderUIMesh.SizeAdjusterMethod.width, 1f);
                 }
 
                 // The object is parked 200 units up for two frames so it isn't seen at full size

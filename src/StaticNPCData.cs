@@ -344,24 +344,24 @@ public class StaticNPCData : ScriptableObject
             case NPCScheduleCondition.tippytop_rhimyTrunkOpen:
                 // Compares EventState by its int value, which relies on the enum's declaration
                 // order.
-                return (int)EventChain_TippyTop.GetES() >= (int)EventChain_TippyTop.EventState.scene3;
+                return (int)EventChain_TippyTop.GetES() >= (int)EventChain_TippyTop.EventState.rhimyTrunkOpen;
             case NPCScheduleCondition.factory_allMachinesFlipped:
                 return EventChain_BungleFactory.MachinesFlipped();
             case NPCScheduleCondition.bungleHq_metSvart:
                 return EventChain_BungleHQ.MetScart();
             case NPCScheduleCondition.postScript:
-                return (int)EventChain_StoryFinale.GetES() >= (int)EventChain_StoryFinale.EventState.creditOpen;
+                return (int)EventChain_StoryFinale.GetES() >= (int)EventChain_StoryFinale.EventState.celebration;
             case NPCScheduleCondition.afterHQ:
-                // Strictly between notInChain and creditOpen, so neither endpoint counts.
-                return (int)EventChain_AfterHq.GetES() > (int)EventChain_AfterHq.EventState.notInChain && (int)EventChain_AfterHq.GetES() < (int)EventChain_AfterHq.EventState.creditOpen;
+                // Strictly between none and done, so neither endpoint counts.
+                return (int)EventChain_AfterHq.GetES() > (int)EventChain_AfterHq.EventState.none && (int)EventChain_AfterHq.GetES() < (int)EventChain_AfterHq.EventState.done;
             case NPCScheduleCondition.finale:
-                return (int)EventChain_StoryFinale.GetES() > (int)EventChain_StoryFinale.EventState.notInScene && (int)EventChain_StoryFinale.GetES() < (int)EventChain_StoryFinale.EventState.creditOpen;
+                return (int)EventChain_StoryFinale.GetES() > (int)EventChain_StoryFinale.EventState.none && (int)EventChain_StoryFinale.GetES() < (int)EventChain_StoryFinale.EventState.celebration;
             case NPCScheduleCondition.tippyTopTower:
                 return TownProjectState.Get(TownProjects.TownProjectTag.tippyTopTower).Status == TownProjects.TownProjectStatus.available;
             case NPCScheduleCondition.celebrate:
                 return EventChain_BadgetownDay.NPCsShouldCelebrate();
             case NPCScheduleCondition.bungleHq_preServerRoom:
-                return (int)EventChain_BungleHQ.GetES() <= (int)EventChain_BungleHQ.EventState.stealTheServerRoomKey;
+                return (int)EventChain_BungleHQ.GetES() <= (int)EventChain_BungleHQ.EventState.serverRoom;
             // Any condition without a case never matches, so its schedule is never chosen.
             default:
                 return false;

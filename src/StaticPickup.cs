@@ -337,7 +337,7 @@ public class StaticPickup : MonoBehaviour, IInteractable, IRepeatActionHelper {
         AudioLibrary.Get().harvest.PlayRandom();
         // Item() is called again for each use; it is only stable for justItem, where it returns
         // the stored item.
-        InventoryManager.PlayerInventoryGetItem(Item(), true, wildQuantity: Item().WildQuantity());
+        InventoryManager.PlayerInventoryGetItem(Item(), true, quantity: Item().WildQuantity());
 		ConsumeItem();
 
         bool pickupIsWildForageable = pickupData.pickupType == RegionLog.StaticPickupData.PickupType.justItem;

@@ -100,7 +100,7 @@ public class StickerRewardLibrary : ScriptableObject
 
         StickerReward[] npc = null;//if no npc, then keep things the same as before, and don't filter by npc
 
-        if (filterNPC != NPCName.npc_null)
+        if (filterNPC != NPCName.nobody)
             npc = GetNPCStickerRewards(filterNPC);
 
         List<StickerReward> shufflerSafe = new List<StickerReward>();

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.Events;
+using TownProjects;
 
 public class TP_EventHandler_OpenDMV : TP_EventHandler
 {
@@ -142,7 +143,7 @@ public class TP_EventHandler_OpenDMV : TP_EventHandler
     public void GoIntoOffice()
     {
         Debug.Log("going into office");
-        ServiceSingleton<GameManager>.I().sceneTransition = new SceneTransition(SceneTag.dmvOffice, fadeOutTime: 1f, _fifoTime: 1f, _modeOfTravel: SceneTransition.TravelMode.simplestWalk);
+        ServiceSingleton<GameManager>.I().sceneTransition = new SceneTransition(SceneTag.dmvOffice, 1f, 1f, SceneTransition.TravelMode.simplestWalk);
         ServiceSingleton<GameManager>.I().BeginLoadScene();
         // Set after the load begins; SceneBeganLoad and SceneLoaded read it for the office
         // transition and the third cutscene.

@@ -89,7 +89,7 @@ public class TextLibrary:ScriptableObject {
         for (int i = 0; i < ss.Length; i++) {
             string add = "";
             for (int j = 0; j < ss[i].Length; j++) {
-                if (ss[i][j] == Tags._rightBracket[0]) {
+                if (ss[i][j] == ']') {
                     tags.Add(add); break;
                 }
                 add += ss[i][j];

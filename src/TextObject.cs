@@ -1,4 +1,4 @@
-using LocalizedGroup;
+using static LocalizedGroup;
 using System;
 using TMPro;
 using UnityEngine;

@@ -196,7 +196,7 @@ public class ThreeDeePrinter : MonoBehaviour, IInteractable
         InventoryManager.PlayerInventoryGetItem(fig, false, 1);
         // Charges 5 nurny, the same as figurineNurnyCost, and only after the print animation has
         // finished.
-        InventoryManager.PlayerInv().ConsumeThis(ItemLibrary.Get().nurny, 5);
+        InventoryManager.PlayerInv().ConsumeThis(ItemLibrary.Get().nurny as CollectableItem, 5);
         
         HideOoblets(true);
     }
@@ -223,7 +223,7 @@ public class ThreeDeePrinter : MonoBehaviour, IInteractable
         yield return StartCoroutine(Print_Routine(itm.GetMesh(0), true));
         
         InventoryManager.PlayerInventoryGetItem(itm, false, 1);
-        InventoryManager.PlayerInv().ConsumeThis(ItemLibrary.Get().nurny, trinketNurnyCost);
+        InventoryManager.PlayerInv().ConsumeThis(ItemLibrary.Get().nurny as CollectableItem, trinketNurnyCost);
         
         HideOoblets(true);
     }

@@ -403,7 +403,7 @@ public class TileInteractor : MonoBehaviour, IInteractable, ICustomGameBehaviour
                 // neighbouring crops look different.
                 cropMesh = HelperMonkey.MakeMesh_CustomMaterial(crop.meshes[index],GraphicsLibrary.Get().biggerSwatch).GetComponent<MeshFilter>();
                 cropMesh.transform.position = transform.position + Vector3.up * crop.vOffset;
-                cropMesh.transform.rotation = HelperMonkey.GetRandomRotation(false, true);
+                cropMesh.transform.rotation = HelperMonkey.GetRandomRotation(false, true, false);
                 cropMesh.transform.localScale = Vector3.one * UnityEngine.Random.Range(0.93f, 1.07f);
                 cropRenderer = cropMesh.GetComponent<MeshRenderer>();
             }

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Quariro;
 using UnityEngine;
 using static SceneInfo;
 using static OobletSpeciesData.SpeciesVariation;
@@ -185,7 +184,7 @@ public class TippyTopBoulder : MonoBehaviour, IInteractable, IRepeatActionHelper
 
     public void DetermineAction(PlayerInteraction i)
     {
-        if (i.btnPress == eButton.A)
+        if (i.btnPress == 0)
         {
             i.canCompleteAction += CanComplete;
             i.completeAction += BreakBoulder;
@@ -368,7 +367,7 @@ public class TippyTopBoulder : MonoBehaviour, IInteractable, IRepeatActionHelper
             var herdData = OobletLibrary.Get().tippyTop_rockstackHerd;
             var specificSpecies = herdData.specificSpecies;
             // Herds are always made of exactly three creatures of the given rarity.
-            herdLog.ooblets = OobletHerdData.GetOoblets(specificSpecies, rarity, new(3, 3));
+            herdLog.ooblets = OobletHerdData.GetOoblets(specificSpecies, rarity, new(3, 3), null);
             herdLog.ForceSpawn(herdData);
 
             mSpawnedHerd = herdLog;

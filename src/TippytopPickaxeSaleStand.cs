@@ -4,9 +4,9 @@ public class TippytopPickaxeSaleStand : MonoBehaviour, IInteractable
 {
 	public bool CanBeInteractedWith()
 	{
-		// Only offered while the event chain is still before GOT_PICKAXE, so the stand stops
+		// Only offered while the event chain is still before boughtPickaxe, so the stand stops
 		// responding once the pickaxe is owned.
-		return EventChain_TippyTop.GetES() < EventChain_TippyTop.EventState.GOT_PICKAXE;
+		return EventChain_TippyTop.GetES() < EventChain_TippyTop.EventState.boughtPickaxe;
 	}
 	
 	public string[] FetchHeaders()

@@ -49,13 +49,13 @@ public class ToolJoint : MonoBehaviour
 	}
 
 	/// <summary>
-	/// True means no visual should be made: no properties, hold type nothing, or a prefab hold type
+	/// True means no visual should be made: no properties, hold type none, or a prefab hold type
 	/// with no prefab.
 	/// </summary>
 	public bool IgnoreProp( HoldableItemProperties prop )
 	{
 		if( prop == null ) return true;
-		if( prop.holdType == HoldableItemProperties.HoldType.nothing ) return true;
+		if( prop.holdType == HoldableItemProperties.HoldType.none ) return true;
 		if( prop.holdType == HoldableItemProperties.HoldType.prefab && prop.prefab == null ) return true;
 		return false;
 	}

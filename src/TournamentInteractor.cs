@@ -7,7 +7,7 @@ using System.Collections.Generic;
 /// Interaction opens the signup ledger; the ledger's go/cancel callbacks then drive the battle
 /// preview and planner flow.
 /// </summary>
-[RequireComponent(typeof(InteractableBuilding))]
+[RequireComponent(typeof(Interactable))]
 public class TournamentInteractor : MonoBehaviour, IInteractable
 {
     public static TournamentInteractor instance;
@@ -78,13 +78,13 @@ public class TournamentInteractor : MonoBehaviour, IInteractable
 
     private IEnumerator FadeOut()
     {
-        yield return StartCoroutine(FadeInFadeOut.I().BeginFadeToBlack());
+        yield return StartCoroutine(FadeInFadeOut.I().BeginFadeToBlack(0.5f));
     }
 
     private IEnumerator FadeIn(float delay)
     {
         if(delay>0) yield return new WaitForSeconds(delay);
-        yield return StartCoroutine(FadeInFadeOut.I().BeginFadeToNotBlack());
+        yield return StartCoroutine(FadeInFadeOut.I().BeginFadeToNotBlack(0.5f));
     }
 
     private IEnumerator LaunchRoutine()
@@ -202,7 +202,7 @@ public class TournamentInteractor : MonoBehaviour, IInteractable
         }
         else
         {
-            OobletsItem grand = Tournament.GrandPrize();
+            OobletsItem grand = Tournament.GrandPrize(0);
             Reward r = new Reward()
             {
                 rewardType = grand is CraftingRecipe ? Reward.RewardType.recipe : Reward.RewardType.item,

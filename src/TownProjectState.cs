@@ -1,5 +1,4 @@
 using UnityEngine;
-using NewTown;
 
 /// <summary>
 /// Saved progress of one task, kept in WorldManager.townProjects at the index of its tag.

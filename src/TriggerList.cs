@@ -1,4 +1,3 @@
-using SoldeNix;
 using System;
 using UnityEngine;
 

@@ -68,7 +68,7 @@ public class TutorialTextObject : ScriptableObject
 
         // An NPC speaker shows only the first text, in a dialogue bubble. Note that this path uses
         // this object's fields even when the mouse override became current.
-        if (npcSayingIt != NPCName.none)
+        if (npcSayingIt != NPCName.nobody)
         {
             // The panel is fetched first so that its static instance exists before it is used.
             ManagerSingleton<UIManager>.I().GetPanel<UI_DialogueBubble_WithinModal>();
@@ -90,7 +90,7 @@ public class TutorialTextObject : ScriptableObject
     /// </summary>
     public void End()
     {
-        if (npcSayingIt == NPCName.none)
+        if (npcSayingIt == NPCName.nobody)
         {
             UI_TutorializedText.End();
         }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using SoldeNix;
 
 /// <summary>
 /// One addressable group of panel prefabs, loaded by index on demand.

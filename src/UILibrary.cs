@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using SoldeNix;
 using Badges;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.AddressableAssets;

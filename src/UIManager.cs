@@ -671,9 +671,9 @@ public class UIManager : ManagerSingleton<UIManager>
 
 	public UI_HotBar GetHotBar()
 	{
-		// Returns null outside the main state or during cutscene mode, so callers must handle a
+		// Returns null outside the normal state or during cutscene mode, so callers must handle a
 		// missing hotbar.
-		if (GameManager.I().currentState != GameManager.GameState.main)
+		if (GameManager.I().currentState != GameManager.GameState.normal)
 		{
 			return null;
 		}

@@ -1,4 +1,3 @@
-using ICL.NPC;
 using UnityEngine.UI;
 using UnityEngine;
 

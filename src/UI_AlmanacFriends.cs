@@ -1,11 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using ICL.Audio;
-using ICL.Cosmetics;
-using ICL.Dialogue;
-using ICL.NPC;
-using ICL.Quest;
-using ICL.Scene;
 using Rewired;
 using TMPro;
 using UnityEngine;
@@ -110,7 +104,7 @@ public class UI_AlmanacFriends : UI_Panel, IRecordInstance, IGrumboirePage {
 		if (shouldDrawHanker) hankerItemSprite.sprite = status.hanker.Sprite;
 
 		// display the name of the current scene
-		SceneInfo scene = status == null ? null : ICL.Scene.SceneInfo.Get(status.currentScene);
+		SceneInfo scene = status == null ? null : SceneInfo.Get(status.currentScene);
 		string scenestring = scene == null ? "?" : scene.sceneVisualName_obj;
 		scenestring = "<font=\"FredokaOne-Regular SDF\">"+scenestring+"</font>";
 		string locationtxt = TextObject.Create("UI_General/locationPrefix", "location: {0}").ToString(scenestring);
@@ -127,7 +121,7 @@ public class UI_AlmanacFriends : UI_Panel, IRecordInstance, IGrumboirePage {
 
 		// club house
 		Clubhouse cl = StaticNPCData.Get(npc).clubhouse;
-		if (cl == Clubhouse.NONE)
+		if (cl == Clubhouse.none)
 		{
 			clubhouse.text = StaticNPCData.Get(npc).noClubhouseReason_obj;
 		}
@@ -232,7 +226,7 @@ public class UI_AlmanacFriends : UI_Panel, IRecordInstance, IGrumboirePage {
 		if (closing) return;
 
 		InputController I;
-		Player player;
+		Rewired.Player player;
 		InputController.GetInputObjects(out I, out player);
 
 		// cancel or open the almanac

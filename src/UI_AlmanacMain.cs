@@ -1,8 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using ICL.Dialogue;
-using ICL.NPC;
-using ICL.Quest;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -95,9 +92,9 @@ public class UI_AlmanacMain : UI_Panel, IRecordInstance
 		root.Find("btn/text").GetComponent<TMPro.TMP_Text>().text = quests[index].QuestDescription();
 		ColorQuest(root.Find("btn"), quests[index]);
 		NPCName npc = quests[index].npc;
-		if (npc != NPCName.NONE) 
+		if (npc != NPCName.nobody) 
 		{
-			root.Find("portrait").GetComponent<Image>().sprite = ICL.NPC.StaticNPCData.Get(npc).portrait;
+			root.Find("portrait").GetComponent<Image>().sprite = StaticNPCData.Get(npc).portrait;
 			root.Find("portrait").GetComponent<Image>().SetNativeSize();
 		}
 		else root.Find("portrait").gameObject.SetActive(false);

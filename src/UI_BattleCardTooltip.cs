@@ -18,7 +18,7 @@ public class UI_BattleCardTooltip : UI_Panel, IRecordInstance
     public void Init(BattleCardInHand cattleCard)
     {
         // A card without a tooltip only clears shouldShow; the previous card reference is kept.
-        if (cattleCard.move.move.tooltip == BattleMove_New.BattleTooltip.none)
+        if (cattleCard.move.move.tooltip == BattleMove_New.BattleCardTooltip.none)
         {
             shouldShow = false;
             return;

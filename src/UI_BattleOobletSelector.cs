@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Prime31.ZestKit;
 using TMPro;
-using LaundryBear.Utilities;
 using Rewired;
 
 /// <summary>

@@ -97,7 +97,7 @@ public class UI_BattleShowCard : UI_Panel, IRecordInstance
 
 
     /// <summary>
-    /// Reset is skipped during round and move transitions and the opponent's turn, so cards stay on
+    /// Reset is skipped while the opponent begins its turn, performs or chooses a move, so cards stay on
     /// screen there.
     /// </summary>
     public static void ResetIfRunning()
@@ -105,8 +105,8 @@ public class UI_BattleShowCard : UI_Panel, IRecordInstance
         var state = ManagerSingleton<BattleHandler>.I().battleState_new;
 		switch (state)
 		{
-			case BattleHandler.BattleState.nextRound:
-            case BattleHandler.BattleState.nextMove:
+			case BattleHandler.BattleState.opponentBeginTurn:
+            case BattleHandler.BattleState.opponentPerformMove:
             case BattleHandler.BattleState.opponentChooseMove:
 				return;
 			default:

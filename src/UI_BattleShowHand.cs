@@ -267,7 +267,7 @@ public class UI_BattleShowHand : UI_Panel, IRecordInstance
 
 			if (CanSelectCard(card))
             {
-				card.SetState((interactable) ? BattleCardInHand.CardState.available : BattleCardInHand.CardState.disabled);
+				card.SetState((interactable) ? BattleCardInHand.CardState.available : BattleCardInHand.CardState.inactive);
 				revised.Add(card);
             }
 			else
@@ -387,7 +387,7 @@ public class UI_BattleShowHand : UI_Panel, IRecordInstance
         foreach (BattleCardInHand c in cards)
 		{
 			c.SetState(hand.Contains(c.move)
-				? BattleCardInHand.CardState.disabled 
+				? BattleCardInHand.CardState.inactive 
 				: BattleCardInHand.CardState.hidden);
         }
 		

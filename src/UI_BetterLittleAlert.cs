@@ -32,7 +32,7 @@ public class UI_BetterLittleAlert : UI_Panel, IRecordInstance
     /// height_unused is accepted but ignored; the new alert's position comes from HighestPoint, so
     /// it stacks above every visible alert.
     /// </summary>
-    public Alert Go(string message, float height_unused, string id = "", int color = 0, float bonusDuration = 0f, 
+    public Alert Go(string message, float height_unused = 100f, string id = "", int color = 0, float bonusDuration = 0f, 
         AudioSequence sound = null, bool wide = false)
     {
         Alert alert = new Alert();

@@ -5,8 +5,6 @@ using TMPro;
 
 using Prime31.ZestKit;
 using Rewired;
-using Steamworks;
-using static UI_DailyChallengesSelection_New;
 
 /// <summary>
 /// Three-card potion picker opened by a CauldronInteractor. Closing the panel always hands control
@@ -107,7 +105,7 @@ public class UI_CauldronBrew : UI_Panel, IRecordInstance
 			}
 		}
 
-		rewardsDeets.text = TextObject.Create("UI_Misc/halloweenCauldronItemsText", "{0}/{1} unique items conjured", "").ToString(numOfNotches.ToString(), numOfRewards.ToString());
+		rewardsDeets.text = TextObject.Create("UI_Misc/halloweenCauldronItemsText", "{0}/{1} unique items conjured", "").ToString(new string[] { numOfNotches.ToString(), numOfRewards.ToString() });
 	}
 
 	void SubmitCard(int index, Transform root)

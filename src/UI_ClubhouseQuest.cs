@@ -63,7 +63,7 @@ public class UI_ClubhouseQuest : UI_Panel, IRecordInstance
 		if (questToShow == null)
 		{
 			//if we STILL didn't generate an RNG quest, that's our 3rd case - Generate an EPIC NEW RNEG QUEST as a fallback.
-			questToShow = ManagerSingleton<QuestManager>.I().ClubhouseGenerate(QuestLibrary.Get().clubhouseRngQuestTemplate, ch);
+			questToShow = ManagerSingleton<QuestManager>.I().ClubhouseGenerate(QuestLibrary.Get().clubhouseRngQuestTemplate, ch, 1);
 		}
 
 		//The quest's content to be rendered onto the clipboard. No buttons, just text
@@ -142,7 +142,7 @@ public class UI_ClubhouseQuest : UI_Panel, IRecordInstance
 		if (closing) { return; } //no input while leaving
 
 		InputController ic;
-		Player p;	
+		Rewired.Player p;	
 		InputController.GetInputObjects(out ic, out p);
 
 		if (ic.CancelBtn(p)) { BeginClose(); } //press Cancel to leave

@@ -1,5 +1,3 @@
-using LaundryBear.Steam;
-using Steamworks;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

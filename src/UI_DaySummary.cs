@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Prime31.ZestKit;
-using static ColorLibrary;
 using Rewired;
 
 /// <summary>
@@ -230,7 +229,7 @@ public class UI_DaySummary : UI_Panel, IRecordInstance
 		ct.SetText(actionText);
 
 		// Rows with a count of zero are tinted grey instead of the stat colour.
-		ct.container.GetComponent<Image>().color = this.count[index] == 0 ? HelperMonkey.HexToColor(Oobsutils.HexCode_ColorVariety.gray) : this.colors[index];
+		ct.container.GetComponent<Image>().color = this.count[index] == 0 ? HelperMonkey.HexToColor(0x808080) : this.colors[index];
 	}
 
 	private string ActionText(Stats.ActionType action, string countString)
@@ -357,7 +356,7 @@ public class UI_DaySummary : UI_Panel, IRecordInstance
 			return;
 		}
 
-		InputController inputController; Player player;
+		InputController inputController; Rewired.Player player;
 		InputController.GetInputObjects(out inputController, out player);
 
 		if (inputController.CancelBtn(player))
@@ -415,7 +414,7 @@ public class UI_DaySummary : UI_Panel, IRecordInstance
 
 		int curXP = Mathf.RoundToInt(totalXP_lerped);
 		int maxXP = GetCurrentCap();
-		this.xpText_total.text = xpFormat.ToString(curXP.ToString(), maxXP.ToString());
+		this.xpText_total.text = xpFormat.ToString(new string[] { curXP.ToString(), maxXP.ToString() });
 	}
 
 

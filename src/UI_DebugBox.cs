@@ -652,7 +652,7 @@ public class UI_DebugBox : UI_Panel, IRecordInstance
 		// Input is ignored while a newer modal sits on top, so Cancel closes only the front panel.
 		if (ManagerSingleton<UIManager>.I().NewerModalsExist(this)) return;
 
-		InputController.GetInputObjects(out InputController ic, out Player playerA);
+		InputController.GetInputObjects(out InputController ic, out Rewired.Player playerA);
 		if (ic.CancelBtn(playerA)) BeginClose();
 
 		

@@ -38,7 +38,7 @@ public class UI_DecorModeTooltips : UI_Panel, IRecordInstance
 		// pressing it again mid-edit does nothing here.
 		if (!PlaceItemHelper.HasInstance) {
 			InputController ic;
-			Player qqq;
+			Rewired.Player qqq;
 			InputController.GetInputObjects(out ic, out qqq);
 			if (ic.DecorateBtn(qqq)) {
 				PlaceItemHelper.I().EnterSelectMode();

@@ -560,7 +560,7 @@ public class UI_DepositTest : UI_Panel, IRecordInstance
 	void Update() {
 		if (opening || closing) return;
 		InputController ic;
-		Player p;
+		Rewired.Player p;
 		InputController.GetInputObjects(out ic, out p);
 		// Cancel first returns a held item; only with nothing held does it close the panel.
 		if (ic.CancelBtn(p)) {

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using SeasonsData;
 using static HelperMonkey;
 using static InventoryManager;
 using static AudioLibrary;
@@ -74,7 +73,7 @@ public class UI_EnclosureDesignB : UI_Panel, IRecordInstance
 
         if (!r.IsMet(PlayerInv()))
         {
-            GetPanel<UI_ErrorTip>().Init((string)TextObject.Create("UI_General/dontHaveItems", "You don't have the items!", ""), 3, true, true, true);
+            UIManager.I().GetPanel<UI_ErrorTip>().Init((string)TextObject.Create("UI_General/dontHaveItems", "You don't have the items!", ""), 3, true, true, true);
             return;
         }
 
@@ -86,7 +85,7 @@ public class UI_EnclosureDesignB : UI_Panel, IRecordInstance
         }
         else
         {
-            GetPanel<UI_FilteredInventoryList>().Init(
+            UIManager.I().GetPanel<UI_FilteredInventoryList>().Init(
             ItemIsFig, (string)TextObject.QuickObj("Choose a figurine to use", "UI_GlimmyGlobe", 20, "", ""), (string)TextObject.Create("UI_Misc/choose", "Choose", ""), false, -631.96f);
             UI_FilteredInventoryList.instance.action += Confirm;
             UI_FilteredInventoryList.instance.singleItemsOnly = true;
@@ -121,7 +120,7 @@ public class UI_EnclosureDesignB : UI_Panel, IRecordInstance
         if (!instant)
         {
             // The override ease is set right before the call so it applies to this slide only.
-            UIManager.overrideSlideEase = toggle ? Ease.Type.BackInOut : Ease.Type.CubicInOut;
+            UIManager.overrideSlideEase = toggle ? (int)Prime31.ZestKit.EaseType.BackInOut : (int)Prime31.ZestKit.EaseType.CubicInOut;
             ManagerSingleton<UIManager>.I().SlideSection(transform, toggle ? offscreen : onscreen, toggle ? onscreen : offscreen, toggle, 1f, true);
         }
         else
@@ -305,7 +304,7 @@ public class UI_EnclosureDesignB : UI_Panel, IRecordInstance
 
     private void GetRewardAndThenReturnToNormalMode(OobletsItem itm)
     {
-        GetPanel<UI_JunkGet_Simple>().Go(itm, true);
+        UIManager.I().GetPanel<UI_JunkGet_Simple>().Go(itm, true);
         UI_JunkGet_Simple.instance.onClose = ReturnToNormalMode;
     }
 

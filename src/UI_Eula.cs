@@ -67,7 +67,7 @@ public class UI_Eula : UI_Panel, IRecordInstance
     string EulaText()
     {
         string r;
-        if(Common.IsSwitch)
+        if(DeveloperSettings.Get().buildType == DeveloperSettings.BuildType.Switch)
         {
             r = eulaText_switch.text;
         }

@@ -1,6 +1,4 @@
 using UnityEngine;
-using ICL.Thing;
-using ICL.Experience;
 public class UI_ExperimentalInfo : UI_Panel, IRecordInstance
 {
 	public static UI_ExperimentalInfo instance;

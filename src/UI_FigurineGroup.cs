@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using static HelperMonkey;
-using SeasonsData;
 using Stats;
 
 public class UI_FigurineGroup : UI_Panel, IRecordInstance
@@ -59,7 +58,7 @@ public class UI_FigurineGroup : UI_Panel, IRecordInstance
     {
         CollectableItem ci = SafeFetch(index, figurineGroup.groupStatus.inSlots);
         if (ci == null) return;
-        GetPanel<UI_OobletInfo>().Go(ci as FigurineItem);
+        UIManager.I().GetPanel<UI_OobletInfo>().Go(ci as FigurineItem);
     }
 
     void Refresh()
@@ -116,12 +115,12 @@ public class UI_FigurineGroup : UI_Panel, IRecordInstance
             // Shows an error instead of an empty picker when the player has no figurines.
             if (!UI_FilteredInventoryList.FilterHasResults(Figurines))
             {
-                GetPanel<UI_ErrorTip>().Init(nothingToPutHere.ToString(), -1, false, true, true);
+                UIManager.I().GetPanel<UI_ErrorTip>().Init(nothingToPutHere.ToString(), -1, false, true, true);
                 return;
             }
             // The panel is fetched before Init so the delegates are attached before the list first
             // filters and renders.
-            GetPanel<UI_FilteredInventoryList>();
+            UIManager.I().GetPanel<UI_FilteredInventoryList>();
             UI_FilteredInventoryList.instance.action += SubmitFigurine;
             UI_FilteredInventoryList.instance.singleItemsOnly = true;
             UI_FilteredInventoryList.instance.disableFilter += FigurineDoesntMatchHook;

@@ -101,9 +101,9 @@ public class UI_FilteredInventoryList : UI_Panel, IRecordInstance {
 		// A disabled button is still listed and still submits, but SubmitCell then routes it to
 		// disabledAction with an amount of -1.
 		if (disableFilter != null && disableFilter(c.template)) {
-			root.GetComponentInChildren<AltButtonJuice2>().Disable(makeGray: true);
+			root.GetComponentInChildren<AltButtonJuice2>().Disable(greyout: true);
 		} else {
-			root.GetComponentInChildren<AltButtonJuice2>().UnDisable(makeGray: true);
+			root.GetComponentInChildren<AltButtonJuice2>().UnDisable(greyOut: true);
 		}
 		root.Find("btn/img").GetComponent<Image>().sprite = c.template.Sprite;
 		root.Find("quant/txt").GetComponent<TMP_Text>().text = c.amt.ToString();
@@ -117,7 +117,7 @@ public class UI_FilteredInventoryList : UI_Panel, IRecordInstance {
 		// out of the quantity step with cancel does not refund it.
 		if (showGummyTooltip && ManagerSingleton<PlayerShopManager>.I().shopIsOpen) {
 			if (ManagerSingleton<InventoryManager>.I().currentPlayerEnergy < PlayerShopLibrary.Get().restockEnergy) {
-				ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(UI_ErrorTip.notEnoughEnergy.ToString(),showGum:false);
+				ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(UI_ErrorTip.notEnoughEnergy.ToString());
 				return;
 			}
 			// The energy display is wrapped so that a failure there is only logged and the energy
@@ -260,7 +260,7 @@ public class UI_FilteredInventoryList : UI_Panel, IRecordInstance {
 		if (Time.unscaledTime - lastUISlideTime <= 0.5f)	return;
 
 		InputController inputCtrl;
-		Player rPlayer;
+		Rewired.Player rPlayer;
 		InputController.GetInputObjects(out inputCtrl,out rPlayer);
 		if (inputCtrl.CancelBtn(rPlayer)) {
 			switch (state) {

@@ -108,20 +108,20 @@ public class UI_Fishing : UI_Panel, IRecordInstance
         if (state != State.showingCatch)
         {
             UIManager ui = ManagerSingleton<UIManager>.I();
-            ui.SlideSection(doneGrp, doneGrp, offHk, instant: false);
-            ui.SlideSection(resultsGrp, resultsGrp, resultsOff, instant: false);
+            ui.SlideSection(doneGrp, doneGrp, offHk, onOrOff: false);
+            ui.SlideSection(resultsGrp, resultsGrp, resultsOff, onOrOff: false);
         }
 
         switch (state)
         {
             case State.readyToFish:
                 CameraLerp.instance.SwitchState(GraphicsLibrary.Get().FishingCams()[0]);
-                ManagerSingleton<UIManager>.I().SlideSection(okGrp, okGrp, offHk, instant: false);
-                ManagerSingleton<UIManager>.I().SlideSection(fishBtnGrp, fishBtnGrp, onHk, instant: true);
+                ManagerSingleton<UIManager>.I().SlideSection(okGrp, okGrp, offHk, onOrOff: false);
+                ManagerSingleton<UIManager>.I().SlideSection(fishBtnGrp, fishBtnGrp, onHk, onOrOff: true);
                 break;
             case State.fishing:
-                ManagerSingleton<UIManager>.I().SlideSection(okGrp, okGrp, offHk, instant: false);
-                ManagerSingleton<UIManager>.I().SlideSection(fishBtnGrp, fishBtnGrp, offHk, instant: false);
+                ManagerSingleton<UIManager>.I().SlideSection(okGrp, okGrp, offHk, onOrOff: false);
+                ManagerSingleton<UIManager>.I().SlideSection(fishBtnGrp, fishBtnGrp, offHk, onOrOff: false);
                 break;
             case State.showingCatch:
                 // Checked before GetItem so the answer reflects bait left after the cast consumed
@@ -136,23 +136,23 @@ public class UI_Fishing : UI_Panel, IRecordInstance
                     itemName[i].text = outputItem.DisplayName();
                 }
 
-                ManagerSingleton<UIManager>.I().SlideSection(resultsGrp, resultsGrp, resultsOn, instant: true);
+                ManagerSingleton<UIManager>.I().SlideSection(resultsGrp, resultsGrp, resultsOn, onOrOff: true);
                 if (showOk)
                 {
-                    ManagerSingleton<UIManager>.I().SlideSection(okGrp, okGrp, onHk, instant: true);
+                    ManagerSingleton<UIManager>.I().SlideSection(okGrp, okGrp, onHk, onOrOff: true);
                 }
                 else
                 {
-                    ManagerSingleton<UIManager>.I().SlideSection(doneGrp, doneGrp, onHk, instant: true);
-                    ManagerSingleton<UIManager>.I().SlideSection_Instant(baitsGrp, offHk);
-                    ManagerSingleton<UIManager>.I().SlideSection_Instant(okGrp, offHk);
+                    ManagerSingleton<UIManager>.I().SlideSection(doneGrp, doneGrp, onHk, onOrOff: true);
+                    ManagerSingleton<UIManager>.I().SlideSection_Instant(baitsGrp, offHk, false);
+                    ManagerSingleton<UIManager>.I().SlideSection_Instant(okGrp, offHk, false);
                 }
 
 
                 break;
             case State.chooseBait:
                 CameraLerp.instance.SwitchState(GraphicsLibrary.Get().FishingCams()[0]);
-                ManagerSingleton<UIManager>.I().SlideSection(okGrp, okGrp, offHk, instant: false);
+                ManagerSingleton<UIManager>.I().SlideSection(okGrp, okGrp, offHk, onOrOff: false);
                 break;
         }
 
@@ -279,7 +279,7 @@ public class UI_Fishing : UI_Panel, IRecordInstance
 
         // Bait buttons are greyed and disabled once fishing starts or the catch is shown.
         bool active = (state == State.chooseBait || state == State.readyToFish);
-        GraphicsLibrary.GreyOut(root.gameObject, !active, fade: true);
+        GraphicsLibrary.GreyOut(root.gameObject, !active, fadeText: true);
         root.GetComponentInChildren<Button>().interactable = active;
 
         CollectableItem cur = baitCollection[index];        

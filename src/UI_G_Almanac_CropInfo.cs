@@ -74,7 +74,7 @@ public class UI_G_Almanac_CropInfo : MonoBehaviour
 
         CropData cropData = FarmingLibrary.Get().GetCropType(cropItem.associatedCrop2);
         // A crop with no seed scene shows "unknown".
-        string sceneName = cropData.seedFoundIn==SceneName.none? "unknown": SceneDataLibrary.Get()
+        string sceneName = cropData.seedFoundIn==SceneTag.notApplicable? "unknown": SceneDataLibrary.Get()
             .GetSceneInfo(cropData.seedFoundIn).sceneVisualName_obj;
 
         foundIn.text = TextObject.QuickObj("found in: {0}", "UI_Misc", 20, "", "").ToString(GraphicsLibrary.Get().HighlightRichText(sceneName, "#FF6161"));

@@ -212,7 +212,7 @@ public class UI_GameHUD : UI_Panel, IRecordInstance
 		if (!ServiceSingleton<GameManager>.I().InNormalState()) return;
 
 		InputController input;
-		Player player;
+		Rewired.Player player;
 		InputController.GetInputObjects(out input, out player);
 
 		// Quest buttons are ignored in precision mode, matching the quest HUD being hidden then.

@@ -43,7 +43,7 @@ public class UI_GenericOobletList : UI_Panel, IRecordInstance {
 		if (ManagerSingleton<UIManager>.I().highestModal != this)	return;
 
 		InputController inputCtrl;
-		Player rPlayer;
+		Rewired.Player rPlayer;
 		InputController.GetInputObjects(out inputCtrl,out rPlayer);
 		if (inputCtrl.CancelBtn(rPlayer)) {
 			// Cancel passes null in place of a chosen ooblet before the panel closes.

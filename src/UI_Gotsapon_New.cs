@@ -133,7 +133,7 @@ public class UI_Gotsapon_New : UI_Panel, IRecordInstance
         if (closing) return;
 
         InputController input;
-        Player player;
+        Rewired.Player player;
         InputController.GetInputObjects(out input, out player);
 		
         if (input.CancelBtn(player))

@@ -1,11 +1,6 @@
 using UnityEngine;
-using ICL.Thing;
-using ICL.Ooblet;
-using ICL.Quest;
 using TMPro;
 using UnityEngine.UI;
-using ICL.UI;
-using ICL.Audio;
 
 /// <summary>
 /// Almanac page of the book, with four tabs (ooblets, crops, recipes, found items); each tab pairs
@@ -44,7 +39,7 @@ public class UI_GrumboireAlmanac : UI_Panel, IRecordInstance, IGrumboirePage
 	{
 		// Pick the tab strip for the active control scheme; only that strip gets the tabChanged
 		// handler.
-		tabs = MetaManager.I().ControlScheme() == DeveloperSettings.ControlScheme.gamepad ? tabs_gamepad : tabs_kbm;
+		tabs = MetaManager.I().ControlScheme() == DeveloperSettings.ControlScheme.controller ? tabs_gamepad : tabs_kbm;
 		tabs.tabChanged += ChangedTab;
 
 		// Order of these labels sets the tab indices that ChangedTab and ExitedTab switch on: 0

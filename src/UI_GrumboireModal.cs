@@ -1,7 +1,3 @@
-using Cinematic;
-using ICL.Audio;
-using ICL.Experience;
-using ICL.Ooblet;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -128,7 +124,7 @@ public class UI_GrumboireModal : UI_Panel, IRecordInstance {
 		// until dismissed.
 		if (panel is UI_Inventory && !UI_Inventory.CanClose())
 		{
-			UIManager.I().GetPanel<UI_ErrorTip>().Init(UI_Inventory.placeItemFirst.ToString(), autoclose:false, useSound:true, openRootially:true);
+			UIManager.I().GetPanel<UI_ErrorTip>().Init(UI_Inventory.placeItemFirst.ToString(), playGenericSound: true);
 			return;
 		}
 
@@ -198,7 +194,7 @@ public class UI_GrumboireModal : UI_Panel, IRecordInstance {
 		// Same inventory guard as ClickedOnPage, applied to tab and hot item page flips.
 		if (src is UI_Inventory && !UI_Inventory.CanClose())
 		{
-			UIManager.I().GetPanel<UI_ErrorTip>().Init(UI_Inventory.placeItemFirst.ToString(), autoclose: false, useSound: true, openRootially: true);
+			UIManager.I().GetPanel<UI_ErrorTip>().Init(UI_Inventory.placeItemFirst.ToString(), playGenericSound: true);
 			return;
 		}
 		UILibrary.GrumboirePage next = UILibrary.Get().GetNext(current, dir);

@@ -1,7 +1,5 @@
-using ICL.Ooblet;
 using Rewired;
 using UnityEngine;
-using Ooblet;
 
 /// <summary>
 /// Ooblets page: a list on one side, an info panel that can take focus on the other.
@@ -59,7 +57,7 @@ public class UI_GrumboireNewOoblets : UI_Panel, IRecordInstance, IGrumboirePage
 		if (UIManager.I().highestModal != this) return;
 
 		InputController I;
-		Player player;
+		Rewired.Player player;
 		InputController.GetInputObjects(out I, out player);
 
 

@@ -117,7 +117,7 @@ public class UI_HairChooser_New : UI_Panel, IRecordInstance
 
         for (int i = 0; i < ManagerSingleton<ShopManager>.I().hairShop.availableItems.Length; i++)
         {
-            if (ManagerSingleton<ShopManager>.I().hairShop.availableItems[i].item.displayType == ((!changingFacialHair) ? ReferenceableObject.DisplayType.Hair : ReferenceableObject.DisplayType.Beard))
+            if (ManagerSingleton<ShopManager>.I().hairShop.availableItems[i].item.displayType == ((!changingFacialHair) ? PurchaseDisplayType.hair : PurchaseDisplayType.facialhair))
                 h.Add(ManagerSingleton<ShopManager>.I().hairShop.availableItems[i].item as HairMeshItem);
         }
 
@@ -193,7 +193,7 @@ public class UI_HairChooser_New : UI_Panel, IRecordInstance
         if (ManagerSingleton<UIManager>.I().NewerModalsExist(this)) return;
 
         InputController input;
-        Player player;
+        Rewired.Player player;
         InputController.GetInputObjects(out input, out player);
 
         if (input.CancelBtn(player))

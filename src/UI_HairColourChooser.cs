@@ -6,7 +6,6 @@ using TMPro;
 using Rewired;
 using Prime31.ZestKit;
 using Stats;
-using UnityEngine.SocialPlatforms;
 #if UNITY_STANDALONE
 using Facepunch.Steamworks;
 #endif

@@ -6,16 +6,8 @@ using UnityEngine.EventSystems;
 using TMPro;
 using UnityEngine.UI;
 using Rewired;
-using Dialogue;
-using UILibrary;
-using QuestLibrary;
 using Stats;
-using Wardrobe;
 using Patoots;
-using QuestNodes;
-using DialogueHelpers;
-using ReferenceIdLibrary;
-using FurnitureLibrary;
 
 /// <summary>
 /// Inventory page of the grumboire. A stack is "held" while UI_DepositTest.heldCell is non-null and
@@ -507,7 +499,7 @@ public class UI_Inventory : UI_Panel, IRecordInstance, IGrumboirePage
         }
 
         InputController ic;
-        Player p;
+        Rewired.Player p;
         InputController.GetInputObjects(out ic, out p);
 
         // Tab right and hot-item up both go to the next grumboire page, and their left or down
@@ -760,7 +752,7 @@ public class UI_Inventory : UI_Panel, IRecordInstance, IGrumboirePage
             // only if the player confirms.
             if(ManagerSingleton<InventoryManager>.I().currentPlayerEnergy + asHI.PlayerEnergyInc > ps)
             {
-                ManagerSingleton<UIManager>.I().GetPanel<UI_ConfirmationDialog>(null, UIPanel.placementStates.middle).Init(overtiredConf.ToString(), 0);
+                ManagerSingleton<UIManager>.I().GetPanel<UI_ConfirmationDialog>(null, 1).Init(overtiredConf.ToString(), 0);
                 UI_ConfirmationDialog.instance.action += Eat;
                 return;
             }
@@ -803,8 +795,8 @@ public class UI_Inventory : UI_Panel, IRecordInstance, IGrumboirePage
         meter.HardSet(ManagerSingleton<InventoryManager>.I().playerXP, UI_DaySummary.GetCurrentCap());
 
         xpText_total.text = TextObject.Create("UI_General/xpFormat","{0}/{1} xp")
-            .ToString(Mathf.RoundToInt(ManagerSingleton<InventoryManager>.I().playerXP).ToString(),
-            UI_DaySummary.GetCurrentCap().ToString());
+            .ToString(new string[] { Mathf.RoundToInt(ManagerSingleton<InventoryManager>.I().playerXP).ToString(),
+            UI_DaySummary.GetCurrentCap().ToString() });
     }
 
     /// <summary>
@@ -901,7 +893,7 @@ public class UI_Inventory : UI_Panel, IRecordInstance, IGrumboirePage
         // "Delete {0}?" format.
         itemName = "<color=#4be8c1>" + itemName + "</color>";
         string msg = deleteConf.ToString(itemName);
-        ManagerSingleton<UIManager>.I().GetPanel<UI_ConfirmationDialog>(null, UIPanel.placementStates.middle).Init(msg, 0);
+        ManagerSingleton<UIManager>.I().GetPanel<UI_ConfirmationDialog>(null, 1).Init(msg, 0);
         // The item is deleted only when the dialog is confirmed.
         UI_ConfirmationDialog.instance.action += DoDelete;
     }

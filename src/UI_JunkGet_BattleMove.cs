@@ -83,7 +83,7 @@ public class UI_JunkGet_BattleMove : UI_Panel, IRecordInstance
 		// Reuses a single renderer slot for each move, rebuilding the list to one entry every
 		// time.
 		UI_BattleMoveRenderer2 r = GetMoveRenderer(1)[0];
-		r.Render(move, false);
+		r.Render(move, false, null, 0);
 		// Update slows this spinner once the new move is shown.
 		spinner = r.GetComponentInChildren<SpinAThing>();
 		itemName.text = move.visualName_obj;

@@ -5,7 +5,6 @@ using Prime31.ZestKit;
 using TMPro;
 using System;
 using UnityEngine.UI;
-using SoldeNix.Platform;
 
 /// <summary>
 /// Popup that steps through rewards one at a time; each is granted when confirmed, and custom

@@ -61,7 +61,7 @@ public class UI_LinearMeter : MonoBehaviour
         }
     }
 
-    public void HardSet(float v, float mv)
+    public void HardSet(float v, float mv = 1f)
     {
         this.value = v;
         this.maxValue = mv;

@@ -145,7 +145,7 @@ public class UI_LookAtGlimmy : UI_Panel, IRecordInstance
     }
     void SpinControls(Rewired.Player controller)
     {
-        if (MetaManager.I().ControlScheme() == DeveloperSettings.ControlScheme.gamepad)
+        if (MetaManager.I().ControlScheme() == DeveloperSettings.ControlScheme.controller)
         {
             LeftStick_Update(controller);
         }

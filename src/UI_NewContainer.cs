@@ -221,7 +221,7 @@ public class UI_NewContainer : UI_Panel, IRecordInstance
 			? ""
 			: quickMoveTooltip.ToString();
 
-		if (MetaManager.I().ControlScheme() == DeveloperSettings.ControlScheme.keyboard)
+		if (MetaManager.I().ControlScheme() == DeveloperSettings.ControlScheme.justKeyboard)
 		{
 			tt.btn2 = hookIsHoldingStuff
 			? (cellIsEmpty || UI_DepositTest.heldCell.template == cell.template
@@ -515,7 +515,7 @@ public class UI_NewContainer : UI_Panel, IRecordInstance
 			UpdatePrevTooltip();
 		}
 		InputController inputController;
-		Player playerInput;
+		Rewired.Player playerInput;
 		InputController.GetInputObjects(out inputController, out playerInput);
 
 		// Cancel first puts back a held item; only when nothing is held does it close the panel.

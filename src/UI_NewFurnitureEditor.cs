@@ -124,19 +124,19 @@ public class UI_NewFurnitureEditor : UI_Panel, IRecordInstance
         wallpapers = ManagerSingleton<InventoryManager>.I().decorInventory.GetFilteredCells(new ItemFilterDelegate(ItemLibrary.ItemIsWallpaper));
         floors = ManagerSingleton<InventoryManager>.I().decorInventory.GetFilteredCells(new ItemFilterDelegate(ItemLibrary.ItemIsFlooring));
         paints = ManagerSingleton<InventoryManager>.I().decorInventory.GetFilteredCells(new ItemFilterDelegate(ItemLibrary.ItemIsPaint));
-        furnitureList.renderDelegate = (ListBehaviourHandler.ItemDelegate)Delegate.Combine(furnitureList.renderDelegate, new ListBehaviourHandler.ItemDelegate(RenderFurniture));
-        furnitureList.selectDelegate = (ListBehaviourHandler.ItemDelegate)Delegate.Combine(furnitureList.selectDelegate, new ListBehaviourHandler.ItemDelegate(SelectItem));
-        furnitureList.deselectDelegate = (ListBehaviourHandler.ItemDelegate)Delegate.Combine(furnitureList.deselectDelegate, new ListBehaviourHandler.ItemDelegate(DeselectItem));
-        furnitureList.submitDelegate = (ListBehaviourHandler.ItemDelegate)Delegate.Combine(furnitureList.submitDelegate, new ListBehaviourHandler.ItemDelegate(SubmitFurniture));
-        furnitureList.rightClickDelegate = (ListBehaviourHandler.ItemDelegate)Delegate.Combine(furnitureList.rightClickDelegate, new ListBehaviourHandler.ItemDelegate(RightClickFurniture_Editor));
+        furnitureList.renderDelegate += RenderFurniture;
+        furnitureList.selectDelegate += SelectItem;
+        furnitureList.deselectDelegate += DeselectItem;
+        furnitureList.submitDelegate += SubmitFurniture;
+        furnitureList.rightClickDelegate += RightClickFurniture_Editor;
 
-        shopFurnitureList.renderDelegate = (ListBehaviourHandler.ItemDelegate)Delegate.Combine(shopFurnitureList.renderDelegate, new ListBehaviourHandler.ItemDelegate(RenderShopFurniture));
-        shopFurnitureList.selectDelegate = (ListBehaviourHandler.ItemDelegate)Delegate.Combine(shopFurnitureList.selectDelegate, new ListBehaviourHandler.ItemDelegate(SelectItem));
-        shopFurnitureList.deselectDelegate = (ListBehaviourHandler.ItemDelegate)Delegate.Combine(shopFurnitureList.deselectDelegate, new ListBehaviourHandler.ItemDelegate(DeselectItem));
-        shopFurnitureList.submitDelegate = (ListBehaviourHandler.ItemDelegate)Delegate.Combine(shopFurnitureList.submitDelegate, new ListBehaviourHandler.ItemDelegate(SubmitFurniture));
-        shopFurnitureList.rightClickDelegate = (ListBehaviourHandler.ItemDelegate)Delegate.Combine(shopFurnitureList.rightClickDelegate, new ListBehaviourHandler.ItemDelegate(RightClickFurniture_Editor));
+        shopFurnitureList.renderDelegate += RenderShopFurniture;
+        shopFurnitureList.selectDelegate += SelectItem;
+        shopFurnitureList.deselectDelegate += DeselectItem;
+        shopFurnitureList.submitDelegate += SubmitFurniture;
+        shopFurnitureList.rightClickDelegate += RightClickFurniture_Editor;
 
-        tabs.tabChanged = (UI_Tabs.TabDelegate)Delegate.Combine(tabs.tabChanged, new UI_Tabs.TabDelegate(ChangedTab));
+        tabs.tabChanged += ChangedTab;
         // The tab index is read before Fill and SelectTab run. Selecting a tab raises ChangedTab,
         // which overwrites mLastOpenedTab.
         int last = mLastOpenedTab;
@@ -152,18 +152,18 @@ public class UI_NewFurnitureEditor : UI_Panel, IRecordInstance
             //We don't need this until customizable.
             bumpers.SetActive(false);
         }
-        wallpaperList.renderDelegate = (ListBehaviourHandler.ItemDelegate)Delegate.Combine(wallpaperList.renderDelegate, new ListBehaviourHandler.ItemDelegate(RenderWallpaper));
-        wallpaperList.submitDelegate = (ListBehaviourHandler.ItemDelegate)Delegate.Combine(wallpaperList.submitDelegate, new ListBehaviourHandler.ItemDelegate(SubmitWallpaper));
-        wallpaperList.selectDelegate = (ListBehaviourHandler.ItemDelegate)Delegate.Combine(wallpaperList.selectDelegate, new ListBehaviourHandler.ItemDelegate(SelectWallpaper));
-        wallpaperList.deselectDelegate = (ListBehaviourHandler.ItemDelegate)Delegate.Combine(wallpaperList.deselectDelegate, new ListBehaviourHandler.ItemDelegate(DeselectWallpaper));
-        floorsList.renderDelegate = (ListBehaviourHandler.ItemDelegate)Delegate.Combine(floorsList.renderDelegate, new ListBehaviourHandler.ItemDelegate(RenderFloor));
-        floorsList.submitDelegate = (ListBehaviourHandler.ItemDelegate)Delegate.Combine(floorsList.submitDelegate, new ListBehaviourHandler.ItemDelegate(SubmitFloor));
-        floorsList.selectDelegate = (ListBehaviourHandler.ItemDelegate)Delegate.Combine(floorsList.selectDelegate, new ListBehaviourHandler.ItemDelegate(SelectFloor));
-        floorsList.deselectDelegate = (ListBehaviourHandler.ItemDelegate)Delegate.Combine(floorsList.deselectDelegate, new ListBehaviourHandler.ItemDelegate(DeselectFloor));
-        paintList.renderDelegate = (ListBehaviourHandler.ItemDelegate)Delegate.Combine(paintList.renderDelegate, new ListBehaviourHandler.ItemDelegate(RenderPaint));
-        paintList.submitDelegate = (ListBehaviourHandler.ItemDelegate)Delegate.Combine(paintList.submitDelegate, new ListBehaviourHandler.ItemDelegate(SubmitPaint));
-        paintList.selectDelegate = (ListBehaviourHandler.ItemDelegate)Delegate.Combine(paintList.selectDelegate, new ListBehaviourHandler.ItemDelegate(SelectPaint));
-        paintList.deselectDelegate = (ListBehaviourHandler.ItemDelegate)Delegate.Combine(paintList.deselectDelegate, new ListBehaviourHandler.ItemDelegate(DeselectPaint));
+        wallpaperList.renderDelegate += RenderWallpaper;
+        wallpaperList.submitDelegate += SubmitWallpaper;
+        wallpaperList.selectDelegate += SelectWallpaper;
+        wallpaperList.deselectDelegate += DeselectWallpaper;
+        floorsList.renderDelegate += RenderFloor;
+        floorsList.submitDelegate += SubmitFloor;
+        floorsList.selectDelegate += SelectFloor;
+        floorsList.deselectDelegate += DeselectFloor;
+        paintList.renderDelegate += RenderPaint;
+        paintList.submitDelegate += SubmitPaint;
+        paintList.selectDelegate += SelectPaint;
+        paintList.deselectDelegate += DeselectPaint;
         Refresh();
     }
 

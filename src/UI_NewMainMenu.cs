@@ -7,7 +7,6 @@ using System.IO;
 using TMPro;
 using Prime31.ZestKit;
 using System;
-using LaundryBear.Utilities;
 using UnityEngine.UI;
 
 public class UI_NewMainMenu : UI_Panel, IRecordInstance
@@ -324,11 +323,11 @@ public class UI_NewMainMenu : UI_Panel, IRecordInstance
         SceneTag dbiome = ss.defaultScene;
         switch (ss.gameInitType)
         {
-            case StartingScenario.GameInitType.quickstart_basicScene:
+            case StartingScenario.GameInitType.quickstart_debug:
                 {
 
                     ServiceSingleton<GameManager>.I().sceneTransition = new SceneTransition(dbiome, 0.4f, 0.4f, SceneTransition.TravelMode.walk);
-                    // Only the basic-scene quickstart sets a custom entrance and initializes the
+                    // Only the debug quickstart sets a custom entrance and initializes the
                     // scenario directly instead of entering the create-new-game state.
                     ServiceSingleton<GameManager>.I().sceneTransition.customEntrance = "cauldron_standHook";
 

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using TMPro;
 using System;
 using LaundryBear.PlatformServices;
-using LaundryBear.ServiceLocator;
+using LaundryBear;
 
 /// <summary>
 /// Text-entry panel for naming things: on-screen keys, a physical keyboard field, or the Steam

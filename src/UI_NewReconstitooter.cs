@@ -232,7 +232,7 @@ public class UI_NewReconstitooter : UI_Panel, IRecordInstance
 
     void Refresh()
     {
-        invRend.Refresh();
+        invRend.Refresh(false);
 
         processingLbh.FillList((r.processingItems == null) ? 0 : r.processingItems.Count);
 

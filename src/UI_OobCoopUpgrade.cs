@@ -125,6 +125,6 @@ public class UI_OobCoopUpgrade : UI_Panel, IRecordInstance
         // With none held only the required amount is shown, in a narrow 40-wide badge; otherwise
         // "have/need", e.g. "2/5", in a 100-wide badge.
         amt_bg.GetComponentInChildren<TMP_Text>().text = (dontHave) ? ing.amt.ToString() : have.ToString() + "/" + ing.amt.ToString();
-        amt_bg.transform.AsRect().sizeDelta = new Vector2((dontHave) ? 40 : 100, 40);
+        ((RectTransform)amt_bg.transform).sizeDelta = new Vector2((dontHave) ? 40 : 100, 40);
     }
 }

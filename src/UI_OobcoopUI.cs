@@ -287,7 +287,7 @@ public class UI_OobCoopUI : UI_Panel, IRecordInstance {
 			Transform portraitAnchor = oobletList.uiList.items[i].transform;
 			portraitAnchor = portraitAnchor.Find("btn/content/oobletHook");
 			OobletStats oob = ooblets[i];
-			OobletController oc = oob.UIOoblet();
+			UIOoblet oc = oob.UIOoblet();
 			oc.BeDrawn(portraitAnchor);
 
 			if(selectCommentIndex != -1){
@@ -334,8 +334,8 @@ public class UI_OobCoopUI : UI_Panel, IRecordInstance {
 		bool notFull = ManagerSingleton<OobletManager>.I().Followbabies_SpaceInEntourage();
 		OobletStats oobletStats = furn.oobcoop_assignedOoblets[index];
 		ClearJobsForThisOoblet(oobletStats);
-		// The creature follows the player, or is marked as unable to fit if the entourage is full.
-		oobletStats.status = notFull ? OobletStats.Status.followbabies : OobletStats.Status.followbabies_cannotFit;
+		// The creature follows the player, or goes home if the entourage is full.
+		oobletStats.status = notFull ? OobletStats.Status.following : OobletStats.Status.atHome;
 		oobletStats.workScene = SceneTag.notApplicable;
 		oobletStats.cached_coop = null;
 		if(tag == ItemTag.processor){

@@ -116,7 +116,7 @@ public class UI_OobletChallengePopup2 : UI_Panel, IRecordInstance
         // Entry i is checked against i+1 copies, since the flat list repeats an item once per
         // required unit: with 3 of one item, entries 0,1,2 need 1,2,3.
         bool has = InventoryManager.PlayerInv().HasItem(items[index], index + 1);
-        root.Find("icon").gameObject.GreyOut(!has);
+        GraphicsLibrary.GreyOut(root.Find("icon").gameObject, !has);
         root.Find("check").gameObject.SetActive(has);
     }
 

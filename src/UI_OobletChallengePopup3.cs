@@ -70,7 +70,7 @@ public class UI_OobletChallengePopup3 : UI_Panel, IRecordInstance
         root.Find("icon").GetComponent<UnityEngine.UI.Image>().sprite = items[index].Sprite;
         // Entry i needs i+1 copies of its item, as the flat list repeats items per unit.
         bool has = InventoryManager.PlayerInv().HasItem(items[index], index + 1);
-        root.Find("icon").gameObject.GreyOut(!has);
+        GraphicsLibrary.GreyOut(root.Find("icon").gameObject, !has);
         root.Find("check").gameObject.SetActive(has);
     }
 

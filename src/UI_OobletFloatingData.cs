@@ -77,7 +77,7 @@ public class UI_OobletFloatingData : UI_Panel
 
 		// The clone goes under the template's parent so it lands on the same canvas; the template
 		// stays inactive and is switched on below.
-		RectTransform hpInstance = (Instantiate(hpPrefab, hpPrefab.transform.parent) as GameObject).transform.RT();
+		RectTransform hpInstance = (RectTransform)(Instantiate(hpPrefab, hpPrefab.transform.parent) as GameObject).transform;
 
         TMP_Text hpText = hpInstance.Find("text").GetComponent<TMP_Text>();
 

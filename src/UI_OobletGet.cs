@@ -59,11 +59,11 @@ public class UI_OobletGet : UI_Panel, IRecordInstance
     {
 		oob = ooblet;
 
-		oob.UIOoblet(OobletAnimationState.idle).BeDrawn(oobletHook);
+		oob.UIOoblet(0).BeDrawn(oobletHook);
 
         // The random idle index uses the int overload of Random.Range, whose upper bound is
         // exclusive, so every dance can be picked.
-        oob.UIOoblet(OobletAnimationState.idle).OverrideIdle(OobletLibrary.Get().danceIdles[Random.Range(0, OobletLibrary.Get().danceIdles.Length)], 1);
+        oob.UIOoblet(0).OverrideIdle(OobletLibrary.Get().danceIdles[Random.Range(0, OobletLibrary.Get().danceIdles.Length)], 1);
 
         StartCoroutine(GoRoutine());
 	}
@@ -144,7 +144,7 @@ public class UI_OobletGet : UI_Panel, IRecordInstance
 			return;
         }
 
-		oob.UIOoblet(OobletAnimationState.idle).BeDrawn(oobletHook);
+		oob.UIOoblet(0).BeDrawn(oobletHook);
 	}
 
 

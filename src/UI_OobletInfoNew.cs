@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using HelperFunctions;
 using TMPro;
 
 /// <summary>

@@ -6,7 +6,6 @@ using Prime31.ZestKit;
 using UnityEngine;
 
 using UnityEngine.UI;
-using _Scripts;
 
 public class UI_OobletLevelUp : UI_Panel, IRecordInstance
 {

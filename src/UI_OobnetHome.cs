@@ -49,7 +49,7 @@ public class UI_OobnetHome : UI_OobnetPage, IRecordInstance
         if (EnablePetitionTab())
         {            
             // The tab's parent is toggled, so the whole container hides until the story reaches
-            // submitPetition.
+            // seeOobnetFirstTime.
             petitionTab.transform.parent.gameObject.SetActive(true);
         }
         else
@@ -72,9 +72,9 @@ public class UI_OobnetHome : UI_OobnetPage, IRecordInstance
     
     private bool EnablePetitionTab()
     {
-        // This depends on the EventState enum order, since any state declared after submitPetition
+        // This depends on the EventState enum order, since any state declared after seeOobnetFirstTime
         // enables the tab.
-        return EventChain_Oobnet.GetES() >= EventChain_Oobnet.EventState.submitPetition;
+        return EventChain_Oobnet.GetES() >= EventChain_Oobnet.EventState.seeOobnetFirstTime;
     }
 
     public void ClickedFurniture()

@@ -1,4 +1,3 @@
-using SoldeNix.Utilities;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -5,7 +5,6 @@ using System.Reflection;
 using Rewired;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -180,21 +179,21 @@ public class UI_OobnetShop : UI_OobnetPage {
 		}
 		foreach (CollectableItem item in givenItems) {
 			PlaceableItem pItem = item as PlaceableItem;
-			// A category with its furniture value left at none never matches by furniture, so one
+			// A category with its furniture value left at NotApplicable never matches by furniture, so one
 			// entry only filters on the type it was built for.
-			if (pItem && searchCategory.furnitureCategory != PlaceableItem.FurnitureCategory.none
+			if (pItem && searchCategory.furnitureCategory != PlaceableItem.FurnitureCategory.NotApplicable
 			    && pItem.furnitureCategory == searchCategory.furnitureCategory) {
 				newItems.Add(item);
 				continue;
 			}
 			DecorativeItem dItem = item as DecorativeItem;
-			if (dItem && searchCategory.decorativeCategory != DecorativeItem.DecorativeCategory.invalid
+			if (dItem && searchCategory.decorativeCategory != DecorativeItem.DecorativeCategory.NotApplicable
 			    && dItem.IsGivenCategory(searchCategory.decorativeCategory)) {
 				newItems.Add(item);
 				continue;
 			}
 			WearableItem wItem = item as WearableItem;
-			if (wItem && searchCategory.clothingCategory != WearableItem.ClothingCategory.invalid
+			if (wItem && searchCategory.clothingCategory != WearableItem.ClothingCategory.NotApplicable
 			    && wItem.IsGivenCategory(searchCategory.clothingCategory)) {
 				newItems.Add(item);
 				continue;

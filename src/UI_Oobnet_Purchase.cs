@@ -2,7 +2,6 @@ using System;
 using Rewired;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 public class UI_Oobnet_Purchase : UI_OobnetPage, IRecordInstance {

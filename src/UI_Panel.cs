@@ -106,11 +106,11 @@ public class UI_Panel : MonoBehaviour
             InputController.I().SelectThis(defaultButton);
         }
 
-        // With no default button, something is selected only for the standard scheme or when the
+        // With no default button, something is selected only for the controller scheme or when the
         // cursor is hidden.
         if(defaultButton == null)
         {
-            if (MetaManager.I().ControlScheme() == ControlScheme.standard || Cursor.visible == false)
+            if (MetaManager.I().ControlScheme() == DeveloperSettings.ControlScheme.controller || Cursor.visible == false)
                 UIManager.I().SelectAButton(transform);
         }
     }

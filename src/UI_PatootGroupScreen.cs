@@ -57,9 +57,9 @@ public class UI_PatootGroupScreen : UI_Panel, IRecordInstance
         // shifts every row up by one.
         lbh.FillList(grp.patoots.Length - 1);
         // Buying is offered only once the set is unlocked, and the unlock button only for sets
-        // unlocked through ByOTUV2 that are still locked.
+        // of the unlockable type that are still locked.
         buyGrp.SetActive(grp.IsUnlocked());
-        unlockGrp.SetActive(grp.unlockType == PatootGroup.UnlockType.ByOTUV2 && !grp.IsUnlocked());
+        unlockGrp.SetActive(grp.unlockType == PatootGroup.UnlockType.unlockable && !grp.IsUnlocked());
         int num = InventoryManager.PlayerInv().NumberOfThisItem(patootToken);
         tokenCount.text = string.Format("{0} {1}", num, patootToken.QuantifiedName(num));
         groupName.text = grp.grpName;
@@ -174,7 +174,7 @@ public class UI_PatootGroupScreen : UI_Panel, IRecordInstance
 			UI_FloatingGenericDescriber.CloseIfInstanced(false);
 		}
 		InputController inputController;
-		Player p;
+		Rewired.Player p;
 		InputController.GetInputObjects(out inputController, out p);
 		// Cancel goes back to the set list, which is reopened before this panel starts closing.
 		if (inputController.CancelBtn(p))

@@ -1,12 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
-using LaundryBear.Persistence;
-using LaundryBear.Utilities;
 using Rewired;
 using TMPro;
-using I2.Loc;
-using DG.Tweening;
-using LaundryBear.Platform;
 using UnityEngine.EventSystems;
 using Patoots;
 using static UI_PatootGroup;
@@ -82,7 +77,7 @@ public class UI_PatootGroups : UI_Panel, IRecordInstance
 			return;
 		}
 		InputController inputController;
-		Player p;
+		Rewired.Player p;
 		InputController.GetInputObjects(out inputController,out p);
 		if (inputController.CancelBtn(p)){
 			this.BeginClose();

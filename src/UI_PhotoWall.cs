@@ -4,12 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using LaundryBear.Persistence;
-using LaundryBear.Utilities;
 using Rewired;
 using TMPro;
-using I2.Loc;
-using DG.Tweening;
 using static InventoryManager;
 using static InventoryManager.PhotoLibraryPhoto;
 using static UI_NewContainer;
@@ -49,12 +45,12 @@ public class UI_PhotoWall : UI_Panel, IRecordInstance
         var photo1 = HelperMonkey.SafeFetch_List<PhotoLibraryPhoto>(index, ManagerSingleton<InventoryManager>.I().photoWall);
         if (photo1 is not null && photo1.IsNull() is false)
         {
-            ManagerSingleton<UIManager>.I().GetPanel<UI_ShowPhoto>().Init_Photo(photo1);
+            ManagerSingleton<UIManager>.I().GetPanel<UI_ShowPhoto>().Init_Photo(photo1, 0);
         }
         else
         {
             // With no photos at all, the library isn't opened and an error tip is shown.
-            if (PhotoLibraryPhoto.GetAll().Count is 0)
+            if (PhotoLibraryPhoto.GetAll(false).Count is 0)
             {
                 var p = ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>();
                 p.Init(UI_ErrorTip.noMorePhotosToAdd.ToString());
@@ -79,7 +75,7 @@ public class UI_PhotoWall : UI_Panel, IRecordInstance
         {
             var array1 = ManagerSingleton<InventoryManager>.I().photoWall.ToArray();
             array1 = HelperMonkey.ResizeArray(array1, numberOfPhotos);
-            ManagerSingleton<InventoryManager>.I().photoWall = array1.ArrayToList();
+            ManagerSingleton<InventoryManager>.I().photoWall = HelperMonkey.ArrayToList(array1);
         }
         ManagerSingleton<InventoryManager>.I().photoWall[selectedPhotoBox] = photo;
         FillList();
@@ -150,7 +146,7 @@ public class UI_PhotoWall : UI_Panel, IRecordInstance
     {
         var photo1 = HelperMonkey.SafeFetch_List<PhotoLibraryPhoto>(selectedPhotoBox, ManagerSingleton<InventoryManager>.I().photoWall);
         var photoExists = photo1 is not null && photo1.IsNull() is false;
-        if (PhotoLibraryPhoto.GetAll().Count is 0)
+        if (PhotoLibraryPhoto.GetAll(false).Count is 0)
         {
             var p = ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>();
             p.Init(UI_ErrorTip.noMorePhotos.ToString());
@@ -179,7 +175,7 @@ public class UI_PhotoWall : UI_Panel, IRecordInstance
             return;
         }
         InputController inputController;
-        Player p;
+        Rewired.Player p;
         InputController.GetInputObjects(out inputController, out p);
         if (inputController.CancelBtn(p))
         {

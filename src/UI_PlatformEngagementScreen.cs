@@ -1,6 +1,4 @@
-using I2.Loc;
 using LaundryBear;
-using LaundryBear.Persistence;
 using LaundryBear.PlatformServices;
 using OobSave;
 using Rewired;
@@ -108,7 +106,7 @@ public class UI_PlatformEngagementScreen : UI_Panel, IRecordInstance
         if (signedIn && MetaManager.UserPrefsAreLoaded() && !engaged)
         {
 			InputController inputController;
-			Player p;
+			Rewired.Player p;
 			InputController.GetInputObjects(out inputController, out p);
 
 

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using OobSave;
-using LaundryBear.Utilities;
 
 /// <summary>
 /// Save and load error prompt; the buttons shown depend on which setup method ran last.

@@ -2,14 +2,9 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using LaundryBear.Persistence;
-using LaundryBear.Utilities;
 using Rewired;
 using TMPro;
-using I2.Loc;
-using DG.Tweening;
 using TownProjects;
-using static UI_Firework;
 
 /// <summary>
 /// Level-up notice; also used as a generic title and message popup, and Mode chooses what closing

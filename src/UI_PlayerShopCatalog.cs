@@ -188,7 +188,7 @@ public class UI_PlayerShopCatalog : UI_Panel, IRecordInstance
         string cost = selectedReward.pointCost.ToString();
         string confirmationIs = "";
 
-        confirmationIs = buyConfirmation.ToString(cost, customRewardName);
+        confirmationIs = buyConfirmation.ToString(new string[] { cost, customRewardName });
         confirmationIs = GraphicsLibrary.Highlight(confirmationIs);
         ManagerSingleton<UIManager>.I().GetPanel<UI_ConfirmationDialog>(null, 1).Init(confirmationIs, 0f);
         // Added to the dialog instance's action, so the purchase happens only on confirm.

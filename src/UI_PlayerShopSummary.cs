@@ -277,7 +277,7 @@ public class UI_PlayerShopSummary : UI_Panel, IRecordInstance
         meter.HardSet(totalXP_lerped, GetCurrentCap());
         int totalXPint = Mathf.RoundToInt(totalXP_lerped);
         int cap = GetCurrentCap();
-        xpText_total.text = UI_DaySummary.xpFormat.ToString(totalXPint.ToString(), cap.ToString());
+        xpText_total.text = UI_DaySummary.xpFormat.ToString(new string[] { totalXPint.ToString(), cap.ToString() });
     }
 
     public void DoneBtn()

@@ -1,5 +1,3 @@
-using LaundryBear.Utilities;
-using LaundryBear.ServiceLocator;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
@@ -85,7 +83,7 @@ public class UI_Printer : UI_Panel, IRecordInstance
         {
             return;
         }
-        Player rPlayer;
+        Rewired.Player rPlayer;
         InputController controller;
         InputController.GetInputObjects(out controller, out rPlayer);
 
@@ -128,7 +126,7 @@ public class UI_Printer : UI_Panel, IRecordInstance
         scrollbar.simpleScroller2 = lbh.transform.parent.GetComponent<SimpleScroller2>();
 
         // nurny
-        bool playerHasNurny = InventoryManager.PlayerInv().HasItem(ItemLibrary.Get().nurny, 1);
+        bool playerHasNurny = InventoryManager.PlayerInv().HasItem(ItemLibrary.Get().nurny as CollectableItem, 1);
         noNurnies.SetActive(!playerHasNurny);
         nurniesQuantity.SetActive(playerHasNurny);
 
@@ -154,11 +152,11 @@ public class UI_Printer : UI_Panel, IRecordInstance
             }
 
             TMP_Text txt = nurniesQuantity.GetComponentInChildren<TMP_Text>();
-            txt.text = InventoryManager.PlayerInv().NumberOfThisItem(ItemLibrary.Get().nurny) + appendedString;
+            txt.text = InventoryManager.PlayerInv().NumberOfThisItem(ItemLibrary.Get().nurny as CollectableItem) + appendedString;
         }
         else
         {
-            nurnyMesh.End(0.2f, null);
+            nurnyMesh.End(0.2f);
         }
     }
 
@@ -287,7 +285,7 @@ public class UI_Printer : UI_Panel, IRecordInstance
     {
         itmToPrint = unlockedTrinkets[index];
 
-        bool playerHasNurny = InventoryManager.PlayerInv().HasItem(ItemLibrary.Get().nurny, 100);
+        bool playerHasNurny = InventoryManager.PlayerInv().HasItem(ItemLibrary.Get().nurny as CollectableItem, 100);
         if (playerHasNurny == false)
         {
             ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(needNurniesWarning.ToString(100.ToString()));
@@ -337,7 +335,7 @@ public class UI_Printer : UI_Panel, IRecordInstance
 
         if (chosenOoblet == null)
         {
-            chosenOobletHk.End(0.2f, null);
+            chosenOobletHk.End(0.2f);
         }
         else
         {
@@ -418,7 +416,7 @@ public class UI_Printer : UI_Panel, IRecordInstance
             return;
         }
 
-        bool playerHasNurny = InventoryManager.PlayerInv().HasItem(ItemLibrary.Get().nurny, 5);
+        bool playerHasNurny = InventoryManager.PlayerInv().HasItem(ItemLibrary.Get().nurny as CollectableItem, 5);
         if (playerHasNurny == false)
         {
             ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(needNurniesWarning.ToString(5.ToString()));

@@ -231,7 +231,7 @@ public class UI_Processor : UI_Panel , IRecordInstance
         // open or closed.
         if (closing || opening || ManagerSingleton<UIManager>.I().highestModal != this) { return; }
         DrawOoblet();
-        InputController.GetInputObjects(out InputController ic, out Player rwi);
+        InputController.GetInputObjects(out InputController ic, out Rewired.Player rwi);
         if (ic.CancelBtn(rwi)) { BeginClose(); }
 
         if (IsProcessing()) 
@@ -366,7 +366,7 @@ public class UI_Processor : UI_Panel , IRecordInstance
         // back out.
         if (processor.oobcoop_assignedOoblets == null || processor.oobcoop_assignedOoblets.Length == 0)
         {
-            ManagerSingleton<UIManager>.I().GetPanel<UI_GenericOobletList>().Init(selectOoblet.ToString(), SubmitThisOoblet);
+            ManagerSingleton<UIManager>.I().GetPanel<UI_GenericOobletList>().Init(selectOoblet.ToString(), SubmitThisOoblet, null);
         } 
         else 
         {
@@ -376,7 +376,7 @@ public class UI_Processor : UI_Panel , IRecordInstance
     }
 
     /// <summary>
-    /// Only free or none counts as idle; every other status is busy and plays the refusal sound and
+    /// Only atHome or following counts as idle; every other status is busy and plays the refusal sound and
     /// tip here, so callers just return.
     /// </summary>
     public static bool BusyOoblet(OobletStats oob) 
@@ -384,8 +384,8 @@ public class UI_Processor : UI_Panel , IRecordInstance
         bool busy = true;
         switch (oob.status)
         {
-            case OobletStats.Status.free:
-            case OobletStats.Status.none:
+            case OobletStats.Status.atHome:
+            case OobletStats.Status.following:
             busy = false;
             break;
         }

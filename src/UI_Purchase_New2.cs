@@ -264,12 +264,12 @@ public class UI_Purchase_New2 : UI_Panel, IRecordInstance
             if (ManagerSingleton<InventoryManager>.I().clothingInventory != null && ManagerSingleton<InventoryManager>.I().clothingInventory.Contains(clothing))
             {
                 TextObject inventory = TextObject.Create("UI_Misc/purchase_alreadyOwn_cloth", "You already own this item, it's in your wardrobe!");
-                ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(inventory.ToString(), overrideGummies: true, showInputPrompt: true, overrideAnalogue: true);
+                ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(inventory.ToString());
                 return true;
             }
             if (ManagerSingleton<InventoryManager>.I().wornItems != null && ManagerSingleton<InventoryManager>.I().wornItems.Contains(clothing))
             {
-                ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(alreadyOwn.ToString(), overrideGummies: false, showInputPrompt: true, overrideAnalogue: true);
+                ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(alreadyOwn.ToString());
                 return true;
             }
         }
@@ -278,7 +278,7 @@ public class UI_Purchase_New2 : UI_Panel, IRecordInstance
         {
             if (ManagerSingleton<InventoryManager>.I().decorInventory != null && ManagerSingleton<InventoryManager>.I().decorInventory.HasItem(decor))
             {
-                ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(alreadyOwn.ToString(), overrideGummies: false, showInputPrompt: true, overrideAnalogue: true);
+                ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(alreadyOwn.ToString());
                 return true;
             }
         }
@@ -301,13 +301,13 @@ public class UI_Purchase_New2 : UI_Panel, IRecordInstance
         if (!CanAfford())
         {
 
-            ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(cantAfford.ToString(), overrideGummies: false, showInputPrompt: true, overrideAnalogue: true);
+            ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(cantAfford.ToString());
             return;
         }
 
         if (!CustomCanBuy())
         {
-            ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(cantBuyReason.ToString(), overrideGummies: false, showInputPrompt: true, overrideAnalogue: true);
+            ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(cantBuyReason.ToString());
             return;
         }
 
@@ -322,7 +322,7 @@ public class UI_Purchase_New2 : UI_Panel, IRecordInstance
         {
             if (normal)
             {
-                ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(UI_Processor.fullPockets.ToString(), overrideGummies: false, showInputPrompt: true, overrideAnalogue: true);
+                ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(UI_Processor.fullPockets.ToString());
                 return;
             }
         }
@@ -483,7 +483,7 @@ public class UI_Purchase_New2 : UI_Panel, IRecordInstance
 
         // Single-buy items need extra bottom padding because the quantity group is hidden.
         fitter.lowerPadding = isMultiPurchaseItem ? 0 : 100;
-        fitter.Resize(triggerRebuild: true);
+        fitter.Resize(waitOneFrame: true);
 
         // Every currency sprite gets the same image. Anything but gummies uses the token's sprite.
         for (int i = 0; i < currencySprites.Length; i++)
@@ -630,7 +630,7 @@ public class UI_Purchase_New2 : UI_Panel, IRecordInstance
         {
             if (displayError)
             {
-                ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(outOfStock.ToString(), overrideGummies: false, showInputPrompt: true, overrideAnalogue: true);
+                ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(outOfStock.ToString());
 
             }
 
@@ -642,7 +642,7 @@ public class UI_Purchase_New2 : UI_Panel, IRecordInstance
         {
             if (displayError)
             {
-                ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(cantAffordIncrease.ToString(), overrideGummies: false, showInputPrompt: true, overrideAnalogue: true);
+                ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(cantAffordIncrease.ToString());
 
             }
 
@@ -653,7 +653,7 @@ public class UI_Purchase_New2 : UI_Panel, IRecordInstance
         {
             if (displayError)
             {
-                ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(onlyXAvailable.ToString(SellItem().quantity.ToString()), overrideGummies: false, showInputPrompt: true, overrideAnalogue: true);
+                ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(onlyXAvailable.ToString(SellItem().quantity.ToString()));
 
             }
 
@@ -667,7 +667,7 @@ public class UI_Purchase_New2 : UI_Panel, IRecordInstance
             {
                 if (displayError)
                 {
-                    ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(tooManyOtugs.ToString(maxOtugs.ToString()), overrideGummies: false, showInputPrompt: true, overrideAnalogue: true);
+                    ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(tooManyOtugs.ToString(maxOtugs.ToString()));
 
                 }
 

@@ -1,4 +1,3 @@
-using SoldeNix;
 using Rewired;
 using UnityEngine;
 
@@ -71,7 +70,7 @@ public class UI_QuestBoardQuests : UI_Panel, IRecordInstance
         }
 
         InputController input;
-		Player player;
+		Rewired.Player player;
 
 		InputController.GetInputObjects(out input, out player);
 

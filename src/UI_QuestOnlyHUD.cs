@@ -1,5 +1,3 @@
-using LaundryBear.Utilities;
-using LaundryBear.ServiceLocator;
 using System.Collections;
 using TMPro;
 using UnityEngine;

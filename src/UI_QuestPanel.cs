@@ -1,5 +1,3 @@
-using LaundryBear.Utilities;
-using LaundryBear.ServiceLocator;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -31,7 +29,7 @@ public class UI_QuestPanel : UI_Panel, IRecordInstance
     public void Update()
     {
         InputController controller;
-        Player rPlayer;
+        Rewired.Player rPlayer;
 
         InputController.GetInputObjects(out controller, out rPlayer);
 

@@ -119,8 +119,8 @@ public class UI_QueuedAlert : UI_Panel, IRecordInstance
     /// </summary>
     public static bool ShouldAlert()
     {
-        // Alerts wait while a modal is open, outside core game state, or when the queue is empty.
-        if (ManagerSingleton<UIManager>.I().modalOpen || ServiceSingleton<GameManager>.I().currentState != GameState.core
+        // Alerts wait while a modal is open, outside the normal game state, or when the queue is empty.
+        if (ManagerSingleton<UIManager>.I().modalOpen || ServiceSingleton<GameManager>.I().currentState != GameManager.GameState.normal
             || ManagerSingleton<UIManager>.I().alertQueue == null || ManagerSingleton<UIManager>.I().alertQueue.Count == 0)
         {
             return false;
@@ -229,6 +229,6 @@ public class UI_QueuedAlert : UI_Panel, IRecordInstance
     {
         float height = ScrollingText().CalculateHeight(text).y;
         Vector2 dims = new Vector2(width, height + heightPadding);
-        GetComponentInChildren<WobbleDriver>().OverrideDims(dims);
+        GetComponentInChildren<WobbleDriver2>().OverrideDims(dims);
     }
 }

@@ -1,5 +1,3 @@
-using LaundryBear.Utilities;
-using LaundryBear.ServiceLocator;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -98,7 +96,7 @@ public class UI_RealtimeQuests : UI_Panel, IRecordInstance
         }
 
         InputController controller;
-        Player rPlayer;
+        Rewired.Player rPlayer;
 
         InputController.GetInputObjects(out controller, out rPlayer);
 

@@ -1,5 +1,3 @@
-using LaundryBear.Utilities;
-using LaundryBear.ServiceLocator;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

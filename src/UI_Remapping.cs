@@ -29,7 +29,7 @@ public class UI_Remapping : UI_Panel
 	bool waitForInputBind;		// Waiting to attempt another input bind after an unbind happens during the same frame
 	Coroutine waitKeyCoroutine;
 	Coroutine waitBindCoroutine;
-	Player player;       // Rewired player
+	Rewired.Player player;       // Rewired player
 	
 	List<GameObject> remapObjects = new List<GameObject>();
 	List<ActionBinderObject> swapOverlapButtons = new List<ActionBinderObject>();
@@ -93,7 +93,7 @@ public class UI_Remapping : UI_Panel
 		public bool isCategory;
 		public string categoryName;
 
-		public string catName { get { return TextObject.QuickObj(categoryName, "UI_Remapping", (int)UI_RemappingString.categoryName_, "categoryName_", ""); } }
+		public string catName { get { return TextObject.QuickObj(categoryName, "UI_Remapping", 20, "categoryName_", ""); } }
 
 		public InputAction inputAction;
 		public ActionElementMap elementMap1;
@@ -785,7 +785,7 @@ public class UI_Remapping : UI_Panel
 
 		InputController I;
 
-		Player Player;
+		Rewired.Player Player;
 
 		InputController.GetInputObjects(out I, out Player);
 

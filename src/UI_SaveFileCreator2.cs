@@ -46,7 +46,7 @@ public class UI_SaveFileCreator2 : UI_Panel, IRecordInstance
 		if (CameraLerp.instance != null)
 			CameraLerp.instance.SwitchState(cs);
 
-		ManagerSingleton<UIManager>.I().GetPanel<UI_NewOnScreenKeyboard>(null, 1).Init("");
+		ManagerSingleton<UIManager>.I().GetPanel<UI_NewOnScreenKeyboard>(null, 1).Init("", false);
 
 		// Dunnit needs the keyboard instance opened on the line above.
 		UI_NewOnScreenKeyboard.instance.action += this.Dunnit;

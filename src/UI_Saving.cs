@@ -1,5 +1,3 @@
-using LaundryBear.Utilities;
-using LaundryBear.ServiceLocator;
 using System.Collections;
 using System.Collections.Generic;
 using TMPro;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using LaundryBear.Platform;
 using Prime31.ZestKit;
 using UnityEngine;
 using UnityEngine.UI;
@@ -191,7 +190,7 @@ public class UI_Seller : UI_Panel, IRecordInstance
 	{
 		itemsLbh.Reset();
 		Init(SceneInfo.Get(ServiceSingleton<GameManager>.I().WhatSceneAreWeIn()).merchant);
-		Scroller componentInChildren = GetComponentInChildren<Scroller>();
+		SimpleScroller2 componentInChildren = GetComponentInChildren<SimpleScroller2>();
 		if ((bool)componentInChildren)
 		{
 			componentInChildren.FetchButtons();
@@ -302,7 +301,7 @@ public class UI_Seller : UI_Panel, IRecordInstance
 			TextObject textObject = TextObject.Create("MiscDialogue/merchantOooh", "Ooohh a {0}, I can give you {1} for each of these.");
 			string text = $"{sellPrice} {ItemLibrary.Get().gummy.QuantifiedName(sellPrice)}";
 			text = "<color=#BF318C>" + text + "</color>";
-			string text2 = textObject.ToString(template.DisplayName(), text);
+			string text2 = textObject.ToString(new string[] { template.DisplayName(), text });
 			StartCoroutine(MerchantTalk(text2));
 		}
 	}
@@ -422,21 +421,21 @@ public class UI_Seller : UI_Panel, IRecordInstance
 		priceTotal.text = num.ToString();
 		if (sellQuantity <= 1)
 		{
-			lessButton.Disable(ignoreDisplay: true);
+			lessButton.Disable(greyout: false);
 		}
 		else
 		{
-			lessButton.UnDisable(ignoreDisplay: true);
+			lessButton.UnDisable(greyOut: false);
 		}
 		// Once the quantity reaches the amount held, "more" is disabled, so sellQuantity never
 		// goes above the stack.
 		if (sellQuantity >= itemsWhichCanBeSold[selectedIndex].amt)
 		{
-			moreButton.Disable(ignoreDisplay: true);
+			moreButton.Disable(greyout: false);
 		}
 		else
 		{
-			moreButton.UnDisable(ignoreDisplay: true);
+			moreButton.UnDisable(greyOut: false);
 		}
 	}
 

@@ -1,7 +1,6 @@
 using System;
 using LaundryBear;
 using Rewired;
-using Steamworks;
 using TMPro;
 using UnityEngine;
 
@@ -407,7 +406,7 @@ public class UI_Settings : UI_Panel, IRecordInstance
 		if (BuildProperties.console && this.desiredZoomMode)
 		{
 			ManagerSingleton<UIManager>.I().GetPanel<UI_ConfirmationDialog>(null, 1, -1).Init((string)TextObject.Create("UI_Settings/cameraZoomConfirmation", "Turning this off will slightly lower performance on some platforms. Is that alright?", ""), 0f, false);
-			UI_ConfirmationDialog.instance.action = (UI_ConfirmationDialog.DoThis)Delegate.Combine(UI_ConfirmationDialog.instance.action, new UI_ConfirmationDialog.DoThis(this.ConfirmZoomToggle));
+			UI_ConfirmationDialog.instance.action += this.ConfirmZoomToggle;
 			return;
 		}
 		this.ConfirmZoomToggle();
@@ -429,11 +428,11 @@ public class UI_Settings : UI_Panel, IRecordInstance
 		if (this.desiredSeasonalToggle)
 		{
 			ManagerSingleton<UIManager>.I().GetPanel<UI_ConfirmationDialog>(null, 1, -1).Init((string)TextObject.Create("UI_Settings/seasonalToggleConfirmation", "This will toggle off all realtime-based events (like Halloween) and any associated colors/lighting & activities. Do you want to proceed?", ""), 0f, false);
-			UI_ConfirmationDialog.instance.action = (UI_ConfirmationDialog.DoThis)Delegate.Combine(UI_ConfirmationDialog.instance.action, new UI_ConfirmationDialog.DoThis(delegate()
+			UI_ConfirmationDialog.instance.action += delegate()
 			{
 				this.desiredSeasonalToggle = !this.desiredSeasonalToggle;
 				this.Refresh(true);
-			}));
+			};
 			return;
 		}
 		this.desiredSeasonalToggle = !this.desiredSeasonalToggle;
@@ -743,16 +742,16 @@ public class UI_Settings : UI_Panel, IRecordInstance
 			return;
 		}
 		ManagerSingleton<UIManager>.I().GetPanel<UI_ConfirmationDialog>(null, 1, -1).Init((string)TextObject.Create("UI_Settings/exitConfirmation", "Do you want to keep these settings?", ""), 0f, false);
-		UI_ConfirmationDialog.instance.action = (UI_ConfirmationDialog.DoThis)Delegate.Combine(UI_ConfirmationDialog.instance.action, new UI_ConfirmationDialog.DoThis(delegate()
+		UI_ConfirmationDialog.instance.action += delegate()
 		{
 			this.Apply();
 			this.BeginClose();
-		}));
-		UI_ConfirmationDialog.instance.cancelAction = (UI_ConfirmationDialog.DoThis)Delegate.Combine(UI_ConfirmationDialog.instance.cancelAction, new UI_ConfirmationDialog.DoThis(delegate()
+		};
+		UI_ConfirmationDialog.instance.cancelAction += delegate()
 		{
 			this.RevertVolume();
 			this.BeginClose();
-		}));
+		};
 	}
 
 	public void RecordInstance()

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using LaundryBear.Utilities;
 using System;
 using TMPro;
 using UnityEngine.UI;

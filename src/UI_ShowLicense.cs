@@ -1,4 +1,3 @@
-using LaundryBear.UnityAddressables;
 using System;
 using TMPro;
 using UnityEngine;
@@ -32,7 +31,7 @@ public class UI_ShowLicense : UI_Panel, IRecordInstance
 
 
         foreach (TMP_Text text in text_badgetown)
-            text.text = AddressablesManager.GetRelevantItemFromGlobalTableUsingTag(SceneTag.newBadgetown_whitebox).sceneVisualName_obj;
+            text.text = SceneInfo.Get(SceneTag.newBadgetown_whitebox).sceneVisualName_obj;
 
         string cat = "UI_PhotoPlanner";
 
@@ -41,7 +40,7 @@ public class UI_ShowLicense : UI_Panel, IRecordInstance
         text_permitDept.text = TextObject.QuickObj("DEPARTMENT OF PERMITS", cat, 20, "driversLicense_", "");
 
         WriteField(text_oobletName, "name: {0}", ooblet.stats.NickName);
-        WriteField(text_residence, "residence: {0}", AddressablesManager.GetRelevantItemFromGlobalTableUsingTag(SceneTag.newBadgetown_whitebox).sceneVisualName_obj);
+        WriteField(text_residence, "residence: {0}", SceneInfo.Get(SceneTag.newBadgetown_whitebox).sceneVisualName_obj);
         WriteField(text_class, "class: {0}", TextObject.QuickObj("oobmobile", cat, 20, "driversLicense_", ""));
         WriteField(text_licenseType, "license type: {0}", TextObject.QuickObj("license", cat, 20, "driversLicense_", ""));
         // The day is zero-padded to three digits, so day 7 shows as "007".

@@ -1,4 +1,3 @@
-using LaundryBear.UnityAddressables;
 using UnityEngine;
 
 /// <summary>

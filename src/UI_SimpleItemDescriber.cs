@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using LaundryBear.Utilities;
 using UnityEngine.UI;
 
 public class UI_SimpleItemDescriber : MonoBehaviour

@@ -1,14 +1,11 @@
-using SoldeNix;
-using SoldeNix.Badges;
+using Badges;
 using Rewired;
 
 using System;
 using System.Collections.Generic;
-using Steamworks;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using SoldeNix.Steamworks;
 using TMPro;
 
 /// <summary>
@@ -89,7 +86,7 @@ public class UI_SparkleSpend : UI_Panel, IRecordInstance
 
     private void SelectReward(int index, Transform root)
     {
-        SoldeNix.Badges.BadgeLibrary.FlatReward_Sparkles rew = rewards[index];
+        Badges.BadgeLibrary.FlatReward_Sparkles rew = rewards[index];
         // The "moreAvailable" row is a placeholder with no reward, so it has no item or
         // description to show.
         if (rew.id == "moreAvailable") {
@@ -123,7 +120,7 @@ public class UI_SparkleSpend : UI_Panel, IRecordInstance
     private void RenderXP()
     {
         levelText.text = UI_DaySummary.levelPrefix.ToString("<size=150%><color=#FF76D8>" + ManagerSingleton<InventoryManager>.I().PlayerLevel.ToString() + "</color></size>");
-        UI_Inventory.RenderXP(meter, xpText_total);
+        UI_Inventory.RenderXP(meter, xpText_total, null);
     }
     public void DrawReward(int index, Transform root)
     {
@@ -324,7 +321,7 @@ public class UI_SparkleSpend : UI_Panel, IRecordInstance
         string displayName = GetDesc(selectedRew);
 
         displayName = GraphicsLibrary.Get().HighlightRichText_Yellow(displayName);
-        string a = UI_SparkleSpend.spendConf.ToString(selectedRew.cost.ToString(), ItemLibrary.Get().zowie.DisplayName(false), displayName);
+        string a = UI_SparkleSpend.spendConf.ToString(new string[] { selectedRew.cost.ToString(), ItemLibrary.Get().zowie.DisplayName(false), displayName });
         ManagerSingleton<UIManager>.I().GetPanel<UI_ConfirmationDialog>(null, 1, -1).Init(a, 0f, false);
         // The purchase only runs if the player confirms; selectedRew holds the row chosen here
         // until then.
@@ -447,7 +444,7 @@ public class UI_SparkleSpend : UI_Panel, IRecordInstance
     }
     private void Update()
     {
-        InputController output; Player player; InputController.GetInputObjects(out output, out player);
+        InputController output; Rewired.Player player; InputController.GetInputObjects(out output, out player);
         // Lets the player force a refresh of the list and balance.
         if (output.HotItemUp(player))
         {

@@ -148,7 +148,7 @@ public class UI_Tabs : MonoBehaviour
             return;
         }
         InputController inputController;
-        Player player;
+        Rewired.Player player;
         InputController.GetInputObjects(out inputController, out player);
         if (TabUpBtn(inputController, player))
         {
@@ -172,7 +172,7 @@ public class UI_Tabs : MonoBehaviour
             SubmitTab(previous, lbh.uiList.items[previous].transform);
         }
     }
-    private bool TabUpBtn(InputController input, Player controller)
+    private bool TabUpBtn(InputController input, Rewired.Player controller)
     {
         if (inputMode != InputMode.triggers)
         {
@@ -180,7 +180,7 @@ public class UI_Tabs : MonoBehaviour
         }
         return input.SubtabRightBtn(controller);
     }
-    private bool TabDownBtn(InputController input, Player controller)
+    private bool TabDownBtn(InputController input, Rewired.Player controller)
     {
         if (inputMode != InputMode.triggers)
         {

@@ -1,4 +1,3 @@
-using SoldeNix;
 using Rewired;
 
 using UnityEngine;
@@ -58,7 +57,7 @@ public class UI_TinstleTaskEnded : UI_Panel, IRecordInstance
     {
         // Cancel is ignored during open and close animations so BeginClose cannot run twice.
         if (closing || opening) return;
-        InputController output; Player player; InputController.GetInputObjects(out output, out player);
+        InputController output; Rewired.Player player; InputController.GetInputObjects(out output, out player);
         if (output.CancelBtn(player))
         {
             BeginClose();

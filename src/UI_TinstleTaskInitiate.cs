@@ -1,4 +1,3 @@
-using SoldeNix;
 using Rewired;
 
 using UnityEngine;
@@ -189,7 +188,7 @@ public class UI_TinstleTaskInitiate : UI_Panel, IRecordInstance
         {
             return;
         }
-        InputController output; Player player; InputController.GetInputObjects(out output, out player);
+        InputController output; Rewired.Player player; InputController.GetInputObjects(out output, out player);
         if (output.CancelBtn(player))
         {
             BeginClose();

@@ -54,7 +54,7 @@ public class UI_TinstleTasks_New : UI_Panel, IRecordInstance
     {
         // Reads the list from the panel prefab, not a live instance, so it works while the board
         // is closed.
-        UI_TinstleTasks_New inst = ManagerSingleton<UIManager>.I().GetPanelPrefabByType(typeof(UI_TinstleTasks_New)).GetComponent<UI_TinstleTasks_New>();
+        UI_TinstleTasks_New inst = ManagerSingleton<UIManager>.I().GetPanelPrefabByType(typeof(UI_TinstleTasks_New), 0).GetComponent<UI_TinstleTasks_New>();
         return inst.showThese;
     }
 
@@ -116,7 +116,7 @@ public class UI_TinstleTasks_New : UI_Panel, IRecordInstance
 
     public static void RenderTP_S(TownProjects.TownProjectTag tag, Transform root)
     {
-        UI_TinstleTasks_New inst = ManagerSingleton<UIManager>.I().GetPanelPrefabByType(typeof(UI_TinstleTasks_New)).GetComponent<UI_TinstleTasks_New>();
+        UI_TinstleTasks_New inst = ManagerSingleton<UIManager>.I().GetPanelPrefabByType(typeof(UI_TinstleTasks_New), 0).GetComponent<UI_TinstleTasks_New>();
         RenderTP_S(tag, root, inst.bgColors, inst.tagColors, inst.textColors);
     }
 

@@ -1,14 +1,11 @@
-using Steamworks;
 using Rewired;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using TMPro;
-using UnityEngine.Rendering.PostProcessing;
 using Prime31.ZestKit;
 using UnityEngine.SceneManagement;
-using Facepunch.Steamworks;
 
 /// <summary>
 /// Singleton tooltip that stays visible only while ShowTooltip keeps being called, so a hovered

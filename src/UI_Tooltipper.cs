@@ -1,14 +1,11 @@
-using Steamworks;
 using Rewired;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using TMPro;
-using UnityEngine.Rendering.PostProcessing;
 using Prime31.ZestKit;
 using UnityEngine.SceneManagement;
-using Facepunch.Steamworks;
 
 /// <summary>
 /// Button-hint tooltip. It hides unless ShowTooltip ran within the last two frames, and also when

@@ -163,7 +163,7 @@ public class UI_TournamentLedger : UI_Panel, IRecordInstance
             return;
         }
         InputController inputController;
-        Player player;
+        Rewired.Player player;
         if (EventSystem.current.currentSelectedGameObject == null)
         {
             // If nothing is selected, focus goes back to the Go button so gamepad input always has

@@ -133,9 +133,9 @@ public class UI_TownMap : UI_Panel, IRecordInstance
     private void FetchNPCs()
     {
         befriendable = NPCLibrary.Get().GetBefriendableNPCs();
-        if (EventChain_AfterHq.GetES() < EventChain_AfterHq.EventState.fin)
+        if (EventChain_AfterHq.GetES() < EventChain_AfterHq.EventState.done)
         {
-            // This NPC is added until the after-HQ event chain reaches fin.
+            // This NPC is added until the after-HQ event chain reaches done.
             befriendable.Add(NPCName.polt);
         }
         befriendable_statuses = new List<NPCStatus>();
@@ -224,7 +224,7 @@ public class UI_TownMap : UI_Panel, IRecordInstance
         // NPCs outside the scene are drawn at their scene's map point, or at world origin if
         // unknown.
         SceneTag bundle = nPCStatus.currentScene;
-        if (bundle == SceneTag.none)
+        if (bundle == SceneTag.notApplicable)
         {
             DrawPos(Vector3.zero, rectTransform);
             return;

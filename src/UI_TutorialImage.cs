@@ -1,14 +1,11 @@
-using Steamworks;
 using Rewired;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using TMPro;
-using UnityEngine.Rendering.PostProcessing;
 using Prime31.ZestKit;
 using UnityEngine.SceneManagement;
-using Facepunch.Steamworks;
 
 public class UI_TutorialImage : UI_Panel, IRecordInstance
 {

@@ -1,14 +1,11 @@
-using Steamworks;
 using Rewired;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using TMPro;
-using UnityEngine.Rendering.PostProcessing;
 using Prime31.ZestKit;
 using UnityEngine.SceneManagement;
-using Facepunch.Steamworks;
 
 /// <summary>
 /// Shows bouncing arrows. Like the tooltips, it hides unless PointAt ran within the last two

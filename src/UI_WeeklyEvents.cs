@@ -178,7 +178,7 @@ public class UI_WeeklyEvents : UI_Panel, IRecordInstance
             return;
         }
         InputController input;
-        Player controller;
+        Rewired.Player controller;
         InputController.GetInputObjects(out input, out controller);
         if (input.CancelBtn(controller))
         {

@@ -245,7 +245,7 @@ public class UI_Wildlands : UI_Panel, IRecordInstance
 		earning = true;
 
 		//recval
-		int pointsPerLevel = WildlandsSystemLibrary.Get().pointsPerLevel;
+		int[] pointsPerLevel = WildlandsSystemLibrary.Get().pointsPerLevel;
 		int level = WorldManager.I().wildlandsLevel;
 		float curPoints = WorldManager.I().wildlandsPoints;
 
@@ -317,7 +317,7 @@ public class UI_Wildlands : UI_Panel, IRecordInstance
 			endOfTheLine = true;
 		}
 
-		RenderReward(afterThatLevelWeGoingTo, WildlandsChallenge.Get());
+		RenderReward(afterThatLevelWeGoingTo, WildlandsChallenge.Get(false));
 
 		if (hideIfNoMoreLevels && endOfTheLine)
 		{
@@ -433,7 +433,7 @@ public class UI_Wildlands : UI_Panel, IRecordInstance
 
 	public void Refresh()
 	{
-		c = WildlandsChallenge.Get();
+		c = WildlandsChallenge.Get(false);
 		// The box list always has exactly one slot; RenderSlot decides whether it shows.
 		deposit_lbh.FillList(1);
 

@@ -849,9 +849,9 @@ public class UI_WorldMap : UI_Panel, IRecordInstance
             return false;
         }
 
-        // In the limited finale state, everything up to and including setupDirigible blocks travel
+        // In the limited finale state, everything up to and including bringEvidence blocks travel
         // and always shows a message, even when react is false.
-        if ((int)EventChain_AfterHq.GetES() <= (int)EventChain_AfterHq.EventState.setupDirigible)
+        if ((int)EventChain_AfterHq.GetES() <= (int)EventChain_AfterHq.EventState.bringEvidence)
         {
             NoGo(meetTinstleFirstBt);
             return true;
@@ -1104,8 +1104,8 @@ public class UI_WorldMap : UI_Panel, IRecordInstance
         bool hasDoableState = true;
         bool hasCompletedPantsabearEvent = ManagerSingleton<QuestManager>.I().pantsabearHill_state == EventChain_PantsabearHill.EventState.done;
         // Tippy Top reuses the Pantsabear message. It needs Pantsabear's chain done and its own
-        // chain past not_started.
-        bool hasStartedTippyTopEvent = (int)ManagerSingleton<QuestManager>.I().tippyTop_state > (int)EventChain_TippyTop.EventState.not_started;
+        // chain past none.
+        bool hasStartedTippyTopEvent = (int)ManagerSingleton<QuestManager>.I().tippyTop_state > (int)EventChain_TippyTop.EventState.none;
         if (!hasCompletedPantsabearEvent || !hasStartedTippyTopEvent)
         {
             hasDoableState = false;

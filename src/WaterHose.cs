@@ -19,7 +19,7 @@ public class WaterHose : MonoBehaviour, IInteractable
 
 	public void DetermineAction(PlayerInteraction i)
 	{
-		if (i.btnPress == PlayerInteraction.ActionButtonType.Use && i.hotbarItem.ItemTagged(ItemTag.wateringCan))
+		if (i.btnPress == 0 && i.hotbarItem.ItemTagged(ItemTag.wateringCan))
 		{
 			i.completeAction += FillCan;
 			i.animationTag = "fillingCan";

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using NaughtyAttributes;
 using UnityEngine.UI;
 
 /// <summary>
@@ -621,7 +620,7 @@ public class WildlandsChallenge : SaveableClass
 
     public static bool VisitedMamoonia()
     {
-        return HelperMonkey.SafeFetch<bool>((int)SceneTag.mamoonia, ManagerSingleton<WorldManager>.I().scenesWeveBeenIn) || ManagerSingleton<QuestManager>.I().mamoonia_state >= Mamoonia.MamooniaState.wentToMamoonia_first;
+        return HelperMonkey.SafeFetch<bool>((int)SceneTag.mamoonia, ManagerSingleton<WorldManager>.I().scenesWeveBeenIn) || ManagerSingleton<QuestManager>.I().mamoonia_state >= EventChain_Mamoonia.EventState.justArrived;
     }
 
     public static bool VisitedNullwhere()
@@ -636,7 +635,7 @@ public class WildlandsChallenge : SaveableClass
 
     public static bool VisitedPortforward()
 	{
-        return HelperMonkey.SafeFetch<bool>((int)SceneTag.portForward, ManagerSingleton<WorldManager>.I().scenesWeveBeenIn) || ManagerSingleton<QuestManager>.I().portforward2_state >= EventChain_Portforward2.EventState.arrived_secondTime;
+        return HelperMonkey.SafeFetch<bool>((int)SceneTag.portForward, ManagerSingleton<WorldManager>.I().scenesWeveBeenIn) || ManagerSingleton<QuestManager>.I().portforward2_state >= EventChain_PortForward.EventState.arrive;
     }
 
     public static bool VisitedPantsabearHill()
@@ -646,12 +645,12 @@ public class WildlandsChallenge : SaveableClass
 
     public static bool VisitedTippyTop()
 	{
-        return HelperMonkey.SafeFetch<bool>((int)SceneTag.tippytop, ManagerSingleton<WorldManager>.I().scenesWeveBeenIn) || ManagerSingleton<QuestManager>.I().tippyTop_state > EventChain_TippyTop.EventState.intro;
+        return HelperMonkey.SafeFetch<bool>((int)SceneTag.tippytop, ManagerSingleton<WorldManager>.I().scenesWeveBeenIn) || ManagerSingleton<QuestManager>.I().tippyTop_state > EventChain_TippyTop.EventState.none;
     }
 
     public static bool UnlockedMine()
     {
-        return HelperMonkey.SafeFetch<bool>((int)SceneTag.miningDepot, ManagerSingleton<WorldManager>.I().scenesWeveBeenIn) && ManagerSingleton<QuestManager>.I().bungleMine_state >= EventChain_BungleMine.BungleMineState.encouragedOobletToMineSalt;
+        return HelperMonkey.SafeFetch<bool>((int)SceneTag.bungleMine, ManagerSingleton<WorldManager>.I().scenesWeveBeenIn) && ManagerSingleton<QuestManager>.I().bungleMine_state >= EventChain_BungleMine.EventState.yerbertBattle;
     }
 
     /// <summary>
@@ -695,7 +694,7 @@ public class WildlandsChallenge : SaveableClass
 
         ChallengeTypeAdd(challengeTypes, WildlandsChallengeType.waterPlants, 3);
 
-        if(EventChain_StoryFinale.GetES() < EventChain_StoryFinale.StoryFinaleState.showDizzyThrash)
+        if(EventChain_StoryFinale.GetES() < EventChain_StoryFinale.EventState.celebration)
         {
             ChallengeTypeAdd(challengeTypes, WildlandsChallengeType.pickupCans, 3);
         }

@@ -14,7 +14,7 @@ public class WildlandsCone : MonoBehaviour, IInteractable
 
 	public void DetermineAction(PlayerInteraction i)
 	{
-		if (i.btnPress == PlayerInteraction.ActionButtonType.Use)
+		if (i.btnPress == 0)
 		{
 			i.completeAction += OpenInfo;
 		}

@@ -100,7 +100,7 @@ public class WildlandsController : MonoBehaviour
         // town scene.
         if (HelperMonkey.PositionIsInsideRadii(radii, p))
         {
-            Player.instance.Teleport(SceneInfo.Get(SceneTag.badgetownWilds).GetEntranceHookTo(SceneTag.newBadgetown_whitebox).position);
+            Player.instance.Teleport(SceneInfo.Get(SceneTag.badgetownWilds).GetEntranceHookTo(SceneTag.newBadgetown_whitebox));
         }
     }
 

@@ -39,7 +39,7 @@ public class WildlandsPlant_Interactor : MonoBehaviour, IInteractable
 
 	public void DetermineAction(PlayerInteraction i)
 	{
-		if (i.btnPress == PlayerInteraction.ActionButtonType.Use)
+		if (i.btnPress == 0)
 		{
 			if (i.hotbarItem.ItemTagged(ItemTag.wateringCan))
 			{
@@ -95,7 +95,7 @@ public class WildlandsPlant_Interactor : MonoBehaviour, IInteractable
 
 	public void NoWateringCan(PlayerInteraction i = null)
 	{
-		ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(UI_ErrorTip.noDribbler.ToString(), keyboardListen: false, autoSet: true);
+		ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(UI_ErrorTip.noDribbler.ToString());
 	}
 
 	public bool CanBeInteractedWith()

@@ -1,5 +1,4 @@
 using Badges;
-using SoldeNix;
 using System;
 using TownProjects;
 using UnityEngine;

@@ -21,7 +21,7 @@ public class WishyWellInteractor : MonoBehaviour, IInteractable, IStandHelper
 
 	public void DetermineAction(PlayerInteraction i)
 	{
-		if (i.btnPress == PlayerInteraction.ActionButtonType.Use)
+		if (i.btnPress == 0)
 		{
 			i.completeAction += OpenSparkleSpend;
 		}

@@ -11,6 +11,7 @@ public class WobbleDriver2 : MonoBehaviour
 
     public Vector2 offsetDims;
     private Vector2 targetDims;
+    private bool dimsOverridden;
 
     public float rot = 1;
 
@@ -35,7 +36,8 @@ public class WobbleDriver2 : MonoBehaviour
         {
             InstWobbleDrivers();
         }
-        targetDims = target.rect.size;
+        if (!dimsOverridden)
+            targetDims = target.rect.size;
         // Unscaled time keeps resizing while the game is paused; at 60 fps t is about 0.17. Gaps
         // over 50 units snap instantly.
         currentDims = SnapLerp(currentDims, targetDims, Time.unscaledDeltaTime * 10f, 50);
@@ -46,6 +48,15 @@ public class WobbleDriver2 : MonoBehaviour
         // Tilt is zero while the second driver's x scale is 1.
         rt.localEulerAngles = new Vector3(0, 0, (1 - wobbleDriver2.transform.localScale.x) * rot);
 
+    }
+
+    /// <summary>
+    /// From now on the size eases toward dims instead of following the target's rect.
+    /// </summary>
+    public void OverrideDims(Vector2 dims)
+    {
+        targetDims = dims;
+        dimsOverridden = true;
     }
 
     public Vector2 SnapLerp(Vector2 a, Vector2 b, float t, float max)

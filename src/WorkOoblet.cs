@@ -89,14 +89,14 @@ public class WorkOoblet : OobletBehaviour
 			{
 				switch(Job().jobType)
 				{
-					case (PlayerOoblet.OobletJobType.process):
+					case (OobletJobType.process):
 						OC().OverrideIdle(OobletLibrary.Get().processingIdle, 1f);
 						RandAudio();
 						break;
-					case (PlayerOoblet.OobletJobType.wander):
+					case (OobletJobType.wander):
 						OC().OverrideIdle(OobletLibrary.Get().standardIdles[1], 1f);
 						break;
-					case (PlayerOoblet.OobletJobType.process_wait):
+					case (OobletJobType.process_wait):
 						OC().OverrideIdle(OobletLibrary.Get().standardIdles[1], 1f);
 						break;
 					default:
@@ -112,13 +112,13 @@ public class WorkOoblet : OobletBehaviour
 			OC().OverrideIdle(OobletLibrary.Get().standardIdles[0], 1f);
 		}
 	}
-	private GameObject GetParticleEffect(PlayerOoblet.OobletJobType jobType)
+	private GameObject GetParticleEffect(OobletJobType jobType)
 	{
 		switch(jobType)
 		{
-			case (PlayerOoblet.OobletJobType.water):
+			case (OobletJobType.water):
 				return GraphicsLibrary.Get().work_waterLoop;
-			case (PlayerOoblet.OobletJobType.clean_experiment): case (PlayerOoblet.OobletJobType.clean_paint):
+			case (OobletJobType.clean_experiment): case (OobletJobType.clean_paint):
 				return GraphicsLibrary.Get().work_dirtLoop;
 			default:
 				return null;
@@ -153,17 +153,17 @@ public class WorkOoblet : OobletBehaviour
 		currentEffect_spawned = Instantiate(effect, Job().jobLocation_tile.position + effect.transform.position, Quaternion.identity);
 
 	}
-	private void LookAtJob(PlayerOoblet.OobletJobType jobType)
+	private void LookAtJob(OobletJobType jobType)
 	{
 		switch(jobType)
 		{
-			case(PlayerOoblet.OobletJobType.process):
+			case(OobletJobType.process):
 				transform.LookAt(Stats().MyCoop().position);
 				break;
-			case(PlayerOoblet.OobletJobType.wander):
+			case(OobletJobType.wander):
 
 				break;
-			case(PlayerOoblet.OobletJobType.process_wait):
+			case(OobletJobType.process_wait):
 				break;
 			default:
 				transform.LookAt(Job().jobLocation_tile.position);
@@ -248,7 +248,7 @@ public class WorkOoblet : OobletBehaviour
 
 
 
-		if(OC().stats.job.jobType == PlayerOoblet.OobletJobType.goToCoop)
+		if(OC().stats.job.jobType == OobletJobType.goToCoop)
 		{
 			StartCoroutine(PopIntoCoop());
 		}
@@ -256,8 +256,8 @@ public class WorkOoblet : OobletBehaviour
 
 	Vector3 JobPosition()
 	{
-		PlayerOoblet.OobletJobType type = OC().stats.job.jobType;
-        if (type == PlayerOoblet.OobletJobType.goToCoop)
+		OobletJobType type = OC().stats.job.jobType;
+        if (type == OobletJobType.goToCoop)
 		{
             return OC().stats.job.jobLocation_tile.FurnitureData().interactor.transform.Find("entrance").position;
         }
@@ -277,12 +277,12 @@ public class WorkOoblet : OobletBehaviour
 
 			switch(type)
 			{
-				case (PlayerOoblet.OobletJobType.dance): case (PlayerOoblet.OobletJobType.wander): case (PlayerOoblet.OobletJobType.process_wait): 
+				case (OobletJobType.dance): case (OobletJobType.wander): case (OobletJobType.process_wait): 
 					off = Vector3.zero;
 					break;
 			}
 
-            if (type == PlayerOoblet.OobletJobType.process)
+            if (type == OobletJobType.process)
 			{
 				// Processing stands halfway between the job tile and the coop, for example tile at
 				// x 0 and coop at x 4 gives x 2.

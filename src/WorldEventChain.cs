@@ -1,4 +1,3 @@
-using LaundryBear.Utilities;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -392,7 +391,7 @@ public class WorldEventChain : MonoBehaviour
 	public void PerformNextNodeOfCurrentNPC()
 	{
 		DialogueHandler.DialogueStatus dialogueStatus = DialogueGroup.currentDialogue;
-		dialogueStatus.dg.SetNextDialogueItem(dialogueStatus.dg.GetNode(dialogueStatus.node));
+		dialogueStatus.dg.SetNextDialogueItem(dialogueStatus.dg.GetNode(dialogueStatus.node), 0);
 	}
 
 	public void PerformCurrentNodeOfCurrentNPC()

@@ -488,11 +488,11 @@ public class WorldItemManager : ManagerSingleton<WorldItemManager>, SaveableClas
 
             if (Mathf.RoundToInt(x ? l[i].position.x : l[i].position.z) != v) { continue; }
 
-            if (l[i].status != TileStuff.TileData.TileStatus.empty) { continue; }
+            if (l[i].status != TileStuff.TileStatus.empty) { continue; }
 
             if (l[i].scene != SceneTag.playerFarm) { continue; }
 
-            l[i].FarmData(true).Till();
+            l[i].FarmData(true).Till(null);
         }
     }
 
@@ -522,9 +522,9 @@ public class WorldItemManager : ManagerSingleton<WorldItemManager>, SaveableClas
             TileStuff.TileData d = TileStuff.TileManager.I().FindTile(SceneTag.playerFarm, new Vector3(l2[i].x, 0, l2[i].y));
 
             if (d == null) { continue; }
-            if (d.status != TileStuff.TileData.TileStatus.empty) { continue; }
+            if (d.status != TileStuff.TileStatus.empty) { continue; }
 
-            d.FarmData(true).Till();
+            d.FarmData(true).Till(null);
         }
     }
 

@@ -1,4 +1,3 @@
-using SoldeNix;
 using System;
 using UnityEngine;
 
@@ -45,7 +44,7 @@ public class WorldLibrary : ScriptableObject {
 
 		internal static MysteryCanPrefab[] GetCanDatas(SceneTag scene) {
 			// After the story finale no mystery cans are returned for any scene.
-			if(EventChain_StoryFinale.GetES() >= EventChain_StoryFinale.EventState.postFinale) {
+			if(EventChain_StoryFinale.GetES() >= EventChain_StoryFinale.EventState.celebration) {
 				return null;
 			}
 			switch(scene) {

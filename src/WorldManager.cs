@@ -1,11 +1,10 @@
 #pragma warning disable 0618
 using System;
-using LaundryBear.Utilities;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;
-using LaundryBear.Platform;
 using Minigames;
+using MinigameTypesetting = Minigames.MinigameTypesetting;
 
 public class WorldManager : ManagerSingleton<WorldManager>, SaveableClass
 {
@@ -1398,7 +1397,7 @@ public class WorldManager : ManagerSingleton<WorldManager>, SaveableClass
 					if(townProjects[i]!=null){	Debug.Log(townProjects[i].EV());}
 
 					DebugGUI.OobletsException("town project couldn't load scene", e);
-					if( townProjects[i]==null ){ DebugGUI.OobletsException($"town project *{i}* is null"); }
+					if( townProjects[i]==null ){ DebugGUI.OobletsException($"town project *{i}* is null", null); }
 				}
 			}
 		}
@@ -1487,7 +1486,7 @@ public class WorldManager : ManagerSingleton<WorldManager>, SaveableClass
 		{
 			if(townProjects[i]==null)
 			{
-				DebugGUI.OobletsException("town project is null " + i);
+				DebugGUI.OobletsException("town project is null " + i, null);
 				continue;
 			}
 			townProjects[i].EV().SceneLoaded(st);

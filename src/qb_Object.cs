@@ -1,6 +1,4 @@
-using Facepunch.Steamworks;
 using Rewired;
-using Steamworks;
 using UnityEngine;
 
 /// <summary>

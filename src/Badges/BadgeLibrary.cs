@@ -2,8 +2,6 @@ using Badges;
 using System;
 using UnityEngine;
 using UnityEngine.Rendering;
-using static Wishies.Wishie;
-using static WorldCloudSaveData;
 
 namespace Badges
 {

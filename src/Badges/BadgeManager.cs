@@ -8,7 +8,6 @@ using LaundryBear.PlatformServices;
 using LaundryBear;
 using Stats;
 using UnityEngine.SceneManagement;
-using LaundryBear.Utilities.Extensions;
 
 namespace Badges
 {
@@ -174,13 +173,13 @@ namespace Badges
 			// logActions!
 			if (!repeatEarn)
             {
-				ManagerSingleton<Statistics>.I().LogAction_SpecificDetails(ActionType.earnedBadge, (int)badge);
+				ManagerSingleton<Statistics>.I().LogAction_SpecificDetails(ActionType.earnedBadge, (int)badge, 1);
 				ManagerSingleton<Statistics>.I().LogAction(ActionType.earnedAnyBadge);
 			}
 
 			// This range relies on the declaration order of BadgeTag. A tag declared outside it
 			// never gets a platform achievement.
-			if (getAchievement && badge >= BadgeTag.badgetown_explore_easy && badge <= BadgeTag.shop_unlock_1)
+			if (getAchievement && badge >= BadgeTag.helpingI && badge <= BadgeTag.exploringIII)
 			{
 				UnlockPlatformAchievement(badge);
 			}
@@ -288,7 +287,7 @@ namespace Badges
 
 		string GetPlatformAchievementID(BadgeTag badgeTag)
 		{
-			if (badgeTag < BadgeTag.badgetown_explore_easy)
+			if (badgeTag < BadgeTag.helpingI)
 			{
 				return "";
 			}

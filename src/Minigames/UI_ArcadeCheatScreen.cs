@@ -27,7 +27,7 @@ namespace Minigames
 				return;
 			}
 
-			if (ManagerSingleton<InputController>.I().Controller().GetButtonDown(InputActions.btn_Cancel))
+			if (ManagerSingleton<InputController>.I().Controller().GetButtonDown(RewiredConsts.Action.Cancel))
 			{
 				BeginClose();
 			}

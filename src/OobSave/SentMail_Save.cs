@@ -1,5 +1,4 @@
 using System;
-using static OobSave.ItemLibrary_Save;
 
 namespace OobSave
 {

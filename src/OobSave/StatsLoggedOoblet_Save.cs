@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using static Stats;
+using Stats;
 
 namespace OobSave
 {

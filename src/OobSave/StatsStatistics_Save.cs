@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using static Stats;
+using Stats;
 
 namespace OobSave
 {

@@ -218,23 +218,23 @@ namespace OobSave
                 try
 
                 {
-                    loader.currentClubhouseQuests = sm.GetLoadedObjects_ToArray(currentClubhouseQuests, psd.listOfQuestStatus);
+                    loader.currentClubhouseQuests = sm.GetLoadedObjects_ToArray<QuestStatus, QuestStatus_Save>(currentClubhouseQuests, psd.listOfQuestStatus);
 
                     loader.currentClubhouseQuestIndices = currentClubhouseQuestIndices;
                     loader.photoWallEverLookedAt = photoWallEverLookedAt;
-                    loader.npcStatuses = sm.GetLoadedObjects_ToArray(npcStatuses, psd.listOfNPCStatus);
-                    loader.playerPlacedProps = sm.GetLoadedObjects_ToList(playerPlacedProps, psd.listOfRegionLogInWorldPropData);
-                    loader.discoveryItems = sm.GetLoadedObjects_ToList(discoveryItems, psd.listOfRegionDataDiscoveryItem_Data);
+                    loader.npcStatuses = sm.GetLoadedObjects_ToArray<NPCStatus, NPCStatus_Save>(npcStatuses, psd.listOfNPCStatus);
+                    loader.playerPlacedProps = sm.GetLoadedObjects_ToList<RegionLog.InWorldPropData, RegionLogInWorldPropData_Save>(playerPlacedProps, psd.listOfRegionLogInWorldPropData);
+                    loader.discoveryItems = sm.GetLoadedObjects_ToList<RegionData.DiscoveryItem_Data, RegionDataDiscoveryItem_Data_Save>(discoveryItems, psd.listOfRegionDataDiscoveryItem_Data);
                     loader.wildlandsLevel = wildlandsLevel;
                     loader.wildlandsPoints = wildlandsPoints;
                     loader.hwnOrd = hwnOrd;
-                    loader.regionLogs = sm.GetLoadedObjects_ToArray(regionLogs, psd.listOfRegionLog);
+                    loader.regionLogs = sm.GetLoadedObjects_ToArray<RegionLog, RegionLog_Save>(regionLogs, psd.listOfRegionLog);
                     loader.scenesWeveBeenIn = scenesWeveBeenIn;
                     loader.lastBattleTrack = lastBattleTrack;
-                    loader.questBoardQuests = sm.GetLoadedObjects_ToList(questBoardQuests, psd.listOfQuestBoardQuest);
+                    loader.questBoardQuests = sm.GetLoadedObjects_ToList<QuestBoardQuest, QuestBoardQuest_Save>(questBoardQuests, psd.listOfQuestBoardQuest);
                     // Board and Plenty's quests resolve against the same listOfQuestBoardQuest,
                     // matching how both were saved.
-                    loader.plentysPlusQuests = sm.GetLoadedObjects_ToList(plentysPlusQuests, psd.listOfQuestBoardQuest);
+                    loader.plentysPlusQuests = sm.GetLoadedObjects_ToList<QuestBoardQuest, QuestBoardQuest_Save>(plentysPlusQuests, psd.listOfQuestBoardQuest);
                     loader.questBoardTier = questBoardTier;
                     loader.reconstitooterLvl = reconstitooterLvl;
                     loader.oobletTiers = oobletTiers;
@@ -247,8 +247,8 @@ namespace OobSave
                         loader.blockedScenes.Add((SceneTag)blockedScenes[i]);
                     }
 
-                    loader.townProjects = sm.GetLoadedObjects_ToArray(townProjects, psd.listOfTownProjectState);
-                    loader.figurineGroups = sm.GetLoadedObjects_ToArray(figurineGroups, psd.listOfWorldManagerFigurineGroupStatus);
+                    loader.townProjects = sm.GetLoadedObjects_ToArray<TownProjectState, TownProjectState_Save>(townProjects, psd.listOfTownProjectState);
+                    loader.figurineGroups = sm.GetLoadedObjects_ToArray<WorldManager.FigurineGroupStatus, WorldManagerFigurineGroupStatus_Save>(figurineGroups, psd.listOfWorldManagerFigurineGroupStatus);
                     loader.currentTownProjectBundle = currentTownProjectBundle;
                     loader.currentBundleComplete = currentBundleComplete;
                     loader.todaysTournament = sm.GetLoadedObject<Tournament, Tournament_Save>(todaysTournament, psd.listOfTournament);
@@ -260,17 +260,17 @@ namespace OobSave
 
                     loader.tournamentPrizes = LoadRefs_ToArray<CollectableItem>(tournamentPrizes);
                     loader.tournamentPrizes_New = LoadRefs_ToList<OobletsItem>(tournamentPrizes_New);
-                    loader.danceBarnPracticeMatches = sm.GetLoadedObjects_ToArray(danceBarnPracticeMatches, psd.listOfDanceBarnPracticeMatch);
-                    loader.slidingPuzzleMinigame = sm.GetLoadedObjects_ToList(slidingPuzzleMinigame, psd.listOfMinigamesMinigameTypesettingSlidingPuzzleMinigame);
+                    loader.danceBarnPracticeMatches = sm.GetLoadedObjects_ToArray<DanceBarnPracticeMatch, DanceBarnPracticeMatch_Save>(danceBarnPracticeMatches, psd.listOfDanceBarnPracticeMatch);
+                    loader.slidingPuzzleMinigame = sm.GetLoadedObjects_ToList<Minigames.MinigameTypesetting.SlidingPuzzleMinigame, MinigamesMinigameTypesettingSlidingPuzzleMinigame_Save>(slidingPuzzleMinigame, psd.listOfMinigamesMinigameTypesettingSlidingPuzzleMinigame);
                     loader.typeSettingMinigameTimesPlayed = typeSettingMinigameTimesPlayed;
                     loader.typeSettingMinigameLastPlayedDay = typeSettingMinigameLastPlayedDay;
                     loader.nextOobletIslandBottleDay = nextOobletIslandBottleDay;
                     loader.oobletIslandAvailableTillDay = oobletIslandAvailableTillDay;
                     loader.OobletIslandSpecies = (OobletSpecies)OobletIslandSpecies;
                     loader.OobletIslandScene = (SceneTag)OobletIslandScene;
-                    loader.rugnoliasResearch = sm.GetLoadedObjects_ToList(rugnoliasResearch, psd.listOfWorldManagerResearchOoblet);
+                    loader.rugnoliasResearch = sm.GetLoadedObjects_ToList<WorldManager.ResearchOoblet, WorldManagerResearchOoblet_Save>(rugnoliasResearch, psd.listOfWorldManagerResearchOoblet);
                     loader.reactionaryDialogueLog = sm.GetLoadedObject<ReactionaryDialogueLog, ReactionaryDialogueLog_Save>(reactionaryDialogueLog, psd.listOfReactionaryDialogueLog);
-                    loader.reconstitooters = sm.GetLoadedObjects_ToList(reconstitooters, psd.listOfRegionDataReconstitooterData);
+                    loader.reconstitooters = sm.GetLoadedObjects_ToList<RegionData.ReconstitooterData, RegionDataReconstitooterData_Save>(reconstitooters, psd.listOfRegionDataReconstitooterData);
                     loader.hankerNPCs = new List<NPCName>();
                     for (var i = 0; i < hankerNPCs?.Length; i++)
                     {

@@ -169,7 +169,7 @@ namespace Patoots
 
             public DateTime BeginTime()
             {
-                return PatootLibrary.Get().patootBundlesBeginDate.AsDate().AddDays(dayOffsetIfTimed);
+                return PatootLibrary.Get().patootBundlesBeginDate.AsDate(false).AddDays(dayOffsetIfTimed);
             }
 
             public DateTime EndTime()
@@ -464,7 +464,7 @@ namespace Patoots
 
                 tempDesc = HLReplace("[npcNameRef_dubble]", GetNPCName(NPCName.dubble), tempDesc);
 
-                tempDesc = TextLibrary.ItemNameReplace(tempDesc);                
+                tempDesc = TextLibrary.ItemNameReplace(tempDesc, true);                
             }
 
             if (!richText)

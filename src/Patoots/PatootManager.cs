@@ -1,17 +1,8 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Profiling;
-using Helpers;
-using OobData;
-using OobData.Examples;
-using UnityEngine.Networking;
-using OobData.Saving;
-using OobData.Pipelines;
 using static TownProjects.TownProject;
 using OobSave;
-using BadgeSystem;
-using SceneManagement;
 
 namespace Patoots
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using AlmenaraGames;
 using Stats;
 
 namespace RegionData
@@ -62,7 +61,7 @@ namespace RegionData
             {
                 processingItems.RemoveAt(0);
                 currentItem_progress = 0;
-                UI_NewReconstitooter.RefreshIfInstanced();
+                UI_NewReconstitooter.RefreshIfInstanced(true);
                 // A leftover above 0.9 still pays out one slurry when an item finishes, then the
                 // buffer is cleared, so each item ends on a clean buffer.
                 if (slurryBuffer > 0.9f) AddSlurry();

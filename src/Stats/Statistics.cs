@@ -355,7 +355,7 @@ namespace Stats
 				return;
 			}
 			this.LogAction(ActionType.winBattle, 1);
-			if (battleType == BattlePlan.BattleType.aggressiveWild || battleType == BattlePlan.BattleType._classic)
+			if (battleType == BattlePlan.BattleType.aggressiveWild || battleType == BattlePlan.BattleType.voluntaryWild)
 			{
 				this.LogAction(ActionType.wildOobletDefeated, 1);
 			}
@@ -516,7 +516,7 @@ namespace Stats
 				int num = 0;
 				if (regionLog != null && regionLog.mysteryCanGroups != null)
 				{
-					if (EventChain_StoryFinale.GetES() >= EventChain_StoryFinale.ExternalStorageStates.allGood)
+					if (EventChain_StoryFinale.GetES() >= EventChain_StoryFinale.EventState.celebration)
 					{
 						regionLog.mysteryCanGroups.Clear();
 					}

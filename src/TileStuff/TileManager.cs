@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using UnityEngine;
 
@@ -341,7 +340,7 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 				{
 					continue;
 				}
-				InventoryCell[] itms = item.contents.itms;
+				List<InventoryCell> itms = item.contents.itms;
 				foreach (InventoryCell inventoryCell in itms)
 				{
 					if (!inventoryCell.IsEmpty())
@@ -763,16 +762,16 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 		{
 			if (farm[num3] != null)
 			{
-				farm[num3].Tick(allowWeedSpread: false, fakeWaterState: false);
+				farm[num3].Tick(doTickBonusTicks: false, isABonusTick: false);
 				// Every 20 ticks a plot gets bonus / 5 extra ticks, using integer division, on top
 				// of its normal tick. For example, bonus 12 gives 2 extra ticks and bonus 4 gives
-				// none. The extra ticks run with fakeWaterState true.
+				// none. The extra ticks run with isABonusTick true.
 				if (tick % 20 == 0)
 				{
 					int num4 = farm[num3].bonus / 5;
 					for (int i = 0; i < num4; i++)
 					{
-						farm[num3].Tick(allowWeedSpread: false, fakeWaterState: true);
+						farm[num3].Tick(doTickBonusTicks: false, isABonusTick: true);
 					}
 				}
 			}
@@ -901,7 +900,7 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 		HelperMonkey.RandomizeBuiltinArray(array);
 		for (int i = 0; i < array.Length; i++)
 		{
-			if (array[i] != null && array[i].scene != ServiceSingleton<GameManager>.I().WhatSceneAreWeIn() && !OobletJobHandler.TileHasJob(array[i]) && (!allowNonFarmScenes || SceneInfo.IsFarmableScene(array[i].scene)) && (!allowWeedy || array[i].status != TileStatus.farm || !array[i].FarmData().cropPlanted) && (array[i].status == TileStatus.none || (allowWeedy && array[i].status == TileStatus.farm)) && !array[i].IsWeedy())
+			if (array[i] != null && array[i].scene != ServiceSingleton<GameManager>.I().WhatSceneAreWeIn() && !OobletJobHandler.TileHasJob(array[i]) && (!allowNonFarmScenes || SceneInfo.IsFarmableScene(array[i].scene)) && (!allowWeedy || array[i].status != TileStatus.farm || !array[i].FarmData().cropPlanted) && (array[i].status == TileStatus.empty || (allowWeedy && array[i].status == TileStatus.farm)) && !array[i].IsWeedy())
 			{
 				return array[i];
 			}

@@ -336,7 +336,7 @@ namespace TileStuff
 
         public void DetermineAction(PlayerInteraction i)
         {
-            if (i.btnPress != PlayerInteraction.ButtonPress.A)
+            if (i.btnPress != 0)
             {
                 return;
             }

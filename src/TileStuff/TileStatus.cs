@@ -5,6 +5,6 @@ namespace TileStuff
     /// </summary>
     public enum TileStatus
     {
-        empty, farm, furniture
+        empty, farm, furniture, invalid
     }
 }

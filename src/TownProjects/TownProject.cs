@@ -1,5 +1,5 @@
 using System.Linq;
-using ItemLibrary;
+using static ItemLibrary;
 using Stats;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using AlmenaraGames;
 
 namespace Assets.Code
 {
@@ -42,7 +41,7 @@ namespace Assets.Code
 
         public void DetermineAction(PlayerInteraction i)
         {
-            if (i.btnPress == (int)JoyAction.fire_select)
+            if (i.btnPress == 0)
             {
                 if (IsOpen())
                     i.completeAction += GoInside;

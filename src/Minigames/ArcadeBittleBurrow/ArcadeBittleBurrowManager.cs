@@ -1,4 +1,3 @@
-using LaundryBear.Steamworks;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -71,7 +71,7 @@ namespace Minigames.ArcadeBittleBurrow
 
         private IEnumerator SwitchMusic()
         {
-            ManagerSingleton<MusicManager>.I().LostBattlePitchAndMusic(3f);
+            ManagerSingleton<MusicManager>.I().LostBattlePitchAndMusic(3f, false);
             yield return new WaitForSecondsRealtime(3f);
 
             // Skips the menu music if a new run began during the three-second wait.

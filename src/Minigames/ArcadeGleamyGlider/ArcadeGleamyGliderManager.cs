@@ -120,7 +120,7 @@ namespace Minigames.ArcadeGleamyGlider
         {
             if(!mIsPlaying) return;
             InputController input;
-            Player player;
+            Rewired.Player player;
             InputController.GetInputObjects(out input, out player); //gets screen input object player and the input object
             // For 3 seconds after each level start, or while the quit menu is open, stop input is
             // ignored.

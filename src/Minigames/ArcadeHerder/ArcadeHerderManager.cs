@@ -122,7 +122,7 @@ namespace Minigames.ArcadeHerder
 				ManagerSingleton<ArcadeMinigamesManager>.instance.AddHighScore(GetMinigameID(), new ArcadeHighScoreContext
 				{
 					score = -1
-				}, unique: false);
+				}, isPlayerScore: false);
 			}
 			ManagerSingleton<ArcadeMinigamesManager>.I().CheckForNewNPCScores();
 		}
@@ -617,16 +617,16 @@ namespace Minigames.ArcadeHerder
 		{
 			ServiceSingleton<AudioManager>.I().PlaySequence(soundGameOver);
 			// Tickets come from the final score and are set before the game over panel opens.
-			ArcadeMinigamesManager.SetTicketsOwed(ManagerSingleton<ArcadeMinigamesManager>.instance.ScoreToTickets(GetMinigameID(), mScore), doLog: true);
+			ArcadeMinigamesManager.SetTicketsOwed(ManagerSingleton<ArcadeMinigamesManager>.instance.ScoreToTickets(GetMinigameID(), mScore), true);
 			ManagerSingleton<UIManager>.I().GetPanel<UI_ArcadeHerderGameOver>();
 			ArcadeHighScoreContext context = new ArcadeHighScoreContext
 			{
 				name = ManagerSingleton<InventoryManager>.I().PlayerName,
 				score = mScore
 			};
-			// The unique flag is set here. The placeholder entry added in HighScores leaves it
+			// The player-score flag is set here. The placeholder entry added in HighScores leaves it
 			// unset.
-			ManagerSingleton<ArcadeMinigamesManager>.instance.AddHighScore(GetMinigameID(), context, unique: true);
+			ManagerSingleton<ArcadeMinigamesManager>.instance.AddHighScore(GetMinigameID(), context, isPlayerScore: true);
 			mIsPlaying = false;
 		}
 	}

@@ -32,7 +32,7 @@ namespace Minigames.ArcadeHerder
             if(mHowToPlayOpen)
             {
                 InputController input;
-                Player player;
+                Rewired.Player player;
                 InputController.GetInputObjects(out input, out player); //gets screen input object player and the input object
                 if(input.CancelBtn(player))
                 {

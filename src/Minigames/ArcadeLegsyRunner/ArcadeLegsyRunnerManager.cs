@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using LaundryBear;
-using LaundryBear.Steamworks;
 
 namespace Minigames.ArcadeLegsyRunner
 {

@@ -91,7 +91,7 @@ namespace Minigames.ArcadeLegsyRunner
          {
             ManagerSingleton<MusicManager>.I().TransitionToThisMusic(
                ArcadeLegsyRunnerManager.instance.menuMusicA, 
-               keepMusicTime:0.5f);
+               fadeOut:0.5f);
          }
       }
 

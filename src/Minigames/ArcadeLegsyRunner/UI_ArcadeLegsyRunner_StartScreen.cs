@@ -49,7 +49,7 @@ namespace Minigames.ArcadeLegsyRunner
          if (mHowToPlayOpen)
          {
             // Cancel closes the how-to-play overlay while it's open.
-            InputController.GetInputObjects(out var inputController, out Player rePlayer);
+            InputController.GetInputObjects(out var inputController, out Rewired.Player rePlayer);
             if (inputController.CancelBtn(rePlayer))
             {
                CloseHowToPlay();

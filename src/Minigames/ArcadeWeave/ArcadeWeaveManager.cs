@@ -396,7 +396,7 @@ namespace Minigames.ArcadeWeave
 
             for (int i = 0; i < chosenIndicies.Count; ++i)
             {
-                var pickup = chosenIndicies[i].SafeFetch(spawnLocations);
+                var pickup = HelperMonkey.SafeFetch(chosenIndicies[i], spawnLocations);
 
                 if (pickup == null)
                     continue;

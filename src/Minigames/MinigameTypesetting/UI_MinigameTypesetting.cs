@@ -7,7 +7,7 @@ namespace Minigames.MinigameTypesetting
 {
 	public class UI_MinigameTypesetting : UI_Panel
 	{
-		Player controller;
+		Rewired.Player controller;
 		[SerializeField] GridLayoutGroup gridGrp;
 		[SerializeField] ListBehaviourHandler lstHandler;
 		[SerializeField] AudioProperties openSound;
@@ -16,7 +16,7 @@ namespace Minigames.MinigameTypesetting
 		SlidingPuzzleMinigame puzzle;
 		GridLayoutGroup mGridGrp;
 
-		public Player Controller()
+		public Rewired.Player Controller()
 		{
 			if (controller == null)
 			{
@@ -62,7 +62,7 @@ namespace Minigames.MinigameTypesetting
 
 		void Update()
 		{
-			if (ManagerSingleton<InputController>.I().Controller().GetButtonDown(InputActions.btn_Cancel))
+			if (ManagerSingleton<InputController>.I().Controller().GetButtonDown(RewiredConsts.Action.Cancel))
 			{
 				BeginClose();
 			}

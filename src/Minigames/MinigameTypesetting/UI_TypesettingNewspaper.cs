@@ -105,7 +105,7 @@ namespace Minigames.MinigameTypesetting
             if (ManagerSingleton<UIManager>.I().highestModal != this)
                 return;
 
-            if (ManagerSingleton<InputController>.I().Controller().GetButtonDown(Rewired.Action.X))
+            if (ManagerSingleton<InputController>.I().Controller().GetButtonDown(RewiredConsts.Action.Cancel))
                 BeginClose();
         }
 

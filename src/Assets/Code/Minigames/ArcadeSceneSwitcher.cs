@@ -1,5 +1,4 @@
 using UnityEngine;
-using AlmenaraGames;
 
 namespace Assets.Code.Minigames
 {

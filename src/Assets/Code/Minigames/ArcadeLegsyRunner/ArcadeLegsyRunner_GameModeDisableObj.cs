@@ -1,7 +1,6 @@
 using UnityEngine;
 using Minigames.ArcadeLegsyRunner;
 using Minigames;
-using AlmenaraGames;
 
 namespace Assets.Code.Minigames.ArcadeLegsyRunner
 {

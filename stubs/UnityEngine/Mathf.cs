@@ -1,0 +1,164 @@
+// Stand-in for Unity's UnityEngine.Mathf (Unity's float math rules), written from how src/ calls it.
+using System;
+
+namespace UnityEngine
+{
+	public struct Mathf
+	{
+		public const float PI = (float)Math.PI;
+		public const float Infinity = float.PositiveInfinity;
+		public const float Deg2Rad = PI * 2f / 360f;
+		public const float Rad2Deg = 1f / Deg2Rad;
+		public static readonly float Epsilon = float.Epsilon;
+
+		public static float Sin(float f) => (float)Math.Sin(f);
+		public static float Cos(float f) => (float)Math.Cos(f);
+		public static float Acos(float f) => (float)Math.Acos(f);
+		public static float Sqrt(float f) => (float)Math.Sqrt(f);
+		public static float Abs(float f) => Math.Abs(f);
+		public static int Abs(int value) => Math.Abs(value);
+		public static float Min(float a, float b) => a < b ? a : b;
+		public static int Min(int a, int b) => a < b ? a : b;
+		public static float Max(float a, float b) => a > b ? a : b;
+		public static int Max(int a, int b) => a > b ? a : b;
+		public static float Pow(float f, float p) => (float)Math.Pow(f, p);
+		public static float Log10(float f) => (float)Math.Log10(f);
+		public static float Ceil(float f) => (float)Math.Ceiling(f);
+		public static float Floor(float f) => (float)Math.Floor(f);
+		// Unity rounds half to even (System.Math.Round default).
+		public static float Round(float f) => (float)Math.Round(f);
+		public static int CeilToInt(float f) => (int)Math.Ceiling(f);
+		public static int FloorToInt(float f) => (int)Math.Floor(f);
+		public static int RoundToInt(float f) => (int)Math.Round(f);
+		public static float Sign(float f) => f >= 0f ? 1f : -1f;
+
+		public static float Clamp(float value, float min, float max)
+		{
+			if (value < min) value = min;
+			else if (value > max) value = max;
+			return value;
+		}
+
+		public static int Clamp(int value, int min, int max)
+		{
+			if (value < min) value = min;
+			else if (value > max) value = max;
+			return value;
+		}
+
+		public static float Clamp01(float value)
+		{
+			if (value < 0f) return 0f;
+			if (value > 1f) return 1f;
+			return value;
+		}
+
+		public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
+		public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
+
+		public static float MoveTowards(float current, float target, float maxDelta)
+		{
+			if (Abs(target - current) <= maxDelta) return target;
+			return current + Sign(target - current) * maxDelta;
+		}
+
+		public static float SmoothStep(float from, float to, float t)
+		{
+			t = Clamp01(t);
+			t = -2f * t * t * t + 3f * t * t;
+			return to * t + from * (1f - t);
+		}
+
+		public static bool Approximately(float a, float b)
+		{
+			return Abs(b - a) < Max(0.000001f * Max(Abs(a), Abs(b)), Epsilon * 8f);
+		}
+
+		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
+		{
+			return SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
+		}
+
+		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
+		{
+			smoothTime = Max(0.0001f, smoothTime);
+			float omega = 2f / smoothTime;
+			float x = omega * deltaTime;
+			float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
+			float change = current - target;
+			float originalTo = target;
+			float maxChange = maxSpeed * smoothTime;
+			change = Clamp(change, -maxChange, maxChange);
+			target = current - change;
+			float temp = (currentVelocity + omega * change) * deltaTime;
+			currentVelocity = (currentVelocity - omega * temp) * exp;
+			float output = target + (change + temp) * exp;
+			if (originalTo - current > 0f == output > originalTo)
+			{
+				output = originalTo;
+				currentVelocity = (output - originalTo) / deltaTime;
+			}
+			return output;
+		}
+
+		public static float Repeat(float t, float length)
+		{
+			return Clamp(t - Floor(t / length) * length, 0f, length);
+		}
+
+		public static float PingPong(float t, float length)
+		{
+			t = Repeat(t, length * 2f);
+			return length - Abs(t - length);
+		}
+
+		// Gradient noise in 0..1 (improved Perlin noise over a fixed permutation).
+		public static float PerlinNoise(float x, float y)
+		{
+			int xi = (int)Math.Floor(x) & 255, yi = (int)Math.Floor(y) & 255;
+			float xf = x - (float)Math.Floor(x), yf = y - (float)Math.Floor(y);
+			float u = Fade(xf), v = Fade(yf);
+			int aa = Perm[Perm[xi] + yi], ab = Perm[Perm[xi] + yi + 1];
+			int ba = Perm[Perm[xi + 1] + yi], bb = Perm[Perm[xi + 1] + yi + 1];
+			float x1 = LerpUnclamped(Grad(aa, xf, yf), Grad(ba, xf - 1f, yf), u);
+			float x2 = LerpUnclamped(Grad(ab, xf, yf - 1f), Grad(bb, xf - 1f, yf - 1f), u);
+			float n = LerpUnclamped(x1, x2, v);
+			return Clamp01((n + 1f) * 0.5f);
+		}
+
+		static float Fade(float t) => t * t * t * (t * (t * 6f - 15f) + 10f);
+
+		static float Grad(int hash, float x, float y)
+		{
+			switch (hash & 7)
+			{
+				case 0: return x + y;
+				case 1: return -x + y;
+				case 2: return x - y;
+				case 3: return -x - y;
+				case 4: return x;
+				case 5: return -x;
+				case 6: return y;
+				default: return -y;
+			}
+		}
+
+		static readonly int[] Perm = BuildPerm();
+
+		static int[] BuildPerm()
+		{
+			var p = new int[512];
+			var basePerm = new int[256];
+			for (int i = 0; i < 256; i++) basePerm[i] = i;
+			uint s = 0x9E3779B9u;
+			for (int i = 255; i > 0; i--)
+			{
+				s ^= s << 13; s ^= s >> 17; s ^= s << 5;
+				int j = (int)(s % (uint)(i + 1));
+				int tmp = basePerm[i]; basePerm[i] = basePerm[j]; basePerm[j] = tmp;
+			}
+			for (int i = 0; i < 512; i++) p[i] = basePerm[i & 255];
+			return p;
+		}
+	}
+}
