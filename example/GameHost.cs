@@ -30,6 +30,27 @@ public static class GameHost
 		("service_SceneService", typeof(SceneService))
 	};
 
+	/// <summary>Where a panel's prefab sits; the UI collections in src/Assets name these addresses.</summary>
+	public const string PanelFolder = "Assets/UI/Panels/";
+
+	/// <summary>
+	/// Registers the prefab of panel T as a panel prefab is laid out: a Canvas and CanvasScaler on
+	/// the root, a "panel" child with a CanvasGroup, and whatever build adds.
+	/// </summary>
+	public static GameObject RegisterPanel<T>(Action<GameObject, T> build = null) where T : UI_Panel
+	{
+		return AssetRegistry.RegisterPrefab(PanelFolder + typeof(T).Name + ".prefab", delegate(GameObject root)
+		{
+			root.AddComponent<RectTransform>();
+			root.AddComponent<Canvas>();
+			root.AddComponent<CanvasScaler>();
+			GameObject panel = new GameObject("panel", typeof(RectTransform), typeof(CanvasGroup));
+			panel.transform.SetParent(root.transform, false);
+			T component = root.AddComponent<T>();
+			build?.Invoke(root, component);
+		});
+	}
+
 	/// <summary>The folder that holds Assets/ (src/ of the checkout).</summary>
 	public static string FindDataRoot()
 	{
@@ -58,8 +79,21 @@ public static class GameHost
 		Directory.CreateDirectory(Application.persistentDataPath);
 		foreach (var (address, service) in ServicePrefabs)
 		{
-			AssetRegistry.RegisterPrefab(address, prefab => prefab.AddComponent(service));
+			AssetRegistry.RegisterPrefab(address, delegate(GameObject prefab)
+			{
+				Component component = prefab.AddComponent(service);
+				if (component is AudioManager audioManager)
+				{
+					audioManager.audioMixer = new UnityEngine.Audio.AudioMixer();
+				}
+			});
 		}
+		// The version label the game opens on every scene load.
+		RegisterPanel<UI_Version>(delegate(GameObject root, UI_Version version)
+		{
+			version.vText = new GameObject("vText", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+			version.vText.transform.SetParent(root.transform, false);
+		});
 		AssetRegistry.RegisterScene(LoaderScene, BuildLoaderScene);
 		SceneManager.LoadScene(LoaderScene);
 	}

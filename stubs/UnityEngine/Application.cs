@@ -130,6 +130,8 @@ namespace UnityEngine
 			quitting = null;
 			s_HasQuit = false;
 			backgroundLoadingPriority = ThreadPriority.BelowNormal;
+			platform = RuntimePlatform.WindowsPlayer;
+			systemLanguage = SystemLanguage.English;
 		}
 
 		/// <summary>Asks wantsToQuit; if nobody objects, sends OnApplicationQuit and quitting, and saves PlayerPrefs.</summary>

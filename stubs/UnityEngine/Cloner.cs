@@ -128,7 +128,7 @@ namespace UnityEngine
 				if (map != null && map.TryGetValue(o, out Object mapped)) return mapped;
 				return v;
 			}
-			if (v is Delegate) return null;
+			if (v is Delegate || v is Coroutine || v is IEnumerator) return null;
 			if (depth > 10) return engineField ? v : null;
 			if (seen.TryGetValue(v, out object done)) return done;
 			if (t.IsArray)

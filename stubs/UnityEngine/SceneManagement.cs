@@ -382,6 +382,8 @@ namespace UnityEngine.SceneManagement
 			s_Loaded.Remove(d);
 			if (s_Active == d) s_Active = s_Loaded.Count > 0 ? s_Loaded[0] : null;
 			Fire(() => sceneUnloaded?.Invoke(new Scene(d.handle)));
+			// An unloaded scene's handle is no longer valid (as in Unity).
+			s_ByHandle.Remove(d.handle);
 		}
 
 		/// <summary>Async loads requested last frame are carried out at the start of this one.</summary>
