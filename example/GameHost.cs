@@ -33,9 +33,12 @@ public static class GameHost
 	/// <summary>Where a panel's prefab sits; the UI collections in src/Assets name these addresses.</summary>
 	public const string PanelFolder = "Assets/UI/Panels/";
 
+	public const string EmptyTween = "Assets/Data/UI/emptyTween.asset";
+
 	/// <summary>
 	/// Registers the prefab of panel T as a panel prefab is laid out: a Canvas and CanvasScaler on
-	/// the root, a "panel" child with a CanvasGroup, and whatever build adds.
+	/// the root, a "panel" child with a CanvasGroup, the plain open/close tween, and whatever
+	/// build adds.
 	/// </summary>
 	public static GameObject RegisterPanel<T>(Action<GameObject, T> build = null) where T : UI_Panel
 	{
@@ -47,6 +50,7 @@ public static class GameHost
 			GameObject panel = new GameObject("panel", typeof(RectTransform), typeof(CanvasGroup));
 			panel.transform.SetParent(root.transform, false);
 			T component = root.AddComponent<T>();
+			component.tweenTemplates = AssetRegistry.Load<UIPanelTween>(EmptyTween);
 			build?.Invoke(root, component);
 		});
 	}
@@ -91,8 +95,17 @@ public static class GameHost
 		// The version label the game opens on every scene load.
 		RegisterPanel<UI_Version>(delegate(GameObject root, UI_Version version)
 		{
+			GameObject container = new GameObject("version", typeof(RectTransform));
+			container.transform.SetParent(root.transform.Find("panel"), false);
 			version.vText = new GameObject("vText", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-			version.vText.transform.SetParent(root.transform, false);
+			version.vText.transform.SetParent(container.transform, false);
+			version.vTextContainer = container.AddComponent<ContainedText>();
+			version.vTextContainer.textComponent = version.vText;
+			version.vTextContainer.container = (RectTransform)container.transform;
+			version.fps = new GameObject("fps", typeof(RectTransform), typeof(TextMeshProUGUI));
+			version.fps.transform.SetParent(root.transform, false);
+			version.fpsText = version.fps.GetComponent<TextMeshProUGUI>();
+			version.fpsCounter = version.fps.AddComponent<FPS>();
 		});
 		AssetRegistry.RegisterScene(LoaderScene, BuildLoaderScene);
 		SceneManager.LoadScene(LoaderScene);

@@ -27,7 +27,7 @@ public class ServiceSingleton<T> : MonoBehaviour where T : ServiceSingleton<T>, 
             if (!ServiceLocator.TryGetService<T>(out sm_instance))
             {
                 IEnumerator routine;
-                Singleton<ServiceLocator>.Instance.AddService<T>(out routine);
+                sm_instance = Singleton<ServiceLocator>.Instance.AddService<T>(out routine);
                 // Runs the add routine to completion at once, so the service exists before return.
                 while (routine.MoveNext()) { }
 
