@@ -35,6 +35,8 @@ public static class GameHost
 
 	public const string EmptyTween = "Assets/Data/UI/emptyTween.asset";
 
+	public const string UICamera = "Assets/UI/UICamera.prefab";
+
 	/// <summary>
 	/// Registers the prefab of panel T as a panel prefab is laid out: a Canvas and CanvasScaler on
 	/// the root, a "panel" child with a CanvasGroup, the plain open/close tween, and whatever
@@ -78,6 +80,7 @@ public static class GameHost
 	public static void Prepare(string persistentPath = null)
 	{
 		Host.Reset();
+		Host.ReloadStatics(typeof(GameLoader).Assembly);
 		AssetRegistry.DataRoot = FindDataRoot();
 		Application.persistentDataPath = persistentPath ?? Path.Combine(Path.GetTempPath(), "game-persistent");
 		Directory.CreateDirectory(Application.persistentDataPath);
@@ -92,6 +95,8 @@ public static class GameHost
 				}
 			});
 		}
+		// The camera the UI draws with, made by UIManager on its first panel.
+		AssetRegistry.RegisterPrefab(UICamera, prefab => prefab.AddComponent<Camera>());
 		// The version label the game opens on every scene load.
 		RegisterPanel<UI_Version>(delegate(GameObject root, UI_Version version)
 		{
@@ -140,6 +145,24 @@ public static class GameHost
 		gameLoader.dancingOoblets = new GameObject[] { dancer };
 		gameLoader.colors = new Color[] { Color.black };
 		SetSerializedField(gameLoader, "serviceLocator", services.GetComponent<Services>());
+	}
+
+	/// <summary>
+	/// Registers the main menu scene with its objects: the menu controller, with the scene's
+	/// fields (menu visuals on, no backdrop camera spot), and the event system. Its Start then sets up storage, the save
+	/// index and the menu panels, and asks for the screen fader (UILibrary.fadeInFadeOut) and
+	/// the panel prefabs, which must be registered too.
+	/// </summary>
+	public static void RegisterMainMenu()
+	{
+		AssetRegistry.RegisterScene(MainMenuScene, delegate(Scene scene)
+		{
+			NewMMController controller = new GameObject("NewMMController").AddComponent<NewMMController>();
+			controller.onAwake = true;
+			controller.mmVisuals = NewMMController.MMVisuals.none;
+			controller.cameraSettings = new CameraSetting[0];
+			new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+		});
 	}
 
 	/// <summary>Fills a private [SerializeField] the way the scene file would.</summary>

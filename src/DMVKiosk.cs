@@ -160,7 +160,7 @@ public class DMVKiosk : MonoBehaviour, IInteractable {
         CameraLerp.InstantSwitch(camTarget, cs);
         carForScreen = DrawCar(true, TodaysOobmobile() as OobletAccessory);
 		Player.BeInvisible();
-        HelperMonkey.I().DoThisInXSeconds(1f, delegate { UIManager.I().GetPanel<UI_DMVKiosk>(knownCollection: 122).Init(this); });
+        HelperMonkey.I().DoThisInXSeconds(1f, delegate { UIManager.I().GetPanel<UI_DMVKiosk>().Init(this); });
     }
     internal void Exit()
     {

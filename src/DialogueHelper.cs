@@ -589,7 +589,7 @@ private IEnumerator ZoomSlightlyInASec()
     public void EndDialogueItem(int responseIndex = 0)
 
     {
-        DG().SetNextDialogueItem(currentNode, responseIndex);
+        DG().SetNextDialogueItem(currentNode, responseIndex, true);
     }
 
 }

@@ -1879,10 +1879,10 @@ public class GameManager : ServiceSingleton<GameManager>, IService, SaveableClas
     }
     void EndSleep()
     {
+        ManagerSingleton<InventoryManager>.I().timeSinceSlept = 0;
         ManagerSingleton<InventoryManager>.I().SetEnergy(SleeperBed.resultingEnergy);
         ManagerSingleton<InventoryManager>.I().SetStamina(ManagerSingleton<InventoryManager>.I().currentPlayerEnergy);
         SleeperBed.resultingEnergy = 0;
-        ManagerSingleton<InventoryManager>.I().timeSinceSlept = 0;
 
         if(SleeperBed.currentBed == null)
         {

@@ -101,8 +101,8 @@ public class MetaManager : MonoBehaviour, SaveableClass
 
     /// <summary>
     /// Resolution order: localization off gives English, then the cache, then the system language
-    /// while prefs are unloaded, then the saved choice, with none falling back to the system
-    /// language.
+    /// while prefs are unloaded, then the saved choice, with none or systemDefault falling back to
+    /// the system language.
     /// </summary>
     public static LocalizedGroup.Language lang
     {
@@ -115,7 +115,7 @@ public class MetaManager : MonoBehaviour, SaveableClass
             // over.
             if (!UserPrefsAreLoaded()) return GetSystemInternalLanguage();
             LocalizedGroup.Language desired = (LocalizedGroup.Language)I().UserPrefs().language;
-            if (desired == LocalizedGroup.Language.none) desired = GetSystemInternalLanguage();
+            if (desired == LocalizedGroup.Language.none || desired == LocalizedGroup.Language.systemDefault) desired = GetSystemInternalLanguage();
             cachedLang = desired;
             return cachedLang;
         }

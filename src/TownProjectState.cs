@@ -440,6 +440,11 @@ public class TownProjectState : SaveableClass
             if (q != null)
                 q.ConsumeFetchItems();
         }
+        else if (Data().useDeposit)
+        {
+            foreach (ItemLibrary.ItemAndAmount cost in Data().ItemCost().items)
+                Deposit().ConsumeThis(cost.itm, cost.amount);
+        }
         else
         {
             Data().ItemCost().Consume();

@@ -301,7 +301,7 @@ public class UI_Wardrobe : UI_Panel, IRecordInstance
     {
 
         // Effects and refresh happen only when the inventory accepted the item.
-        if (InventoryManager.I().WearItem(wi))
+        if (InventoryManager.I().WearItem(wi, false))
         {
             UIPlayer.I().ParticleEffect(wearEffect);
             Refresh();

@@ -363,9 +363,9 @@ public class WorldManager : ManagerSingleton<WorldManager>, SaveableClass
 
 	public void OnLoad()
 	{	regionExists = true;
-		// Saves that carry logs but no flag array get one sized to match. The loop below then sets
-		// a flag to true only for slots that hold a log.
-		if( regionLogExists == null ){ regionLogExists = new bool[ regionLogs.Length ]; }
+		// Saves that carry logs but no flag array (or a fresh manager's empty one) get one sized to
+		// match. The loop below then sets a flag to true only for slots that hold a log.
+		if( regionLogExists == null || regionLogExists.Length != regionLogs.Length ){ regionLogExists = new bool[ regionLogs.Length ]; }
 		for(int i=0; i<regionLogs.Length;i++)
 		{
 			if(regionLogs[i]==null) continue;

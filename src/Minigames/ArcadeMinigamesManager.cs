@@ -325,9 +325,7 @@ namespace Minigames
             if (localScores.Count > HIGHSCORE_COUNT)
             {
                 int start = HIGHSCORE_COUNT;
-                // RemoveRange(5, Count - 6) leaves one row past the cap. For example, 8 rows
-                // become 6.
-                int finish = localScores.Count - (HIGHSCORE_COUNT + 1);
+                int finish = localScores.Count - HIGHSCORE_COUNT;
                 localScores.RemoveRange(start, finish);
             }
     

@@ -190,7 +190,7 @@ namespace LaundryBear
         {
             ServiceLocator locator = Instance;
             if (locator != null && locator.Find(out T service)) return service;
-            Debug.LogError("ServiceLocator: no service of type " + typeof(T).Name);
+            Debug.LogWarning("ServiceLocator: no service of type " + typeof(T).Name);
             return default(T);
         }
 

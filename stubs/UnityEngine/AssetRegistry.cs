@@ -69,7 +69,9 @@ namespace UnityEngine
 			GameObject go;
 			try
 			{
-				go = new GameObject(Path.GetFileNameWithoutExtension(address));
+				// A data file that named this prefab before it was registered holds the placeholder: it becomes the prefab.
+				go = s_Placeholders.TryGetValue(address, out var ph) && ph is GameObject early ? early : new GameObject(Path.GetFileNameWithoutExtension(address));
+				s_Placeholders.Remove(address);
 				build?.Invoke(go);
 			}
 			finally
@@ -258,6 +260,8 @@ namespace UnityEngine
 			string p = Path.Combine(root, address.Replace('/', Path.DirectorySeparatorChar));
 			if (File.Exists(p)) return p;
 			if (!Path.HasExtension(p) && File.Exists(p + ".asset")) return p + ".asset";
+			// A short address (e.g. "Minigames/minigameDefaultScores") names a file under Assets/.
+			if (!address.StartsWith("Assets/", StringComparison.Ordinal)) return FilePath("Assets/" + address);
 			return null;
 		}
 

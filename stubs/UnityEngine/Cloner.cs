@@ -42,8 +42,8 @@ namespace UnityEngine
 				{
 					if (src.m_Transform.m_Parent != null)
 					{
-						rt.m_LocalPosition = src.m_Transform.position;
-						rt.m_LocalRotation = src.m_Transform.rotation;
+						rt.localPosition = src.m_Transform.position;
+						rt.localRotation = src.m_Transform.rotation;
 					}
 				}
 				else

@@ -97,11 +97,7 @@ namespace UnityEngine
 				m_Enabled = value;
 				if (this is MonoBehaviour mb && !m_Destroyed && m_GameObject != null && m_GameObject.IsLiveActive)
 				{
-					if (value)
-					{
-						PlayerLoop.EnsureAwake(mb);
-						if (mb.m_Enabled && !mb.m_Destroyed) PlayerLoop.DoEnable(mb);
-					}
+					if (value) PlayerLoop.ComponentAdded(mb);
 					else PlayerLoop.DoDisable(mb);
 				}
 			}

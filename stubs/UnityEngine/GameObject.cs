@@ -149,6 +149,8 @@ namespace UnityEngine
 				if (GetComponent(req) == null && !req.IsAbstract) AddComponent(req);
 			}
 			Component c = Component.Create(componentType, this);
+			// Unity's serializer gives a new script its serialized strings, arrays, lists and [Serializable] classes (never null).
+			if (c is MonoBehaviour) UnityDefaults.Fill(c);
 			m_Components.Add(c);
 			if (c is MonoBehaviour mb) PlayerLoop.Register(mb);
 			PlayerLoop.ComponentAdded(c);

@@ -43,6 +43,55 @@ namespace UnityEngine
 			}
 			return cond();
 		}
+
+		private static readonly Dictionary<System.Reflection.Assembly, List<(System.Reflection.FieldInfo field, object value)>> s_Statics = new Dictionary<System.Reflection.Assembly, List<(System.Reflection.FieldInfo, object)>>();
+
+		/// <summary>
+		/// What a domain reload does to a game's scripts when play starts again: the static fields of
+		/// the assembly's classes go back to the values their initializers gave them. The first call
+		/// records those values (before any run has changed them); each later call puts them back,
+		/// with fresh copies of collections. Call after Reset, before the next run.
+		/// </summary>
+		public static void ReloadStatics(System.Reflection.Assembly assembly)
+		{
+			if (!s_Statics.TryGetValue(assembly, out var initial))
+			{
+				initial = new List<(System.Reflection.FieldInfo, object)>();
+				foreach (Type type in assembly.GetTypes())
+				{
+					if (type.ContainsGenericParameters) continue;
+					System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+					foreach (var field in type.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+					{
+						if (field.IsLiteral || field.IsInitOnly) continue;
+						initial.Add((field, CopyOf(field.GetValue(null))));
+					}
+				}
+				s_Statics[assembly] = initial;
+				return;
+			}
+			foreach (var (field, value) in initial)
+			{
+				field.SetValue(null, CopyOf(value));
+			}
+		}
+
+		private static object CopyOf(object value)
+		{
+			if (value is Array array) return array.Clone();
+			Type type = value?.GetType();
+			if (type != null && type.IsGenericType && type.Namespace == "System.Collections.Generic" && value is IEnumerable)
+			{
+				try
+				{
+					return Activator.CreateInstance(type, value);
+				}
+				catch (Exception)
+				{
+				}
+			}
+			return value;
+		}
 	}
 
 	/// <summary>The engine's internal loop: behaviour registry, lifecycle, deferred destroys.</summary>
@@ -52,7 +101,7 @@ namespace UnityEngine
 		private static readonly List<MonoBehaviour> s_StartQueue = new List<MonoBehaviour>();
 		private struct PendingDestroy { public Object obj; public float at; public bool timed; }
 		private static readonly List<PendingDestroy> s_PendingDestroys = new List<PendingDestroy>();
-		private static readonly HashSet<Object> s_Destroying = new HashSet<Object>();
+		private static readonly HashSet<Object> s_Destroying = new HashSet<Object>(ReferenceEqualityComparer.Instance);
 		internal static int s_AssetBuildDepth;
 		private static int s_BatchDepth;
 		private static readonly List<GameObject> s_BatchQueue = new List<GameObject>();
@@ -70,6 +119,15 @@ namespace UnityEngine
 			{
 				if (!mb.m_Destroyed && mb.m_GameObject != null) DestroyNow(mb.m_GameObject);
 			}
+			// Assets and other engine objects (ScriptableObjects, Materials...) go too: the next run loads fresh ones.
+			foreach (Object o in Object.LiveObjects())
+			{
+				if (o is GameObject || o is Component) continue;
+				try { DestroyNow(o); }
+				catch (Exception e) { Debug.LogException(e); }
+				o.m_Destroyed = true;
+			}
+			Object.ForgetAll();
 			CoroutineRunner.Reset();
 			s_Behaviours.Clear();
 			s_StartQueue.Clear();

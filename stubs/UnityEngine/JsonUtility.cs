@@ -234,10 +234,55 @@ namespace UnityEngine
 				if (e != null && typeof(Object).IsAssignableFrom(e)) p.ItemConverter = m_RefConverter;
 			}
 			if (IsAddressableReference(t)) p.Converter = AssetReferenceConverter.Instance;
+			if (!typeof(Object).IsAssignableFrom(t) && !t.IsValueType) p.ValueProvider = new UnityNullsValueProvider(p.ValueProvider, t);
 			return p;
 		}
 
 		private static bool IsAddressableReference(Type t) => typeof(AddressableAssets.AssetReference).IsAssignableFrom(t);
+	}
+
+	/// <summary>Unity writes no nulls: a null string is "", a null array or list is [], a null [Serializable] class is its default object.</summary>
+	internal sealed class UnityNullsValueProvider : IValueProvider
+	{
+		private static readonly Dictionary<Type, object> s_Defaults = new Dictionary<Type, object>();
+		private readonly IValueProvider m_Inner;
+		private readonly Type m_Type;
+
+		public UnityNullsValueProvider(IValueProvider inner, Type type)
+		{
+			m_Inner = inner;
+			m_Type = type;
+		}
+
+		public void SetValue(object target, object value) => m_Inner.SetValue(target, value);
+
+		public object GetValue(object target) => m_Inner.GetValue(target) ?? DefaultFor(m_Type);
+
+		private static object DefaultFor(Type t)
+		{
+			if (t == typeof(string)) return "";
+			lock (s_Defaults)
+			{
+				if (s_Defaults.TryGetValue(t, out object d)) return d;
+			}
+			object v = null;
+			try
+			{
+				if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
+				else if (SerializationRules.IsListType(t)) v = Activator.CreateInstance(t);
+				else if (!t.IsAbstract && !t.IsInterface)
+					v = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+						? Activator.CreateInstance(t, true)
+						: RuntimeHelpers.GetUninitializedObject(t);
+			}
+			catch
+			{
+				v = null;
+			}
+			// One shared (never written) default per type; a type that contains itself stops at the loop check.
+			lock (s_Defaults) s_Defaults[t] = v;
+			return v;
+		}
 	}
 
 	/// <summary>UnityEngine.Object references inside serialized data: {"instanceID":n} (JsonUtility) or an asset address (data files).</summary>

@@ -104,6 +104,14 @@ namespace UnityEngine
 			}
 			try
 			{
+				if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+				{
+					// Unity makes assets of classes that only declare constructors with arguments:
+					// the object gets the engine's own construction and none of its own.
+					object bare = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+					typeof(ScriptableObject).GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(bare, null);
+					return (ScriptableObject)bare;
+				}
 				return (ScriptableObject)Activator.CreateInstance(type, true);
 			}
 			catch (TargetInvocationException e)

@@ -70,6 +70,9 @@ namespace UnityEngine
 		Dictionary<int, Vector2> scales = new Dictionary<int, Vector2>();
 		object owner;
 
+		// A data file's missing material address gets a placeholder (AssetRegistry).
+		Material() : this((Shader)null) { }
+
 		public Material(Shader shader)
 		{
 			owner = this;

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
@@ -21,5 +22,107 @@ public static class World
 		go.transform.SetParent(parent.transform, false);
 		C found = go.GetComponent<C>();
 		return found != null ? found : go.AddComponent<C>();
+	}
+
+	/// <summary>
+	/// The screen fader prefab (UILibrary.fadeInFadeOut) every scene change fades through: a
+	/// canvas with the cover, circle and loading parts the fader tweens.
+	/// </summary>
+	public static void RegisterFader()
+	{
+		AssetRegistry.RegisterPrefab("Assets/UI/FadeInFadeOut.prefab", delegate(GameObject root)
+		{
+			root.AddComponent<RectTransform>();
+			root.AddComponent<Canvas>();
+			FadeInFadeOut fader = root.AddComponent<FadeInFadeOut>();
+			fader.tweenHelper = Child<CanvasGroup>(root, "tweenHelper");
+			fader.canvasGroup = Child<CanvasGroup>(root, "cover");
+			fader.circle = Child<RectTransform>(root, "circle");
+			fader.loadingAnimation = Child<CanvasGroup>(root, "loading");
+			fader.recolour = new UnityEngine.UI.Image[0];
+		});
+	}
+
+	/// <summary>
+	/// The player prefab (DataLibrary.playerPrefab2) that a scene load makes: the Player on a
+	/// NavMeshAgent, and the model with its Animator, PlayerAnimator (spine, head, zzz particles,
+	/// sleepy-pose curves, the speech-bubble hook), hands and tool joint; the followers' hooker (NewFollowbabyTest).
+	/// </summary>
+	public static void RegisterPlayer()
+	{
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Player.prefab", delegate(GameObject root)
+		{
+			Player player = root.AddComponent<Player>();
+			player.navMeshAgent = root.AddComponent<UnityEngine.AI.NavMeshAgent>();
+			GameObject model = new GameObject("model", typeof(Animator));
+			model.transform.SetParent(root.transform, false);
+			Animator animator = model.GetComponent<Animator>();
+			animator.runtimeAnimatorController = new RuntimeAnimatorController { name = "player" };
+			player.animator = animator;
+			PlayerAnimator pa = model.AddComponent<PlayerAnimator>();
+			pa.animator = animator;
+			pa.player = player;
+			pa.spine = Child<Transform>(model, "spine");
+			pa.head = player.head = Child<Transform>(pa.spine.gameObject, "head");
+			player.headHookForDialogue = Child<Transform>(pa.head.gameObject, "dialogueHook");
+			pa.zzzParticles = Child<ParticleSystem>(pa.head.gameObject, "zzz");
+			pa.leanCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+			pa.armSlackCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+			pa.sleepyArms = pa.sleepyForearms = pa.sleepySpines = new Transform[0];
+			player.hand = Child<Transform>(model, "hand");
+			player.rightHand = Child<Transform>(model, "rightHand");
+			Child<ToolJoint>(model, "toolJoint");
+			Child<NewFollowbabyTest>(root, "followBabyHooker");
+		});
+	}
+
+	/// <summary>
+	/// Registers the level scene `name` laid out as a level is: a camera rig (CameraLerp with its
+	/// pitch controller and the main camera), SceneData whose sceneEntrances hold one SceneEntrance
+	/// per (connected scene, spot) with its "player" stand point, then whatever build adds.
+	/// </summary>
+	public static void RegisterLevel(string name, Action<Scene> build, params (SceneTag from, Vector3 at)[] entrances)
+	{
+		AssetRegistry.RegisterScene(name, delegate(Scene scene)
+		{
+			GameObject rig = new GameObject("CameraRig");
+			Transform pitch = Child<Transform>(rig, "pitch");
+			GameObject cam = new GameObject("Main Camera", typeof(Camera));
+			cam.tag = "MainCamera";
+			cam.transform.SetParent(pitch, false);
+			CameraLerp lerp = rig.AddComponent<CameraLerp>();
+			lerp.pitchController = pitch;
+			lerp.twistController = pitch;
+			lerp.cameraTransform = cam.transform;
+
+			GameObject data = new GameObject("SceneData");
+			SceneData sceneData = data.AddComponent<SceneData>();
+			sceneData.sceneEntrances = Child<Transform>(data, "sceneEntrances");
+			foreach (var (from, at) in entrances)
+			{
+				SceneEntrance entrance = Child<SceneEntrance>(sceneData.sceneEntrances.gameObject, "sceneEntrance_" + from);
+				entrance.connectedScene = from;
+				entrance.transform.position = at;
+				Child<Transform>(entrance.gameObject, "player");
+				Child<Transform>(entrance.gameObject, "npc");
+			}
+			build?.Invoke(scene);
+		});
+	}
+
+	/// <summary>
+	/// Boots, then starts a new game through the game's own new-game seeding (jobs.md 0.3.5): the
+	/// scenario the menu's "New game" launches (DataLibrary.cola) becomes MetaManager's current
+	/// scenario and StartingScenario.Initialize seeds day one (clock, event chains, save name,
+	/// FirstEverDay). No scene is loaded: the game stands in the scenario's default scene in its
+	/// normal state, as the end of a scene load would leave it.
+	/// </summary>
+	public static void NewGame()
+	{
+		Assert.True(GameHost.Boot());
+		MetaManager.I().currentScenario = DataLibrary.Get().cola;
+		StartingScenario.Get().Initialize();
+		GameManager.I().currentScene = StartingScenario.Get().defaultScene;
+		GameManager.I().GoToNormalState();
 	}
 }

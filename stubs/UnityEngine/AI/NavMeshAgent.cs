@@ -98,10 +98,13 @@ namespace UnityEngine.AI
 			set { transform.position = value; }
 		}
 
+		// A new path resumes a stopped agent (the game stops its player on arrival and never
+		// resumes it by hand before pathing to the next target).
 		public bool SetDestination(Vector3 target)
 		{
 			m_Destination = target;
 			m_HasPath = true;
+			isStopped = false;
 			return true;
 		}
 

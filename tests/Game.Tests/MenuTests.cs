@@ -1,0 +1,398 @@
+using System;
+using System.IO;
+using LaundryBear;
+using LaundryBear.PlatformServices;
+using OobSave;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>J2-J5: platform user and storage, main menu, debug scenarios, new game.</summary>
+[Collection("engine")]
+public class MenuTests
+{
+	/// <summary>
+	/// Boots the way the start does, with the main menu scene's controller and the prefabs the
+	/// menu opens (fader, dev news, EULA, logo, menu) registered, into a fresh storage folder
+	/// (optionally holding a save index), and runs until the menu's first panels are up.
+	/// </summary>
+	static string BootToMenu(string tocJson = null)
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "menutests-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(folder);
+		if (tocJson != null) File.WriteAllText(Path.Combine(folder, NewSaveManager.oobletsTocPath), tocJson);
+		GameHost.Prepare(folder);
+		GameHost.RegisterMainMenu();
+		World.RegisterFader();
+		World.RegisterPanel<UI_DevNews>((root, p) =>
+		{
+			RectTransform card = World.Child<RectTransform>(root, "card");
+			World.Child<TextMeshProUGUI>(card.gameObject, "header");
+			World.Child<TextMeshProUGUI>(card.gameObject, "body");
+			World.Child<Image>(World.Child<RectTransform>(card.gameObject, "mask").gameObject, "image");
+			p.newsItems = new[] { new UI_DevNews.NewsItem { carouselRt = card, ni = AssetRegistry.Load<NewsItem>("Assets/Data/UI/News/welcome.asset") } };
+			p.readMoreBtn = Contained(root, "readMore");
+		});
+		World.RegisterPanel<UI_Eula>((root, p) =>
+		{
+			p.t = World.Child<TextMeshProUGUI>(root, "t");
+			p.ct1 = World.Child<TextMeshProUGUI>(root, "ct1");
+			p.ct2 = World.Child<TextMeshProUGUI>(root, "ct2");
+			p.iAgreeBtn = Contained(root, "agree").transform.parent.gameObject;
+			p.declineBtn = Contained(root, "decline").transform.parent.gameObject;
+			p.eulaText = new TextAsset("Read the [hl]terms[/hl].");
+		});
+		World.RegisterPanel<UI_AnimatedLogo>((root, p) =>
+		{
+			p.logoGrp = World.Child<RectTransform>(root, "logo");
+			p.logoGrp.gameObject.AddComponent<SinScaleAnimate>();
+			p.o1 = p.o2 = p.b = p.l = p.e = p.t = p.s = World.Child<Transform>(p.logoGrp.gameObject, "letter");
+			p.bgs = new Transform[0];
+			p.halloweenDate = World.Child<TextMeshProUGUI>(root, "date");
+			p.halloweenSection = World.Child<RectTransform>(root, "halloween").gameObject;
+			p.halloweenLog_en = World.Child<RectTransform>(root, "en").gameObject;
+			p.halloweenLog_lat = World.Child<RectTransform>(root, "lat").gameObject;
+		});
+		World.RegisterPanel<UI_NewMainMenu>((root, p) =>
+		{
+			p.loadGameBtn = World.Child<Button>(root, "load").gameObject;
+			p.quitBtn = World.Child<Button>(root, "quit").gameObject;
+			p.update_text = new TMP_Text[] { World.Child<TextMeshProUGUI>(root, "update") };
+			p.helpAndCommunity_console = new TMP_Text[0];
+			p.helpAndCommunity_desktop = new TMP_Text[] { World.Child<TextMeshProUGUI>(root, "help") };
+			p.tipText = World.Child<TextMeshProUGUI>(root, "tip");
+			p.tipContainer = World.Child<RectTransform>(root, "tipContainer");
+			p.eases = new Prime31.ZestKit.EaseType[4];
+			p.tipTime = new float[8];
+		});
+		Assert.True(Host.RunUntil(() => GameHost.Booted() && UI_DevNews.instance != null, 3000));
+		return folder;
+	}
+
+	static ContainedText Contained(GameObject parent, string name)
+	{
+		ContainedText c = World.Child<ContainedText>(World.Child<RectTransform>(parent, name).gameObject, "text");
+		c.container = c.GetComponent<RectTransform>();
+		c.textComponent = World.Child<TextMeshProUGUI>(c.gameObject, "tmp");
+		return c;
+	}
+
+	static void RegisterErrorTip()
+	{
+		World.RegisterPanel<UI_ErrorTip>((root, panel) =>
+		{
+			panel.textContainer = World.Child<ContainedText>(root, "text");
+			panel.textContainer.container = panel.textContainer.GetComponent<RectTransform>();
+			panel.textContainer.textComponent = World.Child<TextMeshProUGUI>(panel.textContainer.gameObject, "tmp");
+			panel.textContainer.gameObject.AddComponent<NewNewTest>();
+		});
+	}
+
+	/// <summary>A save index with one game in it and the agreement given.</summary>
+	const string TocWithOneGame = "{\"eulaAgreed\":true,\"saveGames\":[{\"gameName\":\"gm_Monday1_360\",\"latestSave\":0,\"gummies\":250,\"gameDay\":4,\"playerName\":\"Pim\"}]}";
+
+	// J3: the menu scene's controller mounts storage, loads prefs and the save index, opens the
+	// dev news and the EULA (never agreed), loads the backdrop; agreeing writes the index; Play
+	// opens the logo and the menu with the update text.
+	[Fact]
+	public void MainMenuStartsWithNewsEulaAndMenu()
+	{
+		string folder = BootToMenu();
+		Assert.True(Host.RunUntil(() => UI_Eula.instance != null, 60));
+		Assert.True(Services.ServiceManager.storageExists);
+		Assert.True(MetaManager.UserPrefsAreLoaded());
+		Assert.True(OobletsTOCHolder.Loaded());
+		Assert.False(OobletsTOC.HasSaves());
+		Assert.True(SceneManager.GetSceneByName("bt_ForMM").isLoaded);
+		Assert.NotNull(FadeInFadeOut.instance);
+		Assert.Equal("Welcome back", UI_DevNews.instance.newsItems[0].carouselRt.Find("header").GetComponent<TMP_Text>().text);
+		Assert.Equal("Read the <b><color=#FF5533>terms</b></color>.", UI_Eula.instance.t.text);
+
+		UI_Eula.instance.Agree();
+		Assert.True(Host.RunUntil(() => File.Exists(Path.Combine(folder, NewSaveManager.oobletsTocPath)), 60));
+		Assert.True(JsonUtility.FromJson<OobletsTOC>(File.ReadAllText(Path.Combine(folder, NewSaveManager.oobletsTocPath))).eulaAgreed);
+
+		UI_DevNews.instance.Play();
+		Host.RunFrames(2);
+		Assert.NotNull(UI_AnimatedLogo.instance);
+		UI_NewMainMenu menu = UI_NewMainMenu.instance;
+		Assert.NotNull(menu);
+		Assert.Equal("• Menu, news and save index\n• Fixes\n", menu.update_text[0].text);
+		Assert.False(menu.loadGameBtn.activeSelf); // no saves: no "Load"
+		Assert.True(menu.quitBtn.activeSelf);
+	}
+
+	// J3 rules: a refused EULA keeps the panel up with an error; an index that has the agreement
+	// and a game skips the EULA and shows "Load".
+	[Fact]
+	public void EulaRefusalAndKnownIndex()
+	{
+		BootToMenu();
+		Assert.True(Host.RunUntil(() => UI_Eula.instance != null, 60));
+		RegisterErrorTip();
+		UI_Eula.instance.Disagree();
+		Assert.NotNull(Object.FindObjectOfType<UI_ErrorTip>());
+		Assert.False(UI_Eula.instance.closing);
+		Assert.False(OobletsTOC.Get().eulaAgreed);
+
+		BootToMenu(TocWithOneGame);
+		Host.RunFrames(5);
+		Assert.True(UI_Eula.instance == null);
+		UI_DevNews.instance.Play();
+		Host.RunFrames(2);
+		Assert.True(UI_NewMainMenu.instance.loadGameBtn.activeSelf);
+	}
+
+	// J3 continue: "Load" fades out to the empty scene in the load state, where the save list opens.
+	[Fact]
+	public void MenuContinueReachesTheSaveList()
+	{
+		BootToMenu(TocWithOneGame);
+		UI_DevNews.instance.Play();
+		Host.RunFrames(2);
+		World.RegisterPanel<UI_MultisaveLoadGame>((root, p) =>
+		{
+			p.savesLbh = World.Child<ListBehaviourHandler>(root, "saves");
+			p.savesLbh.uiList = p.savesLbh.gameObject.AddComponent<UI_List>();
+			GameObject item = World.Child<RectTransform>(p.savesLbh.gameObject, "save").gameObject;
+			World.Child<TextMeshProUGUI>(item, "date");
+			GameObject btn = World.Child<Button>(item, "btn").gameObject;
+			World.Child<TextMeshProUGUI>(btn, "name");
+			GameObject grp = World.Child<RectTransform>(btn, "grp").gameObject;
+			foreach (string c in new[] { "gummiesContainer", "dayContainer" })
+			{
+				ContainedText t = World.Child<ContainedText>(grp, c);
+				t.container = t.GetComponent<RectTransform>();
+				t.textComponent = World.Child<TextMeshProUGUI>(t.gameObject, "tmp");
+			}
+			btn.AddComponent<ToolTipper>();
+			p.savesLbh.uiList.sourceItem = item;
+		});
+		// The empty scene holds only the UI event system.
+		AssetRegistry.RegisterScene("emptyScene", scene => new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem)));
+		UI_NewMainMenu.instance.VerifyUserSelectionAndLoadSaveGame();
+		Assert.Equal(MetaManager.MetaManagerState.loadSavedGame, MetaManager.I().state);
+		Assert.True(Host.RunUntil(() => UI_MultisaveLoadGame.instance != null, 900));
+		Assert.Equal("emptyScene", SceneManager.GetActiveScene().name);
+		Host.RunFrames(2);
+		Transform entry = UI_MultisaveLoadGame.instance.savesLbh.uiList.items[0].transform;
+		Assert.Equal("Pim", entry.Find("btn/name").GetComponent<TMP_Text>().text);
+	}
+
+	// J3 quit: the menu's quit stops the audio and quits through the platform (Application.Quit).
+	[Fact]
+	public void MenuQuitStopsAudioAndQuits()
+	{
+		BootToMenu();
+		UI_DevNews.instance.Play();
+		Host.RunFrames(2);
+		AudioSource music = new GameObject("music").AddComponent<AudioSource>();
+		music.Play();
+		bool asked = false;
+		Application.wantsToQuit += () => asked = true;
+		UI_NewMainMenu.instance.QuitToDesktop();
+		Assert.False(music.isPlaying);
+		Assert.True(asked);
+		Assert.True(DataManager.IsExitingApplication); // OnApplicationQuit reached the services
+		DataManager.IsExitingApplication = false;
+	}
+	// J2: the PC platform has no user selection, so the menu mounts a storage and all save files go through it.
+	[Fact]
+	public void StorageMountsAndReadsWritesAndDeletesFiles()
+	{
+		Assert.True(GameHost.Boot());
+		ServiceManager sm = ServiceLocator.GetService<ServiceManager>();
+		bool? mounted = null;
+		sm.CreateStorage(ok => mounted = ok);
+		Assert.True(Host.RunUntil(() => mounted != null, 60));
+		Assert.True(mounted);
+		string path = "j2test/a/b/file.sav";
+		string onDisk = Path.Combine(sm.GetSaveDirectory(), path);
+		if (File.Exists(onDisk)) File.Delete(onDisk);
+
+		StorageResult? saved = null;
+		sm.SaveFileAsync(path, "hello", r => saved = r);
+		Assert.True(Host.RunUntil(() => saved != null, 60));
+		Assert.Equal(StorageResult.Success, saved);
+		Assert.Equal("hello", File.ReadAllText(onDisk));
+
+		string loaded = null;
+		sm.LoadFileAsync(path, (StorageResult r, string s) => loaded = s);
+		Assert.True(Host.RunUntil(() => loaded != null, 60));
+		Assert.Equal("hello", loaded);
+
+		bool? deleted = null;
+		sm.DeleteFileAsync(path, ok => deleted = ok);
+		Assert.True(Host.RunUntil(() => deleted != null, 60));
+		Assert.True(deleted);
+		Assert.False(File.Exists(onDisk));
+
+		// A missing file answers NotFound with no contents, as the save loader checks.
+		StorageResult? missing = null;
+		string contents = "x";
+		sm.LoadFileAsync(path, (StorageResult r, string s) => { missing = r; contents = s; });
+		Assert.True(Host.RunUntil(() => missing != null, 60));
+		Assert.Equal(StorageResult.NotFound, missing);
+		Assert.Null(contents);
+	}
+
+	// J5: the seeding the menu's new game ends in (World.NewGame runs StartingScenario.Initialize on DataLibrary.cola).
+	[Fact]
+	public void NewGameSeedsTheWorldFromTheColaScenario()
+	{
+		World.NewGame();
+		StartingScenario cola = DataLibrary.Get().cola;
+		Assert.Same(cola, MetaManager.I().currentScenario);
+		Assert.Equal(MetaManager.MetaManagerState.game, MetaManager.I().state);
+		Assert.StartsWith("gm_", MetaManager.I().gameName);
+		Assert.True(GameManager.I().gameRunning);
+		Assert.Equal(cola.startDay, GameManager.I().day);
+		Assert.Equal(cola.money, ManagerSingleton<InventoryManager>.I().money);
+		Assert.Equal(1, InventoryManager.PlayerInv().HowManyOfThis(cola.starterItems[0]));
+		Assert.Equal(1, InventoryManager.PlayerInv().HowManyOfThis(cola.starterItems[1]));
+		Assert.NotNull(EventChain_PantsabearHill.instance);
+		Assert.Single(ManagerSingleton<WorldManager>.I().hankerNPCs);
+		// The clock runs from the scenario's start time.
+		int t = GameManager.I().timeOfDayInTicks;
+		Host.RunFrames(120);
+		Assert.True(GameManager.I().timeOfDayInTicks > t);
+	}
+
+	// J5 from the menu: "New game" launches the COLA scenario, fades out and loads its first scene.
+	[Fact]
+	public void MenuNewGameLaunchesColaIntoItsFirstScene()
+	{
+		BootToMenu();
+		UI_DevNews.instance.Play();
+		Host.RunFrames(2);
+		UI_NewMainMenu.instance.VerifyUserSelectionAndLaunchScenario("COLA");
+		StartingScenario cola = DataLibrary.Get().cola;
+		Assert.Same(cola, MetaManager.I().currentScenario);
+		Assert.Equal(MetaManager.MetaManagerState.createNewGame, MetaManager.I().state);
+		Assert.Equal(-1, GameManager.I().day);
+		Assert.True(UI_NewMainMenu.instance == null || UI_NewMainMenu.instance.closing);
+		Assert.True(Host.RunUntil(() => GameManager.I().currentScene == cola.defaultScene, 900));
+		Assert.Equal(cola.defaultScene.ToString(), SceneManager.GetActiveScene().name);
+	}
+
+	// J5 name entry: arriving in the new-game state opens the name screen; the keyboard refuses a
+	// one-letter name, keeps only letters of a real one as the player's name, and opens the look screen.
+	[Fact]
+	public void NameEntryKeepsThePlayersName()
+	{
+		Assert.True(GameHost.Boot());
+		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+		RegisterErrorTip();
+		World.RegisterPanel<UI_SaveFileCreator2>((root, p) => p.header = new TMP_Text[]
+		{
+			World.Child<TextMeshProUGUI>(root, "h0"), World.Child<TextMeshProUGUI>(root, "h1"), World.Child<TextMeshProUGUI>(root, "h2")
+		});
+		World.RegisterPanel<UI_NewOnScreenKeyboard>((root, p) =>
+		{
+			p.controllerGrps = new GameObject[0];
+			p.keyboardGrp = World.Child<RectTransform>(root, "keyboard").gameObject;
+			p.inputField = World.Child<TMP_InputField>(root, "field");
+			p.keyboardField = p.inputField.gameObject;
+			p.outputText = World.Child<TextMeshProUGUI>(root, "output");
+			p.doneBtnGrp = World.Child<RectTransform>(root, "done").gameObject;
+		});
+		World.RegisterPanel<UI_PlayerCreator>();
+		MetaManager.I().EnterState(MetaManager.MetaManagerState.createNewGame);
+		MetaManager.I().EmptySceneLoaded();
+		Assert.True(Host.RunUntil(() => UI_NewOnScreenKeyboard.instance != null, 10));
+		UI_NewOnScreenKeyboard keyboard = UI_NewOnScreenKeyboard.instance;
+		InventoryManager inv = ManagerSingleton<InventoryManager>.I();
+		string before = inv.PlayerName;
+
+		keyboard.inputField.text = "P";
+		keyboard.Done();
+		Assert.NotNull(Object.FindObjectOfType<UI_ErrorTip>());
+		Assert.Equal(before, inv.PlayerName);
+
+		keyboard.inputField.text = "Pim 2";
+		keyboard.Done();
+		Assert.Equal("Pim ", inv.PlayerName);
+		Assert.True(UI_SaveFileCreator2.instance.closing);
+		Assert.NotNull(UI_PlayerCreator.instance);
+	}
+
+	// J5 rule: a scenario name the menu has no handler for shows an error and launches nothing.
+	[Fact]
+	public void MenuRefusesAnUnknownScenarioName()
+	{
+		Assert.True(GameHost.Boot());
+		World.RegisterPanel<UI_NewMainMenu>((root, p) => p.loadGameBtn = new GameObject("load"));
+		UI_NewMainMenu menu = ManagerSingleton<UIManager>.I().GetPanel<UI_NewMainMenu>();
+		World.RegisterPanel<UI_ErrorTip>((root, panel) =>
+		{
+			panel.textContainer = World.Child<ContainedText>(root, "text");
+			panel.textContainer.container = panel.textContainer.GetComponent<RectTransform>();
+			panel.textContainer.textComponent = World.Child<TextMeshProUGUI>(panel.textContainer.gameObject, "tmp");
+			panel.textContainer.gameObject.AddComponent<NewNewTest>();
+		});
+		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+		menu.VerifyUserSelectionAndLaunchScenario("NOPE");
+		Assert.NotNull(Object.FindObjectOfType<UI_ErrorTip>());
+		Assert.Null(MetaManager.I().currentScenario);
+		Assert.NotEqual(MetaManager.MetaManagerState.createNewGame, MetaManager.I().state);
+	}
+
+	// J5 character creation: the preview's "begin" seeds the world, keeps the chosen look, and loads the town.
+	[Fact]
+	public void PreviewBeginGameKeepsTheCharacterAndLoadsTheTown()
+	{
+		Assert.True(GameHost.Boot());
+		// The creator stage runs with the menu's scenario current (the stage itself is a scene, not written here).
+		MetaManager.I().currentScenario = DataLibrary.Get().cola;
+		InventoryManager inv = ManagerSingleton<InventoryManager>.I();
+		inv.PlayerName = "Pim";
+		inv.playerSkinIndex = 2;
+		inv.hairColor = 3;
+		World.RegisterPanel<UI_PreviewCharacter>((root, p) => p.playerName = new TMP_Text[]
+		{
+			World.Child<TextMeshProUGUI>(root, "n0"), World.Child<TextMeshProUGUI>(root, "n1"), World.Child<TextMeshProUGUI>(root, "n2")
+		});
+		UI_PreviewCharacter preview = ManagerSingleton<UIManager>.I().GetPanel<UI_PreviewCharacter>();
+		Assert.True(Host.RunUntil(() => !preview.opening, 300));
+		preview.BeginGame();
+		Assert.Equal(MetaManager.MetaManagerState.game, MetaManager.I().state);
+		Assert.Equal("Pim", inv.PlayerName);
+		Assert.Equal(2, inv.playerSkinIndex);
+		Assert.Equal(3, inv.hairColor);
+		Assert.Equal(DataLibrary.Get().cola.money, inv.money);
+		Assert.Equal(SceneTag.newBadgetown_whitebox, GameManager.I().sceneTransition._sceneTag);
+	}
+
+	// J4: a debug quickstart scenario seeds a running game straight away.
+	[Fact]
+	public void DebugScenarioSeedsARunningGame()
+	{
+		Assert.True(GameHost.Boot());
+		StartingScenario debug = DataLibrary.Get().debugScenarios[0] as StartingScenario;
+		Assert.Equal(StartingScenario.GameInitType.quickstart_debug, debug.gameInitType);
+		UI_NewMainMenu.LaunchViaScenario(debug);
+		Assert.Equal(MetaManager.MetaManagerState.game, MetaManager.I().state);
+		Assert.Equal(debug.money, ManagerSingleton<InventoryManager>.I().money);
+		Assert.Equal(debug.startDay, GameManager.I().day);
+		Assert.Equal(debug.defaultScene, GameManager.I().sceneTransition._sceneTag);
+		Assert.Equal("cauldron_standHook", GameManager.I().sceneTransition.customEntrance);
+	}
+
+	// J4: a baked save text loads into the managers and switches saving off.
+	[Fact]
+	public void BakedSaveLoadsIntoTheManagers()
+	{
+		Assert.True(GameHost.Boot());
+		NewSaveManager.debugLoadingBakedSaveFile = new TextAsset(
+			"{\"listOfMetaManager\":[{\"versionSavedOn\":\"v1.0.0_pc\",\"gameName\":\"baked\"}],\"listOfInventoryManager\":[{\"money\":777}]}");
+		bool loaded = false;
+		ManagerSingleton<NewSaveManager>.I().LoadGame(null, () => loaded = true, null);
+		Assert.True(loaded);
+		Assert.Equal(777, ManagerSingleton<InventoryManager>.I().money);
+		Assert.True(MetaManager.I().dontAllowSave);
+		Assert.Null(NewSaveManager.debugLoadingBakedSaveFile);
+	}
+}

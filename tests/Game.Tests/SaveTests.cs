@@ -1,0 +1,496 @@
+using System;
+using System.IO;
+using System.Linq;
+using LaundryBear;
+using OobSave;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>J6–J9: save game, load game and save slots (delete, index repair), pause menu, settings and preferences.</summary>
+[Collection("engine")]
+public class SaveTests : IDisposable
+{
+	// What these tests change in the game's process-wide state (the prefs object, the save stamp)
+	// goes back as it was, so the classes after this one start as they would have.
+	readonly MetaManager.UserPreferences prefsBefore = MetaManager.userPreferences_preLoaded;
+
+	public void Dispose()
+	{
+		MetaManager.userPreferences_preLoaded = prefsBefore;
+		ForgetLastSaveAttempt();
+	}
+
+	/// <summary>
+	/// A new game (World.NewGame) with its save storage in a fresh folder: the menu's storage step
+	/// (NewMMController.LoadTocAndMainMenu) mounts the platform storage there and reads the prefs
+	/// and save index, then the game walks onto the farm level.
+	/// </summary>
+	static string NewGame(string folder = null)
+	{
+		World.NewGame();
+		folder ??= Path.Combine(Path.GetTempPath(), "savetests-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(folder);
+		Application.persistentDataPath = folder;
+		// The prefs live in a static across restarts; each test reads its own folder's.
+		MetaManager.userPreferences_preLoaded = null;
+		RegisterPrefabs();
+		bool mounted = false;
+		Services.ServiceManager.CreateStorage(ok =>
+		{
+			MetaManager.I().LoadUserSettings();
+			OobletsTOC.LoadIfNull(() => mounted = ok);
+		});
+		Assert.True(Host.RunUntil(() => mounted && MetaManager.UserPrefsAreLoaded(), 10));
+		// The new game's walk onto the farm: the fade, the level load and the player it makes.
+		GameManager gm = GameManager.I();
+		gm.sceneTransition = new SceneTransition(SceneTag.playerFarm, 0.4f, 0.4f, SceneTransition.TravelMode.walk);
+		gm.BeginLoadScene();
+		ForgetLastSaveAttempt();
+		Assert.True(Host.RunUntil(() => gm.InNormalState() && gm.sceneTransition == null && NewSaveManager.SafeToSave(), 900));
+		Assert.True(Player.HasInstance);
+		return folder;
+	}
+
+	/// <summary>
+	/// The game's no-spam rule counts from the last save attempt, a static stamp of the clock; the
+	/// engine's clock restarts with every test (a real process's never runs back), so the stamp a
+	/// previous test left is cleared as a fresh process would have it.
+	/// </summary>
+	static void ForgetLastSaveAttempt()
+	{
+		typeof(NewSaveManager).GetField("lastTimeSaveAttempted", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, 0f);
+	}
+
+	static void Panel<T>(Action<GameObject, T> build) where T : UI_Panel
+	{
+		World.RegisterPanel(build);
+	}
+
+	static ContainedText Contained(GameObject parent, string name)
+	{
+		ContainedText c = World.Child<ContainedText>(parent, name);
+		c.container = c.GetComponent<RectTransform>();
+		c.textComponent = Text(c.gameObject, "tmp");
+		return c;
+	}
+
+	static TextMeshProUGUI Text(GameObject parent, string name) => World.Child<TextMeshProUGUI>(parent, name);
+
+	/// <summary>The player prefab (DataLibrary.playerPrefab2), the screen fader and the panels these jobs open.</summary>
+	static void RegisterPrefabs()
+	{
+		World.RegisterPlayer();
+		World.RegisterFader();
+		AssetRegistry.RegisterPrefab("Assets/Audio/Source2D.prefab", go => go.AddComponent<AudioSource>());
+		AssetRegistry.RegisterPrefab("Assets/Audio/Source3D.prefab", go => go.AddComponent<AudioSource>());
+		World.RegisterLevel("playerFarm", scene => new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>(),
+			(SceneTag.seedShop, new Vector3(3, 0, 4)));
+		Panel<UI_PlatformSaveError>(delegate(GameObject root, UI_PlatformSaveError panel)
+		{
+			panel.isModal = true;
+			Fill(panel, "m_mainMenuGroup", World.Child<RectTransform>(root, "mainMenu").gameObject);
+			Fill(panel, "m_text", Text(root, "text"));
+			panel.littleError = Text(root, "littleError");
+			panel.repairBtnGrp = World.Child<RectTransform>(root, "repair").gameObject;
+			panel.continueBtnGrp = World.Child<RectTransform>(root, "continue").gameObject;
+			panel.exitBtnGrp = World.Child<RectTransform>(root, "exit").gameObject;
+			panel.proceedBtnGrp = World.Child<RectTransform>(root, "proceed").gameObject;
+			panel.pcOnly_MessageAboutRepairs = Text(root, "repairMsg").gameObject;
+			foreach (GameObject g in new[] { panel.repairBtnGrp, panel.continueBtnGrp, panel.exitBtnGrp, panel.proceedBtnGrp, panel.pcOnly_MessageAboutRepairs })
+				g.SetActive(false);
+		});
+		Panel<UI_PauseMenu>(delegate(GameObject root, UI_PauseMenu panel)
+		{
+			panel.isModal = true;
+			panel.mainMenuGrp = World.Child<RectTransform>(root, "mainMenu").gameObject;
+			panel.saveBtnGrp = World.Child<RectTransform>(root, "save").gameObject;
+			panel.saveQuitBtnGrp = World.Child<RectTransform>(root, "saveQuit").gameObject;
+		});
+		Panel<UI_Saving>(delegate(GameObject root, UI_Saving panel)
+		{
+			panel.isModal = true;
+			Text(root, "msg");
+		});
+		Panel<UI_ErrorTip>(delegate(GameObject root, UI_ErrorTip panel)
+		{
+			panel.textContainer = World.Child<ContainedText>(root, "text");
+			panel.textContainer.container = panel.textContainer.GetComponent<RectTransform>();
+			panel.textContainer.textComponent = Text(panel.textContainer.gameObject, "tmp");
+			panel.textContainer.gameObject.AddComponent<NewNewTest>();
+		});
+		Panel<UI_NewMainMenu>((root, panel) => panel.loadGameBtn = World.Child<RectTransform>(root, "load").gameObject);
+		Panel<UI_MultisaveLoadGame>(delegate(GameObject root, UI_MultisaveLoadGame panel)
+		{
+			panel.isModal = true;
+			GameObject list = World.Child<RectTransform>(root, "saves").gameObject;
+			panel.saves = list.AddComponent<UI_List>();
+			panel.savesLbh = list.AddComponent<ListBehaviourHandler>();
+			panel.savesLbh.uiList = panel.saves;
+			// One row: date, the load button with the player's name, gummies and day.
+			GameObject row = World.Child<RectTransform>(list, "save").gameObject;
+			row.AddComponent<ToolTipper>();
+			Text(row, "date");
+			GameObject btn = World.Child<UnityEngine.UI.Button>(row, "btn").gameObject;
+			Text(btn, "name");
+			GameObject grp = World.Child<RectTransform>(btn, "grp").gameObject;
+			Contained(grp, "gummiesContainer");
+			Contained(grp, "dayContainer");
+			panel.saves.sourceItem = row;
+		});
+		Panel<UI_Settings>(delegate(GameObject root, UI_Settings panel)
+		{
+			panel.isModal = true;
+			// The section groups the tabs switch between, each sized by its fitter.
+			GameObject groups = World.Child<RectTransform>(root.transform.Find("panel").gameObject, "groups").gameObject;
+			foreach (UI_Settings.SettingsSection section in panel.SectionsForThisPlatform())
+				World.Child<MyContentSizeFitter>(groups, section.ToString());
+			panel.tabs = Tabs(root, "tabs");
+			panel.tabs_gp = Tabs(root, "tabs_gp");
+			foreach (var f in typeof(UI_Settings).GetFields().Where(f => f.FieldType == typeof(TMP_Text)))
+				f.SetValue(panel, Text(root, f.Name));
+			panel.resolutionCanvasGrp = World.Child<CanvasGroup>(root, "resolution");
+			panel.runningGameSpecificSettings = new GameObject[0];
+			panel.imStuckTooltipObject = World.Child<ToolTippableUI>(root, "imStuck");
+			panel.fastRenderTooltip = World.Child<LittleTooltip_JustTxtNotGlyph>(root, "fastRender");
+		});
+		Panel<UI_BetterLittleAlert>(delegate(GameObject root, UI_BetterLittleAlert alert)
+		{
+			alert.colors = new[] { new NumberLibrary.ColourPairing(), new NumberLibrary.ColourPairing(), new NumberLibrary.ColourPairing() };
+			alert.listy = World.Child<UI_ListTypeB>(root, "list");
+			GameObject row = World.Child<CanvasGroup>(alert.listy.gameObject, "alert").gameObject;
+			GameObject box = World.Child<UnityEngine.UI.Image>(row, "box").gameObject;
+			Text(box, "n");
+			World.Child<UnityEngine.UI.Image>(box, "sprite");
+			World.Child<UnityEngine.UI.Image>(row, "box_bg");
+			alert.listy.prefab = row;
+		});
+		// The menu and the load screen's empty scene hold the UI's event system.
+		AssetRegistry.RegisterScene(GameHost.MainMenuScene, scene => new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>());
+		AssetRegistry.RegisterScene("emptyScene", scene => new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>());
+		Panel<UI_ConfirmationDialog>(delegate(GameObject root, UI_ConfirmationDialog panel)
+		{
+			panel.isModal = true;
+			panel.text = Text(root, "text");
+			panel.box = World.Child<RectTransform>(root, "box");
+			panel.yesBtn = Contained(root, "yes");
+			panel.noBtn = Contained(root, "no");
+		});
+	}
+
+	/// <summary>A tab strip (gamepad style): a list of tab rows, each a button with its label and tint image.</summary>
+	static UI_Tabs Tabs(GameObject root, string name)
+	{
+		GameObject strip = World.Child<RectTransform>(root, name).gameObject;
+		UI_Tabs tabs = strip.AddComponent<UI_Tabs>();
+		tabs.tabType = UI_Tabs.TabType.justgamepad;
+		tabs.lbh = strip.AddComponent<ListBehaviourHandler>();
+		tabs.lbh.uiList = strip.AddComponent<UI_List>();
+		GameObject row = World.Child<UnityEngine.UI.Button>(strip, "tab").gameObject;
+		Text(row, "label");
+		World.Child<UnityEngine.UI.Image>(World.Child<RectTransform>(row, "else").gameObject, "tint");
+		tabs.lbh.uiList.sourceItem = row;
+		return tabs;
+	}
+
+	/// <summary>A private [SerializeField] of a prefab's component, filled as the prefab file would.</summary>
+	static void Fill(object target, string field, object value)
+	{
+		target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+	}
+
+	static string SlotFile(string folder, int slot, string game = null)
+	{
+		return Path.Combine(folder, "SaveData", game ?? MetaManager.I().gameName, slot + ".sav");
+	}
+
+	static OobletsTOC TocOnDisk(string folder)
+	{
+		return JsonUtility.FromJson<OobletsTOC>(File.ReadAllText(Path.Combine(folder, "ooblets_toc.sav")));
+	}
+
+	/// <summary>The pause menu's Save button, as the player presses it, until the saving panel has closed.</summary>
+	static void SaveFromPauseMenu()
+	{
+		UIManager.I().GetPanel<UI_PauseMenu>().Save();
+		Assert.NotNull(UI_Saving.instance);
+		Assert.True(Host.RunUntil(() => UI_Saving.instance == null, 300));
+		UIManager.I().GetPanel<UI_PauseMenu>().BeginClose();
+		Host.RunFrames(30);
+	}
+
+	// ---------------------------------------------------------------- J6 save
+
+	[Fact]
+	public void J6_PauseMenuSaveWritesTheGameToItsSlotAndTheIndex()
+	{
+		string folder = NewGame();
+		InventoryManager.I().money = 1234;
+		InventoryManager.I().PlayerName = "Tester";
+
+		SaveFromPauseMenu();
+
+		string name = MetaManager.I().gameName;
+		Assert.StartsWith("gm_", name);
+		Assert.Equal(1, MetaManager.I().saveIndex);
+		var saved = JsonUtility.FromJson<NewSaveManager.AllSaveableData>(File.ReadAllText(SlotFile(folder, 1)));
+		Assert.Equal(1234, saved.listOfInventoryManager[saved.listOfInventoryManager.Count - 1].money);
+		Assert.Equal(name, saved.listOfMetaManager[saved.listOfMetaManager.Count - 1].gameName);
+		OobletsTOC.SaveGame entry = TocOnDisk(folder).GetSave(name, false);
+		Assert.NotNull(entry);
+		Assert.Equal(1, entry.latestSave);
+		Assert.Equal(1234, entry.gummies);
+		Assert.Equal("Tester", entry.playerName);
+	}
+
+	[Fact]
+	public void J6_SavesRollThroughFourSlotsPerGame()
+	{
+		string folder = NewGame();
+		for (int i = 1; i <= 5; i++)
+		{
+			Host.RunFrames(20);
+			Assert.True(NewSaveManager.SafeToSave());
+			NewSaveManager.I().SaveGame();
+		}
+		Assert.Equal(5, MetaManager.I().saveIndex);
+		string dir = Path.GetDirectoryName(SlotFile(folder, 0));
+		Assert.Equal(new[] { "0.sav", "1.sav", "2.sav", "3.sav" }, Array.ConvertAll(Directory.GetFiles(dir), Path.GetFileName).OrderBy(f => f));
+		Assert.Equal(1, TocOnDisk(folder).GetSave(MetaManager.I().gameName, false).latestSave);
+	}
+
+	[Fact]
+	public void J6_AutosaveWaitsForNormalPlayThenSavesEveryThreeMinutes()
+	{
+		// Frames of a third of a second, the longest step the clock takes.
+		const float dt = 1f / 3f;
+		string folder = NewGame();
+		// Nothing during a cutscene, though the first autosave is due after a minute.
+		GameManager.I().TransitionState(GameManager.GameState.cutscene);
+		Host.RunUntil(() => Time.time > 75f, 300, dt);
+		Assert.False(Directory.Exists(Path.Combine(folder, "SaveData")));
+
+		GameManager.I().TransitionState(GameManager.GameState.normal);
+		Assert.True(Host.RunUntil(() => File.Exists(SlotFile(folder, 1)), 60, dt));
+		Assert.NotNull(UI_BetterLittleAlert.instance);
+		Assert.Equal(1, TocOnDisk(folder).GetSave(MetaManager.I().gameName, false).latestSave);
+		// The next one comes three minutes later.
+		float first = Time.time;
+		Assert.True(Host.RunUntil(() => MetaManager.I().saveIndex == 2, 600, dt));
+		Assert.InRange(Time.time - first, 179f, 181f);
+	}
+
+	[Fact]
+	public void J6_SaveIsRefusedOutsideNormalPlayAndAStorageErrorOpensTheSaveErrorPanel()
+	{
+		string folder = NewGame();
+		GameManager.I().currentState = GameManager.GameState.battle;
+		UIManager.I().GetPanel<UI_PauseMenu>().Save();
+		Assert.NotNull(UI_ErrorTip.instance);
+		Assert.True(UI_Saving.instance == null);
+		Assert.False(Directory.Exists(Path.Combine(folder, "SaveData")));
+
+		// A file where the game's folder should go: the platform storage cannot make the folder.
+		GameManager.I().currentState = GameManager.GameState.normal;
+		MetaManager.I().CreateNewSaveFile();
+		Directory.CreateDirectory(Path.Combine(folder, "SaveData"));
+		File.WriteAllText(Path.Combine(folder, "SaveData", MetaManager.I().gameName), "");
+		NewSaveManager.I().SaveGame();
+		Assert.NotNull(UI_PlatformSaveError.instance);
+		Assert.True(UI_PlatformSaveError.instance.continueBtnGrp.activeSelf);
+	}
+
+	// ---------------------------------------------------------------- J7 load, slots, index repair
+
+	/// <summary>
+	/// Back to the main menu (DebugGUI.RestartApp, the managers reset) and its Load button: the
+	/// empty scene opens the load panel listing the saves.
+	/// </summary>
+	static UI_MultisaveLoadGame OpenLoadPanelFromTheMenu()
+	{
+		DebugGUI.RestartApp();
+		Host.Frame();
+		Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == GameHost.MainMenuScene, 300));
+		UIManager.I().GetPanel<UI_NewMainMenu>().VerifyUserSelectionAndLoadSaveGame();
+		Assert.True(Host.RunUntil(() => UI_MultisaveLoadGame.instance != null && GameManager.I().sceneTransition == null, 600));
+		Host.RunFrames(2);
+		return UI_MultisaveLoadGame.instance;
+	}
+
+	[Fact]
+	public void J7_LoadingASaveFromTheLoadScreenBringsBackTheSavedState()
+	{
+		string folder = NewGame();
+		CollectableItem hoe = FullItemLibrary.Get().GetItemByUUID("item-hoe");
+		InventoryManager.I().money = 777;
+		InventoryManager.PlayerInv().Add(hoe, 1);
+		int hoes = InventoryManager.PlayerInv().NumberOfThisItem(hoe);
+		GameManager.I().day = 12;
+		Player.instance.transform.position = new Vector3(6, 0, 2);
+		SaveFromPauseMenu();
+		string name = MetaManager.I().gameName;
+
+		UI_MultisaveLoadGame panel = OpenLoadPanelFromTheMenu();
+		Assert.Equal(0, InventoryManager.I().money);
+		GameObject row = panel.saves.items.Single();
+		Assert.Equal("Day 13", row.transform.Find("btn/grp/dayContainer").GetComponent<ContainedText>().text);
+		Assert.Equal("777", row.transform.Find("btn/grp/gummiesContainer").GetComponent<ContainedText>().text);
+
+		panel.LoadGame(row);
+		GameManager gm = GameManager.I();
+		Assert.True(Host.RunUntil(() => gm.currentScene == SceneTag.playerFarm && gm.InNormalState() && gm.sceneTransition == null, 900));
+		Assert.True(UI_MultisaveLoadGame.instance == null);
+		Assert.Equal(name, MetaManager.I().gameName);
+		Assert.Equal(MetaManager.MetaManagerState.game, MetaManager.I().state);
+		Assert.Equal(777, InventoryManager.I().money);
+		Assert.Equal(12, gm.day);
+		Assert.Equal(hoes, InventoryManager.PlayerInv().NumberOfThisItem(hoe));
+		Assert.InRange(Vector3.Distance(Player.instance.transform.position, new Vector3(6, 0, 2)), 0f, 0.5f);
+	}
+
+	[Fact]
+	public void J7_DeletingASaveRemovesItsFilesAndIndexEntry_AndAMissingSaveFileStaysOnTheList()
+	{
+		string folder = NewGame();
+		SaveFromPauseMenu();
+		string name = MetaManager.I().gameName;
+		UI_MultisaveLoadGame panel = OpenLoadPanelFromTheMenu();
+
+		// The save's files are gone behind the game's back: loading it shows an error and the list stays.
+		string dir = Path.GetDirectoryName(SlotFile(folder, 0, name));
+		foreach (string f in Directory.GetFiles(dir)) File.Delete(f);
+		panel.LoadGame(panel.saves.items[0]);
+		Assert.True(Host.RunUntil(() => UI_ErrorTip.instance != null, 120));
+		Assert.Same(panel, UI_MultisaveLoadGame.instance);
+
+		// Delete (the selected row), hold to confirm.
+		panel.DeleteSave();
+		UI_ConfirmationDialog.instance.HoldYes();
+		Assert.True(Host.RunUntil(() => !Directory.Exists(dir) && panel.saves.items == null, 300));
+		Assert.Null(TocOnDisk(folder).GetSave(name, false));
+		Assert.False(OobletsTOC.HasSaves());
+	}
+
+	[Fact]
+	public void J7_ABrokenIndexIsRepairedFromTheSaveFiles()
+	{
+		string folder = NewGame();
+		InventoryManager.I().money = 321;
+		SaveFromPauseMenu();
+		string name = MetaManager.I().gameName;
+		File.WriteAllText(Path.Combine(folder, "ooblets_toc.sav"), "{ not json");
+
+		OobletsTOC.LoadIfNull(() => { }, true);
+		Assert.False(OobletsTOCHolder.Loaded());
+		Assert.True(UI_PlatformSaveError.instance.repairBtnGrp.activeSelf);
+		UI_PlatformSaveError.instance.Repair();
+		UI_ConfirmationDialog.instance.Yes();
+		Assert.True(Host.RunUntil(() => File.ReadAllText(Path.Combine(folder, "ooblets_toc.sav")).Contains(name), 600));
+
+		OobletsTOC.SaveGame entry = TocOnDisk(folder).GetSave(name, false);
+		Assert.Equal(1, entry.latestSave);
+		Assert.Equal(321, entry.gummies);
+	}
+
+	// ---------------------------------------------------------------- J8 pause menu
+
+	[Fact]
+	public void J8_PauseMenuExitSavesAndRestartsToTheMainMenuWithFreshServices()
+	{
+		string folder = NewGame();
+		GameManager oldGm = GameManager.I();
+		InventoryManager oldInv = InventoryManager.I();
+		FadeInFadeOut fader = FadeInFadeOut.instance;
+		string name = MetaManager.I().gameName;
+		InventoryManager.I().money = 4321;
+
+		UIManager.I().GetPanel<UI_PauseMenu>().Restart();
+		Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == GameHost.MainMenuScene && FadeInFadeOut.instance != null && !FadeInFadeOut.instance.fading, 600));
+
+		// Saved on the way out.
+		var saved = JsonUtility.FromJson<NewSaveManager.AllSaveableData>(File.ReadAllText(SlotFile(folder, 1, name)));
+		Assert.Equal(4321, saved.listOfInventoryManager[saved.listOfInventoryManager.Count - 1].money);
+		// The services are reset: a new GameManager, the managers and the player gone; the fader,
+		// the locator and the save index kept.
+		Assert.NotSame(oldGm, GameManager.I());
+		Assert.Same(GameManager.I(), Services.GameManager);
+		Assert.True(oldInv == null);
+		Assert.False(Player.HasInstance);
+		Assert.True(UI_PauseMenu.instance == null && UI_Saving.instance == null);
+		Assert.Same(fader, FadeInFadeOut.instance);
+		Assert.True(OobletsTOCHolder.Loaded());
+		Assert.NotNull(OobletsTOC.Get().GetSave(name, false));
+	}
+
+	[Fact]
+	public void J8_ExitWhenSavingIsUnsafeAsksFirstAndLeavesWithoutSaving()
+	{
+		string folder = NewGame();
+		GameManager.I().currentState = GameManager.GameState.cutscene;
+		UIManager.I().GetPanel<UI_PauseMenu>().Restart();
+		Assert.NotNull(UI_ConfirmationDialog.instance);
+		Assert.Equal(SceneTag.playerFarm, GameManager.I().currentScene);
+
+		UI_ConfirmationDialog.instance.Yes();
+		Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == GameHost.MainMenuScene, 600));
+		Assert.False(Directory.Exists(Path.Combine(folder, "SaveData")));
+		Assert.False(Player.HasInstance);
+	}
+
+	// ---------------------------------------------------------------- J9 settings and preferences
+
+	[Fact]
+	public void J9_SettingsFromThePauseMenuApplyToTheEngineAndTheirFile()
+	{
+		string folder = NewGame();
+		UIManager.I().GetPanel<UI_PauseMenu>().OpenSettings();
+		UI_Settings settings = UI_Settings.instance;
+		Assert.Equal(1f, settings.desiredMusicVol);
+
+		settings.MusicInc(-10);
+		settings.SFXInc(-25);
+		settings.ResolutionInc(2);
+		settings.WindowedToggle();
+		settings.QualitySettingsInc(-2);
+		settings.FarmModeToggle();
+		// Volumes are heard at once, the rest waits for Apply.
+		Assert.True(ServiceSingleton<AudioManager>.I().audioMixer.GetFloat("userMusicVolume", out float music));
+		Assert.Equal(AudioManager.LogScaledVol(0.8f), music, 3);
+		Assert.True(Screen.fullScreen);
+		settings.Apply();
+
+		Assert.Equal(new[] { 1280, 720 }, new[] { Screen.width, Screen.height });
+		Assert.False(Screen.fullScreen);
+		Assert.Equal(settings.desiredGraphicsQuality, QualitySettings.GetQualityLevel());
+		var onDisk = JsonUtility.FromJson<MetaManager.UserPreferences>(File.ReadAllText(Path.Combine(folder, NewSaveManager.oobletsPrefsPath)));
+		Assert.Equal(0.8f, onDisk.musicVolume, 3);
+		Assert.Equal(0.5f, onDisk.sfxVolume, 3);
+		Assert.Equal((int)MetaManager.UserPreferences.Resolution._1280x720, onDisk.resolution);
+		Assert.True(onDisk.windowed);
+		Assert.Equal(settings.desiredGraphicsQuality, onDisk.qualityLevel);
+		Assert.Equal(!new MetaManager.UserPreferences().Init().farmToggle, onDisk.farmToggle);
+		// The pause menu is rebuilt behind the closing settings.
+		Assert.True(Host.RunUntil(() => UI_Settings.instance == null, 120));
+		Assert.NotNull(UI_PauseMenu.instance);
+
+		// Leaving without Apply takes the heard volume back and writes nothing.
+		UI_PauseMenu.instance.OpenSettings();
+		UI_Settings.instance.MusicInc(-20);
+		UI_Settings.instance.RevertVolume();
+		Assert.Equal(0.8f, MetaManager.I().UserPrefs().musicVolume, 3);
+		Assert.Equal(0.8f, JsonUtility.FromJson<MetaManager.UserPreferences>(File.ReadAllText(Path.Combine(folder, NewSaveManager.oobletsPrefsPath))).musicVolume, 3);
+	}
+
+	[Fact]
+	public void J9_PreferencesAreWrittenToTheirFileAndReadOnTheNextBoot()
+	{
+		string folder = NewGame();
+		MetaManager.I().SetVolumes(0.25f, 0.5f, 0.75f, true);
+		Assert.Contains("0.25", File.ReadAllText(Path.Combine(folder, NewSaveManager.oobletsPrefsPath)));
+
+		NewGame(folder);
+		Assert.Equal(0.25f, MetaManager.I().UserPrefs().sfxVolume);
+		Assert.Equal(0.5f, MetaManager.I().UserPrefs().musicVolume);
+	}
+}

@@ -1,0 +1,541 @@
+using System;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>J25–J29: NPC shops, home computer, player-run shop, furniture and decor, clothing and hair.</summary>
+[Collection("engine")]
+public class ShopTests
+{
+	/// <summary>A new game (World.NewGame) standing in the given scene, with the UI's event system.</summary>
+	static void NewGame(SceneTag scene = SceneTag.playerFarm)
+	{
+		World.NewGame();
+		GameManager.I().currentScene = scene;
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+	}
+
+	static T Item<T>(string uuid) where T : CollectableItem
+	{
+		return (T)FullItemLibrary.Get().GetItemByUUID(uuid);
+	}
+
+	/// <summary>
+	/// Registers panel T's prefab with its inner objects wired as a prefab would have them: every
+	/// empty object or component field gets a child carrying it (four levels deep), arrays start empty.
+	/// </summary>
+	static void Panel<T>(Action<GameObject, T> build = null) where T : UI_Panel
+	{
+		World.RegisterPanel<T>(delegate(GameObject root, T panel)
+		{
+			panel.tweenTemplates = AssetRegistry.Load<UIPanelTween>("Assets/UI/Tweens/PanelOpen.asset");
+			Wire(panel, 4);
+			build?.Invoke(root, panel);
+		});
+	}
+
+	static void Wire(Component c, int depth)
+	{
+		if (depth <= 0)
+		{
+			return;
+		}
+		for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
+		{
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if ((!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || f.GetCustomAttribute<NonSerializedAttribute>() != null || f.GetValue(c) as object != null)
+				{
+					continue;
+				}
+				Type ft = f.FieldType;
+				if (ft.IsArray && (typeof(Component).IsAssignableFrom(ft.GetElementType()) || ft.GetElementType() == typeof(GameObject)))
+				{
+					f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+					continue;
+				}
+				if (typeof(UI_Panel).IsAssignableFrom(ft))
+				{
+					continue;
+				}
+				GameObject child = new GameObject(f.Name, typeof(RectTransform));
+				child.transform.SetParent(c.transform, false);
+				if (ft == typeof(GameObject))
+				{
+					f.SetValue(c, child);
+					continue;
+				}
+				if (!typeof(Component).IsAssignableFrom(ft))
+				{
+					UnityEngine.Object.DestroyImmediate(child);
+					continue;
+				}
+				Type make = ft == typeof(TMP_Text) ? typeof(TextMeshProUGUI) : ft == typeof(Graphic) ? typeof(Image) : ft;
+				if (make.IsAbstract || make.IsInterface)
+				{
+					UnityEngine.Object.DestroyImmediate(child);
+					continue;
+				}
+				Component made = child.GetComponent(make) ?? child.AddComponent(make);
+				f.SetValue(c, made);
+				Wire(made, depth - 1);
+			}
+		}
+	}
+
+	/// <summary>The scene's purchase hooks group as the shop scene lays them out ("x_hkN" children).</summary>
+	static GameObject Hooks(string group, params PurchaseDisplayType[] types)
+	{
+		GameObject grp = new GameObject(group);
+		for (int i = 0; i < types.Length; i++)
+		{
+			GameObject h = new GameObject("hook_hk" + i);
+			h.transform.SetParent(grp.transform, false);
+			PurchaseHook hook = h.AddComponent<PurchaseHook>();
+			hook.hookData = new ShopInventory.PurchaseHookDat { displayType = types[i] };
+		}
+		return grp;
+	}
+
+	/// <summary>The player's button press on an interactable, as Player.SetInteractionTarget hands it on.</summary>
+	static void Press(Component target, int btn = 0)
+	{
+		var i = new PlayerInteraction(target.GetComponent<Interactable>(), null, btn);
+		i.DetermineAction();
+		i.TryToTriggerActionMethod();
+	}
+
+	/// <summary>The little item/message alert: its row template with box, text, sprite and backing.</summary>
+	static void AlertPanel()
+	{
+		Panel<UI_BetterLittleAlert>(delegate(GameObject root, UI_BetterLittleAlert alert)
+		{
+			alert.colors = new NumberLibrary.ColourPairing[] { new NumberLibrary.ColourPairing() };
+			GameObject row = new GameObject("row", typeof(RectTransform), typeof(CanvasGroup));
+			GameObject box = World.Child<Image>(row, "box").gameObject;
+			World.Child<TextMeshProUGUI>(box, "n");
+			World.Child<Image>(box, "sprite");
+			World.Child<Image>(row, "box_bg");
+			row.transform.SetParent(root.transform, false);
+			alert.listy.prefab = row;
+		});
+	}
+
+	static void ShopPanels()
+	{
+		Panel<UI_Purchase_New2>(delegate(GameObject root, UI_Purchase_New2 panel)
+		{
+			panel.describer.tagContainer = null;
+			Wire(World.Child<ContainedText>(panel.buyBtn.gameObject, "label"), 2);
+			panel.multiPurchaseGrp.transform.SetParent(panel.fitter.transform, false);
+		});
+		Panel<UI_ErrorTip>((root, tip) => World.Child<NewNewTest>(root, "shake"));
+		AlertPanel();
+	}
+
+	[Fact]
+	public void J25_BuyAtTheCafeTakesThePriceAddsTheItemAndReducesStock()
+	{
+		NewGame(SceneTag.cafe);
+		ShopPanels();
+		Hooks("shopHks_cafe", PurchaseDisplayType.simple);
+		var cup = Item<CollectableItem>("7eacc0f0000000000000000000000001");
+		InventoryManager.I().money = 25;
+
+		ShopManager.I().SceneLoaded(SceneTag.cafe);
+		PurchaseableItem stand = UnityEngine.Object.FindObjectOfType<PurchaseableItem>();
+		Assert.NotNull(stand);
+		Assert.Equal(3, stand.sellItem.quantity);
+		Host.RunFrames(1);
+
+		Press(stand);
+		UI_Purchase_New2.instance.Buy();
+		Assert.Equal(15, InventoryManager.I().money);
+		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(cup));
+		Assert.Equal(2, ShopManager.I().cafeShop.availableItems[0].quantity);
+	}
+
+	[Fact]
+	public void J25_BuyWithoutTheMoneyIsRefusedAndANewDayRestocks()
+	{
+		NewGame(SceneTag.cafe);
+		ShopPanels();
+		Hooks("shopHks_cafe", PurchaseDisplayType.simple);
+		var cup = Item<CollectableItem>("7eacc0f0000000000000000000000001");
+		InventoryManager.I().money = 9;
+		ShopManager.I().SceneLoaded(SceneTag.cafe);
+		Press(UnityEngine.Object.FindObjectOfType<PurchaseableItem>());
+
+		UI_Purchase_New2.instance.Buy();
+		Assert.Equal(9, InventoryManager.I().money);
+		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(cup));
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType<UI_ErrorTip>());
+
+		// Buying the stand out: each purchase rebuilds the stand from its hook, the last leaves none.
+		InventoryManager.I().money = 30;
+		for (int n = 0; n < 3; n++)
+		{
+			Host.RunFrames(30);
+			Press(UnityEngine.Object.FindObjectOfType<PurchaseableItem>());
+			UI_Purchase_New2.instance.Buy();
+		}
+		Assert.Equal(3, InventoryManager.PlayerInv().NumberOfThisItem(cup));
+		Assert.True(ShopManager.I().cafeShop.availableItems[0].IsEmpty());
+		Host.RunFrames(1);
+		Assert.Null(UnityEngine.Object.FindObjectOfType<PurchaseableItem>());
+
+		ShopManager.I().NewDay();
+		Assert.Equal(3, ShopManager.I().cafeShop.availableItems[0].quantity);
+	}
+
+	[Fact]
+	public void J25_AHouseUpgradeIsRefusedBeforeTheShackIsFixedThenRecordsTheNewSize()
+	{
+		NewGame(SceneTag.furnitureShop);
+		ShopPanels();
+		Hooks("shopHks_manatwee", PurchaseDisplayType.simple);
+		InventoryManager.I().money = 500;
+		ShopManager.I().SceneLoaded(SceneTag.furnitureShop);
+		Host.RunFrames(1);
+
+		// Before the shack is fixed up the upgrade is refused and nothing is paid.
+		Press(UnityEngine.Object.FindObjectOfType<PurchaseableItem>());
+		UI_Purchase_New2.instance.Buy();
+		Assert.Equal(500, InventoryManager.I().money);
+		Assert.Equal(0, WorldItemManager.I().playerHouse.buildingSize);
+
+		// The shack's fix-up town project (its own job) done.
+		TownProjectState.Get(TownProjects.TownProjectTag.houseFixUp0).Status = TownProjects.TownProjectStatus.done;
+		UI_Purchase_New2.instance.Buy();
+		Assert.Equal(300, InventoryManager.I().money);
+		Assert.Equal(1, WorldItemManager.I().playerHouse.buildingSize);
+		Assert.Equal(1, ManagerSingleton<Stats.Statistics>.I().GetCountOfAction(Stats.ActionType.increasedHouseSize));
+		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(Item<CollectableItem>("db1c97f61a11f2c4cb60acd7a5e23b87")));
+	}
+
+	[Fact]
+	public void J25_SellingToTheCafeMerchantPaysItsPricePerItem()
+	{
+		NewGame(SceneTag.cafe);
+		Panel<UI_Seller>(delegate(GameObject root, UI_Seller seller)
+		{
+			seller.sellSection.gameObject.AddComponent<CanvasGroup>();
+			seller.selectSection.gameObject.AddComponent<CanvasGroup>();
+			World.Child<TextMeshProUGUI>(seller.sellSection.gameObject, "quantity_text");
+			World.Child<TextMeshProUGUI>(seller.sellSection.gameObject, "eachAbbrev");
+			GameObject row = seller.itemsLbh.uiList.sourceItem;
+			World.Child<Image>(World.Child<Button>(row, "btn").gameObject, "img");
+			World.Child<TextMeshProUGUI>(row, "priceText");
+			World.Child<TextMeshProUGUI>(row, "quantity_text");
+		});
+		var cup = Item<CollectableItem>("7eacc0f0000000000000000000000001");
+		InventoryManager.PlayerInv().Add(cup, 3);
+		InventoryManager.I().money = 0;
+
+		// MerchantInteractor.OpenMerchantPanel hands the scene's merchant to the panel.
+		UI_Seller seller = UIManager.I().GetPanel<UI_Seller>();
+		seller.Init(SceneInfo.Get(SceneTag.cafe).merchant);
+		seller.CellChosen(0, seller.itemsLbh.uiList.items[0].transform);
+		seller.IncreaseQuantity();
+		Host.RunFrames(30);
+		seller.SellItem();
+
+		Assert.Equal(10, InventoryManager.I().money);
+		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(cup));
+	}
+
+	[Fact]
+	public void J27_PlayerShopOpensAndClosesAtItsClosingTime()
+	{
+		NewGame(SceneTag.playerShop);
+		AlertPanel();
+		GameManager.I().timeOfDayInTicks = PlayerShopLibrary.Get().openTime + 10;
+		PlayerShopManager shop = PlayerShopManager.I();
+
+		// ShopOpenSign.OpenShop hands on to this once the shop's displays are stocked.
+		shop.OpenShop();
+		Assert.True(shop.shopIsOpen);
+		Assert.True(shop.shopOpenedToday);
+		Assert.Empty(shop.purchaseHistory);
+		Host.RunFrames(1);
+		Assert.True(shop.shopIsOpen);
+
+		GameManager.I().timeOfDayInTicks = PlayerShopLibrary.Get().closeTime + 1;
+		Host.RunFrames(1);
+		Assert.False(shop.shopIsOpen);
+	}
+
+	[Fact]
+	public void J26_HomeComputerGroceryPurchasePaysAndDeliversAndRefusesWithoutTheMoney()
+	{
+		NewGame(SceneTag.playerHouse);
+		AlertPanel();
+		Panel<UI_ErrorTip>((root, tip) => World.Child<NewNewTest>(root, "shake"));
+		Panel<UI_OobnetGroceries>(delegate(GameObject root, UI_OobnetGroceries page)
+		{
+			page.colors = new NumberLibrary.ColourPairing[] { new NumberLibrary.ColourPairing() };
+			page.colors_bgs = new Sprite[1];
+			GameObject row = page.list.uiList.sourceItem;
+			World.Child<Button>(row, "btn");
+			UI_OobnetShopItem entry = row.AddComponent<UI_OobnetShopItem>();
+			Wire(entry, 2);
+			entry.itemIcon = new[] { World.Child<Image>(row, "icon") };
+		});
+		Panel<UI_Oobnet_Purchase>(delegate(GameObject root, UI_Oobnet_Purchase popup)
+		{
+			GameObject window = World.Child<RectTransform>(root, "window").gameObject;
+			popup.purchasePanel = new UI_Oobnet_Purchase.PurchaseWindow
+			{
+				nameText = World.Child<TextMeshProUGUI>(window, "name"),
+				supplierText = World.Child<TextMeshProUGUI>(window, "supplier"),
+				priceText = World.Child<TextMeshProUGUI>(window, "price"),
+				moneyText = World.Child<TextMeshProUGUI>(window, "money"),
+				icon = World.Child<RenderUIMesh>(window, "icon"),
+				youOwnAmount = World.Child<TextMeshProUGUI>(World.Child<RectTransform>(window, "owned").gameObject, "amount")
+			};
+		});
+		var milk = Item<CollectableItem>("f62115799a4fedb44a02d86f61e1a900");
+		InventoryManager.I().money = 12;
+
+		// UI_OobnetModal's grocery button opens the page; the player submits the milk's row.
+		UI_OobnetGroceries page = UIManager.I().GetPanel<UI_OobnetGroceries>();
+		page.Init();
+		GameObject row = System.Array.Find(page.list.uiList.items, r => r.GetComponent<UI_OobnetShopItem>().entryItem == milk);
+		page.list.Submit(row);
+		UI_Oobnet_Purchase.instance.Buy();
+		Assert.Equal(2, InventoryManager.I().money);
+		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(milk));
+		Host.RunFrames(30);
+
+		page.list.Submit(row);
+		UI_Oobnet_Purchase.instance.Buy();
+		Assert.Equal(2, InventoryManager.I().money);
+		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(milk));
+	}
+
+	/// <summary>The player's action on a tile with the held hotbar cell, as TileInteractor hands it on.</summary>
+	static void Act(TileStuff.TileData tile, CollectableItem held, int btn = 0)
+	{
+		var i = new PlayerInteraction(null, InventoryManager.PlayerInv().GetCellContainingItem(held), btn);
+		tile.DetermineAction(i);
+		i.TryToTriggerActionMethod();
+	}
+
+	[Fact]
+	public void J28_PlacingFurnitureOccupiesItsFootprintRefusesAnOccupiedSpotAndPickingUpReturnsIt()
+	{
+		NewGame(SceneTag.playerHouse);
+		Panel<UI_ProgressMeters>();
+		var stool = Item<PlaceableItem>("5700100000000000000000000000000a");
+		var tm = TileStuff.TileManager.I();
+		TileStuff.TileData tile = tm.FindOrCreateTile(SceneTag.playerHouse, new Vector3(1, 0, 1));
+		InventoryManager.PlayerInv().Add(stool, 2);
+		WorldItemManager.I().nextPlacedItemRotation = 0;
+
+		Act(tile, stool);
+		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(stool));
+		Assert.Equal(TileStuff.TileStatus.furniture, tile.status);
+		TileStuff.TileObject_Furniture placed = tm.FindFurnitureData(tile);
+		Assert.Same(stool, placed.item);
+
+		Act(tile, stool);
+		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(stool));
+		Assert.Single(tm.furniture);
+
+		placed.Remove();
+		Assert.Equal(2, InventoryManager.PlayerInv().NumberOfThisItem(stool));
+		Assert.Null(tm.FindFurnitureData(tile));
+		Assert.Empty(tm.furniture);
+	}
+
+	[Fact]
+	public void J29_WearingFromTheWardrobeFillsTheSlotAndTheOldOneGoesBack()
+	{
+		NewGame();
+		var scarf = Item<WearableItem>("5caf0000000000000000000000000001");
+		var bowtie = Item<WearableItem>("b0e70000000000000000000000000002");
+		InventoryManager.PlayerInv().Add(scarf, 1);
+		InventoryManager.PlayerInv().Add(bowtie, 1);
+		Assert.Equal(new[] { scarf, bowtie }, InventoryManager.I().clothingInventory);
+
+		// UI_Wardrobe.WearItem hands the wardrobe's item on this way.
+		Assert.True(InventoryManager.I().WearItem(scarf, false));
+		Assert.Same(scarf, InventoryManager.I().GetWornItemInSlot(WearableType.accessory));
+
+		Assert.True(InventoryManager.I().WearItem(bowtie, false));
+		Assert.Same(bowtie, InventoryManager.I().GetWornItemInSlot(WearableType.accessory));
+		Assert.DoesNotContain(scarf, InventoryManager.I().wornItems);
+		Assert.Contains(scarf, InventoryManager.I().clothingInventory);
+		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(scarf));
+	}
+
+	/// <summary>
+	/// The player prefab (World.RegisterPlayer) with the PlayerCreator its model carries: the head
+	/// hook the hair hangs on and the face's eyebrows beside it. UIPlayer copies this for the UI.
+	/// </summary>
+	static void PlayerWithCreator()
+	{
+		World.RegisterPlayer();
+		GameObject prefab = AssetRegistry.Load<GameObject>("Assets/Prefabs/Player.prefab");
+		Transform head = prefab.transform.Find("model/spine/head");
+		PlayerCreator creator = prefab.transform.Find("model").gameObject.AddComponent<PlayerCreator>();
+		creator.headHook = World.Child<Transform>(head.gameObject, "headHook");
+		GameObject face = World.Child<Transform>(head.gameObject, "face").gameObject;
+		World.Child<MeshFilter>(World.Child<Transform>(face, "leftEyebrow_grp").gameObject, "leftEyebrow");
+		World.Child<MeshFilter>(World.Child<Transform>(face, "rightEyebrow_grp").gameObject, "rightEyebrow");
+	}
+
+	/// <summary>A salon chooser's row: its button with the owned/price marks, sprite and tooltip.</summary>
+	static void SalonRow(ListBehaviourHandler list)
+	{
+		GameObject btn = World.Child<Button>(list.uiList.sourceItem, "btn").gameObject;
+		btn.AddComponent<Image>();
+		btn.AddComponent<ToolTipper>();
+		World.Child<RectTransform>(btn, "owned");
+		World.Child<TextMeshProUGUI>(World.Child<RectTransform>(btn, "price").gameObject, "priceText");
+		World.Child<Image>(btn, "sprite");
+		World.Child<RenderUIMesh>(btn, "bottle");
+	}
+
+	static void SalonPanels()
+	{
+		PlayerWithCreator();
+		Panel<UI_HairChooser_New>((root, panel) => SalonRow(panel.hairList));
+		Panel<UI_HairColourChooser>((root, panel) => SalonRow(panel.hairList));
+		Panel<UI_ConfirmationDialog>();
+		Panel<UI_InfoDialog>();
+	}
+
+	/// <summary>The player moves the list's selection onto row index, as the event system reports it.</summary>
+	static void Choose(ListBehaviourHandler list, int index)
+	{
+		ManagerSingleton<InputController>.I().SelectThis(list.uiList.items[index].GetComponentInChildren<Button>().gameObject);
+		Host.RunFrames(2);
+	}
+
+	[Fact]
+	public void J29_TheSalonChairRestylesHairAndChargesForANewStyle()
+	{
+		NewGame(SceneTag.hairSalon);
+		SalonPanels();
+		var bob = Item<HairMeshItem>("b0b0000000000000000000000000000a");
+		var mohawk = Item<HairMeshItem>("70ca000000000000000000000000000b");
+		InventoryManager.I().hair = bob;
+		InventoryManager.I().money = 40;
+
+		// HairLauncher.Sit opens the chooser once the player sits in the chair.
+		UI_HairChooser_New chooser = UIManager.I().GetPanel<UI_HairChooser_New>();
+		chooser.Init(false);
+		Assert.Equal(2, chooser.hairList.uiList.items.Length);
+		Host.RunFrames(1);
+
+		Choose(chooser.hairList, 1);
+		Assert.Same(mohawk, InventoryManager.I().hair);
+		Assert.NotNull(UIPlayer.playerCreator.hair);
+
+		chooser.hairList.Submit(chooser.hairList.uiList.items[1]);
+		Assert.Equal(40, InventoryManager.I().money);
+		UI_ConfirmationDialog.instance.Yes();
+		Assert.Equal(10, InventoryManager.I().money);
+		Assert.True(ManagerSingleton<Stats.Statistics>.I().PlayerHasOwnedThis(mohawk));
+		Assert.True(HairLauncher.didChangeHair);
+		Assert.Same(mohawk, InventoryManager.I().hair);
+	}
+
+	[Fact]
+	public void J29_HairColourIsBoughtForTwentyAndRefusedWithoutTheMoney()
+	{
+		NewGame(SceneTag.hairSalon);
+		SalonPanels();
+		InventoryManager.I().hair = Item<HairMeshItem>("b0b0000000000000000000000000000a");
+		InventoryManager.I().money = 19;
+
+		UI_HairColourChooser chooser = UIManager.I().GetPanel<UI_HairColourChooser>();
+		chooser.Init();
+		Host.RunFrames(1);
+		Choose(chooser.hairList, 0);
+		Assert.Equal(3, InventoryManager.I().hairColor);
+
+		chooser.hairList.Submit(chooser.hairList.uiList.items[0]);
+		Assert.Null(UI_ConfirmationDialog.instance);
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType<UI_InfoDialog>());
+		Assert.Equal(19, InventoryManager.I().money);
+
+		InventoryManager.I().money = 25;
+		Host.RunFrames(30);
+		chooser.hairList.Submit(chooser.hairList.uiList.items[0]);
+		UI_ConfirmationDialog.instance.Yes();
+		Assert.Equal(5, InventoryManager.I().money);
+		Assert.Equal(3, InventoryManager.I().hairColor);
+		Assert.True(ManagerSingleton<Stats.Statistics>.I().PlayerHasOwnedThis(Item<ColourItem>("c0103000000000000000000000000003")));
+	}
+
+	/// <summary>
+	/// The player shop scene's parts PlayerShopManager.SceneWasLoaded looks up: the entrance,
+	/// register and waiting points, and the ShopGridHelper's walkable subtile grid (6x6 half-tiles
+	/// around `centre`, entrance at one corner, register at the other), each subtile on a floor tile.
+	/// </summary>
+	static void ShopScene(Vector3 centre)
+	{
+		foreach (string point in new[] { "enterance_point", "register_point", "waiting_point_1", "waiting_point_2" })
+		{
+			new GameObject(point);
+		}
+		ShopGridHelper grid = new GameObject("shopGrid").AddComponent<ShopGridHelper>();
+		grid.subtileGrid = new System.Collections.Generic.List<ShopGridHelper.GridColumn>();
+		for (int x = 0; x < 6; x++)
+		{
+			var column = new System.Collections.Generic.List<Vector3>();
+			for (int z = 0; z < 6; z++)
+			{
+				Vector3 p = centre + new Vector3(-1.25f + 0.5f * x, 0, -1.25f + 0.5f * z);
+				TileStuff.TileManager.I().FindOrCreateTile(SceneTag.playerShop, new Vector3(Mathf.Round(p.x), 0, Mathf.Round(p.z)));
+				column.Add(p);
+			}
+			grid.subtileGrid.Add(new ShopGridHelper.GridColumn(column));
+		}
+		grid.entranceGridTiles = new[] { new Vector2Int(0, 0) };
+		grid.registerGridTile = new Vector2Int(5, 5);
+		grid.blockedTileSections = new ShopGridHelper.RemovableSection[0];
+	}
+
+	[Fact]
+	public void J27_TheOpenSignRefusesWithoutDisplaysAndOpensTheShopOnceAnItemIsDisplayed()
+	{
+		NewGame(SceneTag.playerShop);
+		AlertPanel();
+		Panel<UI_ConfirmationDialog>();
+		GameManager.I().timeOfDayInTicks = PlayerShopLibrary.Get().openTime + 10;
+		Vector3 centre = new Vector3(2, 0, 2);
+		ShopScene(centre);
+		ShopOpenSign sign = new GameObject("openSign", typeof(Interactable)).AddComponent<ShopOpenSign>();
+		sign.sign = World.Child<Transform>(sign.gameObject, "sign");
+		sign.GetComponent<Interactable>().interactor = sign;
+		PlayerShopManager shop = PlayerShopManager.I();
+		shop.SceneWasLoaded(SceneTag.playerShop);
+
+		// Refused: the player's own thought says there are no displays.
+		Press(sign);
+		Assert.False(shop.shopIsOpen);
+		Assert.Null(UI_ConfirmationDialog.instance);
+		Assert.Equal(GameManager.GameState.dialogue, GameManager.I().currentState);
+
+		// A shelf placed in the shop with a teacup on it; the decorate mode's Donezo revalidates.
+		var shelf = Item<PlaceableItem>("5e1f0000000000000000000000000001");
+		var shelfContents = new InventoryContainer();
+		shelfContents.Add(Item<CollectableItem>("7eacc0f0000000000000000000000001"), 1);
+		Assert.True(TileStuff.TileManager.I().PlaceItem_New(shelf, centre, 0, SceneTag.playerShop, true, shelfContents));
+		Assert.Equal(PlayerShopManager.ShopValidState.Valid, shop.ValidateShopFurniture());
+		Assert.Single(shop.validShopDisplays);
+		GameManager.I().GoToNormalState();
+
+		Press(sign);
+		UI_ConfirmationDialog.instance.Yes();
+		Assert.True(shop.shopIsOpen);
+		Assert.True(shop.shopOpenedToday);
+		Assert.True(shop.ShopInventoryNotEmpty());
+	}
+}
+

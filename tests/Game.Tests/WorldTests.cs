@@ -1,0 +1,577 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>J14–J19: clock and weather, sleep and day summary, scene travel, world map, interaction, energy.</summary>
+[Collection("engine")]
+public class WorldTests
+{
+	static GameManager Start()
+	{
+		World.NewGame();
+		AssetRegistry.RegisterPrefab("Assets/Audio/Source2D.prefab", go => go.AddComponent<AudioSource>());
+		AssetRegistry.RegisterPrefab("Assets/Audio/Source3D.prefab", go => go.AddComponent<AudioSource>());
+		return GameManager.I();
+	}
+
+	/// <summary>Walks in from the farm road (as the menu's new game walks in), so a player stands in town.</summary>
+	static GameManager InTown()
+	{
+		GameManager gm = Start();
+		RegisterTownAndShop();
+		gm.sceneTransition = new SceneTransition(SceneTag.newBadgetown_whitebox, 0.4f, 0.4f, SceneTransition.TravelMode.walk);
+		gm.BeginLoadScene();
+		Assert.True(Host.RunUntil(() => gm.InNormalState() && gm.sceneTransition == null, 600));
+		return gm;
+	}
+
+	/// <summary>A scene object carrying an interactable component, as a placed prefab would.</summary>
+	static Interactable Target<T>(out T interactor) where T : MonoBehaviour
+	{
+		GameObject go = new GameObject(typeof(T).Name);
+		interactor = go.AddComponent<T>();
+		Interactable interactable = go.AddComponent<Interactable>();
+		interactable.interactor = interactor;
+		return interactable;
+	}
+
+	// J14: frames drive GameManager.Update -> Ticker -> Tick; crossing midnight runs NewDay.
+	[Fact]
+	public void FramesAdvanceTheClockAndMidnightRollsTheDay()
+	{
+		GameManager gm = Start();
+		int start = gm.timeOfDayInTicks;
+		Host.RunFrames(40, 0.25f); // 10 s of game time at DataLibrary.timeBetweenTicks = 1 s per tick
+		Assert.InRange(gm.timeOfDayInTicks - start, 9, 11);
+
+		int day = gm.day;
+		GameManager.DayTag today = gm.todayTag, tomorrow = gm.tomorrowTag;
+		int history = gm.historicalDays.Count;
+		gm.SkipToMidnight();
+		Assert.Equal(day + 1, gm.day);
+		Assert.Equal(0, gm.timeOfDayInTicks);
+		Assert.Equal(today, gm.yesterdayTag);
+		Assert.Equal(tomorrow, gm.todayTag);
+		Assert.NotEqual(GameManager.DayTag.unknown, gm.tomorrowTag);
+		Assert.Equal(history + 1, gm.historicalDays.Count);
+	}
+
+	// J14 rules: two wet days never come in a row; the clock stands still outside normal play.
+	[Fact]
+	public void WeatherAndTickRules()
+	{
+		GameManager gm = Start();
+		for (int i = 0; i < 10; i++)
+		{
+			gm.tomorrowTag = GameManager.DayTag.stormy;
+			gm.NewDay();
+			Assert.Equal(GameManager.DayTag.stormy, gm.todayTag);
+			Assert.NotEqual(GameManager.DayTag.rainy, gm.tomorrowTag);
+			Assert.NotEqual(GameManager.DayTag.stormy, gm.tomorrowTag);
+		}
+
+		int t = gm.timeOfDayInTicks;
+		gm.TransitionState(GameManager.GameState.cutscene);
+		Host.RunFrames(10, 0.5f);
+		Assert.Equal(t, gm.timeOfDayInTicks);
+
+		gm.TransitionState(GameManager.GameState.normal);
+		MetaManager.I().EnterState(MetaManager.MetaManagerState.none);
+		gm.OneTick();
+		Assert.Equal(t, gm.timeOfDayInTicks);
+	}
+
+	// J15: the bed picks the sleep the hour calls for; sleeping ticks to morning and restores energy.
+	[Fact]
+	public void BedSleepsThroughTheNightAndRestoresEnergy()
+	{
+		GameManager gm = Start();
+		World.RegisterFader();
+		InventoryManager inv = InventoryManager.I();
+		Interactable bed = Target(out SleeperBed _);
+
+		PlayerInteraction noon = new PlayerInteraction(bed, null, 0);
+		gm.FastTickUntil(12 * 60);
+		noon.DetermineAction();
+		Assert.Equal("NotSleepyDialog", noon.GetActionString(false));
+
+		gm.FastTickUntil(22 * 60);
+		PlayerInteraction night = new PlayerInteraction(bed, null, 0);
+		night.DetermineAction();
+		Assert.Equal("ConfirmSleepWell", night.GetActionString(false));
+
+		// BeginSleepWell's routine walks the player into bed (animation), then hands over as here.
+		int day = gm.day;
+		inv.SetEnergy(300);
+		SleeperBed.resultingEnergy = NumberLibrary.PlayerCharacterProperties.EnergyCap();
+		gm.BeginSleepTil(6 * 60);
+		Assert.True(Host.RunUntil(() => gm.InNormalState(), 2000));
+		Assert.Equal(day + 1, gm.day);
+		Assert.Equal(6 * 60, gm.timeOfDayInTicks);
+		Assert.Equal(NumberLibrary.PlayerCharacterProperties.EnergyCap(), inv.currentPlayerEnergy);
+		Assert.Equal(0, inv.timeSinceSlept);
+	}
+
+	// J15: a night's sleep ends in the day summary: each stat row turns the day's logged actions
+	// into XP, enough XP levels the player up (level-up panel), then the creature summary closes
+	// the chain and the game wakes with full energy and the day's statistics cleared.
+	[Fact]
+	public void DaySummaryTurnsTheDaysActionsIntoXPAndLevelUps()
+	{
+		GameManager gm = Start();
+		World.RegisterFader();
+		RegisterDaySummaryPanels();
+		InventoryManager inv = InventoryManager.I();
+		Stats.Statistics stats = Stats.Statistics.I();
+		stats.LogAction(Stats.ActionType.moneyEarned, 120);
+		stats.LogAction(Stats.ActionType.winBattle, 3);
+		int level = inv.PlayerLevel;
+		inv.playerXP = 0;
+
+		// BeginSleepWell marks the night for a summary, then its routine hands over to the clock.
+		gm.FastTickUntil(22 * 60);
+		SleeperBed.doDaySummary = true;
+		SleeperBed.resultingEnergy = NumberLibrary.PlayerCharacterProperties.EnergyCap();
+		gm.BeginSleepTil(6 * 60);
+		Assert.True(Host.RunUntil(() => UI_DaySummary.instance != null, 600));
+		Assert.Equal(6 * 60, gm.timeOfDayInTicks);
+		Assert.False(gm.InNormalState());
+
+		// 120 gummies at 1 xp + 3 battles at 10 xp = 150 xp: level 1's cap (100) is passed.
+		Rewired.Player pad = InputController.I().Controller();
+		Assert.True(Host.RunUntil(() => UI_DaySummary.instance.doneTooltip.activeSelf, 1200));
+		Assert.Equal(level + 1, inv.PlayerLevel);
+		Assert.Equal(50, inv.playerXP);
+		pad.SetButton(RewiredConsts.Action.Select, true);
+		Host.Frame();
+		pad.SetButton(RewiredConsts.Action.Select, false);
+		Assert.True(Host.RunUntil(() => UI_PlayerLevelUp.instance != null, 60));
+		Assert.Empty(stats.loggedActionsSinceSleep);
+		Assert.Equal(120, stats.GetCountOfAction(Stats.ActionType.moneyEarned));
+
+		Host.RunUntil(() => !UI_PlayerLevelUp.instance.opening, 120);
+		UI_PlayerLevelUp.instance.DoneBtn();
+		Assert.True(Host.RunUntil(() => UI_OobletSummary.instance != null && !UI_OobletSummary.instance.opening, 120));
+		UI_OobletSummary.instance.DoneBtn();
+		Assert.True(Host.RunUntil(() => gm.InNormalState(), 600));
+		Assert.Equal(NumberLibrary.PlayerCharacterProperties.EnergyCap(), inv.currentPlayerEnergy);
+	}
+
+	/// <summary>
+	/// The panels a night's sleep opens: the day summary (two stat rows: gummies earned at 1 xp,
+	/// battles won at 10 xp; the XP meter; the done hint), the dark modal behind it, the level-up
+	/// panel (with the task board prefab it reads its task list from) and the creature summary.
+	/// </summary>
+	static void RegisterDaySummaryPanels()
+	{
+		World.RegisterPanel<UI_GenericModal>();
+		// The town's mystery-can group (WorldLibrary) that the day end regrows: its cans.
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/MysteryCans_town.prefab", go => World.Child<Transform>(World.Child<Transform>(go, "cans").gameObject, "can"));
+		World.RegisterPanel<UI_DaySummary>((root, panel) =>
+		{
+			panel.actionsToCheck = new[] { Stats.ActionType.moneyEarned, Stats.ActionType.winBattle };
+			panel.specifyActions = new[] { false, false };
+			panel.colors = new[] { Color.white, Color.white };
+			panel.xpPerStat = new[] { 1f, 10f };
+			panel.list = List(root, "list", delegate(GameObject row)
+			{
+				World.Child<RectTransform>(row, "stat_details");
+				GameObject stat = World.Child<RectTransform>(row, "stat").gameObject;
+				World.Child<TMPro.TextMeshProUGUI>(stat, "xp");
+				ContainedText label = World.Child<ContainedText>(stat, "label");
+				label.container = label.GetComponent<RectTransform>();
+				label.gameObject.AddComponent<UnityEngine.UI.Image>();
+				label.textComponent = World.Child<TMPro.TextMeshProUGUI>(label.gameObject, "tmp");
+			});
+			panel.xpText_total = World.Child<TMPro.TextMeshProUGUI>(World.Child<RectTransform>(root, "xp").gameObject, "total");
+			panel.meter = World.Child<UI_LinearMeter>(root, "meter");
+			panel.meter.meterImg = World.Child<UnityEngine.UI.Image>(panel.meter.gameObject, "fill");
+			panel.levelText = World.Child<TMPro.TextMeshProUGUI>(root, "level");
+			panel.scroller = World.Child<SimpleScroller2>(root, "mask");
+			panel.scroller.scrollRect = (RectTransform)panel.list.transform;
+			panel.scroller.enabled = false;
+			panel.doneTooltip = World.Child<RectTransform>(root, "doneTooltip").gameObject;
+			panel.doneTooltip.SetActive(false);
+		});
+		World.RegisterPanel<UI_TinstleTasks_New>((root, panel) => panel.showThese = new System.Collections.Generic.List<TownProjects.TownProjectTag>());
+		World.RegisterPanel<UI_PlayerLevelUp>((root, panel) =>
+		{
+			panel.fanfareText = new TMPro.TMP_Text[] { World.Child<TMPro.TextMeshProUGUI>(root, "fanfare") };
+			panel.msg = World.Child<TMPro.TextMeshProUGUI>(root, "msg");
+			panel.lbh = List(root, "tasks", null);
+		});
+		World.RegisterPanel<UI_OobletSummary>((root, panel) =>
+		{
+			panel.msg = World.Child<TMPro.TextMeshProUGUI>(root, "msg");
+			panel.lbh = List(root, "ooblets", null);
+		});
+	}
+
+	/// <summary>A panel's list: the handler, its UI_List and the row template the list copies.</summary>
+	static ListBehaviourHandler List(GameObject root, string name, System.Action<GameObject> row)
+	{
+		ListBehaviourHandler lbh = World.Child<ListBehaviourHandler>(root, name);
+		lbh.selectFirstItem = false;
+		lbh.uiList = lbh.gameObject.AddComponent<UI_List>();
+		GameObject template = World.Child<RectTransform>(lbh.gameObject, "row").gameObject;
+		row?.Invoke(template);
+		lbh.uiList.sourceItem = template;
+		return lbh;
+	}
+
+	// J15: statistics log lifetime and since-sleep counts.
+	[Fact]
+	public void StatisticsLogAndSumActions()
+	{
+		Start();
+		Stats.Statistics stats = Stats.Statistics.I();
+		stats.LogAction(Stats.ActionType.tileTilled);
+		stats.LogAction(Stats.ActionType.tileTilled, 2);
+		Assert.Equal(3, stats.GetCountOfAction(Stats.ActionType.tileTilled));
+		Assert.Equal(3, stats.GetCountOfAction_SinceSleep(Stats.ActionType.tileTilled));
+		Assert.Equal(0, stats.GetCountOfAction(Stats.ActionType.tookNap));
+	}
+
+	// J19: eating raises energy and slots a timed effect that ticks down with the clock.
+	[Fact]
+	public void EatingRestoresEnergyAndSlotsATimedEffect()
+	{
+		GameManager gm = Start();
+		InventoryManager inv = InventoryManager.I();
+		HarvestedItem snack = ScriptableObject.CreateInstance<HarvestedItem>();
+		snack.name = "snack";
+		snack.playerEnergyInc = 50;
+		snack.additionalConsumeEffect = HarvestedItem.ItemConsumeEffect.incRunSpeed;
+		snack.additionalConsumeDuration = 30;
+		snack.additionalConsumeValue = 2;
+		InventoryCell cell = new InventoryCell { template = snack, amt = 2 };
+		inv.SetEnergy(100);
+
+		cell.Eat();
+		Assert.Equal(150, inv.currentPlayerEnergy);
+		Assert.Equal(1, cell.amt);
+		HarvestedItem.PlayerEffect effect = inv.playerEffectSlots[(int)HarvestedItem.ItemConsumeEffect.incRunSpeed];
+		Assert.Equal(30, effect.duration);
+
+		gm.FastTickForward(10);
+		Assert.Equal(20, effect.duration);
+
+		// Energy never rises past the cap.
+		inv.SetEnergyByDelta(100000);
+		Assert.Equal(NumberLibrary.PlayerEnergySize(), (int)inv.currentPlayerEnergy);
+	}
+	// J19 refusal: the inventory's context menu offers "eat" only for items tagged as food, and
+	// eating through it is refused for anything that carries no energy (not a harvested item):
+	// nothing is taken and energy stays. The right-click reaches the inventory page as its list
+	// hands it on; the page object stays inactive, since its per-frame player preview needs the
+	// UI copy of the player that is not built here.
+	[Fact]
+	public void InventoryMenuRefusesToEatWhatIsNotFood()
+	{
+		Start();
+		InventoryManager inv = InventoryManager.I();
+		World.RegisterPanel<UI_ContextMenu>((root, menu) =>
+		{
+			menu.title = World.Child<TMPro.TextMeshProUGUI>(root, "title");
+			menu.lbh = List(root, "entries", row => World.Child<TMPro.TextMeshProUGUI>(World.Child<UnityEngine.UI.Button>(row, "btn").gameObject, "label"));
+			menu.lbh.selectFirstItem = true;
+		});
+		World.RegisterPanel<UI_SleepyDarkener>(); // low energy darkens the screen
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>(); // as every scene holds
+		GameObject pageObject = new GameObject("inventoryPage");
+		pageObject.SetActive(false);
+		UI_Inventory page = pageObject.AddComponent<UI_Inventory>();
+		CollectableItem pebble = ScriptableObject.CreateInstance<CollectableItem>();
+		pebble.name = "pebble";
+		pebble.referenceUUID = "test-pebble";
+		pebble.canBeDeleted = true;
+		InventoryManager.PlayerInv().Add(pebble, 2);
+		int at = InventoryManager.PlayerInv().GetCellIndexContainingItem(pebble.referenceUUID);
+		inv.SetEnergy(100);
+
+		string[] Entries() => System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(
+			System.Linq.Enumerable.Where(UI_ContextMenu.instance.lbh.uiList.items, i => i.activeSelf),
+			i => i.GetComponentInChildren<TMPro.TMP_Text>().text));
+
+		// Untagged: the menu has no eat entry.
+		page.RightClickCell(at, null);
+		Host.Frame();
+		Assert.DoesNotContain(UI_ContextMenu.eatBtn.ToString(), Entries());
+		Assert.Contains(UI_ContextMenu.deleteBtn.ToString(), Entries());
+		UI_ContextMenu.instance.BeginClose();
+		Assert.True(Host.RunUntil(() => UI_ContextMenu.instance == null, 120));
+
+		// Tagged as food but no harvested item: the eat entry is there; choosing it eats nothing.
+		pebble.tags = new[] { ItemTag.playerEat };
+		page.RightClickCell(at, null);
+		Host.Frame();
+		int eat = System.Array.IndexOf(Entries(), UI_ContextMenu.eatBtn.ToString());
+		Assert.Equal(0, eat);
+		UI_ContextMenu.instance.lbh.Submit(UI_ContextMenu.instance.lbh.uiList.items[eat]);
+		Assert.True(Host.RunUntil(() => UI_ContextMenu.instance == null, 120));
+		Assert.Equal(2, InventoryManager.PlayerInv().NumberOfThisItem(pebble));
+		Assert.Equal(100, inv.currentPlayerEnergy);
+	}
+
+	// J17: in town the player boards the balloon (LanderBalloon -> everyone on board -> the world
+	// map); choosing Mamoonia flies the map balloon there, "Set sail!" departs, the balloon scene
+	// change loads Mamoonia and the balloon lands at its station, where the player gets off at the
+	// entrance from town and play resumes.
+	[Fact]
+	public void WorldMapSendsTheBalloonToTheChosenStation()
+	{
+		GameManager gm = Start();
+		RegisterBalloonWorld();
+		gm.sceneTransition = new SceneTransition(SceneTag.newBadgetown_whitebox, 0.4f, 0.4f, SceneTransition.TravelMode.walk);
+		gm.BeginLoadScene();
+		Assert.True(Host.RunUntil(() => gm.InNormalState() && gm.sceneTransition == null, 600));
+		WorldManager.I().scenesWeveBeenIn[(int)SceneTag.mamoonia] = true; // been there before
+		// The pilot waits at the landing spot (the balloon project's scene hook puts him there).
+		WorldManager.I().InstanceNPC(NPCName.gimble, GameObject.Find("balloonSpot_mustBePresentInBalloonScenes").transform, false, false);
+
+		// Before the town's tower is built Mamoonia is not on the map; closing the map lets
+		// everyone off again.
+		TownProjectState.Get(TownProjects.TownProjectTag.mamooniaTower).status = TownProjects.TownProjectStatus.done;
+		Object.FindObjectOfType<LanderBalloon>().UseBalloon(null);
+		Assert.True(Host.RunUntil(() => UI_WorldMap.instance != null && !UI_WorldMap.instance.opening, 1200));
+		Assert.False(UI_WorldMap.instance.transform.Find("places/mamoonia").gameObject.activeSelf);
+		UI_WorldMap.instance.BeginClose();
+		Assert.True(Host.RunUntil(() => gm.InNormalState() && Player.instance.transform.parent == null, 1200));
+
+		TownProjectState.Get(TownProjects.TownProjectTag.badgetownOobnetTower).status = TownProjects.TownProjectStatus.done;
+		Object.FindObjectOfType<LanderBalloon>().UseBalloon(null);
+		Assert.True(Host.RunUntil(() => UI_WorldMap.instance != null && !UI_WorldMap.instance.opening, 1200));
+		Assert.True(UI_WorldMap.instance.transform.Find("places/mamoonia").gameObject.activeSelf);
+		Assert.Same(Object.FindObjectOfType<HotAirBalloonCaller>().Balloon().transform.Find("playerStand"), Player.instance.transform.parent);
+
+		ListBehaviourHandler places = UI_WorldMap.instance.GetComponentInChildren<ListBehaviourHandler>();
+		GameObject mamoonia = System.Array.Find(places.uiList.items, i => i.GetComponent<UI_WorldMapLocation>().location == SceneTag.mamoonia);
+		places.Submit(mamoonia);
+		UnityEngine.UI.Button sail = UI_WorldMap.instance.transform.Find("travel/btn").GetComponent<UnityEngine.UI.Button>();
+		Host.RunFrames(5);
+		sail.onClick.Invoke();
+		Assert.True(Host.RunUntil(() => gm.currentScene == SceneTag.mamoonia, 1200));
+		Assert.True(Host.RunUntil(() => gm.InNormalState() && Player.instance.transform.parent == null, 1200));
+		Assert.Equal("mamoonia", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.True(UI_WorldMap.instance == null);
+		Assert.InRange(Vector3.Distance(Player.instance.transform.position, new Vector3(30, 0, 0)), 0f, 6f);
+	}
+
+	/// <summary>
+	/// The balloon world: the balloon prefab (stands, way in, door), the pilot's prefab, the world
+	/// map panel (a travel button, the map's places: town and Mamoonia) and the two balloon stations
+	/// (town, Mamoonia) with the caller, the lander and the landing spot.
+	/// </summary>
+	static void RegisterBalloonWorld()
+	{
+		World.RegisterFader();
+		World.RegisterPlayer();
+		// The map's music: a one-layer track.
+		MultiAudioTrack track = ScriptableObject.CreateInstance<MultiAudioTrack>();
+		track.clips = new AudioClip[] { new AudioClip { name = "map", samples = 44100 * 60 } };
+		track.PushClips();
+		track.sets = new TrackSet[] { new TrackSet { tracks = new int[] { 0 }, setName = "all" } };
+		AssetRegistry.Register("Music/" + MusicTag.sunsetsStreamsCampfires + ".asset", track);
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Balloon.prefab", root =>
+		{
+			World.Child<Transform>(root, "npcStand");
+			World.Child<Transform>(root, "playerStand");
+			World.Child<Transform>(World.Child<Transform>(root, "oobletStand").gameObject, "hk");
+			World.Child<Transform>(root, "goIn").localPosition = new Vector3(0, 0, -2);
+			World.Child<UnityEngine.AI.NavMeshObstacle>(World.Child<Transform>(root, "balloonDoor").gameObject, "vis");
+		});
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/NPCs/gimble.prefab", root =>
+		{
+			root.AddComponent<UnityEngine.AI.NavMeshAgent>();
+			root.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = "npc" };
+			NPCController npc = root.AddComponent<NPCController>();
+			npc.neck = World.Child<Transform>(root, "neck");
+			npc.head = World.Child<Transform>(npc.neck.gameObject, "head");
+			World.Child<Transform>(root, "rightHand");
+		});
+		StaticNPCData.Get(NPCName.gimble).prefab = AssetRegistry.Load<GameObject>("Assets/Prefabs/NPCs/gimble.prefab");
+		World.RegisterPanel<UI_WorldMap>((root, map) =>
+		{
+			void Set(string field, object value) => typeof(UI_WorldMap).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(map, value);
+			GameObject travel = World.Child<Animator>(root, "travel").gameObject;
+			World.Child<UnityEngine.UI.Button>(travel, "btn");
+			Set("btnTravel", travel);
+			Set("rootGrp", World.Child<CanvasGroup>(root, "root"));
+			Set("mapGrp", World.Child<CanvasGroup>(root, "map"));
+			Set("lineRenderer", World.Child<LineRenderer>(root, "line"));
+			Set("pathRoot", World.Child<RectTransform>(root, "path"));
+			Set("balloonRoot", World.Child<RectTransform>(root, "balloon"));
+			Set("balloonUpgrade0", World.Child<UnityEngine.UI.Image>(root, "balloon0"));
+			Set("balloonUpgrade1", World.Child<UnityEngine.UI.Image>(root, "balloon1"));
+			foreach (string fog in new[] { "badgetownFog", "mamooniaFog", "nullwhereFog", "dirigibleFog", "portforwardFog", "pantsabearHillFog", "tippyTopFog" })
+				Set(fog, new UI_WorldMap.RegionContext { disable = new CanvasGroup[0], fogGrp = new CanvasGroup[0] });
+			foreach (string sound in new[] { "travelSound", "openSound", "submitSound", "closeSound" })
+				Set(sound, new AudioProperties { disable = true });
+			ListBehaviourHandler places = World.Child<ListBehaviourHandler>(root, "places");
+			places.selectFirstItem = false;
+			places.uiList = places.gameObject.AddComponent<UI_List>();
+			Set("staticLocationsList", places);
+			(SceneTag, Vector3)[] spots = { (SceneTag.newBadgetown_whitebox, Vector3.zero), (SceneTag.mamoonia, new Vector3(2, 1, 0)) };
+			foreach (var (tag, at) in spots)
+			{
+				UI_WorldMapLocation place = World.Child<UI_WorldMapLocation>(places.gameObject, tag.ToString());
+				place.location = tag;
+				place.balloonLocation = World.Child<RectTransform>(place.gameObject, "balloonHere");
+				place.balloonLocation.localPosition = at;
+				World.Child<RectTransform>(place.gameObject, "hover");
+				ContainedText name = World.Child<ContainedText>(place.gameObject, "name");
+				name.container = name.GetComponent<RectTransform>();
+				name.textComponent = World.Child<TMPro.TextMeshProUGUI>(name.gameObject, "tmp");
+			}
+		});
+		void Station(SceneTag from, Vector3 at)
+		{
+			GameObject station = new GameObject("balloonStation");
+			station.transform.position = at;
+			HotAirBalloonCaller caller = station.AddComponent<HotAirBalloonCaller>();
+			caller.balloonStart = World.Child<Transform>(station, "balloonStart");
+			caller.balloonStart.localPosition = new Vector3(0, 30, 0);
+			caller.balloon_groundTarget = World.Child<Transform>(station, "groundTarget");
+			caller.curve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+			caller.lowerTime = 2f;
+			caller.time1 = 1f;
+			station.AddComponent<LanderBalloon>();
+			World.Child<Transform>(station, "balloonSpot_mustBePresentInBalloonScenes").localPosition = new Vector3(0, 0, -4);
+			new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+			new GameObject("LightingSystem").AddComponent<LightingSystem>().manualControl = true;
+		}
+		World.RegisterLevel("newBadgetown_whitebox", _ => Station(SceneTag.mamoonia, new Vector3(10, 0, 0)),
+			(SceneTag.playerFarm, new Vector3(-20, 0, 0)), (SceneTag.mamoonia, new Vector3(10, 0, -4)));
+		World.RegisterLevel("mamoonia", _ => Station(SceneTag.newBadgetown_whitebox, new Vector3(30, 0, 0)),
+			(SceneTag.newBadgetown_whitebox, new Vector3(30, 0, -4)));
+	}
+
+	/// <summary>
+	/// The town and the seed shop as levels: each has its camera rig and SceneData with an entrance
+	/// from the other; the town holds the shop door (DoorToScene with its walk-in points).
+	/// </summary>
+	static void RegisterTownAndShop()
+	{
+		World.RegisterFader();
+		World.RegisterPlayer();
+		World.RegisterLevel("newBadgetown_whitebox", delegate
+		{
+			GameObject door = new GameObject("door_seedShop");
+			door.transform.position = new Vector3(0, 0, 10);
+			DoorToScene toShop = door.AddComponent<DoorToScene>();
+			door.AddComponent<Interactable>().interactor = toShop;
+			toShop.leadsToScene = SceneTag.seedShop;
+			toShop.doors = new Door[0];
+			toShop.enterFromHere = World.Child<Transform>(door, "enterFromHere");
+			toShop.enterFromHere.localPosition = new Vector3(0, 0, -1);
+			toShop.goIntoHere = World.Child<Transform>(door, "goIntoHere");
+			toShop.goIntoHere.localPosition = new Vector3(0, 0, 1);
+		}, (SceneTag.seedShop, new Vector3(0, 0, 8)), (SceneTag.playerFarm, new Vector3(-20, 0, 0)));
+		World.RegisterLevel("seedShop", null, (SceneTag.newBadgetown_whitebox, new Vector3(5, 0, 2)));
+	}
+
+	// J16: walking in from the farm loads the town and makes the player at the farm road's
+	// entrance; the player's context button on the shop door walks them in and loads the shop.
+	[Fact]
+	public void DoorWalksThePlayerIntoTheNextScene()
+	{
+		GameManager gm = InTown();
+		Assert.Equal("newBadgetown_whitebox", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Equal(SceneTag.newBadgetown_whitebox, gm.currentScene);
+		Assert.True(Player.HasInstance);
+		Assert.InRange(Vector3.Distance(Player.instance.transform.position, new Vector3(-20, 0, 0)), 0f, 3.5f);
+
+		Interactable door = Object.FindObjectOfType<DoorToScene>().GetComponent<Interactable>();
+		Player.instance.SetInteractionTarget(door, InventoryManager.I().SelectedHotbarItem(), 0);
+		Assert.True(Host.RunUntil(() => gm.currentScene == SceneTag.seedShop && gm.InNormalState() && gm.sceneTransition == null, 1200));
+		Assert.Equal("seedShop", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Same(SceneData.instance, Object.FindObjectOfType<SceneData>());
+		Assert.Equal(1, Stats.Statistics.I().GetCountOfAction(Stats.ActionType.openDoor));
+		// The player is made anew at the shop's entrance from the town and walks in along its facing.
+		Assert.True(Player.HasInstance);
+		Assert.Equal("seedShop", Player.instance.gameObject.scene.name);
+		Assert.InRange(Vector3.Distance(Player.instance.transform.position, new Vector3(5, 0, 2)), 0f, 3.5f);
+	}
+	// J18: the context button on a forageable a few steps away: the player walks up to it, the
+	// pickup plays, then its action takes the item and spends the action's energy. Too tired, the
+	// same button is refused: no item, no energy spent.
+	[Fact]
+	public void ContextButtonWalksToTheTargetRunsItAndSpendsEnergy()
+	{
+		GameManager gm = InTown();
+		InventoryManager inv = InventoryManager.I();
+		HarvestedItem plamp = (HarvestedItem)FullItemLibrary.Get().GetItemByUUID("item-plamp");
+		InventoryManager.PlayerInv().Add(plamp, 1); // owned before, so no first-find reward panel
+		StaticPickup Grow(Vector3 at)
+		{
+			var data = new RegionLog.StaticPickupData { pickupType = RegionLog.StaticPickupData.PickupType.justItem, item = plamp, pos = at };
+			RegionLog log = RegionLog.Get(SceneTag.newBadgetown_whitebox, true);
+			log.staticPickups ??= new System.Collections.Generic.List<RegionLog.StaticPickupData>();
+			log.staticPickups.Add(data);
+			StaticPickup.Spawn(data, SceneInfo.Get(SceneTag.newBadgetown_whitebox));
+			return data.loadedInWorld;
+		}
+		Vector3 start = Player.instance.transform.position;
+		StaticPickup near = Grow(start + new Vector3(4, 0, 0));
+		World.RegisterPanel<UI_SleepyDarkener>();
+		World.RegisterPanel<UI_BetterLittleAlert>((root, alert) =>
+		{
+			alert.colors = new[] { new NumberLibrary.ColourPairing(), new NumberLibrary.ColourPairing() };
+			alert.listy = World.Child<UI_ListTypeB>(root, "list");
+			GameObject item = new GameObject("alert", typeof(RectTransform), typeof(CanvasGroup));
+			item.transform.SetParent(alert.listy.transform, false);
+			GameObject box = new GameObject("box", typeof(RectTransform), typeof(UnityEngine.UI.Image));
+			box.transform.SetParent(item.transform, false);
+			World.Child<TMPro.TextMeshProUGUI>(box, "n");
+			World.Child<UnityEngine.UI.Image>(box, "sprite");
+			World.Child<UnityEngine.UI.Image>(item, "box_bg");
+			alert.listy.prefab = item;
+		});
+		inv.SetEnergy(500);
+
+		Player.instance.SetInteractionTarget(near.GetComponent<Interactable>(), inv.SelectedHotbarItem(), 0);
+		Assert.True(Host.RunUntil(() => near == null, 600));
+		Assert.Equal(1 + plamp.WildQuantity(), InventoryManager.PlayerInv().NumberOfThisItem(plamp));
+		Assert.Equal(500 - JobLibrary.Get().energyCost_harvest, inv.currentPlayerEnergy);
+		Assert.InRange(Vector3.Distance(Player.instance.transform.position, start + new Vector3(4, 0, 0)), 0.5f, 1.5f);
+		Assert.False(Player.instance.HasInteraction());
+
+		// Too tired: the player says "I need a nap..." in a thought bubble; confirm ends the line.
+		RegisterThoughtBubble();
+		StaticPickup far = Grow(Player.instance.transform.position + new Vector3(0, 0, 3));
+		inv.SetEnergy(1);
+		Player.instance.SetInteractionTarget(far.GetComponent<Interactable>(), inv.SelectedHotbarItem(), 0);
+		Assert.True(Host.RunUntil(() => UI_DialogueBubble_Player.instance != null, 600));
+		Assert.Equal(GameManager.GameState.dialogue, gm.currentState);
+		Assert.True(Host.RunUntil(() => UI_DialogueBubble_Player.instance.scrollingText.IsComplete(), 600));
+		Assert.Equal(TextLibrary.iNeedANap.ToString(), UI_DialogueBubble_Player.instance.scrollingText.GetComponent<TMPro.TMP_Text>().text);
+		Rewired.Player pad = InputController.I().Controller();
+		pad.SetButton(RewiredConsts.Action.Select, true);
+		Host.Frame();
+		pad.SetButton(RewiredConsts.Action.Select, false);
+		Assert.True(Host.RunUntil(() => gm.InNormalState() && UI_DialogueBubble_Player.instance == null, 600));
+		Assert.False(Player.instance.HasInteraction());
+		Assert.True(far != null);
+		Assert.Equal(1 + plamp.WildQuantity(), InventoryManager.PlayerInv().NumberOfThisItem(plamp));
+		Assert.Equal(1, inv.currentPlayerEnergy);
+	}
+
+	/// <summary>
+	/// The player's thought bubble (UI_DialogueBubble_Player): the bubble root that follows the
+	/// head, the scrolling text, the name labels.
+	/// </summary>
+	static void RegisterThoughtBubble()
+	{
+		World.RegisterPanel<UI_DialogueBubble_Player>((root, bubble) =>
+		{
+			GameObject panel = root.transform.Find("panel").gameObject;
+			bubble.bubbleRoot = World.Child<RectTransform>(panel, "bubble");
+			bubble.scrollingText = World.Child<TMPro.TextMeshProUGUI>(bubble.bubbleRoot.gameObject, "text").gameObject.AddComponent<NewScrollingText>();
+			bubble.nameContainer = World.Child<ContainedText>(bubble.bubbleRoot.gameObject, "name");
+			bubble.nameContainer.container = bubble.nameContainer.GetComponent<RectTransform>();
+			bubble.nameContainer.textComponent = World.Child<TMPro.TextMeshProUGUI>(bubble.nameContainer.gameObject, "tmp");
+			bubble.characterName = new TMPro.TMP_Text[0];
+			StayOnScreenElement sos = root.AddComponent<StayOnScreenElement>();
+			sos.moveableRectTr = sos.sizeRectTr = bubble.bubbleRoot;
+		});
+	}
+}
