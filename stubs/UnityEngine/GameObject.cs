@@ -213,7 +213,8 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>(bool includeInactive)
 		{
 			var list = new List<T>();
-			CollectInChildren(this, includeInactive, list, true);
+			// The object it is called on is always searched, active or not; includeInactive is for the children.
+			CollectInChildren(this, includeInactive, list, true, true);
 			return list.Count > 0 ? list[0] : default(T);
 		}
 
@@ -226,9 +227,9 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
-		private static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> list, bool firstOnly)
+		private static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> list, bool firstOnly, bool self = false)
 		{
-			if (!includeInactive && !go.activeInHierarchy) return;
+			if (!includeInactive && !self && !go.activeInHierarchy) return;
 			foreach (Component c in go.m_Components)
 			{
 				if (!c.m_Destroyed && c is T t)

@@ -191,6 +191,9 @@ namespace UnityEngine
 
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
+		// The asset registry's placeholder for a texture a data file names but nobody supplies.
+		private Texture2D() : this(4, 4) { }
+
 		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
 		{
 			m_Width = Math.Max(0, width);

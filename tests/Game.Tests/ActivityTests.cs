@@ -359,14 +359,9 @@ public class ActivityTests
 		Assert.Null(UIManager.I().GetOpenPanel<UI_MinigameTypesetting>());
 	}
 
-	// ---------------------------------------------------------------- J58 3D printer
-
-	[Fact]
-	public void J58_AFloppyUnlocksATrinketThatThePrinterPrintsForNurnies()
+	/// <summary>The yes/no dialog (its text, box and buttons).</summary>
+	static void ConfirmationDialog()
 	{
-		NewGame();
-		CameraRig();
-		ItemPanels();
 		World.RegisterPanel<UI_ConfirmationDialog>(delegate(GameObject root, UI_ConfirmationDialog panel)
 		{
 			panel.isModal = true;
@@ -375,6 +370,127 @@ public class ActivityTests
 			panel.yesBtn = Contained(root, "yes");
 			panel.noBtn = Contained(root, "no");
 		});
+	}
+
+	// ---------------------------------------------------------------- J56 photo booth
+
+	/// <summary>The photo panels: the planner's follower list, the photo view, the album and the wall's twelve frames.</summary>
+	static void PhotoPanels()
+	{
+		World.RegisterPanel<UI_PhotoPlanner>(delegate(GameObject root, UI_PhotoPlanner planner)
+		{
+			planner.modalToUse = 0;
+			planner.playerOobletsList = List(root, "followers");
+			planner.beginBattleButton = World.Child<AltButtonJuice2>(root, "begin");
+		});
+		World.RegisterPanel<UI_ShowPhoto>(delegate(GameObject root, UI_ShowPhoto view)
+		{
+			view.btns_view = World.Child<RectTransform>(root, "btns_view").gameObject;
+			view.btns_options = World.Child<RectTransform>(root, "btns_options").gameObject;
+			view.photoRenderer = World.Child<MeshRenderer>(root, "photo").gameObject.AddComponent<PhotoRenderer>();
+			view.downloadToPCButton = World.Child<AltButtonJuice2>(root, "download");
+		});
+		World.RegisterPanel<UI_PhotoLibrary>(delegate(GameObject root, UI_PhotoLibrary album)
+		{
+			album.lbh = List(root, "photos");
+			World.Child<RawImage>(album.lbh.uiList.sourceItem.transform.Find("btn").gameObject, "photo");
+		});
+		World.RegisterPanel<UI_PhotoWall>(delegate(GameObject root, UI_PhotoWall wall)
+		{
+			GameObject list = World.Child<RectTransform>(root, "frames").gameObject;
+			wall.lbh = list.AddComponent<ListBehaviourHandler>();
+			wall.lbh.uiList = list.AddComponent<UI_List>();
+			GameObject frame = World.Child<RectTransform>(list, "frame").gameObject;
+			World.Child<Button>(frame, "empty").gameObject.AddComponent<ToolTipper>();
+			GameObject full = World.Child<ToolTipper>(frame, "notEmpty").gameObject;
+			World.Child<RawImage>(World.Child<Button>(full, "btn").gameObject, "photo");
+			wall.lbh.uiList.sourceItem = frame;
+			wall.photoPositions = World.Child<RectTransform>(root, "positions");
+			for (int i = 0; i < UI_PhotoWall.numberOfPhotos; i++)
+			{
+				World.Child<RectTransform>(wall.photoPositions.gameObject, "pos" + i).position = new Vector3(i, 0, 0);
+			}
+		});
+	}
+
+	[Fact]
+	public void J56_APhotoTakenInThePaidBoothIsKeptInTheAlbumAndHungOnTheWall()
+	{
+		NewGame();
+		CameraRig();
+		ItemPanels();
+		ErrorTip();
+		ConfirmationDialog();
+		PhotoPanels();
+		GameObject go = new GameObject("photoBooth");
+		PhotoBooth booth = go.AddComponent<PhotoBooth>();
+		booth.cam = World.Child<Camera>(go, "boothCam");
+		booth.overlay = new Texture2D(PhotoBooth.photoWidth, PhotoBooth.photoHeight);
+		InventoryManager.I().money = PhotoBooth.costOfPhotos - 1;
+		// The platform storage the menu mounts (photos are written there), in a fresh folder.
+		Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "phototests-" + Guid.NewGuid().ToString("N"));
+		System.IO.Directory.CreateDirectory(Application.persistentDataPath);
+		bool mounted = false;
+		Services.ServiceManager.CreateStorage(ok => mounted = ok);
+		Assert.True(Host.RunUntil(() => mounted, 10));
+
+		Act(booth, 0);
+		UI_ConfirmationDialog.instance.Yes(); // too few gummies
+		Assert.NotNull(UI_ErrorTip.instance);
+		Assert.True(UI_PhotoPlanner.instance == null);
+
+		InventoryManager.I().money = 100;
+		Host.RunUntil(() => UI_ConfirmationDialog.instance == null, 120);
+		Act(booth, 0);
+		UI_ConfirmationDialog.instance.Yes();
+		UI_PhotoPlanner planner = UI_PhotoPlanner.instance;
+		Assert.NotNull(planner);
+		Assert.Equal(0, planner.playerOobletsList.uiList.currentSize); // no followers to pose
+		Assert.NotNull(planner.onDone);
+
+		// The session's posing, flash and curtain are animation: this is what its TakePhoto_Routine
+		// does once the pose is set, the capture from the booth's camera and the photo shown.
+		typeof(PhotoGenerator).GetMethod("InitNewPhoto", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, null); // internal to the game
+		string uuid = PhotoGenerator.uuidForCurrentImage;
+		PhotoGenerator.instance.CaptureImages(booth.cam, booth.overlay);
+		PhotoGenerator.instance.ShowPhoto();
+		Assert.Equal(PhotoBooth.photoWidth, PhotoGenerator.instance.main.width);
+		Assert.True(UI_ShowPhoto.instance.btns_options.activeSelf);
+
+		UI_ShowPhoto.instance.Keep();
+		InventoryManager.PhotoLibraryPhoto photo = Assert.Single(InventoryManager.I().photoLibrary);
+		Assert.Equal(uuid, photo.photoUUID);
+		Assert.Equal(108, photo.thumb.width); // a 0.15 thumbnail
+		// The wall's first frame is empty: pressing it opens the album, and choosing the photo hangs it.
+		Assert.True(Host.RunUntil(() => UI_ShowPhoto.instance == null, 120));
+		PhotoWallInteractor wallSpot = new GameObject("photoWall").AddComponent<PhotoWallInteractor>();
+		Act(wallSpot, 0);
+		UI_PhotoWall wall = UI_PhotoWall.instance;
+		Assert.NotNull(wall);
+		Assert.Equal(UI_PhotoWall.numberOfPhotos, wall.lbh.uiList.currentSize);
+		wall.lbh.Submit(wall.lbh.uiList.items[0]);
+		UI_PhotoLibrary album = UI_PhotoLibrary.instance;
+		Assert.NotNull(album);
+		Assert.Equal(1, album.lbh.uiList.currentSize);
+		album.lbh.Submit(album.lbh.uiList.items[0]);
+		Assert.Same(photo, InventoryManager.I().photoWall[0]);
+		Assert.True(wall.lbh.uiList.items[0].transform.Find("notEmpty").gameObject.activeSelf);
+		Assert.Equal(new Vector3(0, 0, 0), wall.lbh.uiList.items[0].transform.position);
+		// The frame shows the thumbnail, then the full photo read back from storage.
+		RawImage frame = wall.lbh.uiList.items[0].transform.Find("notEmpty/btn/photo").GetComponent<RawImage>();
+		Assert.Same(photo.thumb, frame.texture);
+		Assert.True(Host.RunUntil(() => frame.texture.height == PhotoBooth.photoHeight, 60));
+	}
+
+	// ---------------------------------------------------------------- J58 3D printer
+
+	[Fact]
+	public void J58_AFloppyUnlocksATrinketThatThePrinterPrintsForNurnies()
+	{
+		NewGame();
+		CameraRig();
+		ItemPanels();
+		ConfirmationDialog();
 		GameObject go = new GameObject("printer");
 		ThreeDeePrinter printer = go.AddComponent<ThreeDeePrinter>();
 		printer.hookA = World.Child<Transform>(go, "hookA");
@@ -405,6 +521,100 @@ public class ActivityTests
 		Assert.Equal(20, inv.NumberOfThisItem(nurny));
 		Assert.Equal(new Vector3(1, 0, 2), Player.instance.transform.position);
 		Assert.Equal(GameManager.GameState.normal, GameManager.I().currentState);
+	}
+
+	/// <summary>The item picker (UI_FilteredInventoryList): its cells (button with image, amount), quantity and cost groups.</summary>
+	static void PickerPanel()
+	{
+		World.RegisterPanel<UI_FilteredInventoryList>(delegate(GameObject root, UI_FilteredInventoryList picker)
+		{
+			GameObject list = World.Child<RectTransform>(root, "cells").gameObject;
+			picker.renderedItems = list.AddComponent<ListBehaviourHandler>();
+			picker.renderedItems.uiList = list.AddComponent<UI_List>();
+			GameObject cell = World.Child<RectTransform>(list, "cell").gameObject;
+			GameObject btn = World.Child<Button>(cell, "btn").gameObject;
+			btn.AddComponent<AltButtonJuice2>();
+			btn.AddComponent<ToolTipper>();
+			World.Child<Image>(btn, "img");
+			World.Child<TextMeshProUGUI>(World.Child<RectTransform>(cell, "quant").gameObject, "txt");
+			picker.renderedItems.uiList.sourceItem = cell;
+			picker.listRoot = World.Child<RectTransform>(root, "listRoot");
+			picker.costGrp = World.Child<RectTransform>(root, "cost");
+			picker.offScreen_cost = World.Child<RectTransform>(root, "offScreen_cost");
+			picker.commitBtnText2 = Contained(root, "commit");
+			picker.instructions = Contained(root, "instructions");
+			picker.plusButton = World.Child<AltButtonJuice2>(root, "plus");
+			picker.minusButton = World.Child<AltButtonJuice2>(root, "minus");
+			picker.costWarning = World.Child<RectTransform>(root, "costWarning").gameObject;
+		});
+	}
+
+	[Fact]
+	public void J58_AFigurinePickedForAShelfSlotIsRecordedAndTakenBackOnTheSecondPress()
+	{
+		NewGame();
+		CameraRig();
+		ItemPanels();
+		ErrorTip();
+		PickerPanel();
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/SparkleB.prefab", go => go.AddComponent<ParticleSystem>());
+		World.RegisterPanel<UI_FigurineGroup>(delegate(GameObject root, UI_FigurineGroup panel)
+		{
+			panel.canvas = root.GetComponent<Canvas>();
+			root.AddComponent<CanvasScaler>();
+			panel.header = Contained(root, "header");
+			GameObject list = World.Child<RectTransform>(root, "hooks").gameObject;
+			panel.hooks = list.AddComponent<ListBehaviourHandler>();
+			panel.hooks.uiList = list.AddComponent<UI_List>();
+			GameObject hook = World.Child<RectTransform>(list, "hook").gameObject;
+			Contained(hook, "label");
+			World.Child<ToolTipper>(World.Child<Button>(hook, "addBtn").gameObject, "tip");
+			World.Child<ToolTipper>(World.Child<Button>(hook, "removeBtn").gameObject, "tip");
+			panel.hooks.uiList.sourceItem = hook;
+		});
+		// The shelf as the scene holds it: two slots, each a mesh filter.
+		GameObject go = new GameObject("shelf");
+		go.SetActive(false);
+		FigurineGroup shelf = go.AddComponent<FigurineGroup>();
+		shelf.figurineGroup = "wildlands";
+		shelf.cameraSetting = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
+		shelf.slots = World.Child<Transform>(go, "slots");
+		World.Child<MeshFilter>(shelf.slots.gameObject, "slot0");
+		World.Child<MeshFilter>(shelf.slots.gameObject, "slot1");
+		go.SetActive(true);
+		FigurineItem figurine = (FigurineItem)Known("item-figurine-shrumbo");
+		InventoryContainer inv = InventoryManager.PlayerInv();
+		inv.Add(figurine, 1);
+
+		Act(shelf, 0);
+		Assert.Equal(GameManager.GameState.cutscene, GameManager.I().currentState);
+		UI_FigurineGroup panel = UI_FigurineGroup.instance;
+		Assert.NotNull(panel);
+		Assert.Equal(2, panel.hooks.uiList.currentSize);
+
+		panel.hooks.Submit(panel.hooks.uiList.items[0]); // an empty slot: the figurine picker
+		UI_FilteredInventoryList picker = UI_FilteredInventoryList.instance;
+		Assert.NotNull(picker);
+		Assert.Equal(1, picker.renderedItems.uiList.currentSize);
+		picker.renderedItems.Submit(picker.renderedItems.uiList.items[0]);
+		WorldManager.FigurineGroupStatus status = WorldManager.FigurineGroupStatus.Get("wildlands", null, false);
+		Assert.Same(figurine, status.inSlots[0]);
+		Assert.Null(status.inSlots[1]);
+		Assert.Equal(0, inv.NumberOfThisItem(figurine));
+		Assert.True(panel.hooks.uiList.items[0].transform.Find("removeBtn").gameObject.activeSelf);
+
+		// With no figurine left, the empty slot has nothing to offer.
+		Assert.True(Host.RunUntil(() => UI_FilteredInventoryList.instance == null, 120));
+		Host.RunFrames(30); // past the list's double-click window
+		panel.hooks.Submit(panel.hooks.uiList.items[1]);
+		Assert.NotNull(UI_ErrorTip.instance);
+		Assert.True(UI_FilteredInventoryList.instance == null); // closed, not reopened
+
+		// Pressing the filled slot gives its figurine back.
+		Host.RunFrames(30); // past the list's double-click window
+		panel.hooks.Submit(panel.hooks.uiList.items[0]);
+		Assert.Null(status.inSlots[0]);
+		Assert.Equal(1, inv.NumberOfThisItem(figurine));
 	}
 
 	// ---------------------------------------------------------------- J60 town map
@@ -473,11 +683,9 @@ public class ActivityTests
 		Assert.Equal(new Vector2(100, -200), ((RectTransform)map.npcsList.uiList.items[row].transform).anchoredPosition);
 	}
 
-	[Fact]
-	public void J60_TheBookOpensOnItsLastPageTheFriendsListedMetFirst()
+	/// <summary>The book's prefab: its page tabs.</summary>
+	static void Book()
 	{
-		NewGame();
-		CameraRig();
 		World.RegisterPanel<UI_GrumboireModal>(delegate(GameObject root, UI_GrumboireModal book)
 		{
 			GrumboireTabs tabs = World.Child<GrumboireTabs>(root, "tabs");
@@ -492,6 +700,14 @@ public class ActivityTests
 			tabs.colors = new[] { Color.white, Color.gray };
 			tabs.scale = new[] { 1f, 0.9f };
 		});
+	}
+
+	[Fact]
+	public void J60_TheBookOpensOnItsLastPageTheFriendsListedMetFirst()
+	{
+		NewGame();
+		CameraRig();
+		Book();
 		World.RegisterPanel<UI_AlmanacFriends>(delegate(GameObject root, UI_AlmanacFriends page)
 		{
 			page.npcsLbh = MapList(root, "npcs");
@@ -520,6 +736,232 @@ public class ActivityTests
 			Assert.True(friends.npcsLbh.uiList.items[i].GetComponent<UI_AlmanacFriend>().notMet.activeSelf);
 		}
 		Assert.Equal(UILibrary.GrumboirePage.friends, UI_GrumboireModal.lastPage);
+	}
+
+	// ---------------------------------------------------------------- J57 glimmy globes
+
+	/// <summary>
+	/// The glimmy globe panel: four recipe sections (name and an ingredient list each), the craft,
+	/// take and rewards groups with their on/off marks.
+	/// </summary>
+	static void GlobePanel()
+	{
+		World.RegisterPanel<UI_EnclosureDesignB>(delegate(GameObject root, UI_EnclosureDesignB panel)
+		{
+			GameObject list = World.Child<RectTransform>(root, "recipes").gameObject;
+			panel.lbh = list.AddComponent<ListBehaviourHandler>();
+			panel.lbh.uiList = list.AddComponent<UI_List>();
+			GameObject section = World.Child<RectTransform>(list, "section").gameObject;
+			Contained(section, "nameOfItem");
+			World.Child<Button>(section, "btn");
+			GameObject lines = World.Child<RectTransform>(section, "ingredients").gameObject;
+			lines.AddComponent<ListBehaviourHandler>().uiList = lines.AddComponent<UI_List>();
+			GameObject line = World.Child<RectTransform>(lines, "line").gameObject;
+			Contained(line, "container");
+			World.Child<Button>(line, "btn");
+			lines.GetComponent<UI_List>().sourceItem = line;
+			panel.lbh.uiList.sourceItem = section;
+			panel.onscreen = World.Child<RectTransform>(root, "onscreen");
+			panel.offscreen = World.Child<RectTransform>(root, "offscreen");
+			panel.craftBtnGrp = World.Child<RectTransform>(root, "craftBtnGrp").gameObject;
+			panel.takeButton = World.Child<RectTransform>(root, "take").gameObject;
+			panel.takeButton_on = World.Child<RectTransform>(root, "take_on");
+			panel.takeButton_off = World.Child<RectTransform>(root, "take_off");
+			panel.backTooltip = World.Child<RectTransform>(root, "backTooltip").gameObject;
+			panel.rewardsGrp = World.Child<RectTransform>(root, "rewards").gameObject;
+			Contained(panel.rewardsGrp, "text");
+			World.Child<RectTransform>(panel.rewardsGrp, "on");
+			World.Child<RectTransform>(panel.rewardsGrp, "off");
+		});
+	}
+
+	/// <summary>The station as the scene holds it: four spots (bowl, clump slots, the player's stand point), one timed camera move.</summary>
+	static SnowglobeInteractor GlobeStation()
+	{
+		GameObject go = new GameObject("snowglobeStation");
+		go.SetActive(false);
+		SnowglobeInteractor station = go.AddComponent<SnowglobeInteractor>();
+		station.hooks = new Transform[SnowglobeInteractor.numberOfSpots];
+		for (int i = 0; i < station.hooks.Length; i++)
+		{
+			GlimmyGlobeSpot spot = World.Child<GlimmyGlobeSpot>(go, "spot" + i);
+			spot.bowl = World.Child<Transform>(spot.gameObject, "bowl").gameObject;
+			spot.clumpsRoot = World.Child<Transform>(spot.gameObject, "clumps");
+			World.Child<Transform>(spot.gameObject, "animHook").position = new Vector3(i, 0, 5);
+			station.hooks[i] = spot.transform;
+		}
+		station.animationActions = new[]
+		{
+			new SnowglobeInteractor.AnimationAction { type = "camera", obj = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset"), waitTime = 1 },
+		};
+		go.SetActive(true);
+		return station;
+	}
+
+	[Fact]
+	public void J57_TheFourthSpotTakesItsIngredientsThroughTheTimedMakingAndGivesItsItem()
+	{
+		NewGame();
+		CameraRig();
+		ItemPanels();
+		ErrorTip();
+		GlobePanel();
+		SnowglobeInteractor station = GlobeStation();
+		CollectableItem seaweed = Known("item-seaweed");
+		CollectableItem plamp = Known("item-plamp");
+		InventoryContainer inv = InventoryManager.PlayerInv();
+
+		Act(station, 0);
+		Assert.Equal(GameManager.GameState.cutscene_noFrame, GameManager.I().currentState);
+		Assert.Equal(0, SnowglobeInteractor.spotLookingAt);
+		UI_EnclosureDesignB panel = UI_EnclosureDesignB.instance;
+		Assert.NotNull(panel);
+		Assert.True(Host.RunUntil(() => panel.state == "normal" && !panel.opening, 120));
+		Assert.Equal(4, panel.lbh.uiList.currentSize);
+
+		// Left from the first spot wraps round to the fourth, made without a figurine (UI_EnclosureDesignB.Update's left input).
+		Assert.True(station.LookAtSnowGlobeInstance(-1));
+		panel.Refresh(SnowglobeInteractor.spotLookingAt);
+		Assert.Equal(3, SnowglobeInteractor.spotLookingAt);
+		Assert.True(Host.RunUntil(() => panel.state == "normal", 60));
+
+		panel.TryMake(); // no seaweed
+		Assert.NotNull(UI_ErrorTip.instance);
+		Assert.Equal("normal", panel.state);
+
+		inv.Add(seaweed, 3);
+		panel.TryMake();
+		Host.RunFrames(1); // a state takes hold a frame late
+		Assert.Equal("making", panel.state);
+		Assert.Equal(new Vector3(3, 0, 5), Player.instance.transform.position);
+		Host.RunFrames(60 * 6);
+		Assert.Equal("making", panel.state); // the take button comes after 7 s
+		Assert.True(Host.RunUntil(() => panel.state == "take", 120));
+
+		panel.DoTake(); // the take button
+		Assert.Equal(1, inv.NumberOfThisItem(seaweed));
+		Assert.Equal(1, inv.NumberOfThisItem(plamp));
+		Assert.True(Host.RunUntil(() => panel.state == "normal", 60));
+		Assert.True(station.hooks[3].GetComponent<GlimmyGlobeSpot>().bowl.activeSelf);
+	}
+
+	[Fact]
+	public void J60_TheBadgesPageShowsProgressTowardsABadgeNotYetAchieved()
+	{
+		NewGame();
+		CameraRig();
+		Book();
+		World.RegisterPanel<UI_GrumboireBadges>(delegate(GameObject root, UI_GrumboireBadges page)
+		{
+			page.scroller = World.Child<SimpleScroller2>(root, "scroller");
+			page.scroller.enabled = false; // only its size is set here
+			page.scrollbar = World.Child<CustomScrollbar>(root, "scrollbar");
+			page.hookList = World.Child<RectTransform>(root, "hooks");
+			((RectTransform)World.Child<RectTransform>(page.hookList.gameObject, "hook0")).anchoredPosition = new Vector2(40, -60);
+			GameObject list = World.Child<RectTransform>(root, "badges").gameObject;
+			page.badgesLbh = list.AddComponent<ListBehaviourHandler>();
+			page.badgesLbh.uiList = list.AddComponent<UI_List>();
+			GameObject cell = World.Child<RectTransform>(list, "badge").gameObject;
+			World.Child<Image>(cell, "backing");
+			World.Child<Image>(cell, "badge");
+			World.Child<Image>(cell, "slot").gameObject.AddComponent<Button>();
+			UI_LinearMeter meter = World.Child<UI_LinearMeter>(cell, "meter");
+			meter.meterImg = World.Child<Image>(meter.gameObject, "fill");
+			page.badgesLbh.uiList.sourceItem = cell;
+		});
+		Badges.BadgeLibrary.Get().badges = new[] { AssetRegistry.Load<Badges.BadgeObject>("Assets/Data/Badges/Harvest.asset") };
+		Badges.BadgeLibrary.Get().usedBadges_new2 = new[] { Badges.BadgeTag.harvest };
+		Stats.Statistics.I().LogAction(Stats.ActionType.harvestCrop, 2); // two of the badge's five harvests
+		UI_GrumboireModal.lastPage = UILibrary.GrumboirePage.badges;
+
+		UIManager.I().GetPanel<UI_GrumboireModal>().OpenLast(); // the book button
+
+		UI_GrumboireBadges badges = UI_GrumboireBadges.instance;
+		Assert.NotNull(badges);
+		Assert.Equal(1, badges.badgesLbh.uiList.currentSize);
+		Transform cell = badges.badgesLbh.uiList.items[0].transform;
+		Assert.Equal(new Vector2(40, -60), ((RectTransform)cell).anchoredPosition);
+		UI_LinearMeter progress = cell.Find("meter").GetComponent<UI_LinearMeter>();
+		Assert.True(progress.gameObject.activeSelf);
+		Assert.Equal(0.4f, progress.meterImg.fillAmount, 3);
+		Assert.True(cell.Find("slot").gameObject.activeSelf); // not got: the empty slot, no badge art
+		Assert.False(cell.Find("badge").gameObject.activeSelf);
+		Assert.False(Badges.BadgeManager.I().BadgeIsAchieved(Badges.BadgeTag.harvest));
+	}
+
+	/// <summary>
+	/// The globe parts (GlimmyGlobeLibrary's preset prefab: a figurine spot per species and the
+	/// glass; the blossom with its petal particles) and the panel that shows a made globe.
+	/// </summary>
+	static void GlobeParts()
+	{
+		Material glass = new Material(Shader.Find("glass"));
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Glimmy/Globe.prefab", delegate(GameObject root)
+		{
+			Snowglobe globe = root.AddComponent<Snowglobe>();
+			globe.baseRoot = World.Child<Transform>(root, "base");
+			GameObject spot = World.Child<MeshRenderer>(root, "shrumbo").gameObject;
+			spot.AddComponent<MeshFilter>();
+			globe.figurineSpots = new[] { spot };
+			globe.glassOut = World.Child<MeshRenderer>(root, "glass").gameObject;
+			globe.glassOut.AddComponent<MeshFilter>();
+			globe.glassOut.AddComponent<GlassRenderer>().material = glass;
+			globe.glassB = glass;
+		});
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Glimmy/Blossom.prefab", go => World.Child<ParticleSystem>(go, "petals").gameObject.AddComponent<ParticleSystemRenderer>());
+		World.RegisterPanel<UI_LookAtGlimmy>(delegate(GameObject root, UI_LookAtGlimmy look)
+		{
+			look.uiGrp = World.Child<CanvasGroup>(root, "ui");
+			look.shakeParticlesPrefab = new GameObject("shake");
+			World.Child<ParticleSystem>(look.shakeParticlesPrefab, "particles");
+		});
+	}
+
+	[Fact]
+	public void J57_AFigurineChosenForAGlobeSpotIsBuiltIntoTheGlobeThatIsKeptAndShown()
+	{
+		NewGame();
+		CameraRig();
+		ItemPanels();
+		ErrorTip();
+		PickerPanel();
+		ConfirmationDialog();
+		GlobePanel();
+		GlobeParts();
+		SnowglobeInteractor station = GlobeStation();
+		station.animationActions = new[] { new SnowglobeInteractor.AnimationAction { type = "spawn", waitTime = 2 } };
+		station.spawnTime = station.rotDur = 0.5f;
+		FigurineItem figurine = (FigurineItem)Known("item-figurine-shrumbo");
+		CollectableItem nurny = Known("item-nurny");
+		InventoryContainer inv = InventoryManager.PlayerInv();
+		inv.Add(nurny, 5);
+		inv.Add(figurine, 1);
+
+		Act(station, 0);
+		UI_EnclosureDesignB panel = UI_EnclosureDesignB.instance;
+		Assert.True(Host.RunUntil(() => panel.state == "normal" && !panel.opening, 120));
+		panel.TryMake(); // the first spot: a basic globe needs a figurine
+		UI_FilteredInventoryList picker = UI_FilteredInventoryList.instance;
+		Assert.NotNull(picker);
+		Assert.Equal(1, picker.renderedItems.uiList.currentSize); // only figurines are offered
+		picker.renderedItems.Submit(picker.renderedItems.uiList.items[0]);
+		UI_ConfirmationDialog.instance.Yes();
+		Assert.Same(figurine, SnowglobeInteractor.providedFigurine);
+
+		Assert.True(Host.RunUntil(() => panel.state == "take", 60 * 8));
+		GlimmyGlobeSpot spot = station.hooks[0].GetComponent<GlimmyGlobeSpot>();
+		Snowglobe built = spot.spawnedGlimmy.GetComponent<Snowglobe>();
+		Assert.True(built.figurineSpots[0].GetComponent<MeshRenderer>().enabled); // the figurine's spot shows
+		Assert.False(spot.bowl.activeSelf);
+
+		panel.DoTake(); // the take button
+		Assert.Equal(0, inv.NumberOfThisItem(nurny));
+		Assert.Equal(0, inv.NumberOfThisItem(figurine));
+		InventoryCell globe = Assert.Single(inv.GetFilteredCells(item => item is RuntimeItem));
+		Assert.Equal("runtime_gg_0_1_0", globe.template.referenceUUID); // spot 0's size, a shrumbo, common
+		Assert.Equal(1, globe.amt);
+		Assert.NotNull(UI_LookAtGlimmy.instance); // the new globe is shown
+		Assert.Equal(GameManager.GameState.cutscene, GameManager.I().currentState);
 	}
 
 	// ---------------------------------------------------------------- J59 seasonal events

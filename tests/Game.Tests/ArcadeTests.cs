@@ -70,6 +70,17 @@ public class ArcadeTests
 		});
 	}
 
+	/// <summary>A results panel's parts (all five games lay it out alike).</summary>
+	static void FillGameOver(GameObject root, object panel)
+	{
+		Fill(panel, "btnContine", World.Child<UnityEngine.UI.Button>(root, "continue"));
+		Fill(panel, "newBestLabel", World.Child<RectTransform>(root, "newBest").gameObject);
+		Fill(panel, "gameOverTitle", World.Child<RectTransform>(root, "title").gameObject);
+		GameObject score = World.Child<RectTransform>(root, "score").gameObject;
+		Fill(panel, "txtScore", Text(score, "txtScore"));
+		Fill(panel, "txtScoreBg", Text(score, "txtScoreBg"));
+	}
+
 	static TextMeshProUGUI Text(GameObject parent, string name) => World.Child<TextMeshProUGUI>(parent, name);
 
 	/// <summary>A private [SerializeField] of a scene object, filled as the scene file would.</summary>
@@ -243,15 +254,7 @@ public class ArcadeTests
 			panel.livesTexts = new TMP_Text[] { Text(root, "livesText") };
 			panel.levelTexts = new TMP_Text[] { Text(root, "levelText") };
 		});
-		Panel<Minigames.ArcadeGleamyGlider.UI_ArcadeGleamyGlider_GameOver>(delegate(GameObject root, Minigames.ArcadeGleamyGlider.UI_ArcadeGleamyGlider_GameOver panel)
-		{
-			Fill(panel, "btnContine", World.Child<UnityEngine.UI.Button>(root, "continue"));
-			Fill(panel, "newBestLabel", World.Child<RectTransform>(root, "newBest").gameObject);
-			Fill(panel, "gameOverTitle", World.Child<RectTransform>(root, "title").gameObject);
-			GameObject score = World.Child<RectTransform>(root, "score").gameObject;
-			Fill(panel, "txtScore", Text(score, "txtScore"));
-			Fill(panel, "txtScoreBg", Text(score, "txtScoreBg"));
-		});
+		Panel<Minigames.ArcadeGleamyGlider.UI_ArcadeGleamyGlider_GameOver>((root, panel) => FillGameOver(root, panel));
 	}
 
 	/// <summary>The cabinet scene: the spinner, its lamps and two targets, and the manager.</summary>
@@ -284,7 +287,6 @@ public class ArcadeTests
 		var manager = scene.AddComponent<Minigames.ArcadeGleamyGlider.ArcadeGleamyGliderManager>();
 		manager.soundMachineLoop = sound;
 		Fill(manager, "camera", Animated(scene, "camera").transform);
-		var none = Minigames.ArcadeGleamyGlider.ArcadeGleamyGliderManager.ObjectiveType.None;
 		var next = Minigames.ArcadeGleamyGlider.ArcadeGleamyGliderManager.ObjectiveType.NextLevel;
 		var roll = Minigames.ArcadeGleamyGlider.ArcadeGleamyGliderManager.ObjectiveType.RollAgain;
 		Fill(manager, "levelTargets", new[] { new Minigames.ArcadeGleamyGlider.ArcadeGleamyGliderManager.LevelData
@@ -355,6 +357,7 @@ public class ArcadeTests
 	{
 		var sound = ScriptableObject.CreateInstance<AudioSequence>();
 		sound.chain = new[] { new AudioProperties() };
+		sound.timing = new[] { 0f };
 		return sound;
 	}
 
@@ -422,15 +425,7 @@ public class ArcadeTests
 			panel.canvasGroup = World.Child<CanvasGroup>(root, "hud");
 			Fill(panel, "gameRenderer", World.Child<UnityEngine.UI.RawImage>(root, "renderer"));
 		});
-		Panel<Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_GameOver>(delegate(GameObject root, Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_GameOver panel)
-		{
-			Fill(panel, "btnContine", World.Child<UnityEngine.UI.Button>(root, "continue"));
-			Fill(panel, "newBestLabel", World.Child<RectTransform>(root, "newBest").gameObject);
-			Fill(panel, "gameOverTitle", World.Child<RectTransform>(root, "title").gameObject);
-			GameObject score = World.Child<RectTransform>(root, "score").gameObject;
-			Fill(panel, "txtScore", Text(score, "txtScore"));
-			Fill(panel, "txtScoreBg", Text(score, "txtScoreBg"));
-		});
+		Panel<Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_GameOver>((root, panel) => FillGameOver(root, panel));
 	}
 
 	/// <summary>The burrow cabinet's scene: its camera, the manager and the player, floor and kill-plane prefabs.</summary>
@@ -512,6 +507,546 @@ public class ArcadeTests
 			((UnityEngine.UI.Button)Read(Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_GameOver.instance, "btnContine")).onClick.Invoke();
 			Assert.True(Host.RunUntil(() => Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_StartScreen.instance != null, 120));
 			Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_StartScreen.instance.BtnOnQuit();
+		});
+	}
+
+	// ---------------------------------------------------------------- J51 Weave
+
+	static void RegisterWeavePanels()
+	{
+		Panel<Minigames.ArcadeWeave.UI_ArcadeWeave_Cabinet>();
+		Panel<Minigames.ArcadeWeave.UI_ArcadeWeave_StartScreen>((root, panel) => Fill(panel, "howToPlay", World.Child<RectTransform>(root, "howToPlay").gameObject));
+		Panel<Minigames.ArcadeWeave.UI_ArcadeWeave_Game>(delegate(GameObject root, Minigames.ArcadeWeave.UI_ArcadeWeave_Game panel)
+		{
+			Fill(panel, "txtScore", Text(root, "score"));
+			Fill(panel, "txtLife", Text(root, "lives"));
+			Fill(panel, "hudCanvasGrp", World.Child<CanvasGroup>(root, "hud"));
+			Fill(panel, "gameRenderer", World.Child<UnityEngine.UI.RawImage>(root, "renderer"));
+		});
+		Panel<Minigames.ArcadeWeave.UI_ArcadeWeave_GameOver>((root, panel) => FillGameOver(root, panel));
+	}
+
+	/// <summary>
+	/// The weave cabinet's scene: the manager, its camera and spawn point; the flyer; a level
+	/// section with one pickup slot (a +10 pickup) and one obstacle slot (a hazard).
+	/// </summary>
+	static void WeaveScene()
+	{
+		GameObject player = AssetRegistry.RegisterPrefab("Assets/Minigames/Weave/Player.prefab", delegate(GameObject go)
+		{
+			go.AddComponent<Rigidbody>();
+			go.AddComponent<Animator>();
+			go.AddComponent<BoxCollider>();
+			var flyer = go.AddComponent<Minigames.ArcadeWeave.ArcadeWeavePlayer>();
+			Fill(flyer, "spriteRenderer", World.Child<SpriteRenderer>(go, "sprite"));
+			Fill(flyer, "flameEffect", World.Child<Transform>(go, "flame"));
+			foreach (string sound in new[] { "goFastStartSound", "goFastSound", "stopGoFastSound", "fallingSound", "climbingSound", "climbingStartSound", "climbingEndSound", "damageSound", "deathSound" })
+			{
+				Fill(flyer, sound, Sound());
+			}
+		});
+		GameObject points = AssetRegistry.RegisterPrefab("Assets/Minigames/Weave/Points.prefab", delegate(GameObject go)
+		{
+			go.AddComponent<BoxCollider>();
+			var pickup = go.AddComponent<Minigames.ArcadeWeave.ArcadeWeavePickup>();
+			Fill(pickup, "disableOnPickup", new GameObject[0]);
+			Fill(pickup, "enableOnPickup", new GameObject[0]);
+			Fill(pickup, "pickupSound", new AudioProperties());
+			var award = World.Child<Minigames.ArcadeWeave.ArcadeWeavePickup_Points>(go, "points");
+			Fill(award, "canvasTr", award.transform);
+			Fill(award, "txtScore", new TMP_Text[] { Text(award.gameObject, "label") });
+		});
+		GameObject hazard = AssetRegistry.RegisterPrefab("Assets/Minigames/Weave/Hazard.prefab", delegate(GameObject go)
+		{
+			go.AddComponent<BoxCollider>();
+			Fill(go.AddComponent<Minigames.ArcadeWeave.ArcadeWeave_HurtPlayer>(), "hurtPlayerSound", Sound());
+		});
+		GameObject section = AssetRegistry.RegisterPrefab("Assets/Minigames/Weave/Section.prefab", delegate(GameObject go)
+		{
+			go.AddComponent<Minigames.ArcadeWeave.ArcadeWeave_LevelSection>().width = 40f;
+			World.Child<Transform>(go, "right").localPosition = new Vector3(20f, 0f, 0f);
+			var slot = World.Child<Minigames.ArcadeWeave.ArcadeWeaverPickup>(go, "pickupSlot");
+			Fill(slot.gameObject.AddComponent<Minigames.ArcadeWeave.ArcadeWeaverPickupSpawner>(), "spawns", new[] { new Minigames.ArcadeWeave.ArcadeWeaverPickupSpawner.SpawnContext { pickupPrefab = points } });
+			var obstacle = World.Child<Minigames.ArcadeWeave.ArcadeWeaverObstacle>(go, "obstacleSlot");
+			Fill(obstacle.gameObject.AddComponent<Minigames.ArcadeWeave.ArcadeWeaverPickupSpawner>(), "spawns", new[] { new Minigames.ArcadeWeave.ArcadeWeaverPickupSpawner.SpawnContext { pickupPrefab = hazard } });
+		});
+		GameObject scene = new GameObject("weave");
+		scene.SetActive(false);
+		var manager = scene.AddComponent<Minigames.ArcadeWeave.ArcadeWeaveManager>();
+		Fill(manager, "playerPrefab", player);
+		Fill(manager, "playerSpawnLocation", World.Child<Transform>(scene, "spawn"));
+		Fill(manager, "firstLevelSectionPrefab", section);
+		Fill(manager, "levelSectionPrefabs", new[] { section, section });
+		Fill(manager, "gameSpeedMaterials", new Material[0]);
+		Fill(manager, "soundGameOver", Sound());
+		Fill(manager, "gameCamera", World.Child<Camera>(scene, "camera"));
+		scene.SetActive(true);
+	}
+
+	[Fact]
+	public void J51_WeaveFliesScoresPickupsLosesLivesToHazardsAndReturnsToTheHub()
+	{
+		NewGame();
+		RegisterWeavePanels();
+		InventoryManager.PlayerInv().Add(Item(Token), 1);
+		ArcadeMinigamesManager.SetTicketsOwed(0, false);
+		EnterCabinet(SceneTag.arcade_weave, "a", WeaveScene);
+		var manager = Minigames.ArcadeWeave.ArcadeWeaveManager.instance;
+		var start = Minigames.ArcadeWeave.UI_ArcadeWeave_StartScreen.instance;
+		Assert.NotNull(start);
+		Assert.Equal(3, manager.GetLives());
+
+		// Start takes the token; once the start screen has closed the flyer and three sections are out.
+		start.BtnOnStart();
+		Assert.True(Host.RunUntil(() => manager.IsPlaying && manager.BoardTransform.GetComponentsInChildren<Minigames.ArcadeWeave.ArcadeWeave_HurtPlayer>().Length == 3, 120));
+		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(Item(Token)));
+		var flyer = Minigames.ArcadeWeave.ArcadeWeavePlayer.instance;
+
+		// Holding the arcade button flies up (the animator's "Up"); each second of play scores a point.
+		int before = manager.GetScore();
+		Services.ServiceManager.GetRewiredPlayer().SetButton(RewiredConsts.Action.ArcadeButton1, true);
+		Host.RunFrames(61);
+		Assert.True(flyer.GetComponent<Animator>().GetBool("Up"));
+		Services.ServiceManager.GetRewiredPlayer().SetButton(RewiredConsts.Action.ArcadeButton1, false);
+		Assert.Equal(before + 1, manager.GetScore());
+
+		// Flying into a pickup (its trigger) scores +10 and removes it.
+		var pickup = manager.BoardTransform.GetComponentsInChildren<Minigames.ArcadeWeave.ArcadeWeavePickup>()[0];
+		before = manager.GetScore();
+		pickup.SendMessage("OnTriggerEnter", flyer.Collider);
+		Assert.Equal(before + 10, manager.GetScore());
+		Host.RunFrames(2);
+		Assert.False(pickup);
+
+		// A hazard costs a life, then 3 s of invincibility; the third life lost ends the game.
+		var hazards = manager.BoardTransform.GetComponentsInChildren<Minigames.ArcadeWeave.ArcadeWeave_HurtPlayer>();
+		flyer.SendMessage("OnTriggerEnter", hazards[0].GetComponent<Collider>());
+		flyer.SendMessage("OnTriggerEnter", hazards[1].GetComponent<Collider>());
+		Assert.Equal(2, manager.GetLives());
+		Host.RunFrames(190);
+		flyer.SendMessage("OnTriggerEnter", hazards[1].GetComponent<Collider>());
+		Host.RunFrames(190);
+		int score = manager.GetScore();
+		flyer.SendMessage("OnTriggerEnter", hazards[2].GetComponent<Collider>());
+		Assert.Equal(0, manager.GetLives());
+		Assert.False(manager.IsPlaying);
+		Assert.True(score >= 17);
+
+		// Game over hands the score to the hub: tickets owed and the player's best.
+		Assert.Equal(Arcade.ScoreToTickets("arcadeWeave", score), ArcadeMinigamesManager.GetTicketsOwed());
+		Assert.Equal(score, Arcade.GetPlayerBestScore("arcadeWeave"));
+		Assert.NotNull(Minigames.ArcadeWeave.UI_ArcadeWeave_GameOver.instance);
+
+		// Continue back to the start screen, quit: the hub's cabinet pays out.
+		LeaveForTheHub(SceneTag.arcade_weave, "a", delegate
+		{
+			Host.RunFrames(100);
+			((UnityEngine.UI.Button)Read(Minigames.ArcadeWeave.UI_ArcadeWeave_GameOver.instance, "btnContine")).onClick.Invoke();
+			Assert.True(Host.RunUntil(() => Minigames.ArcadeWeave.UI_ArcadeWeave_StartScreen.instance != null, 120));
+			Minigames.ArcadeWeave.UI_ArcadeWeave_StartScreen.instance.BtnOnQuit();
+		});
+	}
+
+	// ---------------------------------------------------------------- J52 Legsy Runner
+
+	static void RegisterLegsyPanels()
+	{
+		Panel<Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_Cabinet>((root, panel) => Fill(panel, "image", World.Child<UnityEngine.UI.Image>(root, "image")));
+		Panel<Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_StartScreen>(delegate(GameObject root, Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_StartScreen panel)
+		{
+			foreach (string part in new[] { "gameModeAGrp", "howToPlayA", "gameModeBGrp", "howToPlayB" })
+			{
+				Fill(panel, part, World.Child<RectTransform>(root, part).gameObject);
+			}
+		});
+		Panel<Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_Game>(delegate(GameObject root, Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_Game panel)
+		{
+			Fill(panel, "grpModeA", World.Child<RectTransform>(root, "modeA").gameObject);
+			Fill(panel, "grpModeB", World.Child<RectTransform>(root, "modeB").gameObject);
+			Fill(panel, "txtScore", new TMP_Text[] { Text(root, "score") });
+			Fill(panel, "txtLife", new TMP_Text[] { Text(root, "lives") });
+			Fill(panel, "gameRenderer", World.Child<UnityEngine.UI.RawImage>(root, "renderer"));
+		});
+		Panel<Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_GameOver>((root, panel) => FillGameOver(root, panel));
+	}
+
+	/// <summary>A track section; with a `kind` it holds one obstacle spawner with that collectable in each lane.</summary>
+	static GameObject LegsySection(string kind, GameObject collectable)
+	{
+		return AssetRegistry.RegisterPrefab("Assets/Minigames/LegsyRunner/Section_" + kind + ".prefab", delegate(GameObject go)
+		{
+			var section = go.AddComponent<Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_LevelSection>();
+			section.length = 20f;
+			section.connectorTr = World.Child<Transform>(go, "connector");
+			section.connectorTr.localPosition = new Vector3(0f, 0f, 20f);
+			if (collectable == null)
+			{
+				return;
+			}
+			GameObject spawnerGo = World.Child<Transform>(go, "spawner").gameObject;
+			foreach (string lane in new[] { "laneLeftTr", "laneMidTr", "laneRightTr" })
+			{
+				Transform tr = World.Child<Transform>(spawnerGo, lane);
+				UnityEngine.Object.Instantiate(collectable, tr).name = kind;
+			}
+			var spawner = spawnerGo.AddComponent<Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_ObstacleSpawner>();
+			foreach (string lane in new[] { "laneLeftTr", "laneMidTr", "laneRightTr" })
+			{
+				Fill(spawner, lane, spawnerGo.transform.Find(lane));
+			}
+		});
+	}
+
+	/// <summary>A collectable with its mode-"a" settings.</summary>
+	static GameObject LegsyCollectable(string kind, int lives, bool goFast)
+	{
+		return AssetRegistry.RegisterPrefab("Assets/Minigames/LegsyRunner/" + kind + ".prefab", delegate(GameObject go)
+		{
+			go.AddComponent<Rigidbody>();
+			go.AddComponent<BoxCollider>();
+			var collectable = go.AddComponent<Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_Collectable>();
+			Fill(collectable, "allSettings", new[] { new Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_Collectable.CollectableSettings { gameMode = "a", lives = lives, goFast = goFast, collectSound = Sound() } });
+		});
+	}
+
+	/// <summary>
+	/// The runner cabinet's scene: its light, camera and start-screen backdrop, the manager, Legsy,
+	/// a plain first/last piece and two sections (crates, rocks) that the spawner alternates.
+	/// </summary>
+	static void LegsyScene()
+	{
+		GameObject player = AssetRegistry.RegisterPrefab("Assets/Minigames/LegsyRunner/Player.prefab", delegate(GameObject go)
+		{
+			go.AddComponent<Rigidbody>();
+			GameObject model = World.Child<Animator>(go, "model").gameObject;
+			model.AddComponent<MeshRenderer>();
+			World.Child<Minigames.ArcadeLegsyRunner.ArcadeLegsyRunnerPlayerCollider>(go, "collider").gameObject.AddComponent<BoxCollider>();
+			var legsy = go.AddComponent<Minigames.ArcadeLegsyRunner.ArcadeLegsyRunnerPlayer>();
+			Fill(legsy, "mSecondaryCollider", World.Child<BoxCollider>(go, "secondary"));
+			Fill(legsy, "flipTransform", model.transform);
+			Fill(legsy, "jumpCurve", new AnimationCurve());
+			Fill(legsy, "rotateCurve", new AnimationCurve());
+			Fill(legsy, "flipCurve", new AnimationCurve());
+			Fill(legsy, "kickSound", Sound());
+			Fill(legsy, "legsyMaterial", new Material((Shader)null));
+			Fill(legsy, "bamParticle", World.Child<ParticleSystem>(go, "bam"));
+		});
+		GameObject plain = LegsySection("plain", null);
+		GameObject crates = LegsySection("crate", LegsyCollectable("crate", 0, false));
+		GameObject rocks = LegsySection("rock", LegsyCollectable("rock", -1, false));
+		GameObject backdrop = AssetRegistry.RegisterPrefab("Assets/Minigames/LegsyRunner/StartScreenBg.prefab", delegate(GameObject go)
+		{
+			World.Child<SpriteRenderer>(go, "bg");
+			World.Child<Camera>(go, "camera");
+		});
+		new GameObject("Directional Light").AddComponent<Light>();
+		GameObject scene = new GameObject("legsyRunner");
+		scene.SetActive(false);
+		var manager = scene.AddComponent<Minigames.ArcadeLegsyRunner.ArcadeLegsyRunnerManager>();
+		Fill(manager, "playerPrefab", player);
+		Fill(manager, "playerSpawnLocation", World.Child<Transform>(scene, "spawn"));
+		Fill(manager, "firstPiece", plain);
+		Fill(manager, "lastPiece", plain);
+		Fill(manager, "levelSectionPrefabs", new[] { crates, rocks });
+		Fill(manager, "speedParticles", World.Child<ParticleSystem>(scene, "speed"));
+		Fill(manager, "startScreenBgPrefab", backdrop);
+		Fill(manager, "gameCamera", World.Child<Camera>(scene, "camera"));
+		scene.SetActive(true);
+	}
+
+	/// <summary>
+	/// Mode "a" (the cabinet's default; "Leg It"): endless, the score is the distance run. Mode "b"
+	/// ("Let Loose") shares the scene: 45 s levels ending at the last piece, score from pickups.
+	/// </summary>
+	[Fact]
+	public void J52_LegsyRunnerARunsLanesDashesHitsRocksAndReturnsToTheHub()
+	{
+		NewGame();
+		RegisterLegsyPanels();
+		InventoryManager.PlayerInv().Add(Item(Token), 1);
+		ArcadeMinigamesManager.SetTicketsOwed(0, false);
+		EnterCabinet(SceneTag.arcade_legsyRunner, "a", LegsyScene);
+		var manager = Minigames.ArcadeLegsyRunner.ArcadeLegsyRunnerManager.instance;
+		var start = Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_StartScreen.instance;
+		Assert.NotNull(start);
+		Assert.Equal("arcadeLegsyRunnerA", Minigames.ArcadeLegsyRunner.ArcadeLegsyRunnerManager.GetMinigameID());
+
+		// Start takes the token; once the start screen has closed Legsy runs with six sections ahead.
+		start.OnStartBtn();
+		Assert.True(Host.RunUntil(() => manager.IsPlaying && manager.BoardTransform.GetComponentsInChildren<Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_LevelSection>().Length == 6, 120));
+		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(Item(Token)));
+		var legsy = Minigames.ArcadeLegsyRunner.ArcadeLegsyRunnerPlayer.instance;
+		Func<string, Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_Collectable> ahead = kind => manager.BoardTransform
+			.GetComponentsInChildren<Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_Collectable>()
+			.FirstOrDefault(c => c.name == kind && c.GetComponent<Collider>().enabled);
+
+		// Right on the stick (Rewired) moves Legsy one lane over.
+		var rewired = Services.ServiceManager.GetRewiredPlayer();
+		rewired.SetAxis(RewiredConsts.Action.UIHorizontal, 1f);
+		Host.Frame();
+		rewired.SetAxis(RewiredConsts.Action.UIHorizontal, 0f);
+		Host.RunFrames(40);
+		Assert.Equal(Minigames.ArcadeLegsyRunner.ArcadeLegsyRunnerManager.LANE_OFFSET, legsy.transform.position.x);
+
+		// Holding up (Rewired) dashes: Legsy runs faster; the score is the distance run.
+		rewired.SetAxis(RewiredConsts.Action.UIVertical, 1f);
+		Host.RunFrames(60);
+		rewired.SetAxis(RewiredConsts.Action.UIVertical, 0f);
+		Assert.True(manager.GetMoveSpeed() > 12f);
+		Assert.True(manager.GetScore() > 5);
+
+		// Running into a crate kicks it away and costs nothing.
+		var crate = ahead("crate");
+		crate.SendMessage("OnTriggerEnter", legsy.Collider);
+		Assert.False(crate.GetComponent<Collider>().enabled);
+		Assert.Equal(3, manager.GetLives());
+
+		// Each rock costs a life; the third ends the run.
+		Assert.True(Host.RunUntil(() => manager.GetScore() > 60, 1200));
+		for (int lives = 2; lives >= 0; lives--)
+		{
+			Assert.True(Host.RunUntil(() => ahead("rock") != null, 600));
+			ahead("rock").SendMessage("OnTriggerEnter", legsy.Collider);
+			Assert.Equal(lives, manager.GetLives());
+		}
+		Assert.False(manager.IsPlaying);
+
+		// Game over hands the distance to the hub: tickets owed and the player's best.
+		int score = manager.GetScore();
+		Assert.Equal(Arcade.ScoreToTickets("arcadeLegsyRunnerA", score), ArcadeMinigamesManager.GetTicketsOwed());
+		Assert.True(ArcadeMinigamesManager.GetTicketsOwed() > 0);
+		Assert.Equal(score, Arcade.GetPlayerBestScore("arcadeLegsyRunnerA"));
+		Assert.NotNull(Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_GameOver.instance);
+
+		// Continue back to the start screen, quit: the hub's "a" cabinet pays out.
+		LeaveForTheHub(SceneTag.arcade_legsyRunner, "a", delegate
+		{
+			Host.RunFrames(100);
+			((UnityEngine.UI.Button)Read(Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_GameOver.instance, "btnContine")).onClick.Invoke();
+			Assert.True(Host.RunUntil(() => Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_StartScreen.instance != null, 120));
+			Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_StartScreen.instance.BtnOnQuit();
+		});
+	}
+
+	// ---------------------------------------------------------------- J50 Herder ("Plobpen")
+
+	static void RegisterHerderPanels()
+	{
+		Panel<Minigames.ArcadeHerder.UI_ArcadeHerder_Cabinet>();
+		Panel<Minigames.ArcadeHerder.UI_ArcadeHerder_StartScreen>((root, panel) => Fill(panel, "howToPlay", World.Child<RectTransform>(root, "howToPlay").gameObject));
+		Panel<Minigames.ArcadeHerder.UI_ArcadeHerder_Game>(delegate(GameObject root, Minigames.ArcadeHerder.UI_ArcadeHerder_Game panel)
+		{
+			panel.txtScore = Text(root, "score");
+			panel.txtScoreBg1 = Text(root, "scoreBg");
+			panel.txtHealth = Text(root, "health");
+			panel.txtHealthBg1 = Text(root, "healthBg");
+			panel.txtLevel = Text(root, "level");
+			panel.txtLevelBg1 = Text(root, "levelBg");
+			panel.txtCrate = Text(root, "crate");
+			panel.txtCrateBg1 = Text(root, "crateBg");
+			panel.meter = World.Child<UI_LinearMeter>(root, "meter");
+			panel.meter.meterImg = World.Child<UnityEngine.UI.Image>(panel.meter.gameObject, "fill");
+			panel.quickMeter = World.Child<UI_LinearMeter>(root, "quickMeter");
+			panel.quickMeter.meterImg = World.Child<UnityEngine.UI.Image>(panel.quickMeter.gameObject, "fill");
+			panel.canvasGroup = World.Child<CanvasGroup>(root, "hud");
+			panel.levelTransition = World.Child<RectTransform>(root, "levelTransition").gameObject;
+			panel.txtLevelTransitionNum = Text(panel.levelTransition, "num");
+			panel.txtLevelTransitionNumBg1 = Text(panel.levelTransition, "numBg");
+			Fill(panel, "soundNextLevel", Sound());
+			Fill(panel, "gameRenderer", World.Child<UnityEngine.UI.RawImage>(root, "renderer"));
+		});
+		Panel<Minigames.ArcadeHerder.UI_ArcadeHerderGameOver>((root, panel) => FillGameOver(root, panel));
+	}
+
+	/// <summary>
+	/// The pen cabinet's scene: a 4x3 board (columns x -2..1, rows z -1..1), its camera rig and
+	/// screen shake, and the tile, ball, player, wall, wall-segment and dust prefabs.
+	/// </summary>
+	static void HerderScene()
+	{
+		GameObject tile = AssetRegistry.RegisterPrefab("Assets/Minigames/Herder/Tile.prefab", go => go.AddComponent<Minigames.ArcadeHerder.ArcadeHerderTile>().spriteRenderer = World.Child<SpriteRenderer>(go, "sprite"));
+		GameObject ball = AssetRegistry.RegisterPrefab("Assets/Minigames/Herder/Ball.prefab", delegate(GameObject go)
+		{
+			go.AddComponent<Rigidbody>();
+			go.AddComponent<Animator>();
+			go.AddComponent<BoxCollider>();
+			var plob = go.AddComponent<Minigames.ArcadeHerder.ArcadeHerderBall>();
+			plob.visualsTransform = World.Child<Transform>(go, "visuals");
+			plob.soundCollide = Sound();
+		});
+		GameObject segment = AssetRegistry.RegisterPrefab("Assets/Minigames/Herder/WallSegment.prefab", delegate(GameObject go)
+		{
+			go.AddComponent<BoxCollider>();
+			World.Child<Animator>(go, "anim");
+			var seg = go.AddComponent<Minigames.ArcadeHerder.ArcadeHerderWallSegment>();
+			Fill(seg, "mTileRenderer", World.Child<SpriteRenderer>(go, "tile"));
+			Fill(seg, "mBuildVisuals", World.Child<Transform>(go, "build"));
+			Fill(seg, "mDestroyVisuals", World.Child<Transform>(go, "destroy"));
+			Fill(seg, "mTileData", new Minigames.ArcadeHerder.ArcadeHerderWallSegment.TileData[0]);
+			Fill(seg, "soundBuild", Sound());
+			Fill(seg, "soundDestroy", Sound());
+		});
+		GameObject wall = AssetRegistry.RegisterPrefab("Assets/Minigames/Herder/Wall.prefab", delegate(GameObject go)
+		{
+			go.AddComponent<Minigames.ArcadeHerder.ArcadeHerderTileOccupier>();
+			var spawners = new Minigames.ArcadeHerder.ArcadeHerderWallSpawner[2];
+			for (int i = 0; i < 2; i++)
+			{
+				spawners[i] = World.Child<Minigames.ArcadeHerder.ArcadeHerderWallSpawner>(go, "spawner" + i);
+				spawners[i].transform.localRotation = Quaternion.Euler(0f, 180f * i, 0f);
+				Fill(spawners[i], "wallSegmentPrefab", segment);
+			}
+			Fill(go.AddComponent<Minigames.ArcadeHerder.ArcadeHerderWall>(), "spawners", spawners);
+		});
+		GameObject dust = AssetRegistry.RegisterPrefab("Assets/Minigames/Herder/Dust.prefab", go => { });
+		GameObject player = AssetRegistry.RegisterPrefab("Assets/Minigames/Herder/Player.prefab", delegate(GameObject go)
+		{
+			go.AddComponent<Rigidbody>();
+			World.Child<Animator>(go, "model");
+			World.Child<BoxCollider>(go, "collider");
+			var herder = go.AddComponent<Minigames.ArcadeHerder.ArcadeHerderPlayer>();
+			Fill(herder, "wallPrefab", wall);
+			Fill(herder, "spriteRenderer", World.Child<SpriteRenderer>(go, "sprite"));
+			Fill(herder, "spriteRoot", herder.transform.Find("sprite"));
+			Fill(herder, "dustPrefab", dust);
+			foreach (string sound in new[] { "soundWalk", "soundBuild", "soundWallBuildComplete", "soundSwitchModes", "soundSwitchModeFail" })
+			{
+				Fill(herder, sound, Sound());
+			}
+		});
+		World.Child<Minigames.ArcadeHerder.ArcadeHerderScreenShake>(new GameObject("shakeRig"), "shake");
+		GameObject scene = new GameObject("herder");
+		scene.SetActive(false);
+		var manager = scene.AddComponent<Minigames.ArcadeHerder.ArcadeHerderManager>();
+		manager.boardSizeX = 4;
+		manager.boardSizeY = 3;
+		Fill(manager, "gameCamera", World.Child<Camera>(World.Child<Transform>(scene, "cameraGrp").gameObject, "camera"));
+		Fill(manager, "tilePrefab", tile);
+		Fill(manager, "ballPrefab", ball);
+		Fill(manager, "playerPrefab", player);
+		Fill(manager, "soundLoseHp", Sound());
+		Fill(manager, "soundGameOver", Sound());
+		scene.SetActive(true);
+	}
+
+	/// <summary>The herder walks along its row (Rewired stick, moved by the physics step) to column x.</summary>
+	static void WalkTo(float x)
+	{
+		var herder = Minigames.ArcadeHerder.ArcadeHerderPlayer.instance;
+		Rigidbody body = herder.GetComponent<Rigidbody>();
+		var rewired = Services.ServiceManager.GetRewiredPlayer();
+		rewired.SetAxis(RewiredConsts.Action.UIHorizontal, Mathf.Sign(x - herder.transform.position.x));
+		Assert.True(Host.RunUntil(() => { Step(body); return Mathf.Abs(herder.transform.position.x - x) < 0.2f; }, 120));
+		rewired.SetAxis(RewiredConsts.Action.UIHorizontal, 0f);
+		Host.Frame();
+	}
+
+	/// <summary>
+	/// The arcade button builds a wall where the herder stands; its two spawners lay a segment each
+	/// way (three across the three-row board). The next step would reach the board's edge, whose
+	/// collider the engine's raycast finds: each spawner stops there and reports to the wall.
+	/// </summary>
+	static Minigames.ArcadeHerder.ArcadeHerderWall BuildWall(bool reachEdges = true)
+	{
+		var rewired = Services.ServiceManager.GetRewiredPlayer();
+		rewired.SetButton(RewiredConsts.Action.ArcadeButton1, true);
+		var earlier = UnityEngine.Object.FindObjectsOfType<Minigames.ArcadeHerder.ArcadeHerderWall>();
+		Host.Frame();
+		rewired.SetButton(RewiredConsts.Action.ArcadeButton1, false);
+		Minigames.ArcadeHerder.ArcadeHerderWall wall = null;
+		Assert.True(Host.RunUntil(() => (wall = UnityEngine.Object.FindObjectsOfType<Minigames.ArcadeHerder.ArcadeHerderWall>().FirstOrDefault(w => !earlier.Contains(w) && w.GetComponentsInChildren<Minigames.ArcadeHerder.ArcadeHerderWallSegment>().Length == 3 && w.Colliders == null)) != null, 60));
+		if (reachEdges)
+		{
+			foreach (var spawner in wall.GetComponentsInChildren<Minigames.ArcadeHerder.ArcadeHerderWallSpawner>())
+			{
+				spawner.StopAllCoroutines();
+				wall.OnSpawnerComplete();
+			}
+		}
+		return wall;
+	}
+
+	[Fact]
+	public void J50_PlobpenWallsOffThePlobsClearsALevelLosesLivesToHitsAndReturnsToTheHub()
+	{
+		NewGame();
+		RegisterHerderPanels();
+		// The HUD's crate count writes the controls glyph for the secondary button, which the game
+		// finds through DataLibrary's input-sprite library (linked here only: linking it in the shared
+		// DataLibrary data file sends other jobs' panels down paths that are not ready yet).
+		DataLibrary.Get().inputSpritesLibrary = AssetRegistry.Load<InputSpritesLibrary>("Assets/Data/Libraries/InputSpritesLibrary.asset");
+		InventoryManager.PlayerInv().Add(Item(Token), 1);
+		ArcadeMinigamesManager.SetTicketsOwed(0, false);
+		EnterCabinet(SceneTag.arcade_herder, "a", HerderScene);
+		var manager = Minigames.ArcadeHerder.ArcadeHerderManager.instance;
+		var start = Minigames.ArcadeHerder.UI_ArcadeHerder_StartScreen.instance;
+		Assert.NotNull(start);
+
+		// Start takes the token; level 1 lays the 12 tiles, one plob and the herder.
+		start.OnStartBtn();
+		Assert.True(Host.RunUntil(() => manager.IsPlaying && Minigames.ArcadeHerder.ArcadeHerderPlayer.instance != null, 120));
+		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(Item(Token)));
+		Assert.Equal(1, manager.CurrentLevel());
+		Assert.Equal(12, manager.Tiles.Length);
+		Assert.Single(manager.Balls);
+
+		// Walls across the board next to the plob, on its larger side, pen it in: the wall's tiles and
+		// every tile the plob cannot reach are cleared; 75% clears the level for 100 points.
+		float plob = manager.Balls[0].transform.position.x, low = -2f, high = 1f, cleared = 0f;
+		while (manager.GetScore() == 0)
+		{
+			float column = high - plob > plob - low ? plob + 1f : plob - 1f;
+			if (column > plob) high = plob; else low = plob;
+			if (Mathf.Abs(Minigames.ArcadeHerder.ArcadeHerderPlayer.instance.transform.position.x - column) < 0.2f)
+			{
+				WalkTo(column == 1f ? 0f : column + 1f);
+			}
+			WalkTo(column);
+			BuildWall();
+			Assert.True(manager.CurrentClearedPercent() > cleared);
+			cleared = manager.CurrentClearedPercent();
+			if (manager.GetScore() == 0)
+			{
+				Assert.True(Host.RunUntil(() => !Minigames.ArcadeHerder.ArcadeHerderPlayer.instance.GetComponent<Rigidbody>().isKinematic, 60));
+			}
+		}
+		Assert.True(cleared >= Minigames.ArcadeHerder.ArcadeHerderManager.WIN_PERCENT);
+		Assert.Equal(100, manager.GetScore());
+
+		// The next level: two plobs, one more life (2).
+		Assert.True(Host.RunUntil(() => manager.CurrentLevel() == 2 && Minigames.ArcadeHerder.ArcadeHerderPlayer.instance != null && manager.Balls.Length == 2, 200));
+		Host.RunFrames(2);
+
+		// A plob running into a wall still being built knocks it down and costs a life; the second ends the game.
+		for (int life = 1; life >= 0; life--)
+		{
+			var wall = BuildWall(false);
+			// The collision the engine reports to the segment (its collider is the engine's to set).
+			var hit = new Collision();
+			typeof(Collision).GetProperty("collider").SetValue(hit, manager.Balls[0].Collider);
+			wall.GetComponentsInChildren<Minigames.ArcadeHerder.ArcadeHerderWallSegment>()[0].SendMessage("OnCollisionEnter", hit);
+			if (life > 0)
+			{
+				Assert.True(manager.IsPlaying);
+				Assert.True(Host.RunUntil(() => Minigames.ArcadeHerder.ArcadeHerderPlayer.instance.GetComponent<Rigidbody>().isKinematic == false, 60));
+			}
+		}
+		Assert.False(manager.IsPlaying);
+
+		// Game over hands the score to the hub: 100 is under half the lowest default (1000), so no
+		// tickets, but it is the player's best.
+		Assert.Equal(0, Arcade.ScoreToTickets("arcadePlobpen", 100));
+		Assert.Equal(0, ArcadeMinigamesManager.GetTicketsOwed());
+		Assert.Equal(100, Arcade.GetPlayerBestScore("arcadePlobpen"));
+		Assert.NotNull(Minigames.ArcadeHerder.UI_ArcadeHerderGameOver.instance);
+
+		// Continue back to the start screen, quit: back in the hub at this cabinet.
+		LeaveForTheHub(SceneTag.arcade_herder, "a", delegate
+		{
+			Host.RunFrames(100);
+			((UnityEngine.UI.Button)Read(Minigames.ArcadeHerder.UI_ArcadeHerderGameOver.instance, "btnContine")).onClick.Invoke();
+			Assert.True(Host.RunUntil(() => Minigames.ArcadeHerder.UI_ArcadeHerder_StartScreen.instance != null, 120));
+			Minigames.ArcadeHerder.UI_ArcadeHerder_StartScreen.instance.BtnOnQuit();
 		});
 	}
 }

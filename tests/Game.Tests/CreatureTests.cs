@@ -327,15 +327,9 @@ public class CreatureTests : IDisposable
 		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState(), 60));
 	}
 
-	// J30: the day's herd from the scene data (nullwhereTrail's SceneInfo) walks the level as a herder;
-	// standing by it, the player's button opens the challenge popup naming the species and its
-	// favourite food; without the food the confirm button is refused, and cancelling gives back
-	// normal play.
-	[Fact]
-	public void J30_HerdChallengePopupAsksForTheFavouriteFood()
+	/// <summary>The herd's challenge popup (favourite-food list with its row template), as its prefab lays it out.</summary>
+	static void ChallengePopup()
 	{
-		NewGame();
-		Own(OobletStats.Status.following);
 		World.RegisterPanel<UI_OobletChallengePopup2>(delegate(GameObject root, UI_OobletChallengePopup2 popup)
 		{
 			popup.msg = World.Child<TMPro.TextMeshProUGUI>(root, "msg").gameObject.AddComponent<NewScrollingText>();
@@ -352,6 +346,508 @@ public class CreatureTests : IDisposable
 			popup.danceDmandsHeader = World.Child<TMPro.TextMeshProUGUI>(root, "header");
 			popup.canvas = root.GetComponent<Canvas>();
 		});
+	}
+
+	/// <summary>
+	/// The battle's panels as their prefabs lay them out: the planner (a follower list whose row
+	/// shows the creature's info, and the opponents' hooks grouped by count) over its modal.
+	/// </summary>
+	static void BattlePanels()
+	{
+		World.RegisterPanel<UI_GenericModal>(delegate(GameObject root, UI_GenericModal modal)
+		{
+			modal.particles = new ParticleSystem[0];
+			modal.randomizedColors = new[] { Color.white };
+		});
+		World.RegisterPanel<UI_BattlePlanner>(delegate(GameObject root, UI_BattlePlanner planner)
+		{
+			planner.playerOobletsList = World.Child<ListBehaviourHandler>(root, "followers");
+			planner.playerOobletsList.selectFirstItem = false;
+			planner.playerOobletsList.uiList = planner.playerOobletsList.gameObject.AddComponent<UI_List>();
+			GameObject row = World.Child<RectTransform>(planner.playerOobletsList.gameObject, "row").gameObject;
+			GameObject btn = World.Child<UnityEngine.UI.Image>(row, "btn").gameObject;
+			btn.AddComponent<AltButtonJuice2>();
+			btn.AddComponent<ToolTippableUI>();
+			World.Child<RectTransform>(btn, "hook");
+			OobletInfoRenderer info = World.Child<OobletInfoRenderer>(row, "info");
+			info.oobletLevel = World.Child<TMPro.TextMeshProUGUI>(World.Child<UnityEngine.UI.Image>(info.gameObject, "lvlBg").gameObject, "lvl");
+			planner.playerOobletsList.uiList.sourceItem = row;
+			planner.opponentHks_root = World.Child<RectTransform>(root, "opponents");
+			for (int n = 1; n <= 3; n++)
+			{
+				GameObject group = World.Child<RectTransform>(planner.opponentHks_root.gameObject, n.ToString()).gameObject;
+				for (int i = 0; i < n; i++)
+					World.Child<RectTransform>(group, "opp_" + i);
+			}
+			planner.challengeText = World.Child<TMPro.TextMeshProUGUI>(root, "challenge");
+			planner.quantText = World.Child<TMPro.TextMeshProUGUI>(root, "quant");
+			planner.beginBattleButton = World.Child<AltButtonJuice2>(root, "begin");
+			planner.isModal = true;
+		});
+		World.RegisterPanel<UI_BattleOobletButtons>(delegate(GameObject root, UI_BattleOobletButtons panel)
+		{
+			panel.appropriateStates = new BattleHandler.BattleState[0];
+			panel.oobletData = World.Child<UI_List>(root, "infos");
+			GameObject row = World.Child<RectTransform>(panel.oobletData.gameObject, "row").gameObject;
+			UI_BattleOobletInfo info = row.AddComponent<UI_BattleOobletInfo>();
+			info.oobletName = World.Child<RectTransform>(row, "name");
+			info.oobletName_text = World.Child<TMPro.TextMeshProUGUI>(info.oobletName.gameObject, "t");
+			info.oobletLevel = World.Child<UnityEngine.UI.Image>(row, "level").rectTransform;
+			info.oobletLevel_text = World.Child<TMPro.TextMeshProUGUI>(info.oobletLevel.gameObject, "t");
+			info.hpRoot = World.Child<RectTransform>(row, "hp");
+			World.Child<UnityEngine.UI.Image>(info.hpRoot.gameObject, "effect");
+			World.Child<TMPro.TextMeshProUGUI>(World.Child<RectTransform>(info.hpRoot.gameObject, "ticks_grp").gameObject, "ticks");
+			info.pointer = World.Child<UnityEngine.UI.Image>(row, "pointer");
+			info.cg = row.AddComponent<CanvasGroup>();
+			info.canvas = root.GetComponent<Canvas>();
+			info.oobletFeetRoot = World.Child<RectTransform>(row, "feet");
+			panel.oobletData.sourceItem = row;
+		});
+		World.RegisterPanel<UI_BattleOobletSelector>(delegate(GameObject root, UI_BattleOobletSelector panel)
+		{
+			panel.confirmCG = World.Child<CanvasGroup>(root, "confirm");
+			panel.backCG = World.Child<CanvasGroup>(root, "back");
+			panel.skipCG = World.Child<CanvasGroup>(root, "skip");
+			World.Child<UnityEngine.UI.Button>(panel.skipCG.gameObject, "btn");
+			panel.fleeCG = World.Child<CanvasGroup>(root, "flee");
+			panel.confirmPromptCG = World.Child<CanvasGroup>(root, "confirmPrompt");
+			panel.msg_text = Contained(root, "msg");
+			panel.roundsRemainingMsg = Contained(root, "rounds");
+			panel.battleMode = Contained(root, "mode");
+			panel.btnConfirmPrompts = new string[Enum.GetValues(typeof(BattleHandler.BattleState)).Length];
+			panel.targetDesc = new string[8];
+			panel.playerTeam_info = TeamInfo(root, "playerTeam");
+			panel.opponentTeam_info = TeamInfo(root, "opponentTeam");
+		});
+		World.RegisterPanel<UI_BattleShowHand>(delegate(GameObject root, UI_BattleShowHand panel)
+		{
+			GameObject hand = World.Child<CardSplayer>(root.transform.Find("panel").gameObject, "hand").gameObject;
+			BattleCardInHand card = World.Child<BattleCardInHand>(hand, "srcCard");
+			card.discard = World.Child<Transform>(card.gameObject, "discard");
+			card.active = World.Child<Transform>(card.gameObject, "active");
+			card.inactive = World.Child<Transform>(card.gameObject, "inactive");
+			card.selected = World.Child<Transform>(card.gameObject, "selected");
+			UI_BattleMoveRenderer2 face = CardFace(World.Child<RectTransform>(root, "cardRoots").gameObject);
+			face.gameObject.SetActive(false);
+			card.prefab = face.gameObject;
+			panel.srcCard = card.gameObject;
+			panel.performBtn = World.Child<RectTransform>(hand, "perform").gameObject;
+		});
+		World.RegisterPanel<UI_BattleCardTooltip>(delegate(GameObject root, UI_BattleCardTooltip panel)
+		{
+			panel.text = Contained(root, "text");
+			panel.anchor = World.Child<RectTransform>(root, "anchor");
+			panel.alphaController = World.Child<CanvasGroup>(root, "alpha");
+		});
+		World.RegisterPanel<UI_KapowText>(delegate(GameObject root, UI_KapowText panel)
+		{
+			panel.customGroup = World.Child<CanvasGroup>(root, "custom").gameObject;
+			World.Child<TMPro.TextMeshProUGUI>(panel.customGroup, "referenceText");
+			World.Child<RectTransform>(panel.customGroup, "chars");
+			World.Child<RectTransform>(panel.customGroup, "bgs");
+		});
+		World.RegisterPanel<UI_CutsceneFrame>();
+		World.RegisterPanel<UI_BattleShowCard>(delegate(GameObject root, UI_BattleShowCard panel)
+		{
+			panel.mrenderer = CardFace(root);
+			UI_BattleMoveRenderer2 face = panel.mrenderer; // drawn in 3D: meshes, materials to instance
+			face.threeDee = true;
+			face.turns = World.Child<TMPro.TextMeshProUGUI>(face.gameObject, "turns");
+			face.otugText = World.Child<TMPro.TextMeshProUGUI>(face.gameObject, "otug");
+			face.card = World.Child<MeshRenderer>(face.gameObject, "card");
+			face.graphic = World.Child<MeshRenderer>(face.gameObject, "graphic3d");
+			face.back = World.Child<MeshRenderer>(face.gameObject, "back");
+			face.strip = World.Child<MeshRenderer>(face.gameObject, "strip");
+			face.cornerBit = World.Child<MeshRenderer>(face.gameObject, "corner");
+			face.shiny = World.Child<MeshRenderer>(face.gameObject, "shiny");
+			face.turnsBit = World.Child<MeshRenderer>(face.gameObject, "turnsBit");
+			face.otugBit = World.Child<MeshRenderer>(face.gameObject, "otugBit");
+			face.materialToInstance = face.colorMaterial = face.shinyMaterial = new Material((Shader)null) { name = "card" };
+			panel.off = World.Child<RectTransform>(root, "off");
+			panel.on = World.Child<RectTransform>(root, "on");
+		});
+		World.RegisterPanel<UI_OobletEarnXP>(delegate(GameObject root, UI_OobletEarnXP panel)
+		{
+			panel.meter = World.Child<UI_LinearMeter>(root, "meter");
+			panel.meter.meterImg = panel.meter.gameObject.AddComponent<UnityEngine.UI.Image>();
+			panel.xpText = new TMPro.TMP_Text[] { World.Child<TMPro.TextMeshProUGUI>(root, "xp0"), World.Child<TMPro.TextMeshProUGUI>(root, "xp1") };
+			panel.xpGroup = World.Child<RectTransform>(root, "xpGroup");
+			panel.fillRate = 100;
+		});
+	}
+
+	/// <summary>
+	/// The seed reward's panels: the yes/no dialog, the player's thought bubble and the item-get
+	/// panel (its mesh list), as their prefabs lay them out.
+	/// </summary>
+	static void RewardPanels()
+	{
+		World.RegisterPanel<UI_ConfirmationDialog>(delegate(GameObject root, UI_ConfirmationDialog panel)
+		{
+			panel.text = World.Child<TMPro.TextMeshProUGUI>(root, "text");
+			panel.box = World.Child<RectTransform>(root, "box");
+			panel.yesBtn = Contained(root, "yes");
+			panel.noBtn = Contained(root, "no");
+			World.Child<AltButtonJuice2>(panel.noBtn.gameObject, "nuh");
+		});
+		World.RegisterPanel<UI_DialogueBubble_Player>(delegate(GameObject root, UI_DialogueBubble_Player bubble)
+		{
+			GameObject panel = root.transform.Find("panel").gameObject;
+			bubble.bubbleRoot = World.Child<RectTransform>(panel, "bubble");
+			bubble.scrollingText = World.Child<TMPro.TextMeshProUGUI>(bubble.bubbleRoot.gameObject, "text").gameObject.AddComponent<NewScrollingText>();
+			bubble.nameContainer = Contained(bubble.bubbleRoot.gameObject, "name");
+			bubble.characterName = new TMPro.TMP_Text[0];
+			StayOnScreenElement sos = root.AddComponent<StayOnScreenElement>();
+			sos.moveableRectTr = sos.sizeRectTr = bubble.bubbleRoot;
+		});
+		World.RegisterPanel<UI_JunkGet_Simple>(delegate(GameObject root, UI_JunkGet_Simple junk)
+		{
+			GameObject panel = root.transform.Find("panel").gameObject;
+			junk.circle = World.Child<RectTransform>(panel, "circle");
+			junk.creatureNameBox = World.Child<RectTransform>(panel, "creatureNameBox");
+			junk.quantity_text = World.Child<TMPro.TextMeshProUGUI>(World.Child<RectTransform>(panel, "quantity").gameObject, "quantity_text");
+			junk.headerTexts = new TMPro.TMP_Text[4];
+			for (int i = 0; i < 4; i++)
+				junk.headerTexts[i] = World.Child<TMPro.TextMeshProUGUI>(panel, "header" + i);
+			junk.descriptionOfItem = Contained(panel, "descriptionOfItem");
+			junk.itemName_text = Contained(panel, "itemName_text");
+			junk.uiMeshes = World.Child<UI_List>(panel, "uiMeshes");
+			junk.uiMeshes.sourceItem = World.Child<RenderUIMesh>(junk.uiMeshes.gameObject, "mesh").gameObject;
+		});
+	}
+
+	/// <summary>A card's face: its texts, backgrounds and the button a click lands on (drawn flat).</summary>
+	static UI_BattleMoveRenderer2 CardFace(GameObject parent)
+	{
+		UI_BattleMoveRenderer2 face = World.Child<UI_BattleMoveRenderer2>(parent, "cardFace");
+		face.moveName = World.Child<TMPro.TextMeshProUGUI>(face.gameObject, "name");
+		face.moveDesc = World.Child<TMPro.TextMeshProUGUI>(face.gameObject, "desc");
+		face.actionPoints = World.Child<TMPro.TextMeshProUGUI>(face.gameObject, "beats");
+		face.twoDee_cardBG = World.Child<UnityEngine.UI.Image>(face.gameObject, "cardButton");
+		face.twoDee_moveNameBG = World.Child<UnityEngine.UI.Image>(face.gameObject, "nameBg");
+		face.twoDee_moveGraphic = World.Child<UnityEngine.UI.RawImage>(face.gameObject, "graphic");
+		return face;
+	}
+
+	/// <summary>A team's info block: points meter, beats, name, and its effects list (a row template under a backdrop).</summary>
+	static UI_BattleTeamInfo TeamInfo(GameObject root, string name)
+	{
+		UI_BattleTeamInfo info = World.Child<UI_BattleTeamInfo>(root, name);
+		GameObject backdrop = World.Child<UnityEngine.UI.Image>(info.gameObject, "effectsBg").gameObject;
+		info.teamEffects = World.Child<ListBehaviourHandler>(backdrop, "effects");
+		info.teamEffects.selectFirstItem = false;
+		info.teamEffects.uiList = info.teamEffects.gameObject.AddComponent<UI_List>();
+		GameObject row = World.Child<RectTransform>(info.teamEffects.gameObject, "row").gameObject;
+		World.Child<UnityEngine.UI.Image>(row, "icon");
+		World.Child<TMPro.TextMeshProUGUI>(World.Child<UnityEngine.UI.Image>(World.Child<RectTransform>(row, "txtGrp").gameObject, "img").gameObject, "txt");
+		info.teamEffects.uiList.sourceItem = row;
+		info.actionPointsText = World.Child<TMPro.TextMeshProUGUI>(info.gameObject, "beats");
+		info.actionPointsBG = World.Child<UnityEngine.UI.Image>(info.gameObject, "beatsBg");
+		info.meter = World.Child<UI_LinearMeter>(World.Child<SinScaleAnimate>(info.gameObject, "meterShake").gameObject, "meter");
+		info.meter.meterImg = info.meter.gameObject.AddComponent<UnityEngine.UI.Image>();
+		info.meterText = World.Child<TMPro.TextMeshProUGUI>(info.gameObject, "meterText");
+		info.targetPoints = World.Child<TMPro.TextMeshProUGUI>(info.gameObject, "target");
+		info.teamName = World.Child<TMPro.TextMeshProUGUI>(info.gameObject, "teamName");
+		info.beatAdded = World.Child<ParticleSystem>(info.gameObject, "beatAdded").gameObject;
+		return info;
+	}
+
+	/// <summary>
+	/// The battle's stage prefabs: the arena (player and opponent hooks, its centre, and the
+	/// spectators' two hooks), the layout group the battlers stand in (a group per team size with
+	/// a point per creature, camera targets) and the target-selection arrows.
+	/// </summary>
+	static void BattleStage()
+	{
+		MultiAudioTrack track = ScriptableObject.CreateInstance<MultiAudioTrack>();
+		track.clips = new AudioClip[] { new AudioClip { name = "battle", samples = 44100 } };
+		track.PushClips();
+		track.sets = new TrackSet[] { new TrackSet { tracks = new int[] { 0 } } };
+		foreach (MusicTag tag in Enum.GetValues(typeof(MusicTag)))
+			AssetRegistry.Register("Music/" + tag + ".asset", track); // the level's and the battle's music
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Battle/ChallengeLayout.prefab", delegate(GameObject layout)
+		{
+			GameObject ooblets = World.Child<Transform>(layout, "ooblets").gameObject;
+			for (int i = 0; i < 5; i++)
+				World.Child<Transform>(ooblets, "spot" + i).localPosition = new Vector3(i * 2 - 4, 0, 0);
+		});
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Battle/BattleArena.prefab", delegate(GameObject arena)
+		{
+			World.Child<Transform>(World.Child<Transform>(arena, "battleArena_playerHook").gameObject, "0").localPosition = new Vector3(0, 0, -3);
+			World.Child<Transform>(arena, "battleArena_opponentHook").localPosition = new Vector3(0, 0, 6);
+			World.Child<Transform>(arena, "battleArena_centre");
+			GameObject spectators = World.Child<Transform>(arena, "spectators").gameObject;
+			World.Child<Transform>(spectators, "hook0").localPosition = new Vector3(-5, 0, 0);
+			World.Child<Transform>(spectators, "hook1").localPosition = new Vector3(5, 0, 0);
+		});
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Battle/BattleLayout.prefab", delegate(GameObject layout)
+		{
+			World.Child<Transform>(layout, "playerPoint").localPosition = new Vector3(0, 0, -4);
+			World.Child<Transform>(layout, "cameraTarget");
+			World.Child<Transform>(layout, "allOpponents_cameraTarget");
+			for (int n = 1; n <= 3; n++)
+			{
+				GameObject players = World.Child<Transform>(layout, "playerGrp_" + n).gameObject;
+				GameObject opponents = World.Child<Transform>(layout, "opponentGrp_" + n).gameObject;
+				for (int i = 0; i < n; i++)
+				{
+					World.Child<Transform>(players, "p" + i).localPosition = new Vector3(i * 2, 0, -2);
+					World.Child<Transform>(opponents, "p" + i).localPosition = new Vector3(i * 2, 0, 2);
+				}
+			}
+		});
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/FX/confetti.prefab", go => go.AddComponent<ParticleSystem>());
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/FX/confettiLoop.prefab", go => go.AddComponent<ParticleSystem>());
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Battle/SelectionArrows.prefab", delegate(GameObject arrows)
+		{
+			foreach (string side in new[] { "left", "right", "forward", "back" })
+				World.Child<Transform>(arrows, side);
+		});
+	}
+
+	/// <summary>
+	/// A new game with one follower on the herd's trail (its arena hook in the level), with the
+	/// battle's panels and stage registered; the player stands by the herd.
+	/// </summary>
+	static SimpleHerder HerdBattleLevel(out PlayerOoblet po)
+	{
+		NewGame();
+		po = Own(OobletStats.Status.following);
+		ChallengePopup();
+		AlertPanel();
+		BattlePanels();
+		RewardPanels();
+		BattleStage();
+		EnterLevel(SceneTag.nullwhereTrail, scene => Object.FindObjectOfType<SceneData>().arenaBattleHook = World.Child<Transform>(new GameObject("arena"), "battleHook"));
+		SimpleHerder herder = Object.FindObjectOfType<SimpleHerder>();
+		Player.instance.Teleport(herder.transform.position + new Vector3(1, 0, 0), Quaternion.identity);
+		return herder;
+	}
+
+	static bool BattleIn(BattleHandler.BattleState state)
+	{
+		return BattleHandler.StateIs(state);
+	}
+
+	// J32: an aggressive creature's attack (the plan the event chains build) can't be fled: the
+	// battle's flee button is refused and the player stays choosing a move.
+	[Fact]
+	public void J32_AggressiveBattleRefusesToFlee()
+	{
+		PlayerOoblet po;
+		SimpleHerder herder = HerdBattleLevel(out po);
+		var plan = new BattlePlan();
+		plan.CreateBattlePlan_Attack(herder.herd.ooblets[0]);
+		UIManager.I().GetPanel<UI_BattlePlanner>().Init_Attack(plan);
+		UI_BattlePlanner.instance.List_PlayerOobletClick(0, null);
+		Host.Frame();
+		UI_BattlePlanner.instance.BeginBattle();
+		Assert.True(Host.RunUntil(() => BattleIn(BattleHandler.BattleState.playerChooseMove), 900));
+
+		UI_BattleOobletSelector.instance.FleeButton();
+		Host.RunFrames(5);
+		Assert.True(BattleIn(BattleHandler.BattleState.playerChooseMove));
+		Assert.Null(UI_ConfirmationDialog.instance);
+
+		Assert.True(BattleHandler.currentlyInBattle);
+	}
+
+	// J32: the herd's challenge confirmed with its favourite food in hand opens the battle planner;
+	// the follower picked and the battle begun, everyone is teleported to the arena and the dance
+	// runs turn by turn (the player's cards played on the wild creature, the AI answering) until
+	// the points decide it; the follower earns XP and the wild one's seed is given. Fleeing this
+	// voluntary battle asks first.
+	[Fact]
+	public void J32_HerdBattleIsDancedToTheEndForXPAndTheSeed()
+	{
+		PlayerOoblet po;
+		SimpleHerder herder = HerdBattleLevel(out po);
+		Assert.True(Host.RunUntil(() => herder.CanBeInteractedWith(), 120));
+		ItemLibrary.ItemAndAmountGroup food = herder.herd.ooblets[0].oobletType.FavouriteFoods();
+		InventoryManager.PlayerInv().Add(food.items[0].itm, food.items[0].amount);
+
+		Press(herder);
+		Confirm();
+		UI_BattlePlanner planner = UI_BattlePlanner.instance;
+		Assert.NotNull(planner);
+		planner.List_PlayerOobletClick(0, null);
+		Host.Frame();
+		planner.BeginBattle();
+		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(food.items[0].itm));
+		Assert.True(BattleHandler.currentlyInBattle);
+		Assert.True(Host.RunUntil(() => BattleIn(BattleHandler.BattleState.playerChooseMove), 900));
+		BattleHandler battle = BattleHandler.I();
+		// A voluntary battle may be fled: the flee button asks first; the player stays to dance.
+		UI_BattleOobletSelector.instance.FleeButton();
+		Assert.True(Host.RunUntil(() => UI_ConfirmationDialog.instance != null, 60));
+		Assert.Equal(UI_BattleOobletSelector.fleeBattleQ.ToString(), UI_ConfirmationDialog.instance.text.text);
+		UI_ConfirmationDialog.instance.No();
+		Assert.True(Host.RunUntil(() => BattleIn(BattleHandler.BattleState.playerChooseMove) && UI_ConfirmationDialog.instance == null, 300));
+
+		Assert.Equal(OobletSpecies.shrumbo, battle.enemyTeam.ooblets[0].Stats().oobletType.species);
+		Assert.Same(po.stats, battle.playerTeam.ooblets[0].Stats());
+
+		// Each turn the player plays the cards the beats afford, then ends the turn; the
+		// opponent's AI answers, until the points decide.
+		int xp = po.stats.XP, plays = 0;
+		while (true)
+		{
+			Assert.True(Host.RunUntil(() => BattleIn(BattleHandler.BattleState.playerChooseMove) || battle.battleHasEnded, 3000));
+			if (battle.battleHasEnded)
+				break;
+			MoveInBattle card = battle.playerTeam.hand.Find(m => m.CanBePerformed());
+			if (card == null)
+			{
+				UI_BattleOobletSelector.instance.Skip();
+				Host.Frame();
+				continue;
+			}
+			UI_BattleShowHand.instance.ThisCardWasClickedOn(card.card);
+			Assert.True(Host.RunUntil(() => BattleIn(BattleHandler.BattleState.playerConfirmTarget) || BattleIn(BattleHandler.BattleState.playerConfirmMove), 300));
+			UI_BattleShowHand.instance.ClickPerform();
+			plays++;
+			Assert.True(Host.RunUntil(() => !BattleIn(BattleHandler.BattleState.playerPerformMove), 3000));
+		}
+		Assert.True(plays > 0);
+		// The points decide: the player's team reached the target first.
+		Assert.True(BattleIn(BattleHandler.BattleState.wonBattle));
+		Assert.True(battle.playerTeam.teamPoints >= battle.PointsTarget());
+		Assert.True(battle.enemyTeam.teamPoints < battle.playerTeam.teamPoints);
+		// The seed: the reward asks first; yes, the player's thought, then the item-get panel.
+		Assert.True(Host.RunUntil(() => UI_ConfirmationDialog.instance != null && !UI_ConfirmationDialog.instance.closing, 3000));
+		UI_ConfirmationDialog.instance.Yes();
+		Assert.True(Host.RunUntil(() => UI_DialogueBubble_Player.instance != null && UI_DialogueBubble_Player.instance.scrollingText.IsComplete(), 1200));
+		Confirm();
+		Assert.True(Host.RunUntil(() => UI_JunkGet_Simple.instance != null && !UI_JunkGet_Simple.instance.opening, 1200));
+		Assert.True(Host.RunUntil(delegate
+		{
+			if (UI_JunkGet_Simple.ClosedOrClosing())
+				return true;
+			UI_JunkGet_Simple.instance.GetItems(); // the player's confirm, until the panel takes it
+			return false;
+		}, 600));
+		Assert.True(Host.RunUntil(() => !ManagerSingleton<BattleHandler>.HasInstance, 6000));
+		// The follower earned its XP, the seed is in the bag, and play is back to normal.
+		Assert.True(po.stats.XP > xp);
+		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).seed));
+		Assert.False(BattleHandler.currentlyInBattle);
+		Assert.True(OobletManager.I().playerWonLastBattle);
+		Assert.Equal(1, Stats.Statistics.I().GetCountOfAction(Stats.ActionType.winBattle));
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState(), 300));
+	}
+
+	/// <summary>
+	/// The tournament's signup ledger: the week's schedule (a row per day: day, mode, description,
+	/// prize), today's three battles (a row per opponent: portrait, numbers, won/lost marks),
+	/// today's mode, the grand prize, the message and the go button.
+	/// </summary>
+	static void LedgerPanel()
+	{
+		World.RegisterPanel<UI_TournamentLedger>(delegate(GameObject root, UI_TournamentLedger ledger)
+		{
+			GameObject panel = root.transform.Find("panel").gameObject;
+			ledger.schedule = World.Child<ListBehaviourHandler>(panel, "schedule");
+			ledger.schedule.selectFirstItem = false;
+			ledger.schedule.uiList = ledger.schedule.gameObject.AddComponent<UI_List>();
+			GameObject day = World.Child<RectTransform>(ledger.schedule.gameObject, "row").gameObject;
+			Contained(day, "dayText_bg");
+			DayTexts(World.Child<RectTransform>(day, "day").gameObject);
+			GameObject prize = World.Child<RectTransform>(day, "prize").gameObject;
+			World.Child<UnityEngine.UI.Image>(prize, "prizeSprite");
+			World.Child<TMPro.TextMeshProUGUI>(prize, "text");
+			ledger.schedule.uiList.sourceItem = day;
+			ledger.battlesInTodaysTournament = World.Child<ListBehaviourHandler>(panel, "battles");
+			ledger.battlesInTodaysTournament.selectFirstItem = false;
+			ledger.battlesInTodaysTournament.uiList = ledger.battlesInTodaysTournament.gameObject.AddComponent<UI_List>();
+			GameObject battle = World.Child<RectTransform>(ledger.battlesInTodaysTournament.gameObject, "row").gameObject;
+			World.Child<RectTransform>(battle, "lost");
+			World.Child<RectTransform>(battle, "won");
+			World.Child<UnityEngine.UI.Image>(battle, "battleVals");
+			World.Child<UnityEngine.UI.Image>(battle, "portrait");
+			World.Child<TMPro.TextMeshProUGUI>(battle, "nvnText");
+			World.Child<TMPro.TextMeshProUGUI>(battle, "numText");
+			World.Child<UnityEngine.UI.Image>(battle, "num");
+			World.Child<RectTransform>(battle, "arrow");
+			ledger.battlesInTodaysTournament.uiList.sourceItem = battle;
+			GameObject today = World.Child<RectTransform>(World.Child<RectTransform>(panel, "today_root").gameObject, "today").gameObject;
+			Contained(today, "dayText");
+			DayTexts(today);
+			ledger.letsGoBtn = World.Child<AltButtonJuice2>(panel, "letsGo");
+			ledger.msg = World.Child<TMPro.TextMeshProUGUI>(panel, "msg");
+			ledger.playStyleColors = new[] { Color.white, Color.yellow, Color.cyan };
+			ledger.prizeSprite = World.Child<UnityEngine.UI.Image>(panel, "prizeSprite");
+			ledger.prizeText = World.Child<TMPro.TextMeshProUGUI>(panel, "prizeText");
+			ledger.darkenShader = new Material((Shader)null) { name = "darken" };
+			ledger.isModal = true;
+		});
+	}
+
+	static void DayTexts(GameObject parent)
+	{
+		World.Child<TMPro.TextMeshProUGUI>(parent, "mode");
+		World.Child<TMPro.TextMeshProUGUI>(parent, "desc");
+	}
+
+	// J33: at the dance barn the signup sheet opens the ledger on today's tournament (three
+	// dancing opponents, the grand prize); with no follower the go button is refused; with one,
+	// the confirmed first stage opens the battle planner against the first opponent's team, which
+	// the player may back out of. (The tournament battle itself needs the opponents' NPC prefabs
+	// in the arena; not driven here.)
+	[Fact]
+	public void J33_LedgerSignsUpForTheFirstTournamentBattle()
+	{
+		NewGame();
+		LedgerPanel();
+		BattlePanels();
+		RewardPanels();
+		BattleStage();
+		World.RegisterPanel<UI_ErrorTip>(delegate(GameObject root, UI_ErrorTip tip)
+		{
+			tip.textContainer = Contained(root, "text");
+			tip.textContainer.gameObject.AddComponent<NewNewTest>();
+		});
+		EnterLevel(SceneTag.danceBarn, delegate
+		{
+			GameObject sheet = new GameObject("signupSheet");
+			sheet.AddComponent<Interactable>().interactor = sheet.AddComponent<TournamentInteractor>();
+			new GameObject("oobletSpotThing").transform.position = new Vector3(0, 0, 5);
+		});
+		Press(Object.FindObjectOfType<TournamentInteractor>());
+		Assert.True(Host.RunUntil(() => UI_TournamentLedger.instance != null && !UI_TournamentLedger.instance.opening, 600));
+		Tournament t = Tournament.Get();
+		Assert.Equal(new[] { -1, -1, -1 }, t.state);
+		Assert.Equal(3, new HashSet<NPCName>(t.battleWhom).Count);
+		Assert.All(t.battleWhom, whom => Assert.True(NPCStatus.Get(whom).canDanceBarn));
+		Assert.Contains(StaticNPCData.Get(t.battleWhom[0]).npcName_obj, UI_TournamentLedger.instance.msg.text);
+
+		UI_TournamentLedger.instance.LetsGo();
+		Assert.Equal("You need at least 1 ooblet!", UI_ErrorTip.instance.textContainer.textComponent.text);
+		Own(OobletStats.Status.following);
+		UI_TournamentLedger.instance.LetsGo();
+		Assert.True(Host.RunUntil(() => UI_ConfirmationDialog.instance != null && !UI_ConfirmationDialog.instance.opening, 600));
+		UI_ConfirmationDialog.instance.Yes();
+		Assert.True(Host.RunUntil(() => UI_BattlePlanner.instance != null, 300));
+		Assert.Contains(StaticNPCData.Get(t.battleWhom[0]).GetTeamName(), UI_BattlePlanner.instance.challengeText.text);
+
+		// The player backs out with the cancel button: the stage stays to be fought, play resumes.
+		Rewired.Player pad = InputController.I().Controller();
+		pad.SetButton(RewiredConsts.Action.Cancel, true);
+		Host.Frame();
+		pad.SetButton(RewiredConsts.Action.Cancel, false);
+		Assert.True(Host.RunUntil(() => UI_BattlePlanner.instance == null && GameManager.I().InNormalState(), 600));
+		Assert.Equal(0, t.NextBattle());
+	}
+
+	// J30: the day's herd from the scene data (nullwhereTrail's SceneInfo) walks the level as a herder;
+	// standing by it, the player's button opens the challenge popup naming the species and its
+	// favourite food; without the food the confirm button is refused, and cancelling gives back
+	// normal play.
+	[Fact]
+	public void J30_HerdChallengePopupAsksForTheFavouriteFood()
+	{
+		NewGame();
+		Own(OobletStats.Status.following);
+		ChallengePopup();
 		AlertPanel();
 		World.RegisterPanel<UI_ErrorTip>(delegate(GameObject root, UI_ErrorTip tip)
 		{

@@ -9,6 +9,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
+using RAction = RewiredConsts.Action;
 
 /// <summary>J2-J5: platform user and storage, main menu, debug scenarios, new game.</summary>
 [Collection("engine")]
@@ -91,6 +92,122 @@ public class MenuTests
 		});
 	}
 
+	/// <summary>
+	/// The settings panel as its prefab lays it out (as SaveTests builds it): a group per section,
+	/// the two tab strips, the value labels, and the one game-only setting row.
+	/// </summary>
+	static void RegisterSettings()
+	{
+		World.RegisterPanel<UI_Settings>(delegate(GameObject root, UI_Settings panel)
+		{
+			panel.isModal = true;
+			GameObject groups = World.Child<RectTransform>(root.transform.Find("panel").gameObject, "groups").gameObject;
+			foreach (UI_Settings.SettingsSection section in panel.SectionsForThisPlatform())
+				World.Child<MyContentSizeFitter>(groups, section.ToString());
+			panel.tabs = Tabs(root, "tabs");
+			panel.tabs_gp = Tabs(root, "tabs_gp");
+			foreach (var f in typeof(UI_Settings).GetFields())
+				if (f.FieldType == typeof(TMP_Text)) f.SetValue(panel, World.Child<TextMeshProUGUI>(root, f.Name));
+			panel.resolutionCanvasGrp = World.Child<CanvasGroup>(root, "resolution");
+			panel.runningGameSpecificSettings = new[] { World.Child<RectTransform>(root, "gameOnly").gameObject };
+			panel.imStuckTooltipObject = World.Child<ToolTippableUI>(root, "imStuck");
+			panel.fastRenderTooltip = World.Child<LittleTooltip_JustTxtNotGlyph>(root, "fastRender");
+		});
+		World.RegisterPanel<UI_Credits>((root, p) => p.mask = World.Child<Mask>(root, "mask"));
+	}
+
+	static UI_Tabs Tabs(GameObject root, string name)
+	{
+		GameObject strip = World.Child<RectTransform>(root, name).gameObject;
+		UI_Tabs tabs = strip.AddComponent<UI_Tabs>();
+		tabs.tabType = UI_Tabs.TabType.justgamepad;
+		tabs.lbh = strip.AddComponent<ListBehaviourHandler>();
+		tabs.lbh.uiList = strip.AddComponent<UI_List>();
+		GameObject row = World.Child<Button>(strip, "tab").gameObject;
+		World.Child<TextMeshProUGUI>(row, "label");
+		World.Child<Image>(World.Child<RectTransform>(row, "else").gameObject, "tint");
+		tabs.lbh.uiList.sourceItem = row;
+		return tabs;
+	}
+
+	/// <summary>
+	/// The player prefab (DataLibrary.playerPrefab2) with the 3D look its model carries: the
+	/// PlayerCreator with its body skins, the head hook the hair hangs on, and the face (eyes,
+	/// brows, mouth) its FaceAnimator drives.
+	/// </summary>
+	static void RegisterCreatorPlayer()
+	{
+		World.RegisterPlayer();
+		GameObject prefab = AssetRegistry.Load<GameObject>("Assets/Prefabs/Player.prefab");
+		GameObject model = prefab.transform.Find("model").gameObject;
+		Transform head = prefab.transform.Find("model/spine/head");
+		PlayerCreator creator = model.AddComponent<PlayerCreator>();
+		creator.headHook = World.Child<Transform>(head.gameObject, "headHook");
+		foreach (string skin in new[] { "underShirt", "underShorts" })
+		{
+			SkinnedMeshRenderer r = World.Child<SkinnedMeshRenderer>(model, skin);
+			r.sharedMesh = new Mesh { name = skin };
+			if (skin == "underShirt") creator.upperSkin = r; else creator.lowerSkin = r;
+		}
+		GameObject face = World.Child<Transform>(head.gameObject, "face").gameObject;
+		FaceAnimator fa = face.AddComponent<FaceAnimator>();
+		fa.faceData = ItemLibrary.Get().faceDatas[0];
+		fa.leftEyebrowMesh = FacePart(World.Child<Transform>(face, "leftEyebrow_grp").gameObject, "leftEyebrow");
+		fa.rightEyebrowMesh = FacePart(World.Child<Transform>(face, "rightEyebrow_grp").gameObject, "rightEyebrow");
+		fa.leftEyeMesh = FacePart(face, "leftEye");
+		fa.rightEyeMesh = FacePart(face, "rightEye");
+		fa.mouthMesh = FacePart(face, "mouth");
+		fa.leftEye_scaleGroup = fa.leftEyeMesh.transform;
+		fa.rightEye_scaleGroup = fa.rightEyeMesh.transform;
+	}
+
+	static MeshFilter FacePart(GameObject parent, string name)
+	{
+		MeshFilter f = World.Child<MeshFilter>(parent, name);
+		f.gameObject.AddComponent<MeshRenderer>();
+		return f;
+	}
+
+	/// <summary>
+	/// The look screen as its prefab lays it out: three sections (skin, hair, hair colour), each
+	/// with its header and a list whose rows hold the swatch (btn_root, fg, icon) and the chosen dot.
+	/// </summary>
+	static void RegisterLookPanels()
+	{
+		RegisterErrorTip();
+		World.RegisterPanel<UI_PlayerCreator>((root, p) =>
+		{
+			p.cs = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
+			p.playerName = new TMP_Text[] { World.Child<TextMeshProUGUI>(root, "n0"), World.Child<TextMeshProUGUI>(root, "n1"), World.Child<TextMeshProUGUI>(root, "n2") };
+			p.doneBtn = World.Child<Image>(root, "done").gameObject.AddComponent<AltButtonJuice2>();
+			p.sections = new CanvasGroup[3];
+			ListBehaviourHandler[] lists = new ListBehaviourHandler[3];
+			for (int i = 0; i < 3; i++)
+			{
+				p.sections[i] = World.Child<CanvasGroup>(root, "section" + i);
+				p.sections[i].gameObject.AddComponent<Image>();
+				World.Child<TextMeshProUGUI>(p.sections[i].gameObject, "header");
+				lists[i] = World.Child<ListBehaviourHandler>(p.sections[i].gameObject, "list");
+				lists[i].uiList = lists[i].gameObject.AddComponent<UI_List>();
+				GameObject row = World.Child<RectTransform>(lists[i].gameObject, "choice").gameObject;
+				Image swatch = World.Child<Image>(row, "btn_root");
+				swatch.gameObject.AddComponent<Button>();
+				World.Child<Image>(swatch.gameObject, "fg");
+				World.Child<Image>(swatch.gameObject, "icon");
+				World.Child<RectTransform>(row, "dot");
+				lists[i].uiList.sourceItem = row;
+			}
+			p.skinColourLbh = lists[0];
+			p.hairShapeLbh = lists[1];
+			p.hairColourLbh = lists[2];
+		});
+		World.RegisterPanel<UI_OutfitChooser>((root, p) => p.cs = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset"));
+		World.RegisterPanel<UI_PreviewCharacter>((root, p) => p.playerName = new TMP_Text[]
+		{
+			World.Child<TextMeshProUGUI>(root, "n0"), World.Child<TextMeshProUGUI>(root, "n1"), World.Child<TextMeshProUGUI>(root, "n2")
+		});
+	}
+
 	/// <summary>A save index with one game in it and the agreement given.</summary>
 	const string TocWithOneGame = "{\"eulaAgreed\":true,\"saveGames\":[{\"gameName\":\"gm_Monday1_360\",\"latestSave\":0,\"gummies\":250,\"gameDay\":4,\"playerName\":\"Pim\"}]}";
 
@@ -144,6 +261,43 @@ public class MenuTests
 		UI_DevNews.instance.Play();
 		Host.RunFrames(2);
 		Assert.True(UI_NewMainMenu.instance.loadGameBtn.activeSelf);
+	}
+
+	// J3 settings: from the menu, settings open with the game-only rows hidden (no game runs);
+	// Apply writes the prefs file and rebuilds the menu and logo; credits open from settings and
+	// close on cancel.
+	[Fact]
+	public void MenuSettingsApplyAndOpenCredits()
+	{
+		string folder = BootToMenu(TocWithOneGame);
+		UI_DevNews.instance.Play();
+		Host.RunFrames(2);
+		RegisterSettings();
+		UI_NewMainMenu menu = UI_NewMainMenu.instance;
+		menu.OpenSettings();
+		UI_Settings settings = UI_Settings.instance;
+		Assert.False(settings.runningGameSpecificSettings[0].activeSelf);
+
+		settings.SFXInc(-25);
+		settings.Apply();
+		var onDisk = JsonUtility.FromJson<MetaManager.UserPreferences>(File.ReadAllText(Path.Combine(folder, NewSaveManager.oobletsPrefsPath)));
+		Assert.Equal(0.5f, onDisk.sfxVolume, 3);
+		Assert.True(Host.RunUntil(() => UI_Settings.instance == null, 120));
+		Assert.NotNull(UI_NewMainMenu.instance);
+		Assert.NotSame(menu, UI_NewMainMenu.instance);
+		Assert.NotNull(UI_AnimatedLogo.instance);
+
+		UI_NewMainMenu.instance.OpenSettings();
+		UI_Settings.instance.Credits();
+		UI_Credits credits = UI_Credits.instance;
+		Assert.NotNull(credits);
+		Assert.True(credits.mask.enabled);
+		Host.RunFrames(30);
+		Rewired.Player player = Rewired.ReInput.players.GetPlayer(0);
+		player.SetButton(RAction.Cancel, true);
+		Host.Frame();
+		player.SetButton(RAction.Cancel, false);
+		Assert.True(Host.RunUntil(() => UI_Credits.instance == null, 120));
 	}
 
 	// J3 continue: "Load" fades out to the empty scene in the load state, where the save list opens.
@@ -237,6 +391,38 @@ public class MenuTests
 		Assert.True(Host.RunUntil(() => missing != null, 60));
 		Assert.Equal(StorageResult.NotFound, missing);
 		Assert.Null(contents);
+	}
+
+	// J2 controllers on PC: the platform ties no pad to a user, so rebinding leaves player 0's
+	// controllers as they are and never asks for a controller; a pad plugged in is announced, and
+	// pulling it mid-game pauses with an alert, still without the platform's no-controller screen.
+	[Fact]
+	public void PadsComeAndGoWithoutUserBindingOnPc()
+	{
+		World.NewGame();
+		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+		RegisterErrorTip();
+		World.RegisterPanel<UI_PauseMenu>((root, p) =>
+		{
+			p.mainMenuGrp = World.Child<RectTransform>(root, "mainMenu").gameObject;
+			p.saveBtnGrp = World.Child<RectTransform>(root, "save").gameObject;
+			p.saveQuitBtnGrp = World.Child<RectTransform>(root, "saveQuit").gameObject;
+		});
+		ServiceManager sm = ServiceLocator.GetService<ServiceManager>();
+		Rewired.Joystick pad = Rewired.ReInput.controllers.ConnectJoystick("Pad");
+		Host.RunFrames(2);
+		Assert.Equal("Controller \"Pad\" has connected!", UI_ErrorTip.instance.textContainer.text);
+
+		int before = sm.GetRewiredPlayer().controllers.joystickCount;
+		sm.UpdateControllerBindings();
+		Assert.Equal(before, sm.GetRewiredPlayer().controllers.joystickCount);
+		Assert.Null(Object.FindObjectOfType<UI_PlatformNoControllers>());
+
+		Rewired.ReInput.controllers.DisconnectJoystick(pad.id);
+		Host.RunFrames(2);
+		Assert.NotNull(UI_PauseMenu.instance);
+		Assert.Equal("Controller \"Pad\" has disconnected!", UI_ErrorTip.instance.textContainer.text);
+		Assert.Null(Object.FindObjectOfType<UI_PlatformNoControllers>());
 	}
 
 	// J5: the seeding the menu's new game ends in (World.NewGame runs StartingScenario.Initialize on DataLibrary.cola).
@@ -347,6 +533,7 @@ public class MenuTests
 		Assert.True(GameHost.Boot());
 		// The creator stage runs with the menu's scenario current (the stage itself is a scene, not written here).
 		MetaManager.I().currentScenario = DataLibrary.Get().cola;
+		World.RegisterFader();
 		InventoryManager inv = ManagerSingleton<InventoryManager>.I();
 		inv.PlayerName = "Pim";
 		inv.playerSkinIndex = 2;
@@ -364,6 +551,80 @@ public class MenuTests
 		Assert.Equal(3, inv.hairColor);
 		Assert.Equal(DataLibrary.Get().cola.money, inv.money);
 		Assert.Equal(SceneTag.newBadgetown_whitebox, GameManager.I().sceneTransition._sceneTag);
+	}
+
+	// J5 look screen: on the creator stage (camera rig, the player made by GameManager.MakePlayer),
+	// the look screen lists the library's skins, hairs and hair colours; Done refuses until each
+	// is picked; the picks land on the player data and the 3D player; the outfit chooser dresses
+	// the player in the library's outfits; the preview begins the game with that look.
+	[Fact]
+	public void LookScreenKeepsTheChosenLookIntoTheGame()
+	{
+		Assert.True(GameHost.Boot());
+		// The menu has mounted storage and read the user's settings (keyboard and mouse) before.
+		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "menutests-" + Guid.NewGuid().ToString("N"));
+		Services.ServiceManager.CreateStorage(ok => MetaManager.I().LoadUserSettings());
+		Assert.True(Host.RunUntil(() => MetaManager.UserPrefsAreLoaded(), 10));
+		MetaManager.I().currentScenario = DataLibrary.Get().cola;
+		RegisterCreatorPlayer();
+		RegisterLookPanels();
+		World.RegisterFader();
+		// The stage scene: the camera rig and the stage the player stands on (its creature
+		// dancers need four species' data that is not shipped, so its own Start is left off).
+		World.RegisterLevel("creatorStage", scene =>
+		{
+			new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+			new GameObject("stage").AddComponent<PlayerCreatorScene>().enabled = false;
+		});
+		SceneManager.LoadScene("creatorStage");
+		Host.RunFrames(2);
+		GameManager.I().MakePlayer(Vector3.zero, Quaternion.identity);
+		InventoryManager inv = ManagerSingleton<InventoryManager>.I();
+		inv.PlayerName = "Pim";
+		Host.RunFrames(2);
+
+		UI_PlayerCreator look = ManagerSingleton<UIManager>.I().GetPanel<UI_PlayerCreator>();
+		Host.RunFrames(2);
+		Assert.Equal(2, look.skinColourLbh.uiList.items.Length);
+		Assert.Equal(2, look.hairShapeLbh.uiList.items.Length);
+		Assert.Equal(ItemLibrary.Get().playerSkins[1].asColour.B, look.skinColourLbh.uiList.items[1].transform.Find("btn_root").GetComponent<Image>().color);
+		Assert.Contains("Pim", look.playerName[0].text);
+		Assert.Same(Player.instance.transform, CameraLerp.instance.cameraTarget);
+
+		look.Done();
+		Assert.NotNull(Object.FindObjectOfType<UI_ErrorTip>());
+		Assert.Null(UI_OutfitChooser.instance);
+
+		Host.RunFrames(20);
+		look.skinColourLbh.Submit(look.skinColourLbh.uiList.items[1]);
+		look.hairShapeLbh.Submit(look.hairShapeLbh.uiList.items[1]);
+		look.hairColourLbh.Submit(look.hairColourLbh.uiList.items[1]);
+		Assert.Equal(1, inv.playerSkinIndex);
+		Assert.Equal(3, inv.eyebrowColour);
+		Assert.Same(ItemLibrary.Get().playerCreator_possibleHairs[1], inv.hair);
+		Assert.Equal(5, inv.hairColor);
+		Assert.NotNull(PlayerCreator.worldInstance.hair);
+		Host.RunFrames(1);
+		Assert.False(look.doneBtn.IsDisabled());
+		look.Done();
+		Assert.True(look.closing);
+		UI_OutfitChooser outfits = UI_OutfitChooser.instance;
+		Assert.NotNull(outfits);
+
+		Assert.True(Host.RunUntil(() => inv.wornItems.Count == 1, 120));
+		Assert.Same(ItemLibrary.Get().playerCreator_possibleOutfits[0].wornItems[0], inv.wornItems[0]);
+		outfits.OutfitInc(1);
+		Assert.Same(ItemLibrary.Get().playerCreator_possibleOutfits[1].wornItems[0], inv.wornItems[0]);
+		outfits.Confirm();
+		UI_PreviewCharacter preview = UI_PreviewCharacter.instance;
+		Assert.NotNull(preview);
+		Assert.True(Host.RunUntil(() => !preview.opening, 300));
+		preview.BeginGame();
+		Assert.Equal(MetaManager.MetaManagerState.game, MetaManager.I().state);
+		Assert.Equal(1, inv.playerSkinIndex);
+		Assert.Same(ItemLibrary.Get().playerCreator_possibleHairs[1], inv.hair);
+		Assert.Equal(5, inv.hairColor);
+		Assert.Same(ItemLibrary.Get().playerCreator_possibleOutfits[1].wornItems[0], inv.GetWornItemInSlot(WearableType.accessory));
 	}
 
 	// J4: a debug quickstart scenario seeds a running game straight away.

@@ -212,6 +212,312 @@ public class QuestTests
 	}
 
 
+	// J42: the player opens the mailbox: the letter shows, addressed and with its replacements, it
+	// leaves the mailbox (read), the first press only finishes the typing, and closing hands over
+	// the attachment.
+	[Fact]
+	public void OpeningMailShowsTheLetterAndGivesItsAttachment()
+	{
+		Running();
+		Panel<UI_MailMessage>((root, mail) =>
+		{
+			GameObject panel = root.transform.Find("panel").gameObject;
+			mail.btnText = World.Child<TextMeshProUGUI>(panel, "btnText");
+			mail.defaultMail = World.Child<RectTransform>(panel, "defaultMail");
+			World.Child<TextMeshProUGUI>(mail.defaultMail.gameObject, "addressPlayer");
+			World.Child<TextMeshProUGUI>(mail.defaultMail.gameObject, "fromwhom");
+			mail.main = World.Child<TextMeshProUGUI>(mail.defaultMail.gameObject, "main").gameObject.AddComponent<NewScrollingText>();
+			World.Child<TextMeshProUGUI>(mail.main.gameObject, "end");
+			mail.hankerMail = World.Child<RectTransform>(panel, "hankerMail");
+		});
+		CollectableItem teacup = AssetRegistry.Load<CollectableItem>("Assets/Data/Items/Teacup.asset");
+		SendableMailData letter = ScriptableObject.CreateInstance<SendableMailData>();
+		letter.message = "Dear [PLAYERNAME], a gift!";
+		letter.giftItems = new ItemLibrary.ItemAndAmountGroup { items = new[] { new ItemLibrary.ItemAndAmount { itm = teacup, amount = 2 } } };
+		SentMail sent = letter.Send(NPCName.arah);
+		Assert.Contains(letter, WorldItemManager.I().everSentMail);
+		GameManager.I().day = sent.deliverOnDay;
+
+		GameObject box = new GameObject("mailbox");
+		MailBox mailBox = box.AddComponent<MailBox>();
+		Interactable interactable = box.AddComponent<Interactable>();
+		interactable.interactor = mailBox;
+		Assert.True(mailBox.CanBeInteractedWith());
+		PlayerInteraction open = new PlayerInteraction(interactable, null, 0);
+		open.DetermineAction();
+		open.TryToTriggerActionMethod();
+		Assert.DoesNotContain(sent, InventoryManager.I().mail2);
+		Assert.False(mailBox.MailCanBeCollected());
+
+		UI_MailMessage message = UI_MailMessage.instance;
+		Assert.NotNull(message);
+		string player = InventoryManager.I().PlayerName;
+		Assert.Equal("To: " + player, message.defaultMail.Find("addressPlayer").GetComponent<TMP_Text>().text);
+		Assert.Contains("Dear " + player + ", a gift!", message.main.GetComponent<TMP_Text>().text);
+		message.Done();
+		Assert.True(message.main.IsComplete());
+		Assert.Null(UI_JunkGet_Simple.instance);
+		Assert.True(Host.RunUntil(() => message.canClose, 300));
+		Assert.EndsWith(" xx", message.main.transform.Find("end").GetComponent<TMP_Text>().text);
+
+		int before = InventoryManager.PlayerInv().NumberOfThisItem(teacup);
+		message.Done();
+		TakeRewards();
+		Assert.Equal(before + 2, InventoryManager.PlayerInv().NumberOfThisItem(teacup));
+	}
+
+
+	/// <summary>The wishies store (UI_SparkleSpend): level meter, zowies count, and the reward list whose rows carry the parts a row draws.</summary>
+	static void WishiesStorePanels()
+	{
+		Panel<UI_SparkleSpend>((root, shop) =>
+		{
+			GameObject panel = root.transform.Find("panel").gameObject;
+			shop.meter = Meter(panel, "meter");
+			shop.xpText_total = World.Child<TextMeshProUGUI>(panel, "xp");
+			shop.levelText = World.Child<TextMeshProUGUI>(panel, "level");
+			shop.zowiesText = World.Child<TextMeshProUGUI>(panel, "zowies");
+			shop.zowiesIcon = World.Child<RenderUIMesh>(panel, "zowiesIcon");
+			shop.scroller = World.Child<SimpleScroller2>(panel, "scroller");
+			shop.rewardlbh = World.Child<ListBehaviourHandler>(shop.scroller.gameObject, "rewards");
+			shop.scroller.scrollRect = (RectTransform)shop.rewardlbh.transform;
+			shop.rewardlbh.uiList = shop.rewardlbh.gameObject.AddComponent<UI_List>();
+			shop.rewardlbh.selectFirstItem = false;
+			GameObject row = new GameObject("reward", typeof(RectTransform), typeof(ListBehaviourHandler_Element), typeof(ToolTipper));
+			row.transform.SetParent(shop.rewardlbh.transform, false);
+			GameObject btn = World.Child<Button>(row, "btn").gameObject;
+			World.Child<RectTransform>(btn, "unlock_sprite");
+			World.Child<TextMeshProUGUI>(World.Child<RectTransform>(btn, "locked").gameObject, "text");
+			World.Child<TextMeshProUGUI>(World.Child<RectTransform>(btn, "item").gameObject, "amtTxt");
+			World.Child<TextMeshProUGUI>(btn, "itemName1");
+			World.Child<TextMeshProUGUI>(btn, "itemName2");
+			GameObject cost = World.Child<Image>(btn, "cost").gameObject;
+			ButtonShimmer shimmer = World.Child<Image>(cost, "shimmer").gameObject.AddComponent<ButtonShimmer>();
+			shimmer.img = shimmer.GetComponent<Image>();
+			World.Child<TextMeshProUGUI>(cost, "price");
+			World.Child<RenderUIMesh>(btn, "mesh");
+			shop.rewardlbh.uiList.sourceItem = row;
+		});
+		Panel<UI_ConfirmationDialog>((root, dialog) =>
+		{
+			dialog.isModal = true;
+			dialog.text = World.Child<TextMeshProUGUI>(root, "text");
+			dialog.box = World.Child<RectTransform>(root, "box");
+			dialog.yesBtn = Contained(root, "yes");
+			dialog.noBtn = Contained(root, "no");
+		});
+		Panel<UI_ErrorTip>((root, tip) =>
+		{
+			tip.textContainer = Contained(root, "text");
+			tip.textContainer.gameObject.AddComponent<NewNewTest>();
+		});
+	}
+
+	// J43: the wishing well opens the wishies store; a reward the player can't afford is refused,
+	// and once she has the zowies, confirming the purchase spends them and gives the item.
+	[Fact]
+	public void TheWishingWellSellsARewardForZowies()
+	{
+		Running();
+		WishiesStorePanels();
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+		GameObject well = new GameObject("wishyWell");
+		Interactable interactable = well.AddComponent<Interactable>();
+		interactable.interactor = well.AddComponent<WishyWellInteractor>();
+		PlayerInteraction open = new PlayerInteraction(interactable, null, 0);
+		open.DetermineAction();
+		open.TryToTriggerActionMethod();
+		UI_SparkleSpend shop = UI_SparkleSpend.instance;
+		Assert.NotNull(shop);
+		Host.RunFrames(2);
+		CollectableItem teacup = AssetRegistry.Load<CollectableItem>("Assets/Data/Items/Teacup.asset");
+		Assert.Single(shop.rewards);
+		Assert.Same(teacup, shop.rewards[0].Item());
+		GameObject row = shop.rewardlbh.uiList.items[0];
+		Assert.Equal("3 " + ItemLibrary.Get().zowie.DisplayName(true), row.transform.Find("btn/cost/price").GetComponent<TMP_Text>().text);
+
+		row.GetComponent<ListBehaviourHandler_Element>().Click();
+		Assert.NotNull(UI_ErrorTip.instance);
+		Assert.Null(UI_ConfirmationDialog.instance);
+
+		InventoryManager.PlayerInv().Add((CollectableItem)ItemLibrary.Get().zowie, 5, false);
+		Host.RunFrames(30);
+		row.GetComponent<ListBehaviourHandler_Element>().Click();
+		Assert.NotNull(UI_ConfirmationDialog.instance);
+		int before = InventoryManager.PlayerInv().NumberOfThisItem(teacup);
+		UI_ConfirmationDialog.instance.Yes();
+		TakeRewards();
+		Assert.Equal(2, InventoryManager.I().sparklePoints.amt);
+		Assert.Equal(before + 1, InventoryManager.PlayerInv().NumberOfThisItem(teacup));
+		// Bought once, it leaves the store.
+		Assert.Contains("wish-teacup", BadgeManager.I().recievedSparkleRewards);
+		Assert.Empty(shop.rewards);
+	}
+
+
+	/// <summary>The order board panel (UI_QuestBoardQuests): its rows show item, price, sender, tier colours and state marks.</summary>
+	static void OrderBoardPanels()
+	{
+		Panel<UI_QuestBoardQuests>((root, board) =>
+		{
+			GameObject panel = root.transform.Find("panel").gameObject;
+			board.questBoardComponent = panel.AddComponent<QuestBoardQuestsComponent>();
+			board.questBoardComponent.maxNumberText = World.Child<TextMeshProUGUI>(panel, "max");
+			ListBehaviourHandler list = board.questBoardComponent.questsLbh = World.Child<ListBehaviourHandler>(panel, "orders");
+			list.uiList = list.gameObject.AddComponent<UI_List>();
+			list.selectFirstItem = false;
+			GameObject row = new GameObject("order", typeof(RectTransform), typeof(ListBehaviourHandler_Element), typeof(ToolTipper));
+			row.transform.SetParent(list.transform, false);
+			GameObject btn = World.Child<Button>(row, "btn").gameObject;
+			btn.AddComponent<Image>();
+			World.Child<Image>(World.Child<Image>(btn, "itm_bg").gameObject, "itmIcon");
+			World.Child<Image>(btn, "payment_bg");
+			World.Child<TextMeshProUGUI>(btn, "itmName");
+			World.Child<TextMeshProUGUI>(btn, "value");
+			World.Child<TextMeshProUGUI>(btn, "from");
+			GameObject state = World.Child<RectTransform>(row, "stateBox").gameObject;
+			World.Child<RectTransform>(state, "active");
+			World.Child<RectTransform>(state, "ready");
+			list.uiList.sourceItem = row;
+		});
+		Panel<UI_ConfirmationDialog>((root, dialog) =>
+		{
+			dialog.isModal = true;
+			dialog.text = World.Child<TextMeshProUGUI>(root, "text");
+			dialog.box = World.Child<RectTransform>(root, "box");
+			dialog.yesBtn = Contained(root, "yes");
+			dialog.noBtn = Contained(root, "no");
+		});
+		Panel<UI_InfoDialog>((root, info) => info.text = World.Child<TextMeshProUGUI>(root, "text"));
+	}
+
+	/// <summary>The player presses a row of the open list, as its button's click does (not a double click).</summary>
+	static void Press(ListBehaviourHandler list, int index)
+	{
+		Host.RunFrames(15);
+		list.uiList.items[index].GetComponent<ListBehaviourHandler_Element>().Click();
+	}
+
+	/// <summary>The player says yes in the open confirmation dialog, and it closes.</summary>
+	static void Yes()
+	{
+		Assert.NotNull(UI_ConfirmationDialog.instance);
+		UI_ConfirmationDialog.instance.Yes();
+		Assert.True(Host.RunUntil(() => UI_ConfirmationDialog.instance == null, 300));
+	}
+
+	// J39: the order board lists the day's orders; an order accepted there shows as active, one
+	// over the limit is refused, delivering without the items is refused, and delivering
+	// with them (confirmed) pays and clears the row.
+	[Fact]
+	public void TheOrderBoardAcceptsAndDeliversOrders()
+	{
+		Running();
+		OrderBoardPanels();
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+		TownProjectState plennys = TownProjectState.Get(TownProjects.TownProjectTag.threePlennysOrders);
+		plennys.MakeAvailable();
+		plennys.Begin();
+		WorldManager.I().questBoardQuests.Clear();
+		GameManager.I().timeOfDayInTicks = 360;
+		WorldManager.I().Tick(true, false);
+
+		GameObject go = new GameObject("questBoard");
+		Interactable interactable = go.AddComponent<Interactable>();
+		interactable.interactor = go.AddComponent<Temp_QuestBoard>();
+		PlayerInteraction open = new PlayerInteraction(interactable, null, 0);
+		open.DetermineAction();
+		open.TryToTriggerActionMethod();
+		Assert.NotNull(UI_QuestBoardQuests.instance);
+		Host.RunFrames(2);
+		ListBehaviourHandler list = UI_QuestBoardQuests.instance.questBoardComponent.questsLbh;
+		Assert.Equal(4, list.uiList.items.Length);
+		QuestBoardQuest order = WorldManager.I().questBoardQuests[0];
+		CollectableItem wanted = order.wanted_itm[0];
+		Assert.Equal(order.wanted_amt[0] + " " + wanted.DisplayName(true), list.uiList.items[0].transform.Find("btn/itmName").GetComponent<TMP_Text>().text);
+
+		Press(list, 0);
+		Yes();
+		Assert.True(order.accepted);
+		Assert.Contains(order.generatedQuest, QuestManager.I().quests);
+		Assert.True(list.uiList.items[0].transform.Find("stateBox/active").gameObject.activeSelf);
+		// A new board takes one order at a time: a second is refused.
+		Assert.Equal(1, order.MaxQuestAmt());
+		Press(list, 1);
+		Assert.True(UI_ConfirmationDialog.instance == null);
+		Assert.False(WorldManager.I().questBoardQuests[1].accepted);
+		Assert.NotNull(UI_InfoDialog.instance);
+
+		// Without the items the delivery is refused.
+		Press(list, 0);
+		Assert.True(UI_ConfirmationDialog.instance == null);
+		InventoryManager.PlayerInv().Add(wanted, order.wanted_amt[0], false);
+		int money = InventoryManager.I().money;
+		Press(list, 0);
+		Yes();
+		Assert.DoesNotContain(order, WorldManager.I().questBoardQuests);
+		Assert.Equal(3, list.uiList.currentSize);
+		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(wanted));
+		TakeRewards();
+		Assert.Equal(money + order.payment, InventoryManager.I().money);
+	}
+
+
+	// J41: a villager's schedule moves her by the clock: in the morning block she is home; when
+	// the next block names another place she journeys there segment by segment, arriving in the
+	// new scene once the walk through it is done.
+	[Fact]
+	public void TheScheduleWalksAVillagerToHerNextPlaceByTheClock()
+	{
+		Running();
+		NPCSchedule schedule = ScriptableObject.CreateInstance<NPCSchedule>();
+		schedule.blocks = new[]
+		{
+			new NPCSchedule.ScheduleBlocking { startTime = 0, endTime = 600, scene = SceneTag.arahsHouse, standHook = "bed" },
+			new NPCSchedule.ScheduleBlocking { startTime = 601, endTime = 1440, scene = SceneTag.cafe, standHook = "counter" },
+		};
+		StaticNPCData arahData = StaticNPCData.Get(NPCName.arah);
+		arahData.defaultSchedules = new[] { schedule };
+		arahData.defaultSchedules_conditions = new[] { StaticNPCData.NPCScheduleCondition.none };
+		// The route from her house to the cafe: a stretch in each scene, two ticks' walk apiece.
+		NPCJourney route = ScriptableObject.CreateInstance<NPCJourney>();
+		route.from = SceneTag.arahsHouse;
+		route.to = SceneTag.cafe;
+		route.journey = new[]
+		{
+			new NPCJourney.JourneySegment { scene = SceneTag.arahsHouse, approxDistance = 2.6f },
+			new NPCJourney.JourneySegment { scene = SceneTag.cafe, approxDistance = 2.6f },
+		};
+		SceneDataLibrary.Get().journeys = new[] { route };
+		NPCStatus arah = NPCStatus.Get(NPCName.arah);
+
+		GameManager.I().timeOfDayInTicks = 360;
+		WorldManager.I().Tick(true, true);
+		Assert.Equal(SceneTag.arahsHouse, arah.currentScene);
+		Assert.Null(arah.currentJourney);
+
+		GameManager.I().timeOfDayInTicks = 601;
+		WorldManager.I().Tick(true, true);
+		Assert.NotNull(arah.currentJourney);
+		Assert.Equal("counter", arah.currentJourney.sceneHookTo);
+		Assert.Equal(SceneTag.arahsHouse, arah.currentScene);
+		Assert.Equal(NPCController.BehaviourType.journey, arah.WhatShouldNPCBeDoing());
+		GameManager.I().timeOfDayInTicks = 602;
+		WorldManager.I().Tick(true, true);
+		Assert.Equal(SceneTag.cafe, arah.currentScene);
+		Assert.NotNull(arah.currentJourney);
+		GameManager.I().timeOfDayInTicks = 603;
+		WorldManager.I().Tick(true, true);
+		GameManager.I().timeOfDayInTicks = 604;
+		WorldManager.I().Tick(true, true);
+		Assert.Null(arah.currentJourney);
+		Assert.Equal(SceneTag.cafe, arah.currentScene);
+		Assert.Same(schedule.blocks[1], arah.currentScheduleBlock);
+		// The template route itself is left untouched.
+		Assert.Equal(0, route.currentSegment);
+	}
+
+
 	// J37: the new game spawns the always-on story chains, and finishing a chain's quest moves
 	// that chain's state (the hill's statue-piece hunt leads on to assembling the statue).
 	[Fact]
@@ -338,7 +644,14 @@ public class QuestTests
 	/// </summary>
 	static void NPCBubble()
 	{
-		Panel<UI_DialogueBubble_NPC>((root, bubble) =>
+		NPCBubble<UI_DialogueBubble_NPC>();
+		NPCBubble<UI_DialogueBubble_NPC_Zoom>((root, zoom) => zoom.dialogueBubble = zoom.bubbleRoot);
+	}
+
+	/// <summary>A speech bubble of kind T (the plain one, or the cutscene's zoomed one).</summary>
+	static void NPCBubble<T>(Action<GameObject, T> more = null) where T : UI_NewDialogueBubble
+	{
+		Panel<T>((root, bubble) =>
 		{
 			GameObject panel = root.transform.Find("panel").gameObject;
 			bubble.bubbleRoot = World.Child<RectTransform>(panel, "bubble");
@@ -353,30 +666,16 @@ public class QuestTests
 			bubble.responsesList.sourceItem = row;
 			StayOnScreenElement sos = root.AddComponent<StayOnScreenElement>();
 			sos.moveableRectTr = sos.sizeRectTr = bubble.bubbleRoot;
+			more?.Invoke(root, bubble);
 		});
 	}
 
-	static DialogueGroup.DialogueNode Node(int id, DialogueGroup.NodeType type, string text, params int[] to)
+	/// <summary>
+	/// A scene to talk in: the speech bubble, the player (from its prefab), the camera rig, the
+	/// lighting, and arah's NPC prefab with the daily-talk indicator it carries.
+	/// </summary>
+	static void TalkScene()
 	{
-		return new DialogueGroup.DialogueNode(null, type, id) { text = text, dontLocalize = true, connections = Array.ConvertAll(to, c => new DialogueGroup.Connection(c)) };
-	}
-
-	static void Confirm()
-	{
-		Rewired.Player pad = InputController.I().Controller();
-		pad.SetButton(RewiredConsts.Action.Select, true);
-		Host.Frame();
-		pad.SetButton(RewiredConsts.Action.Select, false);
-		Host.Frame();
-	}
-
-	// J40: talking to a villager walks the player over, shows her line with its replacements and
-	// the reply choices; the chosen reply leads to its own line, and the end node closes the talk,
-	// back in normal play, with the villager met and the talk counted.
-	[Fact]
-	public void TalkingToAVillagerRunsHerLinesAndTheChosenReply()
-	{
-		Running();
 		NPCBubble();
 		World.RegisterPlayer();
 		Player.instance = UnityEngine.Object.Instantiate(DataLibrary.Get().playerPrefab2).GetComponent<Player>();
@@ -405,6 +704,30 @@ public class QuestTests
 			indicator.sprite.AddComponent<SinScaleAnimate>();
 		});
 		StaticNPCData.Get(NPCName.arah).prefab = AssetRegistry.Load<GameObject>("Assets/Prefabs/NPCs/arah.prefab");
+	}
+
+	static DialogueGroup.DialogueNode Node(int id, DialogueGroup.NodeType type, string text, params int[] to)
+	{
+		return new DialogueGroup.DialogueNode(null, type, id) { text = text, dontLocalize = true, connections = Array.ConvertAll(to, c => new DialogueGroup.Connection(c)) };
+	}
+
+	static void Confirm()
+	{
+		Rewired.Player pad = InputController.I().Controller();
+		pad.SetButton(RewiredConsts.Action.Select, true);
+		Host.Frame();
+		pad.SetButton(RewiredConsts.Action.Select, false);
+		Host.Frame();
+	}
+
+	// J40: talking to a villager walks the player over, shows her line with its replacements and
+	// the reply choices; the chosen reply leads to its own line, and the end node closes the talk,
+	// back in normal play, with the villager met and the talk counted.
+	[Fact]
+	public void TalkingToAVillagerRunsHerLinesAndTheChosenReply()
+	{
+		Running();
+		TalkScene();
 		GameObject hook = new GameObject("arahHook");
 		hook.transform.position = new Vector3(0, 0, 4);
 		Host.Frame();
@@ -422,7 +745,7 @@ public class QuestTests
 			Node(2, DialogueGroup.NodeType.response, "No", 4),
 			Node(3, DialogueGroup.NodeType.dialogue, "Great!", 5),
 			Node(4, DialogueGroup.NodeType.dialogue, "Oh well.", 5),
-			Node(5, DialogueGroup.NodeType.dialogueAction, "ok"),
+			Node(5, DialogueGroup.NodeType.dialogueAction, "ok", 0),
 		};
 		chat.nodes[5].action = DialogueGroup.DialogueAction.endDialogue;
 		DialogueHandler.I().OverridePrimaryDialogue(chat, NPCName.arah);
@@ -453,5 +776,56 @@ public class QuestTests
 		Confirm();
 		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && UI_DialogueBubble_NPC.instance == null, 600));
 		Assert.Equal(1, Stats.Statistics.I().GetCountOfAction(Stats.ActionType.npcMet));
+	}
+
+	/// <summary>A cutscene with arah at the hooks prefab's "arahSpot", saying line and ending the tree.</summary>
+	static CutsceneTemplate Cutscene(string line)
+	{
+		CutsceneTemplate scene = ScriptableObject.CreateInstance<CutsceneTemplate>();
+		scene.actors = new[] { new CutsceneTemplate.Actor { npc = NPCName.arah, startAtHook = "arahSpot" } };
+		scene.hooks = AssetRegistry.Load<GameObject>("Assets/Prefabs/Cutscenes/hooks.prefab");
+		scene.preDialogueRoutine = scene.preDialogueRoutine2 = "";
+		scene.resetEveryoneAtEnd = true;
+		scene.dialogueGroup = ScriptableObject.CreateInstance<DialogueGroup>();
+		scene.dialogueGroup.nodes = new[] { Node(0, DialogueGroup.NodeType.dialogue, line, 1), Node(1, DialogueGroup.NodeType.dialogueAction, "end", 0) };
+		scene.dialogueGroup.nodes[1].action = DialogueGroup.DialogueAction.endDialogueCutscene;
+		return scene;
+	}
+
+	// J37: a cutscene puts its actors on the template's hooks, holds the game in the cutscene
+	// state while its lines run, chains into the next template, and at the last one's end hands
+	// the game back, clears its actors and runs its end action.
+	[Fact]
+	public void ACutsceneRunsItsLinesChainsOnAndHandsBackControl()
+	{
+		Running();
+		TalkScene();
+		World.RegisterFader();
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Cutscenes/hooks.prefab", root =>
+		{
+			World.Child<InteractionHook>(root, "arahSpot").transform.position = new Vector3(2, 0, 3);
+		});
+		CutsceneTemplate first = Cutscene("Welcome to town!");
+		first.chainedCutscene = Cutscene("See you around.");
+		bool ended = false;
+		Host.Frame();
+		NewCutsceneSystem.StaticGO(first);
+		NewCutsceneSystem.instance.endAction_afterFade += () => ended = true;
+
+		foreach (string line in new[] { "Welcome to town!", "See you around." })
+		{
+			// The cutscene talks in the zoomed bubble.
+			Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC_Zoom.instance != null && UI_DialogueBubble_NPC_Zoom.instance.scrollingText.GetComponent<TMP_Text>().text == line, 600));
+			NPCController arah = NPCController.Get(NPCName.arah);
+			Assert.NotNull(arah);
+			Assert.Equal(new Vector3(2, 0, 3), arah.transform.position);
+			Assert.Equal(GameManager.GameState.dialogue, GameManager.I().currentState);
+			Assert.False(ended);
+			Confirm();
+			Confirm();
+			Confirm();
+		}
+		Assert.True(Host.RunUntil(() => ended && GameManager.I().InNormalState() && NewCutsceneSystem.instance == null, 600));
+		Assert.True(Host.RunUntil(() => NPCController.Get(NPCName.arah) == null, 60));
 	}
 }

@@ -537,5 +537,220 @@ public class ShopTests
 		Assert.True(shop.shopOpenedToday);
 		Assert.True(shop.ShopInventoryNotEmpty());
 	}
+
+	/// <summary>
+	/// The shop scene's customer parts: the main camera the reactions face, the lighting the NPCs
+	/// count into, SceneData with the entrance from town (its "npc" point), the town door with no
+	/// door leaves, the reaction prefab, and arah's shop NPC prefab on its NavMeshAgent.
+	/// </summary>
+	static void ShopCustomers(NPCName who)
+	{
+		GameObject rig = new GameObject("CameraRig");
+		CameraLerp lerp = rig.AddComponent<CameraLerp>();
+		lerp.pitchController = lerp.twistController = World.Child<Transform>(rig, "pitch");
+		GameObject cam = new GameObject("Main Camera", typeof(Camera));
+		cam.tag = "MainCamera";
+		cam.transform.SetParent(lerp.pitchController, false);
+		lerp.cameraTransform = cam.transform;
+		World.RegisterPlayer();
+		Player.instance = UnityEngine.Object.Instantiate(DataLibrary.Get().playerPrefab2).GetComponent<Player>();
+		Panel<UI_ShoppingTooltip>(delegate(GameObject root, UI_ShoppingTooltip bar)
+		{
+			root.AddComponent<Canvas>();
+			bar.checkoutSequence = ScriptableObject.CreateInstance<AudioSequence>();
+			bar.checkoutSequence.chain = new[] { new AudioProperties() };
+		});
+		AssetRegistry.RegisterPrefab("Assets/UI/EnergyMeter.prefab", root => Wire(World.Child<EnergyMeter>(root, "meter"), 2));
+		Panel<UI_GameHUD>();
+		World.RegisterFader();
+		new GameObject("closeCam_point");
+		Panel<UI_GenericModal>();
+		Panel<UI_PlayerShopSummary>(delegate(GameObject root, UI_PlayerShopSummary summary)
+		{
+			World.Child<Button>(summary.list.uiList.sourceItem, "btn");
+			GameObject details = World.Child<RectTransform>(summary.list.uiList.sourceItem, "stat_details").gameObject;
+			World.Child<Image>(details, "sprite");
+			World.Child<TextMeshProUGUI>(details, "nameTxt");
+			World.Child<TextMeshProUGUI>(World.Child<RectTransform>(details, "gummy_area").gameObject, "gummies");
+			World.Child<TextMeshProUGUI>(details, "xpTxt");
+			GameObject bonus = World.Child<RectTransform>(details, "bonus").gameObject;
+			World.Child<TextMeshProUGUI>(World.Child<Image>(bonus, "stat").gameObject, "statTxt");
+			World.Child<TextMeshProUGUI>(bonus, "txt");
+		});
+		Panel<UI_DialogueBubble_WithinModal>(delegate(GameObject root, UI_DialogueBubble_WithinModal bubble)
+		{
+			World.Child<RectTransform>(root, "bottomLeft");
+			bubble.bubbleRoot = World.Child<RectTransform>(root, "bubble");
+			bubble.scrollingText = World.Child<TextMeshProUGUI>(bubble.bubbleRoot.gameObject, "text").gameObject.AddComponent<NewScrollingText>();
+			bubble.nameContainer = World.Child<ContainedText>(bubble.bubbleRoot.gameObject, "name");
+			bubble.nameContainer.textComponent = World.Child<TextMeshProUGUI>(bubble.nameContainer.gameObject, "text");
+			bubble.nameContainer.container = (RectTransform)bubble.nameContainer.transform;
+			bubble.characterName = new TMP_Text[] { World.Child<TextMeshProUGUI>(root, "name0"), World.Child<TextMeshProUGUI>(root, "name1") };
+			StayOnScreenElement sos = root.AddComponent<StayOnScreenElement>();
+			sos.moveableRectTr = sos.sizeRectTr = bubble.bubbleRoot;
+			bubble.responsesList = World.Child<UI_List>(root, "responses");
+			bubble.responsesList.sourceItem = World.Child<RectTransform>(bubble.responsesList.gameObject, "response").gameObject;
+		});
+		Panel<UI_ShopCheckout>(delegate(GameObject root, UI_ShopCheckout checkout)
+		{
+			checkout.defaultTextObj = ScriptableObject.CreateInstance<TutorialTextObject>();
+			checkout.defaultTextObj.texts = new[] { "How much for this?" };
+			checkout.energyMeterPrefab = AssetRegistry.Load<GameObject>("Assets/UI/EnergyMeter.prefab");
+			GameObject forEnergy = World.Child<RectTransform>(root, "forEnergy").gameObject;
+			World.Child<RectTransform>(forEnergy, "offScreen");
+			World.Child<RectTransform>(forEnergy, "onScreen");
+			World.Child<RenderUIMesh>(root, "itemMesh");
+			foreach (GameObject btn in new[] { checkout.normalBtn, checkout.haggleBtn, checkout.negotiateBtn, checkout.respinBtn, checkout.doneBtn })
+			{
+				btn.AddComponent<ToolTippableUI>();
+			}
+		});
+		new GameObject("LightingSystem").AddComponent<LightingSystem>().manualControl = true;
+		SceneData data = new GameObject("SceneData").AddComponent<SceneData>();
+		data.sceneEntrances = World.Child<Transform>(data.gameObject, "sceneEntrances");
+		SceneEntrance entrance = World.Child<SceneEntrance>(data.sceneEntrances.gameObject, "fromTown");
+		entrance.connectedScene = SceneTag.newBadgetown_whitebox;
+		entrance.transform.position = new Vector3(0.75f, 0, 0.75f);
+		World.Child<Transform>(entrance.gameObject, "npc");
+		DoorToScene door = new GameObject("door").AddComponent<DoorToScene>();
+		door.leadsToScene = SceneTag.newBadgetown_whitebox;
+		door.doors = new Door[0];
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/ShopReaction.prefab", delegate(GameObject root)
+		{
+			foreach (string r in new[] { "FoundItem", "Impatient", "LeaveLine", "Decisive", "Question", "BonusHeart" })
+			{
+				World.Child<SpriteRenderer>(root, r).gameObject.SetActive(false);
+			}
+		});
+		PlayerShopLibrary.Get().reactionPrefab = AssetRegistry.Load<GameObject>("Assets/Prefabs/ShopReaction.prefab");
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/NPCs/" + who + ".prefab", delegate(GameObject root)
+		{
+			root.AddComponent<UnityEngine.AI.NavMeshAgent>();
+			root.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = "npc" };
+			NPCController npc = root.AddComponent<NPCController>();
+			npc.neck = World.Child<Transform>(root, "neck");
+			npc.head = World.Child<Transform>(npc.neck.gameObject, "head");
+			World.Child<Transform>(root, "rightHand");
+			FaceAnimator face = World.Child<FaceAnimator>(npc.head.gameObject, "face");
+			face.mouthMesh = World.Child<MeshFilter>(face.gameObject, "mouth");
+			face.mouthMesh.gameObject.AddComponent<MeshRenderer>();
+			face.faceData = ScriptableObject.CreateInstance<FaceData>();
+			face.faceData.eyes = new FaceData.MeshTransform[0];
+			face.justBlink = true;
+			Wire(face, 1);
+		});
+		DialogueGestureLibrary gestures = ScriptableObject.CreateInstance<DialogueGestureLibrary>();
+		gestures.gestures = Array.ConvertAll(Enum.GetNames(typeof(DialogueGroup.DialogueGesture)), n => new DialogueGestureLibrary.Gesture { name = n });
+		NPCLibrary.Get().gestureLib = gestures;
+		StaticNPCData.Get(who).prefab = AssetRegistry.Load<GameObject>("Assets/Prefabs/NPCs/" + who + ".prefab");
+		NPCLibrary.Get().allowedShopNPCS = new[] { who };
+	}
+
+	[Fact]
+	public void J27_AVisitingCustomerBuysTheDisplayedItemAtItsComputedPriceAndLeavesAtClosing()
+	{
+		NewGame(SceneTag.playerShop);
+		AlertPanel();
+		Panel<UI_ConfirmationDialog>();
+		GameManager.I().timeOfDayInTicks = PlayerShopLibrary.Get().openTime + 10;
+		Vector3 centre = new Vector3(2, 0, 2);
+		ShopScene(centre);
+		ShopCustomers(NPCName.arah);
+		var cup = Item<CollectableItem>("7eacc0f0000000000000000000000001");
+		StaticNPCData.Get(NPCName.arah).shoppingPreferredItems = new[] { cup };
+		ShopOpenSign sign = new GameObject("openSign", typeof(Interactable)).AddComponent<ShopOpenSign>();
+		sign.sign = World.Child<Transform>(sign.gameObject, "sign");
+		sign.GetComponent<Interactable>().interactor = sign;
+		PlayerShopManager shop = PlayerShopManager.I();
+		var shelfContents = new InventoryContainer();
+		shelfContents.Add(cup, 1);
+		Assert.True(TileStuff.TileManager.I().PlaceItem_New(Item<PlaceableItem>("5e1f0000000000000000000000000001"), centre, 0, SceneTag.playerShop, true, shelfContents));
+		shop.SceneWasLoaded(SceneTag.playerShop);
+		InventoryManager.I().money = 0;
+
+		Press(sign);
+		UI_ConfirmationDialog.instance.Yes();
+		Assert.True(shop.shopIsOpen);
+
+		// The spawn loop sends arah in; she browses, finds the cup she prefers and queues at the register.
+		Assert.True(Host.RunUntil(() => shop.checkoutQueue != null && shop.checkoutQueue.Count == 1 && shop.checkoutQueue[0].purchaseState == CustomerState.PurchaseState.WaitingToCheckout, 3000, 0.1f));
+		CustomerState arah = shop.checkoutQueue[0];
+		Assert.Equal(NPCName.arah, arah.customerNpc);
+		Assert.Same(cup, arah.heldItem);
+		Assert.NotNull(NPCController.GetShopVersion(NPCName.arah));
+		Assert.False(shop.ShopInventoryNotEmpty());
+
+		// The player rings her up at the register: the ring-up bar runs, then the checkout's normal sale.
+		ShopRegisterInteractor register = new GameObject("register", typeof(Interactable), typeof(MeshFilter)).AddComponent<ShopRegisterInteractor>();
+		register.goIntoHere = World.Child<Transform>(register.gameObject, "goIntoHere");
+		register.registerIndicator = World.Child<Transform>(register.gameObject, "indicator").gameObject;
+		register.GetComponent<Interactable>().interactor = register;
+		register.ringingUpCustomer = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
+		Press(register);
+		Assert.True(Host.RunUntil(() => UI_ShopCheckout.instance != null, 600));
+		int[] stats = shop.GetSellStats(arah, PlayerShopManager.ShopPurchaseType.Normal);
+		Assert.Equal(new[] { 115, 10 }, stats);
+		int price = cup.Price(115, PurchaseHook.Currency.gummies);
+		// Arah says her line in the checkout's speech bubble.
+		Assert.True(Host.RunUntil(() => UI_DialogueBubble_WithinModal.instance != null, 600));
+		Host.RunFrames(2);
+		Assert.Equal("How much for this?", UI_DialogueBubble_WithinModal.instance.scrollingText.GetComponent<TMP_Text>().text);
+		UI_ShopCheckout.instance.NormalSaleBtn();
+		Assert.Equal(price, InventoryManager.I().money);
+		PlayerShopManager.ShopPurchaseEntry sale = Assert.Single(shop.purchaseHistory);
+		Assert.Same(cup, sale.soldItem);
+		Assert.Equal(price, sale.gummiesPrice);
+		Assert.Equal(10, sale.xpAmount);
+		Assert.Equal(0, shelfContents.itms[0].amt);
+		Assert.Equal(CustomerState.PurchaseState.Leaving, arah.purchaseState);
+		Assert.True(Host.RunUntil(() => shop.peopleInShop.Count == 0, 600, 0.1f));
+		Assert.Null(NPCController.GetShopVersion(NPCName.arah));
+
+		// Closing time: the shop closes, fades to the day's summary, which adds the sales XP (a level at 8).
+		GameManager.I().timeOfDayInTicks = PlayerShopLibrary.Get().closeTime + 1;
+		Host.RunFrames(1);
+		Assert.False(shop.shopIsOpen);
+		Assert.True(Host.RunUntil(() => UI_PlayerShopSummary.instance != null && shop.playerShopLevel == 2, 600, 0.1f));
+		Assert.Equal(2, shop.playerShopXP);
+		Assert.Equal(1, shop.upgradePoints);
+		Assert.True(shop.shopActuallyClosed);
+	}
+
+	[Fact]
+	public void J26_ThePetitionsFirstViewingPlaysItsOpeningAndMovesTheStoryOn()
+	{
+		NewGame(SceneTag.playerHouse);
+		Panel<UI_Oobnet_SignNotif>();
+		Panel<UI_OobnetModal>();
+		Panel<UI_OobnetOverlay>();
+		Panel<UI_OobnetPetition>(delegate(GameObject root, UI_OobnetPetition page)
+		{
+			page.introComments = new[] { "Signed!", "Me too!" };
+			GameObject entry = page.listEntry;
+			World.Child<TextMeshProUGUI>(World.Child<RectTransform>(entry, "CommentEntry").gameObject, "CommentText");
+			World.Child<TextMeshProUGUI>(entry, "CommentSignature");
+			page.signatureCounter.onscreenNum = World.Child<TextMeshProUGUI>(page.signatureCounter.gameObject, "num");
+		});
+		Assert.NotNull(EventChain_Oobnet.instance);
+		QuestManager.I().oobnet_state = EventChain_Oobnet.EventState.seeOobnetFirstTime;
+
+		// Oobnet_Interactor's zoom boots the browser straight to the petition; its page loads behind the overlay.
+		UIManager.I().GetPanel<UI_OobnetModal>().Init(true);
+		Assert.True(Host.RunUntil(() => UI_OobnetPetition.instance != null, 300));
+		UI_OobnetPetition petition = UI_OobnetPetition.instance;
+		Assert.Same(petition, UI_OobnetModal.instance.currentPage);
+		Assert.False(petition.canClose);
+		// Two signatures come in, then the two commenters' comments.
+		Assert.True(Host.RunUntil(() => petition.signatureCounter.actualCounter == 2, 600));
+		Assert.True(Host.RunUntil(() => petition.listTransform.childCount == 2, 600));
+		TMP_Text[] signatures = Array.FindAll(petition.listTransform.GetComponentsInChildren<TMP_Text>(), t => t.name == "CommentSignature");
+		Assert.Equal(StaticNPCData.Get(NPCName.nullwhere_nilda).npcName_obj, signatures[0].text);
+		Assert.Equal(StaticNPCData.Get(NPCName.mamoonia_downmark).npcName_obj, signatures[1].text);
+		Assert.Equal(EventChain_Oobnet.EventState.seeOobnetFirstTime, EventChain_Oobnet.GetES());
+
+		// The browser closes itself and the story moves on.
+		Assert.True(Host.RunUntil(() => EventChain_Oobnet.GetES() == EventChain_Oobnet.EventState.sawOobnetPetition, 600));
+		Assert.True(Host.RunUntil(() => UI_OobnetModal.instance == null, 300));
+	}
 }
 
