@@ -37,6 +37,8 @@ public static class GameHost
 
 	public const string UICamera = "Assets/UI/UICamera.prefab";
 
+	public const int Seed = 1;
+
 	/// <summary>
 	/// Registers the prefab of panel T as a panel prefab is laid out: a Canvas and CanvasScaler on
 	/// the root, a "panel" child with a CanvasGroup, the plain open/close tween, and whatever
@@ -81,6 +83,8 @@ public static class GameHost
 	{
 		Host.Reset();
 		Host.ReloadStatics(typeof(GameLoader).Assembly);
+		// One seed for every run, so a run repeats exactly.
+		UnityEngine.Random.InitState(Seed);
 		AssetRegistry.DataRoot = FindDataRoot();
 		Application.persistentDataPath = persistentPath ?? Path.Combine(Path.GetTempPath(), "game-persistent");
 		Directory.CreateDirectory(Application.persistentDataPath);

@@ -151,6 +151,8 @@ namespace UnityEngine
 			s_InFrame = true;
 			try
 			{
+				// Destroys asked for between frames (the host's own calls) took effect at the end of the frame they belong to.
+				ProcessDestroys();
 				Time.BeginFrame(dt);
 				SceneManager.ProcessPendingLoads();
 				RunStarts();

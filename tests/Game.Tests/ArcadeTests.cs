@@ -668,10 +668,20 @@ public class ArcadeTests
 			Fill(panel, "gameRenderer", World.Child<UnityEngine.UI.RawImage>(root, "renderer"));
 		});
 		Panel<Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_GameOver>((root, panel) => FillGameOver(root, panel));
+		Panel<Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_LevelEnd>(delegate(GameObject root, Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_LevelEnd panel)
+		{
+			Fill(panel, "btnContinue", World.Child<UnityEngine.UI.Button>(root, "continue"));
+			foreach (string part in new[] { "levelScores", "totalScores" })
+			{
+				var group = World.Child<RectTransform>(root, part);
+				Text(group.gameObject, "text");
+				Fill(panel, part, group);
+			}
+		});
 	}
 
-	/// <summary>A track section; with a `kind` it holds one obstacle spawner with that collectable in each lane.</summary>
-	static GameObject LegsySection(string kind, GameObject collectable)
+	/// <summary>A track section; with collectables it holds one obstacle spawner with each of them in each lane.</summary>
+	static GameObject LegsySection(string kind, params GameObject[] collectables)
 	{
 		return AssetRegistry.RegisterPrefab("Assets/Minigames/LegsyRunner/Section_" + kind + ".prefab", delegate(GameObject go)
 		{
@@ -679,7 +689,7 @@ public class ArcadeTests
 			section.length = 20f;
 			section.connectorTr = World.Child<Transform>(go, "connector");
 			section.connectorTr.localPosition = new Vector3(0f, 0f, 20f);
-			if (collectable == null)
+			if (collectables.Length == 0)
 			{
 				return;
 			}
@@ -687,7 +697,10 @@ public class ArcadeTests
 			foreach (string lane in new[] { "laneLeftTr", "laneMidTr", "laneRightTr" })
 			{
 				Transform tr = World.Child<Transform>(spawnerGo, lane);
-				UnityEngine.Object.Instantiate(collectable, tr).name = kind;
+				foreach (GameObject collectable in collectables)
+				{
+					UnityEngine.Object.Instantiate(collectable, tr).name = collectable.name;
+				}
 			}
 			var spawner = spawnerGo.AddComponent<Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_ObstacleSpawner>();
 			foreach (string lane in new[] { "laneLeftTr", "laneMidTr", "laneRightTr" })
@@ -697,21 +710,26 @@ public class ArcadeTests
 		});
 	}
 
-	/// <summary>A collectable with its mode-"a" settings.</summary>
-	static GameObject LegsyCollectable(string kind, int lives, bool goFast)
+	/// <summary>A collectable with its settings per mode (a weight of 0 keeps it out of that mode).</summary>
+	static GameObject LegsyCollectable(string kind, int lives, bool goFast, int pointsB = 0, int weightA = 1, int weightB = 1)
 	{
 		return AssetRegistry.RegisterPrefab("Assets/Minigames/LegsyRunner/" + kind + ".prefab", delegate(GameObject go)
 		{
 			go.AddComponent<Rigidbody>();
 			go.AddComponent<BoxCollider>();
 			var collectable = go.AddComponent<Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_Collectable>();
-			Fill(collectable, "allSettings", new[] { new Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_Collectable.CollectableSettings { gameMode = "a", lives = lives, goFast = goFast, collectSound = Sound() } });
+			Fill(collectable, "allSettings", new[]
+			{
+				new Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_Collectable.CollectableSettings { gameMode = "a", lives = lives, goFast = goFast, spawnProbability = weightA, collectSound = Sound() },
+				new Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_Collectable.CollectableSettings { gameMode = "b", lives = lives, points = pointsB, spawnProbability = weightB, collectSound = Sound() }
+			});
 		});
 	}
 
 	/// <summary>
 	/// The runner cabinet's scene: its light, camera and start-screen backdrop, the manager, Legsy,
-	/// a plain first/last piece and two sections (crates, rocks) that the spawner alternates.
+	/// a plain first piece, a last piece holding the level-end trigger, and two sections that the
+	/// spawner alternates: rocks, and crates (mode "a") or 60-point gems (mode "b") in the same slots.
 	/// </summary>
 	static void LegsyScene()
 	{
@@ -731,8 +749,15 @@ public class ArcadeTests
 			Fill(legsy, "legsyMaterial", new Material((Shader)null));
 			Fill(legsy, "bamParticle", World.Child<ParticleSystem>(go, "bam"));
 		});
-		GameObject plain = LegsySection("plain", null);
-		GameObject crates = LegsySection("crate", LegsyCollectable("crate", 0, false));
+		GameObject plain = LegsySection("plain");
+		GameObject end = AssetRegistry.RegisterPrefab("Assets/Minigames/LegsyRunner/Section_end.prefab", delegate(GameObject go)
+		{
+			var section = go.AddComponent<Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_LevelSection>();
+			section.length = 20f;
+			section.connectorTr = World.Child<Transform>(go, "connector");
+			World.Child<BoxCollider>(go, "finish").gameObject.AddComponent<Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_EndLevelTrigger>();
+		});
+		GameObject crates = LegsySection("crate", LegsyCollectable("crate", 0, false, weightB: 0), LegsyCollectable("gem", 0, false, 60, weightA: 0));
 		GameObject rocks = LegsySection("rock", LegsyCollectable("rock", -1, false));
 		GameObject backdrop = AssetRegistry.RegisterPrefab("Assets/Minigames/LegsyRunner/StartScreenBg.prefab", delegate(GameObject go)
 		{
@@ -746,7 +771,7 @@ public class ArcadeTests
 		Fill(manager, "playerPrefab", player);
 		Fill(manager, "playerSpawnLocation", World.Child<Transform>(scene, "spawn"));
 		Fill(manager, "firstPiece", plain);
-		Fill(manager, "lastPiece", plain);
+		Fill(manager, "lastPiece", end);
 		Fill(manager, "levelSectionPrefabs", new[] { crates, rocks });
 		Fill(manager, "speedParticles", World.Child<ParticleSystem>(scene, "speed"));
 		Fill(manager, "startScreenBgPrefab", backdrop);
@@ -826,6 +851,83 @@ public class ArcadeTests
 			Assert.True(Host.RunUntil(() => Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_StartScreen.instance != null, 120));
 			Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_StartScreen.instance.BtnOnQuit();
 		});
+	}
+
+	[Fact]
+	public void J52_LegsyRunnerBScoresPickupsOnlyEndsALevelAtTheLastPieceAndReturnsToTheHub()
+	{
+		NewGame();
+		RegisterLegsyPanels();
+		InventoryManager.PlayerInv().Add(Item(Token), 1);
+		ArcadeMinigamesManager.SetTicketsOwed(0, false);
+		// The hub's "b" cabinet sets the mode before the shared scene loads.
+		EnterCabinet(SceneTag.arcade_legsyRunner, "b", LegsyScene);
+		Assert.Equal("arcadeLegsyRunnerB", Minigames.ArcadeLegsyRunner.ArcadeLegsyRunnerManager.GetMinigameID());
+		var manager = Minigames.ArcadeLegsyRunner.ArcadeLegsyRunnerManager.instance;
+		Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_StartScreen.instance.OnStartBtn();
+		Assert.True(Host.RunUntil(() => manager.IsPlaying && manager.BoardTransform.GetComponentsInChildren<Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_LevelSection>().Length == 6, 120));
+		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(Item(Token)));
+		Func<string, Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_Collectable> ahead = kind => manager.BoardTransform
+			.GetComponentsInChildren<Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_Collectable>()
+			.FirstOrDefault(c => c.name == kind && c.GetComponent<Collider>().enabled);
+
+		// Running scores nothing; the crate slots hold gems here, and a gem scores its 60.
+		Host.RunFrames(60);
+		Assert.Equal(12f, manager.GetMoveSpeed());
+		Assert.Equal(0, manager.GetScore());
+		Assert.Null(ahead("crate"));
+		Assert.True(Host.RunUntil(() => ahead("gem") != null, 600));
+		ahead("gem").SendMessage("OnTriggerEnter", Minigames.ArcadeLegsyRunner.ArcadeLegsyRunnerPlayer.instance.Collider);
+		Assert.Equal(60, manager.GetScore());
+		Assert.Equal(60, manager.GetLevelScore());
+
+		// After 45 s the next piece is the last; its trigger reaching Legsy ends the level (tenth-second frames).
+		Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_EndLevelTrigger finish = null;
+		Assert.True(Host.RunUntil(() => (finish = manager.BoardTransform.GetComponentInChildren<Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_EndLevelTrigger>()) != null, 600, 0.1f));
+		Assert.True(manager.GetLevelActiveTime() >= 45f);
+		Assert.True(Host.RunUntil(() => finish.transform.position.z <= 0f, 600, 0.1f));
+		finish.SendMessage("OnTriggerEnter", Minigames.ArcadeLegsyRunner.ArcadeLegsyRunnerPlayer.instance.Collider);
+		var levelEnd = Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_LevelEnd.instance;
+		Assert.NotNull(levelEnd);
+		Assert.Equal("+60", levelEnd.GetComponentsInChildren<TMP_Text>().First(t => t.name == "text").text);
+
+		// Continue (once the count-up is done) starts level 2: score kept, level score fresh, harder and faster.
+		var next = (UnityEngine.UI.Button)Read(levelEnd, "btnContinue");
+		Assert.True(Host.RunUntil(() => !next.interactable, 10));
+		Assert.True(Host.RunUntil(() => next.interactable, 300));
+		Assert.Equal("Total: 60", ((RectTransform)Read(levelEnd, "totalScores")).GetComponentInChildren<TMP_Text>().text);
+		next.onClick.Invoke();
+		// (The old board, Legsy with it, is gone before the new Legsy wakes.)
+		Assert.True(Host.RunUntil(() => manager.IsPlaying && Minigames.ArcadeLegsyRunner.ArcadeLegsyRunnerPlayer.instance != null && manager.BoardTransform.GetComponentsInChildren<Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_LevelSection>().Length == 6, 120));
+		Assert.Equal(60, manager.GetScore());
+		Assert.Equal(0, manager.GetLevelScore());
+		Assert.Equal(4f, manager.GetGameDifficulty());
+		Assert.Equal(3, manager.GetLives());
+
+		// Rocks cost lives here too; the third ends the run.
+		for (int lives = 2; lives >= 0; lives--)
+		{
+			Assert.True(Host.RunUntil(() => ahead("rock") != null, 600));
+			ahead("rock").SendMessage("OnTriggerEnter", Minigames.ArcadeLegsyRunner.ArcadeLegsyRunnerPlayer.instance.Collider);
+			Assert.Equal(lives, manager.GetLives());
+		}
+		Assert.False(manager.IsPlaying);
+
+		// Game over hands the pickups' 60 to the hub under "b": one ticket (under the lowest default, 100) and the best.
+		Assert.Equal(60, manager.GetScore());
+		Assert.Equal(1, ArcadeMinigamesManager.GetTicketsOwed());
+		Assert.Equal(60, Arcade.GetPlayerBestScore("arcadeLegsyRunnerB"));
+		Assert.NotNull(Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_GameOver.instance);
+
+		// Continue back to the start screen, quit: the hub's "b" cabinet pays out.
+		LeaveForTheHub(SceneTag.arcade_legsyRunner, "b", delegate
+		{
+			Host.RunFrames(100);
+			((UnityEngine.UI.Button)Read(Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_GameOver.instance, "btnContine")).onClick.Invoke();
+			Assert.True(Host.RunUntil(() => Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_StartScreen.instance != null, 120));
+			Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_StartScreen.instance.BtnOnQuit();
+		});
+		Assert.Equal("a", ArcadeMinigamesManager.GetGameMode());
 	}
 
 	// ---------------------------------------------------------------- J50 Herder ("Plobpen")

@@ -127,6 +127,300 @@ public class CreatureTests : IDisposable
 		Assert.Equal(1, Stats.Statistics.I().GetCountOfAction(Stats.ActionType.fedOoblet));
 	}
 
+	/// <summary>A list of rows (one per item) from a row template, as the info panel's prefab lays out its lists.</summary>
+	static ListBehaviourHandler RowList(GameObject parent, string name, Action<GameObject> row)
+	{
+		ListBehaviourHandler lbh = World.Child<ListBehaviourHandler>(parent, name);
+		lbh.selectFirstItem = false;
+		lbh.uiList = lbh.gameObject.AddComponent<UI_List>();
+		GameObject r = World.Child<ListBehaviourHandler_Element>(lbh.gameObject, "row").gameObject;
+		row(r);
+		lbh.uiList.sourceItem = r;
+		return lbh;
+	}
+
+	static UI_LinearMeter Meter(GameObject parent, string name)
+	{
+		UI_LinearMeter m = World.Child<UI_LinearMeter>(parent, name);
+		m.meterImg = World.Child<UnityEngine.UI.Image>(m.gameObject, "fill");
+		return m;
+	}
+
+	static AltButtonJuice2 Button(GameObject parent, string name)
+	{
+		AltButtonJuice2 b = World.Child<AltButtonJuice2>(parent, name);
+		World.Child<TMPro.TextMeshProUGUI>(b.gameObject, "label");
+		return b;
+	}
+
+	/// <summary>The grumboire's creature page with its info panel (worn-accessory slots, accessories in the bag, the roster lists), as its prefab lays it out.</summary>
+	static UI_GrumboireNewOoblets GrumboirePage()
+	{
+		GameObject root = new GameObject("grumboireOoblets", typeof(RectTransform));
+		GameObject infoGo = World.Child<RectTransform>(root, "info").gameObject;
+		UI_OobletInfoNew info = infoGo.AddComponent<UI_OobletInfoNew>();
+		info.oobletHook = World.Child<Transform>(infoGo, "oobletHook");
+		info.menu = World.Child<Transform>(infoGo, "menu");
+		info.offscreen_right = World.Child<Transform>(infoGo, "offscreen_right");
+		info.onScreen = World.Child<Transform>(infoGo, "onScreen");
+		info.xpText = World.Child<TMPro.TextMeshProUGUI>(infoGo, "xp");
+		info.xpMeter = Meter(infoGo, "xpMeter");
+		info.oobletLevel = Contained(infoGo, "level");
+		info.oobletNickname = Contained(infoGo, "nickname");
+		info.oobletSpecies = Contained(infoGo, "species");
+		info.sendHomeBtn = Button(infoGo, "sendHome");
+		info.accessoriesBtn = Button(infoGo, "accessories");
+		info.petBtn = Button(infoGo, "pet");
+		info.renameBtn = Button(infoGo, "rename");
+		info.retrieveBtn = Button(infoGo, "retrieve");
+		info.increasingIcon = World.Child<RectTransform>(infoGo, "increasing").gameObject;
+		info.accessories = World.Child<Accessories_Worn>(infoGo, "worn");
+		info.accessories.gameObject.AddComponent<CanvasGroup>();
+		info.accessories.oobletInfo = info;
+		info.accessories.wornLbh = RowList(info.accessories.gameObject, "slots", delegate(GameObject row)
+		{
+			Contained(row, "type");
+			GameObject btn = World.Child<ToolTipper>(row, "btn").gameObject;
+			World.Child<UnityEngine.UI.Image>(btn, "img");
+			World.Child<RectTransform>(row, "empty");
+		});
+		info.accessoriesInInventory = World.Child<OobletInfo_AccessoriesInInventory>(infoGo, "inBag");
+		info.accessoriesInInventory.oobletInfo = info;
+		info.accessoriesInInventory.lbh = RowList(info.accessoriesInInventory.gameObject, "items", delegate(GameObject row)
+		{
+			World.Child<UnityEngine.UI.Image>(World.Child<ToolTipper>(row, "btn").gameObject, "sprite");
+		});
+		info.oobletList = World.Child<UI_GenericOobletListModule>(root, "list");
+		info.oobletList.gameObject.AddComponent<MyContentSizeFitter>();
+		foreach (string name in new[] { "followBabies", "homeBuddies" })
+		{
+			OobletListRenderer r = World.Child<OobletListRenderer>(info.oobletList.gameObject, name);
+			r.gameObject.SetActive(false); // the sections' rows are not what this test reads
+			if (info.oobletList.followBabyList2 == null)
+				info.oobletList.followBabyList2 = r;
+			else
+				info.oobletList.homebuddyList2 = r;
+		}
+		UI_GrumboireNewOoblets page = root.AddComponent<UI_GrumboireNewOoblets>();
+		page.oobletInfo = info;
+		page.oobletList = info.oobletList;
+		return page;
+	}
+
+	// J31: choosing a follower on the grumboire's creature page focuses its info panel; rename opens
+	// the on-screen keyboard, whose done keeps the new name (shown on the panel); the accessories
+	// button lists the bag's accessories (a car only once the creature holds a permit), and picking
+	// one puts it on (out of the bag, into its slot); picking it again takes it off, back to the bag.
+	[Fact]
+	public void J31_InfoPanelRenamesAndDressesTheCreature()
+	{
+		NewGame();
+		PlayerOoblet po = Own(OobletStats.Status.following);
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+		World.RegisterPanel<UI_NewOnScreenKeyboard>((root, p) =>
+		{
+			p.controllerGrps = new GameObject[0];
+			p.keyboardGrp = World.Child<RectTransform>(root, "keyboard").gameObject;
+			p.inputField = World.Child<TMPro.TMP_InputField>(root, "field");
+			p.keyboardField = p.inputField.gameObject;
+			p.outputText = World.Child<TMPro.TextMeshProUGUI>(root, "output");
+			p.doneBtnGrp = World.Child<RectTransform>(root, "done").gameObject;
+		});
+		UI_GrumboireNewOoblets page = GrumboirePage();
+		UI_OobletInfoNew info = page.oobletInfo;
+		page.ChooseOoblet(po.stats);
+		Assert.Equal(UI_OobletInfoNew.State.focus, info.state);
+
+		info.RenameBtn();
+		UI_NewOnScreenKeyboard keyboard = UI_NewOnScreenKeyboard.instance;
+		Assert.NotNull(keyboard);
+		keyboard.inputField.text = "Bloop";
+		keyboard.Done();
+		Assert.Equal("Bloop", po.stats.NickName);
+		Assert.Equal(UI_OobletInfoNew.State.focus, info.state);
+		Assert.Equal("Bloop", info.oobletNickname.textComponent.text);
+
+		OobletAccessory car = AssetRegistry.Load<OobletAccessory>("Assets/Data/Items/Oobmobile.asset");
+		InventoryManager.PlayerInv().Add(car, 1);
+		info.AccessoriesBtn();
+		Assert.Equal(UI_OobletInfoNew.State.accessories, info.state);
+		ListBehaviourHandler bag = info.accessoriesInInventory.lbh;
+		Assert.Empty(bag.uiList.items); // no permit: the car is not offered
+		po.stats.hasDrivingPermit = true;
+		info.accessoriesInInventory.Refresh();
+		bag.uiList.items[0].GetComponent<ListBehaviourHandler_Element>().Click();
+		Assert.Contains(car, po.stats.accessories);
+		Assert.Same(car, po.stats.WornAccessoryOfType(OobletAccessory.AccessoryType.car));
+		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(car));
+
+		info.accessories.wornLbh.uiList.items[(int)OobletAccessory.AccessoryType.car].GetComponent<ListBehaviourHandler_Element>().Click();
+		Assert.DoesNotContain(car, po.stats.accessories);
+		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(car));
+	}
+
+	/// <summary>A creature list section (rows of name, level, XP meter, status, portrait hook), as the panels' prefabs lay it out.</summary>
+	static OobletListRenderer CreatureList(GameObject parent, string name, UI_Panel panel)
+	{
+		OobletListRenderer r = World.Child<OobletListRenderer>(parent, name);
+		r.panelIBelongTo = panel;
+		r.list = World.Child<ListBehaviourHandler>(r.gameObject, "list");
+		r.list.selectFirstItem = false;
+		r.list.uiList = r.list.gameObject.AddComponent<UI_List>();
+		r.scroller = World.Child<SimpleScroller2>(r.gameObject, "mask");
+		r.scroller.scrollRect = (RectTransform)r.list.transform;
+		GameObject row = World.Child<ListBehaviourHandler_Element>(r.gameObject, "row").gameObject;
+		GameObject btn = World.Child<ToolTipper>(row, "btn").gameObject;
+		World.Child<TMPro.TextMeshProUGUI>(World.Child<RectTransform>(World.Child<RectTransform>(btn, "oobletName").gameObject, "GameObject").gameObject, "name");
+		World.Child<TMPro.TextMeshProUGUI>(World.Child<RectTransform>(World.Child<RectTransform>(btn, "oobletLevel").gameObject, "GameObject").gameObject, "n");
+		Meter(btn, "xp");
+		World.Child<TMPro.TextMeshProUGUI>(World.Child<RectTransform>(btn, "status").gameObject, "n");
+		World.Child<RectTransform>(btn, "mobletHook");
+		row.SetActive(false);
+		r.prefab = row;
+		return r;
+	}
+
+	static void WildlandsPanels()
+	{
+		World.RegisterPanel<UI_Wildlands>(delegate(GameObject root, UI_Wildlands w)
+		{
+			w.challengeHeader = Contained(root, "header");
+			w.challengeDetails = Contained(root, "details");
+			w.curLevel = World.Child<TMPro.TextMeshProUGUI>(root, "curLevel");
+			w.nextLevel = World.Child<TMPro.TextMeshProUGUI>(root, "nextLevel");
+			w.points = World.Child<TMPro.TextMeshProUGUI>(root, "points");
+			w.meterSection = World.Child<RectTransform>(root, "meterSection").gameObject;
+			w.pointsMeter = Meter(w.meterSection, "meter");
+			GameObject buttons = World.Child<RectTransform>(root, "buttons").gameObject;
+			w.doneChallengeBtn = Button(World.Child<RectTransform>(buttons, "done").gameObject, "btn");
+			w.cancelChallengeBtn = Button(World.Child<RectTransform>(buttons, "cancel").gameObject, "btn");
+			w.deposit_lbh = RowList(root, "box", delegate(GameObject row)
+			{
+				World.Child<UnityEngine.UI.Image>(Button(row, "btn").gameObject, "icon");
+			});
+			w.challengeContainer = World.Child<RectTransform>(root, "challenge").gameObject;
+			w.noChallengeContainer = World.Child<RectTransform>(root, "noChallenge").gameObject;
+			Contained(w.noChallengeContainer, "text");
+			w.ready = World.Child<RectTransform>(root, "ready").gameObject;
+			w.checkbox = World.Child<RectTransform>(root, "checkbox").gameObject;
+			w.speeeed = 200;
+			w.rewardSection = World.Child<RectTransform>(root, "reward").gameObject;
+			w.rewardName1 = Contained(w.rewardSection, "name1");
+			w.rewardName2 = World.Child<TMPro.TextMeshProUGUI>(w.rewardSection, "name2");
+			w.rewardSprite = World.Child<UnityEngine.UI.Image>(w.rewardSection, "sprite");
+			w.endsSoon = World.Child<RectTransform>(root, "endsSoon").gameObject;
+			Contained(w.endsSoon, "text");
+			w.beginsSoon = World.Child<RectTransform>(root, "beginsSoon").gameObject;
+			Contained(w.beginsSoon, "text");
+			GameObject deposited = World.Child<MyContentSizeFitter>(root, "deposited").gameObject;
+			w.oobletList = CreatureList(deposited, "list", w);
+		});
+		World.RegisterPanel<UI_GenericOobletList>(delegate(GameObject root, UI_GenericOobletList panel)
+		{
+			panel.oobletList = World.Child<UI_GenericOobletListModule>(root, "module");
+			panel.oobletList.gameObject.AddComponent<MyContentSizeFitter>();
+			panel.oobletList.followBabyList2 = CreatureList(panel.oobletList.gameObject, "followBabies", panel);
+			panel.oobletList.homebuddyList2 = CreatureList(panel.oobletList.gameObject, "homeBuddies", panel);
+			panel.oobletList.followBabiesHeader = (RectTransform)Contained(panel.oobletList.gameObject, "followBabiesHeader").transform;
+			panel.oobletList.homebuddiesHeader = (RectTransform)Contained(panel.oobletList.gameObject, "homebuddiesHeader").transform;
+			panel.noFollowbabies = World.Child<RectTransform>(root, "noFollowbabies").gameObject;
+			panel.cancelButton = World.Child<RectTransform>(root, "cancel").gameObject;
+			panel.instructions = World.Child<TMPro.TextMeshProUGUI>(root, "instructions").gameObject;
+		});
+		World.RegisterPanel<UI_ConfirmationDialog>(delegate(GameObject root, UI_ConfirmationDialog panel)
+		{
+			panel.text = World.Child<TMPro.TextMeshProUGUI>(root, "text");
+			panel.box = World.Child<RectTransform>(root, "box");
+			panel.yesBtn = Contained(root, "yes");
+			panel.noBtn = Contained(root, "no");
+		});
+		World.RegisterPanel<UI_ErrorTip>(delegate(GameObject root, UI_ErrorTip tip)
+		{
+			tip.textContainer = Contained(root, "text");
+			tip.textContainer.gameObject.AddComponent<NewNewTest>();
+		});
+		AlertPanel();
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/FX/poof.prefab", go => go.AddComponent<ParticleSystem>());
+	}
+
+	/// <summary>The town's wildlands pod: the deposit interactor by the gate to the wilds (a door the pod opens), its walk-out points and camera.</summary>
+	static void WildlandsPod(Scene scene)
+	{
+		SceneEntrance toWilds = World.Child<SceneEntrance>(GameObject.Find("SceneData").GetComponent<SceneData>().sceneEntrances.gameObject, "sceneEntrance_badgetownWilds");
+		toWilds.connectedScene = SceneTag.badgetownWilds;
+		World.Child<Transform>(toWilds.gameObject, "player");
+		World.Child<Transform>(toWilds.gameObject, "npc");
+		GameObject gate = new GameObject("gate_wilds");
+		gate.transform.position = new Vector3(0, 0, 12);
+		DoorToScene door = gate.AddComponent<DoorToScene>();
+		door.leadsToScene = SceneTag.badgetownWilds;
+		door.doors = new Door[0];
+		GameObject pod = new GameObject("wildlandsPod");
+		pod.SetActive(false);
+		pod.transform.position = new Vector3(0, 0, 8);
+		World.Child<SinPositionAnimator>(pod, "alert");
+		OobletDepositInteractor deposit = pod.AddComponent<OobletDepositInteractor>();
+		pod.AddComponent<Interactable>().interactor = deposit;
+		deposit.oobletFrom = World.Child<Transform>(pod, "oobletFrom");
+		deposit.oobletTo = World.Child<Transform>(pod, "oobletTo");
+		deposit.oobletTo.localPosition = new Vector3(0, 0, 3);
+		deposit.cs1 = deposit.tinstleTaskCam = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
+		pod.SetActive(true);
+	}
+
+	// J36: at the town's wildlands pod the player's button opens the wildlands panel on the day's
+	// challenge (deposit an unusual creature); its "add" button lists the followers; choosing the
+	// unusual one and confirming walks it out through the gate into the wilds (deposited, out of the
+	// roster), the panel reopens, and its done button hands the met challenge in for 25 points.
+	// Keeping no creature is refused.
+	[Fact]
+	public void J36_PodDepositsACreatureAndTheChallengeIsDone()
+	{
+		NewGame();
+		PlayerOoblet keep = Own(OobletStats.Status.following);
+		PlayerOoblet unusual = OobletManager.I().MakePlayerOoblet(ShrumboTemplate(), true, false, OobletSpeciesData.SpeciesVariation.Rarity.unusual);
+		unusual.stats.status = OobletStats.Status.following;
+		WildlandsPanels();
+		// The challenge BeginNew picks for the day.
+		new WildlandsChallenge().Init(WildlandsChallenge.WildlandsChallengeType.unusualOoblet, false);
+		WildlandsChallenge c = QuestManager.I().wildlandsC;
+		EnterLevel(SceneTag.newBadgetown_whitebox, WildlandsPod);
+		OobletDepositInteractor pod = Object.FindObjectOfType<OobletDepositInteractor>();
+
+		Press(pod);
+		Assert.True(Host.RunUntil(() => UI_Wildlands.instance != null && !UI_Wildlands.instance.opening, 300));
+		Assert.True(c.seen);
+		Assert.True(OobletManager.I().wildlandsUIOpened);
+		Assert.False(c.ReadyToBeDone());
+
+		UI_Wildlands.instance.Button_AddAnOoblet();
+		Assert.True(Host.RunUntil(() => UI_GenericOobletList.instance != null && !UI_GenericOobletList.instance.opening, 300));
+		OobletListRenderer followers = UI_GenericOobletList.instance.oobletList.followBabyList2;
+		followers.TransformOfOoblet(unusual.stats).GetComponent<ListBehaviourHandler_Element>().Click();
+		Assert.True(Host.RunUntil(() => UI_ConfirmationDialog.instance != null && !UI_ConfirmationDialog.instance.opening, 300));
+		Assert.Contains(unusual.stats.NickName, UI_ConfirmationDialog.instance.text.text);
+		UI_ConfirmationDialog.instance.Yes();
+		Assert.True(Host.RunUntil(() => unusual.stats.status == OobletStats.Status.inWildlands, 1200));
+		Assert.DoesNotContain(unusual, OobletManager.I().playerOoblets);
+		Assert.Contains(unusual.stats, OobletManager.I().depositedOobletsInWildlands);
+		Assert.Equal(1, Stats.Statistics.I().GetCountOfAction(Stats.ActionType.depositedAnOoblet));
+		Assert.True(Host.RunUntil(() => UI_Wildlands.instance != null && !UI_Wildlands.instance.opening && !UI_Wildlands.instance.closing, 600));
+		Assert.True(c.ReadyToBeDone());
+
+		UI_Wildlands.instance.DoneBtn();
+		Assert.True(c.done);
+		Assert.Equal(25, WorldManager.I().wildlandsPoints);
+
+		// The last creature can't go: the list refuses it with a tip.
+		Host.RunFrames(60); // the points meter fills first
+		UI_Wildlands.instance.Button_AddAnOoblet();
+		Assert.True(Host.RunUntil(() => UI_GenericOobletList.instance != null && !UI_GenericOobletList.instance.opening && !UI_GenericOobletList.instance.closing, 300));
+		UI_GenericOobletList.instance.oobletList.followBabyList2.TransformOfOoblet(keep.stats).GetComponent<ListBehaviourHandler_Element>().Click();
+		Assert.NotNull(UI_ErrorTip.instance);
+		Assert.True(UI_ConfirmationDialog.instance == null); // no "are you sure" for the last one
+		Assert.Contains(keep, OobletManager.I().playerOoblets);
+	}
+
 	/// <summary>The alert that reports a finished action (a row template in its list), as its prefab lays it out.</summary>
 	static void AlertPanel()
 	{
@@ -647,7 +941,7 @@ public class CreatureTests : IDisposable
 		UI_BattleOobletSelector.instance.FleeButton();
 		Host.RunFrames(5);
 		Assert.True(BattleIn(BattleHandler.BattleState.playerChooseMove));
-		Assert.Null(UI_ConfirmationDialog.instance);
+		Assert.True(UI_ConfirmationDialog.instance == null); // no "are you sure" for the last one
 
 		Assert.True(BattleHandler.currentlyInBattle);
 	}

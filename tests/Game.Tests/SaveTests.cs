@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using LaundryBear;
 using OobSave;
+using TileStuff;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -328,6 +329,17 @@ public class SaveTests : IDisposable
 		int hoes = InventoryManager.PlayerInv().NumberOfThisItem(hoe);
 		GameManager.I().day = 12;
 		Player.instance.transform.position = new Vector3(6, 0, 2);
+		// A tilled and planted farm tile, a named creature and a started quest part-way done.
+		SeedItem seed = (SeedItem)FullItemLibrary.Get().GetItemByUUID("item-plampseed");
+		TileData tile = TileManager.I().FindOrCreateTile(SceneTag.playerFarm, new Vector3(5, 0, 7));
+		tile.FarmData().Till(null);
+		Assert.True(tile.FarmData().PlantSeed_Simple(seed));
+		WorldItemManager.CropTag crop = tile.FarmData().crop.cropTag;
+		OobletStats oob = OobletManager.I().MakePlayerOoblet(OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).defaultStats[0], true).stats;
+		oob.level = 4;
+		oob.nickName = "Sporey";
+		QuestStatus quest = QuestManager.I().InitiateQuest(NPCName.arah, EventLibrary.Get().pbh_findStatuePieces, true);
+		quest.SetManualNum(0, 1);
 		SaveFromPauseMenu();
 		string name = MetaManager.I().gameName;
 
@@ -347,6 +359,16 @@ public class SaveTests : IDisposable
 		Assert.Equal(12, gm.day);
 		Assert.Equal(hoes, InventoryManager.PlayerInv().NumberOfThisItem(hoe));
 		Assert.InRange(Vector3.Distance(Player.instance.transform.position, new Vector3(6, 0, 2)), 0f, 0.5f);
+		TileData loadedTile = TileManager.I().FindTile(SceneTag.playerFarm, new Vector3(5, 0, 7));
+		Assert.Equal(TileStatus.farm, loadedTile.status);
+		Assert.True(loadedTile.FarmData().tilled && loadedTile.FarmData().cropPlanted);
+		Assert.Equal(crop, loadedTile.FarmData().crop.cropTag);
+		OobletStats loadedOob = OobletManager.I().playerOoblets.Single(o => o.stats.nickName == "Sporey").stats;
+		Assert.Equal(OobletSpecies.shrumbo, loadedOob.oobletType.species);
+		Assert.Equal(4, loadedOob.level);
+		QuestStatus loadedQuest = QuestManager.I().quests.Single(q => q.questData.referenceUUID == "quest-pbh_findStatuePieces");
+		Assert.Equal(NPCName.arah, loadedQuest.npc);
+		Assert.Equal(1, loadedQuest.subquestStatuses[0].manualNum);
 	}
 
 	[Fact]

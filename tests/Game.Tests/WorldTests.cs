@@ -312,18 +312,29 @@ public class WorldTests
 		Assert.Equal(100, inv.currentPlayerEnergy);
 	}
 
-	// J17: in town the player boards the balloon (LanderBalloon -> everyone on board -> the world
-	// map); choosing Mamoonia flies the map balloon there, "Set sail!" departs, the balloon scene
-	// change loads Mamoonia and the balloon lands at its station, where the player gets off at the
-	// entrance from town and play resumes.
+	// J17: in town the player and a follower board the balloon (LanderBalloon -> everyone on board
+	// -> the world map); choosing Mamoonia flies the map balloon there, "Set sail!" departs, the
+	// balloon scene change loads Mamoonia and the balloon lands at its station, where the player
+	// and the follower get off at the entrance from town and play resumes.
 	[Fact]
 	public void WorldMapSendsTheBalloonToTheChosenStation()
 	{
 		GameManager gm = Start();
 		RegisterBalloonWorld();
+		// A creature of the roster follows the player (its prefab as a creature's is laid out).
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Ooblets/Shrumbo.prefab", delegate(GameObject go)
+		{
+			go.AddComponent<UnityEngine.AI.NavMeshAgent>();
+			World.Child<Animator>(go, "rig").runtimeAnimatorController = new RuntimeAnimatorController { name = "ooblet" };
+			World.Child<MeshFilter>(go, "root");
+			go.AddComponent<OobletController>();
+		});
+		PlayerOoblet follower = OobletManager.I().MakePlayerOoblet(OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).defaultStats[0], true);
+		follower.stats.status = OobletStats.Status.following;
 		gm.sceneTransition = new SceneTransition(SceneTag.newBadgetown_whitebox, 0.4f, 0.4f, SceneTransition.TravelMode.walk);
 		gm.BeginLoadScene();
 		Assert.True(Host.RunUntil(() => gm.InNormalState() && gm.sceneTransition == null, 600));
+		Assert.NotNull(follower.FollowBaby);
 		WorldManager.I().scenesWeveBeenIn[(int)SceneTag.mamoonia] = true; // been there before
 		// The pilot waits at the landing spot (the balloon project's scene hook puts him there).
 		WorldManager.I().InstanceNPC(NPCName.gimble, GameObject.Find("balloonSpot_mustBePresentInBalloonScenes").transform, false, false);
@@ -341,7 +352,10 @@ public class WorldTests
 		Object.FindObjectOfType<LanderBalloon>().UseBalloon(null);
 		Assert.True(Host.RunUntil(() => UI_WorldMap.instance != null && !UI_WorldMap.instance.opening, 1200));
 		Assert.True(UI_WorldMap.instance.transform.Find("places/mamoonia").gameObject.activeSelf);
-		Assert.Same(Object.FindObjectOfType<HotAirBalloonCaller>().Balloon().transform.Find("playerStand"), Player.instance.transform.parent);
+		Transform balloon = Object.FindObjectOfType<HotAirBalloonCaller>().Balloon().transform;
+		Assert.Same(balloon.Find("playerStand"), Player.instance.transform.parent);
+		FollowBaby boarded = follower.FollowBaby;
+		Assert.Same(balloon.Find("oobletStand/hk"), boarded.transform.parent);
 
 		ListBehaviourHandler places = UI_WorldMap.instance.GetComponentInChildren<ListBehaviourHandler>();
 		GameObject mamoonia = System.Array.Find(places.uiList.items, i => i.GetComponent<UI_WorldMapLocation>().location == SceneTag.mamoonia);
@@ -354,6 +368,14 @@ public class WorldTests
 		Assert.Equal("mamoonia", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 		Assert.True(UI_WorldMap.instance == null);
 		Assert.InRange(Vector3.Distance(Player.instance.transform.position, new Vector3(30, 0, 0)), 0f, 6f);
+		// The follower travelled too: made anew in Mamoonia, off the balloon at its landing spot, following.
+		Assert.True(boarded == null);
+		FollowBaby landed = follower.FollowBaby;
+		Assert.NotNull(landed);
+		Assert.Equal("mamoonia", landed.gameObject.scene.name);
+		Assert.Null(landed.transform.parent);
+		Assert.True(landed.doFollow);
+		Assert.InRange(Vector3.Distance(landed.transform.position, new Vector3(30, 0, -4)), 0f, 3f);
 	}
 
 	/// <summary>
@@ -491,13 +513,30 @@ public class WorldTests
 		Assert.Equal("seedShop", Player.instance.gameObject.scene.name);
 		Assert.InRange(Vector3.Distance(Player.instance.transform.position, new Vector3(5, 0, 2)), 0f, 3.5f);
 	}
-	// J18: the context button on a forageable a few steps away: the player walks up to it, the
-	// pickup plays, then its action takes the item and spends the action's energy. Too tired, the
-	// same button is refused: no item, no energy spent.
+
+	/// <summary>
+	/// The pad's first context button pressed for one frame once the input loop's look-at
+	/// targeting (the interactables' quad tree, nearest in front within reach) picks `target`
+	/// and the player's controls are back (normal play, the fade-in over).
+	/// </summary>
+	static void ContextButtonOn(Interactable target)
+	{
+		Assert.True(Host.RunUntil(() => InputController.I().lookingAt == target && !InputController.I().playerControlsEscaped, 200));
+		Rewired.Player pad = InputController.I().Controller();
+		pad.SetButton(RewiredConsts.Action.Context1, true);
+		Host.Frame();
+		pad.SetButton(RewiredConsts.Action.Context1, false);
+	}
+
+	// J18: the context button on a forageable a few steps ahead: the input loop looks at it, the
+	// player walks up to it, the pickup plays, then its action takes the item and spends the
+	// action's energy. Too tired, the same button is refused: no item, no energy spent.
 	[Fact]
 	public void ContextButtonWalksToTheTargetRunsItAndSpendsEnergy()
 	{
 		GameManager gm = InTown();
+		MetaManager.userPreferences_preLoaded = new MetaManager.UserPreferences().Init(); // the input loop waits for them
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>(); // as every scene holds
 		InventoryManager inv = InventoryManager.I();
 		HarvestedItem plamp = (HarvestedItem)FullItemLibrary.Get().GetItemByUUID("item-plamp");
 		InventoryManager.PlayerInv().Add(plamp, 1); // owned before, so no first-find reward panel
@@ -511,7 +550,8 @@ public class WorldTests
 			return data.loadedInWorld;
 		}
 		Vector3 start = Player.instance.transform.position;
-		StaticPickup near = Grow(start + new Vector3(4, 0, 0));
+		Vector3 ahead = start + Player.instance.transform.forward * 2.5f;
+		StaticPickup near = Grow(ahead);
 		World.RegisterPanel<UI_SleepyDarkener>();
 		World.RegisterPanel<UI_BetterLittleAlert>((root, alert) =>
 		{
@@ -528,18 +568,18 @@ public class WorldTests
 		});
 		inv.SetEnergy(500);
 
-		Player.instance.SetInteractionTarget(near.GetComponent<Interactable>(), inv.SelectedHotbarItem(), 0);
+		ContextButtonOn(near.GetComponent<Interactable>());
 		Assert.True(Host.RunUntil(() => near == null, 600));
 		Assert.Equal(1 + plamp.WildQuantity(), InventoryManager.PlayerInv().NumberOfThisItem(plamp));
 		Assert.Equal(500 - JobLibrary.Get().energyCost_harvest, inv.currentPlayerEnergy);
-		Assert.InRange(Vector3.Distance(Player.instance.transform.position, start + new Vector3(4, 0, 0)), 0.5f, 1.5f);
+		Assert.InRange(Vector3.Distance(Player.instance.transform.position, ahead), 0.5f, 1.5f);
 		Assert.False(Player.instance.HasInteraction());
 
 		// Too tired: the player says "I need a nap..." in a thought bubble; confirm ends the line.
 		RegisterThoughtBubble();
-		StaticPickup far = Grow(Player.instance.transform.position + new Vector3(0, 0, 3));
+		StaticPickup far = Grow(Player.instance.transform.position + Player.instance.transform.forward * 2.5f);
 		inv.SetEnergy(1);
-		Player.instance.SetInteractionTarget(far.GetComponent<Interactable>(), inv.SelectedHotbarItem(), 0);
+		ContextButtonOn(far.GetComponent<Interactable>());
 		Assert.True(Host.RunUntil(() => UI_DialogueBubble_Player.instance != null, 600));
 		Assert.Equal(GameManager.GameState.dialogue, gm.currentState);
 		Assert.True(Host.RunUntil(() => UI_DialogueBubble_Player.instance.scrollingText.IsComplete(), 600));
