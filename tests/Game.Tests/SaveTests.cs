@@ -13,14 +13,13 @@ using Xunit;
 [Collection("engine")]
 public class SaveTests : IDisposable
 {
-	// What these tests change in the game's process-wide state (the prefs object, the save stamp)
-	// goes back as it was, so the classes after this one start as they would have.
+	// What these tests change in the game's process-wide state (the prefs object) goes back as it
+	// was, so the classes after this one start as they would have.
 	readonly MetaManager.UserPreferences prefsBefore = MetaManager.userPreferences_preLoaded;
 
 	public void Dispose()
 	{
 		MetaManager.userPreferences_preLoaded = prefsBefore;
-		ForgetLastSaveAttempt();
 	}
 
 	/// <summary>
@@ -48,20 +47,9 @@ public class SaveTests : IDisposable
 		GameManager gm = GameManager.I();
 		gm.sceneTransition = new SceneTransition(SceneTag.playerFarm, 0.4f, 0.4f, SceneTransition.TravelMode.walk);
 		gm.BeginLoadScene();
-		ForgetLastSaveAttempt();
 		Assert.True(Host.RunUntil(() => gm.InNormalState() && gm.sceneTransition == null && NewSaveManager.SafeToSave(), 900));
 		Assert.True(Player.HasInstance);
 		return folder;
-	}
-
-	/// <summary>
-	/// The game's no-spam rule counts from the last save attempt, a static stamp of the clock; the
-	/// engine's clock restarts with every test (a real process's never runs back), so the stamp a
-	/// previous test left is cleared as a fresh process would have it.
-	/// </summary>
-	static void ForgetLastSaveAttempt()
-	{
-		typeof(NewSaveManager).GetField("lastTimeSaveAttempted", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, 0f);
 	}
 
 	static void Panel<T>(Action<GameObject, T> build) where T : UI_Panel
