@@ -21,8 +21,7 @@ public class ActivityTests
 		Player player = UnityEngine.Object.Instantiate(DataLibrary.Get().playerPrefab2).GetComponent<Player>();
 		Player.instance = player;
 		WorldManager.I().CreateRegionLog(SceneTag.playerFarm);
-		AssetRegistry.RegisterPrefab("Assets/Audio/Source2D.prefab", go => go.AddComponent<AudioSource>());
-		AssetRegistry.RegisterPrefab("Assets/Audio/Source3D.prefab", go => go.AddComponent<AudioSource>());
+		World.RegisterAudioSources();
 		return player;
 	}
 

@@ -25,8 +25,7 @@ public class ArcadeTests
 		string folder = Path.Combine(Path.GetTempPath(), "arcadetests-" + Guid.NewGuid().ToString("N"));
 		GameHost.Prepare(folder);
 		World.RegisterPlayer();
-		AssetRegistry.RegisterPrefab("Assets/Audio/Source2D.prefab", go => go.AddComponent<AudioSource>());
-		AssetRegistry.RegisterPrefab("Assets/Audio/Source3D.prefab", go => go.AddComponent<AudioSource>());
+		World.RegisterAudioSources();
 		Panel<UI_ErrorTip>(delegate(GameObject root, UI_ErrorTip panel)
 		{
 			panel.textContainer = World.Child<ContainedText>(root, "text");

@@ -21,13 +21,7 @@ public class CreatureTests : IDisposable
 		World.NewGame();
 		// The user's preferences, as the menu loads them before a game (the input loop waits for them).
 		MetaManager.userPreferences_preLoaded = new MetaManager.UserPreferences().Init();
-		AssetRegistry.RegisterPrefab("Assets/Prefabs/Ooblets/Shrumbo.prefab", delegate(GameObject go)
-		{
-			go.AddComponent<UnityEngine.AI.NavMeshAgent>();
-			World.Child<Animator>(go, "rig").runtimeAnimatorController = new RuntimeAnimatorController { name = "ooblet" };
-			World.Child<MeshFilter>(go, "root");
-			go.AddComponent<OobletController>();
-		});
+		World.RegisterShrumbo();
 	}
 
 	/// <summary>
@@ -38,8 +32,7 @@ public class CreatureTests : IDisposable
 	{
 		World.RegisterFader();
 		World.RegisterPlayer();
-		AssetRegistry.RegisterPrefab("Assets/Audio/Source2D.prefab", go => go.AddComponent<AudioSource>());
-		AssetRegistry.RegisterPrefab("Assets/Audio/Source3D.prefab", go => go.AddComponent<AudioSource>());
+		World.RegisterAudioSources();
 		World.RegisterLevel(tag.ToString(), delegate(Scene scene)
 		{
 			new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();

@@ -24,8 +24,7 @@ public class FarmTests
 		}
 		Player.instance = body.AddComponent<Player>();
 		Player.BeInvisible();
-		AssetRegistry.RegisterPrefab("Assets/Audio/Source2D.prefab", go => go.AddComponent<AudioSource>());
-		AssetRegistry.RegisterPrefab("Assets/Audio/Source3D.prefab", go => go.AddComponent<AudioSource>());
+		World.RegisterAudioSources();
 		AssetRegistry.RegisterPrefab("Assets/UI/InventoryIconForShooting.prefab", delegate(GameObject go)
 		{
 			go.AddComponent<InventoryIconShooter>().cvs = go.AddComponent<Canvas>();
@@ -428,13 +427,7 @@ public class FarmTests
 	/// </summary>
 	static void CoopPanels()
 	{
-		AssetRegistry.RegisterPrefab("Assets/Prefabs/Ooblets/Shrumbo.prefab", delegate(GameObject go)
-		{
-			go.AddComponent<UnityEngine.AI.NavMeshAgent>();
-			World.Child<Animator>(go, "rig").runtimeAnimatorController = new RuntimeAnimatorController { name = "ooblet" };
-			World.Child<MeshFilter>(go, "root");
-			go.AddComponent<OobletController>();
-		});
+		World.RegisterShrumbo();
 		World.RegisterPanel<UI_OobCoopUI>(delegate(GameObject root, UI_OobCoopUI panel)
 		{
 			panel.oobletList = List(root, "ooblets", delegate(GameObject row)

@@ -72,8 +72,7 @@ public class SaveTests : IDisposable
 	{
 		World.RegisterPlayer();
 		World.RegisterFader();
-		AssetRegistry.RegisterPrefab("Assets/Audio/Source2D.prefab", go => go.AddComponent<AudioSource>());
-		AssetRegistry.RegisterPrefab("Assets/Audio/Source3D.prefab", go => go.AddComponent<AudioSource>());
+		World.RegisterAudioSources();
 		World.RegisterLevel("playerFarm", scene => new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>(),
 			(SceneTag.seedShop, new Vector3(3, 0, 4)));
 		Panel<UI_PlatformSaveError>(delegate(GameObject root, UI_PlatformSaveError panel)

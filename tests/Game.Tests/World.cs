@@ -24,6 +24,25 @@ public static class World
 		return found != null ? found : go.AddComponent<C>();
 	}
 
+	/// <summary>The 2D and 3D audio source prefabs (AudioLibrary.source2D/source3D) sounds play through.</summary>
+	public static void RegisterAudioSources()
+	{
+		AssetRegistry.RegisterPrefab("Assets/Audio/Source2D.prefab", go => go.AddComponent<AudioSource>());
+		AssetRegistry.RegisterPrefab("Assets/Audio/Source3D.prefab", go => go.AddComponent<AudioSource>());
+	}
+
+	/// <summary>The creature prefab the species data names: agent, animated rig, mesh root, controller.</summary>
+	public static void RegisterShrumbo()
+	{
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Ooblets/Shrumbo.prefab", delegate(GameObject go)
+		{
+			go.AddComponent<UnityEngine.AI.NavMeshAgent>();
+			Child<Animator>(go, "rig").runtimeAnimatorController = new RuntimeAnimatorController { name = "ooblet" };
+			Child<MeshFilter>(go, "root");
+			go.AddComponent<OobletController>();
+		});
+	}
+
 	/// <summary>
 	/// The screen fader prefab (UILibrary.fadeInFadeOut) every scene change fades through: a
 	/// canvas with the cover, circle and loading parts the fader tweens.

@@ -8,8 +8,7 @@ public class WorldTests
 	static GameManager Start()
 	{
 		World.NewGame();
-		AssetRegistry.RegisterPrefab("Assets/Audio/Source2D.prefab", go => go.AddComponent<AudioSource>());
-		AssetRegistry.RegisterPrefab("Assets/Audio/Source3D.prefab", go => go.AddComponent<AudioSource>());
+		World.RegisterAudioSources();
 		return GameManager.I();
 	}
 
@@ -322,13 +321,7 @@ public class WorldTests
 		GameManager gm = Start();
 		RegisterBalloonWorld();
 		// A creature of the roster follows the player (its prefab as a creature's is laid out).
-		AssetRegistry.RegisterPrefab("Assets/Prefabs/Ooblets/Shrumbo.prefab", delegate(GameObject go)
-		{
-			go.AddComponent<UnityEngine.AI.NavMeshAgent>();
-			World.Child<Animator>(go, "rig").runtimeAnimatorController = new RuntimeAnimatorController { name = "ooblet" };
-			World.Child<MeshFilter>(go, "root");
-			go.AddComponent<OobletController>();
-		});
+		World.RegisterShrumbo();
 		PlayerOoblet follower = OobletManager.I().MakePlayerOoblet(OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).defaultStats[0], true);
 		follower.stats.status = OobletStats.Status.following;
 		gm.sceneTransition = new SceneTransition(SceneTag.newBadgetown_whitebox, 0.4f, 0.4f, SceneTransition.TravelMode.walk);
