@@ -160,9 +160,9 @@ public class ActivityTests
 			panel.baitsLbh = List(root, "baits");
 			panel.baitCost = World.Child<TextMeshProUGUI>(World.Child<RectTransform>(root, "cost").gameObject, "baitCost");
 			panel.fitters = new MyContentSizeFitter[0];
-			panel.inventoryHeader_ct = Contained(root, "inventoryHeader");
-			panel.slurryHeader_ct = Contained(root, "slurryHeader");
-			panel.baitsHeader_ct = Contained(root, "baitsHeader");
+			panel.inventoryHeader_ct = World.Contained(root, "inventoryHeader");
+			panel.slurryHeader_ct = World.Contained(root, "slurryHeader");
+			panel.baitsHeader_ct = World.Contained(root, "baitsHeader");
 			panel.slurryCount = World.Child<TextMeshProUGUI>(root, "slurryCount");
 		});
 		CollectableItem bait = ItemLibrary.Get().baits[0];
@@ -366,8 +366,8 @@ public class ActivityTests
 			panel.isModal = true;
 			panel.text = World.Child<TextMeshProUGUI>(root, "text");
 			panel.box = World.Child<RectTransform>(root, "box");
-			panel.yesBtn = Contained(root, "yes");
-			panel.noBtn = Contained(root, "no");
+			panel.yesBtn = World.Contained(root, "yes");
+			panel.noBtn = World.Contained(root, "no");
 		});
 	}
 
@@ -540,8 +540,8 @@ public class ActivityTests
 			picker.listRoot = World.Child<RectTransform>(root, "listRoot");
 			picker.costGrp = World.Child<RectTransform>(root, "cost");
 			picker.offScreen_cost = World.Child<RectTransform>(root, "offScreen_cost");
-			picker.commitBtnText2 = Contained(root, "commit");
-			picker.instructions = Contained(root, "instructions");
+			picker.commitBtnText2 = World.Contained(root, "commit");
+			picker.instructions = World.Contained(root, "instructions");
 			picker.plusButton = World.Child<AltButtonJuice2>(root, "plus");
 			picker.minusButton = World.Child<AltButtonJuice2>(root, "minus");
 			picker.costWarning = World.Child<RectTransform>(root, "costWarning").gameObject;
@@ -561,12 +561,12 @@ public class ActivityTests
 		{
 			panel.canvas = root.GetComponent<Canvas>();
 			root.AddComponent<CanvasScaler>();
-			panel.header = Contained(root, "header");
+			panel.header = World.Contained(root, "header");
 			GameObject list = World.Child<RectTransform>(root, "hooks").gameObject;
 			panel.hooks = list.AddComponent<ListBehaviourHandler>();
 			panel.hooks.uiList = list.AddComponent<UI_List>();
 			GameObject hook = World.Child<RectTransform>(list, "hook").gameObject;
-			Contained(hook, "label");
+			World.Contained(hook, "label");
 			World.Child<ToolTipper>(World.Child<Button>(hook, "addBtn").gameObject, "tip");
 			World.Child<ToolTipper>(World.Child<Button>(hook, "removeBtn").gameObject, "tip");
 			panel.hooks.uiList.sourceItem = hook;
@@ -625,7 +625,7 @@ public class ActivityTests
 		ListBehaviourHandler lbh = list.AddComponent<ListBehaviourHandler>();
 		lbh.uiList = list.AddComponent<UI_List>();
 		GameObject row = World.Child<RectTransform>(list, "row").gameObject;
-		Contained(row, "label");
+		World.Contained(row, "label");
 		World.Child<Image>(World.Child<RectTransform>(row, "hover").gameObject, "portrait");
 		World.Child<Image>(World.Child<Button>(row, "btn").gameObject, "portrait");
 		lbh.uiList.sourceItem = row;
@@ -652,7 +652,7 @@ public class ActivityTests
 			panel.tinstleTaskRenderer = World.Child<RectTransform>(root, "taskRenderer");
 			GameObject bg = World.Child<Image>(World.Child<RectTransform>(panel.tinstleTaskRenderer.gameObject, "btn").gameObject, "bg").gameObject;
 			World.Child<TextMeshProUGUI>(World.Child<RectTransform>(bg, "taskName_container").gameObject, "txt");
-			World.Child<Image>(Contained(bg, "tag").gameObject, "bg");
+			World.Child<Image>(World.Contained(bg, "tag").gameObject, "bg");
 		});
 		// The town's corner markers and its region log, as the town scene holds them.
 		new GameObject("badgetown_topLeft").transform.position = Vector3.zero;
@@ -751,12 +751,12 @@ public class ActivityTests
 			panel.lbh = list.AddComponent<ListBehaviourHandler>();
 			panel.lbh.uiList = list.AddComponent<UI_List>();
 			GameObject section = World.Child<RectTransform>(list, "section").gameObject;
-			Contained(section, "nameOfItem");
+			World.Contained(section, "nameOfItem");
 			World.Child<Button>(section, "btn");
 			GameObject lines = World.Child<RectTransform>(section, "ingredients").gameObject;
 			lines.AddComponent<ListBehaviourHandler>().uiList = lines.AddComponent<UI_List>();
 			GameObject line = World.Child<RectTransform>(lines, "line").gameObject;
-			Contained(line, "container");
+			World.Contained(line, "container");
 			World.Child<Button>(line, "btn");
 			lines.GetComponent<UI_List>().sourceItem = line;
 			panel.lbh.uiList.sourceItem = section;
@@ -768,7 +768,7 @@ public class ActivityTests
 			panel.takeButton_off = World.Child<RectTransform>(root, "take_off");
 			panel.backTooltip = World.Child<RectTransform>(root, "backTooltip").gameObject;
 			panel.rewardsGrp = World.Child<RectTransform>(root, "rewards").gameObject;
-			Contained(panel.rewardsGrp, "text");
+			World.Contained(panel.rewardsGrp, "text");
 			World.Child<RectTransform>(panel.rewardsGrp, "on");
 			World.Child<RectTransform>(panel.rewardsGrp, "off");
 		});
@@ -1009,14 +1009,6 @@ public class ActivityTests
 		return lbh;
 	}
 
-	static ContainedText Contained(GameObject parent, string name)
-	{
-		ContainedText text = World.Child<ContainedText>(parent, name);
-		text.container = text.GetComponent<RectTransform>();
-		text.textComponent = World.Child<TextMeshProUGUI>(text.gameObject, "tmp");
-		return text;
-	}
-
 	/// <summary>The popups a new or added item opens: the item alert and the reward panel.</summary>
 	static void ItemPanels()
 	{
@@ -1034,22 +1026,7 @@ public class ActivityTests
 			alert.listy.prefab = item;
 		});
 		World.RegisterPanel<UI_GenericModal>((root, modal) => modal.randomizedColors = new[] { Color.white });
-		World.RegisterPanel<UI_JunkGet_Simple>((root, junk) =>
-		{
-			GameObject panel = root.transform.Find("panel").gameObject;
-			junk.circle = World.Child<RectTransform>(panel, "circle");
-			junk.creatureNameBox = World.Child<RectTransform>(panel, "creatureNameBox");
-			junk.quantity_text = World.Child<TextMeshProUGUI>(World.Child<RectTransform>(panel, "quantity").gameObject, "quantity_text");
-			junk.headerTexts = new TMP_Text[4];
-			for (int i = 0; i < 4; i++)
-			{
-				junk.headerTexts[i] = World.Child<TextMeshProUGUI>(panel, "header" + i);
-			}
-			junk.descriptionOfItem = Contained(panel, "descriptionOfItem");
-			junk.itemName_text = Contained(panel, "itemName_text");
-			junk.uiMeshes = World.Child<UI_List>(panel, "uiMeshes");
-			junk.uiMeshes.sourceItem = World.Child<RenderUIMesh>(junk.uiMeshes.gameObject, "mesh").gameObject;
-		});
+		World.RegisterRewardPanel();
 	}
 
 	/// <summary>The level's camera rig (CameraLerp with the main camera) and the UI's event system.</summary>
@@ -1087,7 +1064,7 @@ public class ActivityTests
 			panel.onHk = World.Child<RectTransform>(root, "onHk");
 			panel.resultsOn = World.Child<RectTransform>(root, "resultsOn");
 			panel.resultsOff = World.Child<RectTransform>(root, "resultsOff");
-			panel.chosenBaitT = Contained(root, "chosenBait");
+			panel.chosenBaitT = World.Contained(root, "chosenBait");
 			panel.itemName = new TMP_Text[] { World.Child<TextMeshProUGUI>(root, "itemName") };
 		});
 		new GameObject("bobb").AddComponent<MeshRenderer>();

@@ -158,9 +158,9 @@ public class CreatureTests : IDisposable
 		info.onScreen = World.Child<Transform>(infoGo, "onScreen");
 		info.xpText = World.Child<TMPro.TextMeshProUGUI>(infoGo, "xp");
 		info.xpMeter = Meter(infoGo, "xpMeter");
-		info.oobletLevel = Contained(infoGo, "level");
-		info.oobletNickname = Contained(infoGo, "nickname");
-		info.oobletSpecies = Contained(infoGo, "species");
+		info.oobletLevel = World.Contained(infoGo, "level");
+		info.oobletNickname = World.Contained(infoGo, "nickname");
+		info.oobletSpecies = World.Contained(infoGo, "species");
 		info.sendHomeBtn = Button(infoGo, "sendHome");
 		info.accessoriesBtn = Button(infoGo, "accessories");
 		info.petBtn = Button(infoGo, "pet");
@@ -172,7 +172,7 @@ public class CreatureTests : IDisposable
 		info.accessories.oobletInfo = info;
 		info.accessories.wornLbh = RowList(info.accessories.gameObject, "slots", delegate(GameObject row)
 		{
-			Contained(row, "type");
+			World.Contained(row, "type");
 			GameObject btn = World.Child<ToolTipper>(row, "btn").gameObject;
 			World.Child<UnityEngine.UI.Image>(btn, "img");
 			World.Child<RectTransform>(row, "empty");
@@ -277,8 +277,8 @@ public class CreatureTests : IDisposable
 	{
 		World.RegisterPanel<UI_Wildlands>(delegate(GameObject root, UI_Wildlands w)
 		{
-			w.challengeHeader = Contained(root, "header");
-			w.challengeDetails = Contained(root, "details");
+			w.challengeHeader = World.Contained(root, "header");
+			w.challengeDetails = World.Contained(root, "details");
 			w.curLevel = World.Child<TMPro.TextMeshProUGUI>(root, "curLevel");
 			w.nextLevel = World.Child<TMPro.TextMeshProUGUI>(root, "nextLevel");
 			w.points = World.Child<TMPro.TextMeshProUGUI>(root, "points");
@@ -293,18 +293,18 @@ public class CreatureTests : IDisposable
 			});
 			w.challengeContainer = World.Child<RectTransform>(root, "challenge").gameObject;
 			w.noChallengeContainer = World.Child<RectTransform>(root, "noChallenge").gameObject;
-			Contained(w.noChallengeContainer, "text");
+			World.Contained(w.noChallengeContainer, "text");
 			w.ready = World.Child<RectTransform>(root, "ready").gameObject;
 			w.checkbox = World.Child<RectTransform>(root, "checkbox").gameObject;
 			w.speeeed = 200;
 			w.rewardSection = World.Child<RectTransform>(root, "reward").gameObject;
-			w.rewardName1 = Contained(w.rewardSection, "name1");
+			w.rewardName1 = World.Contained(w.rewardSection, "name1");
 			w.rewardName2 = World.Child<TMPro.TextMeshProUGUI>(w.rewardSection, "name2");
 			w.rewardSprite = World.Child<UnityEngine.UI.Image>(w.rewardSection, "sprite");
 			w.endsSoon = World.Child<RectTransform>(root, "endsSoon").gameObject;
-			Contained(w.endsSoon, "text");
+			World.Contained(w.endsSoon, "text");
 			w.beginsSoon = World.Child<RectTransform>(root, "beginsSoon").gameObject;
-			Contained(w.beginsSoon, "text");
+			World.Contained(w.beginsSoon, "text");
 			GameObject deposited = World.Child<MyContentSizeFitter>(root, "deposited").gameObject;
 			w.oobletList = CreatureList(deposited, "list", w);
 		});
@@ -314,8 +314,8 @@ public class CreatureTests : IDisposable
 			panel.oobletList.gameObject.AddComponent<MyContentSizeFitter>();
 			panel.oobletList.followBabyList2 = CreatureList(panel.oobletList.gameObject, "followBabies", panel);
 			panel.oobletList.homebuddyList2 = CreatureList(panel.oobletList.gameObject, "homeBuddies", panel);
-			panel.oobletList.followBabiesHeader = (RectTransform)Contained(panel.oobletList.gameObject, "followBabiesHeader").transform;
-			panel.oobletList.homebuddiesHeader = (RectTransform)Contained(panel.oobletList.gameObject, "homebuddiesHeader").transform;
+			panel.oobletList.followBabiesHeader = (RectTransform)World.Contained(panel.oobletList.gameObject, "followBabiesHeader").transform;
+			panel.oobletList.homebuddiesHeader = (RectTransform)World.Contained(panel.oobletList.gameObject, "homebuddiesHeader").transform;
 			panel.noFollowbabies = World.Child<RectTransform>(root, "noFollowbabies").gameObject;
 			panel.cancelButton = World.Child<RectTransform>(root, "cancel").gameObject;
 			panel.instructions = World.Child<TMPro.TextMeshProUGUI>(root, "instructions").gameObject;
@@ -324,12 +324,12 @@ public class CreatureTests : IDisposable
 		{
 			panel.text = World.Child<TMPro.TextMeshProUGUI>(root, "text");
 			panel.box = World.Child<RectTransform>(root, "box");
-			panel.yesBtn = Contained(root, "yes");
-			panel.noBtn = Contained(root, "no");
+			panel.yesBtn = World.Contained(root, "yes");
+			panel.noBtn = World.Contained(root, "no");
 		});
 		World.RegisterPanel<UI_ErrorTip>(delegate(GameObject root, UI_ErrorTip tip)
 		{
-			tip.textContainer = Contained(root, "text");
+			tip.textContainer = World.Contained(root, "text");
 			tip.textContainer.gameObject.AddComponent<NewNewTest>();
 		});
 		AlertPanel();
@@ -536,14 +536,6 @@ public class CreatureTests : IDisposable
 		Assert.True(WildlandsChallenge.NoChallenge());
 	}
 
-	static ContainedText Contained(GameObject parent, string name)
-	{
-		ContainedText c = World.Child<ContainedText>(parent, name);
-		c.container = c.GetComponent<RectTransform>();
-		c.textComponent = World.Child<TMPro.TextMeshProUGUI>(c.gameObject, "tmp");
-		return c;
-	}
-
 	// J35: with licences on offer, the licensing office kiosk shows today's car (no creature holds a
 	// permit, so a notice comes first); short of money the buy is refused; with the fee in hand
 	// the confirmed buy plays the delivery and the car lands in the inventory, the fee spent.
@@ -561,8 +553,8 @@ public class CreatureTests : IDisposable
 		{
 			panel.text = World.Child<TMPro.TextMeshProUGUI>(root, "text");
 			panel.box = World.Child<RectTransform>(root, "box");
-			panel.yesBtn = Contained(root, "yes");
-			panel.noBtn = Contained(root, "no");
+			panel.yesBtn = World.Contained(root, "yes");
+			panel.noBtn = World.Contained(root, "no");
 		});
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/Oobmobiles/Oobmobile.prefab", delegate(GameObject car)
 		{
@@ -698,9 +690,9 @@ public class CreatureTests : IDisposable
 			World.Child<UnityEngine.UI.Button>(panel.skipCG.gameObject, "btn");
 			panel.fleeCG = World.Child<CanvasGroup>(root, "flee");
 			panel.confirmPromptCG = World.Child<CanvasGroup>(root, "confirmPrompt");
-			panel.msg_text = Contained(root, "msg");
-			panel.roundsRemainingMsg = Contained(root, "rounds");
-			panel.battleMode = Contained(root, "mode");
+			panel.msg_text = World.Contained(root, "msg");
+			panel.roundsRemainingMsg = World.Contained(root, "rounds");
+			panel.battleMode = World.Contained(root, "mode");
 			panel.btnConfirmPrompts = new string[Enum.GetValues(typeof(BattleHandler.BattleState)).Length];
 			panel.targetDesc = new string[8];
 			panel.playerTeam_info = TeamInfo(root, "playerTeam");
@@ -722,7 +714,7 @@ public class CreatureTests : IDisposable
 		});
 		World.RegisterPanel<UI_BattleCardTooltip>(delegate(GameObject root, UI_BattleCardTooltip panel)
 		{
-			panel.text = Contained(root, "text");
+			panel.text = World.Contained(root, "text");
 			panel.anchor = World.Child<RectTransform>(root, "anchor");
 			panel.alphaController = World.Child<CanvasGroup>(root, "alpha");
 		});
@@ -773,8 +765,8 @@ public class CreatureTests : IDisposable
 		{
 			panel.text = World.Child<TMPro.TextMeshProUGUI>(root, "text");
 			panel.box = World.Child<RectTransform>(root, "box");
-			panel.yesBtn = Contained(root, "yes");
-			panel.noBtn = Contained(root, "no");
+			panel.yesBtn = World.Contained(root, "yes");
+			panel.noBtn = World.Contained(root, "no");
 			World.Child<AltButtonJuice2>(panel.noBtn.gameObject, "nuh");
 		});
 		World.RegisterPanel<UI_DialogueBubble_Player>(delegate(GameObject root, UI_DialogueBubble_Player bubble)
@@ -782,25 +774,12 @@ public class CreatureTests : IDisposable
 			GameObject panel = root.transform.Find("panel").gameObject;
 			bubble.bubbleRoot = World.Child<RectTransform>(panel, "bubble");
 			bubble.scrollingText = World.Child<TMPro.TextMeshProUGUI>(bubble.bubbleRoot.gameObject, "text").gameObject.AddComponent<NewScrollingText>();
-			bubble.nameContainer = Contained(bubble.bubbleRoot.gameObject, "name");
+			bubble.nameContainer = World.Contained(bubble.bubbleRoot.gameObject, "name");
 			bubble.characterName = new TMPro.TMP_Text[0];
 			StayOnScreenElement sos = root.AddComponent<StayOnScreenElement>();
 			sos.moveableRectTr = sos.sizeRectTr = bubble.bubbleRoot;
 		});
-		World.RegisterPanel<UI_JunkGet_Simple>(delegate(GameObject root, UI_JunkGet_Simple junk)
-		{
-			GameObject panel = root.transform.Find("panel").gameObject;
-			junk.circle = World.Child<RectTransform>(panel, "circle");
-			junk.creatureNameBox = World.Child<RectTransform>(panel, "creatureNameBox");
-			junk.quantity_text = World.Child<TMPro.TextMeshProUGUI>(World.Child<RectTransform>(panel, "quantity").gameObject, "quantity_text");
-			junk.headerTexts = new TMPro.TMP_Text[4];
-			for (int i = 0; i < 4; i++)
-				junk.headerTexts[i] = World.Child<TMPro.TextMeshProUGUI>(panel, "header" + i);
-			junk.descriptionOfItem = Contained(panel, "descriptionOfItem");
-			junk.itemName_text = Contained(panel, "itemName_text");
-			junk.uiMeshes = World.Child<UI_List>(panel, "uiMeshes");
-			junk.uiMeshes.sourceItem = World.Child<RenderUIMesh>(junk.uiMeshes.gameObject, "mesh").gameObject;
-		});
+		World.RegisterRewardPanel();
 	}
 
 	/// <summary>A card's face: its texts, backgrounds and the button a click lands on (drawn flat).</summary>
@@ -1037,7 +1016,7 @@ public class CreatureTests : IDisposable
 			ledger.schedule.selectFirstItem = false;
 			ledger.schedule.uiList = ledger.schedule.gameObject.AddComponent<UI_List>();
 			GameObject day = World.Child<RectTransform>(ledger.schedule.gameObject, "row").gameObject;
-			Contained(day, "dayText_bg");
+			World.Contained(day, "dayText_bg");
 			DayTexts(World.Child<RectTransform>(day, "day").gameObject);
 			GameObject prize = World.Child<RectTransform>(day, "prize").gameObject;
 			World.Child<UnityEngine.UI.Image>(prize, "prizeSprite");
@@ -1057,7 +1036,7 @@ public class CreatureTests : IDisposable
 			World.Child<RectTransform>(battle, "arrow");
 			ledger.battlesInTodaysTournament.uiList.sourceItem = battle;
 			GameObject today = World.Child<RectTransform>(World.Child<RectTransform>(panel, "today_root").gameObject, "today").gameObject;
-			Contained(today, "dayText");
+			World.Contained(today, "dayText");
 			DayTexts(today);
 			ledger.letsGoBtn = World.Child<AltButtonJuice2>(panel, "letsGo");
 			ledger.msg = World.Child<TMPro.TextMeshProUGUI>(panel, "msg");
@@ -1090,7 +1069,7 @@ public class CreatureTests : IDisposable
 		BattleStage();
 		World.RegisterPanel<UI_ErrorTip>(delegate(GameObject root, UI_ErrorTip tip)
 		{
-			tip.textContainer = Contained(root, "text");
+			tip.textContainer = World.Contained(root, "text");
 			tip.textContainer.gameObject.AddComponent<NewNewTest>();
 		});
 		EnterLevel(SceneTag.danceBarn, delegate
@@ -1138,7 +1117,7 @@ public class CreatureTests : IDisposable
 		AlertPanel();
 		World.RegisterPanel<UI_ErrorTip>(delegate(GameObject root, UI_ErrorTip tip)
 		{
-			tip.textContainer = Contained(root, "text");
+			tip.textContainer = World.Contained(root, "text");
 			tip.textContainer.gameObject.AddComponent<NewNewTest>();
 		});
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/FX/poof.prefab", go => go.AddComponent<ParticleSystem>());

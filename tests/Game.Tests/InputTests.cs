@@ -58,15 +58,6 @@ public class InputTests
 		return World.Child<TextMeshProUGUI>(parent, name);
 	}
 
-	/// <summary>A ContainedText as a prefab lays it out: its own rect as the container, a text inside.</summary>
-	static ContainedText Contained(GameObject parent, string name)
-	{
-		ContainedText c = World.Child<ContainedText>(parent, name);
-		c.container = c.GetComponent<RectTransform>();
-		c.textComponent = Text(c.gameObject, "tmp");
-		return c;
-	}
-
 	// ---------------------------------------------------------------- J10 input and remapping
 
 	static void RegisterPauseMenu()
@@ -187,7 +178,7 @@ public class InputTests
 		RegisterRemappingPanel();
 		World.RegisterPanel<UI_ErrorTip>(delegate(GameObject root, UI_ErrorTip panel)
 		{
-			panel.textContainer = Contained(root, "text");
+			panel.textContainer = World.Contained(root, "text");
 			panel.textContainer.gameObject.AddComponent<NewNewTest>();
 		});
 		int switches = 0;
@@ -392,8 +383,8 @@ public class InputTests
 			panel.isModal = true;
 			panel.text = Text(root, "text");
 			panel.box = World.Child<RectTransform>(root, "box");
-			panel.yesBtn = Contained(root, "yes");
-			panel.noBtn = Contained(root, "no");
+			panel.yesBtn = World.Contained(root, "yes");
+			panel.noBtn = World.Contained(root, "no");
 		});
 		DebugGui();
 

@@ -21,22 +21,7 @@ public class QuestTests
 	static void RewardPanels()
 	{
 		Panel<UI_GenericModal>((root, modal) => modal.randomizedColors = new[] { Color.white });
-		Panel<UI_JunkGet_Simple>((root, junk) =>
-		{
-			GameObject panel = root.transform.Find("panel").gameObject;
-			junk.circle = World.Child<RectTransform>(panel, "circle");
-			junk.creatureNameBox = World.Child<RectTransform>(panel, "creatureNameBox");
-			junk.quantity_text = World.Child<TextMeshProUGUI>(World.Child<RectTransform>(panel, "quantity").gameObject, "quantity_text");
-			junk.headerTexts = new TMP_Text[4];
-			for (int i = 0; i < 4; i++)
-			{
-				junk.headerTexts[i] = World.Child<TextMeshProUGUI>(panel, "header" + i);
-			}
-			junk.descriptionOfItem = Contained(panel, "descriptionOfItem");
-			junk.itemName_text = Contained(panel, "itemName_text");
-			junk.uiMeshes = World.Child<UI_List>(panel, "uiMeshes");
-			junk.uiMeshes.sourceItem = World.Child<RenderUIMesh>(junk.uiMeshes.gameObject, "mesh").gameObject;
-		});
+		World.RegisterRewardPanel();
 		Panel<UI_BetterLittleAlert>((root, alert) =>
 		{
 			alert.colors = new[] { new NumberLibrary.ColourPairing(), new NumberLibrary.ColourPairing() };
@@ -57,14 +42,6 @@ public class QuestTests
 		UI_LinearMeter meter = World.Child<UI_LinearMeter>(parent, name);
 		meter.meterImg = World.Child<Image>(meter.gameObject, "fill");
 		return meter;
-	}
-
-	static ContainedText Contained(GameObject parent, string name)
-	{
-		ContainedText text = World.Child<ContainedText>(parent, name);
-		text.textComponent = World.Child<TextMeshProUGUI>(text.gameObject, "text");
-		text.container = (RectTransform)text.transform;
-		return text;
 	}
 
 	/// <summary>The player takes each reward the open popup shows, as its confirm button does.</summary>
@@ -303,12 +280,12 @@ public class QuestTests
 			dialog.isModal = true;
 			dialog.text = World.Child<TextMeshProUGUI>(root, "text");
 			dialog.box = World.Child<RectTransform>(root, "box");
-			dialog.yesBtn = Contained(root, "yes");
-			dialog.noBtn = Contained(root, "no");
+			dialog.yesBtn = World.Contained(root, "yes");
+			dialog.noBtn = World.Contained(root, "no");
 		});
 		Panel<UI_ErrorTip>((root, tip) =>
 		{
-			tip.textContainer = Contained(root, "text");
+			tip.textContainer = World.Contained(root, "text");
 			tip.textContainer.gameObject.AddComponent<NewNewTest>();
 		});
 	}
@@ -385,8 +362,8 @@ public class QuestTests
 			dialog.isModal = true;
 			dialog.text = World.Child<TextMeshProUGUI>(root, "text");
 			dialog.box = World.Child<RectTransform>(root, "box");
-			dialog.yesBtn = Contained(root, "yes");
-			dialog.noBtn = Contained(root, "no");
+			dialog.yesBtn = World.Contained(root, "yes");
+			dialog.noBtn = World.Contained(root, "no");
 		});
 		Panel<UI_InfoDialog>((root, info) => info.text = World.Child<TextMeshProUGUI>(root, "text"));
 	}
@@ -580,7 +557,7 @@ public class QuestTests
 			hud.fastMeter = Meter(panel, "fastMeter");
 			hud.slowMeter = Meter(panel, "slowMeter");
 			hud.npcName = new TMP_Text[] { World.Child<TextMeshProUGUI>(panel, "npcName0"), World.Child<TextMeshProUGUI>(panel, "npcName1") };
-			hud.npcName_container = Contained(panel, "npcName_container");
+			hud.npcName_container = World.Contained(panel, "npcName_container");
 			hud.tooltip = World.Child<CanvasGroup>(panel, "tooltip");
 			ContainedText tip = hud.tooltip.gameObject.AddComponent<ContainedText>();
 			tip.textComponent = World.Child<TextMeshProUGUI>(hud.tooltip.gameObject, "t");
@@ -656,12 +633,12 @@ public class QuestTests
 			GameObject panel = root.transform.Find("panel").gameObject;
 			bubble.bubbleRoot = World.Child<RectTransform>(panel, "bubble");
 			bubble.scrollingText = World.Child<TextMeshProUGUI>(bubble.bubbleRoot.gameObject, "text").gameObject.AddComponent<NewScrollingText>();
-			bubble.nameContainer = Contained(bubble.bubbleRoot.gameObject, "name");
+			bubble.nameContainer = World.Contained(bubble.bubbleRoot.gameObject, "name");
 			bubble.characterName = new TMP_Text[] { World.Child<TextMeshProUGUI>(panel, "name0"), World.Child<TextMeshProUGUI>(panel, "name1") };
 			bubble.responsesList = World.Child<UI_List>(panel, "responses");
 			GameObject row = new GameObject("response", typeof(RectTransform));
 			row.transform.SetParent(bubble.responsesList.transform, false);
-			Contained(row, "label");
+			World.Contained(row, "label");
 			World.Child<AltButtonJuice2>(row, "button");
 			bubble.responsesList.sourceItem = row;
 			StayOnScreenElement sos = root.AddComponent<StayOnScreenElement>();

@@ -57,14 +57,6 @@ public class SaveTests : IDisposable
 		World.RegisterPanel(build);
 	}
 
-	static ContainedText Contained(GameObject parent, string name)
-	{
-		ContainedText c = World.Child<ContainedText>(parent, name);
-		c.container = c.GetComponent<RectTransform>();
-		c.textComponent = Text(c.gameObject, "tmp");
-		return c;
-	}
-
 	static TextMeshProUGUI Text(GameObject parent, string name) => World.Child<TextMeshProUGUI>(parent, name);
 
 	/// <summary>The player prefab (DataLibrary.playerPrefab2), the screen fader and the panels these jobs open.</summary>
@@ -123,8 +115,8 @@ public class SaveTests : IDisposable
 			GameObject btn = World.Child<UnityEngine.UI.Button>(row, "btn").gameObject;
 			Text(btn, "name");
 			GameObject grp = World.Child<RectTransform>(btn, "grp").gameObject;
-			Contained(grp, "gummiesContainer");
-			Contained(grp, "dayContainer");
+			World.Contained(grp, "gummiesContainer");
+			World.Contained(grp, "dayContainer");
 			panel.saves.sourceItem = row;
 		});
 		Panel<UI_Settings>(delegate(GameObject root, UI_Settings panel)
@@ -162,8 +154,8 @@ public class SaveTests : IDisposable
 			panel.isModal = true;
 			panel.text = Text(root, "text");
 			panel.box = World.Child<RectTransform>(root, "box");
-			panel.yesBtn = Contained(root, "yes");
-			panel.noBtn = Contained(root, "no");
+			panel.yesBtn = World.Contained(root, "yes");
+			panel.noBtn = World.Contained(root, "no");
 		});
 	}
 

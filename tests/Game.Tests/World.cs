@@ -24,6 +24,39 @@ public static class World
 		return found != null ? found : go.AddComponent<C>();
 	}
 
+	/// <summary>A ContainedText as a prefab lays it out: its own rect as the container, a text inside.</summary>
+	public static ContainedText Contained(GameObject parent, string name)
+	{
+		ContainedText text = Child<ContainedText>(parent, name);
+		text.container = text.GetComponent<RectTransform>();
+		text.textComponent = Child<TMPro.TextMeshProUGUI>(text.gameObject, "tmp");
+		return text;
+	}
+
+	/// <summary>
+	/// The reward popup (UI_JunkGet_Simple) that hands out items: the circle, name box, quantity,
+	/// four headers, the item's name and description, and the list its meshes are drawn in.
+	/// </summary>
+	public static void RegisterRewardPanel()
+	{
+		RegisterPanel<UI_JunkGet_Simple>(delegate(GameObject root, UI_JunkGet_Simple junk)
+		{
+			GameObject panel = root.transform.Find("panel").gameObject;
+			junk.circle = Child<RectTransform>(panel, "circle");
+			junk.creatureNameBox = Child<RectTransform>(panel, "creatureNameBox");
+			junk.quantity_text = Child<TMPro.TextMeshProUGUI>(Child<RectTransform>(panel, "quantity").gameObject, "quantity_text");
+			junk.headerTexts = new TMPro.TMP_Text[4];
+			for (int i = 0; i < 4; i++)
+			{
+				junk.headerTexts[i] = Child<TMPro.TextMeshProUGUI>(panel, "header" + i);
+			}
+			junk.descriptionOfItem = Contained(panel, "descriptionOfItem");
+			junk.itemName_text = Contained(panel, "itemName_text");
+			junk.uiMeshes = Child<UI_List>(panel, "uiMeshes");
+			junk.uiMeshes.sourceItem = Child<RenderUIMesh>(junk.uiMeshes.gameObject, "mesh").gameObject;
+		});
+	}
+
 	/// <summary>The 2D and 3D audio source prefabs (AudioLibrary.source2D/source3D) sounds play through.</summary>
 	public static void RegisterAudioSources()
 	{
