@@ -237,16 +237,7 @@ public class ActivityTests
 		inv.Add(token, 4);
 		panel.Get();
 		Assert.Equal(2, inv.NumberOfThisItem(token));
-		Assert.True(Host.RunUntil(() => UI_JunkGet_Simple.instance != null && !UI_JunkGet_Simple.instance.opening, 300));
-		Assert.True(Host.RunUntil(() =>
-		{
-			if (UI_JunkGet_Simple.ClosedOrClosing())
-			{
-				return true;
-			}
-			UI_JunkGet_Simple.instance.GetItems();
-			return false;
-		}, 600));
+		World.TakeRewards();
 		Assert.Equal(1, inv.NumberOfThisItem(teacup)); // the bowtie, owned once, is never drawn
 		Assert.Equal(0, inv.NumberOfThisItem(bowtie));
 		Assert.True(Host.RunUntil(() => GameManager.I().currentState == GameManager.GameState.normal, 120));
@@ -338,16 +329,7 @@ public class ActivityTests
 		// The reward comes once the newspaper is put away.
 		Host.RunFrames(10);
 		paper.BeginClose();
-		Assert.True(Host.RunUntil(() => UI_JunkGet_Simple.instance != null && !UI_JunkGet_Simple.instance.opening, 600));
-		Assert.True(Host.RunUntil(() =>
-		{
-			if (UI_JunkGet_Simple.ClosedOrClosing())
-			{
-				return true;
-			}
-			UI_JunkGet_Simple.instance.GetItems();
-			return false;
-		}, 600));
+		World.TakeRewards(600);
 		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(teacup));
 
 		// The fourth play of the day is refused.

@@ -984,14 +984,7 @@ public class CreatureTests : IDisposable
 		UI_ConfirmationDialog.instance.Yes();
 		Assert.True(Host.RunUntil(() => UI_DialogueBubble_Player.instance != null && UI_DialogueBubble_Player.instance.scrollingText.IsComplete(), 1200));
 		Confirm();
-		Assert.True(Host.RunUntil(() => UI_JunkGet_Simple.instance != null && !UI_JunkGet_Simple.instance.opening, 1200));
-		Assert.True(Host.RunUntil(delegate
-		{
-			if (UI_JunkGet_Simple.ClosedOrClosing())
-				return true;
-			UI_JunkGet_Simple.instance.GetItems(); // the player's confirm, until the panel takes it
-			return false;
-		}, 600));
+		World.TakeRewards(1200);
 		Assert.True(Host.RunUntil(() => !ManagerSingleton<BattleHandler>.HasInstance, 6000));
 		// The follower earned its XP, the seed is in the bag, and play is back to normal.
 		Assert.True(po.stats.XP > xp);

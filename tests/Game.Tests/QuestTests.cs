@@ -44,21 +44,6 @@ public class QuestTests
 		return meter;
 	}
 
-	/// <summary>The player takes each reward the open popup shows, as its confirm button does.</summary>
-	static void TakeRewards()
-	{
-		Assert.True(Host.RunUntil(() => UI_JunkGet_Simple.instance != null && !UI_JunkGet_Simple.instance.opening, 300));
-		Assert.True(Host.RunUntil(() =>
-		{
-			if (UI_JunkGet_Simple.ClosedOrClosing())
-			{
-				return true;
-			}
-			UI_JunkGet_Simple.instance.GetItems();
-			return false;
-		}, 600));
-	}
-
 	/// <summary>Registers panel T's prefab with an empty open/close tween, as a panel prefab carries one.</summary>
 	static void Panel<T>(Action<GameObject, T> build = null) where T : UI_Panel
 	{
@@ -128,7 +113,7 @@ public class QuestTests
 		Assert.True(today[0].totallyComplete);
 		Assert.DoesNotContain(today[0].quest, QuestManager.I().quests);
 		Assert.Equal(5, today[0].GetReward().quantity);
-		TakeRewards();
+		World.TakeRewards();
 		Assert.Equal(5, InventoryManager.I().sparklePoints.amt);
 
 		// A new day drops the unfinished ones without reward.
@@ -239,7 +224,7 @@ public class QuestTests
 
 		int before = InventoryManager.PlayerInv().NumberOfThisItem(teacup);
 		message.Done();
-		TakeRewards();
+		World.TakeRewards();
 		Assert.Equal(before + 2, InventoryManager.PlayerInv().NumberOfThisItem(teacup));
 	}
 
@@ -323,7 +308,7 @@ public class QuestTests
 		Assert.NotNull(UI_ConfirmationDialog.instance);
 		int before = InventoryManager.PlayerInv().NumberOfThisItem(teacup);
 		UI_ConfirmationDialog.instance.Yes();
-		TakeRewards();
+		World.TakeRewards();
 		Assert.Equal(2, InventoryManager.I().sparklePoints.amt);
 		Assert.Equal(before + 1, InventoryManager.PlayerInv().NumberOfThisItem(teacup));
 		// Bought once, it leaves the store.
@@ -435,7 +420,7 @@ public class QuestTests
 		Assert.DoesNotContain(order, WorldManager.I().questBoardQuests);
 		Assert.Equal(3, list.uiList.currentSize);
 		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(wanted));
-		TakeRewards();
+		World.TakeRewards();
 		Assert.Equal(money + order.payment, InventoryManager.I().money);
 	}
 
@@ -540,7 +525,7 @@ public class QuestTests
 		order.Complete();
 		Assert.DoesNotContain(order, WorldManager.I().questBoardQuests);
 		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(wanted));
-		TakeRewards();
+		World.TakeRewards();
 		Assert.Equal(money + order.payment, InventoryManager.I().money);
 	}
 
@@ -609,7 +594,7 @@ public class QuestTests
 		Assert.False(BadgeManager.I().BadgeIsGot(BadgeTag.farmingIII));
 
 		BadgeManager.I().StartCoroutine(BadgeManager.I().EarnBadge_Routine(BadgeTag.farmingIII));
-		TakeRewards();
+		World.TakeRewards();
 		Assert.True(BadgeManager.I().BadgeIsGot(BadgeTag.farmingIII));
 		Assert.Equal(3, InventoryManager.I().sparklePoints.amt);
 		LaundryBear.ServiceLocator.TryGetService(out LaundryBear.PlatformServices.Steam.SteamPlatform steam);

@@ -57,6 +57,24 @@ public static class World
 		});
 	}
 
+	/// <summary>
+	/// Waits up to openFrames for the reward popup to open, then takes each reward it shows, as its
+	/// confirm button does, until it closes.
+	/// </summary>
+	public static void TakeRewards(int openFrames = 300)
+	{
+		Assert.True(Host.RunUntil(() => UI_JunkGet_Simple.instance != null && !UI_JunkGet_Simple.instance.opening, openFrames));
+		Assert.True(Host.RunUntil(() =>
+		{
+			if (UI_JunkGet_Simple.ClosedOrClosing())
+			{
+				return true;
+			}
+			UI_JunkGet_Simple.instance.GetItems();
+			return false;
+		}, 600));
+	}
+
 	/// <summary>The 2D and 3D audio source prefabs (AudioLibrary.source2D/source3D) sounds play through.</summary>
 	public static void RegisterAudioSources()
 	{
