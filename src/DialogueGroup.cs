@@ -448,7 +448,7 @@ public class DialogueGroup : ReferenceableObject
 		return GetNode(n.connections[responseIndex].connectsTo);
 	}
 
-	public void SetNextDialogueItem(DialogueNode current, int responseIndex, bool useOrDontUse = false)
+	public void SetNextDialogueItem(DialogueNode current, int responseIndex, bool useOrDontUse = true)
 	{
 		DialogueNode whatever = current;
 

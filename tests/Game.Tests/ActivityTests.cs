@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -719,6 +721,157 @@ public class ActivityTests
 		Assert.Equal(UILibrary.GrumboirePage.friends, UI_GrumboireModal.lastPage);
 	}
 
+	/// <summary>A roster section of the creature page: rows of name, level, XP meter, status and portrait hook.</summary>
+	static OobletListRenderer Roster(GameObject parent, string name, UI_Panel panel)
+	{
+		OobletListRenderer r = World.Child<OobletListRenderer>(parent, name);
+		r.panelIBelongTo = panel;
+		r.list = World.Child<ListBehaviourHandler>(r.gameObject, "list");
+		r.list.uiList = r.list.gameObject.AddComponent<UI_List>();
+		r.scroller = World.Child<SimpleScroller2>(r.gameObject, "mask");
+		r.scroller.scrollRect = (RectTransform)r.list.transform;
+		r.prefab = new GameObject("row", typeof(RectTransform));
+		GameObject btn = World.Child<Button>(r.prefab, "btn").gameObject;
+		World.Child<TextMeshProUGUI>(World.Child<RectTransform>(World.Child<RectTransform>(btn, "oobletName").gameObject, "GameObject").gameObject, "name");
+		World.Child<TextMeshProUGUI>(World.Child<RectTransform>(World.Child<RectTransform>(btn, "oobletLevel").gameObject, "GameObject").gameObject, "n");
+		World.Child<TextMeshProUGUI>(World.Child<RectTransform>(btn, "status").gameObject, "n");
+		World.Child<UI_LinearMeter>(btn, "xp").meterImg = World.Child<Image>(btn, "fill");
+		World.Child<RectTransform>(btn, "mobletHook");
+		return r;
+	}
+
+	/// <summary>A list with one empty row, for the panes' lists the page only fills.</summary>
+	static ListBehaviourHandler Rows(GameObject parent, string name)
+	{
+		ListBehaviourHandler lbh = World.Child<ListBehaviourHandler>(parent, name);
+		lbh.selectFirstItem = false;
+		lbh.uiList = lbh.gameObject.AddComponent<UI_List>();
+		lbh.uiList.sourceItem = World.Child<RectTransform>(lbh.gameObject, "row").gameObject;
+		return lbh;
+	}
+
+	[Fact]
+	public void J60_TheCreaturePageListsTheCaughtCreatureAndDescribesTheFirst()
+	{
+		NewGame();
+		CameraRig();
+		Book();
+		World.RegisterShrumbo();
+		World.RegisterPanel<UI_GrumboireNewOoblets>(delegate(GameObject root, UI_GrumboireNewOoblets page)
+		{
+			page.oobletList = World.Child<UI_GenericOobletListModule>(root, "roster");
+			page.oobletList.gameObject.AddComponent<MyContentSizeFitter>();
+			page.oobletList.followBabyList2 = Roster(page.oobletList.gameObject, "followBabies", page);
+			page.oobletList.homebuddyList2 = Roster(page.oobletList.gameObject, "homeBuddies", page);
+			UI_OobletInfoNew info = page.oobletInfo = World.Child<UI_OobletInfoNew>(root, "info");
+			info.oobletList = page.oobletList;
+			info.oobletHook = World.Child<RectTransform>(info.gameObject, "hook");
+			info.menu = World.Child<RectTransform>(info.gameObject, "menu");
+			info.onScreen = World.Child<RectTransform>(info.gameObject, "onScreen");
+			info.offscreen_right = World.Child<RectTransform>(info.gameObject, "offscreen");
+			info.xpText = World.Child<TextMeshProUGUI>(info.gameObject, "xp");
+			info.xpMeter = World.Child<UI_LinearMeter>(info.gameObject, "xpMeter");
+			info.xpMeter.meterImg = World.Child<Image>(info.xpMeter.gameObject, "fill");
+			info.oobletLevel = World.Contained(info.gameObject, "level");
+			info.oobletNickname = World.Contained(info.gameObject, "nickname");
+			info.oobletSpecies = World.Contained(info.gameObject, "species");
+			info.sendHomeBtn = World.Child<AltButtonJuice2>(info.gameObject, "sendHome");
+			info.accessoriesBtn = World.Child<AltButtonJuice2>(info.gameObject, "accessories");
+			info.petBtn = World.Child<AltButtonJuice2>(info.gameObject, "pet");
+			info.renameBtn = World.Child<AltButtonJuice2>(info.gameObject, "rename");
+			info.retrieveBtn = World.Child<AltButtonJuice2>(info.gameObject, "retrieve");
+			info.increasingIcon = World.Child<RectTransform>(info.gameObject, "increasing").gameObject;
+			info.accessories = World.Child<Accessories_Worn>(info.gameObject, "worn");
+			info.accessories.wornLbh = Rows(info.accessories.gameObject, "slots");
+			info.accessoriesInInventory = World.Child<OobletInfo_AccessoriesInInventory>(info.gameObject, "inBag");
+			info.accessoriesInInventory.lbh = Rows(info.accessoriesInInventory.gameObject, "items");
+		});
+		OobletStats caught = OobletManager.I().MakePlayerOoblet(OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).defaultStats[0], true).stats;
+		caught.status = OobletStats.Status.following;
+		caught.NickName = "Bloop";
+		UI_GrumboireModal.lastPage = UILibrary.GrumboirePage.ooblets;
+
+		UIManager.I().GetPanel<UI_GrumboireModal>().OpenLast(); // the book button
+
+		UI_GrumboireNewOoblets page = UI_GrumboireNewOoblets.instance;
+		Assert.NotNull(page);
+		ListBehaviourHandler followers = page.oobletList.followBabyList2.list;
+		Assert.Equal(1, followers.uiList.currentSize);
+		Assert.Equal(0, page.oobletList.homebuddyList2.list.uiList.currentSize);
+		Transform row = followers.uiList.items[0].transform;
+		Assert.Equal("Bloop", row.Find("btn/oobletName/GameObject/name").GetComponent<TMP_Text>().text);
+		Assert.Equal("following", row.Find("btn/status/n").GetComponent<TMP_Text>().text);
+		Assert.Equal("Bloop", page.oobletInfo.oobletNickname.textComponent.text); // the first is described
+		Assert.False(page.oobletInfo.IsFocussed());
+	}
+
+	/// <summary>The almanac's species pane for one rarity: its label, owned tick and info icons.</summary>
+	static Transform RarityPane(GameObject parent, string name)
+	{
+		Transform pane = World.Child<TextMeshProUGUI>(parent, name).transform;
+		World.Child<RectTransform>(World.Child<RectTransform>(pane.gameObject, "checkbox").gameObject, "check");
+		GameObject icons = World.Child<RectTransform>(pane.gameObject, "infoIcons").gameObject;
+		foreach (string icon in new[] { "rugnolia", "planted", "seedFound" })
+		{
+			World.Child<RectTransform>(icons, icon);
+		}
+		return pane;
+	}
+
+	[Fact]
+	public void J60_TheAlmanacListsTheSpeciesAndMarksTheRarityCaught()
+	{
+		NewGame();
+		CameraRig();
+		Book();
+		World.RegisterShrumbo();
+		World.RegisterPanel<UI_GrumboireAlmanac>(delegate(GameObject root, UI_GrumboireAlmanac page)
+		{
+			page.tabs_kbm = World.Child<UI_Tabs>(root, "tabs");
+			page.tabs_kbm.tabType = UI_Tabs.TabType.justkbm;
+			page.tabs_kbm.lbh = Rows(page.tabs_kbm.gameObject, "list");
+			World.Child<TextMeshProUGUI>(World.Child<AltButtonJuice2>(page.tabs_kbm.lbh.uiList.sourceItem, "btn").gameObject, "label");
+			UI_G_Almanac_OobletInfo info = page.oobletInfo = World.Child<UI_G_Almanac_OobletInfo>(root, "info");
+			info.oobletSpecies = World.Contained(info.gameObject, "species");
+			info.c_root = RarityPane(info.gameObject, "c");
+			info.u_root = RarityPane(info.gameObject, "u");
+			info.g_root = RarityPane(info.gameObject, "g");
+			info.oobletHook = info.u_oobletHook = info.g_oobletHook = World.Child<RectTransform>(info.gameObject, "hook");
+			info.generalInfoList = Rows(info.gameObject, "biomes");
+			World.Child<RectTransform>(info.generalInfoList.uiList.sourceItem, "50");
+			World.Contained(info.generalInfoList.uiList.sourceItem, "name").gameObject.AddComponent<Image>();
+			info.likesList = Rows(World.Child<RectTransform>(info.gameObject, "likes").gameObject, "list");
+			World.Child<Image>(info.likesList.uiList.sourceItem, "icon");
+			World.Child<RectTransform>(info.likesList.uiList.sourceItem, "check");
+			page.ooblets = World.Child<UI_G_Almanac_OobletList>(root, "ooblets");
+			page.ooblets.oobletInfo = info;
+			page.ooblets.list = Rows(page.ooblets.gameObject, "list");
+			GameObject row = page.ooblets.list.uiList.sourceItem;
+			UI_G_Almanac_OobletListItem item = row.AddComponent<UI_G_Almanac_OobletListItem>();
+			item.bgColorImage = World.Child<Image>(row, "bg");
+			item.oobHook = World.Child<RectTransform>(row, "hook");
+			World.Child<Button>(row, "btn");
+		});
+		// Only the shrumbo's species data is filled in here: the others stay out of the book, as unlisted species do.
+		OobletLibrary.Get().inappropriateOoblets = OobletLibrary.Get().AppropriateOoblets().FindAll(s => s != OobletSpecies.shrumbo).ToArray();
+		OobletManager.I().MakePlayerOoblet(OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).defaultStats[0], true); // a common one caught
+		UI_GrumboireModal.lastPage = UILibrary.GrumboirePage.almanac;
+
+		UIManager.I().GetPanel<UI_GrumboireModal>().OpenLast(); // the book button
+
+		UI_GrumboireAlmanac almanac = UI_GrumboireAlmanac.instance;
+		Assert.NotNull(almanac);
+		Assert.Equal(4, almanac.tabs_kbm.lbh.uiList.currentSize); // ooblets, crops, recipes, found items
+		Assert.Equal(1, almanac.ooblets.list.uiList.currentSize);
+		Host.RunFrames(2); // the first species, selected, is described
+		UI_G_Almanac_OobletInfo info = almanac.oobletInfo;
+		Assert.True(info.gameObject.activeSelf);
+		Assert.Equal("Shrumbo", info.oobletSpecies.textComponent.text);
+		Assert.True(info.c_root.Find("checkbox/check").gameObject.activeSelf);
+		Assert.False(info.u_root.Find("checkbox/check").gameObject.activeSelf);
+		Assert.True(info.c_root.Find("infoIcons/rugnolia").gameObject.activeSelf); // caught, not yet researched
+	}
+
 	// ---------------------------------------------------------------- J57 glimmy globes
 
 	/// <summary>
@@ -947,27 +1100,47 @@ public class ActivityTests
 
 	// ---------------------------------------------------------------- J59 seasonal events
 
-	[Fact]
-	public void J59_SeasonalContentFollowsTheDateAndTheUserPreference()
+	/// <summary>
+	/// A new game on date (month/day/year) as the game's own date source reads it: the DATE_OVERRIDE
+	/// line of its token file (DebugGUI.TokenFile: "stelboo.txt" after a backslash in the user's Documents).
+	/// </summary>
+	static void NewGameOn(string documents, string date)
 	{
+		File.WriteAllText(documents + "\\stelboo.txt", "DATE_OVERRIDE: " + date);
 		NewGame();
-		MetaManager.userPreferences_preLoaded = new MetaManager.UserPreferences().Init(); // the user's preferences, fresh
-		DateTime now = GameManager.Date();
-		bool halloween = now >= new DateTime(now.Year, 10, 1) && now < new DateTime(now.Year, 11, 16);
-		bool festive = now.Month == 12 || (now.Month == 1 && now.Day <= 10) || (now.Year == 2023 && now.Month == 11 && now.Day >= 26);
+	}
 
-		MetaManager.I().UserPrefs().seasonalContent = true;
-		GameManager.seasonalContentDisabled_gm = 0;
-		Assert.Equal(halloween, GameManager.HalloweenDate());
-		Assert.Equal(festive, GameManager.FestiveDate());
-		Assert.Equal(now.Month == 5 || (now.Month == 4 && now.Day >= 18), GameManager.SpringDate());
+	[Fact]
+	public void J59_TheHalloweenChainRunsOnADateInItsSeasonAndNotAfterIt()
+	{
+		string documents = Directory.CreateTempSubdirectory("documents").FullName;
+		string before = Environment.GetEnvironmentVariable("XDG_DOCUMENTS_DIR");
+		Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", documents); // the user's Documents folder on Linux
+		try
+		{
+			NewGameOn(documents, "10/1/2026"); // the season's first day
+			Assert.Equal(new DateTime(2026, 10, 1, 1, 1, 1), GameManager.Date());
+			Assert.True(GameManager.HalloweenDate());
+			Assert.NotNull(EventChain_HalloweenEvent.instance); // the new game's chains (EventChainHelper.Load)
+			Assert.Equal(EventChain_HalloweenEvent.EventState.readingGrave, QuestManager.I().halloween_state);
+			Assert.True(QuestLibrary.Get().halloweenMail.EverSent());
+			MetaManager.userPreferences_preLoaded = new MetaManager.UserPreferences().Init(); // the user's preferences, as the menu loads them
+			MetaManager.I().UserPrefs().seasonalContent = false; // the settings' seasonal toggle (UI_Settings)
+			GameManager.seasonalContentDisabled_gm = 0;
+			Assert.False(GameManager.HalloweenDate());
 
-		MetaManager.I().UserPrefs().seasonalContent = false;
-		GameManager.seasonalContentDisabled_gm = 0;
-		Assert.False(GameManager.HalloweenDate());
-		Assert.False(GameManager.FestiveDate());
-		Assert.False(GameManager.SpringDate());
-		GameManager.seasonalContentDisabled_gm = 0;
+			NewGameOn(documents, "11/16/2026"); // the day after it ends
+			Assert.False(GameManager.HalloweenDate());
+			Assert.Null(EventChain_HalloweenEvent.instance);
+			Assert.Equal(EventChain_HalloweenEvent.EventState.notActive, QuestManager.I().halloween_state);
+			Assert.False(QuestLibrary.Get().halloweenMail.EverSent());
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", before);
+			File.Delete(documents + "\\stelboo.txt");
+			Directory.Delete(documents);
+		}
 	}
 
 	// ---------------------------------------------------------------- J46 fishing

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using TileStuff;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using OobSave;
 using Object = UnityEngine.Object;
 using Xunit;
 
@@ -414,6 +416,45 @@ public class CreatureTests : IDisposable
 		Assert.Contains(keep, OobletManager.I().playerOoblets);
 	}
 
+	// J36: at the day's end (the night's day summary, its done button) a wildlands challenge whose
+	// last day has come is dropped and the next one begins, running three nights; the next night
+	// it is still running and stays.
+	[Fact]
+	public void J36_DayEndReplacesTheExpiredWildlandsChallenge()
+	{
+		NewGame();
+		World.RegisterAudioSources();
+		World.RegisterFader();
+		World.RegisterDaySummaryPanels();
+		GameManager gm = GameManager.I();
+		OobletManager.I().wildlandsUIOpened = true; // the wildlands panel was opened before
+		new WildlandsChallenge().Init(WildlandsChallenge.WildlandsChallengeType.unusualOoblet, false);
+		WildlandsChallenge old = QuestManager.I().wildlandsC;
+		old.endsOnDay = gm.overnightSleepCounter + 1; // tonight is its last
+		// A night in bed: the day summary's done button, then the creature summary's, back to play.
+		void Night()
+		{
+			gm.FastTickUntil(22 * 60);
+			SleeperBed.doDaySummary = true;
+			SleeperBed.resultingEnergy = NumberLibrary.PlayerCharacterProperties.EnergyCap();
+			gm.BeginSleepTil(6 * 60);
+			Assert.True(Host.RunUntil(() => UI_DaySummary.instance != null && UI_DaySummary.instance.doneTooltip.activeSelf, 1200));
+			UI_DaySummary.instance.DoneBtn();
+			Assert.True(Host.RunUntil(() => UI_OobletSummary.instance != null && !UI_OobletSummary.instance.opening, 120));
+			UI_OobletSummary.instance.DoneBtn();
+			Assert.True(Host.RunUntil(() => gm.InNormalState(), 600));
+		}
+
+		Night();
+		WildlandsChallenge next = QuestManager.I().wildlandsC;
+		Assert.NotSame(old, next);
+		Assert.False(WildlandsChallenge.NoChallenge());
+		Assert.Equal(gm.overnightSleepCounter + 3, next.endsOnDay);
+
+		Night();
+		Assert.Same(next, QuestManager.I().wildlandsC);
+	}
+
 	/// <summary>The alert that reports a finished action (a row template in its list), as its prefab lays it out.</summary>
 	static void AlertPanel()
 	{
@@ -536,6 +577,16 @@ public class CreatureTests : IDisposable
 		Assert.True(WildlandsChallenge.NoChallenge());
 	}
 
+	/// <summary>The car the data names (Oobmobile.asset's prefab): the car and its body.</summary>
+	static void CarPrefab()
+	{
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Oobmobiles/Oobmobile.prefab", delegate(GameObject car)
+		{
+			car.AddComponent<Oobmobile>();
+			World.Child<MeshRenderer>(car, "body");
+		});
+	}
+
 	// J35: with licences on offer, the licensing office kiosk shows today's car (no creature holds a
 	// permit, so a notice comes first); short of money the buy is refused; with the fee in hand
 	// the confirmed buy plays the delivery and the car lands in the inventory, the fee spent.
@@ -556,11 +607,7 @@ public class CreatureTests : IDisposable
 			panel.yesBtn = World.Contained(root, "yes");
 			panel.noBtn = World.Contained(root, "no");
 		});
-		AssetRegistry.RegisterPrefab("Assets/Prefabs/Oobmobiles/Oobmobile.prefab", delegate(GameObject car)
-		{
-			car.AddComponent<Oobmobile>();
-			World.Child<MeshRenderer>(car, "body");
-		});
+		CarPrefab();
 		AlertPanel();
 		QuestManager.I().licensesAvailableOnDay = 1;
 		EnterLevel(SceneTag.dmvOffice, delegate
@@ -604,6 +651,116 @@ public class CreatureTests : IDisposable
 		Assert.True(Host.RunUntil(() => InventoryManager.PlayerInv().NumberOfThisItem(car) == 1, 1500));
 		Assert.Equal(50, InventoryManager.I().money);
 		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState(), 60));
+	}
+
+	// J35: at the licensing office counter the player's button takes a ticket: its cutscene prints
+	// the ticket and opens the creature list (a creature under level 10 is refused); the level-10
+	// follower chosen walks to the photo spot, is photographed, and its licence card is shown;
+	// closing it charges the fee and grants the permit; then a car is delivered in its box for the
+	// creature to drive, and play resumes.
+	[Fact]
+	public void J35_CounterTicketPhotographsTheCreatureForItsPermit()
+	{
+		NewGame();
+		PlayerOoblet young = Own(OobletStats.Status.following);
+		PlayerOoblet po = Own(OobletStats.Status.following);
+		po.stats.level = 10;
+		// The creature's rig as the photo reads it: the hat hook (its face height) and the body's mesh.
+		Transform root = AssetRegistry.Load<GameObject>("Assets/Prefabs/Ooblets/Shrumbo.prefab").transform.Find("root");
+		root.gameObject.AddComponent<MeshRenderer>();
+		World.Child<Transform>(World.Child<Transform>(root.gameObject, "accessoryHooks").gameObject, "hat").localPosition = new Vector3(0, 1, 0);
+		WildlandsPanels();
+		World.RegisterPanel<UI_ShowLicense>(delegate(GameObject panelRoot, UI_ShowLicense card)
+		{
+			card.text_badgetown = new TMPro.TMP_Text[0];
+			card.text_permitDept = World.Child<TMPro.TextMeshProUGUI>(panelRoot, "dept");
+			card.text_oobletName = World.Child<TMPro.TextMeshProUGUI>(panelRoot, "name");
+			card.text_residence = World.Child<TMPro.TextMeshProUGUI>(panelRoot, "residence");
+			card.text_class = World.Child<TMPro.TextMeshProUGUI>(panelRoot, "class");
+			card.text_licenseType = World.Child<TMPro.TextMeshProUGUI>(panelRoot, "type");
+			card.text_permitNo = World.Child<TMPro.TextMeshProUGUI>(panelRoot, "number");
+			card.text_nameOfLicense = World.Child<TMPro.TextMeshProUGUI>(panelRoot, "licence");
+			card.photoRenderer = World.Child<PhotoRenderer>(panelRoot, "photo");
+			card.photoRenderer.gameObject.AddComponent<MeshRenderer>();
+		});
+		// The cutscene's hooks (the player's spot at the counter) and the photo camera.
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Cutscenes/dmvHooks.prefab", go => World.Child<InteractionHook>(go, "player").transform.position = new Vector3(0, 0, 2));
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/PhotoCamera.prefab", go => go.AddComponent<Camera>());
+		// The car's delivery: the box it comes in (six flaps, the dust it lands in), the player's
+		// go-ahead, and the car.
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/DeliveryBox.prefab", delegate(GameObject go)
+		{
+			AnimatableBox box = go.AddComponent<AnimatableBox>();
+			box.face1 = World.Child<Transform>(go, "face1");
+			box.face2 = World.Child<Transform>(go, "face2");
+			box.face3 = World.Child<Transform>(go, "face3");
+			box.face4 = World.Child<Transform>(go, "face4");
+			box.face5 = World.Child<Transform>(go, "face5");
+			box.face6 = World.Child<Transform>(go, "face6");
+			box.times = new[] { .3f, .3f, .3f, .3f, .3f, .3f };
+			box.maxDims = Vector3.one;
+			box.dust = AssetRegistry.Load<GameObject>("Assets/Prefabs/FX/poof.prefab");
+			box.openSparkles = new GameObject[0];
+			box.cs = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
+		});
+		World.RegisterPanel<UI_GenericPlayerAcknowledge>((panelRoot, ack) => ack.buttonMsgT = World.Contained(panelRoot, "msg"));
+		CarPrefab();
+		QuestManager.I().licensesAvailableOnDay = 1;
+		EnterLevel(SceneTag.dmvOffice, delegate
+		{
+			new GameObject("alarm").AddComponent<FactoryAlarm>();
+			GameObject go = new GameObject("counter");
+			DMVCounter c = go.AddComponent<DMVCounter>();
+			go.AddComponent<Interactable>().interactor = c;
+			c.thisisMain = true;
+			c.ct = AssetRegistry.Load<CutsceneTemplate>("Assets/Data/Cutscenes/dmvTicket.asset");
+			c.shutter = World.Child<Transform>(go, "shutter").gameObject;
+			c.ticket = World.Child<Transform>(World.Child<Transform>(go, "printer").gameObject, "ticket");
+			c.ticketNumberText = World.Child<TMPro.TextMeshProUGUI>(c.ticket.gameObject, "number");
+			c.cameraMesh = World.Child<Transform>(World.Child<Transform>(go, "photoRig").gameObject, "cameraMesh");
+			c.cameraMesh.parent.position = new Vector3(0, 0, 6);
+			c.cameraLens = World.Child<Transform>(c.cameraMesh.gameObject, "lens");
+			c.cameraLens.localPosition = new Vector3(0, 1.5f, 0);
+			c.poseHook = World.Child<Transform>(go, "poseHook");
+			c.poseHook.position = new Vector3(0, 0, 4);
+			c.walkFromSpot = World.Child<Transform>(go, "walkFrom");
+			c.walkFromSpot.position = new Vector3(2, 0, 4);
+			c.playerTicketPos1 = World.Child<Transform>(go, "ticketPos1");
+			c.playerTicketPos2 = World.Child<Transform>(go, "ticketPos2");
+			c.cam = AssetRegistry.Load<GameObject>("Assets/Prefabs/PhotoCamera.prefab");
+			c.cs1 = c.cs2 = c.cs3 = c.cs4 = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
+			c.boxPrefab = AssetRegistry.Load<GameObject>("Assets/Prefabs/DeliveryBox.prefab");
+			c.boxPosition = World.Child<Transform>(go, "boxPosition");
+			c.oobletPosition2 = World.Child<Transform>(go, "oobletPosition2");
+			c.oobletPosition3 = World.Child<Transform>(go, "oobletPosition3");
+		});
+		DMVCounter counter = Object.FindObjectOfType<DMVCounter>();
+		InventoryManager.I().money = 1000;
+
+		Press(counter);
+		Assert.NotNull(NewCutsceneSystem.instance);
+		Assert.True(Host.RunUntil(() => UI_GenericOobletList.instance != null && !UI_GenericOobletList.instance.opening, 1200));
+		Assert.NotEqual("", counter.ticketNumberText.text);
+		OobletListRenderer followers = UI_GenericOobletList.instance.oobletList.followBabyList2;
+		// A level-1 creature is refused with a tip; the list stays open.
+		followers.TransformOfOoblet(young.stats).GetComponent<ListBehaviourHandler_Element>().Click();
+		Assert.Equal("Ooblet must be at least level 10", UI_ErrorTip.instance.textContainer.textComponent.text);
+		Assert.False(UI_GenericOobletList.instance.closing);
+		Host.RunFrames(30); // the player's next click comes a moment later (not a double click)
+		followers.TransformOfOoblet(po.stats).GetComponent<ListBehaviourHandler_Element>().Click();
+		Assert.True(Host.RunUntil(() => UI_ShowLicense.instance != null && !UI_ShowLicense.instance.opening, 1500));
+		Assert.Contains(po.stats.NickName, UI_ShowLicense.instance.text_oobletName.text);
+		Assert.False(po.stats.hasDrivingPermit);
+		Assert.Equal(1000, InventoryManager.I().money);
+
+		UI_ShowLicense.instance.BeginClose(); // the player puts the card away
+		Assert.True(Host.RunUntil(() => po.stats.hasDrivingPermit, 300));
+		Assert.Equal(1000 - DMVCounter.costOfLicense, InventoryManager.I().money);
+		// The car comes in its box; the player's go-ahead opens it and the creature drives it.
+		Assert.True(Host.RunUntil(() => UI_GenericPlayerAcknowledge.instance != null && !UI_GenericPlayerAcknowledge.instance.opening, 600));
+		UI_GenericPlayerAcknowledge.instance.Acknowledge();
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && NewCutsceneSystem.instance == null, 1500));
+		Assert.Same(AssetRegistry.Load<OobletAccessory>("Assets/Data/Items/Oobmobile.asset"), po.stats.WornAccessoryOfType(OobletAccessory.AccessoryType.car));
 	}
 
 	/// <summary>The herd's challenge popup (favourite-food list with its row template), as its prefab lays it out.</summary>
@@ -851,6 +1008,7 @@ public class CreatureTests : IDisposable
 			World.Child<Transform>(layout, "playerPoint").localPosition = new Vector3(0, 0, -4);
 			World.Child<Transform>(layout, "cameraTarget");
 			World.Child<Transform>(layout, "allOpponents_cameraTarget");
+			World.Child<Transform>(layout, "opponentStandPoint").localPosition = new Vector3(0, 0, 4);
 			for (int n = 1; n <= 3; n++)
 			{
 				GameObject players = World.Child<Transform>(layout, "playerGrp_" + n).gameObject;
@@ -888,6 +1046,33 @@ public class CreatureTests : IDisposable
 		SimpleHerder herder = Object.FindObjectOfType<SimpleHerder>();
 		Player.instance.Teleport(herder.transform.position + new Vector3(1, 0, 0), Quaternion.identity);
 		return herder;
+	}
+
+	/// <summary>
+	/// Each turn the player plays the cards the beats afford, then ends the turn; the opponent's
+	/// AI answers, until the points decide. Gives the number of cards played.
+	/// </summary>
+	static int Dance(BattleHandler battle)
+	{
+		int plays = 0;
+		while (true)
+		{
+			Assert.True(Host.RunUntil(() => BattleIn(BattleHandler.BattleState.playerChooseMove) || battle.battleHasEnded, 3000));
+			if (battle.battleHasEnded)
+				return plays;
+			MoveInBattle card = battle.playerTeam.hand.Find(m => m.CanBePerformed());
+			if (card == null)
+			{
+				UI_BattleOobletSelector.instance.Skip();
+				Host.Frame();
+				continue;
+			}
+			UI_BattleShowHand.instance.ThisCardWasClickedOn(card.card);
+			Assert.True(Host.RunUntil(() => BattleIn(BattleHandler.BattleState.playerConfirmTarget) || BattleIn(BattleHandler.BattleState.playerConfirmMove), 300));
+			UI_BattleShowHand.instance.ClickPerform();
+			plays++;
+			Assert.True(Host.RunUntil(() => !BattleIn(BattleHandler.BattleState.playerPerformMove), 3000));
+		}
 	}
 
 	static bool BattleIn(BattleHandler.BattleState state)
@@ -953,28 +1138,8 @@ public class CreatureTests : IDisposable
 		Assert.Equal(OobletSpecies.shrumbo, battle.enemyTeam.ooblets[0].Stats().oobletType.species);
 		Assert.Same(po.stats, battle.playerTeam.ooblets[0].Stats());
 
-		// Each turn the player plays the cards the beats afford, then ends the turn; the
-		// opponent's AI answers, until the points decide.
-		int xp = po.stats.XP, plays = 0;
-		while (true)
-		{
-			Assert.True(Host.RunUntil(() => BattleIn(BattleHandler.BattleState.playerChooseMove) || battle.battleHasEnded, 3000));
-			if (battle.battleHasEnded)
-				break;
-			MoveInBattle card = battle.playerTeam.hand.Find(m => m.CanBePerformed());
-			if (card == null)
-			{
-				UI_BattleOobletSelector.instance.Skip();
-				Host.Frame();
-				continue;
-			}
-			UI_BattleShowHand.instance.ThisCardWasClickedOn(card.card);
-			Assert.True(Host.RunUntil(() => BattleIn(BattleHandler.BattleState.playerConfirmTarget) || BattleIn(BattleHandler.BattleState.playerConfirmMove), 300));
-			UI_BattleShowHand.instance.ClickPerform();
-			plays++;
-			Assert.True(Host.RunUntil(() => !BattleIn(BattleHandler.BattleState.playerPerformMove), 3000));
-		}
-		Assert.True(plays > 0);
+		int xp = po.stats.XP;
+		Assert.True(Dance(battle) > 0);
 		// The points decide: the player's team reached the target first.
 		Assert.True(BattleIn(BattleHandler.BattleState.wonBattle));
 		Assert.True(battle.playerTeam.teamPoints >= battle.PointsTarget());
@@ -1047,15 +1212,9 @@ public class CreatureTests : IDisposable
 		World.Child<TMPro.TextMeshProUGUI>(parent, "desc");
 	}
 
-	// J33: at the dance barn the signup sheet opens the ledger on today's tournament (three
-	// dancing opponents, the grand prize); with no follower the go button is refused; with one,
-	// the confirmed first stage opens the battle planner against the first opponent's team, which
-	// the player may back out of. (The tournament battle itself needs the opponents' NPC prefabs
-	// in the arena; not driven here.)
-	[Fact]
-	public void J33_LedgerSignsUpForTheFirstTournamentBattle()
+	/// <summary>The dance barn with its signup sheet and preview spot, and the ledger's, battle's and rewards' panels.</summary>
+	static void DanceBarn()
 	{
-		NewGame();
 		LedgerPanel();
 		BattlePanels();
 		RewardPanels();
@@ -1071,6 +1230,17 @@ public class CreatureTests : IDisposable
 			sheet.AddComponent<Interactable>().interactor = sheet.AddComponent<TournamentInteractor>();
 			new GameObject("oobletSpotThing").transform.position = new Vector3(0, 0, 5);
 		});
+	}
+
+	// J33: at the dance barn the signup sheet opens the ledger on today's tournament (three
+	// dancing opponents, the grand prize); with no follower the go button is refused; with one,
+	// the confirmed first stage opens the battle planner against the first opponent's team, which
+	// the player may back out of.
+	[Fact]
+	public void J33_LedgerSignsUpForTheFirstTournamentBattle()
+	{
+		NewGame();
+		DanceBarn();
 		Press(Object.FindObjectOfType<TournamentInteractor>());
 		Assert.True(Host.RunUntil(() => UI_TournamentLedger.instance != null && !UI_TournamentLedger.instance.opening, 600));
 		Tournament t = Tournament.Get();
@@ -1095,6 +1265,70 @@ public class CreatureTests : IDisposable
 		pad.SetButton(RewiredConsts.Action.Cancel, false);
 		Assert.True(Host.RunUntil(() => UI_BattlePlanner.instance == null && GameManager.I().InNormalState(), 600));
 		Assert.Equal(0, t.NextBattle());
+	}
+
+	// J33: the first stage's battle, begun from the ledger, is danced against the first opponent's
+	// team; the win gives the stage's prize (20 zowies), the stage is marked won, the opponent's
+	// post-tournament words end back in play, and the game's save holds the tournament's state.
+	[Fact]
+	public void J33_FirstTournamentBattleWonGivesTheStagePrize()
+	{
+		NewGame();
+		Own(OobletStats.Status.following);
+		foreach (NPCName dancer in new[] { NPCName.bazil, NPCName.melda, NPCName.zuffle })
+			World.RegisterNPC(dancer);
+		World.RegisterNPCBubble<UI_DialogueBubble_NPC>();
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/FX/alarmed.prefab", go => go.AddComponent<ParticleSystem>());
+		// The save storage, mounted in a fresh folder as the menu's storage step does.
+		string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "creaturetests-" + Guid.NewGuid().ToString("N"));
+		Application.persistentDataPath = folder;
+		bool mounted = false;
+		Services.ServiceManager.CreateStorage(ok => OobletsTOC.LoadIfNull(() => mounted = ok));
+		Assert.True(Host.RunUntil(() => mounted, 10));
+		DanceBarn();
+		// The barn's spots: the opponent's preview hook, the arena's battle hook and the spot the
+		// opponent talks from after the battle; the lighting the NPCs count into.
+		World.Child<InteractionHook>(GameObject.Find("oobletSpotThing"), "battlePreview_npc");
+		Object.FindObjectOfType<SceneData>().arenaBattleHook = World.Child<Transform>(new GameObject("arena"), "battleHook");
+		World.Child<InteractionHook>(new GameObject("hooks"), "tournamentSpot").transform.position = new Vector3(0, 0, 3);
+		GameObject lighting = new GameObject("LightingSystem");
+		lighting.SetActive(false);
+		lighting.AddComponent<LightingSystem>().manualControl = true;
+		lighting.SetActive(true);
+		Press(Object.FindObjectOfType<TournamentInteractor>());
+		Assert.True(Host.RunUntil(() => UI_TournamentLedger.instance != null && !UI_TournamentLedger.instance.opening, 600));
+		Tournament t = Tournament.Get();
+		UI_TournamentLedger.instance.LetsGo();
+		Assert.True(Host.RunUntil(() => UI_ConfirmationDialog.instance != null && !UI_ConfirmationDialog.instance.opening, 600));
+		UI_ConfirmationDialog.instance.Yes();
+		Assert.True(Host.RunUntil(() => UI_BattlePlanner.instance != null, 300));
+		UI_BattlePlanner.instance.List_PlayerOobletClick(0, null);
+		Host.Frame();
+		UI_BattlePlanner.instance.BeginBattle();
+		Assert.True(Host.RunUntil(() => BattleIn(BattleHandler.BattleState.playerChooseMove), 900));
+		BattleHandler battle = BattleHandler.I();
+		Assert.Equal(t.battleWhom[0], battle.BD().plan.npcName);
+
+		Dance(battle);
+		Assert.True(BattleIn(BattleHandler.BattleState.wonBattle));
+		World.TakeRewards(1200);
+		Assert.Equal(20, InventoryManager.I().sparklePoints.amt); // the zowies, kept in their own cell
+		Assert.True(Host.RunUntil(() => !ManagerSingleton<BattleHandler>.HasInstance, 6000));
+		Assert.Equal(new[] { 1, -1, -1 }, t.state);
+		Assert.Equal(1, t.NextBattle());
+		// The opponent walks up with its post-tournament words; the player reads them, then play resumes.
+		Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC.instance != null && UI_DialogueBubble_NPC.instance.scrollingText.IsComplete(), 1200));
+		Assert.Contains(UI_DialogueBubble_NPC.instance.scrollingText.GetComponent<TMPro.TMP_Text>().text, NPCLibrary.postTournamentDialogues_win.ToStrings());
+		Confirm();
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState(), 900));
+		Assert.True(NPCController.Get(t.battleWhom[0]) == null);
+
+		// Saved with the game: the day's tournament with its first stage won.
+		NewSaveManager.I().SaveGame();
+		var saved = JsonUtility.FromJson<NewSaveManager.AllSaveableData>(System.IO.File.ReadAllText(System.IO.Path.Combine(folder, "SaveData", MetaManager.I().gameName, "1.sav")));
+		var world = saved.listOfWorldManager[saved.listOfWorldManager.Count - 1];
+		Assert.Equal(new[] { 1, -1, -1 }, saved.listOfTournament[world.todaysTournament].state);
+		System.IO.Directory.Delete(folder, true);
 	}
 
 	// J30: the day's herd from the scene data (nullwhereTrail's SceneInfo) walks the level as a herder;
@@ -1139,8 +1373,8 @@ public class CreatureTests : IDisposable
 	}
 
 	// J30: the day-end re-roll gives the trail its herd from the scene data; winning against a
-	// wild creature gives the seed of its species, a creature bulb; the grown bulb becomes a
-	// roster creature of the bulb's rarity. (Rules under the reward and harvest; not from a battle.)
+	// wild creature gives the seed of its species, a creature bulb. (Rule under the reward; not
+	// from a battle.)
 	[Fact]
 	public void J30_DefeatedCreatureGivesItsBulbSeed()
 	{
@@ -1154,9 +1388,98 @@ public class CreatureTests : IDisposable
 		SeedItem seed = wild.GetSeed_PostBattle();
 		Assert.Same(OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).seed, seed);
 		Assert.Equal(WorldItemManager.CropTag.oobletBulb, seed.associatedCrop);
-		PlayerOoblet grown = OobletManager.I().MakePlayerOoblet(OobletLibrary.Get().GetOobletType(seed.associatedOoblet).defaultStats[0], true, false, OobletSpeciesData.SpeciesVariation.Rarity.unusual);
-		Assert.Equal(OobletSpeciesData.SpeciesVariation.Rarity.unusual, grown.stats.rarity);
-		Assert.Contains(grown, OobletManager.I().playerOoblets);
+	}
+
+	/// <summary>
+	/// The tile tilled for farming, with the house's furniture as a new game
+	/// pre-places it (the roster's room counts the coops among the furniture).
+	/// </summary>
+	static TileObject_Farm TilledWithFurniture(TileData tile)
+	{
+		TileManager.I().FindOrCreateTile(SceneTag.playerHouse, new Vector3(2, 0, 2));
+		Assert.True(TileManager.I().PlaceItem_New(AssetRegistry.Load<PlaceableItem>("Assets/Data/Items/Stool.asset"), new Vector3(2, 0, 2), 0, SceneTag.playerHouse));
+		TileObject_Farm farm = tile.FarmData(true);
+		farm.Till(null);
+		return farm;
+	}
+
+	/// <summary>The player's action on a tile with a hotbar slot selected, as TileInteractor hands it on (not yet done).</summary>
+	static PlayerInteraction TileAction(TileData tile, int slot)
+	{
+		InventoryManager.I().SelectHotbarItem(slot);
+		var i = new PlayerInteraction(null, InventoryManager.I().SelectedHotbarItem(), 0);
+		tile.DetermineAction(i);
+		return i;
+	}
+
+	// J30: the won bulb seed planted in tilled farm soil and watered grows in a day; the player's
+	// harvest raises the creature out of the ground (the bulb's harvest animation, the get panel)
+	// and it joins the roster as a follower, the bulb gone from the tile.
+	[Fact]
+	public void J30_PlantedBulbSeedGrowsIntoANewCreature()
+	{
+		NewGame();
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Crops/OobletBulbHarvest.prefab", delegate(GameObject go)
+		{
+			go.AddComponent<CinematicEvent>();
+			World.Child<Animator>(go, "bulb").enabled = false;
+			World.Child<ParticleSystem>(go, "dirt");
+		});
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/RootBouncer.prefab", go => go.AddComponent<Animation>());
+		World.RegisterPanel<UI_GenericModal>();
+		World.RegisterPanel<UI_OobletGet>(delegate(GameObject root, UI_OobletGet panel)
+		{
+			panel.creatureNameBox = World.Child<RectTransform>(root, "nameBox");
+			World.Child<TMPro.TextMeshProUGUI>(panel.creatureNameBox.gameObject, "header");
+			panel.gimmeButton = World.Child<UnityEngine.UI.Button>(root, "gimme");
+			panel.oobletDescription = World.Contained(root, "description");
+			panel.itemName = World.Contained(root, "name");
+			panel.oobletHook = World.Child<RectTransform>(root, "oobletHook");
+		});
+		GameManager gm = EnterLevel(SceneTag.playerFarm, scene => new GameObject("tiles").AddComponent<TileInteractor>());
+		SeedItem seed = OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).seed;
+		InventoryManager.PlayerInv().Add(seed, 1);
+		TileData tile = TileManager.I().FindOrCreateTile(SceneTag.playerFarm, new Vector3(3, 0, 6));
+		TileObject_Farm farm = TilledWithFurniture(tile);
+
+		TileAction(tile, 2).TryToTriggerActionMethod();
+		Assert.True(farm.cropPlanted);
+		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(seed));
+		farm.Water();
+		gm.FastTickForward(farm.crop.GetGrowTime(farm.rarityIfOoblet));
+		Assert.True(farm.CropIsGrown());
+
+		Assert.Empty(OobletManager.I().playerOoblets);
+		TileAction(tile, 5).TryToTriggerActionMethod();
+		PlayerOoblet grown = Assert.Single(OobletManager.I().playerOoblets);
+		Assert.Equal(OobletSpecies.shrumbo, grown.stats.oobletType.species);
+		Assert.False(farm.cropPlanted);
+		Assert.Equal(1, Stats.Statistics.I().GetCountOfAction(Stats.ActionType.raiseOoblet));
+		Assert.True(Host.RunUntil(() => UI_OobletGet.instance != null && !UI_OobletGet.instance.opening, 600));
+		Assert.Contains("Shrumbo", UI_OobletGet.instance.itemName.textComponent.text);
+		UI_OobletGet.instance.BeginClose(); // its "gimme" button
+		Assert.True(Host.RunUntil(() => grown.stats.status == OobletStats.Status.following, 300));
+		Assert.NotNull(grown.stats.OC().GetComponent<FollowBaby>());
+	}
+
+	// J30 (rules the bulb's tile rests on): the hoe can't dig up a growing bulb, and a grown one
+	// stays in the ground while the roster is full.
+	[Fact]
+	public void J30_BulbResistsTheHoeAndWaitsForRoomInTheRoster()
+	{
+		NewGame();
+		World.RegisterAudioSources();
+		TileData tile = TileManager.I().FindOrCreateTile(SceneTag.playerFarm, new Vector3(3, 0, 6));
+		TileObject_Farm farm = TilledWithFurniture(tile);
+		farm.PlantSeed_Simple(OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).seed);
+		farm.Water();
+		Assert.Equal("CantUntill", TileAction(tile, 1).GetActionString(false));
+
+		GameManager.I().FastTickForward(farm.crop.GetGrowTime(farm.rarityIfOoblet));
+		Assert.Equal("Harvest", TileAction(tile, 5).GetActionString(false));
+		while (OobletManager.I().playerOoblets.Count < OobletManager.I().MaxPlayerOoblets())
+			Own(OobletStats.Status.atHome);
+		Assert.Equal("NoRoom", TileAction(tile, 5).GetActionString(false));
 	}
 
 	// J32 (rules under the battle, not from BeginBattle): a level-1 creature's deck, the dealt
@@ -1209,6 +1532,25 @@ public class CreatureTests : IDisposable
 		Tournament.ReturnedFromBattle(BattlePlan.BattleType.tournament, false);
 		Assert.True(t.lostABattle);
 		Assert.Equal(new[] { 1, 0, -1 }, t.state);
+	}
+
+	// J33 (the daily refresh): just after midnight the day's tick drops today's tournament for a
+	// new one, and the week's schedule and prizes move on a day.
+	[Fact]
+	public void J33_MidnightBringsANewTournamentAndShiftsTheWeek()
+	{
+		NewGame();
+		World.RegisterAudioSources();
+		Tournament today = Tournament.Get();
+		Tournament.PlayStyle[] week = (Tournament.PlayStyle[])Tournament.GetSchedule().Clone();
+		var prizes = new List<OobletsItem>(WorldManager.I().tournamentPrizes_New);
+
+		GameManager.I().FastTickUntil(2);
+		Assert.NotSame(today, Tournament.Get());
+		Assert.Equal(week[1..], Tournament.GetSchedule()[..6]);
+		Assert.Equal(7, Tournament.GetSchedule().Length);
+		Assert.Equal(prizes.GetRange(1, 6), WorldManager.I().tournamentPrizes_New.GetRange(0, 6));
+		Assert.Equal(7, WorldManager.I().tournamentPrizes_New.Count);
 	}
 
 	// J35 (rule the counter's creature picker greys by): a permit needs level 10 and no permit yet.

@@ -208,6 +208,25 @@ public class MenuTests
 		});
 	}
 
+	/// <summary>The name screen (its three headers, the stage camera) and the on-screen keyboard it opens.</summary>
+	static void RegisterNamePanels()
+	{
+		World.RegisterPanel<UI_SaveFileCreator2>((root, p) =>
+		{
+			p.cs = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
+			p.header = new TMP_Text[] { World.Child<TextMeshProUGUI>(root, "h0"), World.Child<TextMeshProUGUI>(root, "h1"), World.Child<TextMeshProUGUI>(root, "h2") };
+		});
+		World.RegisterPanel<UI_NewOnScreenKeyboard>((root, p) =>
+		{
+			p.controllerGrps = new GameObject[0];
+			p.keyboardGrp = World.Child<RectTransform>(root, "keyboard").gameObject;
+			p.inputField = World.Child<TMP_InputField>(root, "field");
+			p.keyboardField = p.inputField.gameObject;
+			p.outputText = World.Child<TextMeshProUGUI>(root, "output");
+			p.doneBtnGrp = World.Child<RectTransform>(root, "done").gameObject;
+		});
+	}
+
 	/// <summary>A save index with one game in it and the agreement given.</summary>
 	const string TocWithOneGame = "{\"eulaAgreed\":true,\"saveGames\":[{\"gameName\":\"gm_Monday1_360\",\"latestSave\":0,\"gummies\":250,\"gameDay\":4,\"playerName\":\"Pim\"}]}";
 
@@ -472,19 +491,7 @@ public class MenuTests
 		Assert.True(GameHost.Boot());
 		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
 		RegisterErrorTip();
-		World.RegisterPanel<UI_SaveFileCreator2>((root, p) => p.header = new TMP_Text[]
-		{
-			World.Child<TextMeshProUGUI>(root, "h0"), World.Child<TextMeshProUGUI>(root, "h1"), World.Child<TextMeshProUGUI>(root, "h2")
-		});
-		World.RegisterPanel<UI_NewOnScreenKeyboard>((root, p) =>
-		{
-			p.controllerGrps = new GameObject[0];
-			p.keyboardGrp = World.Child<RectTransform>(root, "keyboard").gameObject;
-			p.inputField = World.Child<TMP_InputField>(root, "field");
-			p.keyboardField = p.inputField.gameObject;
-			p.outputText = World.Child<TextMeshProUGUI>(root, "output");
-			p.doneBtnGrp = World.Child<RectTransform>(root, "done").gameObject;
-		});
+		RegisterNamePanels();
 		World.RegisterPanel<UI_PlayerCreator>();
 		MetaManager.I().EnterState(MetaManager.MetaManagerState.createNewGame);
 		MetaManager.I().EmptySceneLoaded();
@@ -553,10 +560,12 @@ public class MenuTests
 		Assert.Equal(SceneTag.newBadgetown_whitebox, GameManager.I().sceneTransition._sceneTag);
 	}
 
-	// J5 look screen: on the creator stage (camera rig, the player made by GameManager.MakePlayer),
-	// the look screen lists the library's skins, hairs and hair colours; Done refuses until each
-	// is picked; the picks land on the player data and the 3D player; the outfit chooser dresses
-	// the player in the library's outfits; the preview begins the game with that look.
+	// J5 creator stage: the stage (camera rig, the player made by GameManager.MakePlayer) sets up
+	// the camera, shows the four clubhouse creatures and opens the name screen, whose name opens
+	// the look screen. It lists the library's skins, hairs and hair colours; Done refuses until
+	// each is picked; the picks land on the player data and the 3D player; the outfit chooser
+	// dresses the player in the library's outfits; the preview begins the game with that look,
+	// and the scenario's starter creature joins the roster, following from the stage's creature entrance.
 	[Fact]
 	public void LookScreenKeepsTheChosenLookIntoTheGame()
 	{
@@ -565,31 +574,47 @@ public class MenuTests
 		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "menutests-" + Guid.NewGuid().ToString("N"));
 		Services.ServiceManager.CreateStorage(ok => MetaManager.I().LoadUserSettings());
 		Assert.True(Host.RunUntil(() => MetaManager.UserPrefsAreLoaded(), 10));
-		MetaManager.I().currentScenario = DataLibrary.Get().cola;
+		StartingScenario cola = DataLibrary.Get().cola;
+		MetaManager.I().currentScenario = cola;
+		// The shipped COLA scenario gives no starter creature; this one adds a shrumbo.
+		cola.starterOoblets = new[] { new BattleTestHelper.OobletTemplateHelper { species = OobletSpecies.shrumbo, level = 1 } };
 		RegisterCreatorPlayer();
 		RegisterLookPanels();
+		RegisterNamePanels();
 		World.RegisterFader();
-		// The stage scene: the camera rig and the stage the player stands on (its creature
-		// dancers need four species' data that is not shipped, so its own Start is left off).
+		foreach (string species in new[] { "Shrumbo", "Tud", "Bittle", "Sidekey" })
+			World.RegisterCreature(species);
+		// The stage scene: its camera setting, the creatures' entrance, a spot named after each
+		// clubhouse for its creature, and the stage the player stands on.
 		World.RegisterLevel("creatorStage", scene =>
 		{
 			new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
-			new GameObject("stage").AddComponent<PlayerCreatorScene>().enabled = false;
+			SceneData data = Object.FindObjectOfType<SceneData>();
+			data.cameraSetting = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
+			data.mobletFleePosition = World.Child<Transform>(data.gameObject, "oobEntrance");
+			data.mobletFleePosition.position = new Vector3(4, 0, 6);
+			for (int i = 1; i < 5; i++)
+				new GameObject(((Clubhouse)i).ToString()).transform.position = new Vector3(i, 0, 10);
+			new GameObject("stage").AddComponent<PlayerCreatorScene>();
 		});
 		SceneManager.LoadScene("creatorStage");
 		Host.RunFrames(2);
 		GameManager.I().MakePlayer(Vector3.zero, Quaternion.identity);
+		Assert.True(Host.RunUntil(() => UI_NewOnScreenKeyboard.instance != null, 10));
+		OobletController[] dancers = Object.FindObjectsOfType<OobletController>();
+		Assert.Equal(new[] { OobletSpecies.shrumbo, OobletSpecies.tud, OobletSpecies.bittle, OobletSpecies.sidekey },
+			Array.ConvertAll(dancers, c => c.stats.oobletType.species));
+		Assert.Same(Player.instance.transform, CameraLerp.instance.cameraTarget);
 		InventoryManager inv = ManagerSingleton<InventoryManager>.I();
-		inv.PlayerName = "Pim";
-		Host.RunFrames(2);
+		UI_NewOnScreenKeyboard.instance.inputField.text = "Pim";
+		UI_NewOnScreenKeyboard.instance.Done();
 
-		UI_PlayerCreator look = ManagerSingleton<UIManager>.I().GetPanel<UI_PlayerCreator>();
+		UI_PlayerCreator look = UI_PlayerCreator.instance;
 		Host.RunFrames(2);
 		Assert.Equal(2, look.skinColourLbh.uiList.items.Length);
 		Assert.Equal(2, look.hairShapeLbh.uiList.items.Length);
 		Assert.Equal(ItemLibrary.Get().playerSkins[1].asColour.B, look.skinColourLbh.uiList.items[1].transform.Find("btn_root").GetComponent<Image>().color);
 		Assert.Contains("Pim", look.playerName[0].text);
-		Assert.Same(Player.instance.transform, CameraLerp.instance.cameraTarget);
 
 		look.Done();
 		Assert.NotNull(Object.FindObjectOfType<UI_ErrorTip>());
@@ -625,6 +650,11 @@ public class MenuTests
 		Assert.Same(ItemLibrary.Get().playerCreator_possibleHairs[1], inv.hair);
 		Assert.Equal(5, inv.hairColor);
 		Assert.Same(ItemLibrary.Get().playerCreator_possibleOutfits[1].wornItems[0], inv.GetWornItemInSlot(WearableType.accessory));
+		PlayerOoblet starter = Assert.Single(OobletManager.I().playerOoblets);
+		Assert.Equal(OobletSpecies.shrumbo, starter.stats.oobletType.species);
+		Assert.Equal(OobletStats.Status.following, starter.stats.status);
+		Assert.Equal(new Vector3(4, 0, 6), starter.stats.oobletInWorld.transform.position);
+		Assert.NotNull(starter.stats.oobletInWorld.GetComponent<FollowBaby>());
 	}
 
 	// J4: a debug quickstart scenario seeds a running game straight away.

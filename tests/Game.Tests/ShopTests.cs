@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using OobSave;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -472,6 +473,38 @@ public class ShopTests
 		Assert.True(ManagerSingleton<Stats.Statistics>.I().PlayerHasOwnedThis(Item<ColourItem>("c0103000000000000000000000000003")));
 	}
 
+	[Fact]
+	public void J29_TheSalonsHairAndColourAreSavedAndLoadBack()
+	{
+		NewGame(SceneTag.hairSalon);
+		// The platform storage mounted in a fresh folder and the save index read, as the menu does.
+		Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "shoptests-" + Guid.NewGuid().ToString("N"));
+		bool mounted = false;
+		Services.ServiceManager.CreateStorage(ok => OobletsTOC.LoadIfNull(() => mounted = ok));
+		Assert.True(Host.RunUntil(() => mounted, 10));
+		World.RegisterPlayer();
+		Player.instance = UnityEngine.Object.Instantiate(DataLibrary.Get().playerPrefab2).GetComponent<Player>();
+		var bob = Item<HairMeshItem>("b0b0000000000000000000000000000a");
+		var mohawk = Item<HairMeshItem>("70ca000000000000000000000000000b");
+		// What the salon's choosers left (the two tests above).
+		InventoryManager.I().hair = mohawk;
+		InventoryManager.I().hairColor = 3;
+		Host.RunFrames(20);
+
+		NewSaveManager.I().SaveGame();
+		OobletsTOC.SaveGame save = OobletsTOC.Get().GetSave(MetaManager.I().gameName, false);
+		string file = System.IO.Path.Combine(Application.persistentDataPath, "SaveData", MetaManager.I().gameName, save.latestSave + ".sav");
+		Assert.True(Host.RunUntil(() => System.IO.File.Exists(file), 60));
+		InventoryManager.I().hair = bob;
+		InventoryManager.I().hairColor = 0;
+
+		bool loaded = false;
+		NewSaveManager.I().LoadGame(save, () => loaded = true, null);
+		Assert.True(Host.RunUntil(() => loaded, 60));
+		Assert.Same(mohawk, InventoryManager.I().hair);
+		Assert.Equal(3, InventoryManager.I().hairColor);
+	}
+
 	/// <summary>
 	/// The player shop scene's parts PlayerShopManager.SceneWasLoaded looks up: the entrance,
 	/// register and waiting points, and the ShopGridHelper's walkable subtile grid (6x6 half-tiles
@@ -719,7 +752,7 @@ public class ShopTests
 	[Fact]
 	public void J26_ThePetitionsFirstViewingPlaysItsOpeningAndMovesTheStoryOn()
 	{
-		NewGame(SceneTag.playerHouse);
+		NewGame(SceneTag.badgetownTowerRoom);
 		Panel<UI_Oobnet_SignNotif>();
 		Panel<UI_OobnetModal>();
 		Panel<UI_OobnetOverlay>();
@@ -731,8 +764,21 @@ public class ShopTests
 			World.Child<TextMeshProUGUI>(entry, "CommentSignature");
 			page.signatureCounter.onscreenNum = World.Child<TextMeshProUGUI>(page.signatureCounter.gameObject, "num");
 		});
+		// The player and camera rig, the hooks of the tower cutscene the petition's viewing ends on,
+		// and the town it walks the player back to.
+		World.RegisterFader();
+		World.RegisterAudioSources();
+		World.RegisterPlayer();
+		Player.instance = UnityEngine.Object.Instantiate(DataLibrary.Get().playerPrefab2).GetComponent<Player>();
+		CameraLerp lerp = new GameObject("CameraRig").AddComponent<CameraLerp>();
+		lerp.pitchController = lerp.twistController = World.Child<Transform>(lerp.gameObject, "pitch");
+		lerp.cameraTransform = World.Child<Transform>(lerp.pitchController.gameObject, "camera");
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Cutscenes/oobnetTowerHooks.prefab", go => World.Child<InteractionHook>(go, "player"));
+		World.RegisterLevel("newBadgetown_whitebox", null, (SceneTag.badgetownTowerRoom, Vector3.zero));
 		Assert.NotNull(EventChain_Oobnet.instance);
 		QuestManager.I().oobnet_state = EventChain_Oobnet.EventState.seeOobnetFirstTime;
+		// The quest the chain's seeOobnetFirstTime step gives: check out the petition.
+		QuestStatus check = QuestManager.I().InitiateQuest(NPCName.nobody, EventLibrary.Get().oobnet_checkPetition, true);
 
 		// Oobnet_Interactor's zoom boots the browser straight to the petition; its page loads behind the overlay.
 		UIManager.I().GetPanel<UI_OobnetModal>().Init(true);
@@ -751,6 +797,86 @@ public class ShopTests
 		// The browser closes itself and the story moves on.
 		Assert.True(Host.RunUntil(() => EventChain_Oobnet.GetES() == EventChain_Oobnet.EventState.sawOobnetPetition, 600));
 		Assert.True(Host.RunUntil(() => UI_OobnetModal.instance == null, 300));
+		Assert.DoesNotContain(check, QuestManager.I().quests);
+		// Its cutscene plays to its end: the petition waits for signatures and the player walks back
+		// into town with control.
+		Assert.True(Host.RunUntil(() => GameManager.I().WhatSceneAreWeIn() == SceneTag.newBadgetown_whitebox && GameManager.I().InNormalState(), 600));
+		Assert.Equal(EventChain_Oobnet.EventState.waitForSignatures, EventChain_Oobnet.GetES());
+	}
+
+	[Fact]
+	public void J26_TheHomeComputersOrderBoardAcceptsAndDeliversAnOrder()
+	{
+		NewGame(SceneTag.playerHouse);
+		AlertPanel();
+		World.RegisterRewardPanel();
+		Panel<UI_GenericModal>((root, modal) => modal.randomizedColors = new[] { Color.white });
+		Panel<UI_ConfirmationDialog>();
+		Panel<UI_InfoDialog>();
+		Panel<UI_OobnetModal>();
+		Panel<UI_OobnetOverlay>();
+		Panel<UI_OobnetHome>(delegate(GameObject root, UI_OobnetHome home)
+		{
+			home.oobleLogo = new TMP_Text[] { World.Child<TextMeshProUGUI>(root, "logo"), World.Child<TextMeshProUGUI>(root, "logoBack") };
+			home.petitionTab.transform.SetParent(World.Child<RectTransform>(root, "petitionTabs"), false);
+			foreach (GameObject btn in new[] { home.furnBtn, home.clothingBtn, home.groceryBtn, home.petitionBtn, home.plennysBtn })
+			{
+				World.Child<TextMeshProUGUI>(btn, "label");
+			}
+		});
+		// The page's board is Plenny's Plus; its order row as QuestTests' board lays it out.
+		Panel<UI_OobnetPlennys>(delegate(GameObject root, UI_OobnetPlennys page)
+		{
+			page.questBoardComponent.isPlennysPlus = true;
+			GameObject row = page.questBoardComponent.questsLbh.uiList.sourceItem;
+			row.AddComponent<ToolTipper>();
+			GameObject btn = World.Child<Button>(row, "btn").gameObject;
+			btn.AddComponent<Image>();
+			World.Child<Image>(World.Child<Image>(btn, "itm_bg").gameObject, "itmIcon");
+			World.Child<Image>(btn, "payment_bg");
+			foreach (string t in new[] { "itmName", "value", "from" })
+			{
+				World.Child<TextMeshProUGUI>(btn, t);
+			}
+			GameObject state = World.Child<RectTransform>(row, "stateBox").gameObject;
+			World.Child<RectTransform>(state, "active");
+			World.Child<RectTransform>(state, "ready");
+		});
+		QuestManager.I().oobnet_state = EventChain_Oobnet.EventState.waitForSignatures;
+		// Noon posts the day's orders on both boards.
+		GameManager.I().timeOfDayInTicks = 360;
+		WorldManager.I().Tick(true, false);
+		QuestBoardQuest order = WorldManager.I().plentysPlusQuests[0];
+		CollectableItem wanted = order.wanted_itm[0];
+		Oobnet_Interactor computer = new GameObject("computer", typeof(Interactable)).AddComponent<Oobnet_Interactor>();
+		computer.GetComponent<Interactable>().interactor = computer;
+		OobnetSignal signal = computer.oobnetSignal = World.Child<OobnetSignal>(computer.gameObject, "signal");
+		signal.signalParticles = new ParticleSystem[0];
+		signal.backgroundParticle = signal.lineParticles = signal.flashParticles = World.Child<ParticleSystem>(signal.gameObject, "particles");
+		Host.RunFrames(2);
+
+		Press(computer);
+		Assert.True(Host.RunUntil(() => UI_OobnetModal.instance != null && UI_OobnetModal.instance.currentPage == UI_OobnetHome.instance && UI_OobnetHome.instance != null, 300));
+		UI_OobnetHome.instance.ClickedPlennys();
+		Assert.True(Host.RunUntil(() => UI_OobnetPlennys.instance != null && UI_OobnetModal.instance.currentPage == UI_OobnetPlennys.instance, 300));
+		ListBehaviourHandler list = UI_OobnetPlennys.instance.questBoardComponent.questsLbh;
+		Assert.Equal(WorldManager.I().plentysPlusQuests.Count, list.uiList.items.Length);
+		Host.RunFrames(15);
+
+		list.Submit(list.uiList.items[0]);
+		UI_ConfirmationDialog.instance.Yes();
+		Assert.True(order.accepted);
+		Assert.Contains(order.generatedQuest, QuestManager.I().quests);
+		Assert.True(list.uiList.items[0].transform.Find("stateBox/active").gameObject.activeSelf);
+
+		InventoryManager.PlayerInv().Add(wanted, order.wanted_amt[0], false);
+		int money = InventoryManager.I().money;
+		Host.RunFrames(30);
+		list.Submit(list.uiList.items[0]);
+		UI_ConfirmationDialog.instance.Yes();
+		Assert.DoesNotContain(order, WorldManager.I().plentysPlusQuests);
+		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(wanted));
+		World.TakeRewards();
+		Assert.Equal(money + order.payment, InventoryManager.I().money);
 	}
 }
-

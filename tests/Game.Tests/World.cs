@@ -85,12 +85,57 @@ public static class World
 	/// <summary>The creature prefab the species data names: agent, animated rig, mesh root, controller.</summary>
 	public static void RegisterShrumbo()
 	{
-		AssetRegistry.RegisterPrefab("Assets/Prefabs/Ooblets/Shrumbo.prefab", delegate(GameObject go)
+		RegisterCreature("Shrumbo");
+	}
+
+	/// <summary>The prefab of creature `name` (Assets/Prefabs/Ooblets/name.prefab), built as RegisterShrumbo's.</summary>
+	public static void RegisterCreature(string name)
+	{
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Ooblets/" + name + ".prefab", delegate(GameObject go)
 		{
 			go.AddComponent<UnityEngine.AI.NavMeshAgent>();
 			Child<Animator>(go, "rig").runtimeAnimatorController = new RuntimeAnimatorController { name = "ooblet" };
 			Child<MeshFilter>(go, "root");
 			go.AddComponent<OobletController>();
+		});
+	}
+
+	/// <summary>The prefab of NPC `npc` its data names (Assets/Prefabs/NPCs/npc.prefab): agent, animator, controller with neck and head, right hand.</summary>
+	public static void RegisterNPC(NPCName npc)
+	{
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/NPCs/" + npc + ".prefab", delegate(GameObject root)
+		{
+			root.AddComponent<UnityEngine.AI.NavMeshAgent>();
+			root.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = "npc" };
+			NPCController controller = root.AddComponent<NPCController>();
+			controller.neck = Child<Transform>(root, "neck");
+			controller.head = Child<Transform>(controller.neck.gameObject, "head");
+			Child<Transform>(root, "rightHand");
+		});
+	}
+
+	/// <summary>
+	/// A speech bubble of kind T (the NPC's plain one, or the cutscene's zoomed one) as its prefab
+	/// lays it out: bubble root, scrolling text, name labels, the reply list with its row template.
+	/// </summary>
+	public static void RegisterNPCBubble<T>(Action<GameObject, T> more = null) where T : UI_NewDialogueBubble
+	{
+		RegisterPanel<T>((root, bubble) =>
+		{
+			GameObject panel = root.transform.Find("panel").gameObject;
+			bubble.bubbleRoot = Child<RectTransform>(panel, "bubble");
+			bubble.scrollingText = Child<TMPro.TextMeshProUGUI>(bubble.bubbleRoot.gameObject, "text").gameObject.AddComponent<NewScrollingText>();
+			bubble.nameContainer = Contained(bubble.bubbleRoot.gameObject, "name");
+			bubble.characterName = new TMPro.TMP_Text[] { Child<TMPro.TextMeshProUGUI>(panel, "name0"), Child<TMPro.TextMeshProUGUI>(panel, "name1") };
+			bubble.responsesList = Child<UI_List>(panel, "responses");
+			GameObject row = new GameObject("response", typeof(RectTransform));
+			row.transform.SetParent(bubble.responsesList.transform, false);
+			Contained(row, "label");
+			Child<AltButtonJuice2>(row, "button");
+			bubble.responsesList.sourceItem = row;
+			StayOnScreenElement sos = root.AddComponent<StayOnScreenElement>();
+			sos.moveableRectTr = sos.sizeRectTr = bubble.bubbleRoot;
+			more?.Invoke(root, bubble);
 		});
 	}
 
@@ -178,6 +223,68 @@ public static class World
 			}
 			build?.Invoke(scene);
 		});
+	}
+
+	/// <summary>
+	/// The panels a night's sleep opens: the day summary (two stat rows: gummies earned at 1 xp,
+	/// battles won at 10 xp; the XP meter; the done hint), the dark modal behind it, the level-up
+	/// panel (with the task board prefab it reads its task list from) and the creature summary.
+	/// </summary>
+	public static void RegisterDaySummaryPanels()
+	{
+		RegisterPanel<UI_GenericModal>();
+		// The town's mystery-can group (WorldLibrary) that the day end regrows: its cans.
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/MysteryCans_town.prefab", go => Child<Transform>(Child<Transform>(go, "cans").gameObject, "can"));
+		RegisterPanel<UI_DaySummary>((root, panel) =>
+		{
+			panel.actionsToCheck = new[] { Stats.ActionType.moneyEarned, Stats.ActionType.winBattle };
+			panel.specifyActions = new[] { false, false };
+			panel.colors = new[] { Color.white, Color.white };
+			panel.xpPerStat = new[] { 1f, 10f };
+			panel.list = List(root, "list", delegate(GameObject row)
+			{
+				Child<RectTransform>(row, "stat_details");
+				GameObject stat = Child<RectTransform>(row, "stat").gameObject;
+				Child<TMPro.TextMeshProUGUI>(stat, "xp");
+				ContainedText label = Child<ContainedText>(stat, "label");
+				label.container = label.GetComponent<RectTransform>();
+				label.gameObject.AddComponent<UnityEngine.UI.Image>();
+				label.textComponent = Child<TMPro.TextMeshProUGUI>(label.gameObject, "tmp");
+			});
+			panel.xpText_total = Child<TMPro.TextMeshProUGUI>(Child<RectTransform>(root, "xp").gameObject, "total");
+			panel.meter = Child<UI_LinearMeter>(root, "meter");
+			panel.meter.meterImg = Child<UnityEngine.UI.Image>(panel.meter.gameObject, "fill");
+			panel.levelText = Child<TMPro.TextMeshProUGUI>(root, "level");
+			panel.scroller = Child<SimpleScroller2>(root, "mask");
+			panel.scroller.scrollRect = (RectTransform)panel.list.transform;
+			panel.scroller.enabled = false;
+			panel.doneTooltip = Child<RectTransform>(root, "doneTooltip").gameObject;
+			panel.doneTooltip.SetActive(false);
+		});
+		RegisterPanel<UI_TinstleTasks_New>((root, panel) => panel.showThese = new System.Collections.Generic.List<TownProjects.TownProjectTag>());
+		RegisterPanel<UI_PlayerLevelUp>((root, panel) =>
+		{
+			panel.fanfareText = new TMPro.TMP_Text[] { Child<TMPro.TextMeshProUGUI>(root, "fanfare") };
+			panel.msg = Child<TMPro.TextMeshProUGUI>(root, "msg");
+			panel.lbh = List(root, "tasks", null);
+		});
+		RegisterPanel<UI_OobletSummary>((root, panel) =>
+		{
+			panel.msg = Child<TMPro.TextMeshProUGUI>(root, "msg");
+			panel.lbh = List(root, "ooblets", null);
+		});
+	}
+
+	/// <summary>A panel's list: the handler, its UI_List and the row template the list copies.</summary>
+	public static ListBehaviourHandler List(GameObject root, string name, System.Action<GameObject> row)
+	{
+		ListBehaviourHandler lbh = Child<ListBehaviourHandler>(root, name);
+		lbh.selectFirstItem = false;
+		lbh.uiList = lbh.gameObject.AddComponent<UI_List>();
+		GameObject template = Child<RectTransform>(lbh.gameObject, "row").gameObject;
+		row?.Invoke(template);
+		lbh.uiList.sourceItem = template;
+		return lbh;
 	}
 
 	/// <summary>

@@ -118,7 +118,7 @@ public class WorldTests
 	{
 		GameManager gm = Start();
 		World.RegisterFader();
-		RegisterDaySummaryPanels();
+		World.RegisterDaySummaryPanels();
 		InventoryManager inv = InventoryManager.I();
 		Stats.Statistics stats = Stats.Statistics.I();
 		stats.LogAction(Stats.ActionType.moneyEarned, 120);
@@ -153,68 +153,6 @@ public class WorldTests
 		UI_OobletSummary.instance.DoneBtn();
 		Assert.True(Host.RunUntil(() => gm.InNormalState(), 600));
 		Assert.Equal(NumberLibrary.PlayerCharacterProperties.EnergyCap(), inv.currentPlayerEnergy);
-	}
-
-	/// <summary>
-	/// The panels a night's sleep opens: the day summary (two stat rows: gummies earned at 1 xp,
-	/// battles won at 10 xp; the XP meter; the done hint), the dark modal behind it, the level-up
-	/// panel (with the task board prefab it reads its task list from) and the creature summary.
-	/// </summary>
-	static void RegisterDaySummaryPanels()
-	{
-		World.RegisterPanel<UI_GenericModal>();
-		// The town's mystery-can group (WorldLibrary) that the day end regrows: its cans.
-		AssetRegistry.RegisterPrefab("Assets/Prefabs/MysteryCans_town.prefab", go => World.Child<Transform>(World.Child<Transform>(go, "cans").gameObject, "can"));
-		World.RegisterPanel<UI_DaySummary>((root, panel) =>
-		{
-			panel.actionsToCheck = new[] { Stats.ActionType.moneyEarned, Stats.ActionType.winBattle };
-			panel.specifyActions = new[] { false, false };
-			panel.colors = new[] { Color.white, Color.white };
-			panel.xpPerStat = new[] { 1f, 10f };
-			panel.list = List(root, "list", delegate(GameObject row)
-			{
-				World.Child<RectTransform>(row, "stat_details");
-				GameObject stat = World.Child<RectTransform>(row, "stat").gameObject;
-				World.Child<TMPro.TextMeshProUGUI>(stat, "xp");
-				ContainedText label = World.Child<ContainedText>(stat, "label");
-				label.container = label.GetComponent<RectTransform>();
-				label.gameObject.AddComponent<UnityEngine.UI.Image>();
-				label.textComponent = World.Child<TMPro.TextMeshProUGUI>(label.gameObject, "tmp");
-			});
-			panel.xpText_total = World.Child<TMPro.TextMeshProUGUI>(World.Child<RectTransform>(root, "xp").gameObject, "total");
-			panel.meter = World.Child<UI_LinearMeter>(root, "meter");
-			panel.meter.meterImg = World.Child<UnityEngine.UI.Image>(panel.meter.gameObject, "fill");
-			panel.levelText = World.Child<TMPro.TextMeshProUGUI>(root, "level");
-			panel.scroller = World.Child<SimpleScroller2>(root, "mask");
-			panel.scroller.scrollRect = (RectTransform)panel.list.transform;
-			panel.scroller.enabled = false;
-			panel.doneTooltip = World.Child<RectTransform>(root, "doneTooltip").gameObject;
-			panel.doneTooltip.SetActive(false);
-		});
-		World.RegisterPanel<UI_TinstleTasks_New>((root, panel) => panel.showThese = new System.Collections.Generic.List<TownProjects.TownProjectTag>());
-		World.RegisterPanel<UI_PlayerLevelUp>((root, panel) =>
-		{
-			panel.fanfareText = new TMPro.TMP_Text[] { World.Child<TMPro.TextMeshProUGUI>(root, "fanfare") };
-			panel.msg = World.Child<TMPro.TextMeshProUGUI>(root, "msg");
-			panel.lbh = List(root, "tasks", null);
-		});
-		World.RegisterPanel<UI_OobletSummary>((root, panel) =>
-		{
-			panel.msg = World.Child<TMPro.TextMeshProUGUI>(root, "msg");
-			panel.lbh = List(root, "ooblets", null);
-		});
-	}
-
-	/// <summary>A panel's list: the handler, its UI_List and the row template the list copies.</summary>
-	static ListBehaviourHandler List(GameObject root, string name, System.Action<GameObject> row)
-	{
-		ListBehaviourHandler lbh = World.Child<ListBehaviourHandler>(root, name);
-		lbh.selectFirstItem = false;
-		lbh.uiList = lbh.gameObject.AddComponent<UI_List>();
-		GameObject template = World.Child<RectTransform>(lbh.gameObject, "row").gameObject;
-		row?.Invoke(template);
-		lbh.uiList.sourceItem = template;
-		return lbh;
 	}
 
 	// J15: statistics log lifetime and since-sleep counts.
@@ -271,7 +209,7 @@ public class WorldTests
 		World.RegisterPanel<UI_ContextMenu>((root, menu) =>
 		{
 			menu.title = World.Child<TMPro.TextMeshProUGUI>(root, "title");
-			menu.lbh = List(root, "entries", row => World.Child<TMPro.TextMeshProUGUI>(World.Child<UnityEngine.UI.Button>(row, "btn").gameObject, "label"));
+			menu.lbh = World.List(root, "entries", row => World.Child<TMPro.TextMeshProUGUI>(World.Child<UnityEngine.UI.Button>(row, "btn").gameObject, "label"));
 			menu.lbh.selectFirstItem = true;
 		});
 		World.RegisterPanel<UI_SleepyDarkener>(); // low energy darkens the screen
