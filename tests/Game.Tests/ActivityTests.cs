@@ -721,35 +721,6 @@ public class ActivityTests
 		Assert.Equal(UILibrary.GrumboirePage.friends, UI_GrumboireModal.lastPage);
 	}
 
-	/// <summary>A roster section of the creature page: rows of name, level, XP meter, status and portrait hook.</summary>
-	static OobletListRenderer Roster(GameObject parent, string name, UI_Panel panel)
-	{
-		OobletListRenderer r = World.Child<OobletListRenderer>(parent, name);
-		r.panelIBelongTo = panel;
-		r.list = World.Child<ListBehaviourHandler>(r.gameObject, "list");
-		r.list.uiList = r.list.gameObject.AddComponent<UI_List>();
-		r.scroller = World.Child<SimpleScroller2>(r.gameObject, "mask");
-		r.scroller.scrollRect = (RectTransform)r.list.transform;
-		r.prefab = new GameObject("row", typeof(RectTransform));
-		GameObject btn = World.Child<Button>(r.prefab, "btn").gameObject;
-		World.Child<TextMeshProUGUI>(World.Child<RectTransform>(World.Child<RectTransform>(btn, "oobletName").gameObject, "GameObject").gameObject, "name");
-		World.Child<TextMeshProUGUI>(World.Child<RectTransform>(World.Child<RectTransform>(btn, "oobletLevel").gameObject, "GameObject").gameObject, "n");
-		World.Child<TextMeshProUGUI>(World.Child<RectTransform>(btn, "status").gameObject, "n");
-		World.Child<UI_LinearMeter>(btn, "xp").meterImg = World.Child<Image>(btn, "fill");
-		World.Child<RectTransform>(btn, "mobletHook");
-		return r;
-	}
-
-	/// <summary>A list with one empty row, for the panes' lists the page only fills.</summary>
-	static ListBehaviourHandler Rows(GameObject parent, string name)
-	{
-		ListBehaviourHandler lbh = World.Child<ListBehaviourHandler>(parent, name);
-		lbh.selectFirstItem = false;
-		lbh.uiList = lbh.gameObject.AddComponent<UI_List>();
-		lbh.uiList.sourceItem = World.Child<RectTransform>(lbh.gameObject, "row").gameObject;
-		return lbh;
-	}
-
 	[Fact]
 	public void J60_TheCreaturePageListsTheCaughtCreatureAndDescribesTheFirst()
 	{
@@ -761,30 +732,9 @@ public class ActivityTests
 		{
 			page.oobletList = World.Child<UI_GenericOobletListModule>(root, "roster");
 			page.oobletList.gameObject.AddComponent<MyContentSizeFitter>();
-			page.oobletList.followBabyList2 = Roster(page.oobletList.gameObject, "followBabies", page);
-			page.oobletList.homebuddyList2 = Roster(page.oobletList.gameObject, "homeBuddies", page);
-			UI_OobletInfoNew info = page.oobletInfo = World.Child<UI_OobletInfoNew>(root, "info");
-			info.oobletList = page.oobletList;
-			info.oobletHook = World.Child<RectTransform>(info.gameObject, "hook");
-			info.menu = World.Child<RectTransform>(info.gameObject, "menu");
-			info.onScreen = World.Child<RectTransform>(info.gameObject, "onScreen");
-			info.offscreen_right = World.Child<RectTransform>(info.gameObject, "offscreen");
-			info.xpText = World.Child<TextMeshProUGUI>(info.gameObject, "xp");
-			info.xpMeter = World.Child<UI_LinearMeter>(info.gameObject, "xpMeter");
-			info.xpMeter.meterImg = World.Child<Image>(info.xpMeter.gameObject, "fill");
-			info.oobletLevel = World.Contained(info.gameObject, "level");
-			info.oobletNickname = World.Contained(info.gameObject, "nickname");
-			info.oobletSpecies = World.Contained(info.gameObject, "species");
-			info.sendHomeBtn = World.Child<AltButtonJuice2>(info.gameObject, "sendHome");
-			info.accessoriesBtn = World.Child<AltButtonJuice2>(info.gameObject, "accessories");
-			info.petBtn = World.Child<AltButtonJuice2>(info.gameObject, "pet");
-			info.renameBtn = World.Child<AltButtonJuice2>(info.gameObject, "rename");
-			info.retrieveBtn = World.Child<AltButtonJuice2>(info.gameObject, "retrieve");
-			info.increasingIcon = World.Child<RectTransform>(info.gameObject, "increasing").gameObject;
-			info.accessories = World.Child<Accessories_Worn>(info.gameObject, "worn");
-			info.accessories.wornLbh = Rows(info.accessories.gameObject, "slots");
-			info.accessoriesInInventory = World.Child<OobletInfo_AccessoriesInInventory>(info.gameObject, "inBag");
-			info.accessoriesInInventory.lbh = Rows(info.accessoriesInInventory.gameObject, "items");
+			page.oobletList.followBabyList2 = World.CreatureList(page.oobletList.gameObject, "followBabies", page);
+			page.oobletList.homebuddyList2 = World.CreatureList(page.oobletList.gameObject, "homeBuddies", page);
+			page.oobletInfo = World.CreatureInfo(root, page.oobletList);
 		});
 		OobletStats caught = OobletManager.I().MakePlayerOoblet(OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).defaultStats[0], true).stats;
 		caught.status = OobletStats.Status.following;
@@ -829,7 +779,7 @@ public class ActivityTests
 		{
 			page.tabs_kbm = World.Child<UI_Tabs>(root, "tabs");
 			page.tabs_kbm.tabType = UI_Tabs.TabType.justkbm;
-			page.tabs_kbm.lbh = Rows(page.tabs_kbm.gameObject, "list");
+			page.tabs_kbm.lbh = World.List(page.tabs_kbm.gameObject, "list", null);
 			World.Child<TextMeshProUGUI>(World.Child<AltButtonJuice2>(page.tabs_kbm.lbh.uiList.sourceItem, "btn").gameObject, "label");
 			UI_G_Almanac_OobletInfo info = page.oobletInfo = World.Child<UI_G_Almanac_OobletInfo>(root, "info");
 			info.oobletSpecies = World.Contained(info.gameObject, "species");
@@ -837,15 +787,15 @@ public class ActivityTests
 			info.u_root = RarityPane(info.gameObject, "u");
 			info.g_root = RarityPane(info.gameObject, "g");
 			info.oobletHook = info.u_oobletHook = info.g_oobletHook = World.Child<RectTransform>(info.gameObject, "hook");
-			info.generalInfoList = Rows(info.gameObject, "biomes");
+			info.generalInfoList = World.List(info.gameObject, "biomes", null);
 			World.Child<RectTransform>(info.generalInfoList.uiList.sourceItem, "50");
 			World.Contained(info.generalInfoList.uiList.sourceItem, "name").gameObject.AddComponent<Image>();
-			info.likesList = Rows(World.Child<RectTransform>(info.gameObject, "likes").gameObject, "list");
+			info.likesList = World.List(World.Child<RectTransform>(info.gameObject, "likes").gameObject, "list", null);
 			World.Child<Image>(info.likesList.uiList.sourceItem, "icon");
 			World.Child<RectTransform>(info.likesList.uiList.sourceItem, "check");
 			page.ooblets = World.Child<UI_G_Almanac_OobletList>(root, "ooblets");
 			page.ooblets.oobletInfo = info;
-			page.ooblets.list = Rows(page.ooblets.gameObject, "list");
+			page.ooblets.list = World.List(page.ooblets.gameObject, "list", null);
 			GameObject row = page.ooblets.list.uiList.sourceItem;
 			UI_G_Almanac_OobletListItem item = row.AddComponent<UI_G_Almanac_OobletListItem>();
 			item.bgColorImage = World.Child<Image>(row, "bg");

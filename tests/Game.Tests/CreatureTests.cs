@@ -148,57 +148,25 @@ public class CreatureTests : IDisposable
 		return b;
 	}
 
-	/// <summary>The grumboire's creature page with its info panel (worn-accessory slots, accessories in the bag, the roster lists), as its prefab lays it out.</summary>
+	/// <summary>The grumboire's creature page with its info panel (World.CreatureInfo) and the roster lists, as its prefab lays it out.</summary>
 	static UI_GrumboireNewOoblets GrumboirePage()
 	{
 		GameObject root = new GameObject("grumboireOoblets", typeof(RectTransform));
-		GameObject infoGo = World.Child<RectTransform>(root, "info").gameObject;
-		UI_OobletInfoNew info = infoGo.AddComponent<UI_OobletInfoNew>();
-		info.oobletHook = World.Child<Transform>(infoGo, "oobletHook");
-		info.menu = World.Child<Transform>(infoGo, "menu");
-		info.offscreen_right = World.Child<Transform>(infoGo, "offscreen_right");
-		info.onScreen = World.Child<Transform>(infoGo, "onScreen");
-		info.xpText = World.Child<TMPro.TextMeshProUGUI>(infoGo, "xp");
-		info.xpMeter = Meter(infoGo, "xpMeter");
-		info.oobletLevel = World.Contained(infoGo, "level");
-		info.oobletNickname = World.Contained(infoGo, "nickname");
-		info.oobletSpecies = World.Contained(infoGo, "species");
-		info.sendHomeBtn = Button(infoGo, "sendHome");
-		info.accessoriesBtn = Button(infoGo, "accessories");
-		info.petBtn = Button(infoGo, "pet");
-		info.renameBtn = Button(infoGo, "rename");
-		info.retrieveBtn = Button(infoGo, "retrieve");
-		info.increasingIcon = World.Child<RectTransform>(infoGo, "increasing").gameObject;
-		info.accessories = World.Child<Accessories_Worn>(infoGo, "worn");
-		info.accessories.gameObject.AddComponent<CanvasGroup>();
-		info.accessories.oobletInfo = info;
-		info.accessories.wornLbh = RowList(info.accessories.gameObject, "slots", delegate(GameObject row)
-		{
-			World.Contained(row, "type");
-			GameObject btn = World.Child<ToolTipper>(row, "btn").gameObject;
-			World.Child<UnityEngine.UI.Image>(btn, "img");
-			World.Child<RectTransform>(row, "empty");
-		});
-		info.accessoriesInInventory = World.Child<OobletInfo_AccessoriesInInventory>(infoGo, "inBag");
-		info.accessoriesInInventory.oobletInfo = info;
-		info.accessoriesInInventory.lbh = RowList(info.accessoriesInInventory.gameObject, "items", delegate(GameObject row)
-		{
-			World.Child<UnityEngine.UI.Image>(World.Child<ToolTipper>(row, "btn").gameObject, "sprite");
-		});
-		info.oobletList = World.Child<UI_GenericOobletListModule>(root, "list");
-		info.oobletList.gameObject.AddComponent<MyContentSizeFitter>();
+		UI_GenericOobletListModule list = World.Child<UI_GenericOobletListModule>(root, "list");
+		list.gameObject.AddComponent<MyContentSizeFitter>();
 		foreach (string name in new[] { "followBabies", "homeBuddies" })
 		{
-			OobletListRenderer r = World.Child<OobletListRenderer>(info.oobletList.gameObject, name);
+			OobletListRenderer r = World.Child<OobletListRenderer>(list.gameObject, name);
 			r.gameObject.SetActive(false); // the sections' rows are not what this test reads
-			if (info.oobletList.followBabyList2 == null)
-				info.oobletList.followBabyList2 = r;
+			if (list.followBabyList2 == null)
+				list.followBabyList2 = r;
 			else
-				info.oobletList.homebuddyList2 = r;
+				list.homebuddyList2 = r;
 		}
+		UI_OobletInfoNew info = World.CreatureInfo(root, list);
 		UI_GrumboireNewOoblets page = root.AddComponent<UI_GrumboireNewOoblets>();
 		page.oobletInfo = info;
-		page.oobletList = info.oobletList;
+		page.oobletList = list;
 		return page;
 	}
 
@@ -253,28 +221,6 @@ public class CreatureTests : IDisposable
 		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(car));
 	}
 
-	/// <summary>A creature list section (rows of name, level, XP meter, status, portrait hook), as the panels' prefabs lay it out.</summary>
-	static OobletListRenderer CreatureList(GameObject parent, string name, UI_Panel panel)
-	{
-		OobletListRenderer r = World.Child<OobletListRenderer>(parent, name);
-		r.panelIBelongTo = panel;
-		r.list = World.Child<ListBehaviourHandler>(r.gameObject, "list");
-		r.list.selectFirstItem = false;
-		r.list.uiList = r.list.gameObject.AddComponent<UI_List>();
-		r.scroller = World.Child<SimpleScroller2>(r.gameObject, "mask");
-		r.scroller.scrollRect = (RectTransform)r.list.transform;
-		GameObject row = World.Child<ListBehaviourHandler_Element>(r.gameObject, "row").gameObject;
-		GameObject btn = World.Child<ToolTipper>(row, "btn").gameObject;
-		World.Child<TMPro.TextMeshProUGUI>(World.Child<RectTransform>(World.Child<RectTransform>(btn, "oobletName").gameObject, "GameObject").gameObject, "name");
-		World.Child<TMPro.TextMeshProUGUI>(World.Child<RectTransform>(World.Child<RectTransform>(btn, "oobletLevel").gameObject, "GameObject").gameObject, "n");
-		Meter(btn, "xp");
-		World.Child<TMPro.TextMeshProUGUI>(World.Child<RectTransform>(btn, "status").gameObject, "n");
-		World.Child<RectTransform>(btn, "mobletHook");
-		row.SetActive(false);
-		r.prefab = row;
-		return r;
-	}
-
 	static void WildlandsPanels()
 	{
 		World.RegisterPanel<UI_Wildlands>(delegate(GameObject root, UI_Wildlands w)
@@ -308,14 +254,14 @@ public class CreatureTests : IDisposable
 			w.beginsSoon = World.Child<RectTransform>(root, "beginsSoon").gameObject;
 			World.Contained(w.beginsSoon, "text");
 			GameObject deposited = World.Child<MyContentSizeFitter>(root, "deposited").gameObject;
-			w.oobletList = CreatureList(deposited, "list", w);
+			w.oobletList = World.CreatureList(deposited, "list", w);
 		});
 		World.RegisterPanel<UI_GenericOobletList>(delegate(GameObject root, UI_GenericOobletList panel)
 		{
 			panel.oobletList = World.Child<UI_GenericOobletListModule>(root, "module");
 			panel.oobletList.gameObject.AddComponent<MyContentSizeFitter>();
-			panel.oobletList.followBabyList2 = CreatureList(panel.oobletList.gameObject, "followBabies", panel);
-			panel.oobletList.homebuddyList2 = CreatureList(panel.oobletList.gameObject, "homeBuddies", panel);
+			panel.oobletList.followBabyList2 = World.CreatureList(panel.oobletList.gameObject, "followBabies", panel);
+			panel.oobletList.homebuddyList2 = World.CreatureList(panel.oobletList.gameObject, "homeBuddies", panel);
 			panel.oobletList.followBabiesHeader = (RectTransform)World.Contained(panel.oobletList.gameObject, "followBabiesHeader").transform;
 			panel.oobletList.homebuddiesHeader = (RectTransform)World.Contained(panel.oobletList.gameObject, "homebuddiesHeader").transform;
 			panel.noFollowbabies = World.Child<RectTransform>(root, "noFollowbabies").gameObject;

@@ -20,9 +20,9 @@ public class QuestTests
 	/// <summary>The alert and reward popups a finished quest opens.</summary>
 	static void RewardPanels()
 	{
-		Panel<UI_GenericModal>((root, modal) => modal.randomizedColors = new[] { Color.white });
+		Backdrop();
 		World.RegisterRewardPanel();
-		Panel<UI_BetterLittleAlert>((root, alert) =>
+		World.RegisterPanel<UI_BetterLittleAlert>((root, alert) =>
 		{
 			alert.colors = new[] { new NumberLibrary.ColourPairing(), new NumberLibrary.ColourPairing() };
 			alert.listy = World.Child<UI_ListTypeB>(root, "list");
@@ -44,15 +44,58 @@ public class QuestTests
 		return meter;
 	}
 
-	/// <summary>Registers panel T's prefab with an empty open/close tween, as a panel prefab carries one.</summary>
-	static void Panel<T>(Action<GameObject, T> build = null) where T : UI_Panel
+	/// <summary>The dark backdrop (UI_GenericModal) a popup opens behind it.</summary>
+	static void Backdrop()
 	{
-		World.RegisterPanel<T>((root, panel) =>
+		World.RegisterPanel<UI_GenericModal>((root, modal) => modal.randomizedColors = new[] { Color.white });
+	}
+
+	/// <summary>The yes/no confirmation dialog: its text, box and the two buttons (the no one with its juice).</summary>
+	static void ConfirmationDialog()
+	{
+		World.RegisterPanel<UI_ConfirmationDialog>((root, dialog) =>
 		{
-			panel.tweenTemplates = ScriptableObject.CreateInstance<UIPanelTween>();
-			panel.tweenTemplates.tweens = new UIPanelTween.Tween[0];
-			build?.Invoke(root, panel);
+			dialog.isModal = true;
+			dialog.text = World.Child<TextMeshProUGUI>(root, "text");
+			dialog.box = World.Child<RectTransform>(root, "box");
+			dialog.yesBtn = World.Contained(root, "yes");
+			dialog.noBtn = World.Contained(root, "no");
+			World.Child<AltButtonJuice2>(dialog.noBtn.gameObject, "nuh");
 		});
+	}
+
+	/// <summary>The friendship meter a raise opens: portrait, the two meters, names, tooltip, poof.</summary>
+	static void FriendshipHUD()
+	{
+		World.RegisterPanel<UI_FriendshipHUD>((root, hud) =>
+		{
+			GameObject panel = root.transform.Find("panel").gameObject;
+			hud.portrait = World.Child<Image>(panel, "portrait");
+			hud.fastMeter = Meter(panel, "fastMeter");
+			hud.slowMeter = Meter(panel, "slowMeter");
+			hud.npcName = new TMP_Text[] { World.Child<TextMeshProUGUI>(panel, "npcName0"), World.Child<TextMeshProUGUI>(panel, "npcName1") };
+			hud.npcName_container = World.Contained(panel, "npcName_container");
+			hud.tooltip = World.Child<CanvasGroup>(panel, "tooltip");
+			ContainedText tip = hud.tooltip.gameObject.AddComponent<ContainedText>();
+			tip.textComponent = World.Child<TextMeshProUGUI>(hud.tooltip.gameObject, "t");
+			tip.container = (RectTransform)hud.tooltip.transform;
+			hud.poof = World.Child<ParticleSystem>(panel, "poof");
+			World.Child<NewNewTest>(panel, "wobble");
+		});
+	}
+
+	/// <summary>The player (from its prefab) and the camera rig with the main camera.</summary>
+	static void PlayerAndCamera()
+	{
+		World.RegisterPlayer();
+		Player.instance = UnityEngine.Object.Instantiate(DataLibrary.Get().playerPrefab2).GetComponent<Player>();
+		GameObject rig = new GameObject("CameraRig");
+		CameraLerp lerp = rig.AddComponent<CameraLerp>();
+		lerp.pitchController = lerp.twistController = World.Child<Transform>(rig, "pitch");
+		GameObject cam = new GameObject("Main Camera", typeof(Camera));
+		cam.tag = "MainCamera";
+		cam.transform.SetParent(lerp.pitchController, false);
+		lerp.cameraTransform = cam.transform;
 	}
 
 	static QuestStatus Quest(Reward reward, params SubQuest[] subQuests)
@@ -181,7 +224,7 @@ public class QuestTests
 	public void OpeningMailShowsTheLetterAndGivesItsAttachment()
 	{
 		Running();
-		Panel<UI_MailMessage>((root, mail) =>
+		World.RegisterPanel<UI_MailMessage>((root, mail) =>
 		{
 			GameObject panel = root.transform.Find("panel").gameObject;
 			mail.btnText = World.Child<TextMeshProUGUI>(panel, "btnText");
@@ -232,7 +275,7 @@ public class QuestTests
 	/// <summary>The wishies store (UI_SparkleSpend): level meter, zowies count, and the reward list whose rows carry the parts a row draws.</summary>
 	static void WishiesStorePanels()
 	{
-		Panel<UI_SparkleSpend>((root, shop) =>
+		World.RegisterPanel<UI_SparkleSpend>((root, shop) =>
 		{
 			GameObject panel = root.transform.Find("panel").gameObject;
 			shop.meter = Meter(panel, "meter");
@@ -260,15 +303,8 @@ public class QuestTests
 			World.Child<RenderUIMesh>(btn, "mesh");
 			shop.rewardlbh.uiList.sourceItem = row;
 		});
-		Panel<UI_ConfirmationDialog>((root, dialog) =>
-		{
-			dialog.isModal = true;
-			dialog.text = World.Child<TextMeshProUGUI>(root, "text");
-			dialog.box = World.Child<RectTransform>(root, "box");
-			dialog.yesBtn = World.Contained(root, "yes");
-			dialog.noBtn = World.Contained(root, "no");
-		});
-		Panel<UI_ErrorTip>((root, tip) =>
+		ConfirmationDialog();
+		World.RegisterPanel<UI_ErrorTip>((root, tip) =>
 		{
 			tip.textContainer = World.Contained(root, "text");
 			tip.textContainer.gameObject.AddComponent<NewNewTest>();
@@ -320,7 +356,7 @@ public class QuestTests
 	/// <summary>The order board panel (UI_QuestBoardQuests): its rows show item, price, sender, tier colours and state marks.</summary>
 	static void OrderBoardPanels()
 	{
-		Panel<UI_QuestBoardQuests>((root, board) =>
+		World.RegisterPanel<UI_QuestBoardQuests>((root, board) =>
 		{
 			GameObject panel = root.transform.Find("panel").gameObject;
 			board.questBoardComponent = panel.AddComponent<QuestBoardQuestsComponent>();
@@ -342,15 +378,8 @@ public class QuestTests
 			World.Child<RectTransform>(state, "ready");
 			list.uiList.sourceItem = row;
 		});
-		Panel<UI_ConfirmationDialog>((root, dialog) =>
-		{
-			dialog.isModal = true;
-			dialog.text = World.Child<TextMeshProUGUI>(root, "text");
-			dialog.box = World.Child<RectTransform>(root, "box");
-			dialog.yesBtn = World.Contained(root, "yes");
-			dialog.noBtn = World.Contained(root, "no");
-		});
-		Panel<UI_InfoDialog>((root, info) => info.text = World.Child<TextMeshProUGUI>(root, "text"));
+		ConfirmationDialog();
+		World.RegisterPanel<UI_InfoDialog>((root, info) => info.text = World.Child<TextMeshProUGUI>(root, "text"));
 	}
 
 	/// <summary>The player presses a row of the open list, as its button's click does (not a double click).</summary>
@@ -535,21 +564,7 @@ public class QuestTests
 	public void MorningHankerIsChosenAndGivingItRaisesFriendshipOnce()
 	{
 		Running();
-		Panel<UI_FriendshipHUD>((root, hud) =>
-		{
-			GameObject panel = root.transform.Find("panel").gameObject;
-			hud.portrait = World.Child<Image>(panel, "portrait");
-			hud.fastMeter = Meter(panel, "fastMeter");
-			hud.slowMeter = Meter(panel, "slowMeter");
-			hud.npcName = new TMP_Text[] { World.Child<TextMeshProUGUI>(panel, "npcName0"), World.Child<TextMeshProUGUI>(panel, "npcName1") };
-			hud.npcName_container = World.Contained(panel, "npcName_container");
-			hud.tooltip = World.Child<CanvasGroup>(panel, "tooltip");
-			ContainedText tip = hud.tooltip.gameObject.AddComponent<ContainedText>();
-			tip.textComponent = World.Child<TextMeshProUGUI>(hud.tooltip.gameObject, "t");
-			tip.container = (RectTransform)hud.tooltip.transform;
-			hud.poof = World.Child<ParticleSystem>(panel, "poof");
-			World.Child<NewNewTest>(panel, "wobble");
-		});
+		FriendshipHUD();
 		// A save where the printy press is done: friendship is switched on.
 		TownProjectState.Get(TownProjects.TownProjectTag.printyPress).status = TownProjects.TownProjectStatus.done;
 		GameManager.I().timeOfDayInTicks = 1;
@@ -600,72 +615,24 @@ public class QuestTests
 		LaundryBear.ServiceLocator.TryGetService(out LaundryBear.PlatformServices.Steam.SteamPlatform steam);
 		Assert.Equal(100, steam.GetAchievementProgress("farmingIII"));
 	}
-	/// <summary>
-	/// An NPC's speech bubble (UI_DialogueBubble_NPC): the bubble root, the scrolling text, the
-	/// name labels and the reply list whose rows carry a label and a button.
-	/// </summary>
-	static void NPCBubble()
-	{
-		NPCBubble<UI_DialogueBubble_NPC>();
-		NPCBubble<UI_DialogueBubble_NPC_Zoom>((root, zoom) => zoom.dialogueBubble = zoom.bubbleRoot);
-	}
-
-	/// <summary>A speech bubble of kind T (the plain one, or the cutscene's zoomed one).</summary>
-	static void NPCBubble<T>(Action<GameObject, T> more = null) where T : UI_NewDialogueBubble
-	{
-		Panel<T>((root, bubble) =>
-		{
-			GameObject panel = root.transform.Find("panel").gameObject;
-			bubble.bubbleRoot = World.Child<RectTransform>(panel, "bubble");
-			bubble.scrollingText = World.Child<TextMeshProUGUI>(bubble.bubbleRoot.gameObject, "text").gameObject.AddComponent<NewScrollingText>();
-			bubble.nameContainer = World.Contained(bubble.bubbleRoot.gameObject, "name");
-			bubble.characterName = new TMP_Text[] { World.Child<TextMeshProUGUI>(panel, "name0"), World.Child<TextMeshProUGUI>(panel, "name1") };
-			bubble.responsesList = World.Child<UI_List>(panel, "responses");
-			GameObject row = new GameObject("response", typeof(RectTransform));
-			row.transform.SetParent(bubble.responsesList.transform, false);
-			World.Contained(row, "label");
-			World.Child<AltButtonJuice2>(row, "button");
-			bubble.responsesList.sourceItem = row;
-			StayOnScreenElement sos = root.AddComponent<StayOnScreenElement>();
-			sos.moveableRectTr = sos.sizeRectTr = bubble.bubbleRoot;
-			more?.Invoke(root, bubble);
-		});
-	}
 
 	/// <summary>
-	/// A scene to talk in: the speech bubble, the player (from its prefab), the camera rig, the
-	/// lighting, and arah's NPC prefab with the daily-talk indicator it carries.
+	/// A scene to talk in: the speech bubbles, the player and camera rig, the lighting, and npc's
+	/// prefab with the daily-talk indicator it carries.
 	/// </summary>
-	static void TalkScene()
+	static void TalkScene(NPCName npc)
 	{
-		NPCBubble();
-		World.RegisterPlayer();
-		Player.instance = UnityEngine.Object.Instantiate(DataLibrary.Get().playerPrefab2).GetComponent<Player>();
-		GameObject rig = new GameObject("CameraRig");
-		CameraLerp lerp = rig.AddComponent<CameraLerp>();
-		lerp.pitchController = lerp.twistController = World.Child<Transform>(rig, "pitch");
-		GameObject cam = new GameObject("Main Camera", typeof(Camera));
-		cam.tag = "MainCamera";
-		cam.transform.SetParent(lerp.pitchController, false);
-		lerp.cameraTransform = cam.transform;
+		World.RegisterNPCBubble<UI_DialogueBubble_NPC>();
+		World.RegisterNPCBubble<UI_DialogueBubble_NPC_Zoom>((root, zoom) => zoom.dialogueBubble = zoom.bubbleRoot);
+		PlayerAndCamera();
 		new GameObject("LightingSystem").AddComponent<LightingSystem>().manualControl = true;
-
-		AssetRegistry.RegisterPrefab("Assets/Prefabs/NPCs/arah.prefab", delegate(GameObject root)
-		{
-			root.AddComponent<UnityEngine.AI.NavMeshAgent>();
-			root.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = "npc" };
-			NPCController npc = root.AddComponent<NPCController>();
-			npc.neck = World.Child<Transform>(root, "neck");
-			npc.head = World.Child<Transform>(npc.neck.gameObject, "head");
-			World.Child<Transform>(root, "rightHand");
-		});
+		World.RegisterNPC(npc);
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/DailyoIndicator.prefab", root =>
 		{
 			DailyoIndicator indicator = root.AddComponent<DailyoIndicator>();
 			indicator.sprite = World.Child<SpriteRenderer>(root, "sprite").gameObject;
 			indicator.sprite.AddComponent<SinScaleAnimate>();
 		});
-		StaticNPCData.Get(NPCName.arah).prefab = AssetRegistry.Load<GameObject>("Assets/Prefabs/NPCs/arah.prefab");
 	}
 
 	static DialogueGroup.DialogueNode Node(int id, DialogueGroup.NodeType type, string text, params int[] to)
@@ -689,7 +656,7 @@ public class QuestTests
 	public void TalkingToAVillagerRunsHerLinesAndTheChosenReply()
 	{
 		Running();
-		TalkScene();
+		TalkScene(NPCName.arah);
 		GameObject hook = new GameObject("arahHook");
 		hook.transform.position = new Vector3(0, 0, 4);
 		Host.Frame();
@@ -761,7 +728,7 @@ public class QuestTests
 	public void ACutsceneRunsItsLinesChainsOnAndHandsBackControl()
 	{
 		Running();
-		TalkScene();
+		TalkScene(NPCName.arah);
 		World.RegisterFader();
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/Cutscenes/hooks.prefab", root =>
 		{
@@ -789,5 +756,258 @@ public class QuestTests
 		}
 		Assert.True(Host.RunUntil(() => ended && GameManager.I().InNormalState() && NewCutsceneSystem.instance == null, 600));
 		Assert.True(Host.RunUntil(() => NPCController.Get(NPCName.arah) == null, 60));
+	}
+
+	/// <summary>Talks to npc as the player's press does, reads its line to the end and closes the talk; gives the line.</summary>
+	static string Talk(NPCController npc)
+	{
+		PlayerInteraction talk = new PlayerInteraction(npc.GetComponent<Interactable>(), null, 0);
+		talk.DetermineAction();
+		talk.TryToTriggerActionMethod();
+		Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC.instance != null, 600));
+		UI_DialogueBubble_NPC bubble = UI_DialogueBubble_NPC.instance;
+		Confirm();
+		string line = bubble.scrollingText.GetComponent<TMP_Text>().text;
+		Confirm();
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && UI_DialogueBubble_NPC.instance == null, 600));
+		// She can't be talked to again for a second after a talk.
+		Host.RunFrames(90);
+		return line;
+	}
+
+	// J40: the first talk of a day tells the villager's story of the day and raises friendship;
+	// a second talk that day only has her small talk and raises nothing; the next day brings her
+	// next story and the raise again.
+	[Fact]
+	public void TalkingRaisesFriendshipOnceADayWithTheDaysStory()
+	{
+		World.NewGame();
+		TalkScene(NPCName.arah);
+		FriendshipHUD();
+		// A save where the printy press is done: friendship is switched on.
+		TownProjectState.Get(TownProjects.TownProjectTag.printyPress).status = TownProjects.TownProjectStatus.done;
+		GameObject hook = new GameObject("arahHook");
+		hook.transform.position = new Vector3(0, 0, 4);
+		Host.Frame();
+		NPCController arah = WorldManager.I().InstanceNPC(NPCName.arah, hook.transform, false, false);
+		NPCStatus status = NPCStatus.Get(NPCName.arah);
+		Assert.True(status.NPCHasDaily());
+
+		Assert.Equal("I planted a row of turnips this morning.", Talk(arah));
+		Assert.Equal(10, status.friendshipPoints);
+		Assert.False(status.NPCHasDaily());
+		Assert.Equal("...", Talk(arah));
+		Assert.Equal(10, status.friendshipPoints);
+
+		GameManager.I().NewDay();
+		Assert.True(status.NPCHasDaily());
+		Assert.Equal("The turnips came up overnight!", Talk(arah));
+		Assert.Equal(20, status.friendshipPoints);
+	}
+
+	// J37: starting a town task plays the cutscene its data file describes: the actor stands on
+	// the template's hook, every line runs in the zoomed bubble in order, and the end hands the
+	// game back and clears the actor.
+	[Fact]
+	public void StartingATaskPlaysItsCutsceneTemplateToTheEnd()
+	{
+		World.NewGame();
+		TalkScene(NPCName.tinstle);
+		World.RegisterFader();
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Cutscenes/mossproutsHooks.prefab", root =>
+		{
+			World.Child<InteractionHook>(root, "tinstle").transform.position = new Vector3(2, 0, 3);
+		});
+		Host.Frame();
+		TownProjectState mossprouts = TownProjectState.Get(TownProjects.TownProjectTag.mossprouts);
+		mossprouts.Begin();
+		Assert.Equal(TownProjects.TownProjectStatus.activeSeen, mossprouts.Status);
+
+		foreach (string line in new[] { "Mossprouts is all overgrown.", "Let's fix it up together!" })
+		{
+			Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC_Zoom.instance != null && UI_DialogueBubble_NPC_Zoom.instance.scrollingText.GetComponent<TMP_Text>().text == line, 600));
+			Assert.Equal(new Vector3(2, 0, 3), NPCController.Get(NPCName.tinstle).transform.position);
+			Assert.NotNull(NewCutsceneSystem.instance);
+			Confirm();
+			Confirm();
+		}
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && NewCutsceneSystem.instance == null, 600));
+		Assert.True(Host.RunUntil(() => NPCController.Get(NPCName.tinstle) == null, 60));
+	}
+
+	/// <summary>
+	/// A cutscene of the intro's EventTemplate, named as the chain looks it up. It opens with a fade
+	/// out, and the tests do not play it on.
+	/// </summary>
+	static CutsceneTemplate IntroCutscene(string name)
+	{
+		CutsceneTemplate scene = ScriptableObject.CreateInstance<CutsceneTemplate>();
+		scene.name = name;
+		scene.fo_beginning = true;
+		return scene;
+	}
+
+	/// <summary>
+	/// The club picker (UI_ClubhouseChooser2) and what it opens: its backdrop modal, the leader's
+	/// speech bubble, the join confirmation; a slide per club (the leader's and ooblet's hooks, the
+	/// club and ooblet names, the blurb); and the four leaders' prefabs, each with a blinking face.
+	/// </summary>
+	static void ChooserPanels()
+	{
+		Backdrop();
+		ConfirmationDialog();
+		World.RegisterNPCBubble<UI_DialogueBubble_WithinModal>();
+		World.RegisterPanel<UI_ClubhouseChooser2>((root, chooser) =>
+		{
+			GameObject panel = root.transform.Find("panel").gameObject;
+			chooser.onScreen = World.Child<RectTransform>(panel, "onScreen");
+			chooser.offScreen_left = World.Child<RectTransform>(panel, "offScreen_left");
+			chooser.offScreen_right = World.Child<RectTransform>(panel, "offScreen_right");
+			chooser.clubhouseDeets = World.Child<ListBehaviourHandler>(panel, "clubhouses");
+			chooser.clubhouseDeets.uiList = chooser.clubhouseDeets.gameObject.AddComponent<UI_List>();
+			chooser.clubhouseDeets.selectFirstItem = false;
+			GameObject slide = new GameObject("clubhouse", typeof(RectTransform), typeof(ListBehaviourHandler_Element));
+			slide.transform.SetParent(chooser.clubhouseDeets.transform, false);
+			World.Child<RectTransform>(slide, "npcHook");
+			// The ooblet stays undrawn: its hook is hidden.
+			World.Child<RectTransform>(slide, "oobletHook").gameObject.SetActive(false);
+			GameObject layout = World.Child<RectTransform>(slide, "layout").gameObject;
+			World.Child<TextMeshProUGUI>(World.Child<TextMeshProUGUI>(layout, "clubhouseName").gameObject, "colour");
+			World.Child<TextMeshProUGUI>(layout, "oobletName");
+			World.Contained(slide, "about");
+			chooser.clubhouseDeets.uiList.sourceItem = slide;
+		});
+		foreach (NPCName leader in new[] { NPCName.outgrid, NPCName.melda, NPCName.bazil, NPCName.videon })
+		{
+			World.RegisterNPC(leader, true);
+		}
+	}
+
+	// J39: in the intro, once the meet-the-townsfolk quest is done the chain shows the clubhouses;
+	// in the club picker, declining the join confirmation leaves the player clubless; confirming
+	// records the shown club as hers, and the chain moves on to meeting that club's ooblet.
+	[Fact]
+	public void JoiningAClubInTheIntroRecordsItAndMeetsItsOoblet()
+	{
+		World.NewGame();
+		World.RegisterFader();
+		ChooserPanels();
+		World.RegisterAudioSources();
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+		EventChain_Cola_A.ET().cutscenes = new[] { IntroCutscene("cola_clubhouseJoiny_cs"), IntroCutscene("cola_clubhouseJoiny_ps_cs") };
+		EventChainHelper.BeginEC(EventChainType.colaA);
+		EventChain_Cola_A chain = EventChain_Cola_A.instance;
+		Assert.Equal(EventChain_Cola_A.EventState.arrive, chain.GetES());
+
+		chain.SetES(EventChain_Cola_A.EventState.meetPeeps);
+		QuestStatus meet = QuestManager.I().GetQuestByData(EventLibrary.Get().cola_meetXPeople.questData);
+		Host.Frame();
+		Assert.Equal(EventChain_Cola_A.EventState.meetPeeps, chain.GetES());
+		meet.SetManualNum(0, 1);
+		Host.Frame();
+		Assert.Equal(EventChain_Cola_A.EventState.clubhouseIntro, chain.GetES());
+		Assert.DoesNotContain(meet, QuestManager.I().quests);
+		Assert.NotNull(NewCutsceneSystem.instance);
+
+		// The intro cutscene's end opens the picker; it starts on Frunbuns, and the next slide is Peaksnubs.
+		UI_ClubhouseChooser2 chooser = UIManager.I().GetPanel<UI_ClubhouseChooser2>(null, 0);
+		Host.RunFrames(2);
+		chooser.ClubhouseUp();
+		Assert.Contains("Peaksnubs don't do pitches", UI_DialogueBubble_WithinModal.instance.scrollingText.GetComponent<TMP_Text>().text);
+		chooser.Chosen();
+		Assert.Contains("Peaksnubs", UI_ConfirmationDialog.instance.text.text);
+		UI_ConfirmationDialog.instance.No();
+		Assert.True(Host.RunUntil(() => UI_ConfirmationDialog.instance == null, 300));
+		Assert.Equal(Clubhouse.none, InventoryManager.I().playerClub);
+		Assert.Equal(EventChain_Cola_A.EventState.clubhouseIntro, chain.GetES());
+
+		chooser.Chosen();
+		UI_ConfirmationDialog.instance.Yes();
+		Assert.Equal(Clubhouse.peaksnubs, InventoryManager.I().playerClub);
+		Assert.Equal(EventChain_Cola_A.EventState.meetOoblet, chain.GetES());
+		Assert.True(Host.RunUntil(() => UI_ClubhouseChooser2.instance == null && UI_ConfirmationDialog.instance == null, 300));
+	}
+
+	/// <summary>
+	/// The club quest desk panel (UI_ClubhouseQuest): the headers, the clipboard with its quest
+	/// card (bg with its corners and text), the backdrop, the in-progress mark, the accept button,
+	/// and one colour set per Clubhouse value.
+	/// </summary>
+	static void ClubhouseQuestPanel()
+	{
+		World.RegisterPanel<UI_ClubhouseQuest>((root, desk) =>
+		{
+			GameObject panel = root.transform.Find("panel").gameObject;
+			desk.header1 = World.Contained(panel, "header1");
+			desk.header1.container.gameObject.AddComponent<Image>();
+			desk.header2 = World.Child<TextMeshProUGUI>(panel, "header2");
+			World.Child<MeshFilter>(panel, "clipboard");
+			desk.questRoot = World.Child<MyContentSizeFitter>(panel, "quest").transform;
+			GameObject bg = World.Child<Image>(desk.questRoot.gameObject, "bg").gameObject;
+			World.Child<Image>(bg, "corner1");
+			World.Child<Image>(bg, "corner2");
+			World.Contained(bg, "text");
+			desk.modalbg = World.Child<Image>(panel, "modalbg");
+			desk.active = World.Child<RectTransform>(panel, "active").gameObject;
+			desk.acceptBtn = World.Child<AltButtonJuice2>(panel, "accept");
+			desk.gfx = new UI_ClubhouseQuest.ClubhouseSpecificUI[Enum.GetNames(typeof(Clubhouse)).Length];
+			for (int i = 0; i < desk.gfx.Length; i++)
+			{
+				desk.gfx[i] = new UI_ClubhouseQuest.ClubhouseSpecificUI();
+			}
+		});
+	}
+
+	// J39: a club's desk shows the club's next quest; accepting it records it as that club's
+	// running quest, and back at the desk it shows as in progress and can't be accepted again.
+	[Fact]
+	public void TheClubDeskGivesItsQuestOnce()
+	{
+		World.NewGame();
+		ClubhouseQuestPanel();
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+		World.RegisterAudioSources();
+		PlayerAndCamera();
+		QuestData data = ScriptableObject.CreateInstance<QuestData>();
+		data.questTags = new[] { QuestData.QuestTag.clubhouse };
+		data.clubhouseIfClubhouseQuest = Clubhouse.frunbuns;
+		data.shortDescription = "[useCurSubquest]";
+		data.subQuests = new[] { new SubQuest { type = SubQuest.SubQuestType.manual, desiredNumber = 1, customDescription = "Hug a tree" } };
+		QuestStatus hug = ScriptableObject.CreateInstance<QuestStatus>();
+		hug.questData = data;
+		QuestLibrary.Get().frunbuns_clubhouseQuests = new[] { hug };
+
+		GameObject go = new GameObject("frunbunsDesk");
+		Interactable interactable = go.AddComponent<Interactable>();
+		ClubhouseQuestInteractor desk = go.AddComponent<ClubhouseQuestInteractor>();
+		desk.clubhouse = Clubhouse.frunbuns;
+		desk.cs = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
+		interactable.interactor = desk;
+		Open(interactable);
+		UI_ClubhouseQuest board = UI_ClubhouseQuest.instance;
+		Assert.False(board.active.activeSelf);
+		Assert.Equal("Hug a tree", board.questRoot.Find("bg/text").GetComponent<ContainedText>().textComponent.text);
+
+		board.AcceptQuest();
+		QuestStatus running = WorldManager.I().GetClubhouseQuest(Clubhouse.frunbuns);
+		Assert.NotNull(running);
+		Assert.Same(data, running.questData);
+		Assert.Contains(running, QuestManager.I().quests);
+		Assert.True(Host.RunUntil(() => UI_ClubhouseQuest.instance == null && GameManager.I().InNormalState(), 300));
+
+		Open(interactable);
+		Assert.True(UI_ClubhouseQuest.instance.active.activeSelf);
+		UI_ClubhouseQuest.instance.AcceptQuest();
+		Assert.Single(QuestManager.I().quests, q => q.questData == data);
+	}
+
+	/// <summary>The player presses the desk, and its quest panel opens after the camera move.</summary>
+	static void Open(Interactable desk)
+	{
+		PlayerInteraction open = new PlayerInteraction(desk, null, 0);
+		open.DetermineAction();
+		open.TryToTriggerActionMethod();
+		Assert.Equal(GameManager.GameState.cutscene, GameManager.I().currentState);
+		Assert.True(Host.RunUntil(() => UI_ClubhouseQuest.instance != null, 300));
 	}
 }

@@ -610,19 +610,11 @@ public class ShopTests
 			World.Child<TextMeshProUGUI>(World.Child<Image>(bonus, "stat").gameObject, "statTxt");
 			World.Child<TextMeshProUGUI>(bonus, "txt");
 		});
-		Panel<UI_DialogueBubble_WithinModal>(delegate(GameObject root, UI_DialogueBubble_WithinModal bubble)
+		World.RegisterNPCBubble<UI_DialogueBubble_WithinModal>(delegate(GameObject root, UI_DialogueBubble_WithinModal bubble)
 		{
+			bubble.tweenTemplates = AssetRegistry.Load<UIPanelTween>("Assets/UI/Tweens/PanelOpen.asset");
+			Wire(bubble, 4);
 			World.Child<RectTransform>(root, "bottomLeft");
-			bubble.bubbleRoot = World.Child<RectTransform>(root, "bubble");
-			bubble.scrollingText = World.Child<TextMeshProUGUI>(bubble.bubbleRoot.gameObject, "text").gameObject.AddComponent<NewScrollingText>();
-			bubble.nameContainer = World.Child<ContainedText>(bubble.bubbleRoot.gameObject, "name");
-			bubble.nameContainer.textComponent = World.Child<TextMeshProUGUI>(bubble.nameContainer.gameObject, "text");
-			bubble.nameContainer.container = (RectTransform)bubble.nameContainer.transform;
-			bubble.characterName = new TMP_Text[] { World.Child<TextMeshProUGUI>(root, "name0"), World.Child<TextMeshProUGUI>(root, "name1") };
-			StayOnScreenElement sos = root.AddComponent<StayOnScreenElement>();
-			sos.moveableRectTr = sos.sizeRectTr = bubble.bubbleRoot;
-			bubble.responsesList = World.Child<UI_List>(root, "responses");
-			bubble.responsesList.sourceItem = World.Child<RectTransform>(bubble.responsesList.gameObject, "response").gameObject;
 		});
 		Panel<UI_ShopCheckout>(delegate(GameObject root, UI_ShopCheckout checkout)
 		{
@@ -656,26 +648,10 @@ public class ShopTests
 			}
 		});
 		PlayerShopLibrary.Get().reactionPrefab = AssetRegistry.Load<GameObject>("Assets/Prefabs/ShopReaction.prefab");
-		AssetRegistry.RegisterPrefab("Assets/Prefabs/NPCs/" + who + ".prefab", delegate(GameObject root)
-		{
-			root.AddComponent<UnityEngine.AI.NavMeshAgent>();
-			root.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = "npc" };
-			NPCController npc = root.AddComponent<NPCController>();
-			npc.neck = World.Child<Transform>(root, "neck");
-			npc.head = World.Child<Transform>(npc.neck.gameObject, "head");
-			World.Child<Transform>(root, "rightHand");
-			FaceAnimator face = World.Child<FaceAnimator>(npc.head.gameObject, "face");
-			face.mouthMesh = World.Child<MeshFilter>(face.gameObject, "mouth");
-			face.mouthMesh.gameObject.AddComponent<MeshRenderer>();
-			face.faceData = ScriptableObject.CreateInstance<FaceData>();
-			face.faceData.eyes = new FaceData.MeshTransform[0];
-			face.justBlink = true;
-			Wire(face, 1);
-		});
+		World.RegisterNPC(who, true);
 		DialogueGestureLibrary gestures = ScriptableObject.CreateInstance<DialogueGestureLibrary>();
 		gestures.gestures = Array.ConvertAll(Enum.GetNames(typeof(DialogueGroup.DialogueGesture)), n => new DialogueGestureLibrary.Gesture { name = n });
 		NPCLibrary.Get().gestureLib = gestures;
-		StaticNPCData.Get(who).prefab = AssetRegistry.Load<GameObject>("Assets/Prefabs/NPCs/" + who + ".prefab");
 		NPCLibrary.Get().allowedShopNPCS = new[] { who };
 	}
 

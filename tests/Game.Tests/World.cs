@@ -100,10 +100,88 @@ public static class World
 		});
 	}
 
-	/// <summary>The prefab of NPC `npc` its data names (Assets/Prefabs/NPCs/npc.prefab): agent, animator, controller with neck and head, right hand.</summary>
-	public static void RegisterNPC(NPCName npc)
+	/// <summary>
+	/// A creature page's info panel (UI_OobletInfoNew) as its prefab lays it out under root: hooks,
+	/// XP, level and names, its buttons, the worn-accessory slots and the accessories in the bag;
+	/// list is the page's roster.
+	/// </summary>
+	public static UI_OobletInfoNew CreatureInfo(GameObject root, UI_GenericOobletListModule list)
 	{
-		AssetRegistry.RegisterPrefab("Assets/Prefabs/NPCs/" + npc + ".prefab", delegate(GameObject root)
+		UI_OobletInfoNew info = Child<UI_OobletInfoNew>(root, "info");
+		GameObject infoGo = info.gameObject;
+		AltButtonJuice2 Button(string name)
+		{
+			AltButtonJuice2 b = Child<AltButtonJuice2>(infoGo, name);
+			Child<TMPro.TextMeshProUGUI>(b.gameObject, "label");
+			return b;
+		}
+		info.oobletList = list;
+		info.oobletHook = Child<Transform>(infoGo, "oobletHook");
+		info.menu = Child<Transform>(infoGo, "menu");
+		info.offscreen_right = Child<Transform>(infoGo, "offscreen_right");
+		info.onScreen = Child<Transform>(infoGo, "onScreen");
+		info.xpText = Child<TMPro.TextMeshProUGUI>(infoGo, "xp");
+		info.xpMeter = Child<UI_LinearMeter>(infoGo, "xpMeter");
+		info.xpMeter.meterImg = Child<UnityEngine.UI.Image>(info.xpMeter.gameObject, "fill");
+		info.oobletLevel = Contained(infoGo, "level");
+		info.oobletNickname = Contained(infoGo, "nickname");
+		info.oobletSpecies = Contained(infoGo, "species");
+		info.sendHomeBtn = Button("sendHome");
+		info.accessoriesBtn = Button("accessories");
+		info.petBtn = Button("pet");
+		info.renameBtn = Button("rename");
+		info.retrieveBtn = Button("retrieve");
+		info.increasingIcon = Child<RectTransform>(infoGo, "increasing").gameObject;
+		info.accessories = Child<Accessories_Worn>(infoGo, "worn");
+		info.accessories.gameObject.AddComponent<CanvasGroup>();
+		info.accessories.oobletInfo = info;
+		info.accessories.wornLbh = List(info.accessories.gameObject, "slots", delegate(GameObject row)
+		{
+			row.AddComponent<ListBehaviourHandler_Element>();
+			Contained(row, "type");
+			Child<UnityEngine.UI.Image>(Child<ToolTipper>(row, "btn").gameObject, "img");
+			Child<RectTransform>(row, "empty");
+		});
+		info.accessoriesInInventory = Child<OobletInfo_AccessoriesInInventory>(infoGo, "inBag");
+		info.accessoriesInInventory.oobletInfo = info;
+		info.accessoriesInInventory.lbh = List(info.accessoriesInInventory.gameObject, "items", delegate(GameObject row)
+		{
+			row.AddComponent<ListBehaviourHandler_Element>();
+			Child<UnityEngine.UI.Image>(Child<ToolTipper>(row, "btn").gameObject, "sprite");
+		});
+		return info;
+	}
+
+	/// <summary>A creature list section (rows of name, level, XP meter, status, portrait hook), as the panels' prefabs lay it out.</summary>
+	public static OobletListRenderer CreatureList(GameObject parent, string name, UI_Panel panel)
+	{
+		OobletListRenderer r = Child<OobletListRenderer>(parent, name);
+		r.panelIBelongTo = panel;
+		r.list = Child<ListBehaviourHandler>(r.gameObject, "list");
+		r.list.selectFirstItem = false;
+		r.list.uiList = r.list.gameObject.AddComponent<UI_List>();
+		r.scroller = Child<SimpleScroller2>(r.gameObject, "mask");
+		r.scroller.scrollRect = (RectTransform)r.list.transform;
+		GameObject row = Child<ListBehaviourHandler_Element>(r.gameObject, "row").gameObject;
+		GameObject btn = Child<ToolTipper>(row, "btn").gameObject;
+		Child<TMPro.TextMeshProUGUI>(Child<RectTransform>(Child<RectTransform>(btn, "oobletName").gameObject, "GameObject").gameObject, "name");
+		Child<TMPro.TextMeshProUGUI>(Child<RectTransform>(Child<RectTransform>(btn, "oobletLevel").gameObject, "GameObject").gameObject, "n");
+		UI_LinearMeter xp = Child<UI_LinearMeter>(btn, "xp");
+		xp.meterImg = Child<UnityEngine.UI.Image>(xp.gameObject, "fill");
+		Child<TMPro.TextMeshProUGUI>(Child<RectTransform>(btn, "status").gameObject, "n");
+		Child<RectTransform>(btn, "mobletHook");
+		row.SetActive(false);
+		r.prefab = row;
+		return r;
+	}
+
+	/// <summary>
+	/// The prefab of NPC `npc` (Assets/Prefabs/NPCs/npc.prefab), made the prefab of its data: agent,
+	/// animator, controller with neck and head, right hand; with face, a blinking face on the head.
+	/// </summary>
+	public static void RegisterNPC(NPCName npc, bool face = false)
+	{
+		StaticNPCData.Get(npc).prefab = AssetRegistry.RegisterPrefab("Assets/Prefabs/NPCs/" + npc + ".prefab", delegate(GameObject root)
 		{
 			root.AddComponent<UnityEngine.AI.NavMeshAgent>();
 			root.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = "npc" };
@@ -111,6 +189,17 @@ public static class World
 			controller.neck = Child<Transform>(root, "neck");
 			controller.head = Child<Transform>(controller.neck.gameObject, "head");
 			Child<Transform>(root, "rightHand");
+			if (face)
+			{
+				FaceAnimator blink = Child<FaceAnimator>(controller.head.gameObject, "face");
+				blink.mouthMesh = Child<MeshFilter>(blink.gameObject, "mouth");
+				blink.mouthMesh.gameObject.AddComponent<MeshRenderer>();
+				blink.leftEye_scaleGroup = Child<Transform>(blink.gameObject, "leftEye");
+				blink.rightEye_scaleGroup = Child<Transform>(blink.gameObject, "rightEye");
+				blink.faceData = ScriptableObject.CreateInstance<FaceData>();
+				blink.faceData.eyes = new FaceData.MeshTransform[0];
+				blink.justBlink = true;
+			}
 		});
 	}
 

@@ -332,16 +332,7 @@ public class WorldTests
 			World.Child<Transform>(root, "goIn").localPosition = new Vector3(0, 0, -2);
 			World.Child<UnityEngine.AI.NavMeshObstacle>(World.Child<Transform>(root, "balloonDoor").gameObject, "vis");
 		});
-		AssetRegistry.RegisterPrefab("Assets/Prefabs/NPCs/gimble.prefab", root =>
-		{
-			root.AddComponent<UnityEngine.AI.NavMeshAgent>();
-			root.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = "npc" };
-			NPCController npc = root.AddComponent<NPCController>();
-			npc.neck = World.Child<Transform>(root, "neck");
-			npc.head = World.Child<Transform>(npc.neck.gameObject, "head");
-			World.Child<Transform>(root, "rightHand");
-		});
-		StaticNPCData.Get(NPCName.gimble).prefab = AssetRegistry.Load<GameObject>("Assets/Prefabs/NPCs/gimble.prefab");
+		World.RegisterNPC(NPCName.gimble);
 		World.RegisterPanel<UI_WorldMap>((root, map) =>
 		{
 			void Set(string field, object value) => typeof(UI_WorldMap).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(map, value);
