@@ -1138,15 +1138,7 @@ public class ActivityTests
 	static CameraLerp CameraRig()
 	{
 		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-		GameObject rig = new GameObject("CameraRig");
-		Transform pitch = World.Child<Transform>(rig, "pitch");
-		GameObject cam = new GameObject("Main Camera", typeof(Camera));
-		cam.tag = "MainCamera";
-		cam.transform.SetParent(pitch, false);
-		CameraLerp lerp = rig.AddComponent<CameraLerp>();
-		lerp.pitchController = pitch;
-		lerp.twistController = pitch;
-		lerp.cameraTransform = cam.transform;
+		CameraLerp lerp = World.CameraRig();
 		lerp.SwitchState(AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset")); // the scene's camera, as its load sets it
 		return lerp;
 	}

@@ -127,16 +127,7 @@ public class ArcadeTests
 			return cabinet;
 		}
 		// The scene's camera rig.
-		GameObject cam = new GameObject("Main Camera", typeof(Camera));
-		cam.tag = "MainCamera";
-		GameObject rig = new GameObject("CameraRig");
-		rig.SetActive(false);
-		CameraLerp lerp = rig.AddComponent<CameraLerp>();
-		lerp.pitchController = World.Child<Transform>(rig, "pitch");
-		lerp.twistController = World.Child<Transform>(lerp.pitchController.gameObject, "twist");
-		lerp.cameraTransform = cam.transform;
-		lerp.cameraSetting = CameraLibrary.Get().GetCameraSetting("default");
-		rig.SetActive(true);
+		World.CameraRig().cameraSetting = CameraLibrary.Get().GetCameraSetting("default");
 		go.SetActive(true);
 		return cabinet;
 	}

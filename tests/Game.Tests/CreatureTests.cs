@@ -872,16 +872,7 @@ public class CreatureTests : IDisposable
 			panel.noBtn = World.Contained(root, "no");
 			World.Child<AltButtonJuice2>(panel.noBtn.gameObject, "nuh");
 		});
-		World.RegisterPanel<UI_DialogueBubble_Player>(delegate(GameObject root, UI_DialogueBubble_Player bubble)
-		{
-			GameObject panel = root.transform.Find("panel").gameObject;
-			bubble.bubbleRoot = World.Child<RectTransform>(panel, "bubble");
-			bubble.scrollingText = World.Child<TMPro.TextMeshProUGUI>(bubble.bubbleRoot.gameObject, "text").gameObject.AddComponent<NewScrollingText>();
-			bubble.nameContainer = World.Contained(bubble.bubbleRoot.gameObject, "name");
-			bubble.characterName = new TMPro.TMP_Text[0];
-			StayOnScreenElement sos = root.AddComponent<StayOnScreenElement>();
-			sos.moveableRectTr = sos.sizeRectTr = bubble.bubbleRoot;
-		});
+		World.RegisterThoughtBubble();
 		World.RegisterRewardPanel();
 	}
 
@@ -1215,7 +1206,8 @@ public class CreatureTests : IDisposable
 
 	// J33: the first stage's battle, begun from the ledger, is danced against the first opponent's
 	// team; the win gives the stage's prize (20 zowies), the stage is marked won, the opponent's
-	// post-tournament words end back in play, and the game's save holds the tournament's state.
+	// post-tournament words end back in play, and the game's save holds the tournament's state;
+	// the ledger then signs up for the second stage.
 	[Fact]
 	public void J33_FirstTournamentBattleWonGivesTheStagePrize()
 	{
@@ -1275,6 +1267,36 @@ public class CreatureTests : IDisposable
 		var world = saved.listOfWorldManager[saved.listOfWorldManager.Count - 1];
 		Assert.Equal(new[] { 1, -1, -1 }, saved.listOfTournament[world.todaysTournament].state);
 		System.IO.Directory.Delete(folder, true);
+
+		// The same day the ledger offers the second stage: its opponent, two followers needed.
+		Press(Object.FindObjectOfType<TournamentInteractor>());
+		Assert.True(Host.RunUntil(() => UI_TournamentLedger.instance != null && !UI_TournamentLedger.instance.opening, 600));
+		Assert.Contains(StaticNPCData.Get(t.battleWhom[1]).npcName_obj, UI_TournamentLedger.instance.msg.text);
+		UI_TournamentLedger.instance.LetsGo();
+		Assert.Equal("You need at least 2 ooblets!", UI_ErrorTip.instance.textContainer.textComponent.text);
+		Own(OobletStats.Status.following);
+		UI_TournamentLedger.instance.LetsGo();
+		Assert.True(Host.RunUntil(() => UI_ConfirmationDialog.instance != null && !UI_ConfirmationDialog.instance.opening, 600));
+		UI_ConfirmationDialog.instance.Yes();
+		Assert.True(Host.RunUntil(() => UI_BattlePlanner.instance != null, 300));
+		Assert.Contains(StaticNPCData.Get(t.battleWhom[1]).GetTeamName(), UI_BattlePlanner.instance.challengeText.text);
+	}
+
+	// J33: once a stage is lost, the ledger shows the defeat: no go button, and going is refused.
+	[Fact]
+	public void J33_LostStageEndsTheTournamentInTheLedger()
+	{
+		NewGame();
+		DanceBarn();
+		Own(OobletStats.Status.following);
+		Tournament.ReturnedFromBattle(BattlePlan.BattleType.tournament, false);
+		Press(Object.FindObjectOfType<TournamentInteractor>());
+		Assert.True(Host.RunUntil(() => UI_TournamentLedger.instance != null && !UI_TournamentLedger.instance.opening, 600));
+		Assert.Equal(UI_TournamentLedger.defeatedMsg.ToString(), UI_TournamentLedger.instance.msg.text);
+		Assert.False(UI_TournamentLedger.instance.letsGoBtn.gameObject.activeSelf);
+		UI_TournamentLedger.instance.LetsGo();
+		Assert.Equal(UI_TournamentLedger.defeatedMsg.ToString(), UI_ErrorTip.instance.textContainer.textComponent.text);
+		Assert.False(Host.RunUntil(() => UI_ConfirmationDialog.instance != null, 120));
 	}
 
 	// J30: the day's herd from the scene data (nullwhereTrail's SceneInfo) walks the level as a herder;

@@ -260,14 +260,7 @@ public class FarmTests
 	{
 		World.RegisterPlayer();
 		Player.instance = Object.Instantiate(DataLibrary.Get().playerPrefab2).GetComponent<Player>();
-		GameObject rig = new GameObject("CameraRig");
-		Transform pitch = World.Child<Transform>(rig, "pitch");
-		GameObject cam = new GameObject("Main Camera", typeof(Camera));
-		cam.tag = "MainCamera";
-		cam.transform.SetParent(pitch, false);
-		CameraLerp lerp = rig.AddComponent<CameraLerp>();
-		lerp.pitchController = lerp.twistController = pitch;
-		lerp.cameraTransform = cam.transform;
+		World.CameraRig();
 		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 		World.RegisterPanel<UI_Oven>(delegate(GameObject root, UI_Oven oven)
 		{

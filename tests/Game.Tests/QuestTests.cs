@@ -89,13 +89,7 @@ public class QuestTests
 	{
 		World.RegisterPlayer();
 		Player.instance = UnityEngine.Object.Instantiate(DataLibrary.Get().playerPrefab2).GetComponent<Player>();
-		GameObject rig = new GameObject("CameraRig");
-		CameraLerp lerp = rig.AddComponent<CameraLerp>();
-		lerp.pitchController = lerp.twistController = World.Child<Transform>(rig, "pitch");
-		GameObject cam = new GameObject("Main Camera", typeof(Camera));
-		cam.tag = "MainCamera";
-		cam.transform.SetParent(lerp.pitchController, false);
-		lerp.cameraTransform = cam.transform;
+		World.CameraRig();
 	}
 
 	static QuestStatus Quest(Reward reward, params SubQuest[] subQuests)

@@ -578,13 +578,7 @@ public class ShopTests
 	/// </summary>
 	static void ShopCustomers(NPCName who)
 	{
-		GameObject rig = new GameObject("CameraRig");
-		CameraLerp lerp = rig.AddComponent<CameraLerp>();
-		lerp.pitchController = lerp.twistController = World.Child<Transform>(rig, "pitch");
-		GameObject cam = new GameObject("Main Camera", typeof(Camera));
-		cam.tag = "MainCamera";
-		cam.transform.SetParent(lerp.pitchController, false);
-		lerp.cameraTransform = cam.transform;
+		World.CameraRig();
 		World.RegisterPlayer();
 		Player.instance = UnityEngine.Object.Instantiate(DataLibrary.Get().playerPrefab2).GetComponent<Player>();
 		Panel<UI_ShoppingTooltip>(delegate(GameObject root, UI_ShoppingTooltip bar)

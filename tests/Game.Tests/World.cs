@@ -229,6 +229,24 @@ public static class World
 	}
 
 	/// <summary>
+	/// The player's thought bubble (UI_DialogueBubble_Player) as its prefab lays it out: the bubble
+	/// root that follows the head, the scrolling text, the name labels.
+	/// </summary>
+	public static void RegisterThoughtBubble()
+	{
+		RegisterPanel<UI_DialogueBubble_Player>((root, bubble) =>
+		{
+			GameObject panel = root.transform.Find("panel").gameObject;
+			bubble.bubbleRoot = Child<RectTransform>(panel, "bubble");
+			bubble.scrollingText = Child<TMPro.TextMeshProUGUI>(bubble.bubbleRoot.gameObject, "text").gameObject.AddComponent<NewScrollingText>();
+			bubble.nameContainer = Contained(bubble.bubbleRoot.gameObject, "name");
+			bubble.characterName = new TMPro.TMP_Text[0];
+			StayOnScreenElement sos = root.AddComponent<StayOnScreenElement>();
+			sos.moveableRectTr = sos.sizeRectTr = bubble.bubbleRoot;
+		});
+	}
+
+	/// <summary>
 	/// The screen fader prefab (UILibrary.fadeInFadeOut) every scene change fades through: a
 	/// canvas with the cover, circle and loading parts the fader tweens.
 	/// </summary>
@@ -280,25 +298,30 @@ public static class World
 		});
 	}
 
+	/// <summary>A level's camera rig: CameraLerp on the rig, its pitch (and twist) controller, the main camera under it.</summary>
+	public static CameraLerp CameraRig()
+	{
+		GameObject rig = new GameObject("CameraRig");
+		Transform pitch = Child<Transform>(rig, "pitch");
+		GameObject cam = new GameObject("Main Camera", typeof(Camera));
+		cam.tag = "MainCamera";
+		cam.transform.SetParent(pitch, false);
+		CameraLerp lerp = rig.AddComponent<CameraLerp>();
+		lerp.pitchController = lerp.twistController = pitch;
+		lerp.cameraTransform = cam.transform;
+		return lerp;
+	}
+
 	/// <summary>
-	/// Registers the level scene `name` laid out as a level is: a camera rig (CameraLerp with its
-	/// pitch controller and the main camera), SceneData whose sceneEntrances hold one SceneEntrance
-	/// per (connected scene, spot) with its "player" stand point, then whatever build adds.
+	/// Registers the level scene `name` laid out as a level is: a camera rig (CameraRig), SceneData
+	/// whose sceneEntrances hold one SceneEntrance per (connected scene, spot) with its "player"
+	/// stand point, then whatever build adds.
 	/// </summary>
 	public static void RegisterLevel(string name, Action<Scene> build, params (SceneTag from, Vector3 at)[] entrances)
 	{
 		AssetRegistry.RegisterScene(name, delegate(Scene scene)
 		{
-			GameObject rig = new GameObject("CameraRig");
-			Transform pitch = Child<Transform>(rig, "pitch");
-			GameObject cam = new GameObject("Main Camera", typeof(Camera));
-			cam.tag = "MainCamera";
-			cam.transform.SetParent(pitch, false);
-			CameraLerp lerp = rig.AddComponent<CameraLerp>();
-			lerp.pitchController = pitch;
-			lerp.twistController = pitch;
-			lerp.cameraTransform = cam.transform;
-
+			CameraRig();
 			GameObject data = new GameObject("SceneData");
 			SceneData sceneData = data.AddComponent<SceneData>();
 			sceneData.sceneEntrances = Child<Transform>(data, "sceneEntrances");

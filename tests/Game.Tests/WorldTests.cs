@@ -498,7 +498,7 @@ public class WorldTests
 		Assert.False(Player.instance.HasInteraction());
 
 		// Too tired: the player says "I need a nap..." in a thought bubble; confirm ends the line.
-		RegisterThoughtBubble();
+		World.RegisterThoughtBubble();
 		StaticPickup far = Grow(Player.instance.transform.position + Player.instance.transform.forward * 2.5f);
 		inv.SetEnergy(1);
 		ContextButtonOn(far.GetComponent<Interactable>());
@@ -515,25 +515,5 @@ public class WorldTests
 		Assert.True(far != null);
 		Assert.Equal(1 + plamp.WildQuantity(), InventoryManager.PlayerInv().NumberOfThisItem(plamp));
 		Assert.Equal(1, inv.currentPlayerEnergy);
-	}
-
-	/// <summary>
-	/// The player's thought bubble (UI_DialogueBubble_Player): the bubble root that follows the
-	/// head, the scrolling text, the name labels.
-	/// </summary>
-	static void RegisterThoughtBubble()
-	{
-		World.RegisterPanel<UI_DialogueBubble_Player>((root, bubble) =>
-		{
-			GameObject panel = root.transform.Find("panel").gameObject;
-			bubble.bubbleRoot = World.Child<RectTransform>(panel, "bubble");
-			bubble.scrollingText = World.Child<TMPro.TextMeshProUGUI>(bubble.bubbleRoot.gameObject, "text").gameObject.AddComponent<NewScrollingText>();
-			bubble.nameContainer = World.Child<ContainedText>(bubble.bubbleRoot.gameObject, "name");
-			bubble.nameContainer.container = bubble.nameContainer.GetComponent<RectTransform>();
-			bubble.nameContainer.textComponent = World.Child<TMPro.TextMeshProUGUI>(bubble.nameContainer.gameObject, "tmp");
-			bubble.characterName = new TMPro.TMP_Text[0];
-			StayOnScreenElement sos = root.AddComponent<StayOnScreenElement>();
-			sos.moveableRectTr = sos.sizeRectTr = bubble.bubbleRoot;
-		});
 	}
 }
