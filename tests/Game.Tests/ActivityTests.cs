@@ -50,38 +50,102 @@ public class ActivityTests
 
 	// ---------------------------------------------------------------- J45 mining
 
+	/// <summary>The energy HUD the mining overlay keeps open: day, clock, weather, the energy and stamina meters.</summary>
+	static void EnergyHud()
+	{
+		World.RegisterPanel<UI_MiningUI>((root, panel) => { });
+		World.RegisterPanel<UI_EnergyHUD>(delegate(GameObject root, UI_EnergyHUD hud)
+		{
+			hud.day = World.Child<TextMeshProUGUI>(root, "day");
+			hud.clockHand = World.Child<Transform>(root, "clockHand");
+			hud.weather = World.Child<Image>(root, "weather");
+			hud.sleepSoonAlert = World.Child<Transform>(root, "sleepSoon").gameObject;
+			hud.sleepyAlert = World.Child<Transform>(root, "sleepy").gameObject;
+			EnergyMeter meter = hud.energyMeterrr = World.Child<EnergyMeter>(root, "energy");
+			meter.energyMeter_bg = World.Child<RectTransform>(meter.gameObject, "bg");
+			meter.energyMeter = World.Child<UI_LinearMeter>(meter.gameObject, "meter");
+			meter.energyMeter2 = World.Child<UI_LinearMeter>(meter.gameObject, "meter2");
+			meter.energyMeter3 = World.Child<UI_LinearMeter>(meter.gameObject, "meter3");
+			meter.energyMeter_max = World.Child<UI_LinearMeter>(meter.gameObject, "max");
+			meter.energyText = World.Child<TextMeshProUGUI>(World.Child<RectTransform>(meter.gameObject, "text").gameObject, "amount");
+			meter.staminaMeter_bg = World.Child<RectTransform>(meter.gameObject, "staminaBg");
+			meter.staminaMeter = World.Child<UI_LinearMeter>(meter.gameObject, "stamina");
+			meter.overtiredIndicator = World.Child<Transform>(meter.gameObject, "overtired").gameObject;
+			foreach (UI_LinearMeter m in meter.GetComponentsInChildren<UI_LinearMeter>())
+				m.meterImg = World.Child<Image>(m.gameObject, "fill");
+		});
+	}
+
 	[Fact]
-	public void J45_SwingCostsEnergyAndBurstsNurniesThatArePickedUp()
+	public void J45_SwingsAtTheMineCostEnergyAndBurstNurniesThatArePickedUp()
 	{
 		Player player = NewGame();
+		CameraRig();
 		ItemPanels();
+		ErrorTip();
+		EnergyHud();
+		// The player's model takes the swing clip's events (PlayerLayerController).
+		player.animator.gameObject.AddComponent<PlayerLayerController>().animator = player.animator;
 		CollectableItem nurny = Known("item-nurny");
 		GameObject spot = new GameObject("mineSpot");
 		Pickaxe_Interactor mine = spot.AddComponent<Pickaxe_Interactor>();
 		mine.dropPosition = World.Child<Transform>(spot, "drop");
 		mine.particlePosition = World.Child<Transform>(spot, "particles");
+		mine.playerHook = World.Child<Transform>(spot, "playerHook");
+		mine.playerHook.position = new Vector3(2, 0, 3);
+		mine.worldPickaxe = World.Child<MeshRenderer>(spot, "pickaxe");
+		mine.pickaxePrefab = AssetRegistry.RegisterPrefab("Assets/Prefabs/Pickaxe.prefab", delegate(GameObject go)
+		{
+			Pickaxe p = go.AddComponent<Pickaxe>();
+			p.groundPuff_forMine = new GameObject("puff");
+			p.groundPuff_forMine2 = new GameObject("puff2");
+		});
 		Assert.Same(mine, Pickaxe_Interactor.instance);
-		var offer = new PlayerInteraction(null, null, 0);
-		mine.DetermineAction(offer);
-		Assert.Equal("BeginMine", offer.GetActionString(false));
 		GameManager.I().specialFeature_tenMinuteLoop = true;
-		offer = new PlayerInteraction(null, null, 0);
-		mine.DetermineAction(offer);
-		Assert.Equal("null", offer.GetActionString(false));
+		Assert.Equal("null", Act(mine, 0).GetActionString(false));
 		GameManager.I().specialFeature_tenMinuteLoop = false;
-		Pickaxe pickaxe = new GameObject("pickaxe").AddComponent<Pickaxe>();
-		pickaxe.groundPuff_forMine = new GameObject("puff");
-		pickaxe.groundPuff_forMine2 = new GameObject("puff2");
 		float energy = InventoryManager.I().currentPlayerEnergy;
 		int ticks = GameManager.I().timeOfDayInTicks;
 
-		pickaxe.Hit(); // the swing's animation event
+		Act(mine, 0);
+		Assert.Equal(GameManager.GameState.cutscene_noFrame, GameManager.I().currentState);
+		Assert.Equal(mine.playerHook.position, player.transform.position);
+		Assert.False(mine.worldPickaxe.enabled); // the pickaxe is taken into the player's hand
+		Assert.NotNull(player.rightHand.GetComponentInChildren<Pickaxe>());
+		Host.RunFrames(70); // a second's set-up before swings are taken
+		Assert.NotNull(UI_MiningUI.instance);
+		Assert.NotNull(UI_EnergyHUD.instance);
+		var rewired = Services.ServiceManager.GetRewiredPlayer();
+		rewired.SetButton(RewiredConsts.Action.Select, true);
+		Host.Frame();
+		rewired.SetButton(RewiredConsts.Action.Select, false);
+		Assert.True(mine.RecentlyClicked());
+		Assert.Equal("Pickaxe_Clink", player.PA().OverrideController()["stubClip_player_gesture"].name); // the swing plays
+		player.animator.GetComponent<PlayerLayerController>().Pickaxe_Hit(); // the swing clip's hit event
 
 		Assert.Equal(energy - Pickaxe.energyCost, InventoryManager.I().currentPlayerEnergy);
 		Assert.Equal(ticks + 10, GameManager.I().timeOfDayInTicks);
 		NewPhysicsPickup[] drops = UnityEngine.Object.FindObjectsOfType<NewPhysicsPickup>();
 		Assert.InRange(drops.Length, 1, 2);
 		Assert.All(drops, p => Assert.Same(nurny, p.item));
+
+		// Below 5 energy a swing is refused with an error.
+		InventoryManager.I().currentPlayerEnergy = 4;
+		Host.RunFrames(40);
+		rewired.SetButton(RewiredConsts.Action.Select, true);
+		Host.Frame();
+		rewired.SetButton(RewiredConsts.Action.Select, false);
+		Assert.NotNull(UI_ErrorTip.instance);
+		Assert.False(mine.RecentlyClicked());
+
+		// Cancel leaves the mine: the pickaxe goes back and the game returns to normal.
+		rewired.SetButton(RewiredConsts.Action.Cancel, true);
+		Host.Frame();
+		rewired.SetButton(RewiredConsts.Action.Cancel, false);
+		Assert.Equal(GameManager.GameState.normal, GameManager.I().currentState);
+		Assert.True(mine.worldPickaxe.enabled);
+		Host.Frame();
+		Assert.Null(player.rightHand.GetComponentInChildren<Pickaxe>());
 		// The pickups become collectable and fly to the player's hand, standing beside them.
 		player.transform.position = mine.dropPosition.position;
 		foreach (NewPhysicsPickup p in drops)
@@ -89,6 +153,72 @@ public class ActivityTests
 			p.transform.position = player.hand.position;
 		}
 		Assert.True(Host.RunUntil(() => InventoryManager.PlayerInv().NumberOfThisItem(nurny) == drops.Length, 600));
+	}
+
+	[Fact]
+	public void J45_ABoulderBrokenWithThePickaxeCostsEnergyYieldsItsFindAndStaysBrokenThatDay()
+	{
+		NewGame();
+		CameraRig();
+		ItemPanels();
+		ErrorTip();
+		// The boulder as the level holds it: its interactable, the rock shown until it breaks and the rubble after.
+		GameObject prefab = AssetRegistry.RegisterPrefab("Assets/Prefabs/TippyTopBoulder.prefab", delegate(GameObject go)
+		{
+			TippyTopBoulder b = go.AddComponent<TippyTopBoulder>();
+			go.AddComponent<Interactable>().interactor = b;
+			b.id = 7;
+			Fill(b, "particlesOnUse", new ParticleSystem[0]);
+			Fill(b, "enableOnUse", new[] { World.Child<Transform>(go, "rubble").gameObject });
+			Fill(b, "disableOnUse", new[] { World.Child<Transform>(go, "rock").gameObject });
+			Fill(b, "geodeOnlyObjs", new GameObject[0]);
+			Fill(b, "geodeMatAsset", new Material(Shader.Find("geode")));
+			Fill(b, "geodeRenderers", new Renderer[0]);
+			Fill(b, "herdRadius", new Transform[0]);
+		});
+		TippyTopBoulder boulder = UnityEngine.Object.Instantiate(prefab).GetComponent<TippyTopBoulder>();
+		RegionLog log = RegionLog.Get(SceneTag.playerFarm);
+		log.SceneLoad_TippyTopBoulders(); // the level's load
+		Assert.True(boulder.CanBeInteractedWith());
+		Assert.True(boulder.transform.Find("rock").gameObject.activeSelf);
+		float energy = InventoryManager.I().currentPlayerEnergy;
+		InventoryContainer inv = InventoryManager.PlayerInv();
+		CollectableItem nurny = Known("item-nurny");
+
+		PlayerInteraction Swing()
+		{
+			var i = new PlayerInteraction(boulder.GetComponent<Interactable>(), InventoryManager.I().SelectedHotbarItem(), 0);
+			i.DetermineAction();
+			i.TryToTriggerActionMethod();
+			return i;
+		}
+		Swing(); // no pickaxe in hand
+		Assert.NotNull(UI_ErrorTip.instance);
+		Assert.Equal(energy, InventoryManager.I().currentPlayerEnergy);
+		Assert.True(boulder.CanBeInteractedWith());
+
+		inv.Add(Known("ffc722f634c8c18489c2215faa3627b2"), 1);
+		InventoryManager.I().SelectHotbarItem(inv.itms.IndexOf(inv.GetCellContainingItem(Item<CollectableItem>("ffc722f634c8c18489c2215faa3627b2"))));
+		UnityEngine.Random.InitState(1); // the dice: this roll finds nurnies
+		Swing();
+		Assert.Equal(energy - 40, InventoryManager.I().currentPlayerEnergy);
+		Assert.False(boulder.CanBeInteractedWith());
+		Assert.True(Host.RunUntil(() => Stats.Statistics.I().GetCountOfAction(Stats.ActionType.pickaxeBoulder) == 1, 120));
+		RegionLog.TippyTopBoulderData saved = Assert.Single(log.tippytopBoulders);
+		Assert.Equal(7, saved.monoID);
+		Assert.Equal(GameManager.I().day, saved.lastUsedDay);
+		Assert.Equal((int)TippyTopBoulder.Reward.Nurny, saved.spawnedID);
+		Assert.False(boulder.transform.Find("rock").gameObject.activeSelf);
+		Assert.True(boulder.transform.Find("rubble").gameObject.activeSelf);
+		// The nurnies burst out and are picked up by themselves.
+		Assert.True(Host.RunUntil(() => inv.NumberOfThisItem(nurny) >= 2, 600));
+		Assert.InRange(inv.NumberOfThisItem(nurny), 2, 4);
+
+		// Loaded again the same day, it is still broken.
+		TippyTopBoulder again = UnityEngine.Object.Instantiate(prefab).GetComponent<TippyTopBoulder>();
+		again.Go(log);
+		Assert.False(again.CanBeInteractedWith());
+		Assert.False(again.transform.Find("rock").gameObject.activeSelf);
 	}
 
 	/// <summary>The error tip the jobs' refusals open (its prefab's text box).</summary>
@@ -467,6 +597,48 @@ public class ActivityTests
 
 	// ---------------------------------------------------------------- J58 3D printer
 
+	/// <summary>
+	/// The printer panel: the figurine rows (species name; per rarity a button with its hook and "new" mark) and the
+	/// trinket list, each under its scroller; the scrollbar, tab strip, chosen-figurine and nurny meshes, nurny count.
+	/// </summary>
+	static void PrinterPanel()
+	{
+		World.RegisterPanel<UI_Printer>(delegate(GameObject root, UI_Printer panel)
+		{
+			SimpleScroller2 Scroller(string name)
+			{
+				SimpleScroller2 scroller = World.Child<SimpleScroller2>(root, name);
+				scroller.enabled = false; // only the scrollbar's link to it is used here
+				return scroller;
+			}
+			panel.lbh = World.List(Scroller("figurines").gameObject, "list", delegate(GameObject row)
+			{
+				World.Contained(row, "speciesContainer");
+				foreach (string rarity in new[] { "common", "unusual", "gleamy" })
+				{
+					GameObject button = World.Child<ToolTipper>(row, rarity).gameObject;
+					World.Child<RectTransform>(button, "hk");
+					World.Child<RectTransform>(button, "new");
+				}
+			});
+			panel.lbh_other = World.List(Scroller("trinkets").gameObject, "list", delegate(GameObject row)
+			{
+				World.Child<ToolTipper>(row, "btn");
+				World.Child<RenderUIMesh>(row, "mesh");
+			});
+			panel.scrollbar = World.Child<CustomScrollbar>(root, "scrollbar");
+			panel.chosenOobletHk = World.Child<RenderUIMesh>(root, "chosen");
+			panel.nurnyMesh = World.Child<RenderUIMesh>(root, "nurny");
+			panel.noNurnies = World.Child<RectTransform>(root, "noNurnies").gameObject;
+			panel.nurniesQuantity = World.Child<RectTransform>(root, "nurnies").gameObject;
+			World.Child<TextMeshProUGUI>(panel.nurniesQuantity, "amount");
+			panel.tabs = World.Child<UI_Tabs>(root, "tabs");
+			panel.tabs.tabType = UI_Tabs.TabType.justkbm;
+			panel.tabs.lbh = World.List(panel.tabs.gameObject, "list", null);
+			World.Child<TextMeshProUGUI>(World.Child<AltButtonJuice2>(panel.tabs.lbh.uiList.sourceItem, "btn").gameObject, "label");
+		});
+	}
+
 	[Fact]
 	public void J58_AFloppyUnlocksATrinketThatThePrinterPrintsForNurnies()
 	{
@@ -497,10 +669,29 @@ public class ActivityTests
 		Assert.Equal(0, inv.NumberOfThisItem(floppy));
 		Assert.Null(FigurineLibrary.Get().GetUnlockableTrinket()); // unlocked: no more to load
 
-		// The printer panel's confirmed trinket (UI_Printer.PrintItem) prints for 100 nurnies.
+		// Printing opens the printer panel; its trinkets tab lists the unlocked trinket, printed for 100 nurnies once confirmed.
+		PrinterPanel();
+		ErrorTip();
+		World.RegisterShrumbo();
+		// Only the shrumbo's species data is filled in here: the others stay off the figurine list, as unlisted species do.
+		OobletLibrary.Get().inappropriateOoblets = OobletLibrary.Get().AppropriateOoblets().FindAll(s => s != OobletSpecies.shrumbo).ToArray();
+		Act(printer, 0);
+		Assert.True(Host.RunUntil(() => UI_Printer.instance != null, 200));
+		UI_Printer panel = UI_Printer.instance;
+		Assert.Equal(1, panel.lbh.uiList.currentSize); // the shrumbo's row
+		panel.tabs.lbh.Submit(panel.tabs.lbh.uiList.items[1]);
+		Assert.Equal(1, panel.panelState);
+		Assert.True(panel.lbh_other.gameObject.activeInHierarchy);
+		Assert.Equal(2, panel.lbh_other.uiList.currentSize); // the base trinket and the unlocked one
+		panel.lbh_other.Submit(panel.lbh_other.uiList.items[0]); // no nurnies
+		Assert.NotNull(UI_ErrorTip.instance);
+		Assert.True(UI_ConfirmationDialog.instance == null); // no confirmation
 		inv.Add(nurny, 120);
-		printer.BeginPrint(trinket);
+		Host.RunFrames(30); // past the list's double-click window
+		panel.lbh_other.Submit(panel.lbh_other.uiList.items[0]);
+		UI_ConfirmationDialog.instance.Yes();
 		Assert.True(Host.RunUntil(() => inv.NumberOfThisItem(trinket) == 1, 400, 0.05f));
+		Assert.True(UI_Printer.instance == null); // the panel closed for the print
 		Assert.Equal(20, inv.NumberOfThisItem(nurny));
 		Assert.Equal(new Vector3(1, 0, 2), Player.instance.transform.position);
 		Assert.Equal(GameManager.GameState.normal, GameManager.I().currentState);
@@ -1060,13 +1251,28 @@ public class ActivityTests
 		NewGame();
 	}
 
-	[Fact]
-	public void J59_TheHalloweenChainRunsOnADateInItsSeasonAndNotAfterIt()
+	/// <summary>Runs body with a fresh Documents folder for NewGameOn's token file (XDG_DOCUMENTS_DIR: the user's Documents on Linux).</summary>
+	static void InDocuments(Action<string> body)
 	{
 		string documents = Directory.CreateTempSubdirectory("documents").FullName;
 		string before = Environment.GetEnvironmentVariable("XDG_DOCUMENTS_DIR");
-		Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", documents); // the user's Documents folder on Linux
+		Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", documents);
 		try
+		{
+			body(documents);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", before);
+			File.Delete(documents + "\\stelboo.txt");
+			Directory.Delete(documents);
+		}
+	}
+
+	[Fact]
+	public void J59_TheHalloweenChainRunsOnADateInItsSeasonAndNotAfterIt()
+	{
+		InDocuments(delegate(string documents)
 		{
 			NewGameOn(documents, "10/1/2026"); // the season's first day
 			Assert.Equal(new DateTime(2026, 10, 1, 1, 1, 1), GameManager.Date());
@@ -1084,13 +1290,110 @@ public class ActivityTests
 			Assert.Null(EventChain_HalloweenEvent.instance);
 			Assert.Equal(EventChain_HalloweenEvent.EventState.notActive, QuestManager.I().halloween_state);
 			Assert.False(QuestLibrary.Get().halloweenMail.EverSent());
-		}
-		finally
+		});
+	}
+
+	/// <summary>A scene's festive decoration as the scene's load wakes it: a toggler shown on festive dates once the town hall is open.</summary>
+	static GameObject FestiveDecor()
+	{
+		GameObject prefab = AssetRegistry.RegisterPrefab("Assets/Prefabs/FestiveTree.prefab", delegate(GameObject go)
 		{
-			Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", before);
-			File.Delete(documents + "\\stelboo.txt");
-			Directory.Delete(documents);
-		}
+			ConditionalToggler toggler = go.AddComponent<ConditionalToggler>();
+			toggler.condition = ConditionalToggler.Condition.festiveDateAndTutorialOver;
+			toggler.toggleThis = World.Child<Transform>(go, "tree").gameObject;
+		});
+		return UnityEngine.Object.Instantiate(prefab).transform.Find("tree").gameObject;
+	}
+
+	[Fact]
+	public void J59_FestiveDecorShowsFromDecemberToTheTenthOfJanuaryAndWinterCountsOnlyTheirFirstTenDays()
+	{
+		InDocuments(delegate(string documents)
+		{
+			NewGameOn(documents, "12/20/2026");
+			Assert.True(GameManager.FestiveDate());
+			Assert.False(GameManager.WinterDate()); // winter (more snowy days) is December's and January's first ten days
+			Assert.False(FestiveDecor().activeSelf); // the town hall is not open yet
+			TownProjectState.Get(TownProjects.TownProjectTag.openTownHall).status = TownProjects.TownProjectStatus.done;
+			Assert.True(FestiveDecor().activeSelf);
+
+			NewGameOn(documents, "1/10/2027"); // the season's last day
+			Assert.True(GameManager.FestiveDate());
+			Assert.True(GameManager.WinterDate());
+
+			NewGameOn(documents, "1/11/2027");
+			TownProjectState.Get(TownProjects.TownProjectTag.openTownHall).status = TownProjects.TownProjectStatus.done;
+			Assert.False(GameManager.FestiveDate());
+			Assert.False(GameManager.WinterDate());
+			Assert.False(FestiveDecor().activeSelf);
+
+			NewGameOn(documents, "11/26/2026");
+			Assert.False(GameManager.FestiveDate());
+			NewGameOn(documents, "11/26/2023"); // that year only, the season began in late November
+			Assert.True(GameManager.FestiveDate());
+		});
+	}
+
+	/// <summary>
+	/// The graveyard's secret as the Halloween level holds it (made after the game's chains, as the level loads
+	/// after them): the sign naming the grave to fill, two grave zones, a blinking grave icon.
+	/// </summary>
+	static GraveSecret Graveyard()
+	{
+		GameObject go = new GameObject("graveSecret");
+		GraveSecret secret = go.AddComponent<GraveSecret>();
+		secret.posGraveText = World.Child<TextMeshProUGUI>(go, "signText");
+		secret.posGraveText.text = "Feed the grave locString";
+		secret.posGraveSign = World.Child<ReadableEventGrave>(go, "sign");
+		secret.posGraveSign.cameraHook = World.Child<Transform>(secret.posGraveSign.gameObject, "cameraHook");
+		secret.graveZones = new[] { World.Child<GraveDropZone>(go, "zoneA"), World.Child<GraveDropZone>(go, "zoneB") };
+		secret.graveZones[0].locationName = "by the gate";
+		secret.graveZones[1].locationName = "under the tree";
+		MeshRenderer icon = World.Child<MeshRenderer>(go, "blinker");
+		icon.material = new Material(Shader.Find("icon"));
+		GameObject blinker = icon.gameObject;
+		blinker.AddComponent<Animation>();
+		secret.graveIconBlinkers = new[] { blinker };
+		secret.gravesToDisable = new GraveText[0];
+		return secret;
+	}
+
+	[Fact]
+	public void J59_ReadingTheGraveSignInTheSeasonStartsTheGraveSecretWhoseGraveBlinksAtNight()
+	{
+		InDocuments(delegate(string documents)
+		{
+			NewGameOn(documents, "10/20/2026");
+			CameraRig();
+			World.RegisterPanel<UI_InfoDialog>((root, dialog) => dialog.text = World.Child<TextMeshProUGUI>(root, "text"));
+			GraveSecret secret = Graveyard();
+			Host.Frame();
+			GraveDropZone zone = secret.selectedGraveZone;
+			Assert.Contains(zone, secret.graveZones);
+			Assert.Same(secret, zone.graveParent);
+			Assert.Equal("Feed the grave " + zone.locationName, secret.posGraveText.text);
+			GameManager.I().timeOfDayInTicks = 1320; // night
+			Host.Frame();
+			Assert.False(secret.graveIconBlinkers[0].activeSelf); // not until the sign is read
+
+			Act(secret.posGraveSign, 0);
+			Assert.NotNull(UI_InfoDialog.instance);
+			Assert.Equal(EventChain_HalloweenEvent.EventState.isActive, QuestManager.I().halloween_state);
+			Host.Frame();
+			Assert.True(secret.graveIconBlinkers[0].activeSelf);
+			GameManager.I().timeOfDayInTicks = 600; // day: the icon fades away
+			Assert.True(Host.RunUntil(() => !secret.graveIconBlinkers[0].activeSelf, 200));
+
+			// Out of season the sign starts nothing and the grave never blinks.
+			NewGameOn(documents, "11/16/2026");
+			CameraRig();
+			secret = Graveyard();
+			GameManager.I().timeOfDayInTicks = 1320;
+			Act(secret.posGraveSign, 0);
+			Host.Frame();
+			Assert.Equal(EventChain_HalloweenEvent.EventState.notActive, QuestManager.I().halloween_state);
+			Assert.False(secret.graveIconBlinkers[0].activeSelf);
+		});
 	}
 
 	// ---------------------------------------------------------------- J46 fishing

@@ -120,6 +120,17 @@ public class CreatureTests : IDisposable
 		OobletManager.I().FeedOoblet(food, po.stats, true);
 		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(food));
 		Assert.Equal(1, Stats.Statistics.I().GetCountOfAction(Stats.ActionType.fedOoblet));
+
+		// Sent home from its info panel (the grumboire's creature page): on the farm it stays as a home buddy again.
+		UI_GrumboireNewOoblets page = GrumboirePage();
+		page.ChooseOoblet(po.stats);
+		page.oobletInfo.SendHomeBtn();
+		Host.Frame();
+		Assert.Equal(OobletStats.Status.atHome, po.stats.status);
+		Assert.Equal(UI_OobletInfoNew.State.unfocus, page.oobletInfo.state);
+		Assert.Equal(0, OobletManager.I().NumberOfFollowBabies());
+		Assert.True(po.stats.OC().GetComponent<FollowBaby>() == null);
+		Assert.NotNull(po.stats.OC().GetComponent<HomeBuddy>());
 	}
 
 	/// <summary>A list of rows (one per item) from a row template, as the info panel's prefab lays out its lists.</summary>
@@ -148,26 +159,26 @@ public class CreatureTests : IDisposable
 		return b;
 	}
 
-	/// <summary>The grumboire's creature page with its info panel (World.CreatureInfo) and the roster lists, as its prefab lays it out.</summary>
+	/// <summary>The grumboire's creature page with its info panel (World.CreatureInfo) and the roster lists, as its prefab lays it out, opened.</summary>
 	static UI_GrumboireNewOoblets GrumboirePage()
 	{
-		GameObject root = new GameObject("grumboireOoblets", typeof(RectTransform));
-		UI_GenericOobletListModule list = World.Child<UI_GenericOobletListModule>(root, "list");
-		list.gameObject.AddComponent<MyContentSizeFitter>();
-		foreach (string name in new[] { "followBabies", "homeBuddies" })
+		World.RegisterPanel<UI_GrumboireNewOoblets>(delegate(GameObject root, UI_GrumboireNewOoblets page)
 		{
-			OobletListRenderer r = World.Child<OobletListRenderer>(list.gameObject, name);
-			r.gameObject.SetActive(false); // the sections' rows are not what this test reads
-			if (list.followBabyList2 == null)
-				list.followBabyList2 = r;
-			else
-				list.homebuddyList2 = r;
-		}
-		UI_OobletInfoNew info = World.CreatureInfo(root, list);
-		UI_GrumboireNewOoblets page = root.AddComponent<UI_GrumboireNewOoblets>();
-		page.oobletInfo = info;
-		page.oobletList = list;
-		return page;
+			UI_GenericOobletListModule list = World.Child<UI_GenericOobletListModule>(root, "list");
+			list.gameObject.AddComponent<MyContentSizeFitter>();
+			foreach (string name in new[] { "followBabies", "homeBuddies" })
+			{
+				OobletListRenderer r = World.Child<OobletListRenderer>(list.gameObject, name);
+				r.gameObject.SetActive(false); // the sections' rows are not what this test reads
+				if (list.followBabyList2 == null)
+					list.followBabyList2 = r;
+				else
+					list.homebuddyList2 = r;
+			}
+			page.oobletInfo = World.CreatureInfo(root, list);
+			page.oobletList = list;
+		});
+		return UIManager.I().GetPanel<UI_GrumboireNewOoblets>();
 	}
 
 	// J31: choosing a follower on the grumboire's creature page focuses its info panel; rename opens
@@ -312,8 +323,8 @@ public class CreatureTests : IDisposable
 	// J36: at the town's wildlands pod the player's button opens the wildlands panel on the day's
 	// challenge (deposit an unusual creature); its "add" button lists the followers; choosing the
 	// unusual one and confirming walks it out through the gate into the wilds (deposited, out of the
-	// roster), the panel reopens, and its done button hands the met challenge in for 25 points.
-	// Keeping no creature is refused.
+	// roster), the panel reopens, and its done button hands the met challenge in for 25 points,
+	// which here fill the level: the level-up popup gives its reward. Keeping no creature is refused.
 	[Fact]
 	public void J36_PodDepositsACreatureAndTheChallengeIsDone()
 	{
@@ -322,6 +333,7 @@ public class CreatureTests : IDisposable
 		PlayerOoblet unusual = OobletManager.I().MakePlayerOoblet(ShrumboTemplate(), true, false, OobletSpeciesData.SpeciesVariation.Rarity.unusual);
 		unusual.stats.status = OobletStats.Status.following;
 		WildlandsPanels();
+		World.RegisterDaySummaryPanels(); // the level-up popup
 		// The challenge BeginNew picks for the day.
 		new WildlandsChallenge().Init(WildlandsChallenge.WildlandsChallengeType.unusualOoblet, false);
 		WildlandsChallenge c = QuestManager.I().wildlandsC;
@@ -348,12 +360,19 @@ public class CreatureTests : IDisposable
 		Assert.True(Host.RunUntil(() => UI_Wildlands.instance != null && !UI_Wildlands.instance.opening && !UI_Wildlands.instance.closing, 600));
 		Assert.True(c.ReadyToBeDone());
 
+		WorldManager.I().wildlandsPoints = 75; // three challenges done before: this one reaches the level's 100
 		UI_Wildlands.instance.DoneBtn();
 		Assert.True(c.done);
-		Assert.Equal(25, WorldManager.I().wildlandsPoints);
+		Assert.Equal(1, WorldManager.I().wildlandsLevel);
+		Assert.Equal(0, WorldManager.I().wildlandsPoints);
+		// Once the points meter has filled, the level-up popup; closed, it gives the new level's reward (the rare-item alert).
+		Assert.True(Host.RunUntil(() => UI_PlayerLevelUp.instance != null && !UI_PlayerLevelUp.instance.opening, 600));
+		Assert.Equal("Level 2", UI_PlayerLevelUp.instance.msg.text);
+		UI_PlayerLevelUp.instance.DoneBtn();
+		Assert.Contains(UIManager.I().alertQueue, a => a.msg == "A rare item can now be found in the Wildlands!");
 
 		// The last creature can't go: the list refuses it with a tip.
-		Host.RunFrames(60); // the points meter fills first
+		Assert.True(Host.RunUntil(() => UI_PlayerLevelUp.instance == null, 300));
 		UI_Wildlands.instance.Button_AddAnOoblet();
 		Assert.True(Host.RunUntil(() => UI_GenericOobletList.instance != null && !UI_GenericOobletList.instance.opening && !UI_GenericOobletList.instance.closing, 300));
 		UI_GenericOobletList.instance.oobletList.followBabyList2.TransformOfOoblet(keep.stats).GetComponent<ListBehaviourHandler_Element>().Click();
@@ -422,8 +441,8 @@ public class CreatureTests : IDisposable
 	}
 
 	// J34: with the scanner project running and the researcher away, the scanner says she isn't
-	// around; her research dialogue then runs the scan on the first unresearched follower, which
-	// records its species and rarity once.
+	// around; once she is in the lab, the scanner calls her over and her work dialogue runs the
+	// scan on the first unresearched follower, which records its species and rarity once.
 	[Fact]
 	public void J34_ScannerResearchesTheFollowerOnce()
 	{
@@ -431,14 +450,18 @@ public class CreatureTests : IDisposable
 		PlayerOoblet po = Own(OobletStats.Status.following);
 		AlertPanel();
 		World.RegisterPanel<UI_InfoDialog>((root, dialog) => dialog.text = World.Child<TMPro.TextMeshProUGUI>(root, "text"));
+		World.RegisterNPC(NPCName.rugnolia);
+		World.RegisterNPCBubble<UI_DialogueBubble_NPC>();
 		EnterLevel(SceneTag.laboratory, delegate
 		{
+			new GameObject("LightingSystem").AddComponent<LightingSystem>().manualControl = true; // the NPCs count into it
 			GameObject go = new GameObject("scanner");
 			OobletScanner s = go.AddComponent<OobletScanner>();
 			go.AddComponent<Interactable>().interactor = s;
 			s.oobletHook = World.Child<Transform>(go, "oobletHook");
 			s.oobletHook.localPosition = new Vector3(0, 0, 2);
-			s.dialogueHook = World.Child<Transform>(go, "dialogueHook");
+			s.dialogueHook = World.Child<InteractionHook>(go, "dialogueHook").transform;
+			s.dialogueHook.localPosition = new Vector3(2, 0, 0);
 			World.Child<Transform>(go, "playerHook");
 			s.woosh = World.Child<ParticleSystem>(go, "woosh");
 			s.cameraSetting = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
@@ -451,14 +474,23 @@ public class CreatureTests : IDisposable
 		TownProjectState.Get(TownProjects.TownProjectTag.scanner).Status = TownProjects.TownProjectStatus.activeSeen;
 		Press(scanner);
 		Assert.Contains("not around", UI_InfoDialog.instance.text.text);
+		UI_InfoDialog.instance.BeginClose();
+		Assert.True(Host.RunUntil(() => UI_InfoDialog.instance == null, 300));
 
-		scanner.StartCoroutine(scanner.Scan_Routine());
+		// She comes in (at her desk, as her schedule spawns her); the scanner calls her over to talk.
+		GameObject desk = new GameObject("rugnoliaDesk");
+		desk.transform.position = new Vector3(4, 0, 0);
+		WorldManager.I().InstanceNPC(NPCName.rugnolia, desk.transform, false, false);
+		Press(scanner);
+		Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC.instance != null && UI_DialogueBubble_NPC.instance.scrollingText.IsComplete(), 1200));
+		Confirm();
 		Assert.True(Host.RunUntil(() => Stats.Statistics.I().GetCountOfAction(Stats.ActionType.scanOoblet) == 1, 600));
 		WorldManager.ResearchOoblet entry = Assert.Single(WorldManager.I().rugnoliasResearch);
 		Assert.Equal(OobletSpecies.shrumbo, entry.species);
 		Assert.True(WorldManager.ResearchOoblet.OobletHasBeenResearched(po.stats));
 		Assert.False(WorldManager.ResearchOoblet.PlayerHasANonResearchedOoblet());
 		Assert.True(po.stats.OC().GetComponent<FollowBaby>().doFollow);
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState(), 600));
 	}
 
 	// J36: a water-the-plants wildlands challenge wilts the wilds' plants when the level loads;
@@ -856,6 +888,25 @@ public class CreatureTests : IDisposable
 			panel.xpGroup = World.Child<RectTransform>(root, "xpGroup");
 			panel.fillRate = 100;
 		});
+		World.RegisterPanel<UI_OobletLevelUp>(delegate(GameObject root, UI_OobletLevelUp panel)
+		{
+			panel.creatureDataCanvasGroup = World.Child<CanvasGroup>(root, "creatureData");
+			panel.creatureLevel = World.Child<TMPro.TextMeshProUGUI>(panel.creatureDataCanvasGroup.gameObject, "level");
+			panel.defaultButton = World.Child<AltButtonJuice2>(root, "continue").gameObject;
+		});
+		World.RegisterPanel<UI_JunkGet_BattleMove>(delegate(GameObject root, UI_JunkGet_BattleMove panel)
+		{
+			panel.circle = World.Child<RectTransform>(root, "circle");
+			panel.creatureNameBox = World.Child<RectTransform>(root, "nameBox");
+			panel.itemName = World.Child<TMPro.TextMeshProUGUI>(panel.creatureNameBox.gameObject, "name");
+			panel.modalTexture = World.Child<UnityEngine.UI.Image>(root, "modal");
+			panel.modalColors = new[] { Color.white };
+			panel.headerTexts = new TMPro.TMP_Text[] { World.Child<TMPro.TextMeshProUGUI>(root, "h0"), World.Child<TMPro.TextMeshProUGUI>(root, "h1") };
+			panel.uiMeshes = World.Child<UI_List>(root, "meshes");
+			GameObject face = CardFace(panel.uiMeshes.gameObject).gameObject;
+			face.SetActive(false);
+			panel.uiMeshes.sourceItem = face;
+		});
 	}
 
 	/// <summary>
@@ -959,6 +1010,8 @@ public class CreatureTests : IDisposable
 		});
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/FX/confetti.prefab", go => go.AddComponent<ParticleSystem>());
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/FX/confettiLoop.prefab", go => go.AddComponent<ParticleSystem>());
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/FX/eatEffect.prefab", go => go.AddComponent<ParticleSystem>());
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/FX/levelUpEffect.prefab", go => go.AddComponent<ParticleSystem>());
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/Battle/SelectionArrows.prefab", delegate(GameObject arrows)
 		{
 			foreach (string side in new[] { "left", "right", "forward", "back" })
@@ -986,10 +1039,32 @@ public class CreatureTests : IDisposable
 	}
 
 	/// <summary>
-	/// Each turn the player plays the cards the beats afford, then ends the turn; the opponent's
-	/// AI answers, until the points decide. Gives the number of cards played.
+	/// The herd challenged with its favourite food in hand (the popup's confirm), the follower
+	/// picked in the battle planner and the battle begun, up to the player's first move.
 	/// </summary>
-	static int Dance(BattleHandler battle)
+	static BattleHandler ChallengeHerd(SimpleHerder herder)
+	{
+		Assert.True(Host.RunUntil(() => herder.CanBeInteractedWith(), 120));
+		ItemLibrary.ItemAndAmountGroup food = herder.herd.ooblets[0].oobletType.FavouriteFoods();
+		InventoryManager.PlayerInv().Add(food.items[0].itm, food.items[0].amount);
+		Press(herder);
+		Confirm();
+		UI_BattlePlanner planner = UI_BattlePlanner.instance;
+		Assert.NotNull(planner);
+		planner.List_PlayerOobletClick(0, null);
+		Host.Frame();
+		planner.BeginBattle();
+		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(food.items[0].itm));
+		Assert.True(BattleHandler.currentlyInBattle);
+		Assert.True(Host.RunUntil(() => BattleIn(BattleHandler.BattleState.playerChooseMove), 900));
+		return BattleHandler.I();
+	}
+
+	/// <summary>
+	/// Each turn the player plays the cards the beats afford (none when `idle`), then ends the
+	/// turn; the opponent's AI answers, until the points decide. Gives the number of cards played.
+	/// </summary>
+	static int Dance(BattleHandler battle, bool idle = false)
 	{
 		int plays = 0;
 		while (true)
@@ -997,7 +1072,7 @@ public class CreatureTests : IDisposable
 			Assert.True(Host.RunUntil(() => BattleIn(BattleHandler.BattleState.playerChooseMove) || battle.battleHasEnded, 3000));
 			if (battle.battleHasEnded)
 				return plays;
-			MoveInBattle card = battle.playerTeam.hand.Find(m => m.CanBePerformed());
+			MoveInBattle card = idle ? null : battle.playerTeam.hand.Find(m => m.CanBePerformed());
 			if (card == null)
 			{
 				UI_BattleOobletSelector.instance.Skip();
@@ -1043,28 +1118,13 @@ public class CreatureTests : IDisposable
 	// J32: the herd's challenge confirmed with its favourite food in hand opens the battle planner;
 	// the follower picked and the battle begun, everyone is teleported to the arena and the dance
 	// runs turn by turn (the player's cards played on the wild creature, the AI answering) until
-	// the points decide it; the follower earns XP and the wild one's seed is given. Fleeing this
-	// voluntary battle asks first.
+	// the points decide it; the follower earns XP, which takes it up a level and unlocks its next
+	// move, and the wild one's seed is given. Fleeing this voluntary battle asks first.
 	[Fact]
 	public void J32_HerdBattleIsDancedToTheEndForXPAndTheSeed()
 	{
 		PlayerOoblet po;
-		SimpleHerder herder = HerdBattleLevel(out po);
-		Assert.True(Host.RunUntil(() => herder.CanBeInteractedWith(), 120));
-		ItemLibrary.ItemAndAmountGroup food = herder.herd.ooblets[0].oobletType.FavouriteFoods();
-		InventoryManager.PlayerInv().Add(food.items[0].itm, food.items[0].amount);
-
-		Press(herder);
-		Confirm();
-		UI_BattlePlanner planner = UI_BattlePlanner.instance;
-		Assert.NotNull(planner);
-		planner.List_PlayerOobletClick(0, null);
-		Host.Frame();
-		planner.BeginBattle();
-		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(food.items[0].itm));
-		Assert.True(BattleHandler.currentlyInBattle);
-		Assert.True(Host.RunUntil(() => BattleIn(BattleHandler.BattleState.playerChooseMove), 900));
-		BattleHandler battle = BattleHandler.I();
+		BattleHandler battle = ChallengeHerd(HerdBattleLevel(out po));
 		// A voluntary battle may be fled: the flee button asks first; the player stays to dance.
 		UI_BattleOobletSelector.instance.FleeButton();
 		Assert.True(Host.RunUntil(() => UI_ConfirmationDialog.instance != null, 60));
@@ -1075,12 +1135,25 @@ public class CreatureTests : IDisposable
 		Assert.Equal(OobletSpecies.shrumbo, battle.enemyTeam.ooblets[0].Stats().oobletType.species);
 		Assert.Same(po.stats, battle.playerTeam.ooblets[0].Stats());
 
-		int xp = po.stats.XP;
+		po.stats.level = 2; // 20 XP short of level 3, where the second card unlocks
+		po.stats.XP = po.stats.oobletType.XPTargetForNextMobletLevel(2) - 20;
+		Assert.False(po.stats.moveSet.moves[1].hasBeenUnlocked);
 		Assert.True(Dance(battle) > 0);
 		// The points decide: the player's team reached the target first.
 		Assert.True(BattleIn(BattleHandler.BattleState.wonBattle));
 		Assert.True(battle.playerTeam.teamPoints >= battle.PointsTarget());
 		Assert.True(battle.enemyTeam.teamPoints < battle.playerTeam.teamPoints);
+		// The XP (40 for the level-1 wild one) fills the bar: the level-up panel, then the new move's.
+		Assert.True(Host.RunUntil(() => UI_OobletLevelUp.instance != null && UI_OobletLevelUp.instance.defaultButton.activeSelf, 3000));
+		Assert.Equal("lvl 3", UI_OobletLevelUp.instance.creatureLevel.text);
+		UI_OobletLevelUp.instance.Done();
+		Assert.True(Host.RunUntil(() => UI_JunkGet_BattleMove.instance != null && !UI_JunkGet_BattleMove.instance.opening, 600));
+		Assert.Equal("Shimmy", UI_JunkGet_BattleMove.instance.itemName.text);
+		UI_JunkGet_BattleMove.instance.GetItems();
+		Assert.True(Host.RunUntil(() => UI_JunkGet_BattleMove.ClosedOrClosing(), 600));
+		Assert.Equal(3, po.stats.level);
+		Assert.Equal(20, po.stats.XP);
+		Assert.True(po.stats.moveSet.moves[1].hasBeenUnlocked);
 		// The seed: the reward asks first; yes, the player's thought, then the item-get panel.
 		Assert.True(Host.RunUntil(() => UI_ConfirmationDialog.instance != null && !UI_ConfirmationDialog.instance.closing, 3000));
 		UI_ConfirmationDialog.instance.Yes();
@@ -1088,13 +1161,36 @@ public class CreatureTests : IDisposable
 		Confirm();
 		World.TakeRewards(1200);
 		Assert.True(Host.RunUntil(() => !ManagerSingleton<BattleHandler>.HasInstance, 6000));
-		// The follower earned its XP, the seed is in the bag, and play is back to normal.
-		Assert.True(po.stats.XP > xp);
+		// The seed is in the bag, and play is back to normal.
 		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).seed));
 		Assert.False(BattleHandler.currentlyInBattle);
 		Assert.True(OobletManager.I().playerWonLastBattle);
 		Assert.Equal(1, Stats.Statistics.I().GetCountOfAction(Stats.ActionType.winBattle));
 		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState(), 300));
+	}
+
+	// J32: a herd battle the player only skips through is lost once the wild creature's points
+	// reach the target: no XP without a move played, no seed offered, the loss not counted as a
+	// win; the wild creature leaves with the battle.
+	[Fact]
+	public void J32_LostHerdBattleGivesNoXPOrSeed()
+	{
+		PlayerOoblet po;
+		BattleHandler battle = ChallengeHerd(HerdBattleLevel(out po));
+		int xp = po.stats.XP;
+
+		Assert.Equal(0, Dance(battle, true));
+		Assert.True(BattleIn(BattleHandler.BattleState.lostBattle));
+		Assert.True(battle.enemyTeam.teamPoints >= battle.PointsTarget());
+		Assert.True(Host.RunUntil(() => !ManagerSingleton<BattleHandler>.HasInstance, 6000));
+		Assert.True(UI_ConfirmationDialog.instance == null);
+		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).seed));
+		Assert.Equal(xp, po.stats.XP);
+		Assert.False(OobletManager.I().playerWonLastBattle);
+		Assert.Equal(0, Stats.Statistics.I().GetCountOfAction(Stats.ActionType.winBattle));
+		// The wild creature leaves with the battle; play is back to normal.
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState(), 300));
+		Assert.True(Object.FindObjectOfType<SimpleHerder>() == null);
 	}
 
 	/// <summary>

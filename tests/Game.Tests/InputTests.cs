@@ -71,6 +71,59 @@ public class InputTests
 		});
 	}
 
+	/// <summary>Walks into the level `tag` (registered by the caller) behind the fade, as a scene change does, until play resumes.</summary>
+	static GameManager WalkInto(SceneTag tag)
+	{
+		GameManager gm = GameManager.I();
+		gm.sceneTransition = new SceneTransition(tag, 0.4f, 0.4f, SceneTransition.TravelMode.walk);
+		gm.BeginLoadScene();
+		Assert.True(Host.RunUntil(() => gm.InNormalState() && gm.sceneTransition == null, 900));
+		return gm;
+	}
+
+	/// <summary>Walks onto the farm (its music, the player, the fader, the level with its EventSystem) until the player has control.</summary>
+	static void OnTheFarm()
+	{
+		RegisterAudio(MusicTag.twinkleTown);
+		World.RegisterPlayer();
+		World.RegisterFader();
+		World.RegisterLevel("playerFarm", _ => new GameObject("EventSystem").AddComponent<EventSystem>(), (SceneTag.seedShop, new Vector3(3, 0, 4)));
+		WalkInto(SceneTag.playerFarm);
+		Assert.True(Host.RunUntil(() => !Player.instance.HasInteraction() && !InputController.I().playerControlsEscaped, 300));
+	}
+
+	// J10: the movement stick on the Rewired player walks the player the way the camera looks and
+	// lets go when released; the number keys pick the hotbar slot.
+	[Fact]
+	public void J10_StickMovesThePlayerAndNumberKeysPickTheHotbarSlot()
+	{
+		Rewired.Player player = NewGame();
+		OnTheFarm();
+		Vector3 start = Player.instance.transform.position;
+
+		player.SetAxis(RAction.Vertical, 1f);
+		Host.RunFrames(30);
+		player.SetAxis(RAction.Vertical, 0f);
+		Host.RunFrames(30);
+		Vector3 walked = Player.instance.transform.position - start;
+		Assert.True(walked.z > 1f, "walked " + walked);
+		Assert.InRange(walked.x, -0.1f, 0.1f);
+		Vector3 stopped = Player.instance.transform.position;
+		Host.RunFrames(10);
+		Assert.Equal(stopped, Player.instance.transform.position);
+		player.SetAxis(RAction.Horizontal, 1f);
+		Host.RunFrames(30);
+		player.SetAxis(RAction.Horizontal, 0f);
+		Assert.True(Player.instance.transform.position.x - stopped.x > 1f);
+
+		Assert.Equal(0, InventoryManager.I().selectedItem);
+		Input.SetKey(KeyCode.Alpha2, true);
+		Host.Frame();
+		Input.SetKey(KeyCode.Alpha2, false);
+		Assert.Equal(1, InventoryManager.I().selectedItem);
+		Assert.Equal("hoe", InventoryManager.I().SelectedHotbarItem().template.name);
+	}
+
 	[Fact]
 	public void J10_PauseOnTheRewiredPlayerOpensAndClosesThePauseMenu()
 	{
@@ -359,18 +412,30 @@ public class InputTests
 	public void J12_CheatSequenceOpensTheDebugBoxWhoseCommandsEditMoneyAndTime()
 	{
 		Rewired.Player player = NewGame();
+		OnTheFarm();
 		RegisterDebugBox();
 		DebugGui();
 		int money = InventoryManager.I().money;
-		int time = GameManager.I().timeOfDayInTicks;
 
 		Cheat(player, "dlrlruuuudduuuurlrldd");
 		Assert.NotNull(UI_DebugBox.instance);
 
 		Submit(UI_DebugBox.instance, "1000 gummies");
 		Assert.Equal(money + 1000, InventoryManager.I().money);
+		int time = GameManager.I().timeOfDayInTicks;
 		Submit(UI_DebugBox.instance, "hour++");
-		Assert.Equal((time + 60) % 1440, GameManager.I().timeOfDayInTicks);
+		Assert.InRange(GameManager.I().timeOfDayInTicks - time, 60, 61); // the farm's clock runs on
+
+		// "add item": the keyboard's search lists the matching items; picking one gives it.
+		World.RegisterKeyboard();
+		World.RegisterItemAlert();
+		CollectableItem teacup = FullItemLibrary.Get().GetItem("Teacup");
+		int cups = InventoryManager.PlayerInv().NumberOfThisItem(teacup);
+		Submit(UI_DebugBox.instance, "add item");
+		UI_NewOnScreenKeyboard.instance.inputField.text = "TEAcup";
+		UI_NewOnScreenKeyboard.instance.Done();
+		Submit(UI_DebugBox.instance, teacup.DisplayName(false));
+		Assert.Equal(cups + 1, InventoryManager.PlayerInv().NumberOfThisItem(teacup));
 	}
 
 	[Fact]
@@ -435,7 +500,7 @@ public class InputTests
 	public void J13_SequenceAndSceneMusicAndAmbiencePlayFromTheAudioLibrary()
 	{
 		NewGame();
-		RegisterAudio(MusicTag.twinkleTown);
+		RegisterAudio(MusicTag.cuteBadgetown);
 		GameManager.I().SetTodayTag(GameManager.DayTag.sunny);
 
 		ServiceSingleton<AudioManager>.I().PlaySequence(AudioLibrary.Get().levelUp);
@@ -444,13 +509,7 @@ public class InputTests
 
 		// Walking onto the farm: behind the fade, the farm's entry in the library gives its music
 		// and its daytime ambience.
-		World.RegisterPlayer();
-		World.RegisterFader();
-		World.RegisterLevel("playerFarm", null, (SceneTag.seedShop, new Vector3(3, 0, 4)));
-		GameManager gm = GameManager.I();
-		gm.sceneTransition = new SceneTransition(SceneTag.playerFarm, 0.4f, 0.4f, SceneTransition.TravelMode.walk);
-		gm.BeginLoadScene();
-		Assert.True(Host.RunUntil(() => gm.InNormalState() && gm.sceneTransition == null, 900));
+		OnTheFarm();
 		Host.RunFrames(90);
 		Assert.Equal(MusicTag.twinkleTown, MusicManager.I().currentMusic);
 		AudioSource music = Playing("twinkleTown");
@@ -459,6 +518,17 @@ public class InputTests
 		AudioSource ambience = ManagerSingleton<AmbienceManager>.I().currentAmbienceTrack;
 		Assert.Equal("birds", ambience.clip.name);
 		Assert.Equal(0.6f, ambience.volume, 2);
+
+		// On into the seed shop (the library's default entry): the farm's track fades out and
+		// stops, the default music fades in.
+		World.RegisterLevel("seedShop", _ => new GameObject("EventSystem").AddComponent<EventSystem>(), (SceneTag.playerFarm, new Vector3(0, 0, 2)));
+		WalkInto(SceneTag.seedShop);
+		Host.RunFrames(120);
+		Assert.Equal(MusicTag.cuteBadgetown, MusicManager.I().currentMusic);
+		Assert.False(MusicManager.I().GetTrack(MusicTag.twinkleTown).currentlyPlaying);
+		Assert.Null(Playing("twinkleTown"));
+		Assert.True(MusicManager.I().GetTrack(MusicTag.cuteBadgetown).currentlyPlaying);
+		Assert.Equal(1f, Playing("cuteBadgetown").volume, 2);
 	}
 
 	[Fact]

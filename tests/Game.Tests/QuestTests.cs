@@ -127,15 +127,33 @@ public class QuestTests
 		Assert.True(Host.RunUntil(() => WorldManager.I().reconstitooterLvl == 2, 200));
 	}
 
-	// J38: the day's challenges come from the finished templates, one per difficulty, and one
-	// completes from logged actions (earlier actions do not count).
+	/// <summary>A night in bed: the day summary's done button, then the creature summary's, back to play.</summary>
+	static void Night()
+	{
+		GameManager gm = GameManager.I();
+		gm.FastTickUntil(22 * 60);
+		SleeperBed.doDaySummary = true;
+		SleeperBed.resultingEnergy = NumberLibrary.PlayerCharacterProperties.EnergyCap();
+		gm.BeginSleepTil(6 * 60);
+		Assert.True(Host.RunUntil(() => UI_DaySummary.instance != null && UI_DaySummary.instance.doneTooltip.activeSelf, 1200));
+		UI_DaySummary.instance.DoneBtn();
+		Assert.True(Host.RunUntil(() => UI_OobletSummary.instance != null && !UI_OobletSummary.instance.opening, 120));
+		UI_OobletSummary.instance.DoneBtn();
+		Assert.True(Host.RunUntil(() => gm.InNormalState(), 600));
+	}
+
+	// J38: the night's day summary picks the day's challenges from the finished templates, one
+	// per difficulty, and one completes from logged actions (earlier actions do not count).
 	[Fact]
 	public void DailyChallengesArePickedPerDifficultyAndCompleteFromLoggedActions()
 	{
 		Running();
+		World.RegisterFader();
+		World.RegisterDaySummaryPanels();
 		Stats.Statistics stats = Stats.Statistics.I();
 		stats.LogAction(Stats.ActionType.tileTilled, 5);
-		QuestManager.I().BeginDailyChallenges();
+		Assert.Empty(QuestManager.I().dailyChallenges);
+		Night();
 
 		QuestManager.DailyChallenge[] today = QuestManager.I().dailyChallenges;
 		Assert.Equal(new[] { "dc-tillTiles", "dc-fillCan", "dc-winBattles" }, Array.ConvertAll(today, d => d.template.referenceUUID));
@@ -153,40 +171,168 @@ public class QuestTests
 		World.TakeRewards();
 		Assert.Equal(5, InventoryManager.I().sparklePoints.amt);
 
-		// A new day drops the unfinished ones without reward.
-		QuestManager.I().BeginDailyChallenges();
-		Assert.Equal(3, QuestManager.I().quests.Count);
+		// The next night drops the unfinished ones without reward and picks new ones.
+		int others = QuestManager.I().quests.Count - 2;
+		Night();
+		Assert.NotSame(today, QuestManager.I().dailyChallenges);
+		Assert.Equal(others + 3, QuestManager.I().quests.Count);
 		Assert.DoesNotContain(today[1].quest, QuestManager.I().quests);
 	}
 
-	// J44: a project becomes available, items deposited toward it count, and completing it
-	// unlocks what it names (here the Plenny's order board).
+	/// <summary>
+	/// Tinstle's task board (UI_TinstleTasks_New) listing tags: each row's task name and status tag
+	/// on their backgrounds, one colour per status.
+	/// </summary>
+	static void TaskBoard(params TownProjects.TownProjectTag[] tags)
+	{
+		World.RegisterPanel<UI_TinstleTasks_New>((root, board) =>
+		{
+			board.showThese = new List<TownProjects.TownProjectTag>(tags);
+			board.bgColors = board.tagColors = board.textColors = new Color[5];
+			board.lbh = World.List(root, "tasks", row =>
+			{
+				GameObject bg = World.Child<Image>(World.Child<RectTransform>(row, "btn").gameObject, "bg").gameObject;
+				World.Child<TextMeshProUGUI>(World.Child<RectTransform>(bg, "taskName_container").gameObject, "txt");
+				World.Child<Image>(World.Contained(bg, "tag").gameObject, "bg");
+			});
+		});
+	}
+
+	/// <summary>The player opens the board at Tinstle's launcher; gives each row's status tag and closes it.</summary>
+	static string[] BoardTags(Interactable launcher)
+	{
+		PlayerInteraction open = new PlayerInteraction(launcher, null, 0);
+		open.DetermineAction();
+		open.TryToTriggerActionMethod();
+		UI_TinstleTasks_New board = UI_TinstleTasks_New.instance;
+		Host.RunFrames(2);
+		string[] tags = Array.ConvertAll(board.lbh.uiList.items, r => r.transform.Find("btn/bg/tag").GetComponent<ContainedText>().textComponent.text);
+		board.BeginClose();
+		Assert.True(Host.RunUntil(() => UI_TinstleTasks_New.instance == null, 300));
+		return tags;
+	}
+
+	/// <summary>An item cell: its button (juice, tooltip) with the icon and the amount box.</summary>
+	static void ItemCell(GameObject row)
+	{
+		row.AddComponent<ListBehaviourHandler_Element>();
+		GameObject btn = World.Child<Button>(row, "btn").gameObject;
+		btn.AddComponent<AltButtonJuice2>();
+		btn.AddComponent<ToolTippableUI>();
+		World.Child<Image>(btn, "icon");
+		World.Child<TextMeshProUGUI>(World.Child<RectTransform>(btn, "amt_bg").gameObject, "amt");
+	}
+
+	/// <summary>
+	/// The task start panel (UI_TinstleTaskInitiate: camera setting and per-task offsets, header,
+	/// to-do and requirement texts, yes button) and the deposit panel (UI_DepositTest: name,
+	/// message, the pockets' cells, the deposit's cells with their meters, the submit button).
+	/// </summary>
+	static void TaskPanels()
+	{
+		World.RegisterPanel<UI_TinstleTaskInitiate>((root, panel) =>
+		{
+			panel.camSetting = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
+			panel.camOffsets = new float[Enum.GetNames(typeof(TownProjects.TownProjectTag)).Length];
+			panel.camOffsets2 = new float[panel.camOffsets.Length];
+			panel.tpheader = World.Contained(root, "header");
+			panel.toDoContainer = World.Contained(root, "toDo");
+			panel.requirementContianer = World.Contained(root, "requirement");
+			panel.fitter = World.Child<MyContentSizeFitter>(root, "fitter");
+			World.Child<AltButtonJuice2>(World.Child<RectTransform>(root, "buttons").gameObject, "yes");
+		});
+		World.RegisterPanel<UI_DepositTest>((root, panel) =>
+		{
+			panel.depositName = World.Contained(root, "name");
+			panel.depositMessage = World.Contained(root, "message");
+			panel.fitter = World.Child<MyContentSizeFitter>(root, "fitter");
+			panel.submitBtn = World.Child<AltButtonJuice2>(root, "submit");
+			NewInventoryRenderer pockets = panel.inventoryRenderer = World.Child<NewInventoryRenderer>(root, "inventory");
+			pockets.lbh = World.List(pockets.gameObject, "cells", ItemCell);
+			pockets.grid = pockets.lbh.gameObject.AddComponent<CustomGridLayoutGroup>();
+			pockets.hotbarbg = World.Child<RectTransform>(root, "hotbarbg");
+			pockets.invbg = World.Child<RectTransform>(root, "invbg");
+			panel.deposit_lbh = World.List(root, "deposit", row =>
+			{
+				ItemCell(row);
+				Meter(row, "meter");
+			});
+			panel.deposit_lbh.gameObject.AddComponent<CustomGridLayoutGroup>();
+			panel.deposit_lbh.gameObject.AddComponent<MyContentSizeFitter>();
+		});
+		ConfirmationDialog();
+	}
+
+	// J44: on Tinstle's board an available task shows as such; its start panel's yes begins it;
+	// teacups given at its deposit count toward it (submitting is held back until both are in);
+	// confirming completes it, takes the deposit, and unlocks the task it names: the Nullwhere
+	// tower becomes available.
 	[Fact]
 	public void TownProjectCountsDepositedItemsAndUnlocksOnCompletion()
 	{
 		Running();
-		TownProjectState plennys = TownProjectState.Get(TownProjects.TownProjectTag.threePlennysOrders);
-		Assert.False(SystemToggle.PlennysIsActive());
-		plennys.MakeAvailable();
-		Assert.True(SystemToggle.PlennysIsActive());
-		plennys.Begin();
-		Assert.Equal(TownProjects.TownProjectStatus.active, plennys.Status);
+		TaskBoard(TownProjects.TownProjectTag.mamooniaTower, TownProjects.TownProjectTag.nullwhereTower);
+		TaskPanels();
+		PlayerAndCamera();
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+		// A save where the Mamoonia tower task is on offer.
+		TownProjectState tower = TownProjectState.Get(TownProjects.TownProjectTag.mamooniaTower);
+		tower.status = TownProjects.TownProjectStatus.available;
+		GameObject go = new GameObject("tinstlesBoard");
+		Interactable board = go.AddComponent<Interactable>();
+		board.interactor = go.AddComponent<TinstleTaskLauncher>();
+		Assert.Equal(new[] { "available", "hidden" }, BoardTags(board));
 
+		GameObject site = new GameObject("mamooniaSite");
+		go = new GameObject("towerSign");
+		go.transform.SetParent(site.transform, false);
+		TownProjects.TownProjectInteractor sign = go.AddComponent<TownProjects.TownProjectInteractor>();
+		JsonUtility.FromJsonOverwrite("{\"townProjectTag\":" + (int)TownProjects.TownProjectTag.mamooniaTower + "}", sign);
+		Interactable signInteractable = go.AddComponent<Interactable>();
+		signInteractable.interactor = sign;
+		PlayerInteraction look = new PlayerInteraction(signInteractable, null, 0);
+		look.DetermineAction();
+		look.TryToTriggerActionMethod();
+		Host.RunFrames(2);
+		UI_TinstleTaskInitiate.instance.Yes();
+		Assert.True(Host.RunUntil(() => UI_TinstleTaskInitiate.instance == null && GameManager.I().InNormalState(), 300));
+		Assert.Equal(new[] { "active", "hidden" }, BoardTags(board));
+		// Beginning it offers the task's quest.
+		Assert.NotNull(tower.GetAssociatedQuest());
+
+		// The tower's repair kit, set up for the task as its handler spawns it.
+		go = new GameObject("repairKit");
+		DepositTest kit = go.AddComponent<DepositTest>();
+		kit.stackRoot = World.Child<Transform>(go, "stack");
+		Interactable kitInteractable = go.AddComponent<Interactable>();
+		kitInteractable.interactor = kit;
+		kit.Init(tower);
 		CollectableItem teacup = AssetRegistry.Load<CollectableItem>("Assets/Data/Items/Teacup.asset");
-		InventoryManager.PlayerInv().Add(teacup, 2, false);
-		plennys.Deposit().Add(teacup, 1);
-		Assert.False(plennys.CanBeActivated());
-		plennys.Deposit().Add(teacup, 1);
-		Assert.True(plennys.CanBeActivated());
+		InventoryContainer pockets = InventoryManager.PlayerInv();
+		pockets.Add(teacup, 1, false);
+		PlayerInteraction open = new PlayerInteraction(kitInteractable, null, 0);
+		open.DetermineAction();
+		open.TryToTriggerActionMethod();
+		UI_DepositTest panel = UI_DepositTest.instance;
+		Assert.NotNull(panel);
+		Host.RunFrames(15);
+		panel.inventoryRenderer.lbh.uiList.items[pockets.itms.IndexOf(pockets.GetCellContainingItem(teacup))].GetComponent<ListBehaviourHandler_Element>().Click();
+		Assert.Equal(1, tower.Deposit().NumberOfThisItem(teacup));
+		Assert.Equal("1/2", panel.deposit_lbh.uiList.items[0].transform.Find("btn/amt_bg/amt").GetComponent<TMP_Text>().text);
+		Assert.True(panel.submitBtn.IsDisabled());
+		panel.ReadyButton();
+		Assert.True(UI_ConfirmationDialog.instance == null);
 
-		int tasksDone = Stats.Statistics.I().GetCountOfAction(Stats.ActionType.tinstleTaskCompleted);
-		plennys.BeDone();
-		Assert.True(plennys.IsDone());
-		Assert.False(plennys.CanBeActivated());
-		Assert.Equal(tasksDone + 1, Stats.Statistics.I().GetCountOfAction(Stats.ActionType.tinstleTaskCompleted));
-		// The cost is paid from the deposit; what the player still carries stays.
-		Assert.Equal(0, plennys.Deposit().NumberOfThisItem(teacup));
-		Assert.Equal(2, InventoryManager.PlayerInv().NumberOfThisItem(teacup));
+		pockets.Add(teacup, 1, false);
+		panel.DepositAllButton();
+		Assert.Equal(0, pockets.NumberOfThisItem(teacup));
+		Assert.False(panel.submitBtn.IsDisabled());
+		panel.ReadyButton();
+		Yes();
+		Assert.True(tower.IsDone());
+		Assert.Equal(0, tower.Deposit().NumberOfThisItem(teacup));
+		Assert.True(Host.RunUntil(() => UI_DepositTest.instance == null, 300));
+		Assert.Equal(new[] { "complete", "available" }, BoardTags(board));
 	}
 
 	// J42: sent mail waits in the list and reaches the mailbox on its delivery day from 6am.
@@ -267,7 +413,7 @@ public class QuestTests
 
 
 	/// <summary>The wishies store (UI_SparkleSpend): level meter, zowies count, and the reward list whose rows carry the parts a row draws.</summary>
-	static void WishiesStorePanels()
+	internal static void WishiesStorePanels()
 	{
 		World.RegisterPanel<UI_SparkleSpend>((root, shop) =>
 		{
@@ -583,12 +729,14 @@ public class QuestTests
 		Assert.Equal(1, Stats.Statistics.I().GetCountOfAction(Stats.ActionType.friendStickerGot));
 	}
 
-	// J43: a logged action that reaches a badge's target marks it achieved; handing the badge over
-	// records it, reports the platform achievement and pays its wishies (zowies).
+	// J43: a logged action that reaches a badge's target marks it achieved; Tinstle hands the owed
+	// badge over in her talk, which records it, reports the platform achievement and pays its
+	// wishies (zowies).
 	[Fact]
 	public void LoggedActionsEarnABadgeWhoseHandOverPaysWishiesAndTheAchievement()
 	{
 		Running();
+		TalkScene(NPCName.tinstle);
 		BadgeObject farming = ScriptableObject.CreateInstance<BadgeObject>();
 		farming.tag = BadgeTag.farmingIII;
 		farming.amount = 2;
@@ -602,8 +750,32 @@ public class QuestTests
 		Assert.True(BadgeManager.I().BadgeIsAchieved(BadgeTag.farmingIII));
 		Assert.False(BadgeManager.I().BadgeIsGot(BadgeTag.farmingIII));
 
-		BadgeManager.I().StartCoroutine(BadgeManager.I().EarnBadge_Routine(BadgeTag.farmingIII));
+		// Her line, then a node that sends EarnBadge to the dialogue's message receiver and holds
+		// the talk until the badge is handed over.
+		DialogueGroup handOver = ScriptableObject.CreateInstance<DialogueGroup>();
+		handOver.nodes = new[]
+		{
+			Node(0, DialogueGroup.NodeType.dialogue, "A badge for you!", 1),
+			Node(1, DialogueGroup.NodeType.broadcast, "EarnBadge", 2),
+			Node(2, DialogueGroup.NodeType.dialogueAction, "end", 0),
+		};
+		handOver.nodes[1].msg_parameter = "";
+		handOver.nodes[1].msg_yieldDialogue = true;
+		handOver.nodes[1].msg_performWhenDialogueOver = false;
+		handOver.nodes[2].action = DialogueGroup.DialogueAction.endDialogue;
+		DialogueHandler.I().OverridePrimaryDialogue(handOver, NPCName.tinstle);
+		GameObject hook = new GameObject("tinstleHook");
+		hook.transform.position = new Vector3(0, 0, 4);
+		Host.Frame();
+		NPCController tinstle = WorldManager.I().InstanceNPC(NPCName.tinstle, hook.transform, false, false);
+		PlayerInteraction talk = new PlayerInteraction(tinstle.GetComponent<Interactable>(), null, 0);
+		talk.DetermineAction();
+		talk.TryToTriggerActionMethod();
+		Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC.instance != null, 600));
+		Confirm();
+		Confirm();
 		World.TakeRewards();
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && UI_DialogueBubble_NPC.instance == null, 600));
 		Assert.True(BadgeManager.I().BadgeIsGot(BadgeTag.farmingIII));
 		Assert.Equal(3, InventoryManager.I().sparklePoints.amt);
 		LaundryBear.ServiceLocator.TryGetService(out LaundryBear.PlatformServices.Steam.SteamPlatform steam);

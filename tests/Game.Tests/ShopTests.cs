@@ -8,8 +8,14 @@ using Xunit;
 
 /// <summary>J25–J29: NPC shops, home computer, player-run shop, furniture and decor, clothing and hair.</summary>
 [Collection("engine")]
-public class ShopTests
+public class ShopTests : IDisposable
 {
+	/// <summary>The preferences are a static the engine reset leaves behind; other classes start without them.</summary>
+	public void Dispose()
+	{
+		MetaManager.userPreferences_preLoaded = null;
+	}
+
 	/// <summary>A new game (World.NewGame) standing in the given scene, with the UI's event system.</summary>
 	static void NewGame(SceneTag scene = SceneTag.playerFarm)
 	{
@@ -217,6 +223,35 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void J25_AFarmUpgradeBoughtAtTheWishingWellGrowsTheFarm()
+	{
+		NewGame();
+		QuestTests.WishiesStorePanels();
+		// The new land's nature-junk hooks: a weed where the bigger farm begins.
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/FarmNatureJunk_1.prefab", delegate(GameObject root)
+		{
+			Transform weed = new GameObject("weed_0").transform;
+			weed.SetParent(root.transform, false);
+			weed.position = new Vector3(30, 0, 30);
+		});
+		// The store offers the bigger farm (a test-made entry in place of its data's teacup).
+		WishiesStore.Get().wishies = new[] { new Badges.BadgeLibrary.FlatReward_Sparkles { id = "wish-farm", cost = 4, lockedBy_id = "", reward = new Reward { rewardType = Reward.RewardType.customUnlock, customUnlockType = Reward.CustomUnlock.biggerFarm, customUnlock_title = "Bigger farm" } } };
+		InventoryManager.PlayerInv().Add((CollectableItem)ItemLibrary.Get().zowie, 4, false);
+		Assert.Null(TileStuff.TileManager.I().FindTile(SceneTag.playerFarm, new Vector3(31, 0, 31)));
+		WishyWellInteractor well = new GameObject("wishyWell", typeof(Interactable)).AddComponent<WishyWellInteractor>();
+		well.GetComponent<Interactable>().interactor = well;
+
+		Press(well);
+		Host.RunFrames(2);
+		UI_SparkleSpend.instance.rewardlbh.uiList.items[0].GetComponent<ListBehaviourHandler_Element>().Click();
+		UI_ConfirmationDialog.instance.Yes();
+		Assert.Equal(1, WorldItemManager.I().farmSize);
+		Assert.Equal(0, InventoryManager.I().sparklePoints.amt);
+		Assert.NotNull(TileStuff.TileManager.I().FindTile(SceneTag.playerFarm, new Vector3(31, 0, 31)));
+		Assert.True(TileStuff.TileManager.I().FindTile(SceneTag.playerFarm, new Vector3(30, 0, 30)).IsWeedy());
+	}
+
+	[Fact]
 	public void J25_SellingToTheCafeMerchantPaysItsPricePerItem()
 	{
 		NewGame(SceneTag.cafe);
@@ -325,7 +360,7 @@ public class ShopTests
 	}
 
 	[Fact]
-	public void J28_PlacingFurnitureOccupiesItsFootprintRefusesAnOccupiedSpotAndPickingUpReturnsIt()
+	public void J28_FurnitureHeldOnATileIsPlacedOnItsFootprintAndRefusedOnAnOccupiedSpot()
 	{
 		NewGame(SceneTag.playerHouse);
 		Panel<UI_ProgressMeters>();
@@ -344,37 +379,184 @@ public class ShopTests
 		Act(tile, stool);
 		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(stool));
 		Assert.Single(tm.furniture);
+	}
 
-		placed.Remove();
-		Assert.Equal(2, InventoryManager.PlayerInv().NumberOfThisItem(stool));
-		Assert.Null(tm.FindFurnitureData(tile));
+	/// <summary>
+	/// The item describer a selected row opens: kept on screen, its pointer line with its tail, and
+	/// the describer on its backing (bg and empty bg), the tag box filled in.
+	/// </summary>
+	static void Describer()
+	{
+		Panel<UI_FloatingItemDescriber>(delegate(GameObject root, UI_FloatingItemDescriber panel)
+		{
+			StayOnScreenElement sos = root.AddComponent<StayOnScreenElement>();
+			sos.moveableRectTr = sos.sizeRectTr = panel.root;
+			World.Child<RectTransform>(panel.line.gameObject, "tail");
+			GameObject back = World.Child<Image>(root, "back").gameObject;
+			panel.describer.transform.SetParent(back.transform, false);
+			World.Child<Image>(back, "bg");
+			World.Child<Image>(back, "bg_empty");
+			panel.describer.tagContainer.container.gameObject.AddComponent<Image>();
+		});
+	}
+
+	/// <summary>The furniture editor's row: its button with the amount and icon, and the check mark.</summary>
+	static void FurnitureRow(ListBehaviourHandler list)
+	{
+		GameObject btn = World.Child<Button>(list.uiList.sourceItem, "btn").gameObject;
+		btn.AddComponent<AltButtonJuice2>();
+		World.Child<TextMeshProUGUI>(World.Child<Image>(btn, "amt_bg").gameObject, "amt");
+		World.Child<Image>(btn, "icon");
+		World.Child<RectTransform>(list.uiList.sourceItem, "check");
+	}
+
+	/// <summary>A panel's gamepad tab strip row: its button, highlight image and label.</summary>
+	static void TabRow(UI_Tabs tabs)
+	{
+		tabs.tabType = UI_Tabs.TabType.justgamepad;
+		GameObject tab = tabs.lbh.uiList.sourceItem;
+		tab.AddComponent<Button>();
+		World.Child<Image>(World.Child<RectTransform>(tab, "else").gameObject, "img");
+		World.Child<TextMeshProUGUI>(tab, "label");
+	}
+
+	/// <summary>A press and release of a pad button, one frame each, as InputController reads it.</summary>
+	static void Pad(int action)
+	{
+		Rewired.Player pad = InputController.I().Controller();
+		pad.SetButton(action, true);
+		Host.Frame();
+		pad.SetButton(action, false);
+		Host.Frame();
+	}
+
+	[Fact]
+	public void J28_TheDecorateMenuPlacesFurnitureRefusesAnOccupiedSpotAndEditModePicksItUp()
+	{
+		NewGame(SceneTag.playerHouse);
+		Panel<UI_ProgressMeters>();
+		Describer();
+		Panel<UI_DecorModeTooltips>();
+		Panel<UI_GenericModal>();
+		Panel<UI_ErrorTip>((root, tip) => World.Child<NewNewTest>(root, "shake"));
+		Panel<UI_NewFurnitureEditor>(delegate(GameObject root, UI_NewFurnitureEditor editor)
+		{
+			FurnitureRow(editor.furnitureList);
+			TabRow(editor.tabs);
+		});
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/DeleteHighlight.prefab", root => root.AddComponent<RectTransform>());
+		// The house as decorating sees it: the camera rig, SceneData (the camera's target), the player
+		// at (1,0,1) and the floor's tiles with their interactors, which bound the cursor.
+		World.CameraRig().cameraSetting = CameraLibrary.Get().GetCameraSetting("default");
+		new GameObject("SceneData").AddComponent<SceneData>();
+		World.RegisterPlayer();
+		Player.instance = UnityEngine.Object.Instantiate(DataLibrary.Get().playerPrefab2).GetComponent<Player>();
+		Player.instance.transform.position = new Vector3(1, 0, 1);
+		var tm = TileStuff.TileManager.I();
+		for (int x = 0; x < 3; x++)
+		{
+			for (int z = 0; z < 3; z++)
+			{
+				tm.FindOrCreateTile(SceneTag.playerHouse, new Vector3(x, 0, z));
+				new GameObject("tile").AddComponent<TileInteractor>().transform.position = new Vector3(x, 0, z);
+			}
+		}
+		var stool = Item<PlaceableItem>("5700100000000000000000000000000a");
+		InventoryManager.I().SendToFurnitureInventory(stool, 2);
+		WorldItemManager.I().nextPlacedItemRotation = 0;
+		// The user's preferences, as the menu loads them before a game (the input loop waits for them).
+		MetaManager.userPreferences_preLoaded = new MetaManager.UserPreferences().Init();
+		Assert.True(Host.RunUntil(() => Time.time > 1.5f, 300));
+
+		// Before the shack is fixed up the decorate button only says so.
+		Pad(RewiredConsts.Action.DecorateMenu);
+		Assert.Null(UI_NewFurnitureEditor.instance);
+		Assert.NotNull(UI_ErrorTip.instance);
+		Host.RunFrames(2);
+		TownProjectState.Get(TownProjects.TownProjectTag.houseFixUp0).Status = TownProjects.TownProjectStatus.done;
+
+		Pad(RewiredConsts.Action.DecorateMenu);
+		ListBehaviourHandler list = UI_NewFurnitureEditor.instance.furnitureList;
+		Host.RunFrames(2);
+		list.Submit(list.uiList.items[0]);
+		// Placement mode: the cursor starts at the player, where confirm sets one stool down.
+		Host.RunFrames(2);
+		Pad(RewiredConsts.Action.Select);
+		Assert.Equal(1, InventoryManager.I().furnitureInventory.NumberOfThisItem(stool));
+		TileStuff.TileObject_Furniture placed = Assert.Single(tm.furniture);
+		Assert.Same(stool, placed.item);
+		Assert.Equal(TileStuff.TileStatus.furniture, tm.FindTile(SceneTag.playerHouse, new Vector3(1, 0, 1)).status);
+
+		Pad(RewiredConsts.Action.Select);
+		Assert.Equal(1, InventoryManager.I().furnitureInventory.NumberOfThisItem(stool));
+		Assert.Single(tm.furniture);
+
+		// Done placing (the editor reopens and is closed), then the edit button's select mode: the
+		// menu action on the stool picks it up.
+		Pad(RewiredConsts.Action.Cancel);
+		Host.RunFrames(30);
+		Pad(RewiredConsts.Action.Cancel);
+		Host.RunFrames(30);
+		Pad(RewiredConsts.Action.EditMode);
+		Pad(RewiredConsts.Action.MenuAction);
 		Assert.Empty(tm.furniture);
+		Assert.Equal(TileStuff.TileStatus.empty, tm.FindTile(SceneTag.playerHouse, new Vector3(1, 0, 1)).status);
+		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(stool));
+	}
+
+	/// <summary>A wardrobe list's row: its button with the icon, the tooltip and the worn check mark.</summary>
+	static void WardrobeRow(ListBehaviourHandler list)
+	{
+		GameObject btn = World.Child<Button>(list.uiList.sourceItem, "btn").gameObject;
+		btn.AddComponent<ToolTipper>();
+		btn.AddComponent<AltButtonJuice2>();
+		World.Child<Image>(btn, "icon");
+		World.Child<RectTransform>(list.uiList.sourceItem, "check");
 	}
 
 	[Fact]
 	public void J29_WearingFromTheWardrobeFillsTheSlotAndTheOldOneGoesBack()
 	{
-		NewGame();
+		NewGame(SceneTag.playerHouse);
+		PlayerWithCreator();
+		Describer();
+		Panel<UI_GenericModal>();
+		new GameObject("LightingSystem").AddComponent<LightingSystem>();
+		Panel<UI_Wardrobe>(delegate(GameObject root, UI_Wardrobe panel)
+		{
+			WardrobeRow(panel.wardrobeLbh);
+			WardrobeRow(panel.wornItemsLbh);
+			TabRow(panel.tabs);
+		});
 		var scarf = Item<WearableItem>("5caf0000000000000000000000000001");
 		var bowtie = Item<WearableItem>("b0e70000000000000000000000000002");
 		InventoryManager.PlayerInv().Add(scarf, 1);
 		InventoryManager.PlayerInv().Add(bowtie, 1);
 		Assert.Equal(new[] { scarf, bowtie }, InventoryManager.I().clothingInventory);
 
-		// UI_Wardrobe.WearItem hands the wardrobe's item on this way.
-		Assert.True(InventoryManager.I().WearItem(scarf, false));
+		// The player uses a mirror standing in the house, then submits the wardrobe's rows.
+		TileStuff.TileManager.I().FindOrCreateTile(SceneTag.playerHouse, new Vector3(2, 0, 2));
+		Assert.True(TileStuff.TileManager.I().PlaceItem_New(Item<PlaceableItem>("a1b0000000000000000000000000000c"), new Vector3(2, 0, 2), 0, SceneTag.playerHouse, true));
+		Press(Assert.Single(TileStuff.TileManager.I().furniture).interactor);
+		ListBehaviourHandler list = UI_Wardrobe.instance.wardrobeLbh;
+		Host.RunFrames(1);
+		list.Submit(list.uiList.items[0]);
 		Assert.Same(scarf, InventoryManager.I().GetWornItemInSlot(WearableType.accessory));
+		Assert.True(list.uiList.items[0].transform.Find("check").gameObject.activeSelf);
+		Host.RunFrames(30);
 
-		Assert.True(InventoryManager.I().WearItem(bowtie, false));
+		list.Submit(list.uiList.items[1]);
 		Assert.Same(bowtie, InventoryManager.I().GetWornItemInSlot(WearableType.accessory));
 		Assert.DoesNotContain(scarf, InventoryManager.I().wornItems);
 		Assert.Contains(scarf, InventoryManager.I().clothingInventory);
 		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(scarf));
+		Assert.Single(UI_Wardrobe.instance.wornItemsLbh.uiList.items);
 	}
 
 	/// <summary>
-	/// The player prefab (World.RegisterPlayer) with the PlayerCreator its model carries: the head
-	/// hook the hair hangs on and the face's eyebrows beside it. UIPlayer copies this for the UI.
+	/// The player prefab (World.RegisterPlayer) with the PlayerCreator its model carries: the spine
+	/// and head hooks (wear effects, hair) and the face's eyebrows beside the head. UIPlayer copies
+	/// this for the UI.
 	/// </summary>
 	static void PlayerWithCreator()
 	{
@@ -383,6 +565,7 @@ public class ShopTests
 		Transform head = prefab.transform.Find("model/spine/head");
 		PlayerCreator creator = prefab.transform.Find("model").gameObject.AddComponent<PlayerCreator>();
 		creator.headHook = World.Child<Transform>(head.gameObject, "headHook");
+		creator.spine2Hook = head.parent;
 		GameObject face = World.Child<Transform>(head.gameObject, "face").gameObject;
 		World.Child<MeshFilter>(World.Child<Transform>(face, "leftEyebrow_grp").gameObject, "leftEyebrow");
 		World.Child<MeshFilter>(World.Child<Transform>(face, "rightEyebrow_grp").gameObject, "rightEyebrow");

@@ -246,6 +246,37 @@ public static class World
 		});
 	}
 
+	/// <summary>The little item alert (UI_BetterLittleAlert) an added item shows: its colours and the list whose row (box with count and sprite) it copies.</summary>
+	public static void RegisterItemAlert()
+	{
+		RegisterPanel<UI_BetterLittleAlert>((root, alert) =>
+		{
+			alert.colors = new[] { new NumberLibrary.ColourPairing(), new NumberLibrary.ColourPairing() };
+			alert.listy = Child<UI_ListTypeB>(root, "list");
+			GameObject row = new GameObject("alert", typeof(RectTransform), typeof(CanvasGroup));
+			row.transform.SetParent(alert.listy.transform, false);
+			GameObject box = Child<UnityEngine.UI.Image>(row, "box").gameObject;
+			Child<TMPro.TextMeshProUGUI>(box, "n");
+			Child<UnityEngine.UI.Image>(box, "sprite");
+			Child<UnityEngine.UI.Image>(row, "box_bg");
+			alert.listy.prefab = row;
+		});
+	}
+
+	/// <summary>The on-screen keyboard (UI_NewOnScreenKeyboard) as its prefab lays it out: keys, text field, output, done button.</summary>
+	public static void RegisterKeyboard()
+	{
+		RegisterPanel<UI_NewOnScreenKeyboard>((root, p) =>
+		{
+			p.controllerGrps = new GameObject[0];
+			p.keyboardGrp = Child<RectTransform>(root, "keyboard").gameObject;
+			p.inputField = Child<TMPro.TMP_InputField>(root, "field");
+			p.keyboardField = p.inputField.gameObject;
+			p.outputText = Child<TMPro.TextMeshProUGUI>(root, "output");
+			p.doneBtnGrp = Child<RectTransform>(root, "done").gameObject;
+		});
+	}
+
 	/// <summary>
 	/// The screen fader prefab (UILibrary.fadeInFadeOut) every scene change fades through: a
 	/// canvas with the cover, circle and loading parts the fader tweens.

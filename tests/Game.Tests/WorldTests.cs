@@ -436,6 +436,65 @@ public class WorldTests
 		Assert.InRange(Vector3.Distance(Player.instance.transform.position, new Vector3(5, 0, 2)), 0f, 3.5f);
 	}
 
+	/// <summary>The player's controls as every scene has them: the prefs the input loop waits for and the scene's EventSystem; the pad of Rewired player 0.</summary>
+	static Rewired.Player Controls()
+	{
+		MetaManager.userPreferences_preLoaded = new MetaManager.UserPreferences().Init();
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+		return InputController.I().Controller();
+	}
+
+	// J16: the area triggers (which watch the player's distance to their radii each frame). In
+	// town, holding the stick forward walks the player into the farm road's switch radius
+	// (AreaTriggerToScene3), which loads the farm and makes the player at its entrance from town.
+	// On the farm the player stands inside the way back (AreaTriggerToScene2): walking on inside it
+	// and out does not send them back; walking in again, on past its distance, loads the town.
+	[Fact]
+	public void WalkingIntoAreaTriggersLoadsTheNextScene()
+	{
+		GameManager gm = InTown();
+		World.RegisterLevel("playerFarm", _ => new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>(), (SceneTag.newBadgetown_whitebox, new Vector3(4, 0, 4)));
+		Rewired.Player pad = Controls();
+		bool InControl() => !Player.instance.HasInteraction() && !InputController.I().playerControlsEscaped;
+		Assert.True(Host.RunUntil(InControl, 300));
+		AreaTriggerToScene3 road = new GameObject("toFarm").AddComponent<AreaTriggerToScene3>();
+		road.leadsToScene = SceneTag.playerFarm;
+		road.indicationRadii = new Transform[0];
+		Transform radius = World.Child<Transform>(road.gameObject, "switch");
+		Vector3 ahead = Camera.main.transform.forward;
+		ahead.y = 0;
+		radius.position = Player.instance.transform.position + ahead.normalized * 4f;
+		radius.localScale = Vector3.one * 3f;
+		road.switchRadii = new[] { radius };
+
+		Host.RunFrames(10);
+		Assert.Equal(SceneTag.newBadgetown_whitebox, gm.currentScene);
+		pad.SetAxis(RewiredConsts.Action.Vertical, 1f);
+		Assert.True(Host.RunUntil(() => gm.currentScene == SceneTag.playerFarm, 600));
+		pad.SetAxis(RewiredConsts.Action.Vertical, 0f);
+		Assert.True(Host.RunUntil(() => gm.InNormalState() && gm.sceneTransition == null, 1200));
+		Assert.Equal("playerFarm", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Equal("playerFarm", Player.instance.gameObject.scene.name);
+		Assert.InRange(Vector3.Distance(Player.instance.transform.position, new Vector3(4, 0, 4)), 0f, 3.5f);
+
+		Assert.True(Host.RunUntil(InControl, 300));
+		AreaTriggerToScene2 back = new GameObject("toTown").AddComponent<AreaTriggerToScene2>();
+		back.leadsToScene = SceneTag.newBadgetown_whitebox;
+		back.distanceToTrigger = 1.5f;
+		Transform around = World.Child<Transform>(back.gameObject, "radius");
+		around.position = Player.instance.transform.position;
+		around.localScale = Vector3.one * 4f;
+		back.radii = new[] { around };
+		pad.SetAxis(RewiredConsts.Action.Vertical, 1f);
+		Assert.True(Host.RunUntil(() => Vector3.Distance(around.position, Player.instance.transform.position) > 2.5f, 300));
+		Assert.Equal(SceneTag.playerFarm, gm.currentScene);
+		pad.SetAxis(RewiredConsts.Action.Vertical, -1f);
+		Assert.True(Host.RunUntil(() => gm.currentScene == SceneTag.newBadgetown_whitebox, 600));
+		pad.SetAxis(RewiredConsts.Action.Vertical, 0f);
+		Assert.True(Host.RunUntil(() => gm.InNormalState() && gm.sceneTransition == null, 1200));
+		Assert.InRange(Vector3.Distance(Player.instance.transform.position, new Vector3(-20, 0, 0)), 0f, 3.5f);
+	}
+
 	/// <summary>
 	/// The pad's first context button pressed for one frame once the input loop's look-at
 	/// targeting (the interactables' quad tree, nearest in front within reach) picks `target`
@@ -457,8 +516,7 @@ public class WorldTests
 	public void ContextButtonWalksToTheTargetRunsItAndSpendsEnergy()
 	{
 		GameManager gm = InTown();
-		MetaManager.userPreferences_preLoaded = new MetaManager.UserPreferences().Init(); // the input loop waits for them
-		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>(); // as every scene holds
+		Controls();
 		InventoryManager inv = InventoryManager.I();
 		HarvestedItem plamp = (HarvestedItem)FullItemLibrary.Get().GetItemByUUID("item-plamp");
 		InventoryManager.PlayerInv().Add(plamp, 1); // owned before, so no first-find reward panel
@@ -475,19 +533,7 @@ public class WorldTests
 		Vector3 ahead = start + Player.instance.transform.forward * 2.5f;
 		StaticPickup near = Grow(ahead);
 		World.RegisterPanel<UI_SleepyDarkener>();
-		World.RegisterPanel<UI_BetterLittleAlert>((root, alert) =>
-		{
-			alert.colors = new[] { new NumberLibrary.ColourPairing(), new NumberLibrary.ColourPairing() };
-			alert.listy = World.Child<UI_ListTypeB>(root, "list");
-			GameObject item = new GameObject("alert", typeof(RectTransform), typeof(CanvasGroup));
-			item.transform.SetParent(alert.listy.transform, false);
-			GameObject box = new GameObject("box", typeof(RectTransform), typeof(UnityEngine.UI.Image));
-			box.transform.SetParent(item.transform, false);
-			World.Child<TMPro.TextMeshProUGUI>(box, "n");
-			World.Child<UnityEngine.UI.Image>(box, "sprite");
-			World.Child<UnityEngine.UI.Image>(item, "box_bg");
-			alert.listy.prefab = item;
-		});
+		World.RegisterItemAlert();
 		inv.SetEnergy(500);
 
 		ContextButtonOn(near.GetComponent<Interactable>());

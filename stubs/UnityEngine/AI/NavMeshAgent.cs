@@ -134,18 +134,13 @@ namespace UnityEngine.AI
 			return true;
 		}
 
-		// One frame of movement: straight toward the destination, or, without a path, along a
-		// velocity set from outside that then brakes at the agent's acceleration.
+		// One frame of movement: straight toward the destination, or, without a path or when
+		// stopped, along a velocity set from outside that then brakes at the agent's acceleration.
 		private void Update()
 		{
 			float dt = Time.deltaTime;
-			if (isStopped)
-			{
-				m_Velocity = Vector3.zero;
-				return;
-			}
 			Vector3 position = transform.position;
-			if (m_HasPath)
+			if (m_HasPath && !isStopped)
 			{
 				Vector3 toTarget = m_Destination - position;
 				float distance = toTarget.magnitude;
