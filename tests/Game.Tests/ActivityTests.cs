@@ -526,6 +526,68 @@ public class ActivityTests
 		});
 	}
 
+	/// <summary>
+	/// The booth as its prefab holds it: the spot the player is walked to, the curtain with its open and closed marks,
+	/// the curtain material and textures, the flash, the camera setting, the booth's camera and lighting, and a pose
+	/// group with its human hook; the scene's lighting system the lighting is forced on; the player's visual pieces
+	/// (animator, face) the booth copies onto the hook.
+	/// </summary>
+	static PhotoBooth Booth()
+	{
+		GameObject go = new GameObject("photoBooth");
+		PhotoBooth booth = go.AddComponent<PhotoBooth>();
+		booth.cam = World.Child<Camera>(go, "boothCam");
+		booth.overlay = new Texture2D(PhotoBooth.photoWidth, PhotoBooth.photoHeight);
+		booth.animHook = World.Child<Transform>(go, "animHook");
+		booth.enterTiming = booth.exitTiming = new[] { 0.1f, 0.5f, 0.1f, 0.5f };
+		booth.curtain = World.Child<Transform>(go, "curtain");
+		booth.curtain_open = World.Child<Transform>(go, "curtain_open");
+		booth.curtain_closed = World.Child<Transform>(go, "curtain_closed");
+		booth.curtainMaterial = new Material((Shader)null);
+		booth.curtains = new[] { new Texture2D(4, 4) };
+		booth.flashMaterial = new Material((Shader)null);
+		booth.flashLight = World.Child<Light>(go, "flash");
+		booth.cameraSetting = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
+		booth.playerAnimator = new RuntimeAnimatorController { name = "player" };
+		booth.photoBoothLighting = ScriptableObject.CreateInstance<DaySchedule>();
+		booth.photoBoothLighting.chunks = new[] { new DaySchedule.DayChunk { end = 24 * 60, fadeOutBegin = 24 * 60, setting = ScriptableObject.CreateInstance<LightingSettings>() } };
+		PhotoBoothPoseGrp pose = World.Child<PhotoBoothPoseGrp>(go, "pose");
+		pose.humanClip = new AnimationClip();
+		World.Child<Transform>(pose.gameObject, "human");
+
+		GameObject lighting = new GameObject("LightingSystem");
+		lighting.SetActive(false);
+		LightingSystem ls = lighting.AddComponent<LightingSystem>();
+		ls.manualControl = true;
+		ls.templateRamp = new Texture2D(256, 1);
+		ls.cam = World.Child<Camera>(lighting, "cam");
+		ls.cam.gameObject.AddComponent<UnityStandardAssets.ImageEffects.ColorCorrectionRamp>();
+		ls.primaryLight = World.Child<Light>(lighting, "sun");
+		ls.playerLight = World.Child<Light>(lighting, "playerLight");
+		RenderSettings.skybox = ls.skybox = new Material((Shader)null);
+		lighting.SetActive(true);
+
+		GameObject face = World.Child<Transform>(World.Child<Animator>(Player.instance.gameObject, "allPieces").gameObject, "face").gameObject;
+		face.SetActive(false);
+		FaceAnimator fa = face.AddComponent<FaceAnimator>();
+		fa.faceData = ItemLibrary.Get().faceDatas[0];
+		MeshFilter Part(string name)
+		{
+			MeshFilter f = World.Child<MeshFilter>(face, name);
+			f.gameObject.AddComponent<MeshRenderer>();
+			return f;
+		}
+		fa.leftEyebrowMesh = Part("leftEyebrow");
+		fa.rightEyebrowMesh = Part("rightEyebrow");
+		fa.leftEyeMesh = Part("leftEye");
+		fa.rightEyeMesh = Part("rightEye");
+		fa.mouthMesh = Part("mouth");
+		fa.leftEye_scaleGroup = fa.leftEyeMesh.transform;
+		fa.rightEye_scaleGroup = fa.rightEyeMesh.transform;
+		face.SetActive(true);
+		return booth;
+	}
+
 	[Fact]
 	public void J56_APhotoTakenInThePaidBoothIsKeptInTheAlbumAndHungOnTheWall()
 	{
@@ -535,10 +597,7 @@ public class ActivityTests
 		ErrorTip();
 		ConfirmationDialog();
 		PhotoPanels();
-		GameObject go = new GameObject("photoBooth");
-		PhotoBooth booth = go.AddComponent<PhotoBooth>();
-		booth.cam = World.Child<Camera>(go, "boothCam");
-		booth.overlay = new Texture2D(PhotoBooth.photoWidth, PhotoBooth.photoHeight);
+		PhotoBooth booth = Booth();
 		InventoryManager.I().money = PhotoBooth.costOfPhotos - 1;
 		// The platform storage the menu mounts (photos are written there), in a fresh folder.
 		Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "phototests-" + Guid.NewGuid().ToString("N"));
@@ -559,23 +618,28 @@ public class ActivityTests
 		UI_PhotoPlanner planner = UI_PhotoPlanner.instance;
 		Assert.NotNull(planner);
 		Assert.Equal(0, planner.playerOobletsList.uiList.currentSize); // no followers to pose
-		Assert.NotNull(planner.onDone);
-
-		// The session's posing, flash and curtain are animation: this is what its TakePhoto_Routine
-		// does once the pose is set, the capture from the booth's camera and the photo shown.
-		typeof(PhotoGenerator).GetMethod("InitNewPhoto", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, null); // internal to the game
+		Host.RunUntil(() => !planner.opening, 120);
+		planner.BeginBattle(); // the session: in, four flashes each showing its photo, out
+		Assert.True(Host.RunUntil(() => UI_ShowPhoto.instance != null && !UI_ShowPhoto.instance.opening, 600));
 		string uuid = PhotoGenerator.uuidForCurrentImage;
-		PhotoGenerator.instance.CaptureImages(booth.cam, booth.overlay);
-		PhotoGenerator.instance.ShowPhoto();
 		Assert.Equal(PhotoBooth.photoWidth, PhotoGenerator.instance.main.width);
 		Assert.True(UI_ShowPhoto.instance.btns_options.activeSelf);
-
+		Assert.NotNull(GameObject.Find("allPieces(Clone)")); // the player's copy posed on the hook
 		UI_ShowPhoto.instance.Keep();
 		InventoryManager.PhotoLibraryPhoto photo = Assert.Single(InventoryManager.I().photoLibrary);
 		Assert.Equal(uuid, photo.photoUUID);
 		Assert.Equal(108, photo.thumb.width); // a 0.15 thumbnail
+		// The other three shots are passed on; then the booth is left and the fee paid.
+		string shown = uuid;
+		for (int shot = 1; shot < booth.numberOfShots; shot++)
+		{
+			Assert.True(Host.RunUntil(() => UI_ShowPhoto.instance != null && !UI_ShowPhoto.instance.opening && PhotoGenerator.uuidForCurrentImage != shown, 600));
+			shown = PhotoGenerator.uuidForCurrentImage;
+			UI_ShowPhoto.instance.BeginClose(); // cancelled: not kept
+		}
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState(), 600));
+		Assert.Equal(100 - PhotoBooth.costOfPhotos, InventoryManager.I().money);
 		// The wall's first frame is empty: pressing it opens the album, and choosing the photo hangs it.
-		Assert.True(Host.RunUntil(() => UI_ShowPhoto.instance == null, 120));
 		PhotoWallInteractor wallSpot = new GameObject("photoWall").AddComponent<PhotoWallInteractor>();
 		Act(wallSpot, 0);
 		UI_PhotoWall wall = UI_PhotoWall.instance;
@@ -1420,19 +1484,7 @@ public class ActivityTests
 	/// <summary>The popups a new or added item opens: the item alert and the reward panel.</summary>
 	static void ItemPanels()
 	{
-		World.RegisterPanel<UI_BetterLittleAlert>((root, alert) =>
-		{
-			alert.colors = new[] { new NumberLibrary.ColourPairing(), new NumberLibrary.ColourPairing(), new NumberLibrary.ColourPairing(), new NumberLibrary.ColourPairing() };
-			alert.listy = World.Child<UI_ListTypeB>(root, "list");
-			GameObject item = new GameObject("alert", typeof(RectTransform), typeof(CanvasGroup));
-			item.transform.SetParent(alert.listy.transform, false);
-			GameObject box = new GameObject("box", typeof(RectTransform), typeof(Image));
-			box.transform.SetParent(item.transform, false);
-			World.Child<TextMeshProUGUI>(box, "n");
-			World.Child<Image>(box, "sprite");
-			World.Child<Image>(item, "box_bg");
-			alert.listy.prefab = item;
-		});
+		World.RegisterItemAlert();
 		World.RegisterPanel<UI_GenericModal>((root, modal) => modal.randomizedColors = new[] { Color.white });
 		World.RegisterRewardPanel();
 	}

@@ -191,15 +191,7 @@ public class CreatureTests : IDisposable
 		NewGame();
 		PlayerOoblet po = Own(OobletStats.Status.following);
 		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-		World.RegisterPanel<UI_NewOnScreenKeyboard>((root, p) =>
-		{
-			p.controllerGrps = new GameObject[0];
-			p.keyboardGrp = World.Child<RectTransform>(root, "keyboard").gameObject;
-			p.inputField = World.Child<TMPro.TMP_InputField>(root, "field");
-			p.keyboardField = p.inputField.gameObject;
-			p.outputText = World.Child<TMPro.TextMeshProUGUI>(root, "output");
-			p.doneBtnGrp = World.Child<RectTransform>(root, "done").gameObject;
-		});
+		World.RegisterKeyboard();
 		UI_GrumboireNewOoblets page = GrumboirePage();
 		UI_OobletInfoNew info = page.oobletInfo;
 		page.ChooseOoblet(po.stats);
@@ -291,7 +283,7 @@ public class CreatureTests : IDisposable
 			tip.textContainer = World.Contained(root, "text");
 			tip.textContainer.gameObject.AddComponent<NewNewTest>();
 		});
-		AlertPanel();
+		World.RegisterItemAlert();
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/FX/poof.prefab", go => go.AddComponent<ParticleSystem>());
 	}
 
@@ -396,48 +388,14 @@ public class CreatureTests : IDisposable
 		new WildlandsChallenge().Init(WildlandsChallenge.WildlandsChallengeType.unusualOoblet, false);
 		WildlandsChallenge old = QuestManager.I().wildlandsC;
 		old.endsOnDay = gm.overnightSleepCounter + 1; // tonight is its last
-		// A night in bed: the day summary's done button, then the creature summary's, back to play.
-		void Night()
-		{
-			gm.FastTickUntil(22 * 60);
-			SleeperBed.doDaySummary = true;
-			SleeperBed.resultingEnergy = NumberLibrary.PlayerCharacterProperties.EnergyCap();
-			gm.BeginSleepTil(6 * 60);
-			Assert.True(Host.RunUntil(() => UI_DaySummary.instance != null && UI_DaySummary.instance.doneTooltip.activeSelf, 1200));
-			UI_DaySummary.instance.DoneBtn();
-			Assert.True(Host.RunUntil(() => UI_OobletSummary.instance != null && !UI_OobletSummary.instance.opening, 120));
-			UI_OobletSummary.instance.DoneBtn();
-			Assert.True(Host.RunUntil(() => gm.InNormalState(), 600));
-		}
-
-		Night();
+		World.Night();
 		WildlandsChallenge next = QuestManager.I().wildlandsC;
 		Assert.NotSame(old, next);
 		Assert.False(WildlandsChallenge.NoChallenge());
 		Assert.Equal(gm.overnightSleepCounter + 3, next.endsOnDay);
 
-		Night();
+		World.Night();
 		Assert.Same(next, QuestManager.I().wildlandsC);
-	}
-
-	/// <summary>The alert that reports a finished action (a row template in its list), as its prefab lays it out.</summary>
-	static void AlertPanel()
-	{
-		World.RegisterPanel<UI_BetterLittleAlert>(delegate(GameObject root, UI_BetterLittleAlert alert)
-		{
-			alert.colors = new NumberLibrary.ColourPairing[5];
-			for (int i = 0; i < alert.colors.Length; i++)
-				alert.colors[i] = new NumberLibrary.ColourPairing();
-			alert.listy = World.Child<UI_ListTypeB>(root, "listy");
-			GameObject row = new GameObject("row", typeof(RectTransform), typeof(CanvasGroup));
-			GameObject box = World.Child<UnityEngine.UI.Image>(row, "box").gameObject;
-			World.Child<TMPro.TextMeshProUGUI>(box, "n");
-			World.Child<UnityEngine.UI.Image>(box, "sprite");
-			World.Child<UnityEngine.UI.Image>(row, "box_bg");
-			row.transform.SetParent(root.transform, false);
-			row.SetActive(false);
-			alert.listy.prefab = row;
-		});
 	}
 
 	// J34: with the scanner project running and the researcher away, the scanner says she isn't
@@ -448,7 +406,7 @@ public class CreatureTests : IDisposable
 	{
 		NewGame();
 		PlayerOoblet po = Own(OobletStats.Status.following);
-		AlertPanel();
+		World.RegisterItemAlert();
 		World.RegisterPanel<UI_InfoDialog>((root, dialog) => dialog.text = World.Child<TMPro.TextMeshProUGUI>(root, "text"));
 		World.RegisterNPC(NPCName.rugnolia);
 		World.RegisterNPCBubble<UI_DialogueBubble_NPC>();
@@ -586,7 +544,7 @@ public class CreatureTests : IDisposable
 			panel.noBtn = World.Contained(root, "no");
 		});
 		CarPrefab();
-		AlertPanel();
+		World.RegisterItemAlert();
 		QuestManager.I().licensesAvailableOnDay = 1;
 		EnterLevel(SceneTag.dmvOffice, delegate
 		{
@@ -1028,7 +986,7 @@ public class CreatureTests : IDisposable
 		NewGame();
 		po = Own(OobletStats.Status.following);
 		ChallengePopup();
-		AlertPanel();
+		World.RegisterItemAlert();
 		BattlePanels();
 		RewardPanels();
 		BattleStage();
@@ -1405,7 +1363,7 @@ public class CreatureTests : IDisposable
 		NewGame();
 		Own(OobletStats.Status.following);
 		ChallengePopup();
-		AlertPanel();
+		World.RegisterItemAlert();
 		World.RegisterPanel<UI_ErrorTip>(delegate(GameObject root, UI_ErrorTip tip)
 		{
 			tip.textContainer = World.Contained(root, "text");

@@ -39,18 +39,7 @@ public class FarmTests
 			panel.waterLevelMeter.gameObject.AddComponent<CanvasGroup>();
 			panel.meter = World.Child<UI_LinearMeter>(root, "meter");
 		});
-		World.RegisterPanel<UI_BetterLittleAlert>(delegate(GameObject root, UI_BetterLittleAlert alert)
-		{
-			alert.colors = new[] { new NumberLibrary.ColourPairing(), new NumberLibrary.ColourPairing() };
-			alert.listy = World.Child<UI_ListTypeB>(root, "list");
-			GameObject row = new GameObject("alert", typeof(RectTransform), typeof(CanvasGroup));
-			row.transform.SetParent(alert.listy.transform, false);
-			GameObject box = World.Child<UnityEngine.UI.Image>(row, "box").gameObject;
-			World.Child<TMPro.TextMeshProUGUI>(box, "n");
-			World.Child<UnityEngine.UI.Image>(box, "sprite");
-			World.Child<UnityEngine.UI.Image>(row, "box_bg");
-			alert.listy.prefab = row;
-		});
+		World.RegisterItemAlert();
 		World.RegisterPanel<UI_ProgressMeters>(delegate(GameObject root, UI_ProgressMeters panel)
 		{
 			panel.canvas = root.GetComponent<Canvas>();

@@ -216,15 +216,7 @@ public class MenuTests
 			p.cs = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
 			p.header = new TMP_Text[] { World.Child<TextMeshProUGUI>(root, "h0"), World.Child<TextMeshProUGUI>(root, "h1"), World.Child<TextMeshProUGUI>(root, "h2") };
 		});
-		World.RegisterPanel<UI_NewOnScreenKeyboard>((root, p) =>
-		{
-			p.controllerGrps = new GameObject[0];
-			p.keyboardGrp = World.Child<RectTransform>(root, "keyboard").gameObject;
-			p.inputField = World.Child<TMP_InputField>(root, "field");
-			p.keyboardField = p.inputField.gameObject;
-			p.outputText = World.Child<TextMeshProUGUI>(root, "output");
-			p.doneBtnGrp = World.Child<RectTransform>(root, "done").gameObject;
-		});
+		World.RegisterKeyboard();
 	}
 
 	/// <summary>A save index with one game in it and the agreement given.</summary>

@@ -22,19 +22,7 @@ public class QuestTests
 	{
 		Backdrop();
 		World.RegisterRewardPanel();
-		World.RegisterPanel<UI_BetterLittleAlert>((root, alert) =>
-		{
-			alert.colors = new[] { new NumberLibrary.ColourPairing(), new NumberLibrary.ColourPairing() };
-			alert.listy = World.Child<UI_ListTypeB>(root, "list");
-			GameObject item = new GameObject("alert", typeof(RectTransform), typeof(CanvasGroup));
-			item.transform.SetParent(alert.listy.transform, false);
-			GameObject box = new GameObject("box", typeof(RectTransform), typeof(Image));
-			box.transform.SetParent(item.transform, false);
-			World.Child<TextMeshProUGUI>(box, "n");
-			World.Child<Image>(box, "sprite");
-			World.Child<Image>(item, "box_bg");
-			alert.listy.prefab = item;
-		});
+		World.RegisterItemAlert();
 	}
 
 	static UI_LinearMeter Meter(GameObject parent, string name)
@@ -127,21 +115,6 @@ public class QuestTests
 		Assert.True(Host.RunUntil(() => WorldManager.I().reconstitooterLvl == 2, 200));
 	}
 
-	/// <summary>A night in bed: the day summary's done button, then the creature summary's, back to play.</summary>
-	static void Night()
-	{
-		GameManager gm = GameManager.I();
-		gm.FastTickUntil(22 * 60);
-		SleeperBed.doDaySummary = true;
-		SleeperBed.resultingEnergy = NumberLibrary.PlayerCharacterProperties.EnergyCap();
-		gm.BeginSleepTil(6 * 60);
-		Assert.True(Host.RunUntil(() => UI_DaySummary.instance != null && UI_DaySummary.instance.doneTooltip.activeSelf, 1200));
-		UI_DaySummary.instance.DoneBtn();
-		Assert.True(Host.RunUntil(() => UI_OobletSummary.instance != null && !UI_OobletSummary.instance.opening, 120));
-		UI_OobletSummary.instance.DoneBtn();
-		Assert.True(Host.RunUntil(() => gm.InNormalState(), 600));
-	}
-
 	// J38: the night's day summary picks the day's challenges from the finished templates, one
 	// per difficulty, and one completes from logged actions (earlier actions do not count).
 	[Fact]
@@ -153,7 +126,7 @@ public class QuestTests
 		Stats.Statistics stats = Stats.Statistics.I();
 		stats.LogAction(Stats.ActionType.tileTilled, 5);
 		Assert.Empty(QuestManager.I().dailyChallenges);
-		Night();
+		World.Night();
 
 		QuestManager.DailyChallenge[] today = QuestManager.I().dailyChallenges;
 		Assert.Equal(new[] { "dc-tillTiles", "dc-fillCan", "dc-winBattles" }, Array.ConvertAll(today, d => d.template.referenceUUID));
@@ -173,7 +146,7 @@ public class QuestTests
 
 		// The next night drops the unfinished ones without reward and picks new ones.
 		int others = QuestManager.I().quests.Count - 2;
-		Night();
+		World.Night();
 		Assert.NotSame(today, QuestManager.I().dailyChallenges);
 		Assert.Equal(others + 3, QuestManager.I().quests.Count);
 		Assert.DoesNotContain(today[1].quest, QuestManager.I().quests);
@@ -1003,13 +976,21 @@ public class QuestTests
 
 	/// <summary>
 	/// A cutscene of the intro's EventTemplate, named as the chain looks it up. It opens with a fade
-	/// out, and the tests do not play it on.
+	/// out, puts Bazil (Peaksnubs' leader) on the joiny hooks prefab's "bazil" hook, runs nodes and
+	/// then ends.
 	/// </summary>
-	static CutsceneTemplate IntroCutscene(string name)
+	static CutsceneTemplate IntroCutscene(string name, params DialogueGroup.DialogueNode[] nodes)
 	{
 		CutsceneTemplate scene = ScriptableObject.CreateInstance<CutsceneTemplate>();
 		scene.name = name;
 		scene.fo_beginning = true;
+		scene.actors = new[] { new CutsceneTemplate.Actor { npc = NPCName.bazil, startAtHook = "bazil" } };
+		scene.hooks = AssetRegistry.Load<GameObject>("Assets/Prefabs/Cutscenes/joinyHooks.prefab");
+		scene.preDialogueRoutine = scene.preDialogueRoutine2 = "";
+		DialogueGroup.DialogueNode end = Node(nodes.Length, DialogueGroup.NodeType.dialogueAction, "end", 0);
+		end.action = DialogueGroup.DialogueAction.endDialogueCutscene;
+		scene.dialogueGroup = ScriptableObject.CreateInstance<DialogueGroup>();
+		scene.dialogueGroup.nodes = new List<DialogueGroup.DialogueNode>(nodes) { end }.ToArray();
 		return scene;
 	}
 
@@ -1057,10 +1038,26 @@ public class QuestTests
 	{
 		World.NewGame();
 		World.RegisterFader();
+		TalkScene(NPCName.bazil);
 		ChooserPanels();
 		World.RegisterAudioSources();
 		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-		EventChain_Cola_A.ET().cutscenes = new[] { IntroCutscene("cola_clubhouseJoiny_cs"), IntroCutscene("cola_clubhouseJoiny_ps_cs") };
+		World.RegisterCreature("Bittle");
+		// The joiny hooks: where Bazil stands, where the club's ooblet appears and walks to.
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Cutscenes/joinyHooks.prefab", root =>
+		{
+			World.Child<InteractionHook>(root, "bazil").transform.position = new Vector3(2, 0, 4);
+			World.Child<Transform>(root, "joiny_testNewOobletHook2").position = new Vector3(0, 0, 2);
+			World.Child<Transform>(root, "joiny_testNewOobletHook").position = new Vector3(2, 0, 3);
+		});
+		// After Bazil's line the meetOoblet cutscene sends NewIntro_GetOoblet and holds its tree
+		// until the ooblet has come.
+		DialogueGroup.DialogueNode getOoblet = Node(1, DialogueGroup.NodeType.broadcast, "NewIntro_GetOoblet", 2);
+		getOoblet.msg_parameter = "";
+		getOoblet.msg_yieldDialogue = true;
+		getOoblet.msg_performWhenDialogueOver = false;
+		EventChain_Cola_A.ET().cutscenes = new[] { IntroCutscene("cola_clubhouseJoiny_cs"),
+			IntroCutscene("cola_clubhouseJoiny_ps_cs", Node(0, DialogueGroup.NodeType.dialogue, "Meet your ooblet!", 1), getOoblet) };
 		EventChainHelper.BeginEC(EventChainType.colaA);
 		EventChain_Cola_A chain = EventChain_Cola_A.instance;
 		Assert.Equal(EventChain_Cola_A.EventState.arrive, chain.GetES());
@@ -1076,7 +1073,8 @@ public class QuestTests
 		Assert.NotNull(NewCutsceneSystem.instance);
 
 		// The intro cutscene's end opens the picker; it starts on Frunbuns, and the next slide is Peaksnubs.
-		UI_ClubhouseChooser2 chooser = UIManager.I().GetPanel<UI_ClubhouseChooser2>(null, 0);
+		Assert.True(Host.RunUntil(() => UI_ClubhouseChooser2.instance != null, 600));
+		UI_ClubhouseChooser2 chooser = UI_ClubhouseChooser2.instance;
 		Host.RunFrames(2);
 		chooser.ClubhouseUp();
 		Assert.Contains("Peaksnubs don't do pitches", UI_DialogueBubble_WithinModal.instance.scrollingText.GetComponent<TMP_Text>().text);
@@ -1092,6 +1090,16 @@ public class QuestTests
 		Assert.Equal(Clubhouse.peaksnubs, InventoryManager.I().playerClub);
 		Assert.Equal(EventChain_Cola_A.EventState.meetOoblet, chain.GetES());
 		Assert.True(Host.RunUntil(() => UI_ClubhouseChooser2.instance == null && UI_ConfirmationDialog.instance == null, 300));
+
+		// Peaksnubs' ooblet, a level 1 Bittle, joins and follows; the cutscene's end moves on to the battle.
+		Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC_Zoom.instance != null, 600));
+		Confirm();
+		Confirm();
+		Assert.True(Host.RunUntil(() => chain.GetES() == EventChain_Cola_A.EventState.battle, 1200));
+		PlayerOoblet bittle = Assert.Single(OobletManager.I().playerOoblets);
+		Assert.Equal(OobletSpecies.bittle, bittle.stats.oobletType.species);
+		Assert.Equal(1, bittle.stats.level);
+		Assert.True(bittle.stats.OC().GetComponent<FollowBaby>().doFollow);
 	}
 
 	/// <summary>

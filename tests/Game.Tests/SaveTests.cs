@@ -135,17 +135,7 @@ public class SaveTests : IDisposable
 			panel.imStuckTooltipObject = World.Child<ToolTippableUI>(root, "imStuck");
 			panel.fastRenderTooltip = World.Child<LittleTooltip_JustTxtNotGlyph>(root, "fastRender");
 		});
-		Panel<UI_BetterLittleAlert>(delegate(GameObject root, UI_BetterLittleAlert alert)
-		{
-			alert.colors = new[] { new NumberLibrary.ColourPairing(), new NumberLibrary.ColourPairing(), new NumberLibrary.ColourPairing() };
-			alert.listy = World.Child<UI_ListTypeB>(root, "list");
-			GameObject row = World.Child<CanvasGroup>(alert.listy.gameObject, "alert").gameObject;
-			GameObject box = World.Child<UnityEngine.UI.Image>(row, "box").gameObject;
-			Text(box, "n");
-			World.Child<UnityEngine.UI.Image>(box, "sprite");
-			World.Child<UnityEngine.UI.Image>(row, "box_bg");
-			alert.listy.prefab = row;
-		});
+		World.RegisterItemAlert();
 		// The menu and the load screen's empty scene hold the UI's event system.
 		AssetRegistry.RegisterScene(GameHost.MainMenuScene, scene => new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>());
 		AssetRegistry.RegisterScene("emptyScene", scene => new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>());

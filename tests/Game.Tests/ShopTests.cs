@@ -114,22 +114,6 @@ public class ShopTests : IDisposable
 		i.TryToTriggerActionMethod();
 	}
 
-	/// <summary>The little item/message alert: its row template with box, text, sprite and backing.</summary>
-	static void AlertPanel()
-	{
-		Panel<UI_BetterLittleAlert>(delegate(GameObject root, UI_BetterLittleAlert alert)
-		{
-			alert.colors = new NumberLibrary.ColourPairing[] { new NumberLibrary.ColourPairing() };
-			GameObject row = new GameObject("row", typeof(RectTransform), typeof(CanvasGroup));
-			GameObject box = World.Child<Image>(row, "box").gameObject;
-			World.Child<TextMeshProUGUI>(box, "n");
-			World.Child<Image>(box, "sprite");
-			World.Child<Image>(row, "box_bg");
-			row.transform.SetParent(root.transform, false);
-			alert.listy.prefab = row;
-		});
-	}
-
 	static void ShopPanels()
 	{
 		Panel<UI_Purchase_New2>(delegate(GameObject root, UI_Purchase_New2 panel)
@@ -139,7 +123,7 @@ public class ShopTests : IDisposable
 			panel.multiPurchaseGrp.transform.SetParent(panel.fitter.transform, false);
 		});
 		Panel<UI_ErrorTip>((root, tip) => World.Child<NewNewTest>(root, "shake"));
-		AlertPanel();
+		World.RegisterItemAlert();
 	}
 
 	[Fact]
@@ -286,7 +270,7 @@ public class ShopTests : IDisposable
 	public void J27_PlayerShopOpensAndClosesAtItsClosingTime()
 	{
 		NewGame(SceneTag.playerShop);
-		AlertPanel();
+		World.RegisterItemAlert();
 		GameManager.I().timeOfDayInTicks = PlayerShopLibrary.Get().openTime + 10;
 		PlayerShopManager shop = PlayerShopManager.I();
 
@@ -307,7 +291,7 @@ public class ShopTests : IDisposable
 	public void J26_HomeComputerGroceryPurchasePaysAndDeliversAndRefusesWithoutTheMoney()
 	{
 		NewGame(SceneTag.playerHouse);
-		AlertPanel();
+		World.RegisterItemAlert();
 		Panel<UI_ErrorTip>((root, tip) => World.Child<NewNewTest>(root, "shake"));
 		Panel<UI_OobnetGroceries>(delegate(GameObject root, UI_OobnetGroceries page)
 		{
@@ -721,7 +705,7 @@ public class ShopTests : IDisposable
 	public void J27_TheOpenSignRefusesWithoutDisplaysAndOpensTheShopOnceAnItemIsDisplayed()
 	{
 		NewGame(SceneTag.playerShop);
-		AlertPanel();
+		World.RegisterItemAlert();
 		Panel<UI_ConfirmationDialog>();
 		GameManager.I().timeOfDayInTicks = PlayerShopLibrary.Get().openTime + 10;
 		Vector3 centre = new Vector3(2, 0, 2);
@@ -836,7 +820,7 @@ public class ShopTests : IDisposable
 	public void J27_AVisitingCustomerBuysTheDisplayedItemAtItsComputedPriceAndLeavesAtClosing()
 	{
 		NewGame(SceneTag.playerShop);
-		AlertPanel();
+		World.RegisterItemAlert();
 		Panel<UI_ConfirmationDialog>();
 		GameManager.I().timeOfDayInTicks = PlayerShopLibrary.Get().openTime + 10;
 		Vector3 centre = new Vector3(2, 0, 2);
@@ -961,7 +945,7 @@ public class ShopTests : IDisposable
 	public void J26_TheHomeComputersOrderBoardAcceptsAndDeliversAnOrder()
 	{
 		NewGame(SceneTag.playerHouse);
-		AlertPanel();
+		World.RegisterItemAlert();
 		World.RegisterRewardPanel();
 		Panel<UI_GenericModal>((root, modal) => modal.randomizedColors = new[] { Color.white });
 		Panel<UI_ConfirmationDialog>();

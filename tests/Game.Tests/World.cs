@@ -246,12 +246,12 @@ public static class World
 		});
 	}
 
-	/// <summary>The little item alert (UI_BetterLittleAlert) an added item shows: its colours and the list whose row (box with count and sprite) it copies.</summary>
+	/// <summary>The little item alert (UI_BetterLittleAlert) an added item shows: its five colours (the game's alerts pick 0-4) and the list whose row (box with count and sprite) it copies.</summary>
 	public static void RegisterItemAlert()
 	{
 		RegisterPanel<UI_BetterLittleAlert>((root, alert) =>
 		{
-			alert.colors = new[] { new NumberLibrary.ColourPairing(), new NumberLibrary.ColourPairing() };
+			alert.colors = Array.ConvertAll(new int[5], i => new NumberLibrary.ColourPairing());
 			alert.listy = Child<UI_ListTypeB>(root, "list");
 			GameObject row = new GameObject("alert", typeof(RectTransform), typeof(CanvasGroup));
 			row.transform.SetParent(alert.listy.transform, false);
@@ -416,6 +416,21 @@ public static class World
 			panel.msg = Child<TMPro.TextMeshProUGUI>(root, "msg");
 			panel.lbh = List(root, "ooblets", null);
 		});
+	}
+
+	/// <summary>A night in bed: the day summary's done button, then the creature summary's, back to play.</summary>
+	public static void Night()
+	{
+		GameManager gm = GameManager.I();
+		gm.FastTickUntil(22 * 60);
+		SleeperBed.doDaySummary = true;
+		SleeperBed.resultingEnergy = NumberLibrary.PlayerCharacterProperties.EnergyCap();
+		gm.BeginSleepTil(6 * 60);
+		Assert.True(Host.RunUntil(() => UI_DaySummary.instance != null && UI_DaySummary.instance.doneTooltip.activeSelf, 1200));
+		UI_DaySummary.instance.DoneBtn();
+		Assert.True(Host.RunUntil(() => UI_OobletSummary.instance != null && !UI_OobletSummary.instance.opening, 120));
+		UI_OobletSummary.instance.DoneBtn();
+		Assert.True(Host.RunUntil(() => gm.InNormalState(), 600));
 	}
 
 	/// <summary>A panel's list: the handler, its UI_List and the row template the list copies.</summary>
