@@ -505,8 +505,12 @@ public class CreatureTests : IDisposable
 		Assert.Equal(5, c.completedIndexes.Length);
 		Assert.True(c.ReadyToBeDone());
 
-		// The panel's done button hands the finished challenge in.
-		c.BeDone();
+		// Back at the town's pod, the wildlands panel's done button hands the finished challenge in.
+		WildlandsPanels();
+		EnterLevel(SceneTag.newBadgetown_whitebox, WildlandsPod);
+		Press(Object.FindObjectOfType<OobletDepositInteractor>());
+		Assert.True(Host.RunUntil(() => UI_Wildlands.instance != null && !UI_Wildlands.instance.opening, 300));
+		UI_Wildlands.instance.DoneBtn();
 		Assert.True(c.done);
 		Assert.Equal(25, WorldManager.I().wildlandsPoints);
 		Assert.Equal(0, WorldManager.I().wildlandsLevel);

@@ -10,11 +10,12 @@ public class FarmTests
 	/// A new game (World.NewGame: COLA scenario, day one on the farm, watering can and hoe in the
 	/// first two slots), with what the farm's feedback reaches for: the player's rig as far as the
 	/// indicators read it (the body stays asleep and unseen), the audio sources, the icon shooter and
-	/// the farming indicators panel.
+	/// the farming indicators panel; and the scene's event system, which the panels select into.
 	/// </summary>
 	static void NewGame()
 	{
 		World.NewGame();
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 		GameObject body = new GameObject("Player");
 		body.SetActive(false);
 		Transform bone = body.transform;
@@ -130,9 +131,27 @@ public class FarmTests
 		Assert.Equal(7, inv.itms[2].amt);
 		Assert.Same(plamp, inv.itms[3].template);
 
-		InventoryManager.I().HotbarItemIncrement(3);
+		// The hotbar (UI_HotBar, a HUD panel) steps the selection one slot per push of the hotbar
+		// axis, and stops at the last slot.
+		World.RegisterPanel<UI_HotBar>(delegate(GameObject root, UI_HotBar panel)
+		{
+			panel.cellsList = World.Child<UI_List>(root, "cells");
+			UI_HotbarCell cell = World.Child<UI_HotbarCell>(panel.cellsList.gameObject, "cell");
+			cell.cellNumber = World.Child<TMPro.TextMeshProUGUI>(cell.gameObject, "num");
+			cell.icon = World.Child<UnityEngine.UI.Image>(cell.gameObject, "icon");
+			cell.bg = World.Child<UnityEngine.UI.Image>(cell.gameObject, "bg");
+			cell.quantityHolder = World.Child<RectTransform>(cell.gameObject, "quantityHolder");
+			cell.quantity = World.Child<TMPro.TextMeshProUGUI>(cell.quantityHolder.gameObject, "amt");
+			cell.meter = World.Child<UI_LinearMeter>(cell.gameObject, "meter");
+			cell.meter.meterImg = World.Child<UnityEngine.UI.Image>(cell.meter.gameObject, "fill");
+			cell.btn = World.Child<UnityEngine.UI.Image>(cell.gameObject, "btn").gameObject.AddComponent<UnityEngine.UI.Button>();
+			World.Child<RectTransform>(cell.gameObject, "cellRoot");
+			panel.cellsList.sourceItem = cell.gameObject;
+		});
+		Assert.NotNull(UIManager.I().GetHotBar());
+		HotbarUp(3);
 		Assert.Same(plamp, InventoryManager.I().SelectedHotbarItem().template);
-		InventoryManager.I().HotbarItemIncrement(50);
+		HotbarUp(7);
 		Assert.Equal(9, InventoryManager.I().selectedItem);
 		InventoryManager.I().SelectHotbarItem(12);
 		Assert.Equal(9, InventoryManager.I().selectedItem);
@@ -141,6 +160,19 @@ public class FarmTests
 		InventoryManager.I().RecieveMoney(250);
 		InventoryManager.I().DepleteMoney(100);
 		Assert.Equal(money + 150, InventoryManager.I().money);
+	}
+
+	/// <summary>The hotbar axis pushed up and let go, the given number of times.</summary>
+	static void HotbarUp(int times)
+	{
+		var rewired = Services.ServiceManager.GetRewiredPlayer();
+		for (int i = 0; i < times; i++)
+		{
+			rewired.SetAxis(RewiredConsts.Action.NavigateHotbar, 1f);
+			Host.Frame();
+			rewired.SetAxis(RewiredConsts.Action.NavigateHotbar, 0f);
+			Host.Frame();
+		}
 	}
 
 	/// <summary>An item grid's list as the storage panel lays it out: rows of btn (Button, tooltip) with icon and amt_bg/amt.</summary>
@@ -533,6 +565,7 @@ public class FarmTests
 	{
 		NewGame();
 		CoopPanels();
+		World.RegisterItemPicker();
 		World.RegisterPanel<UI_Processor>(delegate(GameObject root, UI_Processor panel)
 		{
 			panel.header = Label(root, "header");
@@ -564,6 +597,7 @@ public class FarmTests
 		recipe.inItems = new[] { new CraftingRecipe.ProcessorRecipeItem { itm = plamp, amt = 1 } };
 		recipe.outItem = new CraftingRecipe.ProcessorRecipeItem { itm = seed, amt = 1 };
 		ItemLibrary.Get().allRecipes = ItemLibrary.Get().crunchsterRecipes = new[] { recipe };
+		recipe.Unlock(); // the picker greys out ingredients of recipes not yet learned
 		InventoryContainer inv = InventoryManager.PlayerInv();
 		inv.Add(plamp, 2);
 		inv.Add(seed, 1);
@@ -580,8 +614,21 @@ public class FarmTests
 		open.TryToTriggerActionMethod();
 		UI_Processor panel = UI_Processor.instance;
 		Assert.Single(panel.recipeList.uiList.items);
-		// The ingredient list's choice (UI_FilteredInventoryList hands the cell to SubmitThisIngredient).
-		panel.SubmitThisIngredient(inv.GetCellContainingItem(plamp), 2);
+		// The input slot opens the ingredient picker; its plamp row, then two of them, committed.
+		panel.ClickInput();
+		UI_FilteredInventoryList ingredients = UI_FilteredInventoryList.instance;
+		Assert.Equal(1, ingredients.renderedItems.uiList.currentSize);
+		ingredients.renderedItems.Submit(ingredients.renderedItems.uiList.items[0]);
+		Assert.Equal(UI_FilteredInventoryList.State.chooseQuantity, ingredients.state);
+		// The plus button, once selected, held with confirm for a frame: one more.
+		InputController.I().SelectThis(ingredients.plusButton.gameObject);
+		Host.Frame();
+		var rewired = Services.ServiceManager.GetRewiredPlayer();
+		rewired.SetButton(RewiredConsts.Action.Select, true);
+		Host.Frame();
+		rewired.SetButton(RewiredConsts.Action.Select, false);
+		Assert.Equal("2 / 2", ingredients.quantityText.text);
+		ingredients.Commit(); // the commit button
 		Assert.Equal(0, inv.NumberOfThisItem(plamp));
 		Assert.Equal("2", panel.inputAmt.text);
 		Assert.True(panel.warning.gameObject.activeSelf);

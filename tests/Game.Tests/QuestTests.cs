@@ -671,31 +671,37 @@ public class QuestTests
 		Assert.Equal(money + order.payment, InventoryManager.I().money);
 	}
 
-	// J41: at the day's first tick one befriendable villager hankers for an item; handing it over
-	// pays friendship once (a second try is refused), and 80 points turn into a sticker.
+	// J41: at the day's first tick one befriendable villager hankers for an item; giving it to her
+	// (the second button with it in hand) gets her thanks and pays friendship once (a second try
+	// is refused with her no-thanks line), and 80 points turn into a sticker.
 	[Fact]
 	public void MorningHankerIsChosenAndGivingItRaisesFriendshipOnce()
 	{
 		Running();
+		TalkScene(NPCName.arah);
 		FriendshipHUD();
-		// A save where the printy press is done: friendship is switched on.
+		// A save where the printy press (friendship) and the hankerbot (gifts) are done.
 		TownProjectState.Get(TownProjects.TownProjectTag.printyPress).status = TownProjects.TownProjectStatus.done;
+		TownProjectState.Get(TownProjects.TownProjectTag.hankerbot).status = TownProjects.TownProjectStatus.done;
 		GameManager.I().timeOfDayInTicks = 1;
 		WorldManager.I().Tick(true, false);
 		Assert.Equal(new[] { NPCName.arah }, WorldManager.I().hankerNPCs);
 		NPCStatus arah = NPCStatus.Get(NPCName.arah);
 		Assert.NotNull(arah.hanker);
 
-		GameObject npc = new GameObject("arah");
-		arah.npcInScene = npc.AddComponent<NPCController>();
-		arah.npcInScene.neck = npc.transform;
+		GameObject hook = new GameObject("arahHook");
+		hook.transform.position = new Vector3(0, 0, 4);
+		Host.Frame();
+		NPCController npc = WorldManager.I().InstanceNPC(NPCName.arah, hook.transform, false, false);
 		InventoryManager.PlayerInv().Add(arah.hanker, 2, false);
-		PlayerInteraction give = new PlayerInteraction(null, InventoryManager.PlayerInv().GetCellContainingItem(arah.hanker), 1);
-		Assert.True(arah.GiveHanker(give));
+		InventoryCell gift = InventoryManager.PlayerInv().GetCellContainingItem(arah.hanker);
+		Assert.Equal("Just what I was hankering for!", Talk(npc, gift));
 		Assert.Equal(30, arah.friendshipPoints);
 		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(arah.hanker));
-		Assert.False(arah.GiveHanker(give));
+		Assert.Equal(1, Stats.Statistics.I().GetCountOfAction(Stats.ActionType.giftItem));
+		Assert.Equal("That's not what I'm hankering for.", Talk(npc, gift));
 		Assert.Equal(30, arah.friendshipPoints);
+		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(arah.hanker));
 
 		arah.FriendshipEarn(50);
 		Assert.Equal(0, arah.friendshipPoints);
@@ -897,10 +903,13 @@ public class QuestTests
 		Assert.True(Host.RunUntil(() => NPCController.Get(NPCName.arah) == null, 60));
 	}
 
-	/// <summary>Talks to npc as the player's press does, reads its line to the end and closes the talk; gives the line.</summary>
-	static string Talk(NPCController npc)
+	/// <summary>
+	/// Talks to npc as the player's press does (with a gift: the second button, that hotbar cell in
+	/// hand), reads its line to the end and closes the talk; gives the line.
+	/// </summary>
+	static string Talk(NPCController npc, InventoryCell gift = null)
 	{
-		PlayerInteraction talk = new PlayerInteraction(npc.GetComponent<Interactable>(), null, 0);
+		PlayerInteraction talk = new PlayerInteraction(npc.GetComponent<Interactable>(), gift, gift == null ? 0 : 1);
 		talk.DetermineAction();
 		talk.TryToTriggerActionMethod();
 		Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC.instance != null, 600));

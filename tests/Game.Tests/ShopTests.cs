@@ -253,10 +253,18 @@ public class ShopTests : IDisposable
 		var cup = Item<CollectableItem>("7eacc0f0000000000000000000000001");
 		InventoryManager.PlayerInv().Add(cup, 3);
 		InventoryManager.I().money = 0;
+		MerchantInteractor merchant = new GameObject("merchant", typeof(Interactable)).AddComponent<MerchantInteractor>();
+		merchant.GetComponent<Interactable>().interactor = merchant;
+		// The merchant in the cafe, as their schedule spawns them (the panel opens only then).
+		World.RegisterNPC(merchant.merchant);
+		new GameObject("LightingSystem").AddComponent<LightingSystem>().manualControl = true;
+		Host.Frame();
+		WorldManager.I().InstanceNPC(merchant.merchant, new GameObject("merchantSpot").transform, false, false);
 
-		// MerchantInteractor.OpenMerchantPanel hands the scene's merchant to the panel.
-		UI_Seller seller = UIManager.I().GetPanel<UI_Seller>();
-		seller.Init(SceneInfo.Get(SceneTag.cafe).merchant);
+		// Pressing the merchant opens the seller on the scene's merchant stock.
+		Press(merchant);
+		Assert.True(Host.RunUntil(() => UI_Seller.instance != null, 300));
+		UI_Seller seller = UI_Seller.instance;
 		seller.CellChosen(0, seller.itemsLbh.uiList.items[0].transform);
 		seller.IncreaseQuantity();
 		Host.RunFrames(30);
@@ -285,6 +293,33 @@ public class ShopTests : IDisposable
 		GameManager.I().timeOfDayInTicks = PlayerShopLibrary.Get().closeTime + 1;
 		Host.RunFrames(1);
 		Assert.False(shop.shopIsOpen);
+	}
+
+	/// <summary>
+	/// The home computer, usable (the petition already seen), with the browser, its loading overlay
+	/// and its home page with the shop buttons.
+	/// </summary>
+	static Oobnet_Interactor HomeComputer()
+	{
+		Panel<UI_OobnetModal>();
+		Panel<UI_OobnetOverlay>();
+		Panel<UI_OobnetHome>(delegate(GameObject root, UI_OobnetHome home)
+		{
+			home.oobleLogo = new TMP_Text[] { World.Child<TextMeshProUGUI>(root, "logo"), World.Child<TextMeshProUGUI>(root, "logoBack") };
+			home.petitionTab.transform.SetParent(World.Child<RectTransform>(root, "petitionTabs"), false);
+			foreach (GameObject btn in new[] { home.furnBtn, home.clothingBtn, home.groceryBtn, home.petitionBtn, home.plennysBtn })
+			{
+				World.Child<TextMeshProUGUI>(btn, "label");
+			}
+		});
+		QuestManager.I().oobnet_state = EventChain_Oobnet.EventState.waitForSignatures;
+		Oobnet_Interactor computer = new GameObject("computer", typeof(Interactable)).AddComponent<Oobnet_Interactor>();
+		computer.GetComponent<Interactable>().interactor = computer;
+		OobnetSignal signal = computer.oobnetSignal = World.Child<OobnetSignal>(computer.gameObject, "signal");
+		signal.signalParticles = new ParticleSystem[0];
+		signal.backgroundParticle = signal.lineParticles = signal.flashParticles = World.Child<ParticleSystem>(signal.gameObject, "particles");
+		Host.RunFrames(2);
+		return computer;
 	}
 
 	[Fact]
@@ -318,10 +353,15 @@ public class ShopTests : IDisposable
 		});
 		var milk = Item<CollectableItem>("f62115799a4fedb44a02d86f61e1a900");
 		InventoryManager.I().money = 12;
+		Oobnet_Interactor computer = HomeComputer();
 
-		// UI_OobnetModal's grocery button opens the page; the player submits the milk's row.
-		UI_OobnetGroceries page = UIManager.I().GetPanel<UI_OobnetGroceries>();
-		page.Init();
+		// The computer's home page's grocery button opens the page; the player submits the milk's row.
+		Press(computer);
+		Assert.True(Host.RunUntil(() => UI_OobnetHome.instance != null && UI_OobnetModal.instance.currentPage == UI_OobnetHome.instance, 300));
+		UI_OobnetHome.instance.ClickedGroceries();
+		Assert.True(Host.RunUntil(() => UI_OobnetGroceries.instance != null && UI_OobnetModal.instance.currentPage == UI_OobnetGroceries.instance, 300));
+		UI_OobnetGroceries page = UI_OobnetGroceries.instance;
+		Host.RunFrames(15);
 		GameObject row = System.Array.Find(page.list.uiList.items, r => r.GetComponent<UI_OobnetShopItem>().entryItem == milk);
 		page.list.Submit(row);
 		UI_Oobnet_Purchase.instance.Buy();
@@ -950,17 +990,6 @@ public class ShopTests : IDisposable
 		Panel<UI_GenericModal>((root, modal) => modal.randomizedColors = new[] { Color.white });
 		Panel<UI_ConfirmationDialog>();
 		Panel<UI_InfoDialog>();
-		Panel<UI_OobnetModal>();
-		Panel<UI_OobnetOverlay>();
-		Panel<UI_OobnetHome>(delegate(GameObject root, UI_OobnetHome home)
-		{
-			home.oobleLogo = new TMP_Text[] { World.Child<TextMeshProUGUI>(root, "logo"), World.Child<TextMeshProUGUI>(root, "logoBack") };
-			home.petitionTab.transform.SetParent(World.Child<RectTransform>(root, "petitionTabs"), false);
-			foreach (GameObject btn in new[] { home.furnBtn, home.clothingBtn, home.groceryBtn, home.petitionBtn, home.plennysBtn })
-			{
-				World.Child<TextMeshProUGUI>(btn, "label");
-			}
-		});
 		// The page's board is Plenny's Plus; its order row as QuestTests' board lays it out.
 		Panel<UI_OobnetPlennys>(delegate(GameObject root, UI_OobnetPlennys page)
 		{
@@ -979,18 +1008,12 @@ public class ShopTests : IDisposable
 			World.Child<RectTransform>(state, "active");
 			World.Child<RectTransform>(state, "ready");
 		});
-		QuestManager.I().oobnet_state = EventChain_Oobnet.EventState.waitForSignatures;
 		// Noon posts the day's orders on both boards.
 		GameManager.I().timeOfDayInTicks = 360;
 		WorldManager.I().Tick(true, false);
 		QuestBoardQuest order = WorldManager.I().plentysPlusQuests[0];
 		CollectableItem wanted = order.wanted_itm[0];
-		Oobnet_Interactor computer = new GameObject("computer", typeof(Interactable)).AddComponent<Oobnet_Interactor>();
-		computer.GetComponent<Interactable>().interactor = computer;
-		OobnetSignal signal = computer.oobnetSignal = World.Child<OobnetSignal>(computer.gameObject, "signal");
-		signal.signalParticles = new ParticleSystem[0];
-		signal.backgroundParticle = signal.lineParticles = signal.flashParticles = World.Child<ParticleSystem>(signal.gameObject, "particles");
-		Host.RunFrames(2);
+		Oobnet_Interactor computer = HomeComputer();
 
 		Press(computer);
 		Assert.True(Host.RunUntil(() => UI_OobnetModal.instance != null && UI_OobnetModal.instance.currentPage == UI_OobnetHome.instance && UI_OobnetHome.instance != null, 300));

@@ -263,6 +263,45 @@ public static class World
 		});
 	}
 
+	/// <summary>
+	/// The item picker (UI_FilteredInventoryList) as its prefab lays it out: the cells (button with
+	/// image, amount), the quantity step (chosen item, count, meter, plus and minus) and the cost group.
+	/// </summary>
+	public static void RegisterItemPicker()
+	{
+		RegisterPanel<UI_FilteredInventoryList>((root, picker) =>
+		{
+			picker.cellsGrp = Child<RectTransform>(root, "cellsGrp");
+			GameObject list = Child<RectTransform>(picker.cellsGrp.gameObject, "cells").gameObject;
+			picker.renderedItems = list.AddComponent<ListBehaviourHandler>();
+			picker.renderedItems.uiList = list.AddComponent<UI_List>();
+			GameObject cell = Child<RectTransform>(list, "cell").gameObject;
+			GameObject btn = Child<UnityEngine.UI.Button>(cell, "btn").gameObject;
+			btn.AddComponent<AltButtonJuice2>();
+			btn.AddComponent<ToolTipper>();
+			Child<UnityEngine.UI.Image>(btn, "img");
+			Child<TMPro.TextMeshProUGUI>(Child<RectTransform>(cell, "quant").gameObject, "txt");
+			picker.renderedItems.uiList.sourceItem = cell;
+			picker.quantityGrp = Child<RectTransform>(root, "quantityGrp");
+			picker.chosenItemSprite = Child<UnityEngine.UI.Image>(picker.quantityGrp.gameObject, "sprite");
+			picker.chosenItemText = Child<TMPro.TextMeshProUGUI>(picker.quantityGrp.gameObject, "name");
+			picker.quantityText = Child<TMPro.TextMeshProUGUI>(picker.quantityGrp.gameObject, "quantity");
+			picker.quantityMeter = Child<UI_LinearMeter>(picker.quantityGrp.gameObject, "meter");
+			picker.quantityMeter.meterImg = Child<UnityEngine.UI.Image>(picker.quantityMeter.gameObject, "fill");
+			picker.plusButton = Child<UnityEngine.UI.Button>(picker.quantityGrp.gameObject, "plus").gameObject.AddComponent<AltButtonJuice2>();
+			picker.minusButton = Child<UnityEngine.UI.Button>(picker.quantityGrp.gameObject, "minus").gameObject.AddComponent<AltButtonJuice2>();
+			picker.onScreen_cells = Child<RectTransform>(root, "onScreen_cells");
+			picker.onScreen_quantity = Child<RectTransform>(root, "onScreen_quantity");
+			picker.offScreen = Child<RectTransform>(root, "offScreen");
+			picker.listRoot = Child<RectTransform>(root, "listRoot");
+			picker.costGrp = Child<RectTransform>(root, "cost");
+			picker.offScreen_cost = Child<RectTransform>(root, "offScreen_cost");
+			picker.commitBtnText2 = Contained(root, "commit");
+			picker.instructions = Contained(root, "instructions");
+			picker.costWarning = Child<RectTransform>(root, "costWarning").gameObject;
+		});
+	}
+
 	/// <summary>The on-screen keyboard (UI_NewOnScreenKeyboard) as its prefab lays it out: keys, text field, output, done button.</summary>
 	public static void RegisterKeyboard()
 	{

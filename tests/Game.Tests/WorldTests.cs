@@ -79,14 +79,17 @@ public class WorldTests
 		Assert.Equal(t, gm.timeOfDayInTicks);
 	}
 
-	// J15: the bed picks the sleep the hour calls for; sleeping ticks to morning and restores energy.
+	// J15: the bed picks the sleep the hour calls for; at night the context button on it asks
+	// "Sleep until morning?", yes walks the player into bed, and sleep ticks to morning and
+	// restores energy (the day summary closes the night).
 	[Fact]
 	public void BedSleepsThroughTheNightAndRestoresEnergy()
 	{
-		GameManager gm = Start();
-		World.RegisterFader();
+		GameManager gm = InTown();
+		Controls();
+		World.RegisterDaySummaryPanels();
 		InventoryManager inv = InventoryManager.I();
-		Interactable bed = Target(out SleeperBed _);
+		Interactable bed = Bed();
 
 		PlayerInteraction noon = new PlayerInteraction(bed, null, 0);
 		gm.FastTickUntil(12 * 60);
@@ -98,16 +101,53 @@ public class WorldTests
 		night.DetermineAction();
 		Assert.Equal("ConfirmSleepWell", night.GetActionString(false));
 
-		// BeginSleepWell's routine walks the player into bed (animation), then hands over as here.
 		int day = gm.day;
 		inv.SetEnergy(300);
-		SleeperBed.resultingEnergy = NumberLibrary.PlayerCharacterProperties.EnergyCap();
-		gm.BeginSleepTil(6 * 60);
+		GoToBed(bed);
+		Assert.True(Host.RunUntil(() => UI_DaySummary.instance != null && UI_DaySummary.instance.doneTooltip.activeSelf, 2000));
+		UI_DaySummary.instance.DoneBtn();
+		Assert.True(Host.RunUntil(() => UI_OobletSummary.instance != null && !UI_OobletSummary.instance.opening, 120));
+		UI_OobletSummary.instance.DoneBtn();
 		Assert.True(Host.RunUntil(() => gm.InNormalState(), 2000));
 		Assert.Equal(day + 1, gm.day);
 		Assert.Equal(6 * 60, gm.timeOfDayInTicks);
 		Assert.Equal(NumberLibrary.PlayerCharacterProperties.EnergyCap(), inv.currentPlayerEnergy);
 		Assert.Equal(0, inv.timeSinceSlept);
+	}
+
+	/// <summary>
+	/// A bed a few steps ahead of the player, as its prefab lays it out: SleeperBed with one sleep
+	/// hook (where the player lies, gets up, ends up), the confirmation dialog it asks through and
+	/// the sleepy music.
+	/// </summary>
+	static Interactable Bed()
+	{
+		RegisterMusic(MusicTag.sleepy);
+		World.RegisterPanel<UI_ConfirmationDialog>((root, dialog) =>
+		{
+			dialog.text = World.Child<TMPro.TextMeshProUGUI>(root, "text");
+			dialog.box = World.Child<RectTransform>(root, "box");
+			dialog.yesBtn = World.Contained(root, "yuh");
+			dialog.noBtn = World.Contained(root, "nuh");
+		});
+		Interactable bed = Target(out SleeperBed sleeper);
+		bed.transform.position = Player.instance.transform.position + Player.instance.transform.forward * 2.5f;
+		Transform Hook(string name, float x)
+		{
+			Transform hook = World.Child<Transform>(bed.gameObject, name);
+			hook.localPosition = new Vector3(x, 0, 0);
+			return hook;
+		}
+		sleeper.hooks = new[] { new SleeperBed.SleepHook { sleepHook = Hook("sleep", 0), wakeupHook = Hook("wakeup", 1), finalPositionHook = Hook("final", 1.5f) } };
+		return bed;
+	}
+
+	/// <summary>The context button on the bed, then yes to "Sleep until morning?" (its yes button).</summary>
+	static void GoToBed(Interactable bed)
+	{
+		ContextButtonOn(bed);
+		Assert.True(Host.RunUntil(() => UI_ConfirmationDialog.instance != null && !UI_ConfirmationDialog.instance.opening, 600));
+		UI_ConfirmationDialog.instance.Yes();
 	}
 
 	// J15: a night's sleep ends in the day summary: each stat row turns the day's logged actions
@@ -116,9 +156,10 @@ public class WorldTests
 	[Fact]
 	public void DaySummaryTurnsTheDaysActionsIntoXPAndLevelUps()
 	{
-		GameManager gm = Start();
-		World.RegisterFader();
+		GameManager gm = InTown();
+		Controls();
 		World.RegisterDaySummaryPanels();
+		Interactable bed = Bed();
 		InventoryManager inv = InventoryManager.I();
 		Stats.Statistics stats = Stats.Statistics.I();
 		stats.LogAction(Stats.ActionType.moneyEarned, 120);
@@ -126,12 +167,10 @@ public class WorldTests
 		int level = inv.PlayerLevel;
 		inv.playerXP = 0;
 
-		// BeginSleepWell marks the night for a summary, then its routine hands over to the clock.
+		// A full night's sleep in bed (BeginSleepWell) marks the night for a summary.
 		gm.FastTickUntil(22 * 60);
-		SleeperBed.doDaySummary = true;
-		SleeperBed.resultingEnergy = NumberLibrary.PlayerCharacterProperties.EnergyCap();
-		gm.BeginSleepTil(6 * 60);
-		Assert.True(Host.RunUntil(() => UI_DaySummary.instance != null, 600));
+		GoToBed(bed);
+		Assert.True(Host.RunUntil(() => UI_DaySummary.instance != null, 2000));
 		Assert.Equal(6 * 60, gm.timeOfDayInTicks);
 		Assert.False(gm.InNormalState());
 
@@ -309,6 +348,16 @@ public class WorldTests
 		Assert.InRange(Vector3.Distance(landed.transform.position, new Vector3(30, 0, -4)), 0f, 3f);
 	}
 
+	/// <summary>The music track `tag` (Music/tag.asset): one layer, a minute long.</summary>
+	static void RegisterMusic(MusicTag tag)
+	{
+		MultiAudioTrack track = ScriptableObject.CreateInstance<MultiAudioTrack>();
+		track.clips = new AudioClip[] { new AudioClip { name = tag.ToString(), samples = 44100 * 60 } };
+		track.PushClips();
+		track.sets = new TrackSet[] { new TrackSet { tracks = new int[] { 0 }, setName = "all" } };
+		AssetRegistry.Register("Music/" + tag + ".asset", track);
+	}
+
 	/// <summary>
 	/// The balloon world: the balloon prefab (stands, way in, door), the pilot's prefab, the world
 	/// map panel (a travel button, the map's places: town and Mamoonia) and the two balloon stations
@@ -318,12 +367,7 @@ public class WorldTests
 	{
 		World.RegisterFader();
 		World.RegisterPlayer();
-		// The map's music: a one-layer track.
-		MultiAudioTrack track = ScriptableObject.CreateInstance<MultiAudioTrack>();
-		track.clips = new AudioClip[] { new AudioClip { name = "map", samples = 44100 * 60 } };
-		track.PushClips();
-		track.sets = new TrackSet[] { new TrackSet { tracks = new int[] { 0 }, setName = "all" } };
-		AssetRegistry.Register("Music/" + MusicTag.sunsetsStreamsCampfires + ".asset", track);
+		RegisterMusic(MusicTag.sunsetsStreamsCampfires); // the map's
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/Balloon.prefab", root =>
 		{
 			World.Child<Transform>(root, "npcStand");
@@ -391,16 +435,18 @@ public class WorldTests
 
 	/// <summary>
 	/// The town and the seed shop as levels: each has its camera rig and SceneData with an entrance
-	/// from the other; the town holds the shop door (DoorToScene with its walk-in points).
+	/// from the other; the town holds the shop door (DoorToScene with its walk-in points) up the
+	/// road from the farm's entrance; the town's music.
 	/// </summary>
 	static void RegisterTownAndShop()
 	{
 		World.RegisterFader();
+		RegisterMusic(MusicTag.cuteBadgetown);
 		World.RegisterPlayer();
 		World.RegisterLevel("newBadgetown_whitebox", delegate
 		{
 			GameObject door = new GameObject("door_seedShop");
-			door.transform.position = new Vector3(0, 0, 10);
+			door.transform.position = new Vector3(-20, 0, 10);
 			DoorToScene toShop = door.AddComponent<DoorToScene>();
 			door.AddComponent<Interactable>().interactor = toShop;
 			toShop.leadsToScene = SceneTag.seedShop;
@@ -409,12 +455,13 @@ public class WorldTests
 			toShop.enterFromHere.localPosition = new Vector3(0, 0, -1);
 			toShop.goIntoHere = World.Child<Transform>(door, "goIntoHere");
 			toShop.goIntoHere.localPosition = new Vector3(0, 0, 1);
-		}, (SceneTag.seedShop, new Vector3(0, 0, 8)), (SceneTag.playerFarm, new Vector3(-20, 0, 0)));
+		}, (SceneTag.seedShop, new Vector3(-20, 0, 8)), (SceneTag.playerFarm, new Vector3(-20, 0, 0)));
 		World.RegisterLevel("seedShop", null, (SceneTag.newBadgetown_whitebox, new Vector3(5, 0, 2)));
 	}
 
 	// J16: walking in from the farm loads the town and makes the player at the farm road's
-	// entrance; the player's context button on the shop door walks them in and loads the shop.
+	// entrance; the stick walks the player up the road to the shop door, and the context button
+	// on it walks them in and loads the shop.
 	[Fact]
 	public void DoorWalksThePlayerIntoTheNextScene()
 	{
@@ -425,7 +472,11 @@ public class WorldTests
 		Assert.InRange(Vector3.Distance(Player.instance.transform.position, new Vector3(-20, 0, 0)), 0f, 3.5f);
 
 		Interactable door = Object.FindObjectOfType<DoorToScene>().GetComponent<Interactable>();
-		Player.instance.SetInteractionTarget(door, InventoryManager.I().SelectedHotbarItem(), 0);
+		Rewired.Player pad = Controls();
+		pad.SetAxis(RewiredConsts.Action.Vertical, 1f); // up the road until the door is in reach
+		Assert.True(Host.RunUntil(() => InputController.I().lookingAt == door, 600));
+		pad.SetAxis(RewiredConsts.Action.Vertical, 0f);
+		ContextButtonOn(door);
 		Assert.True(Host.RunUntil(() => gm.currentScene == SceneTag.seedShop && gm.InNormalState() && gm.sceneTransition == null, 1200));
 		Assert.Equal("seedShop", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 		Assert.Same(SceneData.instance, Object.FindObjectOfType<SceneData>());
