@@ -695,11 +695,11 @@ public class QuestTests
 		NPCController npc = WorldManager.I().InstanceNPC(NPCName.arah, hook.transform, false, false);
 		InventoryManager.PlayerInv().Add(arah.hanker, 2, false);
 		InventoryCell gift = InventoryManager.PlayerInv().GetCellContainingItem(arah.hanker);
-		Assert.Equal("Just what I was hankering for!", Talk(npc, gift));
+		Assert.Equal("arah hanker yes", Talk(npc, gift));
 		Assert.Equal(30, arah.friendshipPoints);
 		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(arah.hanker));
 		Assert.Equal(1, Stats.Statistics.I().GetCountOfAction(Stats.ActionType.giftItem));
-		Assert.Equal("That's not what I'm hankering for.", Talk(npc, gift));
+		Assert.Equal("arah hanker no", Talk(npc, gift));
 		Assert.Equal(30, arah.friendshipPoints);
 		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(arah.hanker));
 
@@ -941,7 +941,7 @@ public class QuestTests
 		NPCStatus status = NPCStatus.Get(NPCName.arah);
 		Assert.True(status.NPCHasDaily());
 
-		Assert.Equal("I planted a row of turnips this morning.", Talk(arah));
+		Assert.Equal("arah story 1", Talk(arah));
 		Assert.Equal(10, status.friendshipPoints);
 		Assert.False(status.NPCHasDaily());
 		Assert.Equal("...", Talk(arah));
@@ -949,7 +949,7 @@ public class QuestTests
 
 		GameManager.I().NewDay();
 		Assert.True(status.NPCHasDaily());
-		Assert.Equal("The turnips came up overnight!", Talk(arah));
+		Assert.Equal("arah story 2", Talk(arah));
 		Assert.Equal(20, status.friendshipPoints);
 	}
 
@@ -971,7 +971,7 @@ public class QuestTests
 		mossprouts.Begin();
 		Assert.Equal(TownProjects.TownProjectStatus.activeSeen, mossprouts.Status);
 
-		foreach (string line in new[] { "Mossprouts is all overgrown.", "Let's fix it up together!" })
+		foreach (string line in new[] { "mossprouts line 1", "mossprouts line 2" })
 		{
 			Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC_Zoom.instance != null && UI_DialogueBubble_NPC_Zoom.instance.scrollingText.GetComponent<TMP_Text>().text == line, 600));
 			Assert.Equal(new Vector3(2, 0, 3), NPCController.Get(NPCName.tinstle).transform.position);
