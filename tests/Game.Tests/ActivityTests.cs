@@ -761,32 +761,6 @@ public class ActivityTests
 		Assert.Equal(GameManager.GameState.normal, GameManager.I().currentState);
 	}
 
-	/// <summary>The item picker (UI_FilteredInventoryList): its cells (button with image, amount), quantity and cost groups.</summary>
-	static void PickerPanel()
-	{
-		World.RegisterPanel<UI_FilteredInventoryList>(delegate(GameObject root, UI_FilteredInventoryList picker)
-		{
-			GameObject list = World.Child<RectTransform>(root, "cells").gameObject;
-			picker.renderedItems = list.AddComponent<ListBehaviourHandler>();
-			picker.renderedItems.uiList = list.AddComponent<UI_List>();
-			GameObject cell = World.Child<RectTransform>(list, "cell").gameObject;
-			GameObject btn = World.Child<Button>(cell, "btn").gameObject;
-			btn.AddComponent<AltButtonJuice2>();
-			btn.AddComponent<ToolTipper>();
-			World.Child<Image>(btn, "img");
-			World.Child<TextMeshProUGUI>(World.Child<RectTransform>(cell, "quant").gameObject, "txt");
-			picker.renderedItems.uiList.sourceItem = cell;
-			picker.listRoot = World.Child<RectTransform>(root, "listRoot");
-			picker.costGrp = World.Child<RectTransform>(root, "cost");
-			picker.offScreen_cost = World.Child<RectTransform>(root, "offScreen_cost");
-			picker.commitBtnText2 = World.Contained(root, "commit");
-			picker.instructions = World.Contained(root, "instructions");
-			picker.plusButton = World.Child<AltButtonJuice2>(root, "plus");
-			picker.minusButton = World.Child<AltButtonJuice2>(root, "minus");
-			picker.costWarning = World.Child<RectTransform>(root, "costWarning").gameObject;
-		});
-	}
-
 	[Fact]
 	public void J58_AFigurinePickedForAShelfSlotIsRecordedAndTakenBackOnTheSecondPress()
 	{
@@ -794,7 +768,7 @@ public class ActivityTests
 		CameraRig();
 		ItemPanels();
 		ErrorTip();
-		PickerPanel();
+		World.RegisterItemPicker();
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/SparkleB.prefab", go => go.AddComponent<ParticleSystem>());
 		World.RegisterPanel<UI_FigurineGroup>(delegate(GameObject root, UI_FigurineGroup panel)
 		{
@@ -1263,7 +1237,7 @@ public class ActivityTests
 		CameraRig();
 		ItemPanels();
 		ErrorTip();
-		PickerPanel();
+		World.RegisterItemPicker();
 		ConfirmationDialog();
 		GlobePanel();
 		GlobeParts();
