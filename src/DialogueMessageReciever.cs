@@ -419,7 +419,7 @@ public class DialogueMessageReciever : MonoBehaviour
         JunkGet_R(sourceOfLastMessage.associatedQuest.questData.preQuestItemRecieve);
     }
     /// <summary>
-    /// Moves the current dialogue to the first follow-up (index 0) of the node it is on. Many
+    /// Moves the current dialogue to the first follow-up (index 0) of the node it is on and performs it. Many
     /// actions call this as their way to finish.
     /// </summary>
     public void PerformNextNodeOfCurrentNPC()

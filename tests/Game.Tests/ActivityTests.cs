@@ -19,9 +19,7 @@ public class ActivityTests
 	static Player NewGame()
 	{
 		World.NewGame();
-		World.RegisterPlayer();
-		Player player = UnityEngine.Object.Instantiate(DataLibrary.Get().playerPrefab2).GetComponent<Player>();
-		Player.instance = player;
+		Player player = World.MakePlayer();
 		WorldManager.I().CreateRegionLog(SceneTag.playerFarm);
 		World.RegisterAudioSources();
 		return player;
@@ -82,7 +80,7 @@ public class ActivityTests
 		Player player = NewGame();
 		CameraRig();
 		ItemPanels();
-		ErrorTip();
+		World.RegisterErrorTip();
 		EnergyHud();
 		// The player's model takes the swing clip's events (PlayerLayerController).
 		player.animator.gameObject.AddComponent<PlayerLayerController>().animator = player.animator;
@@ -161,20 +159,20 @@ public class ActivityTests
 		NewGame();
 		CameraRig();
 		ItemPanels();
-		ErrorTip();
+		World.RegisterErrorTip();
 		// The boulder as the level holds it: its interactable, the rock shown until it breaks and the rubble after.
 		GameObject prefab = AssetRegistry.RegisterPrefab("Assets/Prefabs/TippyTopBoulder.prefab", delegate(GameObject go)
 		{
 			TippyTopBoulder b = go.AddComponent<TippyTopBoulder>();
 			go.AddComponent<Interactable>().interactor = b;
 			b.id = 7;
-			Fill(b, "particlesOnUse", new ParticleSystem[0]);
-			Fill(b, "enableOnUse", new[] { World.Child<Transform>(go, "rubble").gameObject });
-			Fill(b, "disableOnUse", new[] { World.Child<Transform>(go, "rock").gameObject });
-			Fill(b, "geodeOnlyObjs", new GameObject[0]);
-			Fill(b, "geodeMatAsset", new Material(Shader.Find("geode")));
-			Fill(b, "geodeRenderers", new Renderer[0]);
-			Fill(b, "herdRadius", new Transform[0]);
+			World.Fill(b, "particlesOnUse", new ParticleSystem[0]);
+			World.Fill(b, "enableOnUse", new[] { World.Child<Transform>(go, "rubble").gameObject });
+			World.Fill(b, "disableOnUse", new[] { World.Child<Transform>(go, "rock").gameObject });
+			World.Fill(b, "geodeOnlyObjs", new GameObject[0]);
+			World.Fill(b, "geodeMatAsset", new Material(Shader.Find("geode")));
+			World.Fill(b, "geodeRenderers", new Renderer[0]);
+			World.Fill(b, "herdRadius", new Transform[0]);
 		});
 		TippyTopBoulder boulder = UnityEngine.Object.Instantiate(prefab).GetComponent<TippyTopBoulder>();
 		RegionLog log = RegionLog.Get(SceneTag.playerFarm);
@@ -219,18 +217,6 @@ public class ActivityTests
 		again.Go(log);
 		Assert.False(again.CanBeInteractedWith());
 		Assert.False(again.transform.Find("rock").gameObject.activeSelf);
-	}
-
-	/// <summary>The error tip the jobs' refusals open (its prefab's text box).</summary>
-	static void ErrorTip()
-	{
-		World.RegisterPanel<UI_ErrorTip>(delegate(GameObject root, UI_ErrorTip panel)
-		{
-			panel.textContainer = World.Child<ContainedText>(root, "text");
-			panel.textContainer.container = panel.textContainer.GetComponent<RectTransform>();
-			panel.textContainer.textComponent = World.Child<TextMeshProUGUI>(panel.textContainer.gameObject, "tmp");
-			panel.textContainer.gameObject.AddComponent<NewNewTest>();
-		});
 	}
 
 	// ---------------------------------------------------------------- J47 reconstitooter
@@ -377,12 +363,6 @@ public class ActivityTests
 
 	// ---------------------------------------------------------------- J55 typesetting puzzle
 
-	/// <summary>A prefab's private [SerializeField] field, filled as the prefab would hold it.</summary>
-	static void Fill(object target, string field, object value)
-	{
-		target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
-	}
-
 	/// <summary>The typesetting panel: the grid list of piece cells (piece and solved images, canvases, button, number).</summary>
 	static void TypesettingPanels()
 	{
@@ -400,22 +380,22 @@ public class ActivityTests
 			btn.AddComponent<AltButtonJuice2>();
 			World.Child<TextMeshProUGUI>(btn, "id");
 			UI_MinigameTypesettingGridObj obj = cell.AddComponent<UI_MinigameTypesettingGridObj>();
-			Fill(obj, "pieceImage", World.Child<Image>(cell, "pieceImage"));
-			Fill(obj, "bgSolvedImage", World.Child<Image>(cell, "bgSolved"));
-			Fill(obj, "backingCanvas", backing);
+			World.Fill(obj, "pieceImage", World.Child<Image>(cell, "pieceImage"));
+			World.Fill(obj, "bgSolvedImage", World.Child<Image>(cell, "bgSolved"));
+			World.Fill(obj, "backingCanvas", backing);
 			lbh.uiList.sourceItem = cell;
-			Fill(panel, "gridGrp", grid);
-			Fill(panel, "lstHandler", lbh);
-			Fill(panel, "openSound", new AudioProperties());
+			World.Fill(panel, "gridGrp", grid);
+			World.Fill(panel, "lstHandler", lbh);
+			World.Fill(panel, "openSound", new AudioProperties());
 		});
 		World.RegisterPanel<UI_TypesettingNewspaper>(delegate(GameObject root, UI_TypesettingNewspaper paper)
 		{
 			paper.isModal = true;
-			Fill(paper, "newspaperTr", World.Child<RectTransform>(root, "newspaper"));
-			Fill(paper, "newspaperImg", World.Child<Image>(root, "newspaperImg"));
-			Fill(paper, "tooltip", World.Child<CanvasGroup>(root, "tooltip"));
-			Fill(paper, "sound", new AudioProperties());
-			Fill(paper, "closingSound", new AudioProperties());
+			World.Fill(paper, "newspaperTr", World.Child<RectTransform>(root, "newspaper"));
+			World.Fill(paper, "newspaperImg", World.Child<Image>(root, "newspaperImg"));
+			World.Fill(paper, "tooltip", World.Child<CanvasGroup>(root, "tooltip"));
+			World.Fill(paper, "sound", new AudioProperties());
+			World.Fill(paper, "closingSound", new AudioProperties());
 		});
 	}
 
@@ -425,13 +405,13 @@ public class ActivityTests
 		NewGame();
 		CameraRig();
 		ItemPanels();
-		ErrorTip();
+		World.RegisterErrorTip();
 		TypesettingPanels();
 		AssetRegistry.Register("Assets/Textures/typesettingPuzzle.png", new Texture2D(512, 512)); // the puzzle's sheet
 		MinigameSlidingPuzzleData data = AssetRegistry.Load<MinigameSlidingPuzzleData>("Assets/Data/Minigames/TypesettingPuzzle.asset");
 		PuzzleTypesettingInteractable press = new GameObject("typesetting").AddComponent<PuzzleTypesettingInteractable>();
-		Fill(press, "puzzleID", "press");
-		Fill(press, "puzzleDefinitions", new[] { data });
+		World.Fill(press, "puzzleID", "press");
+		World.Fill(press, "puzzleDefinitions", new[] { data });
 		// Today's board, saved one move from solved: slot 2 holds the blank (piece 3), slot 3 piece 2.
 		WorldManager.I().slidingPuzzleMinigame = new List<SlidingPuzzleMinigame>
 		{
@@ -470,19 +450,6 @@ public class ActivityTests
 		Act(press, 0);
 		Assert.NotNull(UI_ErrorTip.instance);
 		Assert.Null(UIManager.I().GetOpenPanel<UI_MinigameTypesetting>());
-	}
-
-	/// <summary>The yes/no dialog (its text, box and buttons).</summary>
-	static void ConfirmationDialog()
-	{
-		World.RegisterPanel<UI_ConfirmationDialog>(delegate(GameObject root, UI_ConfirmationDialog panel)
-		{
-			panel.isModal = true;
-			panel.text = World.Child<TextMeshProUGUI>(root, "text");
-			panel.box = World.Child<RectTransform>(root, "box");
-			panel.yesBtn = World.Contained(root, "yes");
-			panel.noBtn = World.Contained(root, "no");
-		});
 	}
 
 	// ---------------------------------------------------------------- J56 photo booth
@@ -594,17 +561,12 @@ public class ActivityTests
 		NewGame();
 		CameraRig();
 		ItemPanels();
-		ErrorTip();
-		ConfirmationDialog();
+		World.RegisterErrorTip();
+		World.RegisterConfirmationDialog();
 		PhotoPanels();
 		PhotoBooth booth = Booth();
 		InventoryManager.I().money = PhotoBooth.costOfPhotos - 1;
-		// The platform storage the menu mounts (photos are written there), in a fresh folder.
-		Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "phototests-" + Guid.NewGuid().ToString("N"));
-		System.IO.Directory.CreateDirectory(Application.persistentDataPath);
-		bool mounted = false;
-		Services.ServiceManager.CreateStorage(ok => mounted = ok);
-		Assert.True(Host.RunUntil(() => mounted, 10));
+		World.MountStorage(); // the platform storage the menu mounts (photos are written there)
 
 		Act(booth, 0);
 		UI_ConfirmationDialog.instance.Yes(); // too few gummies
@@ -709,7 +671,7 @@ public class ActivityTests
 		NewGame();
 		CameraRig();
 		ItemPanels();
-		ConfirmationDialog();
+		World.RegisterConfirmationDialog();
 		GameObject go = new GameObject("printer");
 		ThreeDeePrinter printer = go.AddComponent<ThreeDeePrinter>();
 		printer.hookA = World.Child<Transform>(go, "hookA");
@@ -735,7 +697,7 @@ public class ActivityTests
 
 		// Printing opens the printer panel; its trinkets tab lists the unlocked trinket, printed for 100 nurnies once confirmed.
 		PrinterPanel();
-		ErrorTip();
+		World.RegisterErrorTip();
 		World.RegisterShrumbo();
 		// Only the shrumbo's species data is filled in here: the others stay off the figurine list, as unlisted species do.
 		OobletLibrary.Get().inappropriateOoblets = OobletLibrary.Get().AppropriateOoblets().FindAll(s => s != OobletSpecies.shrumbo).ToArray();
@@ -767,7 +729,7 @@ public class ActivityTests
 		NewGame();
 		CameraRig();
 		ItemPanels();
-		ErrorTip();
+		World.RegisterErrorTip();
 		World.RegisterItemPicker();
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/SparkleB.prefab", go => go.AddComponent<ParticleSystem>());
 		World.RegisterPanel<UI_FigurineGroup>(delegate(GameObject root, UI_FigurineGroup panel)
@@ -1117,7 +1079,7 @@ public class ActivityTests
 		NewGame();
 		CameraRig();
 		ItemPanels();
-		ErrorTip();
+		World.RegisterErrorTip();
 		GlobePanel();
 		SnowglobeInteractor station = GlobeStation();
 		CollectableItem seaweed = Known("item-seaweed");
@@ -1236,9 +1198,9 @@ public class ActivityTests
 		NewGame();
 		CameraRig();
 		ItemPanels();
-		ErrorTip();
+		World.RegisterErrorTip();
 		World.RegisterItemPicker();
-		ConfirmationDialog();
+		World.RegisterConfirmationDialog();
 		GlobePanel();
 		GlobeParts();
 		SnowglobeInteractor station = GlobeStation();
@@ -1539,7 +1501,7 @@ public class ActivityTests
 	public void J46_CastingWithoutBaitIsRefused()
 	{
 		NewGame();
-		ErrorTip();
+		World.RegisterErrorTip();
 		new GameObject("bobb").AddComponent<MeshRenderer>();
 		new GameObject("ripples").AddComponent<ParticleSystem>();
 		FishingSpot spot = new GameObject("fishingSpot").AddComponent<FishingSpot>();

@@ -26,21 +26,9 @@ public class ArcadeTests
 		GameHost.Prepare(folder);
 		World.RegisterPlayer();
 		World.RegisterAudioSources();
-		Panel<UI_ErrorTip>(delegate(GameObject root, UI_ErrorTip panel)
-		{
-			panel.textContainer = World.Child<ContainedText>(root, "text");
-			panel.textContainer.container = panel.textContainer.GetComponent<RectTransform>();
-			panel.textContainer.textComponent = Text(panel.textContainer.gameObject, "tmp");
-			panel.textContainer.gameObject.AddComponent<NewNewTest>();
-		});
+		World.RegisterErrorTip();
 		Assert.True(Host.RunUntil(GameHost.Booted, 3000));
-		bool mounted = false;
-		Services.ServiceManager.CreateStorage(ok =>
-		{
-			MetaManager.I().LoadUserSettings();
-			OobletsTOC.LoadIfNull(() => mounted = ok);
-		});
-		Assert.True(Host.RunUntil(() => mounted && MetaManager.UserPrefsAreLoaded(), 10));
+		World.MountStorage(folder, true);
 		MetaManager.I().EnterState(MetaManager.MetaManagerState.game);
 		MetaManager.I().CreateNewSaveFile();
 		GameManager.I().systemToggle = new SystemToggle();
@@ -72,21 +60,15 @@ public class ArcadeTests
 	/// <summary>A results panel's parts (all five games lay it out alike).</summary>
 	static void FillGameOver(GameObject root, object panel)
 	{
-		Fill(panel, "btnContine", World.Child<UnityEngine.UI.Button>(root, "continue"));
-		Fill(panel, "newBestLabel", World.Child<RectTransform>(root, "newBest").gameObject);
-		Fill(panel, "gameOverTitle", World.Child<RectTransform>(root, "title").gameObject);
+		World.Fill(panel, "btnContine", World.Child<UnityEngine.UI.Button>(root, "continue"));
+		World.Fill(panel, "newBestLabel", World.Child<RectTransform>(root, "newBest").gameObject);
+		World.Fill(panel, "gameOverTitle", World.Child<RectTransform>(root, "title").gameObject);
 		GameObject score = World.Child<RectTransform>(root, "score").gameObject;
-		Fill(panel, "txtScore", Text(score, "txtScore"));
-		Fill(panel, "txtScoreBg", Text(score, "txtScoreBg"));
+		World.Fill(panel, "txtScore", Text(score, "txtScore"));
+		World.Fill(panel, "txtScoreBg", Text(score, "txtScoreBg"));
 	}
 
 	static TextMeshProUGUI Text(GameObject parent, string name) => World.Child<TextMeshProUGUI>(parent, name);
-
-	/// <summary>A private [SerializeField] of a scene object, filled as the scene file would.</summary>
-	static void Fill(object target, string field, object value)
-	{
-		target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
-	}
 
 	static object Read(object target, string field)
 	{
@@ -118,9 +100,9 @@ public class ArcadeTests
 		cabinet.leadsToScene = game;
 		cabinet.gameMode = mode;
 		Transform spot = World.Child<Transform>(go, "goIntoHere");
-		Fill(cabinet, "goIntoHere", spot);
-		Fill(cabinet, "cutsceneCameraTarget", spot);
-		Fill(cabinet, "cutsceneCamSettings", CameraLibrary.Get().GetCameraSetting("default"));
+		World.Fill(cabinet, "goIntoHere", spot);
+		World.Fill(cabinet, "cutsceneCameraTarget", spot);
+		World.Fill(cabinet, "cutsceneCamSettings", CameraLibrary.Get().GetCameraSetting("default"));
 		if (!cameraRig)
 		{
 			go.SetActive(true);
@@ -232,7 +214,7 @@ public class ArcadeTests
 	static void RegisterGliderPanels()
 	{
 		Panel<Minigames.ArcadeGleamyGlider.UI_ArcadeGleamyGlider_Cabinet>((root, panel) => root.AddComponent<Animator>());
-		Panel<Minigames.ArcadeGleamyGlider.UI_ArcadeGleamyGlider_StartScreen>((root, panel) => Fill(panel, "howToPlay", World.Child<RectTransform>(root, "howToPlay").gameObject));
+		Panel<Minigames.ArcadeGleamyGlider.UI_ArcadeGleamyGlider_StartScreen>((root, panel) => World.Fill(panel, "howToPlay", World.Child<RectTransform>(root, "howToPlay").gameObject));
 		Panel<Minigames.ArcadeGleamyGlider.UI_ArcadeGleamyGlider_Game>(delegate(GameObject root, Minigames.ArcadeGleamyGlider.UI_ArcadeGleamyGlider_Game panel)
 		{
 			panel.StopGameGrp = World.Child<CanvasGroup>(root, "stop");
@@ -244,7 +226,22 @@ public class ArcadeTests
 			panel.livesTexts = new TMP_Text[] { Text(root, "livesText") };
 			panel.levelTexts = new TMP_Text[] { Text(root, "levelText") };
 		});
-		Panel<Minigames.ArcadeGleamyGlider.UI_ArcadeGleamyGlider_GameOver>((root, panel) => FillGameOver(root, panel));
+		Panel<Minigames.ArcadeGleamyGlider.UI_ArcadeGleamyGlider_GameOver>(delegate(GameObject root, Minigames.ArcadeGleamyGlider.UI_ArcadeGleamyGlider_GameOver panel)
+		{
+			FillGameOver(root, panel);
+			// The high-score table: a display list of rank, name and score rows.
+			var table = World.Child<UI_ArcadeHighScoreRenderer>(root, "highscore");
+			table.title = new TMP_Text[] { Text(root, "highscoreTitle") };
+			var rows = table.gameObject.AddComponent<ListBehaviourHandler>();
+			rows.selectFirstItem = false;
+			rows.uiList = table.gameObject.AddComponent<UI_List>();
+			rows.uiList.sourceItem = World.Child<RectTransform>(table.gameObject, "row").gameObject;
+			Text(rows.uiList.sourceItem, "txtRank");
+			Text(rows.uiList.sourceItem, "txtName");
+			Text(rows.uiList.sourceItem, "txtScore");
+			World.Fill(table, "lhbScores", rows);
+			World.Fill(panel, "highscore", table);
+		});
 	}
 
 	/// <summary>The cabinet scene: the spinner, its lamps and two targets, and the manager.</summary>
@@ -262,9 +259,9 @@ public class ArcadeTests
 			var light = lamp.AddComponent<Minigames.ArcadeGleamyGlider.ArcadeGleamyGlider_Light>();
 			var renderer = lamp.AddComponent<MeshRenderer>();
 			renderer.materials = new[] { new Material((Shader)null) };
-			Fill(light, "lightRenderer", renderer);
-			Fill(light, "isTargetLight", true);
-			Fill(light, "lightContexts", new Minigames.ArcadeGleamyGlider.ArcadeGleamyGlider_Light.LightContext[0]);
+			World.Fill(light, "lightRenderer", renderer);
+			World.Fill(light, "isTargetLight", true);
+			World.Fill(light, "lightContexts", new Minigames.ArcadeGleamyGlider.ArcadeGleamyGlider_Light.LightContext[0]);
 			Animated(lamp, "anim");
 			var target = lamp.AddComponent<Minigames.ArcadeGleamyGlider.ArcadeGleamyGlider_Target>();
 			target.rollagainVisuals = new[] { World.Child<Transform>(lamp, "roll").gameObject };
@@ -276,10 +273,10 @@ public class ArcadeTests
 		objective.soundMovingLoop = sound;
 		var manager = scene.AddComponent<Minigames.ArcadeGleamyGlider.ArcadeGleamyGliderManager>();
 		manager.soundMachineLoop = sound;
-		Fill(manager, "camera", Animated(scene, "camera").transform);
+		World.Fill(manager, "camera", Animated(scene, "camera").transform);
 		var next = Minigames.ArcadeGleamyGlider.ArcadeGleamyGliderManager.ObjectiveType.NextLevel;
 		var roll = Minigames.ArcadeGleamyGlider.ArcadeGleamyGliderManager.ObjectiveType.RollAgain;
-		Fill(manager, "levelTargets", new[] { new Minigames.ArcadeGleamyGlider.ArcadeGleamyGliderManager.LevelData
+		World.Fill(manager, "levelTargets", new[] { new Minigames.ArcadeGleamyGlider.ArcadeGleamyGliderManager.LevelData
 		{
 			targets = new[] { new Minigames.ArcadeGleamyGlider.ArcadeGleamyGliderManager.TargetData { objective = next }, new Minigames.ArcadeGleamyGlider.ArcadeGleamyGliderManager.TargetData { objective = roll } }
 		} });
@@ -326,19 +323,28 @@ public class ArcadeTests
 		Assert.Equal(2, manager.GetLevel());
 		StopAt(manager, 180);
 		Assert.Equal(15, manager.GetScore());
+		for (int i = 0; i < 3; i++)
+		{
+			StopAt(manager, 90);
+		}
 		StopAt(manager, 300);
 		Assert.Equal(2, manager.GetLives());
 		StopAt(manager, 300);
 		StopAt(manager, 300);
 		Assert.Equal(0, manager.GetLives());
 
-		// Game over hands the score to the hub: tickets owed and the player's row in the table.
+		// Game over hands the score to the hub: tickets owed, a player best, and the results panel's
+		// table shows 45 ranked fourth among the NPC defaults (the lowest, 20, drops off).
 		Assert.True(Host.RunUntil(() => !manager.IsPlaying, 300));
-		// (15 is under the lowest default of 20: one ticket, a player best, but no place on the board.)
-		Assert.Equal(1, ArcadeMinigamesManager.GetTicketsOwed());
-		Assert.Equal(15, ArcadeMinigamesManager.I().GetPlayerBestScore("arcadeGleamyGlider"));
-		Assert.DoesNotContain(ArcadeMinigamesManager.I().GetHighScores("arcadeGleamyGlider"), h => h.name == "Tester");
-		Assert.NotNull(Minigames.ArcadeGleamyGlider.UI_ArcadeGleamyGlider_GameOver.instance);
+		Assert.Equal(Arcade.ScoreToTickets("arcadeGleamyGlider", 45), ArcadeMinigamesManager.GetTicketsOwed());
+		Assert.Equal(45, ArcadeMinigamesManager.I().GetPlayerBestScore("arcadeGleamyGlider"));
+		Host.RunFrames(2);
+		UI_List rows = Minigames.ArcadeGleamyGlider.UI_ArcadeGleamyGlider_GameOver.instance.GetComponentInChildren<ListBehaviourHandler>().uiList;
+		string Cell(int row, string name) => rows.items[row].transform.Find(name).GetComponent<TMP_Text>().text;
+		Assert.Equal(5, rows.currentSize);
+		Assert.Equal(new[] { "100", "80", "60", "45", "40" }, Enumerable.Range(0, 5).Select(i => Cell(i, "txtScore")));
+		Assert.Equal("4", Cell(3, "txtRank"));
+		Assert.Equal("Tester", Cell(3, "txtName"));
 	}
 
 	// ---------------------------------------------------------------- the cabinets' scenes
@@ -407,13 +413,13 @@ public class ArcadeTests
 	static void RegisterBurrowPanels()
 	{
 		Panel<Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_Cabinet>();
-		Panel<Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_StartScreen>((root, panel) => Fill(panel, "howToPlay", World.Child<RectTransform>(root, "howToPlay").gameObject));
+		Panel<Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_StartScreen>((root, panel) => World.Fill(panel, "howToPlay", World.Child<RectTransform>(root, "howToPlay").gameObject));
 		Panel<Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_Game>(delegate(GameObject root, Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_Game panel)
 		{
 			panel.txtScore = Text(root, "score");
 			panel.txtScoreBg1 = Text(root, "scoreBg");
 			panel.canvasGroup = World.Child<CanvasGroup>(root, "hud");
-			Fill(panel, "gameRenderer", World.Child<UnityEngine.UI.RawImage>(root, "renderer"));
+			World.Fill(panel, "gameRenderer", World.Child<UnityEngine.UI.RawImage>(root, "renderer"));
 		});
 		Panel<Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_GameOver>((root, panel) => FillGameOver(root, panel));
 	}
@@ -426,29 +432,29 @@ public class ArcadeTests
 			go.AddComponent<Rigidbody>();
 			World.Child<MeshRenderer>(go, "model");
 			var bittle = go.AddComponent<Minigames.ArcadeBittleBurrow.ArcadeBittleBurrowPlayer>();
-			Fill(bittle, "diggingFx", World.Child<Transform>(go, "diggingFx"));
-			Fill(bittle, "diggingSound", Sound());
-			Fill(bittle, "impactSound", Sound());
+			World.Fill(bittle, "diggingFx", World.Child<Transform>(go, "diggingFx"));
+			World.Fill(bittle, "diggingSound", Sound());
+			World.Fill(bittle, "impactSound", Sound());
 		});
 		GameObject tile = AssetRegistry.RegisterPrefab("Assets/Minigames/BittleBurrow/Tile.prefab", go => World.Child<BoxCollider>(go, "collider"));
 		GameObject floor = AssetRegistry.RegisterPrefab("Assets/Minigames/BittleBurrow/Floor.prefab", delegate(GameObject go)
 		{
 			var level = go.AddComponent<Minigames.ArcadeBittleBurrow.ArcadeBittleBurrowFloor>();
-			Fill(level, "tilePrefab", tile);
-			Fill(level, "bgSprite", World.Child<SpriteRenderer>(go, "bg"));
+			World.Fill(level, "tilePrefab", tile);
+			World.Fill(level, "bgSprite", World.Child<SpriteRenderer>(go, "bg"));
 		});
 		GameObject killPlane = AssetRegistry.RegisterPrefab("Assets/Minigames/BittleBurrow/KillPlane.prefab", go => go.AddComponent<Minigames.ArcadeBittleBurrow.ArcadeBittleBurrowKillPlane>());
 		GameObject scene = new GameObject("bittleBurrow");
 		scene.SetActive(false);
 		Transform cameraGrp = World.Child<Minigames.ArcadeBittleBurrow.ArcadeBittleBurrowCamera>(scene, "cameraGrp").transform;
 		var manager = scene.AddComponent<Minigames.ArcadeBittleBurrow.ArcadeBittleBurrowManager>();
-		Fill(manager, "gameCamera", World.Child<Camera>(cameraGrp.gameObject, "camera"));
-		Fill(manager, "cameraGrp", cameraGrp);
-		Fill(manager, "playerPrefab", player.transform);
-		Fill(manager, "levelPrefab", floor.transform);
-		Fill(manager, "killplanePrefab", killPlane.transform);
-		Fill(manager, "bgGradient", new Gradient());
-		Fill(manager, "soundGameOver", Sound());
+		World.Fill(manager, "gameCamera", World.Child<Camera>(cameraGrp.gameObject, "camera"));
+		World.Fill(manager, "cameraGrp", cameraGrp);
+		World.Fill(manager, "playerPrefab", player.transform);
+		World.Fill(manager, "levelPrefab", floor.transform);
+		World.Fill(manager, "killplanePrefab", killPlane.transform);
+		World.Fill(manager, "bgGradient", new Gradient());
+		World.Fill(manager, "soundGameOver", Sound());
 		scene.SetActive(true);
 	}
 
@@ -505,13 +511,13 @@ public class ArcadeTests
 	static void RegisterWeavePanels()
 	{
 		Panel<Minigames.ArcadeWeave.UI_ArcadeWeave_Cabinet>();
-		Panel<Minigames.ArcadeWeave.UI_ArcadeWeave_StartScreen>((root, panel) => Fill(panel, "howToPlay", World.Child<RectTransform>(root, "howToPlay").gameObject));
+		Panel<Minigames.ArcadeWeave.UI_ArcadeWeave_StartScreen>((root, panel) => World.Fill(panel, "howToPlay", World.Child<RectTransform>(root, "howToPlay").gameObject));
 		Panel<Minigames.ArcadeWeave.UI_ArcadeWeave_Game>(delegate(GameObject root, Minigames.ArcadeWeave.UI_ArcadeWeave_Game panel)
 		{
-			Fill(panel, "txtScore", Text(root, "score"));
-			Fill(panel, "txtLife", Text(root, "lives"));
-			Fill(panel, "hudCanvasGrp", World.Child<CanvasGroup>(root, "hud"));
-			Fill(panel, "gameRenderer", World.Child<UnityEngine.UI.RawImage>(root, "renderer"));
+			World.Fill(panel, "txtScore", Text(root, "score"));
+			World.Fill(panel, "txtLife", Text(root, "lives"));
+			World.Fill(panel, "hudCanvasGrp", World.Child<CanvasGroup>(root, "hud"));
+			World.Fill(panel, "gameRenderer", World.Child<UnityEngine.UI.RawImage>(root, "renderer"));
 		});
 		Panel<Minigames.ArcadeWeave.UI_ArcadeWeave_GameOver>((root, panel) => FillGameOver(root, panel));
 	}
@@ -528,48 +534,48 @@ public class ArcadeTests
 			go.AddComponent<Animator>();
 			go.AddComponent<BoxCollider>();
 			var flyer = go.AddComponent<Minigames.ArcadeWeave.ArcadeWeavePlayer>();
-			Fill(flyer, "spriteRenderer", World.Child<SpriteRenderer>(go, "sprite"));
-			Fill(flyer, "flameEffect", World.Child<Transform>(go, "flame"));
+			World.Fill(flyer, "spriteRenderer", World.Child<SpriteRenderer>(go, "sprite"));
+			World.Fill(flyer, "flameEffect", World.Child<Transform>(go, "flame"));
 			foreach (string sound in new[] { "goFastStartSound", "goFastSound", "stopGoFastSound", "fallingSound", "climbingSound", "climbingStartSound", "climbingEndSound", "damageSound", "deathSound" })
 			{
-				Fill(flyer, sound, Sound());
+				World.Fill(flyer, sound, Sound());
 			}
 		});
 		GameObject points = AssetRegistry.RegisterPrefab("Assets/Minigames/Weave/Points.prefab", delegate(GameObject go)
 		{
 			go.AddComponent<BoxCollider>();
 			var pickup = go.AddComponent<Minigames.ArcadeWeave.ArcadeWeavePickup>();
-			Fill(pickup, "disableOnPickup", new GameObject[0]);
-			Fill(pickup, "enableOnPickup", new GameObject[0]);
-			Fill(pickup, "pickupSound", new AudioProperties());
+			World.Fill(pickup, "disableOnPickup", new GameObject[0]);
+			World.Fill(pickup, "enableOnPickup", new GameObject[0]);
+			World.Fill(pickup, "pickupSound", new AudioProperties());
 			var award = World.Child<Minigames.ArcadeWeave.ArcadeWeavePickup_Points>(go, "points");
-			Fill(award, "canvasTr", award.transform);
-			Fill(award, "txtScore", new TMP_Text[] { Text(award.gameObject, "label") });
+			World.Fill(award, "canvasTr", award.transform);
+			World.Fill(award, "txtScore", new TMP_Text[] { Text(award.gameObject, "label") });
 		});
 		GameObject hazard = AssetRegistry.RegisterPrefab("Assets/Minigames/Weave/Hazard.prefab", delegate(GameObject go)
 		{
 			go.AddComponent<BoxCollider>();
-			Fill(go.AddComponent<Minigames.ArcadeWeave.ArcadeWeave_HurtPlayer>(), "hurtPlayerSound", Sound());
+			World.Fill(go.AddComponent<Minigames.ArcadeWeave.ArcadeWeave_HurtPlayer>(), "hurtPlayerSound", Sound());
 		});
 		GameObject section = AssetRegistry.RegisterPrefab("Assets/Minigames/Weave/Section.prefab", delegate(GameObject go)
 		{
 			go.AddComponent<Minigames.ArcadeWeave.ArcadeWeave_LevelSection>().width = 40f;
 			World.Child<Transform>(go, "right").localPosition = new Vector3(20f, 0f, 0f);
 			var slot = World.Child<Minigames.ArcadeWeave.ArcadeWeaverPickup>(go, "pickupSlot");
-			Fill(slot.gameObject.AddComponent<Minigames.ArcadeWeave.ArcadeWeaverPickupSpawner>(), "spawns", new[] { new Minigames.ArcadeWeave.ArcadeWeaverPickupSpawner.SpawnContext { pickupPrefab = points } });
+			World.Fill(slot.gameObject.AddComponent<Minigames.ArcadeWeave.ArcadeWeaverPickupSpawner>(), "spawns", new[] { new Minigames.ArcadeWeave.ArcadeWeaverPickupSpawner.SpawnContext { pickupPrefab = points } });
 			var obstacle = World.Child<Minigames.ArcadeWeave.ArcadeWeaverObstacle>(go, "obstacleSlot");
-			Fill(obstacle.gameObject.AddComponent<Minigames.ArcadeWeave.ArcadeWeaverPickupSpawner>(), "spawns", new[] { new Minigames.ArcadeWeave.ArcadeWeaverPickupSpawner.SpawnContext { pickupPrefab = hazard } });
+			World.Fill(obstacle.gameObject.AddComponent<Minigames.ArcadeWeave.ArcadeWeaverPickupSpawner>(), "spawns", new[] { new Minigames.ArcadeWeave.ArcadeWeaverPickupSpawner.SpawnContext { pickupPrefab = hazard } });
 		});
 		GameObject scene = new GameObject("weave");
 		scene.SetActive(false);
 		var manager = scene.AddComponent<Minigames.ArcadeWeave.ArcadeWeaveManager>();
-		Fill(manager, "playerPrefab", player);
-		Fill(manager, "playerSpawnLocation", World.Child<Transform>(scene, "spawn"));
-		Fill(manager, "firstLevelSectionPrefab", section);
-		Fill(manager, "levelSectionPrefabs", new[] { section, section });
-		Fill(manager, "gameSpeedMaterials", new Material[0]);
-		Fill(manager, "soundGameOver", Sound());
-		Fill(manager, "gameCamera", World.Child<Camera>(scene, "camera"));
+		World.Fill(manager, "playerPrefab", player);
+		World.Fill(manager, "playerSpawnLocation", World.Child<Transform>(scene, "spawn"));
+		World.Fill(manager, "firstLevelSectionPrefab", section);
+		World.Fill(manager, "levelSectionPrefabs", new[] { section, section });
+		World.Fill(manager, "gameSpeedMaterials", new Material[0]);
+		World.Fill(manager, "soundGameOver", Sound());
+		World.Fill(manager, "gameCamera", World.Child<Camera>(scene, "camera"));
 		scene.SetActive(true);
 	}
 
@@ -641,31 +647,31 @@ public class ArcadeTests
 
 	static void RegisterLegsyPanels()
 	{
-		Panel<Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_Cabinet>((root, panel) => Fill(panel, "image", World.Child<UnityEngine.UI.Image>(root, "image")));
+		Panel<Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_Cabinet>((root, panel) => World.Fill(panel, "image", World.Child<UnityEngine.UI.Image>(root, "image")));
 		Panel<Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_StartScreen>(delegate(GameObject root, Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_StartScreen panel)
 		{
 			foreach (string part in new[] { "gameModeAGrp", "howToPlayA", "gameModeBGrp", "howToPlayB" })
 			{
-				Fill(panel, part, World.Child<RectTransform>(root, part).gameObject);
+				World.Fill(panel, part, World.Child<RectTransform>(root, part).gameObject);
 			}
 		});
 		Panel<Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_Game>(delegate(GameObject root, Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_Game panel)
 		{
-			Fill(panel, "grpModeA", World.Child<RectTransform>(root, "modeA").gameObject);
-			Fill(panel, "grpModeB", World.Child<RectTransform>(root, "modeB").gameObject);
-			Fill(panel, "txtScore", new TMP_Text[] { Text(root, "score") });
-			Fill(panel, "txtLife", new TMP_Text[] { Text(root, "lives") });
-			Fill(panel, "gameRenderer", World.Child<UnityEngine.UI.RawImage>(root, "renderer"));
+			World.Fill(panel, "grpModeA", World.Child<RectTransform>(root, "modeA").gameObject);
+			World.Fill(panel, "grpModeB", World.Child<RectTransform>(root, "modeB").gameObject);
+			World.Fill(panel, "txtScore", new TMP_Text[] { Text(root, "score") });
+			World.Fill(panel, "txtLife", new TMP_Text[] { Text(root, "lives") });
+			World.Fill(panel, "gameRenderer", World.Child<UnityEngine.UI.RawImage>(root, "renderer"));
 		});
 		Panel<Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_GameOver>((root, panel) => FillGameOver(root, panel));
 		Panel<Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_LevelEnd>(delegate(GameObject root, Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_LevelEnd panel)
 		{
-			Fill(panel, "btnContinue", World.Child<UnityEngine.UI.Button>(root, "continue"));
+			World.Fill(panel, "btnContinue", World.Child<UnityEngine.UI.Button>(root, "continue"));
 			foreach (string part in new[] { "levelScores", "totalScores" })
 			{
 				var group = World.Child<RectTransform>(root, part);
 				Text(group.gameObject, "text");
-				Fill(panel, part, group);
+				World.Fill(panel, part, group);
 			}
 		});
 	}
@@ -695,7 +701,7 @@ public class ArcadeTests
 			var spawner = spawnerGo.AddComponent<Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_ObstacleSpawner>();
 			foreach (string lane in new[] { "laneLeftTr", "laneMidTr", "laneRightTr" })
 			{
-				Fill(spawner, lane, spawnerGo.transform.Find(lane));
+				World.Fill(spawner, lane, spawnerGo.transform.Find(lane));
 			}
 		});
 	}
@@ -708,7 +714,7 @@ public class ArcadeTests
 			go.AddComponent<Rigidbody>();
 			go.AddComponent<BoxCollider>();
 			var collectable = go.AddComponent<Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_Collectable>();
-			Fill(collectable, "allSettings", new[]
+			World.Fill(collectable, "allSettings", new[]
 			{
 				new Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_Collectable.CollectableSettings { gameMode = "a", lives = lives, goFast = goFast, spawnProbability = weightA, collectSound = Sound() },
 				new Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_Collectable.CollectableSettings { gameMode = "b", lives = lives, points = pointsB, spawnProbability = weightB, collectSound = Sound() }
@@ -730,14 +736,14 @@ public class ArcadeTests
 			model.AddComponent<MeshRenderer>();
 			World.Child<Minigames.ArcadeLegsyRunner.ArcadeLegsyRunnerPlayerCollider>(go, "collider").gameObject.AddComponent<BoxCollider>();
 			var legsy = go.AddComponent<Minigames.ArcadeLegsyRunner.ArcadeLegsyRunnerPlayer>();
-			Fill(legsy, "mSecondaryCollider", World.Child<BoxCollider>(go, "secondary"));
-			Fill(legsy, "flipTransform", model.transform);
-			Fill(legsy, "jumpCurve", new AnimationCurve());
-			Fill(legsy, "rotateCurve", new AnimationCurve());
-			Fill(legsy, "flipCurve", new AnimationCurve());
-			Fill(legsy, "kickSound", Sound());
-			Fill(legsy, "legsyMaterial", new Material((Shader)null));
-			Fill(legsy, "bamParticle", World.Child<ParticleSystem>(go, "bam"));
+			World.Fill(legsy, "mSecondaryCollider", World.Child<BoxCollider>(go, "secondary"));
+			World.Fill(legsy, "flipTransform", model.transform);
+			World.Fill(legsy, "jumpCurve", new AnimationCurve());
+			World.Fill(legsy, "rotateCurve", new AnimationCurve());
+			World.Fill(legsy, "flipCurve", new AnimationCurve());
+			World.Fill(legsy, "kickSound", Sound());
+			World.Fill(legsy, "legsyMaterial", new Material((Shader)null));
+			World.Fill(legsy, "bamParticle", World.Child<ParticleSystem>(go, "bam"));
 		});
 		GameObject plain = LegsySection("plain");
 		GameObject end = AssetRegistry.RegisterPrefab("Assets/Minigames/LegsyRunner/Section_end.prefab", delegate(GameObject go)
@@ -758,14 +764,14 @@ public class ArcadeTests
 		GameObject scene = new GameObject("legsyRunner");
 		scene.SetActive(false);
 		var manager = scene.AddComponent<Minigames.ArcadeLegsyRunner.ArcadeLegsyRunnerManager>();
-		Fill(manager, "playerPrefab", player);
-		Fill(manager, "playerSpawnLocation", World.Child<Transform>(scene, "spawn"));
-		Fill(manager, "firstPiece", plain);
-		Fill(manager, "lastPiece", end);
-		Fill(manager, "levelSectionPrefabs", new[] { crates, rocks });
-		Fill(manager, "speedParticles", World.Child<ParticleSystem>(scene, "speed"));
-		Fill(manager, "startScreenBgPrefab", backdrop);
-		Fill(manager, "gameCamera", World.Child<Camera>(scene, "camera"));
+		World.Fill(manager, "playerPrefab", player);
+		World.Fill(manager, "playerSpawnLocation", World.Child<Transform>(scene, "spawn"));
+		World.Fill(manager, "firstPiece", plain);
+		World.Fill(manager, "lastPiece", end);
+		World.Fill(manager, "levelSectionPrefabs", new[] { crates, rocks });
+		World.Fill(manager, "speedParticles", World.Child<ParticleSystem>(scene, "speed"));
+		World.Fill(manager, "startScreenBgPrefab", backdrop);
+		World.Fill(manager, "gameCamera", World.Child<Camera>(scene, "camera"));
 		scene.SetActive(true);
 	}
 
@@ -925,7 +931,7 @@ public class ArcadeTests
 	static void RegisterHerderPanels()
 	{
 		Panel<Minigames.ArcadeHerder.UI_ArcadeHerder_Cabinet>();
-		Panel<Minigames.ArcadeHerder.UI_ArcadeHerder_StartScreen>((root, panel) => Fill(panel, "howToPlay", World.Child<RectTransform>(root, "howToPlay").gameObject));
+		Panel<Minigames.ArcadeHerder.UI_ArcadeHerder_StartScreen>((root, panel) => World.Fill(panel, "howToPlay", World.Child<RectTransform>(root, "howToPlay").gameObject));
 		Panel<Minigames.ArcadeHerder.UI_ArcadeHerder_Game>(delegate(GameObject root, Minigames.ArcadeHerder.UI_ArcadeHerder_Game panel)
 		{
 			panel.txtScore = Text(root, "score");
@@ -944,8 +950,8 @@ public class ArcadeTests
 			panel.levelTransition = World.Child<RectTransform>(root, "levelTransition").gameObject;
 			panel.txtLevelTransitionNum = Text(panel.levelTransition, "num");
 			panel.txtLevelTransitionNumBg1 = Text(panel.levelTransition, "numBg");
-			Fill(panel, "soundNextLevel", Sound());
-			Fill(panel, "gameRenderer", World.Child<UnityEngine.UI.RawImage>(root, "renderer"));
+			World.Fill(panel, "soundNextLevel", Sound());
+			World.Fill(panel, "gameRenderer", World.Child<UnityEngine.UI.RawImage>(root, "renderer"));
 		});
 		Panel<Minigames.ArcadeHerder.UI_ArcadeHerderGameOver>((root, panel) => FillGameOver(root, panel));
 	}
@@ -971,12 +977,12 @@ public class ArcadeTests
 			go.AddComponent<BoxCollider>();
 			World.Child<Animator>(go, "anim");
 			var seg = go.AddComponent<Minigames.ArcadeHerder.ArcadeHerderWallSegment>();
-			Fill(seg, "mTileRenderer", World.Child<SpriteRenderer>(go, "tile"));
-			Fill(seg, "mBuildVisuals", World.Child<Transform>(go, "build"));
-			Fill(seg, "mDestroyVisuals", World.Child<Transform>(go, "destroy"));
-			Fill(seg, "mTileData", new Minigames.ArcadeHerder.ArcadeHerderWallSegment.TileData[0]);
-			Fill(seg, "soundBuild", Sound());
-			Fill(seg, "soundDestroy", Sound());
+			World.Fill(seg, "mTileRenderer", World.Child<SpriteRenderer>(go, "tile"));
+			World.Fill(seg, "mBuildVisuals", World.Child<Transform>(go, "build"));
+			World.Fill(seg, "mDestroyVisuals", World.Child<Transform>(go, "destroy"));
+			World.Fill(seg, "mTileData", new Minigames.ArcadeHerder.ArcadeHerderWallSegment.TileData[0]);
+			World.Fill(seg, "soundBuild", Sound());
+			World.Fill(seg, "soundDestroy", Sound());
 		});
 		GameObject wall = AssetRegistry.RegisterPrefab("Assets/Minigames/Herder/Wall.prefab", delegate(GameObject go)
 		{
@@ -986,9 +992,9 @@ public class ArcadeTests
 			{
 				spawners[i] = World.Child<Minigames.ArcadeHerder.ArcadeHerderWallSpawner>(go, "spawner" + i);
 				spawners[i].transform.localRotation = Quaternion.Euler(0f, 180f * i, 0f);
-				Fill(spawners[i], "wallSegmentPrefab", segment);
+				World.Fill(spawners[i], "wallSegmentPrefab", segment);
 			}
-			Fill(go.AddComponent<Minigames.ArcadeHerder.ArcadeHerderWall>(), "spawners", spawners);
+			World.Fill(go.AddComponent<Minigames.ArcadeHerder.ArcadeHerderWall>(), "spawners", spawners);
 		});
 		GameObject dust = AssetRegistry.RegisterPrefab("Assets/Minigames/Herder/Dust.prefab", go => { });
 		GameObject player = AssetRegistry.RegisterPrefab("Assets/Minigames/Herder/Player.prefab", delegate(GameObject go)
@@ -997,13 +1003,13 @@ public class ArcadeTests
 			World.Child<Animator>(go, "model");
 			World.Child<BoxCollider>(go, "collider");
 			var herder = go.AddComponent<Minigames.ArcadeHerder.ArcadeHerderPlayer>();
-			Fill(herder, "wallPrefab", wall);
-			Fill(herder, "spriteRenderer", World.Child<SpriteRenderer>(go, "sprite"));
-			Fill(herder, "spriteRoot", herder.transform.Find("sprite"));
-			Fill(herder, "dustPrefab", dust);
+			World.Fill(herder, "wallPrefab", wall);
+			World.Fill(herder, "spriteRenderer", World.Child<SpriteRenderer>(go, "sprite"));
+			World.Fill(herder, "spriteRoot", herder.transform.Find("sprite"));
+			World.Fill(herder, "dustPrefab", dust);
 			foreach (string sound in new[] { "soundWalk", "soundBuild", "soundWallBuildComplete", "soundSwitchModes", "soundSwitchModeFail" })
 			{
-				Fill(herder, sound, Sound());
+				World.Fill(herder, sound, Sound());
 			}
 		});
 		World.Child<Minigames.ArcadeHerder.ArcadeHerderScreenShake>(new GameObject("shakeRig"), "shake");
@@ -1012,12 +1018,12 @@ public class ArcadeTests
 		var manager = scene.AddComponent<Minigames.ArcadeHerder.ArcadeHerderManager>();
 		manager.boardSizeX = 4;
 		manager.boardSizeY = 3;
-		Fill(manager, "gameCamera", World.Child<Camera>(World.Child<Transform>(scene, "cameraGrp").gameObject, "camera"));
-		Fill(manager, "tilePrefab", tile);
-		Fill(manager, "ballPrefab", ball);
-		Fill(manager, "playerPrefab", player);
-		Fill(manager, "soundLoseHp", Sound());
-		Fill(manager, "soundGameOver", Sound());
+		World.Fill(manager, "gameCamera", World.Child<Camera>(World.Child<Transform>(scene, "cameraGrp").gameObject, "camera"));
+		World.Fill(manager, "tilePrefab", tile);
+		World.Fill(manager, "ballPrefab", ball);
+		World.Fill(manager, "playerPrefab", player);
+		World.Fill(manager, "soundLoseHp", Sound());
+		World.Fill(manager, "soundGameOver", Sound());
 		scene.SetActive(true);
 	}
 

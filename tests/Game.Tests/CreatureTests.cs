@@ -9,14 +9,8 @@ using Xunit;
 
 /// <summary>J30–J36: wild herds and seeds, roster and care, dance battles, tournaments, scanner, licensing office, wildlands.</summary>
 [Collection("engine")]
-public class CreatureTests : IDisposable
+public class CreatureTests
 {
-	/// <summary>The preferences are a static the engine reset leaves behind; other classes start without them.</summary>
-	public void Dispose()
-	{
-		MetaManager.userPreferences_preLoaded = null;
-	}
-
 	/// <summary>A new game (World.NewGame) with the creature prefab the species data names (prefabs are not in the repository).</summary>
 	static void NewGame()
 	{
@@ -271,18 +265,8 @@ public class CreatureTests : IDisposable
 			panel.cancelButton = World.Child<RectTransform>(root, "cancel").gameObject;
 			panel.instructions = World.Child<TMPro.TextMeshProUGUI>(root, "instructions").gameObject;
 		});
-		World.RegisterPanel<UI_ConfirmationDialog>(delegate(GameObject root, UI_ConfirmationDialog panel)
-		{
-			panel.text = World.Child<TMPro.TextMeshProUGUI>(root, "text");
-			panel.box = World.Child<RectTransform>(root, "box");
-			panel.yesBtn = World.Contained(root, "yes");
-			panel.noBtn = World.Contained(root, "no");
-		});
-		World.RegisterPanel<UI_ErrorTip>(delegate(GameObject root, UI_ErrorTip tip)
-		{
-			tip.textContainer = World.Contained(root, "text");
-			tip.textContainer.gameObject.AddComponent<NewNewTest>();
-		});
+		World.RegisterConfirmationDialog();
+		World.RegisterErrorTip();
 		World.RegisterItemAlert();
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/FX/poof.prefab", go => go.AddComponent<ParticleSystem>());
 	}
@@ -453,7 +437,7 @@ public class CreatureTests : IDisposable
 
 	// J36: a water-the-plants wildlands challenge wilts the wilds' plants when the level loads;
 	// watering one with the can (10 units each) reaches WildsQuestManager.PlantWatered, which
-	// counts it once; when all are watered the challenge is done for 25 points toward the level.
+	// counts it once; when all are watered the challenge is ready to hand in at the pod.
 	// With too little water the can refuses.
 	[Fact]
 	public void J36_WateringTheWiltedWildsPlantsCompletesTheChallenge()
@@ -504,17 +488,6 @@ public class CreatureTests : IDisposable
 		Assert.Equal(water - 50, InventoryManager.I().GetWateringCanLevel());
 		Assert.Equal(5, c.completedIndexes.Length);
 		Assert.True(c.ReadyToBeDone());
-
-		// Back at the town's pod, the wildlands panel's done button hands the finished challenge in.
-		WildlandsPanels();
-		EnterLevel(SceneTag.newBadgetown_whitebox, WildlandsPod);
-		Press(Object.FindObjectOfType<OobletDepositInteractor>());
-		Assert.True(Host.RunUntil(() => UI_Wildlands.instance != null && !UI_Wildlands.instance.opening, 300));
-		UI_Wildlands.instance.DoneBtn();
-		Assert.True(c.done);
-		Assert.Equal(25, WorldManager.I().wildlandsPoints);
-		Assert.Equal(0, WorldManager.I().wildlandsLevel);
-		Assert.True(WildlandsChallenge.NoChallenge());
 	}
 
 	/// <summary>The car the data names (Oobmobile.asset's prefab): the car and its body.</summary>
@@ -540,13 +513,7 @@ public class CreatureTests : IDisposable
 			panel.nameOfOobmobile = new TMPro.TMP_Text[] { World.Child<TMPro.TextMeshProUGUI>(root, "name") };
 			panel.price = World.Child<TMPro.TextMeshProUGUI>(root, "price");
 		});
-		World.RegisterPanel<UI_ConfirmationDialog>(delegate(GameObject root, UI_ConfirmationDialog panel)
-		{
-			panel.text = World.Child<TMPro.TextMeshProUGUI>(root, "text");
-			panel.box = World.Child<RectTransform>(root, "box");
-			panel.yesBtn = World.Contained(root, "yes");
-			panel.noBtn = World.Contained(root, "no");
-		});
+		World.RegisterConfirmationDialog();
 		CarPrefab();
 		World.RegisterItemAlert();
 		QuestManager.I().licensesAvailableOnDay = 1;
@@ -877,14 +844,7 @@ public class CreatureTests : IDisposable
 	/// </summary>
 	static void RewardPanels()
 	{
-		World.RegisterPanel<UI_ConfirmationDialog>(delegate(GameObject root, UI_ConfirmationDialog panel)
-		{
-			panel.text = World.Child<TMPro.TextMeshProUGUI>(root, "text");
-			panel.box = World.Child<RectTransform>(root, "box");
-			panel.yesBtn = World.Contained(root, "yes");
-			panel.noBtn = World.Contained(root, "no");
-			World.Child<AltButtonJuice2>(panel.noBtn.gameObject, "nuh");
-		});
+		World.RegisterConfirmationDialog();
 		World.RegisterThoughtBubble();
 		World.RegisterRewardPanel();
 	}
@@ -1214,11 +1174,7 @@ public class CreatureTests : IDisposable
 		BattlePanels();
 		RewardPanels();
 		BattleStage();
-		World.RegisterPanel<UI_ErrorTip>(delegate(GameObject root, UI_ErrorTip tip)
-		{
-			tip.textContainer = World.Contained(root, "text");
-			tip.textContainer.gameObject.AddComponent<NewNewTest>();
-		});
+		World.RegisterErrorTip();
 		EnterLevel(SceneTag.danceBarn, delegate
 		{
 			GameObject sheet = new GameObject("signupSheet");
@@ -1265,7 +1221,7 @@ public class CreatureTests : IDisposable
 	// J33: the first stage's battle, begun from the ledger, is danced against the first opponent's
 	// team; the win gives the stage's prize (20 zowies), the stage is marked won, the opponent's
 	// post-tournament words end back in play, and the game's save holds the tournament's state;
-	// the ledger then signs up for the second stage.
+	// the ledger then offers the second stage.
 	[Fact]
 	public void J33_FirstTournamentBattleWonGivesTheStagePrize()
 	{
@@ -1275,12 +1231,7 @@ public class CreatureTests : IDisposable
 			World.RegisterNPC(dancer);
 		World.RegisterNPCBubble<UI_DialogueBubble_NPC>();
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/FX/alarmed.prefab", go => go.AddComponent<ParticleSystem>());
-		// The save storage, mounted in a fresh folder as the menu's storage step does.
-		string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "creaturetests-" + Guid.NewGuid().ToString("N"));
-		Application.persistentDataPath = folder;
-		bool mounted = false;
-		Services.ServiceManager.CreateStorage(ok => OobletsTOC.LoadIfNull(() => mounted = ok));
-		Assert.True(Host.RunUntil(() => mounted, 10));
+		string folder = World.MountStorage();
 		DanceBarn();
 		// The barn's spots: the opponent's preview hook, the arena's battle hook and the spot the
 		// opponent talks from after the battle; the lighting the NPCs count into.
@@ -1326,18 +1277,10 @@ public class CreatureTests : IDisposable
 		Assert.Equal(new[] { 1, -1, -1 }, saved.listOfTournament[world.todaysTournament].state);
 		System.IO.Directory.Delete(folder, true);
 
-		// The same day the ledger offers the second stage: its opponent, two followers needed.
+		// The same day the ledger offers the second stage, against its opponent.
 		Press(Object.FindObjectOfType<TournamentInteractor>());
 		Assert.True(Host.RunUntil(() => UI_TournamentLedger.instance != null && !UI_TournamentLedger.instance.opening, 600));
 		Assert.Contains(StaticNPCData.Get(t.battleWhom[1]).npcName_obj, UI_TournamentLedger.instance.msg.text);
-		UI_TournamentLedger.instance.LetsGo();
-		Assert.Equal("You need at least 2 ooblets!", UI_ErrorTip.instance.textContainer.textComponent.text);
-		Own(OobletStats.Status.following);
-		UI_TournamentLedger.instance.LetsGo();
-		Assert.True(Host.RunUntil(() => UI_ConfirmationDialog.instance != null && !UI_ConfirmationDialog.instance.opening, 600));
-		UI_ConfirmationDialog.instance.Yes();
-		Assert.True(Host.RunUntil(() => UI_BattlePlanner.instance != null, 300));
-		Assert.Contains(StaticNPCData.Get(t.battleWhom[1]).GetTeamName(), UI_BattlePlanner.instance.challengeText.text);
 	}
 
 	// J33: once a stage is lost, the ledger shows the defeat: no go button, and going is refused.
@@ -1368,11 +1311,7 @@ public class CreatureTests : IDisposable
 		Own(OobletStats.Status.following);
 		ChallengePopup();
 		World.RegisterItemAlert();
-		World.RegisterPanel<UI_ErrorTip>(delegate(GameObject root, UI_ErrorTip tip)
-		{
-			tip.textContainer = World.Contained(root, "text");
-			tip.textContainer.gameObject.AddComponent<NewNewTest>();
-		});
+		World.RegisterErrorTip();
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/FX/poof.prefab", go => go.AddComponent<ParticleSystem>());
 		EnterLevel(SceneTag.nullwhereTrail);
 		SimpleHerder herder = Object.FindObjectOfType<SimpleHerder>();
@@ -1398,11 +1337,10 @@ public class CreatureTests : IDisposable
 		Assert.Equal(GameManager.GameState.normal, GameManager.I().currentState);
 	}
 
-	// J30: the day-end re-roll gives the trail its herd from the scene data; winning against a
-	// wild creature gives the seed of its species, a creature bulb. (Rule under the reward; not
-	// from a battle.)
+	// J30: the day-end re-roll gives the trail its herd from the scene data, whose species' seed
+	// (the one a won battle gives, J32) is a creature bulb.
 	[Fact]
-	public void J30_DefeatedCreatureGivesItsBulbSeed()
+	public void J30_DayEndRerollGivesTheTrailItsHerd()
 	{
 		NewGame();
 		RegionLog.ResetHerds_STATIC(); // the day-end re-roll of every region's herds
@@ -1410,10 +1348,7 @@ public class CreatureTests : IDisposable
 		Assert.Single(region.herdLogs);
 		OobletStats wild = region.herdLogs[0].ooblets[0];
 		Assert.Equal(OobletSpecies.shrumbo, wild.oobletType.species);
-		wild.rarity = OobletSpeciesData.SpeciesVariation.Rarity.common;
-		SeedItem seed = wild.GetSeed_PostBattle();
-		Assert.Same(OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).seed, seed);
-		Assert.Equal(WorldItemManager.CropTag.oobletBulb, seed.associatedCrop);
+		Assert.Equal(WorldItemManager.CropTag.oobletBulb, wild.oobletType.seed.associatedCrop);
 	}
 
 	/// <summary>

@@ -217,7 +217,7 @@ public class FarmTests
 			panel.box = World.Child<RectTransform>(root, "box").gameObject;
 			panel.fitter1 = World.Child<MyContentSizeFitter>(root, "fitter");
 		});
-		ErrorTipPanel();
+		World.RegisterErrorTip();
 		var seed = Item<SeedItem>("item-plampseed");
 		InventoryContainer inv = InventoryManager.PlayerInv();
 		inv.Add(seed, 5);
@@ -252,16 +252,6 @@ public class FarmTests
 		Assert.Equal("Nothing to transfer...", UI_ErrorTip.instance.textContainer.textComponent.text);
 	}
 
-	/// <summary>The error tip panel: its shaker and the message label.</summary>
-	static void ErrorTipPanel()
-	{
-		World.RegisterPanel<UI_ErrorTip>(delegate(GameObject root, UI_ErrorTip tip)
-		{
-			World.Child<NewNewTest>(root, "shake");
-			tip.textContainer = Label(root, "tip");
-		});
-	}
-
 	/// <summary>A label as a ContainedText lays it out.</summary>
 	static ContainedText Label(GameObject parent, string name)
 	{
@@ -279,8 +269,7 @@ public class FarmTests
 	/// </summary>
 	static StaticCraftingMachine Fabricator()
 	{
-		World.RegisterPlayer();
-		Player.instance = Object.Instantiate(DataLibrary.Get().playerPrefab2).GetComponent<Player>();
+		World.MakePlayer();
 		World.CameraRig();
 		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 		World.RegisterPanel<UI_Oven>(delegate(GameObject root, UI_Oven oven)
@@ -315,7 +304,7 @@ public class FarmTests
 			World.Child<UI_LinearMeter>(btn, "quantMeter").meterImg = World.Child<UnityEngine.UI.Image>(btn, "fill");
 			oven.craftableItems_lbh.uiList.sourceItem = row;
 		});
-		ErrorTipPanel();
+		World.RegisterErrorTip();
 		GameObject station = new GameObject("fabricator");
 		station.SetActive(false);
 		StaticCraftingMachine machine = station.AddComponent<StaticCraftingMachine>();
@@ -693,8 +682,7 @@ public class FarmTests
 	public void J23_ShakingAFruitTreeDropsItsFruitWhichRegrowsAfterItsFruitTime()
 	{
 		NewGame();
-		World.RegisterPlayer();
-		Player.instance = Object.Instantiate(DataLibrary.Get().playerPrefab2).GetComponent<Player>();
+		World.MakePlayer();
 		var plamp = Item<HarvestedItem>("item-plamp");
 		InventoryContainer inv = InventoryManager.PlayerInv();
 		inv.Add(plamp, 1);
@@ -791,8 +779,7 @@ public class FarmTests
 	{
 		NewGame();
 		// The player as a scene load makes it (DataLibrary.playerPrefab2), with the prop joint its hand holds things by.
-		World.RegisterPlayer();
-		Player.instance = Object.Instantiate(DataLibrary.Get().playerPrefab2).GetComponent<Player>();
+		World.MakePlayer();
 		World.Child<PropJoint>(Player.instance.gameObject, "propJoint").rightHand = Player.instance.rightHand;
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/FertDrop.prefab", delegate(GameObject go)
 		{

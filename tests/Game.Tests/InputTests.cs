@@ -229,11 +229,7 @@ public class InputTests
 	{
 		Rewired.Player player = NewGame();
 		RegisterRemappingPanel();
-		World.RegisterPanel<UI_ErrorTip>(delegate(GameObject root, UI_ErrorTip panel)
-		{
-			panel.textContainer = World.Contained(root, "text");
-			panel.textContainer.gameObject.AddComponent<NewNewTest>();
-		});
+		World.RegisterErrorTip();
 		int switches = 0;
 		MetaManager.I().controlSwitchDelegate += () => switches++;
 		UI_Remapping panel = UIManager.I().GetPanel<UI_Remapping>();
@@ -443,14 +439,7 @@ public class InputTests
 	{
 		Rewired.Player player = NewGame();
 		RegisterDebugBox();
-		World.RegisterPanel<UI_ConfirmationDialog>(delegate(GameObject root, UI_ConfirmationDialog panel)
-		{
-			panel.isModal = true;
-			panel.text = Text(root, "text");
-			panel.box = World.Child<RectTransform>(root, "box");
-			panel.yesBtn = World.Contained(root, "yes");
-			panel.noBtn = World.Contained(root, "no");
-		});
+		World.RegisterConfirmationDialog();
 		DebugGui();
 
 		// The short form of the debug-box cheat only works once the box's own toggle allows it.

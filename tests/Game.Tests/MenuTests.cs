@@ -81,17 +81,6 @@ public class MenuTests
 		return c;
 	}
 
-	static void RegisterErrorTip()
-	{
-		World.RegisterPanel<UI_ErrorTip>((root, panel) =>
-		{
-			panel.textContainer = World.Child<ContainedText>(root, "text");
-			panel.textContainer.container = panel.textContainer.GetComponent<RectTransform>();
-			panel.textContainer.textComponent = World.Child<TextMeshProUGUI>(panel.textContainer.gameObject, "tmp");
-			panel.textContainer.gameObject.AddComponent<NewNewTest>();
-		});
-	}
-
 	/// <summary>
 	/// The settings panel as its prefab lays it out (as SaveTests builds it): a group per section,
 	/// the two tab strips, the value labels, and the one game-only setting row.
@@ -174,7 +163,7 @@ public class MenuTests
 	/// </summary>
 	static void RegisterLookPanels()
 	{
-		RegisterErrorTip();
+		World.RegisterErrorTip();
 		World.RegisterPanel<UI_PlayerCreator>((root, p) =>
 		{
 			p.cs = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
@@ -260,7 +249,7 @@ public class MenuTests
 	{
 		BootToMenu();
 		Assert.True(Host.RunUntil(() => UI_Eula.instance != null, 60));
-		RegisterErrorTip();
+		World.RegisterErrorTip();
 		UI_Eula.instance.Disagree();
 		Assert.NotNull(Object.FindObjectOfType<UI_ErrorTip>());
 		Assert.False(UI_Eula.instance.closing);
@@ -412,7 +401,7 @@ public class MenuTests
 	{
 		World.NewGame();
 		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
-		RegisterErrorTip();
+		World.RegisterErrorTip();
 		World.RegisterPanel<UI_PauseMenu>((root, p) =>
 		{
 			p.mainMenuGrp = World.Child<RectTransform>(root, "mainMenu").gameObject;
@@ -482,7 +471,7 @@ public class MenuTests
 	{
 		Assert.True(GameHost.Boot());
 		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
-		RegisterErrorTip();
+		World.RegisterErrorTip();
 		RegisterNamePanels();
 		World.RegisterPanel<UI_PlayerCreator>();
 		MetaManager.I().EnterState(MetaManager.MetaManagerState.createNewGame);
@@ -511,13 +500,7 @@ public class MenuTests
 		Assert.True(GameHost.Boot());
 		World.RegisterPanel<UI_NewMainMenu>((root, p) => p.loadGameBtn = new GameObject("load"));
 		UI_NewMainMenu menu = ManagerSingleton<UIManager>.I().GetPanel<UI_NewMainMenu>();
-		World.RegisterPanel<UI_ErrorTip>((root, panel) =>
-		{
-			panel.textContainer = World.Child<ContainedText>(root, "text");
-			panel.textContainer.container = panel.textContainer.GetComponent<RectTransform>();
-			panel.textContainer.textComponent = World.Child<TextMeshProUGUI>(panel.textContainer.gameObject, "tmp");
-			panel.textContainer.gameObject.AddComponent<NewNewTest>();
-		});
+		World.RegisterErrorTip();
 		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
 		menu.VerifyUserSelectionAndLaunchScenario("NOPE");
 		Assert.NotNull(Object.FindObjectOfType<UI_ErrorTip>());
@@ -563,9 +546,7 @@ public class MenuTests
 	{
 		Assert.True(GameHost.Boot());
 		// The menu has mounted storage and read the user's settings (keyboard and mouse) before.
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "menutests-" + Guid.NewGuid().ToString("N"));
-		Services.ServiceManager.CreateStorage(ok => MetaManager.I().LoadUserSettings());
-		Assert.True(Host.RunUntil(() => MetaManager.UserPrefsAreLoaded(), 10));
+		World.MountStorage(null, true);
 		StartingScenario cola = DataLibrary.Get().cola;
 		MetaManager.I().currentScenario = cola;
 		// The shipped COLA scenario gives no starter creature; this one adds a shrumbo.

@@ -38,20 +38,6 @@ public class QuestTests
 		World.RegisterPanel<UI_GenericModal>((root, modal) => modal.randomizedColors = new[] { Color.white });
 	}
 
-	/// <summary>The yes/no confirmation dialog: its text, box and the two buttons (the no one with its juice).</summary>
-	static void ConfirmationDialog()
-	{
-		World.RegisterPanel<UI_ConfirmationDialog>((root, dialog) =>
-		{
-			dialog.isModal = true;
-			dialog.text = World.Child<TextMeshProUGUI>(root, "text");
-			dialog.box = World.Child<RectTransform>(root, "box");
-			dialog.yesBtn = World.Contained(root, "yes");
-			dialog.noBtn = World.Contained(root, "no");
-			World.Child<AltButtonJuice2>(dialog.noBtn.gameObject, "nuh");
-		});
-	}
-
 	/// <summary>The friendship meter a raise opens: portrait, the two meters, names, tooltip, poof.</summary>
 	static void FriendshipHUD()
 	{
@@ -75,8 +61,7 @@ public class QuestTests
 	/// <summary>The player (from its prefab) and the camera rig with the main camera.</summary>
 	static void PlayerAndCamera()
 	{
-		World.RegisterPlayer();
-		Player.instance = UnityEngine.Object.Instantiate(DataLibrary.Get().playerPrefab2).GetComponent<Player>();
+		World.MakePlayer();
 		World.CameraRig();
 	}
 
@@ -233,7 +218,7 @@ public class QuestTests
 			panel.deposit_lbh.gameObject.AddComponent<CustomGridLayoutGroup>();
 			panel.deposit_lbh.gameObject.AddComponent<MyContentSizeFitter>();
 		});
-		ConfirmationDialog();
+		World.RegisterConfirmationDialog();
 	}
 
 	// J44: on Tinstle's board an available task shows as such; its start panel's yes begins it;
@@ -384,53 +369,13 @@ public class QuestTests
 		Assert.Equal(before + 2, InventoryManager.PlayerInv().NumberOfThisItem(teacup));
 	}
 
-
-	/// <summary>The wishies store (UI_SparkleSpend): level meter, zowies count, and the reward list whose rows carry the parts a row draws.</summary>
-	internal static void WishiesStorePanels()
-	{
-		World.RegisterPanel<UI_SparkleSpend>((root, shop) =>
-		{
-			GameObject panel = root.transform.Find("panel").gameObject;
-			shop.meter = Meter(panel, "meter");
-			shop.xpText_total = World.Child<TextMeshProUGUI>(panel, "xp");
-			shop.levelText = World.Child<TextMeshProUGUI>(panel, "level");
-			shop.zowiesText = World.Child<TextMeshProUGUI>(panel, "zowies");
-			shop.zowiesIcon = World.Child<RenderUIMesh>(panel, "zowiesIcon");
-			shop.scroller = World.Child<SimpleScroller2>(panel, "scroller");
-			shop.rewardlbh = World.Child<ListBehaviourHandler>(shop.scroller.gameObject, "rewards");
-			shop.scroller.scrollRect = (RectTransform)shop.rewardlbh.transform;
-			shop.rewardlbh.uiList = shop.rewardlbh.gameObject.AddComponent<UI_List>();
-			shop.rewardlbh.selectFirstItem = false;
-			GameObject row = new GameObject("reward", typeof(RectTransform), typeof(ListBehaviourHandler_Element), typeof(ToolTipper));
-			row.transform.SetParent(shop.rewardlbh.transform, false);
-			GameObject btn = World.Child<Button>(row, "btn").gameObject;
-			World.Child<RectTransform>(btn, "unlock_sprite");
-			World.Child<TextMeshProUGUI>(World.Child<RectTransform>(btn, "locked").gameObject, "text");
-			World.Child<TextMeshProUGUI>(World.Child<RectTransform>(btn, "item").gameObject, "amtTxt");
-			World.Child<TextMeshProUGUI>(btn, "itemName1");
-			World.Child<TextMeshProUGUI>(btn, "itemName2");
-			GameObject cost = World.Child<Image>(btn, "cost").gameObject;
-			ButtonShimmer shimmer = World.Child<Image>(cost, "shimmer").gameObject.AddComponent<ButtonShimmer>();
-			shimmer.img = shimmer.GetComponent<Image>();
-			World.Child<TextMeshProUGUI>(cost, "price");
-			World.Child<RenderUIMesh>(btn, "mesh");
-			shop.rewardlbh.uiList.sourceItem = row;
-		});
-		ConfirmationDialog();
-		World.RegisterPanel<UI_ErrorTip>((root, tip) =>
-		{
-			tip.textContainer = World.Contained(root, "text");
-			tip.textContainer.gameObject.AddComponent<NewNewTest>();
-		});
-	}
-
 	// J43: the wishing well opens the wishies store; a reward the player can't afford is refused,
 	// and once she has the zowies, confirming the purchase spends them and gives the item.
 	[Fact]
 	public void TheWishingWellSellsARewardForZowies()
 	{
 		Running();
-		WishiesStorePanels();
+		World.RegisterWishiesStore();
 		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 		GameObject well = new GameObject("wishyWell");
 		Interactable interactable = well.AddComponent<Interactable>();
@@ -491,7 +436,7 @@ public class QuestTests
 			World.Child<RectTransform>(state, "ready");
 			list.uiList.sourceItem = row;
 		});
-		ConfirmationDialog();
+		World.RegisterConfirmationDialog();
 		World.RegisterPanel<UI_InfoDialog>((root, info) => info.text = World.Child<TextMeshProUGUI>(root, "text"));
 	}
 
@@ -1011,7 +956,7 @@ public class QuestTests
 	static void ChooserPanels()
 	{
 		Backdrop();
-		ConfirmationDialog();
+		World.RegisterConfirmationDialog();
 		World.RegisterNPCBubble<UI_DialogueBubble_WithinModal>();
 		World.RegisterPanel<UI_ClubhouseChooser2>((root, chooser) =>
 		{

@@ -30,19 +30,10 @@ public class SaveTests : IDisposable
 	static string NewGame(string folder = null)
 	{
 		World.NewGame();
-		folder ??= Path.Combine(Path.GetTempPath(), "savetests-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(folder);
-		Application.persistentDataPath = folder;
 		// The prefs live in a static across restarts; each test reads its own folder's.
 		MetaManager.userPreferences_preLoaded = null;
 		RegisterPrefabs();
-		bool mounted = false;
-		Services.ServiceManager.CreateStorage(ok =>
-		{
-			MetaManager.I().LoadUserSettings();
-			OobletsTOC.LoadIfNull(() => mounted = ok);
-		});
-		Assert.True(Host.RunUntil(() => mounted && MetaManager.UserPrefsAreLoaded(), 10));
+		folder = World.MountStorage(folder, true);
 		// The new game's walk onto the farm: the fade, the level load and the player it makes.
 		GameManager gm = GameManager.I();
 		gm.sceneTransition = new SceneTransition(SceneTag.playerFarm, 0.4f, 0.4f, SceneTransition.TravelMode.walk);
@@ -70,8 +61,8 @@ public class SaveTests : IDisposable
 		Panel<UI_PlatformSaveError>(delegate(GameObject root, UI_PlatformSaveError panel)
 		{
 			panel.isModal = true;
-			Fill(panel, "m_mainMenuGroup", World.Child<RectTransform>(root, "mainMenu").gameObject);
-			Fill(panel, "m_text", Text(root, "text"));
+			World.Fill(panel, "m_mainMenuGroup", World.Child<RectTransform>(root, "mainMenu").gameObject);
+			World.Fill(panel, "m_text", Text(root, "text"));
 			panel.littleError = Text(root, "littleError");
 			panel.repairBtnGrp = World.Child<RectTransform>(root, "repair").gameObject;
 			panel.continueBtnGrp = World.Child<RectTransform>(root, "continue").gameObject;
@@ -93,13 +84,7 @@ public class SaveTests : IDisposable
 			panel.isModal = true;
 			Text(root, "msg");
 		});
-		Panel<UI_ErrorTip>(delegate(GameObject root, UI_ErrorTip panel)
-		{
-			panel.textContainer = World.Child<ContainedText>(root, "text");
-			panel.textContainer.container = panel.textContainer.GetComponent<RectTransform>();
-			panel.textContainer.textComponent = Text(panel.textContainer.gameObject, "tmp");
-			panel.textContainer.gameObject.AddComponent<NewNewTest>();
-		});
+		World.RegisterErrorTip();
 		Panel<UI_NewMainMenu>((root, panel) => panel.loadGameBtn = World.Child<RectTransform>(root, "load").gameObject);
 		Panel<UI_MultisaveLoadGame>(delegate(GameObject root, UI_MultisaveLoadGame panel)
 		{
@@ -139,14 +124,7 @@ public class SaveTests : IDisposable
 		// The menu and the load screen's empty scene hold the UI's event system.
 		AssetRegistry.RegisterScene(GameHost.MainMenuScene, scene => new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>());
 		AssetRegistry.RegisterScene("emptyScene", scene => new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>());
-		Panel<UI_ConfirmationDialog>(delegate(GameObject root, UI_ConfirmationDialog panel)
-		{
-			panel.isModal = true;
-			panel.text = Text(root, "text");
-			panel.box = World.Child<RectTransform>(root, "box");
-			panel.yesBtn = World.Contained(root, "yes");
-			panel.noBtn = World.Contained(root, "no");
-		});
+		World.RegisterConfirmationDialog();
 	}
 
 	/// <summary>A tab strip (gamepad style): a list of tab rows, each a button with its label and tint image.</summary>
@@ -162,12 +140,6 @@ public class SaveTests : IDisposable
 		World.Child<UnityEngine.UI.Image>(World.Child<RectTransform>(row, "else").gameObject, "tint");
 		tabs.lbh.uiList.sourceItem = row;
 		return tabs;
-	}
-
-	/// <summary>A private [SerializeField] of a prefab's component, filled as the prefab file would.</summary>
-	static void Fill(object target, string field, object value)
-	{
-		target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
 	}
 
 	static string SlotFile(string folder, int slot, string game = null)
@@ -309,6 +281,10 @@ public class SaveTests : IDisposable
 		oob.nickName = "Sporey";
 		QuestStatus quest = QuestManager.I().InitiateQuest(NPCName.arah, EventLibrary.Get().pbh_findStatuePieces, true);
 		quest.SetManualNum(0, 1);
+		// The salon's hair style and colour.
+		HairMeshItem mohawk = (HairMeshItem)FullItemLibrary.Get().GetItemByUUID("70ca000000000000000000000000000b");
+		InventoryManager.I().hair = mohawk;
+		InventoryManager.I().hairColor = 3;
 		SaveFromPauseMenu();
 		string name = MetaManager.I().gameName;
 
@@ -338,6 +314,8 @@ public class SaveTests : IDisposable
 		QuestStatus loadedQuest = QuestManager.I().quests.Single(q => q.questData.referenceUUID == "quest-pbh_findStatuePieces");
 		Assert.Equal(NPCName.arah, loadedQuest.npc);
 		Assert.Equal(1, loadedQuest.subquestStatuses[0].manualNum);
+		Assert.Same(mohawk, InventoryManager.I().hair);
+		Assert.Equal(3, InventoryManager.I().hairColor);
 	}
 
 	[Fact]

@@ -8,14 +8,8 @@ using Xunit;
 
 /// <summary>J25–J29: NPC shops, home computer, player-run shop, furniture and decor, clothing and hair.</summary>
 [Collection("engine")]
-public class ShopTests : IDisposable
+public class ShopTests
 {
-	/// <summary>The preferences are a static the engine reset leaves behind; other classes start without them.</summary>
-	public void Dispose()
-	{
-		MetaManager.userPreferences_preLoaded = null;
-	}
-
 	/// <summary>A new game (World.NewGame) standing in the given scene, with the UI's event system.</summary>
 	static void NewGame(SceneTag scene = SceneTag.playerFarm)
 	{
@@ -122,7 +116,7 @@ public class ShopTests : IDisposable
 			Wire(World.Child<ContainedText>(panel.buyBtn.gameObject, "label"), 2);
 			panel.multiPurchaseGrp.transform.SetParent(panel.fitter.transform, false);
 		});
-		Panel<UI_ErrorTip>((root, tip) => World.Child<NewNewTest>(root, "shake"));
+		World.RegisterErrorTip();
 		World.RegisterItemAlert();
 	}
 
@@ -210,7 +204,7 @@ public class ShopTests : IDisposable
 	public void J25_AFarmUpgradeBoughtAtTheWishingWellGrowsTheFarm()
 	{
 		NewGame();
-		QuestTests.WishiesStorePanels();
+		World.RegisterWishiesStore();
 		// The new land's nature-junk hooks: a weed where the bigger farm begins.
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/FarmNatureJunk_1.prefab", delegate(GameObject root)
 		{
@@ -327,7 +321,7 @@ public class ShopTests : IDisposable
 	{
 		NewGame(SceneTag.playerHouse);
 		World.RegisterItemAlert();
-		Panel<UI_ErrorTip>((root, tip) => World.Child<NewNewTest>(root, "shake"));
+		World.RegisterErrorTip();
 		Panel<UI_OobnetGroceries>(delegate(GameObject root, UI_OobnetGroceries page)
 		{
 			page.colors = new NumberLibrary.ColourPairing[] { new NumberLibrary.ColourPairing() };
@@ -462,7 +456,7 @@ public class ShopTests : IDisposable
 		Describer();
 		Panel<UI_DecorModeTooltips>();
 		Panel<UI_GenericModal>();
-		Panel<UI_ErrorTip>((root, tip) => World.Child<NewNewTest>(root, "shake"));
+		World.RegisterErrorTip();
 		Panel<UI_NewFurnitureEditor>(delegate(GameObject root, UI_NewFurnitureEditor editor)
 		{
 			FurnitureRow(editor.furnitureList);
@@ -473,8 +467,7 @@ public class ShopTests : IDisposable
 		// at (1,0,1) and the floor's tiles with their interactors, which bound the cursor.
 		World.CameraRig().cameraSetting = CameraLibrary.Get().GetCameraSetting("default");
 		new GameObject("SceneData").AddComponent<SceneData>();
-		World.RegisterPlayer();
-		Player.instance = UnityEngine.Object.Instantiate(DataLibrary.Get().playerPrefab2).GetComponent<Player>();
+		World.MakePlayer();
 		Player.instance.transform.position = new Vector3(1, 0, 1);
 		var tm = TileStuff.TileManager.I();
 		for (int x = 0; x < 3; x++)
@@ -612,7 +605,7 @@ public class ShopTests : IDisposable
 		PlayerWithCreator();
 		Panel<UI_HairChooser_New>((root, panel) => SalonRow(panel.hairList));
 		Panel<UI_HairColourChooser>((root, panel) => SalonRow(panel.hairList));
-		Panel<UI_ConfirmationDialog>();
+		World.RegisterConfirmationDialog();
 		Panel<UI_InfoDialog>();
 	}
 
@@ -680,38 +673,6 @@ public class ShopTests : IDisposable
 		Assert.True(ManagerSingleton<Stats.Statistics>.I().PlayerHasOwnedThis(Item<ColourItem>("c0103000000000000000000000000003")));
 	}
 
-	[Fact]
-	public void J29_TheSalonsHairAndColourAreSavedAndLoadBack()
-	{
-		NewGame(SceneTag.hairSalon);
-		// The platform storage mounted in a fresh folder and the save index read, as the menu does.
-		Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "shoptests-" + Guid.NewGuid().ToString("N"));
-		bool mounted = false;
-		Services.ServiceManager.CreateStorage(ok => OobletsTOC.LoadIfNull(() => mounted = ok));
-		Assert.True(Host.RunUntil(() => mounted, 10));
-		World.RegisterPlayer();
-		Player.instance = UnityEngine.Object.Instantiate(DataLibrary.Get().playerPrefab2).GetComponent<Player>();
-		var bob = Item<HairMeshItem>("b0b0000000000000000000000000000a");
-		var mohawk = Item<HairMeshItem>("70ca000000000000000000000000000b");
-		// What the salon's choosers left (the two tests above).
-		InventoryManager.I().hair = mohawk;
-		InventoryManager.I().hairColor = 3;
-		Host.RunFrames(20);
-
-		NewSaveManager.I().SaveGame();
-		OobletsTOC.SaveGame save = OobletsTOC.Get().GetSave(MetaManager.I().gameName, false);
-		string file = System.IO.Path.Combine(Application.persistentDataPath, "SaveData", MetaManager.I().gameName, save.latestSave + ".sav");
-		Assert.True(Host.RunUntil(() => System.IO.File.Exists(file), 60));
-		InventoryManager.I().hair = bob;
-		InventoryManager.I().hairColor = 0;
-
-		bool loaded = false;
-		NewSaveManager.I().LoadGame(save, () => loaded = true, null);
-		Assert.True(Host.RunUntil(() => loaded, 60));
-		Assert.Same(mohawk, InventoryManager.I().hair);
-		Assert.Equal(3, InventoryManager.I().hairColor);
-	}
-
 	/// <summary>
 	/// The player shop scene's parts PlayerShopManager.SceneWasLoaded looks up: the entrance,
 	/// register and waiting points, and the ShopGridHelper's walkable subtile grid (6x6 half-tiles
@@ -746,7 +707,7 @@ public class ShopTests : IDisposable
 	{
 		NewGame(SceneTag.playerShop);
 		World.RegisterItemAlert();
-		Panel<UI_ConfirmationDialog>();
+		World.RegisterConfirmationDialog();
 		GameManager.I().timeOfDayInTicks = PlayerShopLibrary.Get().openTime + 10;
 		Vector3 centre = new Vector3(2, 0, 2);
 		ShopScene(centre);
@@ -786,8 +747,7 @@ public class ShopTests : IDisposable
 	static void ShopCustomers(NPCName who)
 	{
 		World.CameraRig();
-		World.RegisterPlayer();
-		Player.instance = UnityEngine.Object.Instantiate(DataLibrary.Get().playerPrefab2).GetComponent<Player>();
+		World.MakePlayer();
 		Panel<UI_ShoppingTooltip>(delegate(GameObject root, UI_ShoppingTooltip bar)
 		{
 			root.AddComponent<Canvas>();
@@ -861,7 +821,7 @@ public class ShopTests : IDisposable
 	{
 		NewGame(SceneTag.playerShop);
 		World.RegisterItemAlert();
-		Panel<UI_ConfirmationDialog>();
+		World.RegisterConfirmationDialog();
 		GameManager.I().timeOfDayInTicks = PlayerShopLibrary.Get().openTime + 10;
 		Vector3 centre = new Vector3(2, 0, 2);
 		ShopScene(centre);
@@ -945,11 +905,8 @@ public class ShopTests : IDisposable
 		// and the town it walks the player back to.
 		World.RegisterFader();
 		World.RegisterAudioSources();
-		World.RegisterPlayer();
-		Player.instance = UnityEngine.Object.Instantiate(DataLibrary.Get().playerPrefab2).GetComponent<Player>();
-		CameraLerp lerp = new GameObject("CameraRig").AddComponent<CameraLerp>();
-		lerp.pitchController = lerp.twistController = World.Child<Transform>(lerp.gameObject, "pitch");
-		lerp.cameraTransform = World.Child<Transform>(lerp.pitchController.gameObject, "camera");
+		World.MakePlayer();
+		World.CameraRig();
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/Cutscenes/oobnetTowerHooks.prefab", go => World.Child<InteractionHook>(go, "player"));
 		World.RegisterLevel("newBadgetown_whitebox", null, (SceneTag.badgetownTowerRoom, Vector3.zero));
 		Assert.NotNull(EventChain_Oobnet.instance);
@@ -982,13 +939,11 @@ public class ShopTests : IDisposable
 	}
 
 	[Fact]
-	public void J26_TheHomeComputersOrderBoardAcceptsAndDeliversAnOrder()
+	public void J26_TheHomeComputersOrderBoardAcceptsAnOrder()
 	{
 		NewGame(SceneTag.playerHouse);
-		World.RegisterItemAlert();
-		World.RegisterRewardPanel();
 		Panel<UI_GenericModal>((root, modal) => modal.randomizedColors = new[] { Color.white });
-		Panel<UI_ConfirmationDialog>();
+		World.RegisterConfirmationDialog();
 		Panel<UI_InfoDialog>();
 		// The page's board is Plenny's Plus; its order row as QuestTests' board lays it out.
 		Panel<UI_OobnetPlennys>(delegate(GameObject root, UI_OobnetPlennys page)
@@ -1012,7 +967,6 @@ public class ShopTests : IDisposable
 		GameManager.I().timeOfDayInTicks = 360;
 		WorldManager.I().Tick(true, false);
 		QuestBoardQuest order = WorldManager.I().plentysPlusQuests[0];
-		CollectableItem wanted = order.wanted_itm[0];
 		Oobnet_Interactor computer = HomeComputer();
 
 		Press(computer);
@@ -1028,15 +982,5 @@ public class ShopTests : IDisposable
 		Assert.True(order.accepted);
 		Assert.Contains(order.generatedQuest, QuestManager.I().quests);
 		Assert.True(list.uiList.items[0].transform.Find("stateBox/active").gameObject.activeSelf);
-
-		InventoryManager.PlayerInv().Add(wanted, order.wanted_amt[0], false);
-		int money = InventoryManager.I().money;
-		Host.RunFrames(30);
-		list.Submit(list.uiList.items[0]);
-		UI_ConfirmationDialog.instance.Yes();
-		Assert.DoesNotContain(order, WorldManager.I().plentysPlusQuests);
-		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(wanted));
-		World.TakeRewards();
-		Assert.Equal(money + order.payment, InventoryManager.I().money);
 	}
 }

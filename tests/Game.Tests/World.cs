@@ -368,6 +368,102 @@ public static class World
 		});
 	}
 
+	/// <summary>The player as a scene load's MakePlayer makes it from its prefab (RegisterPlayer), standing at the origin.</summary>
+	public static Player MakePlayer()
+	{
+		RegisterPlayer();
+		Player.instance = UnityEngine.Object.Instantiate(DataLibrary.Get().playerPrefab2).GetComponent<Player>();
+		return Player.instance;
+	}
+
+	/// <summary>The error tip (UI_ErrorTip) as its prefab lays it out: the message label, which its shaker moves.</summary>
+	public static void RegisterErrorTip()
+	{
+		RegisterPanel<UI_ErrorTip>((root, tip) =>
+		{
+			tip.textContainer = Contained(root, "text");
+			tip.textContainer.gameObject.AddComponent<NewNewTest>();
+		});
+	}
+
+	/// <summary>The modal yes/no dialog (UI_ConfirmationDialog): its text, box and the two buttons, the no one's juice named "nuh" as the dialog finds it.</summary>
+	public static void RegisterConfirmationDialog()
+	{
+		RegisterPanel<UI_ConfirmationDialog>((root, dialog) =>
+		{
+			dialog.isModal = true;
+			dialog.text = Child<TMPro.TextMeshProUGUI>(root, "text");
+			dialog.box = Child<RectTransform>(root, "box");
+			dialog.yesBtn = Contained(root, "yes");
+			dialog.noBtn = Contained(root, "no");
+			Child<AltButtonJuice2>(dialog.noBtn.gameObject, "nuh");
+		});
+	}
+
+	/// <summary>
+	/// The platform storage mounted in folder (a fresh one if none) as the menu's storage step does,
+	/// and the save index read; with settings, the user's settings read there too. Gives the folder.
+	/// </summary>
+	public static string MountStorage(string folder = null, bool settings = false)
+	{
+		folder ??= System.IO.Path.Combine(System.IO.Path.GetTempPath(), "gametests-" + Guid.NewGuid().ToString("N"));
+		System.IO.Directory.CreateDirectory(folder);
+		Application.persistentDataPath = folder;
+		bool mounted = false;
+		Services.ServiceManager.CreateStorage(ok =>
+		{
+			if (settings)
+			{
+				MetaManager.I().LoadUserSettings();
+			}
+			OobSave.OobletsTOC.LoadIfNull(() => mounted = ok);
+		});
+		Assert.True(Host.RunUntil(() => mounted && (!settings || MetaManager.UserPrefsAreLoaded()), 10));
+		return folder;
+	}
+
+	/// <summary>A private [SerializeField] of a prefab's component, filled as the prefab file would (the game offers no other way in).</summary>
+	public static void Fill(object target, string field, object value)
+	{
+		target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+	}
+
+	/// <summary>The wishies store (UI_SparkleSpend): level meter, zowies count, and the reward list whose rows carry the parts a row draws.</summary>
+	public static void RegisterWishiesStore()
+	{
+		RegisterPanel<UI_SparkleSpend>((root, shop) =>
+		{
+			GameObject panel = root.transform.Find("panel").gameObject;
+			shop.meter = Child<UI_LinearMeter>(panel, "meter");
+			shop.meter.meterImg = Child<UnityEngine.UI.Image>(shop.meter.gameObject, "fill");
+			shop.xpText_total = Child<TMPro.TextMeshProUGUI>(panel, "xp");
+			shop.levelText = Child<TMPro.TextMeshProUGUI>(panel, "level");
+			shop.zowiesText = Child<TMPro.TextMeshProUGUI>(panel, "zowies");
+			shop.zowiesIcon = Child<RenderUIMesh>(panel, "zowiesIcon");
+			shop.scroller = Child<SimpleScroller2>(panel, "scroller");
+			shop.rewardlbh = Child<ListBehaviourHandler>(shop.scroller.gameObject, "rewards");
+			shop.scroller.scrollRect = (RectTransform)shop.rewardlbh.transform;
+			shop.rewardlbh.uiList = shop.rewardlbh.gameObject.AddComponent<UI_List>();
+			shop.rewardlbh.selectFirstItem = false;
+			GameObject row = new GameObject("reward", typeof(RectTransform), typeof(ListBehaviourHandler_Element), typeof(ToolTipper));
+			row.transform.SetParent(shop.rewardlbh.transform, false);
+			GameObject btn = Child<UnityEngine.UI.Button>(row, "btn").gameObject;
+			Child<RectTransform>(btn, "unlock_sprite");
+			Child<TMPro.TextMeshProUGUI>(Child<RectTransform>(btn, "locked").gameObject, "text");
+			Child<TMPro.TextMeshProUGUI>(Child<RectTransform>(btn, "item").gameObject, "amtTxt");
+			Child<TMPro.TextMeshProUGUI>(btn, "itemName1");
+			Child<TMPro.TextMeshProUGUI>(btn, "itemName2");
+			GameObject cost = Child<UnityEngine.UI.Image>(btn, "cost").gameObject;
+			ButtonShimmer shimmer = Child<UnityEngine.UI.Image>(cost, "shimmer").gameObject.AddComponent<ButtonShimmer>();
+			shimmer.img = shimmer.GetComponent<UnityEngine.UI.Image>();
+			Child<TMPro.TextMeshProUGUI>(cost, "price");
+			Child<RenderUIMesh>(btn, "mesh");
+			shop.rewardlbh.uiList.sourceItem = row;
+		});
+		RegisterConfirmationDialog();
+		RegisterErrorTip();
+	}
+
 	/// <summary>A level's camera rig: CameraLerp on the rig, its pitch (and twist) controller, the main camera under it.</summary>
 	public static CameraLerp CameraRig()
 	{

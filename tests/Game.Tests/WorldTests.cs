@@ -80,16 +80,23 @@ public class WorldTests
 	}
 
 	// J15: the bed picks the sleep the hour calls for; at night the context button on it asks
-	// "Sleep until morning?", yes walks the player into bed, and sleep ticks to morning and
-	// restores energy (the day summary closes the night).
+	// "Sleep until morning?", yes walks the player into bed, and sleep ticks to morning. The night
+	// ends in the day summary: each stat row turns the day's logged actions into XP, enough XP
+	// levels the player up (level-up panel), then the creature summary closes the chain and the
+	// game wakes on the next day with full energy and the day's statistics cleared.
 	[Fact]
-	public void BedSleepsThroughTheNightAndRestoresEnergy()
+	public void BedSleepsThroughTheNightAndTheDaySummaryTurnsTheDaysActionsIntoXP()
 	{
 		GameManager gm = InTown();
 		Controls();
 		World.RegisterDaySummaryPanels();
 		InventoryManager inv = InventoryManager.I();
 		Interactable bed = Bed();
+		Stats.Statistics stats = Stats.Statistics.I();
+		stats.LogAction(Stats.ActionType.moneyEarned, 120);
+		stats.LogAction(Stats.ActionType.winBattle, 3);
+		int level = inv.PlayerLevel;
+		inv.playerXP = 0;
 
 		PlayerInteraction noon = new PlayerInteraction(bed, null, 0);
 		gm.FastTickUntil(12 * 60);
@@ -103,72 +110,7 @@ public class WorldTests
 
 		int day = gm.day;
 		inv.SetEnergy(300);
-		GoToBed(bed);
-		Assert.True(Host.RunUntil(() => UI_DaySummary.instance != null && UI_DaySummary.instance.doneTooltip.activeSelf, 2000));
-		UI_DaySummary.instance.DoneBtn();
-		Assert.True(Host.RunUntil(() => UI_OobletSummary.instance != null && !UI_OobletSummary.instance.opening, 120));
-		UI_OobletSummary.instance.DoneBtn();
-		Assert.True(Host.RunUntil(() => gm.InNormalState(), 2000));
-		Assert.Equal(day + 1, gm.day);
-		Assert.Equal(6 * 60, gm.timeOfDayInTicks);
-		Assert.Equal(NumberLibrary.PlayerCharacterProperties.EnergyCap(), inv.currentPlayerEnergy);
-		Assert.Equal(0, inv.timeSinceSlept);
-	}
-
-	/// <summary>
-	/// A bed a few steps ahead of the player, as its prefab lays it out: SleeperBed with one sleep
-	/// hook (where the player lies, gets up, ends up), the confirmation dialog it asks through and
-	/// the sleepy music.
-	/// </summary>
-	static Interactable Bed()
-	{
-		RegisterMusic(MusicTag.sleepy);
-		World.RegisterPanel<UI_ConfirmationDialog>((root, dialog) =>
-		{
-			dialog.text = World.Child<TMPro.TextMeshProUGUI>(root, "text");
-			dialog.box = World.Child<RectTransform>(root, "box");
-			dialog.yesBtn = World.Contained(root, "yuh");
-			dialog.noBtn = World.Contained(root, "nuh");
-		});
-		Interactable bed = Target(out SleeperBed sleeper);
-		bed.transform.position = Player.instance.transform.position + Player.instance.transform.forward * 2.5f;
-		Transform Hook(string name, float x)
-		{
-			Transform hook = World.Child<Transform>(bed.gameObject, name);
-			hook.localPosition = new Vector3(x, 0, 0);
-			return hook;
-		}
-		sleeper.hooks = new[] { new SleeperBed.SleepHook { sleepHook = Hook("sleep", 0), wakeupHook = Hook("wakeup", 1), finalPositionHook = Hook("final", 1.5f) } };
-		return bed;
-	}
-
-	/// <summary>The context button on the bed, then yes to "Sleep until morning?" (its yes button).</summary>
-	static void GoToBed(Interactable bed)
-	{
-		ContextButtonOn(bed);
-		Assert.True(Host.RunUntil(() => UI_ConfirmationDialog.instance != null && !UI_ConfirmationDialog.instance.opening, 600));
-		UI_ConfirmationDialog.instance.Yes();
-	}
-
-	// J15: a night's sleep ends in the day summary: each stat row turns the day's logged actions
-	// into XP, enough XP levels the player up (level-up panel), then the creature summary closes
-	// the chain and the game wakes with full energy and the day's statistics cleared.
-	[Fact]
-	public void DaySummaryTurnsTheDaysActionsIntoXPAndLevelUps()
-	{
-		GameManager gm = InTown();
-		Controls();
-		World.RegisterDaySummaryPanels();
-		Interactable bed = Bed();
-		InventoryManager inv = InventoryManager.I();
-		Stats.Statistics stats = Stats.Statistics.I();
-		stats.LogAction(Stats.ActionType.moneyEarned, 120);
-		stats.LogAction(Stats.ActionType.winBattle, 3);
-		int level = inv.PlayerLevel;
-		inv.playerXP = 0;
-
 		// A full night's sleep in bed (BeginSleepWell) marks the night for a summary.
-		gm.FastTickUntil(22 * 60);
 		GoToBed(bed);
 		Assert.True(Host.RunUntil(() => UI_DaySummary.instance != null, 2000));
 		Assert.Equal(6 * 60, gm.timeOfDayInTicks);
@@ -190,8 +132,40 @@ public class WorldTests
 		UI_PlayerLevelUp.instance.DoneBtn();
 		Assert.True(Host.RunUntil(() => UI_OobletSummary.instance != null && !UI_OobletSummary.instance.opening, 120));
 		UI_OobletSummary.instance.DoneBtn();
-		Assert.True(Host.RunUntil(() => gm.InNormalState(), 600));
+		Assert.True(Host.RunUntil(() => gm.InNormalState(), 2000));
+		Assert.Equal(day + 1, gm.day);
+		Assert.Equal(6 * 60, gm.timeOfDayInTicks);
 		Assert.Equal(NumberLibrary.PlayerCharacterProperties.EnergyCap(), inv.currentPlayerEnergy);
+		Assert.Equal(0, inv.timeSinceSlept);
+	}
+
+	/// <summary>
+	/// A bed a few steps ahead of the player, as its prefab lays it out: SleeperBed with one sleep
+	/// hook (where the player lies, gets up, ends up), the confirmation dialog it asks through and
+	/// the sleepy music.
+	/// </summary>
+	static Interactable Bed()
+	{
+		RegisterMusic(MusicTag.sleepy);
+		World.RegisterConfirmationDialog();
+		Interactable bed = Target(out SleeperBed sleeper);
+		bed.transform.position = Player.instance.transform.position + Player.instance.transform.forward * 2.5f;
+		Transform Hook(string name, float x)
+		{
+			Transform hook = World.Child<Transform>(bed.gameObject, name);
+			hook.localPosition = new Vector3(x, 0, 0);
+			return hook;
+		}
+		sleeper.hooks = new[] { new SleeperBed.SleepHook { sleepHook = Hook("sleep", 0), wakeupHook = Hook("wakeup", 1), finalPositionHook = Hook("final", 1.5f) } };
+		return bed;
+	}
+
+	/// <summary>The context button on the bed, then yes to "Sleep until morning?" (its yes button).</summary>
+	static void GoToBed(Interactable bed)
+	{
+		ContextButtonOn(bed);
+		Assert.True(Host.RunUntil(() => UI_ConfirmationDialog.instance != null && !UI_ConfirmationDialog.instance.opening, 600));
+		UI_ConfirmationDialog.instance.Yes();
 	}
 
 	// J15: statistics log lifetime and since-sleep counts.
@@ -379,7 +353,7 @@ public class WorldTests
 		World.RegisterNPC(NPCName.gimble);
 		World.RegisterPanel<UI_WorldMap>((root, map) =>
 		{
-			void Set(string field, object value) => typeof(UI_WorldMap).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(map, value);
+			void Set(string field, object value) => World.Fill(map, field, value);
 			GameObject travel = World.Child<Animator>(root, "travel").gameObject;
 			World.Child<UnityEngine.UI.Button>(travel, "btn");
 			Set("btnTravel", travel);
