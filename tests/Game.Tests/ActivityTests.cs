@@ -113,10 +113,7 @@ public class ActivityTests
 		Host.RunFrames(70); // a second's set-up before swings are taken
 		Assert.NotNull(UI_MiningUI.instance);
 		Assert.NotNull(UI_EnergyHUD.instance);
-		var rewired = Services.ServiceManager.GetRewiredPlayer();
-		rewired.SetButton(RewiredConsts.Action.Select, true);
-		Host.Frame();
-		rewired.SetButton(RewiredConsts.Action.Select, false);
+		World.Press(RewiredConsts.Action.Select);
 		Assert.True(mine.RecentlyClicked());
 		Assert.Equal("Pickaxe_Clink", player.PA().OverrideController()["stubClip_player_gesture"].name); // the swing plays
 		player.animator.GetComponent<PlayerLayerController>().Pickaxe_Hit(); // the swing clip's hit event
@@ -130,16 +127,12 @@ public class ActivityTests
 		// Below 5 energy a swing is refused with an error.
 		InventoryManager.I().currentPlayerEnergy = 4;
 		Host.RunFrames(40);
-		rewired.SetButton(RewiredConsts.Action.Select, true);
-		Host.Frame();
-		rewired.SetButton(RewiredConsts.Action.Select, false);
+		World.Press(RewiredConsts.Action.Select);
 		Assert.NotNull(UI_ErrorTip.instance);
 		Assert.False(mine.RecentlyClicked());
 
 		// Cancel leaves the mine: the pickaxe goes back and the game returns to normal.
-		rewired.SetButton(RewiredConsts.Action.Cancel, true);
-		Host.Frame();
-		rewired.SetButton(RewiredConsts.Action.Cancel, false);
+		World.Press(RewiredConsts.Action.Cancel);
 		Assert.Equal(GameManager.GameState.normal, GameManager.I().currentState);
 		Assert.True(mine.worldPickaxe.enabled);
 		Host.Frame();
@@ -700,7 +693,7 @@ public class ActivityTests
 		World.RegisterErrorTip();
 		World.RegisterShrumbo();
 		// Only the shrumbo's species data is filled in here: the others stay off the figurine list, as unlisted species do.
-		OobletLibrary.Get().inappropriateOoblets = OobletLibrary.Get().AppropriateOoblets().FindAll(s => s != OobletSpecies.shrumbo).ToArray();
+		ListOnlyShrumbo();
 		Act(printer, 0);
 		Assert.True(Host.RunUntil(() => UI_Printer.instance != null, 200));
 		UI_Printer panel = UI_Printer.instance;
@@ -919,14 +912,7 @@ public class ActivityTests
 		CameraRig();
 		Book();
 		World.RegisterShrumbo();
-		World.RegisterPanel<UI_GrumboireNewOoblets>(delegate(GameObject root, UI_GrumboireNewOoblets page)
-		{
-			page.oobletList = World.Child<UI_GenericOobletListModule>(root, "roster");
-			page.oobletList.gameObject.AddComponent<MyContentSizeFitter>();
-			page.oobletList.followBabyList2 = World.CreatureList(page.oobletList.gameObject, "followBabies", page);
-			page.oobletList.homebuddyList2 = World.CreatureList(page.oobletList.gameObject, "homeBuddies", page);
-			page.oobletInfo = World.CreatureInfo(root, page.oobletList);
-		});
+		World.RegisterCreaturePage();
 		OobletStats caught = OobletManager.I().MakePlayerOoblet(OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).defaultStats[0], true).stats;
 		caught.status = OobletStats.Status.following;
 		caught.NickName = "Bloop";
@@ -944,6 +930,12 @@ public class ActivityTests
 		Assert.Equal("following", row.Find("btn/status/n").GetComponent<TMP_Text>().text);
 		Assert.Equal("Bloop", page.oobletInfo.oobletNickname.textComponent.text); // the first is described
 		Assert.False(page.oobletInfo.IsFocussed());
+	}
+
+	/// <summary>Marks every species but the shrumbo unlisted (inappropriateOoblets).</summary>
+	static void ListOnlyShrumbo()
+	{
+		OobletLibrary.Get().inappropriateOoblets = OobletLibrary.Get().AppropriateOoblets().FindAll(s => s != OobletSpecies.shrumbo).ToArray();
 	}
 
 	/// <summary>The almanac's species pane for one rarity: its label, owned tick and info icons.</summary>
@@ -994,7 +986,7 @@ public class ActivityTests
 			World.Child<Button>(row, "btn");
 		});
 		// Only the shrumbo's species data is filled in here: the others stay out of the book, as unlisted species do.
-		OobletLibrary.Get().inappropriateOoblets = OobletLibrary.Get().AppropriateOoblets().FindAll(s => s != OobletSpecies.shrumbo).ToArray();
+		ListOnlyShrumbo();
 		OobletManager.I().MakePlayerOoblet(OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).defaultStats[0], true); // a common one caught
 		UI_GrumboireModal.lastPage = UILibrary.GrumboirePage.almanac;
 

@@ -57,11 +57,7 @@ public class CreatureTests
 	/// <summary>The confirm button pressed for one frame, as the pad reports it.</summary>
 	static void Confirm()
 	{
-		Rewired.Player pad = InputController.I().Controller();
-		pad.SetButton(RewiredConsts.Action.Select, true);
-		Host.Frame();
-		pad.SetButton(RewiredConsts.Action.Select, false);
-		Host.Frame();
+		World.Press(RewiredConsts.Action.Select);
 	}
 
 	/// <summary>The player's button press on an interactable, as Player.SetInteractionTarget hands it on.</summary>
@@ -153,26 +149,13 @@ public class CreatureTests
 		return b;
 	}
 
-	/// <summary>The grumboire's creature page with its info panel (World.CreatureInfo) and the roster lists, as its prefab lays it out, opened.</summary>
+	/// <summary>The grumboire's creature page (World.RegisterCreaturePage), opened and filled as the book fills it.</summary>
 	static UI_GrumboireNewOoblets GrumboirePage()
 	{
-		World.RegisterPanel<UI_GrumboireNewOoblets>(delegate(GameObject root, UI_GrumboireNewOoblets page)
-		{
-			UI_GenericOobletListModule list = World.Child<UI_GenericOobletListModule>(root, "list");
-			list.gameObject.AddComponent<MyContentSizeFitter>();
-			foreach (string name in new[] { "followBabies", "homeBuddies" })
-			{
-				OobletListRenderer r = World.Child<OobletListRenderer>(list.gameObject, name);
-				r.gameObject.SetActive(false); // the sections' rows are not what this test reads
-				if (list.followBabyList2 == null)
-					list.followBabyList2 = r;
-				else
-					list.homebuddyList2 = r;
-			}
-			page.oobletInfo = World.CreatureInfo(root, list);
-			page.oobletList = list;
-		});
-		return UIManager.I().GetPanel<UI_GrumboireNewOoblets>();
+		World.RegisterCreaturePage();
+		UI_GrumboireNewOoblets page = UIManager.I().GetPanel<UI_GrumboireNewOoblets>();
+		page.Init();
+		return page;
 	}
 
 	// J31: choosing a follower on the grumboire's creature page focuses its info panel; rename opens
@@ -1210,10 +1193,7 @@ public class CreatureTests
 		Assert.Contains(StaticNPCData.Get(t.battleWhom[0]).GetTeamName(), UI_BattlePlanner.instance.challengeText.text);
 
 		// The player backs out with the cancel button: the stage stays to be fought, play resumes.
-		Rewired.Player pad = InputController.I().Controller();
-		pad.SetButton(RewiredConsts.Action.Cancel, true);
-		Host.Frame();
-		pad.SetButton(RewiredConsts.Action.Cancel, false);
+		World.Press(RewiredConsts.Action.Cancel);
 		Assert.True(Host.RunUntil(() => UI_BattlePlanner.instance == null && GameManager.I().InNormalState(), 600));
 		Assert.Equal(0, t.NextBattle());
 	}

@@ -612,10 +612,7 @@ public class FarmTests
 		// The plus button, once selected, held with confirm for a frame: one more.
 		InputController.I().SelectThis(ingredients.plusButton.gameObject);
 		Host.Frame();
-		var rewired = Services.ServiceManager.GetRewiredPlayer();
-		rewired.SetButton(RewiredConsts.Action.Select, true);
-		Host.Frame();
-		rewired.SetButton(RewiredConsts.Action.Select, false);
+		World.Press(RewiredConsts.Action.Select);
 		Assert.Equal("2 / 2", ingredients.quantityText.text);
 		ingredients.Commit(); // the commit button
 		Assert.Equal(0, inv.NumberOfThisItem(plamp));

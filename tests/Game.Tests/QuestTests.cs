@@ -732,11 +732,7 @@ public class QuestTests
 
 	static void Confirm()
 	{
-		Rewired.Player pad = InputController.I().Controller();
-		pad.SetButton(RewiredConsts.Action.Select, true);
-		Host.Frame();
-		pad.SetButton(RewiredConsts.Action.Select, false);
-		Host.Frame();
+		World.Press(RewiredConsts.Action.Select);
 	}
 
 	// J40: talking to a villager walks the player over, shows her line with its replacements and
@@ -929,26 +925,6 @@ public class QuestTests
 	}
 
 	/// <summary>
-	/// A cutscene of the intro's EventTemplate, named as the chain looks it up. It opens with a fade
-	/// out, puts Bazil (Peaksnubs' leader) on the joiny hooks prefab's "bazil" hook, runs nodes and
-	/// then ends.
-	/// </summary>
-	static CutsceneTemplate IntroCutscene(string name, params DialogueGroup.DialogueNode[] nodes)
-	{
-		CutsceneTemplate scene = ScriptableObject.CreateInstance<CutsceneTemplate>();
-		scene.name = name;
-		scene.fo_beginning = true;
-		scene.actors = new[] { new CutsceneTemplate.Actor { npc = NPCName.bazil, startAtHook = "bazil" } };
-		scene.hooks = AssetRegistry.Load<GameObject>("Assets/Prefabs/Cutscenes/joinyHooks.prefab");
-		scene.preDialogueRoutine = scene.preDialogueRoutine2 = "";
-		DialogueGroup.DialogueNode end = Node(nodes.Length, DialogueGroup.NodeType.dialogueAction, "end", 0);
-		end.action = DialogueGroup.DialogueAction.endDialogueCutscene;
-		scene.dialogueGroup = ScriptableObject.CreateInstance<DialogueGroup>();
-		scene.dialogueGroup.nodes = new List<DialogueGroup.DialogueNode>(nodes) { end }.ToArray();
-		return scene;
-	}
-
-	/// <summary>
 	/// The club picker (UI_ClubhouseChooser2) and what it opens: its backdrop modal, the leader's
 	/// speech bubble, the join confirmation; a slide per club (the leader's and ooblet's hooks, the
 	/// club and ooblet names, the blurb); and the four leaders' prefabs, each with a blinking face.
@@ -1004,14 +980,8 @@ public class QuestTests
 			World.Child<Transform>(root, "joiny_testNewOobletHook2").position = new Vector3(0, 0, 2);
 			World.Child<Transform>(root, "joiny_testNewOobletHook").position = new Vector3(2, 0, 3);
 		});
-		// After Bazil's line the meetOoblet cutscene sends NewIntro_GetOoblet and holds its tree
-		// until the ooblet has come.
-		DialogueGroup.DialogueNode getOoblet = Node(1, DialogueGroup.NodeType.broadcast, "NewIntro_GetOoblet", 2);
-		getOoblet.msg_parameter = "";
-		getOoblet.msg_yieldDialogue = true;
-		getOoblet.msg_performWhenDialogueOver = false;
-		EventChain_Cola_A.ET().cutscenes = new[] { IntroCutscene("cola_clubhouseJoiny_cs"),
-			IntroCutscene("cola_clubhouseJoiny_ps_cs", Node(0, DialogueGroup.NodeType.dialogue, "Meet your ooblet!", 1), getOoblet) };
+		// The intro's cutscenes ship in its EventTemplate: after Bazil's line the meetOoblet one
+		// sends NewIntro_GetOoblet and holds its tree until the ooblet has come.
 		EventChainHelper.BeginEC(EventChainType.colaA);
 		EventChain_Cola_A chain = EventChain_Cola_A.instance;
 		Assert.Equal(EventChain_Cola_A.EventState.arrive, chain.GetES());

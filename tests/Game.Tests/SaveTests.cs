@@ -11,17 +11,8 @@ using Xunit;
 
 /// <summary>J6–J9: save game, load game and save slots (delete, index repair), pause menu, settings and preferences.</summary>
 [Collection("engine")]
-public class SaveTests : IDisposable
+public class SaveTests
 {
-	// What these tests change in the game's process-wide state (the prefs object) goes back as it
-	// was, so the classes after this one start as they would have.
-	readonly MetaManager.UserPreferences prefsBefore = MetaManager.userPreferences_preLoaded;
-
-	public void Dispose()
-	{
-		MetaManager.userPreferences_preLoaded = prefsBefore;
-	}
-
 	/// <summary>
 	/// A new game (World.NewGame) with its save storage in a fresh folder: the menu's storage step
 	/// (NewMMController.LoadTocAndMainMenu) mounts the platform storage there and reads the prefs

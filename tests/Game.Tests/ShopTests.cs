@@ -438,16 +438,6 @@ public class ShopTests
 		World.Child<TextMeshProUGUI>(tab, "label");
 	}
 
-	/// <summary>A press and release of a pad button, one frame each, as InputController reads it.</summary>
-	static void Pad(int action)
-	{
-		Rewired.Player pad = InputController.I().Controller();
-		pad.SetButton(action, true);
-		Host.Frame();
-		pad.SetButton(action, false);
-		Host.Frame();
-	}
-
 	[Fact]
 	public void J28_TheDecorateMenuPlacesFurnitureRefusesAnOccupiedSpotAndEditModePicksItUp()
 	{
@@ -486,36 +476,36 @@ public class ShopTests
 		Assert.True(Host.RunUntil(() => Time.time > 1.5f, 300));
 
 		// Before the shack is fixed up the decorate button only says so.
-		Pad(RewiredConsts.Action.DecorateMenu);
+		World.Press(RewiredConsts.Action.DecorateMenu);
 		Assert.Null(UI_NewFurnitureEditor.instance);
 		Assert.NotNull(UI_ErrorTip.instance);
 		Host.RunFrames(2);
 		TownProjectState.Get(TownProjects.TownProjectTag.houseFixUp0).Status = TownProjects.TownProjectStatus.done;
 
-		Pad(RewiredConsts.Action.DecorateMenu);
+		World.Press(RewiredConsts.Action.DecorateMenu);
 		ListBehaviourHandler list = UI_NewFurnitureEditor.instance.furnitureList;
 		Host.RunFrames(2);
 		list.Submit(list.uiList.items[0]);
 		// Placement mode: the cursor starts at the player, where confirm sets one stool down.
 		Host.RunFrames(2);
-		Pad(RewiredConsts.Action.Select);
+		World.Press(RewiredConsts.Action.Select);
 		Assert.Equal(1, InventoryManager.I().furnitureInventory.NumberOfThisItem(stool));
 		TileStuff.TileObject_Furniture placed = Assert.Single(tm.furniture);
 		Assert.Same(stool, placed.item);
 		Assert.Equal(TileStuff.TileStatus.furniture, tm.FindTile(SceneTag.playerHouse, new Vector3(1, 0, 1)).status);
 
-		Pad(RewiredConsts.Action.Select);
+		World.Press(RewiredConsts.Action.Select);
 		Assert.Equal(1, InventoryManager.I().furnitureInventory.NumberOfThisItem(stool));
 		Assert.Single(tm.furniture);
 
 		// Done placing (the editor reopens and is closed), then the edit button's select mode: the
 		// menu action on the stool picks it up.
-		Pad(RewiredConsts.Action.Cancel);
+		World.Press(RewiredConsts.Action.Cancel);
 		Host.RunFrames(30);
-		Pad(RewiredConsts.Action.Cancel);
+		World.Press(RewiredConsts.Action.Cancel);
 		Host.RunFrames(30);
-		Pad(RewiredConsts.Action.EditMode);
-		Pad(RewiredConsts.Action.MenuAction);
+		World.Press(RewiredConsts.Action.EditMode);
+		World.Press(RewiredConsts.Action.MenuAction);
 		Assert.Empty(tm.furniture);
 		Assert.Equal(TileStuff.TileStatus.empty, tm.FindTile(SceneTag.playerHouse, new Vector3(1, 0, 1)).status);
 		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(stool));

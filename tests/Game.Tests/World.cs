@@ -82,6 +82,16 @@ public static class World
 		AssetRegistry.RegisterPrefab("Assets/Audio/Source3D.prefab", go => go.AddComponent<AudioSource>());
 	}
 
+	/// <summary>A press and release of a pad button, one frame each, as InputController reads it.</summary>
+	public static void Press(int action)
+	{
+		Rewired.Player pad = InputController.I().Controller();
+		pad.SetButton(action, true);
+		Host.Frame();
+		pad.SetButton(action, false);
+		Host.Frame();
+	}
+
 	/// <summary>The creature prefab the species data names: agent, animated rig, mesh root, controller.</summary>
 	public static void RegisterShrumbo()
 	{
@@ -150,6 +160,19 @@ public static class World
 			Child<UnityEngine.UI.Image>(Child<ToolTipper>(row, "btn").gameObject, "sprite");
 		});
 		return info;
+	}
+
+	/// <summary>The grumboire's creature page: the roster (followers' and home buddies' sections) and its info panel (CreatureInfo).</summary>
+	public static void RegisterCreaturePage()
+	{
+		RegisterPanel<UI_GrumboireNewOoblets>(delegate(GameObject root, UI_GrumboireNewOoblets page)
+		{
+			page.oobletList = Child<UI_GenericOobletListModule>(root, "roster");
+			page.oobletList.gameObject.AddComponent<MyContentSizeFitter>();
+			page.oobletList.followBabyList2 = CreatureList(page.oobletList.gameObject, "followBabies", page);
+			page.oobletList.homebuddyList2 = CreatureList(page.oobletList.gameObject, "homeBuddies", page);
+			page.oobletInfo = CreatureInfo(root, page.oobletList);
+		});
 	}
 
 	/// <summary>A creature list section (rows of name, level, XP meter, status, portrait hook), as the panels' prefabs lay it out.</summary>

@@ -117,13 +117,10 @@ public class WorldTests
 		Assert.False(gm.InNormalState());
 
 		// 120 gummies at 1 xp + 3 battles at 10 xp = 150 xp: level 1's cap (100) is passed.
-		Rewired.Player pad = InputController.I().Controller();
 		Assert.True(Host.RunUntil(() => UI_DaySummary.instance.doneTooltip.activeSelf, 1200));
 		Assert.Equal(level + 1, inv.PlayerLevel);
 		Assert.Equal(50, inv.playerXP);
-		pad.SetButton(RewiredConsts.Action.Select, true);
-		Host.Frame();
-		pad.SetButton(RewiredConsts.Action.Select, false);
+		World.Press(RewiredConsts.Action.Select);
 		Assert.True(Host.RunUntil(() => UI_PlayerLevelUp.instance != null, 60));
 		Assert.Empty(stats.loggedActionsSinceSleep);
 		Assert.Equal(120, stats.GetCountOfAction(Stats.ActionType.moneyEarned));
@@ -528,10 +525,7 @@ public class WorldTests
 	static void ContextButtonOn(Interactable target)
 	{
 		Assert.True(Host.RunUntil(() => InputController.I().lookingAt == target && !InputController.I().playerControlsEscaped, 200));
-		Rewired.Player pad = InputController.I().Controller();
-		pad.SetButton(RewiredConsts.Action.Context1, true);
-		Host.Frame();
-		pad.SetButton(RewiredConsts.Action.Context1, false);
+		World.Press(RewiredConsts.Action.Context1);
 	}
 
 	// J18: the context button on a forageable a few steps ahead: the input loop looks at it, the
@@ -577,10 +571,7 @@ public class WorldTests
 		Assert.Equal(GameManager.GameState.dialogue, gm.currentState);
 		Assert.True(Host.RunUntil(() => UI_DialogueBubble_Player.instance.scrollingText.IsComplete(), 600));
 		Assert.Equal(TextLibrary.iNeedANap.ToString(), UI_DialogueBubble_Player.instance.scrollingText.GetComponent<TMPro.TMP_Text>().text);
-		Rewired.Player pad = InputController.I().Controller();
-		pad.SetButton(RewiredConsts.Action.Select, true);
-		Host.Frame();
-		pad.SetButton(RewiredConsts.Action.Select, false);
+		World.Press(RewiredConsts.Action.Select);
 		Assert.True(Host.RunUntil(() => gm.InNormalState() && UI_DialogueBubble_Player.instance == null, 600));
 		Assert.False(Player.instance.HasInteraction());
 		Assert.True(far != null);
