@@ -426,15 +426,7 @@ public class CreatureTests
 	public void J36_WateringTheWiltedWildsPlantsCompletesTheChallenge()
 	{
 		NewGame();
-		World.RegisterPanel<UI_FarmingIndicators>(delegate(GameObject root, UI_FarmingIndicators panel)
-		{
-			panel.canvas = root.GetComponent<Canvas>();
-			panel.noWater = World.Child<RectTransform>(root, "noWater");
-			panel.noWater.gameObject.AddComponent<CanvasGroup>();
-			panel.waterLevelMeter = World.Child<RectTransform>(root, "waterLevelMeter");
-			panel.waterLevelMeter.gameObject.AddComponent<CanvasGroup>();
-			panel.meter = World.Child<UI_LinearMeter>(root, "meter");
-		});
+		World.RegisterFarmingIndicators();
 		// The challenge BeginNew picks for the day.
 		new WildlandsChallenge().Init(WildlandsChallenge.WildlandsChallengeType.waterPlants, false);
 		WildlandsChallenge c = QuestManager.I().wildlandsC;

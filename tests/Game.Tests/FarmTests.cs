@@ -31,15 +31,7 @@ public class FarmTests
 			go.AddComponent<InventoryIconShooter>().cvs = go.AddComponent<Canvas>();
 			World.Child<UnityEngine.UI.Image>(World.Child<RectTransform>(go, "root").gameObject, "icon");
 		});
-		World.RegisterPanel<UI_FarmingIndicators>(delegate(GameObject root, UI_FarmingIndicators panel)
-		{
-			panel.canvas = root.GetComponent<Canvas>();
-			panel.noWater = World.Child<RectTransform>(root, "noWater");
-			panel.noWater.gameObject.AddComponent<CanvasGroup>();
-			panel.waterLevelMeter = World.Child<RectTransform>(root, "waterLevelMeter");
-			panel.waterLevelMeter.gameObject.AddComponent<CanvasGroup>();
-			panel.meter = World.Child<UI_LinearMeter>(root, "meter");
-		});
+		World.RegisterFarmingIndicators();
 		World.RegisterItemAlert();
 		World.RegisterPanel<UI_ProgressMeters>(delegate(GameObject root, UI_ProgressMeters panel)
 		{

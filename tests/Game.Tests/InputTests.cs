@@ -264,62 +264,12 @@ public class InputTests
 
 	// ---------------------------------------------------------------- J11 localization
 
-	/// <summary>
-	/// The settings panel as its prefab lays it out: the tab bars (gamepad style: each tab row's
-	/// "else" image), a group per section under panel/groups, the value labels and tooltips.
-	/// </summary>
-	static void RegisterSettingsPanel()
-	{
-		World.RegisterPanel<UI_Settings>(delegate(GameObject root, UI_Settings panel)
-		{
-			panel.isModal = true;
-			panel.tabs = Tabs(root, "tabs");
-			panel.tabs_gp = Tabs(root, "tabs_gp");
-			GameObject groups = World.Child<RectTransform>(root.transform.Find("panel").gameObject, "groups").gameObject;
-			foreach (UI_Settings.SettingsSection section in System.Enum.GetValues(typeof(UI_Settings.SettingsSection)))
-			{
-				World.Child<MyContentSizeFitter>(groups, section.ToString());
-			}
-			panel.runningGameSpecificSettings = new GameObject[0];
-			panel.imStuckTooltipObject = World.Child<ToolTippableUI>(root, "imStuck");
-			panel.fastRenderTooltip = World.Child<LittleTooltip_JustTxtNotGlyph>(root, "fastRender");
-			panel.windowedText = Text(root, "windowed");
-			panel.graphicsQualityText = Text(root, "quality");
-			panel.musicVolText = Text(root, "musicVol");
-			panel.sfxVolText = Text(root, "sfxVol");
-			panel.OMVolText = Text(root, "OMVol");
-			panel.resolutionText = Text(root, "resolution");
-			panel.farmModeText = Text(root, "farmMode");
-			panel.largeUIText = Text(root, "largeUI");
-			panel.lightningToggleText = Text(root, "lightning");
-			panel.zoomToggleText = Text(root, "zoom");
-			panel.controlSchemeText = Text(root, "scheme");
-			panel.langText = Text(root, "lang");
-			panel.seasonalToggleText = Text(root, "seasonal");
-			panel.fastToggleText = Text(root, "fast");
-			panel.vignetteToggleText = Text(root, "vignette");
-		});
-	}
-
-	static UI_Tabs Tabs(GameObject root, string name)
-	{
-		UI_Tabs tabs = World.Child<UI_Tabs>(root, name);
-		tabs.tabType = UI_Tabs.TabType.justgamepad;
-		tabs.lbh = tabs.gameObject.AddComponent<ListBehaviourHandler>();
-		tabs.lbh.uiList = World.Child<UI_List>(tabs.gameObject, "items");
-		GameObject row = World.Child<Button>(tabs.lbh.uiList.gameObject, "tab").gameObject;
-		World.Child<Image>(World.Child<RectTransform>(row, "else").gameObject, "img");
-		Text(row, "label");
-		tabs.lbh.uiList.sourceItem = row;
-		return tabs;
-	}
-
 	[Fact]
 	public void J11_TextFollowsTheLanguageChosenInSettingsAndFallsBackAsTheCodeDoes()
 	{
 		Rewired.Player player = NewGame();
 		RegisterPauseMenu();
-		RegisterSettingsPanel();
+		World.RegisterSettingsPanel();
 		try
 		{
 			// A fresh install is on "System Default": the system's language, English here.
@@ -530,7 +480,7 @@ public class InputTests
 
 		// Pause > Settings: music down 25 steps to 50%, sound effects up past the top (kept at 100%).
 		RegisterPauseMenu();
-		RegisterSettingsPanel();
+		World.RegisterSettingsPanel();
 		Press(player, RAction.Pause);
 		UI_PauseMenu.instance.OpenSettings();
 		UI_Settings settings = UI_Settings.instance;

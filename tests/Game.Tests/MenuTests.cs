@@ -81,42 +81,11 @@ public class MenuTests
 		return c;
 	}
 
-	/// <summary>
-	/// The settings panel as its prefab lays it out (as SaveTests builds it): a group per section,
-	/// the two tab strips, the value labels, and the one game-only setting row.
-	/// </summary>
+	/// <summary>The settings panel and the credits.</summary>
 	static void RegisterSettings()
 	{
-		World.RegisterPanel<UI_Settings>(delegate(GameObject root, UI_Settings panel)
-		{
-			panel.isModal = true;
-			GameObject groups = World.Child<RectTransform>(root.transform.Find("panel").gameObject, "groups").gameObject;
-			foreach (UI_Settings.SettingsSection section in panel.SectionsForThisPlatform())
-				World.Child<MyContentSizeFitter>(groups, section.ToString());
-			panel.tabs = Tabs(root, "tabs");
-			panel.tabs_gp = Tabs(root, "tabs_gp");
-			foreach (var f in typeof(UI_Settings).GetFields())
-				if (f.FieldType == typeof(TMP_Text)) f.SetValue(panel, World.Child<TextMeshProUGUI>(root, f.Name));
-			panel.resolutionCanvasGrp = World.Child<CanvasGroup>(root, "resolution");
-			panel.runningGameSpecificSettings = new[] { World.Child<RectTransform>(root, "gameOnly").gameObject };
-			panel.imStuckTooltipObject = World.Child<ToolTippableUI>(root, "imStuck");
-			panel.fastRenderTooltip = World.Child<LittleTooltip_JustTxtNotGlyph>(root, "fastRender");
-		});
+		World.RegisterSettingsPanel();
 		World.RegisterPanel<UI_Credits>((root, p) => p.mask = World.Child<Mask>(root, "mask"));
-	}
-
-	static UI_Tabs Tabs(GameObject root, string name)
-	{
-		GameObject strip = World.Child<RectTransform>(root, name).gameObject;
-		UI_Tabs tabs = strip.AddComponent<UI_Tabs>();
-		tabs.tabType = UI_Tabs.TabType.justgamepad;
-		tabs.lbh = strip.AddComponent<ListBehaviourHandler>();
-		tabs.lbh.uiList = strip.AddComponent<UI_List>();
-		GameObject row = World.Child<Button>(strip, "tab").gameObject;
-		World.Child<TextMeshProUGUI>(row, "label");
-		World.Child<Image>(World.Child<RectTransform>(row, "else").gameObject, "tint");
-		tabs.lbh.uiList.sourceItem = row;
-		return tabs;
 	}
 
 	/// <summary>

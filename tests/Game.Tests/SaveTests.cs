@@ -95,42 +95,12 @@ public class SaveTests
 			World.Contained(grp, "dayContainer");
 			panel.saves.sourceItem = row;
 		});
-		Panel<UI_Settings>(delegate(GameObject root, UI_Settings panel)
-		{
-			panel.isModal = true;
-			// The section groups the tabs switch between, each sized by its fitter.
-			GameObject groups = World.Child<RectTransform>(root.transform.Find("panel").gameObject, "groups").gameObject;
-			foreach (UI_Settings.SettingsSection section in panel.SectionsForThisPlatform())
-				World.Child<MyContentSizeFitter>(groups, section.ToString());
-			panel.tabs = Tabs(root, "tabs");
-			panel.tabs_gp = Tabs(root, "tabs_gp");
-			foreach (var f in typeof(UI_Settings).GetFields().Where(f => f.FieldType == typeof(TMP_Text)))
-				f.SetValue(panel, Text(root, f.Name));
-			panel.resolutionCanvasGrp = World.Child<CanvasGroup>(root, "resolution");
-			panel.runningGameSpecificSettings = new GameObject[0];
-			panel.imStuckTooltipObject = World.Child<ToolTippableUI>(root, "imStuck");
-			panel.fastRenderTooltip = World.Child<LittleTooltip_JustTxtNotGlyph>(root, "fastRender");
-		});
+		World.RegisterSettingsPanel();
 		World.RegisterItemAlert();
 		// The menu and the load screen's empty scene hold the UI's event system.
 		AssetRegistry.RegisterScene(GameHost.MainMenuScene, scene => new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>());
 		AssetRegistry.RegisterScene("emptyScene", scene => new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>());
 		World.RegisterConfirmationDialog();
-	}
-
-	/// <summary>A tab strip (gamepad style): a list of tab rows, each a button with its label and tint image.</summary>
-	static UI_Tabs Tabs(GameObject root, string name)
-	{
-		GameObject strip = World.Child<RectTransform>(root, name).gameObject;
-		UI_Tabs tabs = strip.AddComponent<UI_Tabs>();
-		tabs.tabType = UI_Tabs.TabType.justgamepad;
-		tabs.lbh = strip.AddComponent<ListBehaviourHandler>();
-		tabs.lbh.uiList = strip.AddComponent<UI_List>();
-		GameObject row = World.Child<UnityEngine.UI.Button>(strip, "tab").gameObject;
-		Text(row, "label");
-		World.Child<UnityEngine.UI.Image>(World.Child<RectTransform>(row, "else").gameObject, "tint");
-		tabs.lbh.uiList.sourceItem = row;
-		return tabs;
 	}
 
 	static string SlotFile(string folder, int slot, string game = null)

@@ -618,4 +618,56 @@ public static class World
 		GameManager.I().currentScene = StartingScenario.Get().defaultScene;
 		GameManager.I().GoToNormalState();
 	}
+
+	/// <summary>
+	/// The settings panel (UI_Settings) as its prefab lays it out: a group per section, the two tab
+	/// strips, the value labels, and the one game-only setting row.
+	/// </summary>
+	public static void RegisterSettingsPanel()
+	{
+		RegisterPanel<UI_Settings>(delegate(GameObject root, UI_Settings panel)
+		{
+			panel.isModal = true;
+			GameObject groups = Child<RectTransform>(root.transform.Find("panel").gameObject, "groups").gameObject;
+			foreach (UI_Settings.SettingsSection section in panel.SectionsForThisPlatform())
+				Child<MyContentSizeFitter>(groups, section.ToString());
+			panel.tabs = Tabs(root, "tabs");
+			panel.tabs_gp = Tabs(root, "tabs_gp");
+			foreach (var f in typeof(UI_Settings).GetFields())
+				if (f.FieldType == typeof(TMPro.TMP_Text)) f.SetValue(panel, Child<TMPro.TextMeshProUGUI>(root, f.Name));
+			panel.resolutionCanvasGrp = Child<CanvasGroup>(root, "resolution");
+			panel.runningGameSpecificSettings = new[] { Child<RectTransform>(root, "gameOnly").gameObject };
+			panel.imStuckTooltipObject = Child<ToolTippableUI>(root, "imStuck");
+			panel.fastRenderTooltip = Child<LittleTooltip_JustTxtNotGlyph>(root, "fastRender");
+		});
+	}
+
+	/// <summary>A tab strip (gamepad style): a list of tab rows, each a button with its label and tint image.</summary>
+	static UI_Tabs Tabs(GameObject root, string name)
+	{
+		GameObject strip = Child<RectTransform>(root, name).gameObject;
+		UI_Tabs tabs = strip.AddComponent<UI_Tabs>();
+		tabs.tabType = UI_Tabs.TabType.justgamepad;
+		tabs.lbh = strip.AddComponent<ListBehaviourHandler>();
+		tabs.lbh.uiList = strip.AddComponent<UI_List>();
+		GameObject row = Child<UnityEngine.UI.Button>(strip, "tab").gameObject;
+		Child<TMPro.TextMeshProUGUI>(row, "label");
+		Child<UnityEngine.UI.Image>(Child<RectTransform>(row, "else").gameObject, "tint");
+		tabs.lbh.uiList.sourceItem = row;
+		return tabs;
+	}
+
+	/// <summary>The watering-can HUD (UI_FarmingIndicators): the no-water mark, the water level and its meter.</summary>
+	public static void RegisterFarmingIndicators()
+	{
+		RegisterPanel<UI_FarmingIndicators>(delegate(GameObject root, UI_FarmingIndicators panel)
+		{
+			panel.canvas = root.GetComponent<Canvas>();
+			panel.noWater = Child<RectTransform>(root, "noWater");
+			panel.noWater.gameObject.AddComponent<CanvasGroup>();
+			panel.waterLevelMeter = Child<RectTransform>(root, "waterLevelMeter");
+			panel.waterLevelMeter.gameObject.AddComponent<CanvasGroup>();
+			panel.meter = Child<UI_LinearMeter>(root, "meter");
+		});
+	}
 }
