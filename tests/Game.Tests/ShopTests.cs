@@ -692,18 +692,28 @@ public class ShopTests
 		grid.blockedTileSections = new ShopGridHelper.RemovableSection[0];
 	}
 
-	[Fact]
-	public void J27_TheOpenSignRefusesWithoutDisplaysAndOpensTheShopOnceAnItemIsDisplayed()
+	/// <summary>
+	/// A new game in the player's shop at opening time, the shop scene around centre, and its open
+	/// sign (the alert and confirmation panels it opens).
+	/// </summary>
+	static ShopOpenSign ShopWithItsSign(Vector3 centre)
 	{
 		NewGame(SceneTag.playerShop);
 		World.RegisterItemAlert();
 		World.RegisterConfirmationDialog();
 		GameManager.I().timeOfDayInTicks = PlayerShopLibrary.Get().openTime + 10;
-		Vector3 centre = new Vector3(2, 0, 2);
 		ShopScene(centre);
 		ShopOpenSign sign = new GameObject("openSign", typeof(Interactable)).AddComponent<ShopOpenSign>();
 		sign.sign = World.Child<Transform>(sign.gameObject, "sign");
 		sign.GetComponent<Interactable>().interactor = sign;
+		return sign;
+	}
+
+	[Fact]
+	public void J27_TheOpenSignRefusesWithoutDisplaysAndOpensTheShopOnceAnItemIsDisplayed()
+	{
+		Vector3 centre = new Vector3(2, 0, 2);
+		ShopOpenSign sign = ShopWithItsSign(centre);
 		PlayerShopManager shop = PlayerShopManager.I();
 		shop.SceneWasLoaded(SceneTag.playerShop);
 
@@ -809,18 +819,11 @@ public class ShopTests
 	[Fact]
 	public void J27_AVisitingCustomerBuysTheDisplayedItemAtItsComputedPriceAndLeavesAtClosing()
 	{
-		NewGame(SceneTag.playerShop);
-		World.RegisterItemAlert();
-		World.RegisterConfirmationDialog();
-		GameManager.I().timeOfDayInTicks = PlayerShopLibrary.Get().openTime + 10;
 		Vector3 centre = new Vector3(2, 0, 2);
-		ShopScene(centre);
+		ShopOpenSign sign = ShopWithItsSign(centre);
 		ShopCustomers(NPCName.arah);
 		var cup = Item<CollectableItem>("7eacc0f0000000000000000000000001");
 		StaticNPCData.Get(NPCName.arah).shoppingPreferredItems = new[] { cup };
-		ShopOpenSign sign = new GameObject("openSign", typeof(Interactable)).AddComponent<ShopOpenSign>();
-		sign.sign = World.Child<Transform>(sign.gameObject, "sign");
-		sign.GetComponent<Interactable>().interactor = sign;
 		PlayerShopManager shop = PlayerShopManager.I();
 		var shelfContents = new InventoryContainer();
 		shelfContents.Add(cup, 1);
