@@ -455,26 +455,44 @@ public class QuestTests
 		Assert.True(Host.RunUntil(() => UI_ConfirmationDialog.instance == null, 300));
 	}
 
-	// J39: the order board lists the day's orders; an order accepted there shows as active, one
-	// over the limit is refused, delivering without the items is refused, and delivering
-	// with them (confirmed) pays and clears the row.
+	// J39: the board's first start (its project on offer) asks to open Plenny's; yes begins the
+	// project and plays its cutscene, which hands control back. The order board then lists the
+	// day's orders; an order accepted there shows as active, one over the limit is refused,
+	// delivering without the items is refused, and delivering with them (confirmed) pays and
+	// clears the row.
 	[Fact]
 	public void TheOrderBoardAcceptsAndDeliversOrders()
 	{
 		Running();
 		OrderBoardPanels();
+		TaskPanels();
+		TalkScene(NPCName.tinstle);
+		World.RegisterFader();
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Cutscenes/gotsaplopHooks.prefab", root =>
+		{
+			World.Child<InteractionHook>(root, "tinstle").transform.position = new Vector3(2, 0, 3);
+		});
 		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 		TownProjectState plennys = TownProjectState.Get(TownProjects.TownProjectTag.threePlennysOrders);
 		plennys.MakeAvailable();
-		plennys.Begin();
-		WorldManager.I().questBoardQuests.Clear();
-		GameManager.I().timeOfDayInTicks = 360;
-		WorldManager.I().Tick(true, false);
-
 		GameObject go = new GameObject("questBoard");
 		Interactable interactable = go.AddComponent<Interactable>();
 		interactable.interactor = go.AddComponent<Temp_QuestBoard>();
 		PlayerInteraction open = new PlayerInteraction(interactable, null, 0);
+		open.DetermineAction();
+		open.TryToTriggerActionMethod();
+		Host.RunFrames(2);
+		UI_TinstleTaskInitiate.instance.Yes();
+		Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC_Zoom.instance != null && UI_DialogueBubble_NPC_Zoom.instance.scrollingText.GetComponent<TMP_Text>().text == "gotsaplop line 1", 600));
+		Assert.Equal(TownProjects.TownProjectStatus.activeSeen, plennys.Status);
+		Confirm();
+		Confirm();
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && NewCutsceneSystem.instance == null, 600));
+
+		WorldManager.I().questBoardQuests.Clear();
+		GameManager.I().timeOfDayInTicks = 360;
+		WorldManager.I().Tick(true, false);
+		open = new PlayerInteraction(interactable, null, 0);
 		open.DetermineAction();
 		open.TryToTriggerActionMethod();
 		Assert.NotNull(UI_QuestBoardQuests.instance);
