@@ -1074,39 +1074,35 @@ public class QuestTests
 		});
 	}
 
-	// J39: a club's desk shows the club's next quest; accepting it records it as that club's
+	// J39: each club's desk shows the club's next quest; accepting it records it as that club's
 	// running quest, and back at the desk it shows as in progress and can't be accepted again.
+	// Once done, the desk offers a quest made from the club's random templates.
 	[Fact]
 	public void TheClubDeskGivesItsQuestOnce()
 	{
-		World.NewGame();
+		Running();
 		ClubhouseQuestPanel();
 		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 		World.RegisterAudioSources();
 		PlayerAndCamera();
-		QuestData data = ScriptableObject.CreateInstance<QuestData>();
-		data.questTags = new[] { QuestData.QuestTag.clubhouse };
-		data.clubhouseIfClubhouseQuest = Clubhouse.frunbuns;
-		data.shortDescription = "[useCurSubquest]";
-		data.subQuests = new[] { new SubQuest { type = SubQuest.SubQuestType.manual, desiredNumber = 1, customDescription = "Hug a tree" } };
-		QuestStatus hug = ScriptableObject.CreateInstance<QuestStatus>();
-		hug.questData = data;
-		QuestLibrary.Get().frunbuns_clubhouseQuests = new[] { hug };
+		foreach (Clubhouse club in new[] { Clubhouse.mossprouts, Clubhouse.peaksnubs, Clubhouse.mimpins })
+		{
+			Open(Desk(club));
+			Assert.Equal(club + " quest 1", Shown());
+			World.Press(RewiredConsts.Action.Cancel);
+			Assert.True(Host.RunUntil(() => UI_ClubhouseQuest.instance == null && GameManager.I().InNormalState(), 300));
+		}
 
-		GameObject go = new GameObject("frunbunsDesk");
-		Interactable interactable = go.AddComponent<Interactable>();
-		ClubhouseQuestInteractor desk = go.AddComponent<ClubhouseQuestInteractor>();
-		desk.clubhouse = Clubhouse.frunbuns;
-		desk.cs = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
-		interactable.interactor = desk;
+		Interactable interactable = Desk(Clubhouse.frunbuns);
 		Open(interactable);
 		UI_ClubhouseQuest board = UI_ClubhouseQuest.instance;
 		Assert.False(board.active.activeSelf);
-		Assert.Equal("Hug a tree", board.questRoot.Find("bg/text").GetComponent<ContainedText>().textComponent.text);
+		Assert.Equal("frunbuns quest 1", Shown());
 
 		board.AcceptQuest();
 		QuestStatus running = WorldManager.I().GetClubhouseQuest(Clubhouse.frunbuns);
 		Assert.NotNull(running);
+		QuestData data = QuestLibrary.Get().frunbuns_clubhouseQuests[0].questData;
 		Assert.Same(data, running.questData);
 		Assert.Contains(running, QuestManager.I().quests);
 		Assert.True(Host.RunUntil(() => UI_ClubhouseQuest.instance == null && GameManager.I().InNormalState(), 300));
@@ -1115,6 +1111,34 @@ public class QuestTests
 		Assert.True(UI_ClubhouseQuest.instance.active.activeSelf);
 		UI_ClubhouseQuest.instance.AcceptQuest();
 		Assert.Single(QuestManager.I().quests, q => q.questData == data);
+		World.Press(RewiredConsts.Action.Cancel);
+		Assert.True(Host.RunUntil(() => UI_ClubhouseQuest.instance == null && GameManager.I().InNormalState(), 300));
+
+		// A tilled tile completes it.
+		Stats.Statistics.I().LogAction(Stats.ActionType.tileTilled, 1);
+		QuestManager.I().Tick();
+		Assert.Null(WorldManager.I().GetClubhouseQuest(Clubhouse.frunbuns));
+		Open(interactable);
+		Assert.False(UI_ClubhouseQuest.instance.active.activeSelf);
+		Assert.Equal("frunbuns todo 1", Shown());
+	}
+
+	/// <summary>A club's quest desk in the clubhouse.</summary>
+	static Interactable Desk(Clubhouse club)
+	{
+		GameObject go = new GameObject(club + "Desk");
+		Interactable interactable = go.AddComponent<Interactable>();
+		ClubhouseQuestInteractor desk = go.AddComponent<ClubhouseQuestInteractor>();
+		desk.clubhouse = club;
+		desk.cs = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
+		interactable.interactor = desk;
+		return interactable;
+	}
+
+	/// <summary>The quest text on the open desk's clipboard.</summary>
+	static string Shown()
+	{
+		return UI_ClubhouseQuest.instance.questRoot.Find("bg/text").GetComponent<ContainedText>().textComponent.text;
 	}
 
 	/// <summary>The player presses the desk, and its quest panel opens after the camera move.</summary>
