@@ -980,9 +980,14 @@ public class QuestTests
 
 	// J39: in the intro, once the meet-the-townsfolk quest is done the chain shows the clubhouses;
 	// in the club picker, declining the join confirmation leaves the player clubless; confirming
-	// records the shown club as hers, and the chain moves on to meeting that club's ooblet.
-	[Fact]
-	public void JoiningAClubInTheIntroRecordsItAndMeetsItsOoblet()
+	// records the shown club as hers, and the chain moves on to meeting that club's ooblet: its
+	// leader's cutscene gives it to her.
+	[Theory]
+	[InlineData(0, Clubhouse.frunbuns, NPCName.melda, OobletSpecies.tud, "Tud")]
+	[InlineData(1, Clubhouse.peaksnubs, NPCName.bazil, OobletSpecies.bittle, "Bittle")]
+	[InlineData(2, Clubhouse.mimpins, NPCName.videon, OobletSpecies.sidekey, "Sidekey")]
+	[InlineData(3, Clubhouse.mossprouts, NPCName.outgrid, OobletSpecies.shrumbo, "Shrumbo")]
+	public void JoiningAClubInTheIntroRecordsItAndMeetsItsOoblet(int ups, Clubhouse club, NPCName leader, OobletSpecies species, string creature)
 	{
 		World.NewGame();
 		World.RegisterFader();
@@ -990,15 +995,18 @@ public class QuestTests
 		ChooserPanels();
 		World.RegisterAudioSources();
 		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-		World.RegisterCreature("Bittle");
-		// The joiny hooks: where Bazil stands, where the club's ooblet appears and walks to.
+		World.RegisterCreature(creature);
+		// The joiny hooks: where the leaders stand, where the club's ooblet appears and walks to.
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/Cutscenes/joinyHooks.prefab", root =>
 		{
-			World.Child<InteractionHook>(root, "bazil").transform.position = new Vector3(2, 0, 4);
+			foreach (NPCName each in new[] { NPCName.outgrid, NPCName.melda, NPCName.bazil, NPCName.videon })
+			{
+				World.Child<InteractionHook>(root, each.ToString()).transform.position = new Vector3(2, 0, 4);
+			}
 			World.Child<Transform>(root, "joiny_testNewOobletHook2").position = new Vector3(0, 0, 2);
 			World.Child<Transform>(root, "joiny_testNewOobletHook").position = new Vector3(2, 0, 3);
 		});
-		// The intro's cutscenes ship in its EventTemplate: after Bazil's line the meetOoblet one
+		// The intro's cutscenes ship in its EventTemplate: after the leader's line each club's meetOoblet one
 		// sends NewIntro_GetOoblet and holds its tree until the ooblet has come.
 		EventChainHelper.BeginEC(EventChainType.colaA);
 		EventChain_Cola_A chain = EventChain_Cola_A.instance;
@@ -1014,14 +1022,18 @@ public class QuestTests
 		Assert.DoesNotContain(meet, QuestManager.I().quests);
 		Assert.NotNull(NewCutsceneSystem.instance);
 
-		// The intro cutscene's end opens the picker; it starts on Frunbuns, and the next slide is Peaksnubs.
+		// The intro cutscene's end opens the picker; it starts on Frunbuns, then come Peaksnubs,
+		// Mimpins and Mossprouts, each with its leader's pitch.
 		Assert.True(Host.RunUntil(() => UI_ClubhouseChooser2.instance != null, 600));
 		UI_ClubhouseChooser2 chooser = UI_ClubhouseChooser2.instance;
 		Host.RunFrames(2);
-		chooser.ClubhouseUp();
-		Assert.Contains("Peaksnubs don't do pitches", UI_DialogueBubble_WithinModal.instance.scrollingText.GetComponent<TMP_Text>().text);
+		for (int i = 0; i < ups; i++)
+		{
+			chooser.ClubhouseUp();
+		}
+		Assert.Contains(club.ToString(), UI_DialogueBubble_WithinModal.instance.scrollingText.GetComponent<TMP_Text>().text, StringComparison.OrdinalIgnoreCase);
 		chooser.Chosen();
-		Assert.Contains("Peaksnubs", UI_ConfirmationDialog.instance.text.text);
+		Assert.Contains(club.ToString(), UI_ConfirmationDialog.instance.text.text, StringComparison.OrdinalIgnoreCase);
 		UI_ConfirmationDialog.instance.No();
 		Assert.True(Host.RunUntil(() => UI_ConfirmationDialog.instance == null, 300));
 		Assert.Equal(Clubhouse.none, InventoryManager.I().playerClub);
@@ -1029,19 +1041,20 @@ public class QuestTests
 
 		chooser.Chosen();
 		UI_ConfirmationDialog.instance.Yes();
-		Assert.Equal(Clubhouse.peaksnubs, InventoryManager.I().playerClub);
+		Assert.Equal(club, InventoryManager.I().playerClub);
 		Assert.Equal(EventChain_Cola_A.EventState.meetOoblet, chain.GetES());
 		Assert.True(Host.RunUntil(() => UI_ClubhouseChooser2.instance == null && UI_ConfirmationDialog.instance == null, 300));
 
-		// Peaksnubs' ooblet, a level 1 Bittle, joins and follows; the cutscene's end moves on to the battle.
-		Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC_Zoom.instance != null, 600));
+		// After the leader's line the club's ooblet, at level 1, joins and follows; the cutscene's
+		// end moves on to the battle.
+		Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC_Zoom.instance != null && UI_DialogueBubble_NPC_Zoom.instance.scrollingText.GetComponent<TMP_Text>().text == leader + " line 1", 600));
 		Confirm();
 		Confirm();
 		Assert.True(Host.RunUntil(() => chain.GetES() == EventChain_Cola_A.EventState.battle, 1200));
-		PlayerOoblet bittle = Assert.Single(OobletManager.I().playerOoblets);
-		Assert.Equal(OobletSpecies.bittle, bittle.stats.oobletType.species);
-		Assert.Equal(1, bittle.stats.level);
-		Assert.True(bittle.stats.OC().GetComponent<FollowBaby>().doFollow);
+		PlayerOoblet ooblet = Assert.Single(OobletManager.I().playerOoblets);
+		Assert.Equal(species, ooblet.stats.oobletType.species);
+		Assert.Equal(1, ooblet.stats.level);
+		Assert.True(ooblet.stats.OC().GetComponent<FollowBaby>().doFollow);
 	}
 
 	/// <summary>
