@@ -753,18 +753,18 @@ public class QuestTests
 		World.Press(RewiredConsts.Action.Select);
 	}
 
-	// J40: talking to a villager walks the player over, shows her line with its replacements and
-	// the reply choices; the chosen reply leads to its own line, and the end node closes the talk,
-	// back in normal play, with the villager met and the talk counted.
+	// J40: talking to a villager (zuffle) walks the player over, shows her name and her line with
+	// its replacements and the reply choices; the chosen reply leads to its own line, and the end
+	// node closes the talk, back in normal play, with the villager met and the talk counted.
 	[Fact]
 	public void TalkingToAVillagerRunsHerLinesAndTheChosenReply()
 	{
 		Running();
-		TalkScene(NPCName.arah);
-		GameObject hook = new GameObject("arahHook");
+		TalkScene(NPCName.zuffle);
+		GameObject hook = new GameObject("zuffleHook");
 		hook.transform.position = new Vector3(0, 0, 4);
 		Host.Frame();
-		NPCController arah = WorldManager.I().InstanceNPC(NPCName.arah, hook.transform, false, false);
+		NPCController zuffle = WorldManager.I().InstanceNPC(NPCName.zuffle, hook.transform, false, false);
 
 		// The hankerbot project (not yet built) that talking checks for.
 		TownProjects.TownProject hankerbot = ScriptableObject.CreateInstance<TownProjects.TownProject>();
@@ -781,12 +781,12 @@ public class QuestTests
 			Node(5, DialogueGroup.NodeType.dialogueAction, "ok", 0),
 		};
 		chat.nodes[5].action = DialogueGroup.DialogueAction.endDialogue;
-		DialogueHandler.I().OverridePrimaryDialogue(chat, NPCName.arah);
+		DialogueHandler.I().OverridePrimaryDialogue(chat, NPCName.zuffle);
 		DialogueHandler.I().AddStringReplacer("[thing]", "teacup");
-		NPCStatus status = NPCStatus.Get(NPCName.arah);
+		NPCStatus status = NPCStatus.Get(NPCName.zuffle);
 		Assert.False(status.met);
 
-		PlayerInteraction talk = new PlayerInteraction(arah.GetComponent<Interactable>(), null, 0);
+		PlayerInteraction talk = new PlayerInteraction(zuffle.GetComponent<Interactable>(), null, 0);
 		talk.DetermineAction();
 		talk.TryToTriggerActionMethod();
 		Assert.Equal(GameManager.GameState.dialogue, GameManager.I().currentState);
@@ -796,6 +796,7 @@ public class QuestTests
 		Confirm();
 		Assert.True(bubble.scrollingText.IsComplete());
 		Assert.Equal("Hi " + InventoryManager.I().PlayerName + "! Seen my teacup?", bubble.scrollingText.GetComponent<TMP_Text>().text);
+		Assert.Equal("Zuffle", bubble.characterName[0].text);
 		Assert.True(status.met);
 		Host.Frame();
 		Assert.Equal(2, bubble.responsesList.items.Length);
