@@ -387,7 +387,7 @@ public class QuestTests
 		Assert.NotNull(shop);
 		Host.RunFrames(2);
 		CollectableItem teacup = AssetRegistry.Load<CollectableItem>("Assets/Data/Items/Teacup.asset");
-		Assert.Single(shop.rewards);
+		Assert.Equal(2, shop.rewards.Length);
 		Assert.Same(teacup, shop.rewards[0].Item());
 		GameObject row = shop.rewardlbh.uiList.items[0];
 		Assert.Equal("3 " + ItemLibrary.Get().zowie.DisplayName(true), row.transform.Find("btn/cost/price").GetComponent<TMP_Text>().text);
@@ -407,7 +407,7 @@ public class QuestTests
 		Assert.Equal(before + 1, InventoryManager.PlayerInv().NumberOfThisItem(teacup));
 		// Bought once, it leaves the store.
 		Assert.Contains("wish-teacup", BadgeManager.I().recievedSparkleRewards);
-		Assert.Empty(shop.rewards);
+		Assert.DoesNotContain(shop.rewards, r => r.id == "wish-teacup");
 	}
 
 

@@ -212,8 +212,6 @@ public class ShopTests
 			weed.SetParent(root.transform, false);
 			weed.position = new Vector3(30, 0, 30);
 		});
-		// The store offers the bigger farm (a test-made entry in place of its data's teacup).
-		WishiesStore.Get().wishies = new[] { new Badges.BadgeLibrary.FlatReward_Sparkles { id = "wish-farm", cost = 4, lockedBy_id = "", reward = new Reward { rewardType = Reward.RewardType.customUnlock, customUnlockType = Reward.CustomUnlock.biggerFarm, customUnlock_title = "Bigger farm" } } };
 		InventoryManager.PlayerInv().Add((CollectableItem)ItemLibrary.Get().zowie, 4, false);
 		Assert.Null(TileStuff.TileManager.I().FindTile(SceneTag.playerFarm, new Vector3(31, 0, 31)));
 		WishyWellInteractor well = new GameObject("wishyWell", typeof(Interactable)).AddComponent<WishyWellInteractor>();
@@ -221,7 +219,9 @@ public class ShopTests
 
 		Press(well);
 		Host.RunFrames(2);
-		UI_SparkleSpend.instance.rewardlbh.uiList.items[0].GetComponent<ListBehaviourHandler_Element>().Click();
+		// The store's second wish, after the teacup, is the bigger farm.
+		Assert.Equal("wish-biggerFarm", UI_SparkleSpend.instance.rewards[1].id);
+		UI_SparkleSpend.instance.rewardlbh.uiList.items[1].GetComponent<ListBehaviourHandler_Element>().Click();
 		UI_ConfirmationDialog.instance.Yes();
 		Assert.Equal(1, WorldItemManager.I().farmSize);
 		Assert.Equal(0, InventoryManager.I().sparklePoints.amt);
@@ -808,12 +808,7 @@ public class ShopTests
 				World.Child<SpriteRenderer>(root, r).gameObject.SetActive(false);
 			}
 		});
-		PlayerShopLibrary.Get().reactionPrefab = AssetRegistry.Load<GameObject>("Assets/Prefabs/ShopReaction.prefab");
 		World.RegisterNPC(who, true);
-		DialogueGestureLibrary gestures = ScriptableObject.CreateInstance<DialogueGestureLibrary>();
-		gestures.gestures = Array.ConvertAll(Enum.GetNames(typeof(DialogueGroup.DialogueGesture)), n => new DialogueGestureLibrary.Gesture { name = n });
-		NPCLibrary.Get().gestureLib = gestures;
-		NPCLibrary.Get().allowedShopNPCS = new[] { who };
 	}
 
 	[Fact]
@@ -823,7 +818,6 @@ public class ShopTests
 		ShopOpenSign sign = ShopWithItsSign(centre);
 		ShopCustomers(NPCName.arah);
 		var cup = Item<CollectableItem>("7eacc0f0000000000000000000000001");
-		StaticNPCData.Get(NPCName.arah).shoppingPreferredItems = new[] { cup };
 		PlayerShopManager shop = PlayerShopManager.I();
 		var shelfContents = new InventoryContainer();
 		shelfContents.Add(cup, 1);
