@@ -367,9 +367,8 @@ public class FarmTests
 		Assert.Equal(1, inv.NumberOfThisItem(fertilizer));
 
 		// Picking up the recipe teaches it (RecipeItem goes nowhere but into the known recipes).
-		var learned = ScriptableObject.CreateInstance<RecipeItem>();
-		learned.recipe = ItemLibrary.Get().fabricuterRecipes[1];
-		learned.doesntGoInInventory = true;
+		var learned = Item<RecipeItem>("item-recipe-fertilizedseeds");
+		Assert.Same(ItemLibrary.Get().fabricuterRecipes[1], learned.recipe);
 		inv.Add(learned, 1);
 		Assert.True(learned.recipe.IsUnlocked());
 		Host.RunFrames(20);
@@ -390,18 +389,6 @@ public class FarmTests
 		return tile;
 	}
 
-	/// <summary>A placeable of the given kind whose work area is the three tiles east of it.</summary>
-	static PlaceableItem WorkPlace(ItemTag kind, params OobletJobType[] jobs)
-	{
-		var item = ScriptableObject.CreateInstance<PlaceableItem>();
-		item.name = kind.ToString();
-		item.tags = new[] { kind };
-		item.oobcoopLevel = 1;
-		item.areaOfEffect = new[] { new Vector3(1, 0, 0), new Vector3(2, 0, 0), new Vector3(3, 0, 0) };
-		item.possibleJobs = jobs;
-		return item;
-	}
-
 
 	/// <summary>A list of a panel (no first-row selection) whose rows are built by row.</summary>
 	static ListBehaviourHandler List(GameObject parent, string name, System.Action<GameObject> row)
@@ -415,10 +402,31 @@ public class FarmTests
 		return lbh;
 	}
 
+	/// <summary>A coop's bonus stats (UI_OobcoopStats): the bonus and housing headers, a checked row per job.</summary>
+	static UI_OobcoopStats CoopStats(GameObject parent)
+	{
+		UI_OobcoopStats stats = World.Child<UI_OobcoopStats>(parent, "stats");
+		stats.bonus = Label(stats.gameObject, "bonus").transform;
+		stats.numOoblets = Label(stats.gameObject, "numOoblets").transform;
+		Transform Stat(string n)
+		{
+			Transform stat = World.Child<RectTransform>(stats.gameObject, n);
+			World.Child<RectTransform>(stat.gameObject, "check");
+			return stat;
+		}
+		stats.clear = Stat("clear");
+		stats.water = Stat("water");
+		stats.harvest = Stat("harvest");
+		stats.plant = Stat("plant");
+		stats.heat = Stat("heat");
+		return stats;
+	}
+
 	/// <summary>
 	/// What the coop's interior (OobCoopInteriorSystem, the creature's model) and its panels hand
-	/// the player: the coop panel (creature slots, seed slots, comments, upgrades, bonus stats) and
-	/// the creature picker (followers and home buddies).
+	/// the player: the coop panel (creature slots, seed slots, comments, upgrades, bonus stats), its
+	/// upgrade popup (the blueprint's cost rows, the two coops' stats) and the creature picker
+	/// (followers and home buddies).
 	/// </summary>
 	static void CoopPanels()
 	{
@@ -435,7 +443,14 @@ public class FarmTests
 				World.Child<RectTransform>(content, "comment_anchor");
 			});
 			panel.commentList = List(root, "comments", row => Label(row, "comment"));
-			panel.upgradeList = List(root, "upgrades", row => { });
+			panel.upgradeList = List(root, "upgrades", delegate(GameObject row)
+			{
+				GameObject rt = World.Child<UnityEngine.UI.Image>(row, "rt").gameObject;
+				World.Child<UnityEngine.UI.Image>(rt, "sprite");
+				World.Child<RectTransform>(rt, "border");
+				World.Child<TMPro.TextMeshProUGUI>(rt, "lvl");
+				World.Child<RectTransform>(row, "arrow");
+			});
 			panel.seedsList = List(root, "seeds", delegate(GameObject row)
 			{
 				GameObject content = World.Child<RectTransform>(World.Child<UnityEngine.UI.Button>(row, "btn").gameObject, "content").gameObject;
@@ -444,20 +459,21 @@ public class FarmTests
 				World.Child<TMPro.TextMeshProUGUI>(World.Child<RectTransform>(content, "amtbg").gameObject, "amt");
 			});
 			panel.seedsLst_rt = World.Child<RectTransform>(World.Child<RectTransform>(root, "seedsSection").gameObject, "seedsList").gameObject;
-			panel.stats = World.Child<UI_OobcoopStats>(root, "stats");
-			panel.stats.bonus = Label(panel.stats.gameObject, "bonus").transform;
-			panel.stats.numOoblets = Label(panel.stats.gameObject, "numOoblets").transform;
-			Transform Stat(string n)
+			panel.stats = CoopStats(root);
+		});
+		World.RegisterPanel<UI_OobCoopUpgrade>(delegate(GameObject root, UI_OobCoopUpgrade panel)
+		{
+			panel.header = Label(root, "header");
+			panel.cost = List(root, "cost", delegate(GameObject row)
 			{
-				Transform stat = World.Child<RectTransform>(panel.stats.gameObject, n);
-				World.Child<RectTransform>(stat.gameObject, "check");
-				return stat;
-			}
-			panel.stats.clear = Stat("clear");
-			panel.stats.water = Stat("water");
-			panel.stats.harvest = Stat("harvest");
-			panel.stats.plant = Stat("plant");
-			panel.stats.heat = Stat("heat");
+				World.Child<UI_LinearMeter>(row, "meter").meterImg = World.Child<UnityEngine.UI.Image>(row, "fill");
+				World.Child<UnityEngine.UI.Image>(row, "icon");
+				World.Child<TMPro.TextMeshProUGUI>(World.Child<RectTransform>(row, "amt_bg").gameObject, "amt");
+			});
+			panel.oobcoop1 = World.Child<RectTransform>(root, "oobcoop1");
+			panel.oobcoop2 = World.Child<RectTransform>(root, "oobcoop2");
+			CoopStats(panel.oobcoop1.gameObject);
+			CoopStats(panel.oobcoop2.gameObject);
 		});
 		World.RegisterPanel<UI_GenericOobletList>(delegate(GameObject root, UI_GenericOobletList picker)
 		{
@@ -499,7 +515,8 @@ public class FarmTests
 		TileData grown = FarmTile(13, 10, seed);
 		grown.FarmData().cropGrowthProgress = grown.FarmData().crop.GetGrowTime();
 		TileManager.I().FindOrCreateTile(SceneTag.playerFarm, new Vector3(10, 0, 10));
-		PlaceableItem coopItem = WorkPlace(ItemTag.oobcoop, OobletJobType.water, OobletJobType.plant, OobletJobType.harvest);
+		// The first coop (level one), whose work area is the three tiles east of it.
+		PlaceableItem coopItem = Item<PlaceableItem>("item-oobcoop1");
 		Assert.True(TileManager.I().PlaceItem_New(coopItem, new Vector3(10, 0, 10), 0, SceneTag.playerFarm));
 		TileObject_Furniture coop = TileManager.I().FindTile(SceneTag.playerFarm, new Vector3(10, 0, 10)).FurnitureData();
 		Assert.Same(coopItem, coop.item);
@@ -542,6 +559,40 @@ public class FarmTests
 	}
 
 	[Fact]
+	public void J21_TheCoopPanelsUpgradeButtonSpendsTheBlueprintsCostAndRaisesTheCoopALevel()
+	{
+		NewGame();
+		CoopPanels();
+		World.RegisterErrorTip();
+		TileManager.I().FindOrCreateTile(SceneTag.playerFarm, new Vector3(10, 0, 10));
+		Assert.True(TileManager.I().PlaceItem_New(ItemLibrary.Get().oobcoops[0] as PlaceableItem, new Vector3(10, 0, 10), 0, SceneTag.playerFarm));
+		TileObject_Furniture coop = TileManager.I().FindTile(SceneTag.playerFarm, new Vector3(10, 0, 10)).FurnitureData();
+		GameManager.I().currentCoop = coop;
+		new GameObject("oobCoopInterior").AddComponent<OobCoopInteriorSystem>().currentCoop = coop;
+		UIManager.I().GetPanel<UI_OobCoopUI>().Init(coop);
+		Host.RunFrames(30);
+
+		// Refused until the level-two blueprint is found.
+		World.Press(RewiredConsts.Action.MenuAction);
+		Assert.Null(UI_OobCoopUpgrade.instance);
+		Assert.Equal("You haven't discovered this blueprint yet!", UI_ErrorTip.instance.textContainer.textComponent.text);
+
+		// The blueprint found, its cost in the pockets: the upgrade popup takes it and the coop is level two.
+		ItemLibrary.Get().oobCoops_recipes[1].Unlock();
+		CraftingRecipe.ProcessorRecipeItem cost = ItemLibrary.Get().oobCoops_recipes[1].inItems[0];
+		InventoryManager.PlayerInv().Add(cost.itm, cost.amt);
+		Host.RunFrames(30);
+		World.Press(RewiredConsts.Action.MenuAction);
+		Assert.Single(UI_OobCoopUpgrade.instance.cost.uiList.items);
+		UI_OobCoopUpgrade.instance.Confirm();
+		Assert.Same(ItemLibrary.Get().oobcoops[1], coop.item);
+		Assert.Equal(2, coop.item.oobcoopLevel);
+		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(cost.itm));
+		// The level-two coop houses two creatures.
+		Assert.Equal(2, UI_OobCoopUI.instance.oobletList.uiList.items.Length);
+	}
+
+	[Fact]
 	public void J21_ProcessorPanelTakesAnIngredientWhichACreatureTurnsIntoOutput()
 	{
 		NewGame();
@@ -572,21 +623,15 @@ public class FarmTests
 		});
 		var plamp = Item<HarvestedItem>("item-plamp");
 		var seed = Item<SeedItem>("item-plampseed");
-		var recipe = ScriptableObject.CreateInstance<CraftingRecipe>();
-		recipe.isProcessorRec = true;
-		recipe.craftDuration = 10;
-		recipe.inItems = new[] { new CraftingRecipe.ProcessorRecipeItem { itm = plamp, amt = 1 } };
-		recipe.outItem = new CraftingRecipe.ProcessorRecipeItem { itm = seed, amt = 1 };
-		ItemLibrary.Get().allRecipes = ItemLibrary.Get().crunchsterRecipes = new[] { recipe };
-		recipe.Unlock(); // the picker greys out ingredients of recipes not yet learned
+		// The crunchster's one recipe (a plamp into a seed) learned: the picker greys out ingredients of recipes not yet learned.
+		ItemLibrary.Get().crunchsterRecipes[0].Unlock();
 		InventoryContainer inv = InventoryManager.PlayerInv();
 		inv.Add(plamp, 2);
 		inv.Add(seed, 1);
 		OobletStats worker = OobletManager.I().MakePlayerOoblet(OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).defaultStats[0], true).stats;
 		TileManager.I().FindOrCreateTile(SceneTag.playerFarm, new Vector3(20, 0, 10));
 		TileManager.I().FindOrCreateTile(SceneTag.playerFarm, new Vector3(21, 0, 10));
-		PlaceableItem crunchster = WorkPlace(ItemTag.processor, OobletJobType.process, OobletJobType.process_wait);
-		crunchster.recipeGroup = Items.RecipeGroup.crunchster;
+		PlaceableItem crunchster = Item<PlaceableItem>("item-crunchster");
 		Assert.True(TileManager.I().PlaceItem_New(crunchster, new Vector3(20, 0, 10), 0, SceneTag.playerFarm));
 		TileObject_Furniture processor = TileManager.I().FindTile(SceneTag.playerFarm, new Vector3(20, 0, 10)).FurnitureData();
 
@@ -636,20 +681,17 @@ public class FarmTests
 		var plamp = Item<HarvestedItem>("item-plamp");
 		InventoryContainer inv = InventoryManager.PlayerInv();
 		inv.Add(plamp, 1);
-		SceneTag trail = SceneTag.badgetownTrail;
-		SceneInfo si = SceneInfo.Get(trail);
-		si.growthHooks = new[] { new SceneInfo.GrowthHook { position = new Vector3(5, 0, 5), newType = SceneDataLibrary.GrowthPreset.badgetownStandard } };
-		RandomizationHelperLibrary.Get().resources_badgetownStandard = new ItemLibrary.RandomizationHelper { vals = new[] { 1 }, items = new Object[] { plamp } };
-		// The new game grows wild things (the finale's time loop is what switches this off).
+		SceneTag wilds = SceneTag.badgetownWilds;
+		SceneInfo si = SceneInfo.Get(wilds);
+		// The new game grows wild things (the finale's time loop is what switches this off): its
+		// first day grew the wilds' forage hook, whose preset gives plamps.
 		Assert.True(SystemToggle.Get().wildGrowth);
-		RegionLog log = RegionLog.Get(trail, true);
-
-		log.ItsGrowinTime(true);
+		RegionLog log = RegionLog.Get(wilds);
 		RegionLog.StaticPickupData grownThere = Assert.Single(log.staticPickups);
 		Assert.Same(plamp, grownThere.item);
 		Assert.Null(grownThere.loadedInWorld);
 
-		GameManager.I().currentScene = trail;
+		GameManager.I().currentScene = wilds;
 		log.SceneLoaded(si);
 		StaticPickup pickup = grownThere.loadedInWorld;
 		Assert.Equal(new Vector3(5, 0, 5), pickup.transform.position);
@@ -663,7 +705,11 @@ public class FarmTests
 
 		log.SceneLoaded(si);
 		Assert.Null(Object.FindObjectOfType<StaticPickup>());
-		log.ItsGrowinTime(true);
+		// The day's growth checks (every 240 ticks) regrow it in time, straight into the loaded scene.
+		for (int check = 0; check < 100 && log.staticPickups.Count == 0; check++)
+		{
+			GameManager.I().FastTickForward(240);
+		}
 		Assert.NotNull(Assert.Single(log.staticPickups).loadedInWorld);
 	}
 
@@ -675,14 +721,13 @@ public class FarmTests
 		var plamp = Item<HarvestedItem>("item-plamp");
 		InventoryContainer inv = InventoryManager.PlayerInv();
 		inv.Add(plamp, 1);
-		SceneTag trail = SceneTag.badgetownTrail;
-		SceneInfo si = SceneInfo.Get(trail);
-		si.fruitTrees = new[] { WorldItemManager.CropTag.plamp };
-		RegionLog log = RegionLog.Get(trail, true);
-		log.ItsGrowinTime(false);
+		SceneTag farm = SceneTag.playerFarm;
+		SceneInfo si = SceneInfo.Get(farm);
+		// The farm's plamp tree fruited on the new game's first day.
+		RegionLog log = RegionLog.Get(farm);
 		Assert.Equal(2, log.fruitTrees[0].fruits);
 
-		// The trail's tree (scene object): two fruits in its foliage, the player standing under them.
+		// The farm's tree (scene object): two fruits in its foliage, the player standing under them.
 		GameObject treeObject = new GameObject("fruitTree");
 		treeObject.SetActive(false);
 		FruitTree tree = treeObject.AddComponent<FruitTree>();
@@ -694,7 +739,7 @@ public class FarmTests
 		World.Child<Transform>(foliage, "fruit1").localPosition = new Vector3(0, 2, 0);
 		treeObject.SetActive(true);
 		Player.instance.transform.position = new Vector3(0, 2, 0);
-		GameManager.I().currentScene = trail;
+		GameManager.I().currentScene = farm;
 		log.SceneLoaded(si);
 
 		var shake = new PlayerInteraction(target, InventoryManager.I().SelectedHotbarItem(), 0);
@@ -710,12 +755,11 @@ public class FarmTests
 		tree.DetermineAction(again);
 		Assert.Equal("null", again.GetActionString(false));
 
-		// A plamp tree fruits again two days (its fruitTime, 2880 ticks) after it last grew.
-		GameManager.I().day += 1;
-		log.ItsGrowinTime(false);
+		// A plamp tree fruits again two days (its fruitTime, 2880 ticks) after it last grew: the
+		// day's growth checks find it bare on the next day and fruited on the one after.
+		GameManager.I().FastTickForward(1440);
 		Assert.Equal(0, log.fruitTrees[0].fruits);
-		GameManager.I().day += 1;
-		log.ItsGrowinTime(false);
+		GameManager.I().FastTickForward(1440);
 		Assert.Equal(2, log.fruitTrees[0].fruits);
 	}
 
