@@ -367,13 +367,17 @@ public class CreatureTests
 
 	// J34: with the scanner project running and the researcher away, the scanner says she isn't
 	// around; once she is in the lab, the scanner calls her over and her work dialogue runs the
-	// scan on the first unresearched follower, which records its species and rarity once.
+	// scan on the first unresearched follower, which records its species and rarity once and pays
+	// the common rarity's 50 and its figurine. A second visit with nothing new to research gets
+	// her refusal: no scan.
 	[Fact]
 	public void J34_ScannerResearchesTheFollowerOnce()
 	{
 		NewGame();
 		PlayerOoblet po = Own(OobletStats.Status.following);
 		World.RegisterItemAlert();
+		World.RegisterPanel<UI_GenericModal>((root, modal) => modal.randomizedColors = new[] { Color.white });
+		World.RegisterRewardPanel();
 		World.RegisterPanel<UI_InfoDialog>((root, dialog) => dialog.text = World.Child<TMPro.TextMeshProUGUI>(root, "text"));
 		World.RegisterNPC(NPCName.rugnolia);
 		World.RegisterNPCBubble<UI_DialogueBubble_NPC>();
@@ -406,6 +410,7 @@ public class CreatureTests
 		GameObject desk = new GameObject("rugnoliaDesk");
 		desk.transform.position = new Vector3(4, 0, 0);
 		WorldManager.I().InstanceNPC(NPCName.rugnolia, desk.transform, false, false);
+		int money = InventoryManager.I().money;
 		Press(scanner);
 		Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC.instance != null && UI_DialogueBubble_NPC.instance.scrollingText.IsComplete(), 1200));
 		Confirm();
@@ -415,7 +420,22 @@ public class CreatureTests
 		Assert.True(WorldManager.ResearchOoblet.OobletHasBeenResearched(po.stats));
 		Assert.False(WorldManager.ResearchOoblet.PlayerHasANonResearchedOoblet());
 		Assert.True(po.stats.OC().GetComponent<FollowBaby>().doFollow);
+		World.TakeRewards(600); // the money
+		Assert.True(Host.RunUntil(() => UI_JunkGet_Simple.instance == null, 300));
+		World.TakeRewards(600); // the figurine
 		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState(), 600));
+		Assert.Equal(money + 50, InventoryManager.I().money);
+		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(FigurineLibrary.Get().GetFig(OobletSpecies.shrumbo, entry.rarity)));
+
+		// Nothing new to research: her refusal, and no scan.
+		Press(scanner);
+		Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC.instance != null && UI_DialogueBubble_NPC.instance.scrollingText.IsComplete()
+			&& UI_DialogueBubble_NPC.instance.scrollingText.GetComponent<TMPro.TMP_Text>().text == "rugnolia nothing new line", 1200));
+		Confirm();
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState(), 600));
+		Assert.Equal(1, Stats.Statistics.I().GetCountOfAction(Stats.ActionType.scanOoblet));
+		Assert.Single(WorldManager.I().rugnoliasResearch);
+		Assert.Equal(money + 50, InventoryManager.I().money);
 	}
 
 	// J36: a water-the-plants wildlands challenge wilts the wilds' plants when the level loads;
