@@ -559,7 +559,7 @@ public class CreatureTests
 	// the ticket and opens the creature list (a creature under level 10 is refused); the level-10
 	// follower chosen walks to the photo spot, is photographed, and its licence card is shown;
 	// closing it charges the fee and grants the permit; then a car is delivered in its box for the
-	// creature to drive, and play resumes.
+	// creature to drive, and play resumes. The next ticket, short of the fee, is refused.
 	[Fact]
 	public void J35_CounterTicketPhotographsTheCreatureForItsPermit()
 	{
@@ -638,7 +638,6 @@ public class CreatureTests
 		});
 		DMVCounter counter = Object.FindObjectOfType<DMVCounter>();
 		InventoryManager.I().money = 1000;
-
 		Press(counter);
 		Assert.NotNull(NewCutsceneSystem.instance);
 		Assert.True(Host.RunUntil(() => UI_GenericOobletList.instance != null && !UI_GenericOobletList.instance.opening, 1200));
@@ -663,6 +662,18 @@ public class CreatureTests
 		UI_GenericPlayerAcknowledge.instance.Acknowledge();
 		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && NewCutsceneSystem.instance == null, 1500));
 		Assert.Same(AssetRegistry.Load<OobletAccessory>("Assets/Data/Items/Oobmobile.asset"), po.stats.WornAccessoryOfType(OobletAccessory.AccessoryType.car));
+
+		// The 200 left is short of the fee for the next creature: the ticket's cutscene ends on
+		// the player's line, with no creature list, no permit and no charge.
+		World.RegisterNPCBubble<UI_DialogueBubble_Player_Zoom>((panelRoot, zoom) => zoom.dialogueBubble = zoom.bubbleRoot);
+		young.stats.level = 10;
+		Press(counter);
+		Assert.True(Host.RunUntil(() => UI_DialogueBubble_Player_Zoom.instance != null && UI_DialogueBubble_Player_Zoom.instance.scrollingText.IsComplete(), 1200));
+		Assert.True(UI_GenericOobletList.instance == null);
+		Confirm();
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && NewCutsceneSystem.instance == null, 1500));
+		Assert.False(young.stats.hasDrivingPermit);
+		Assert.Equal(1000 - DMVCounter.costOfLicense, InventoryManager.I().money);
 	}
 
 	/// <summary>The herd's challenge popup (favourite-food list with its row template), as its prefab lays it out.</summary>
