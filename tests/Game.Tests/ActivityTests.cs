@@ -437,6 +437,23 @@ public class ActivityTests
 		World.TakeRewards(600);
 		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(teacup));
 
+		// The second play of the day opens a new, shuffled medium board (3 by 2); the player backs
+		// out of it. With two played, the third opens the hard one (3 by 3).
+		Assert.True(Host.RunUntil(() => UIManager.I().GetOpenPanel<UI_MinigameTypesetting>() == null, 120));
+		Act(press, 0);
+		panel = UIManager.I().GetOpenPanel<UI_MinigameTypesetting>();
+		Assert.NotNull(panel);
+		Assert.Equal(6, panel.GetComponentInChildren<ListBehaviourHandler>().uiList.currentSize);
+		Assert.Equal(6, Assert.Single(WorldManager.I().slidingPuzzleMinigame).currentPositions.Length);
+		World.Press(RewiredConsts.Action.Cancel);
+		Assert.True(Host.RunUntil(() => UIManager.I().GetOpenPanel<UI_MinigameTypesetting>() == null, 120));
+		WorldManager.I().typeSettingMinigameTimesPlayed = 2;
+		Act(press, 0);
+		panel = UIManager.I().GetOpenPanel<UI_MinigameTypesetting>();
+		Assert.NotNull(panel);
+		Assert.Equal(9, panel.GetComponentInChildren<ListBehaviourHandler>().uiList.currentSize);
+		World.Press(RewiredConsts.Action.Cancel);
+
 		// The fourth play of the day is refused.
 		WorldManager.I().typeSettingMinigameTimesPlayed = 3;
 		Host.RunUntil(() => UIManager.I().GetOpenPanel<UI_MinigameTypesetting>() == null, 120);
