@@ -1487,12 +1487,7 @@ public class ActivityTests
 			panel.chosenBaitT = World.Contained(root, "chosenBait");
 			panel.itemName = new TMP_Text[] { World.Child<TextMeshProUGUI>(root, "itemName") };
 		});
-		new GameObject("bobb").AddComponent<MeshRenderer>();
-		new GameObject("ripples").AddComponent<ParticleSystem>();
-		FishingSpot spot = new GameObject("fishingSpot").AddComponent<FishingSpot>();
-		spot.playerHook = World.Child<Transform>(spot.gameObject, "playerHook");
-		spot.playerHook.position = new Vector3(3, 0, 4);
-		spot.rodPrefab = new GameObject("rod"); // the rod's cast and reel are animation (see below)
+		FishingSpot spot = Spot();
 		CollectableItem bait = ItemLibrary.Get().baits[0];
 		CollectableItem seaweed = Known("item-seaweed"); // the wildlands basic-bait table; had before, so it goes straight to the bag
 		InventoryContainer inv = InventoryManager.PlayerInv();
@@ -1527,6 +1522,43 @@ public class ActivityTests
 		Assert.Null(UI_Fishing.chosenBait);
 		Assert.Equal(UI_Fishing.State.chooseBait, panel.state);
 		Assert.Equal(1, inv.NumberOfThisItem(seaweed));
+
+		// The player leaves the spot (cancel) and walks to the port, whose own spot (its camera
+		// set, its catch table) fishes the same way.
+		World.Press(RewiredConsts.Action.Cancel);
+		Assert.True(Host.RunUntil(() => UI_Fishing.instance == null, 120));
+		World.RegisterFader();
+		FishingSpot port = null;
+		World.RegisterLevel(SceneTag.portForward.ToString(), delegate
+		{
+			new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+			port = Spot();
+		}, (SceneTag.playerFarm, Vector3.zero));
+		GameManager gm = GameManager.I();
+		gm.sceneTransition = new SceneTransition(SceneTag.portForward, 0.4f, 0.4f, SceneTransition.TravelMode.walk);
+		gm.BeginLoadScene();
+		Assert.True(Host.RunUntil(() => gm.InNormalState() && gm.sceneTransition == null, 900));
+		inv.Add(bait, 1);
+		Act(port, 0);
+		Assert.True(Host.RunUntil(() => UI_Fishing.instance != null, 120));
+		panel = UI_Fishing.instance;
+		panel.baitslbh.Submit(panel.baitslbh.uiList.items[0]);
+		panel.OKBtn();
+		Assert.Equal(UI_Fishing.State.fishing, panel.state);
+		UI_Fishing.ShowCatchState();
+		Assert.Equal(2, inv.NumberOfThisItem(seaweed));
+	}
+
+	/// <summary>A fishing spot as a level holds it: the bobber and ripples it finds by name, the player's stand point, the rod.</summary>
+	static FishingSpot Spot()
+	{
+		new GameObject("bobb").AddComponent<MeshRenderer>();
+		new GameObject("ripples").AddComponent<ParticleSystem>();
+		FishingSpot spot = new GameObject("fishingSpot").AddComponent<FishingSpot>();
+		spot.playerHook = World.Child<Transform>(spot.gameObject, "playerHook");
+		spot.playerHook.position = new Vector3(3, 0, 4);
+		spot.rodPrefab = new GameObject("rod"); // the rod's cast and reel are animation (see below)
+		return spot;
 	}
 
 	[Fact]
@@ -1534,9 +1566,7 @@ public class ActivityTests
 	{
 		NewGame();
 		World.RegisterErrorTip();
-		new GameObject("bobb").AddComponent<MeshRenderer>();
-		new GameObject("ripples").AddComponent<ParticleSystem>();
-		FishingSpot spot = new GameObject("fishingSpot").AddComponent<FishingSpot>();
+		FishingSpot spot = Spot();
 
 		Assert.False(spot.PlayerHasBait());
 		Act(spot, 0);
