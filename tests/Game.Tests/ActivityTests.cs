@@ -437,6 +437,23 @@ public class ActivityTests
 		World.TakeRewards(600);
 		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(teacup));
 
+		// The second play of the day opens a new, shuffled medium board (3 by 2); the player backs
+		// out of it. With two played, the third opens the hard one (3 by 3).
+		Assert.True(Host.RunUntil(() => UIManager.I().GetOpenPanel<UI_MinigameTypesetting>() == null, 120));
+		Act(press, 0);
+		panel = UIManager.I().GetOpenPanel<UI_MinigameTypesetting>();
+		Assert.NotNull(panel);
+		Assert.Equal(6, panel.GetComponentInChildren<ListBehaviourHandler>().uiList.currentSize);
+		Assert.Equal(6, Assert.Single(WorldManager.I().slidingPuzzleMinigame).currentPositions.Length);
+		World.Press(RewiredConsts.Action.Cancel);
+		Assert.True(Host.RunUntil(() => UIManager.I().GetOpenPanel<UI_MinigameTypesetting>() == null, 120));
+		WorldManager.I().typeSettingMinigameTimesPlayed = 2;
+		Act(press, 0);
+		panel = UIManager.I().GetOpenPanel<UI_MinigameTypesetting>();
+		Assert.NotNull(panel);
+		Assert.Equal(9, panel.GetComponentInChildren<ListBehaviourHandler>().uiList.currentSize);
+		World.Press(RewiredConsts.Action.Cancel);
+
 		// The fourth play of the day is refused.
 		WorldManager.I().typeSettingMinigameTimesPlayed = 3;
 		Host.RunUntil(() => UIManager.I().GetOpenPanel<UI_MinigameTypesetting>() == null, 120);
@@ -1229,6 +1246,29 @@ public class ActivityTests
 		Assert.Equal(1, globe.amt);
 		Assert.NotNull(UI_LookAtGlimmy.instance); // the new globe is shown
 		Assert.Equal(GameManager.GameState.cutscene, GameManager.I().currentState);
+
+		// Put away, the station is back at its first spot; two to the right (the panel's right
+		// input) is the third, whose exquisite globe (size 2) is made from the next figurine.
+		Host.RunUntil(() => !UI_LookAtGlimmy.instance.opening, 120);
+		World.Press(RewiredConsts.Action.Cancel);
+		Assert.True(Host.RunUntil(() => panel.state == "normal" && UI_LookAtGlimmy.instance == null, 120));
+		inv.Add(nurny, 5);
+		inv.Add(figurine, 1);
+		Assert.True(station.LookAtSnowGlobeInstance(1));
+		Assert.True(station.LookAtSnowGlobeInstance(1));
+		panel.Refresh(SnowglobeInteractor.spotLookingAt);
+		Assert.Equal(2, SnowglobeInteractor.spotLookingAt);
+		Assert.True(Host.RunUntil(() => panel.state == "normal", 60));
+		panel.TryMake();
+		picker = UI_FilteredInventoryList.instance;
+		picker.renderedItems.Submit(picker.renderedItems.uiList.items[0]);
+		UI_ConfirmationDialog.instance.Yes();
+		Assert.True(Host.RunUntil(() => panel.state == "take", 60 * 8));
+		Assert.NotNull(station.hooks[2].GetComponent<GlimmyGlobeSpot>().spawnedGlimmy.GetComponent<Snowglobe>().petals);
+		panel.DoTake();
+		Assert.Equal(0, inv.NumberOfThisItem(figurine));
+		Assert.Contains(inv.GetFilteredCells(item => item is RuntimeItem), cell => cell.template.referenceUUID == "runtime_gg_2_1_0");
+		Assert.NotNull(UI_LookAtGlimmy.instance);
 	}
 
 	// ---------------------------------------------------------------- J59 seasonal events
@@ -1447,12 +1487,7 @@ public class ActivityTests
 			panel.chosenBaitT = World.Contained(root, "chosenBait");
 			panel.itemName = new TMP_Text[] { World.Child<TextMeshProUGUI>(root, "itemName") };
 		});
-		new GameObject("bobb").AddComponent<MeshRenderer>();
-		new GameObject("ripples").AddComponent<ParticleSystem>();
-		FishingSpot spot = new GameObject("fishingSpot").AddComponent<FishingSpot>();
-		spot.playerHook = World.Child<Transform>(spot.gameObject, "playerHook");
-		spot.playerHook.position = new Vector3(3, 0, 4);
-		spot.rodPrefab = new GameObject("rod"); // the rod's cast and reel are animation (see below)
+		FishingSpot spot = Spot();
 		CollectableItem bait = ItemLibrary.Get().baits[0];
 		CollectableItem seaweed = Known("item-seaweed"); // the wildlands basic-bait table; had before, so it goes straight to the bag
 		InventoryContainer inv = InventoryManager.PlayerInv();
@@ -1487,6 +1522,43 @@ public class ActivityTests
 		Assert.Null(UI_Fishing.chosenBait);
 		Assert.Equal(UI_Fishing.State.chooseBait, panel.state);
 		Assert.Equal(1, inv.NumberOfThisItem(seaweed));
+
+		// The player leaves the spot (cancel) and walks to the port, whose own spot (its camera
+		// set, its catch table) fishes the same way.
+		World.Press(RewiredConsts.Action.Cancel);
+		Assert.True(Host.RunUntil(() => UI_Fishing.instance == null, 120));
+		World.RegisterFader();
+		FishingSpot port = null;
+		World.RegisterLevel(SceneTag.portForward.ToString(), delegate
+		{
+			new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+			port = Spot();
+		}, (SceneTag.playerFarm, Vector3.zero));
+		GameManager gm = GameManager.I();
+		gm.sceneTransition = new SceneTransition(SceneTag.portForward, 0.4f, 0.4f, SceneTransition.TravelMode.walk);
+		gm.BeginLoadScene();
+		Assert.True(Host.RunUntil(() => gm.InNormalState() && gm.sceneTransition == null, 900));
+		inv.Add(bait, 1);
+		Act(port, 0);
+		Assert.True(Host.RunUntil(() => UI_Fishing.instance != null, 120));
+		panel = UI_Fishing.instance;
+		panel.baitslbh.Submit(panel.baitslbh.uiList.items[0]);
+		panel.OKBtn();
+		Assert.Equal(UI_Fishing.State.fishing, panel.state);
+		UI_Fishing.ShowCatchState();
+		Assert.Equal(2, inv.NumberOfThisItem(seaweed));
+	}
+
+	/// <summary>A fishing spot as a level holds it: the bobber and ripples it finds by name, the player's stand point, the rod.</summary>
+	static FishingSpot Spot()
+	{
+		new GameObject("bobb").AddComponent<MeshRenderer>();
+		new GameObject("ripples").AddComponent<ParticleSystem>();
+		FishingSpot spot = new GameObject("fishingSpot").AddComponent<FishingSpot>();
+		spot.playerHook = World.Child<Transform>(spot.gameObject, "playerHook");
+		spot.playerHook.position = new Vector3(3, 0, 4);
+		spot.rodPrefab = new GameObject("rod"); // the rod's cast and reel are animation (see below)
+		return spot;
 	}
 
 	[Fact]
@@ -1494,9 +1566,7 @@ public class ActivityTests
 	{
 		NewGame();
 		World.RegisterErrorTip();
-		new GameObject("bobb").AddComponent<MeshRenderer>();
-		new GameObject("ripples").AddComponent<ParticleSystem>();
-		FishingSpot spot = new GameObject("fishingSpot").AddComponent<FishingSpot>();
+		FishingSpot spot = Spot();
 
 		Assert.False(spot.PlayerHasBait());
 		Act(spot, 0);

@@ -367,13 +367,17 @@ public class CreatureTests
 
 	// J34: with the scanner project running and the researcher away, the scanner says she isn't
 	// around; once she is in the lab, the scanner calls her over and her work dialogue runs the
-	// scan on the first unresearched follower, which records its species and rarity once.
+	// scan on the first unresearched follower, which records its species and rarity once and pays
+	// the common rarity's 50 and its figurine. A second visit with nothing new to research gets
+	// her refusal: no scan.
 	[Fact]
 	public void J34_ScannerResearchesTheFollowerOnce()
 	{
 		NewGame();
 		PlayerOoblet po = Own(OobletStats.Status.following);
 		World.RegisterItemAlert();
+		World.RegisterPanel<UI_GenericModal>((root, modal) => modal.randomizedColors = new[] { Color.white });
+		World.RegisterRewardPanel();
 		World.RegisterPanel<UI_InfoDialog>((root, dialog) => dialog.text = World.Child<TMPro.TextMeshProUGUI>(root, "text"));
 		World.RegisterNPC(NPCName.rugnolia);
 		World.RegisterNPCBubble<UI_DialogueBubble_NPC>();
@@ -406,6 +410,7 @@ public class CreatureTests
 		GameObject desk = new GameObject("rugnoliaDesk");
 		desk.transform.position = new Vector3(4, 0, 0);
 		WorldManager.I().InstanceNPC(NPCName.rugnolia, desk.transform, false, false);
+		int money = InventoryManager.I().money;
 		Press(scanner);
 		Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC.instance != null && UI_DialogueBubble_NPC.instance.scrollingText.IsComplete(), 1200));
 		Confirm();
@@ -415,7 +420,22 @@ public class CreatureTests
 		Assert.True(WorldManager.ResearchOoblet.OobletHasBeenResearched(po.stats));
 		Assert.False(WorldManager.ResearchOoblet.PlayerHasANonResearchedOoblet());
 		Assert.True(po.stats.OC().GetComponent<FollowBaby>().doFollow);
+		World.TakeRewards(600); // the money
+		Assert.True(Host.RunUntil(() => UI_JunkGet_Simple.instance == null, 300));
+		World.TakeRewards(600); // the figurine
 		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState(), 600));
+		Assert.Equal(money + 50, InventoryManager.I().money);
+		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(FigurineLibrary.Get().GetFig(OobletSpecies.shrumbo, entry.rarity)));
+
+		// Nothing new to research: her refusal, and no scan.
+		Press(scanner);
+		Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC.instance != null && UI_DialogueBubble_NPC.instance.scrollingText.IsComplete()
+			&& UI_DialogueBubble_NPC.instance.scrollingText.GetComponent<TMPro.TMP_Text>().text == "rugnolia nothing new line", 1200));
+		Confirm();
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState(), 600));
+		Assert.Equal(1, Stats.Statistics.I().GetCountOfAction(Stats.ActionType.scanOoblet));
+		Assert.Single(WorldManager.I().rugnoliasResearch);
+		Assert.Equal(money + 50, InventoryManager.I().money);
 	}
 
 	// J36: a water-the-plants wildlands challenge wilts the wilds' plants when the level loads;
@@ -539,7 +559,7 @@ public class CreatureTests
 	// the ticket and opens the creature list (a creature under level 10 is refused); the level-10
 	// follower chosen walks to the photo spot, is photographed, and its licence card is shown;
 	// closing it charges the fee and grants the permit; then a car is delivered in its box for the
-	// creature to drive, and play resumes.
+	// creature to drive, and play resumes. The next ticket, short of the fee, is refused.
 	[Fact]
 	public void J35_CounterTicketPhotographsTheCreatureForItsPermit()
 	{
@@ -618,7 +638,6 @@ public class CreatureTests
 		});
 		DMVCounter counter = Object.FindObjectOfType<DMVCounter>();
 		InventoryManager.I().money = 1000;
-
 		Press(counter);
 		Assert.NotNull(NewCutsceneSystem.instance);
 		Assert.True(Host.RunUntil(() => UI_GenericOobletList.instance != null && !UI_GenericOobletList.instance.opening, 1200));
@@ -643,6 +662,18 @@ public class CreatureTests
 		UI_GenericPlayerAcknowledge.instance.Acknowledge();
 		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && NewCutsceneSystem.instance == null, 1500));
 		Assert.Same(AssetRegistry.Load<OobletAccessory>("Assets/Data/Items/Oobmobile.asset"), po.stats.WornAccessoryOfType(OobletAccessory.AccessoryType.car));
+
+		// The 200 left is short of the fee for the next creature: the ticket's cutscene ends on
+		// the player's line, with no creature list, no permit and no charge.
+		World.RegisterNPCBubble<UI_DialogueBubble_Player_Zoom>((panelRoot, zoom) => zoom.dialogueBubble = zoom.bubbleRoot);
+		young.stats.level = 10;
+		Press(counter);
+		Assert.True(Host.RunUntil(() => UI_DialogueBubble_Player_Zoom.instance != null && UI_DialogueBubble_Player_Zoom.instance.scrollingText.IsComplete(), 1200));
+		Assert.True(UI_GenericOobletList.instance == null);
+		Confirm();
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && NewCutsceneSystem.instance == null, 1500));
+		Assert.False(young.stats.hasDrivingPermit);
+		Assert.Equal(1000 - DMVCounter.costOfLicense, InventoryManager.I().money);
 	}
 
 	/// <summary>The herd's challenge popup (favourite-food list with its row template), as its prefab lays it out.</summary>
