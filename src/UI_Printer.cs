@@ -237,6 +237,7 @@ public class UI_Printer : UI_Panel, IRecordInstance
         // registers each handler again.
         lbh.renderDelegate += RenderOoblet;
         lbh.selectDelegate += SelectOoblet;
+        lbh.submitDelegate += (index, root) => SubmitOoblet(es.currentSelectedGameObject);
         lbh.FillList(allOobletTypes.Count);
 
         lbh_other.renderDelegate += RenderOther;

@@ -659,7 +659,7 @@ public class ActivityTests
 	}
 
 	[Fact]
-	public void J58_AFloppyUnlocksATrinketThatThePrinterPrintsForNurnies()
+	public void J58_AFloppyUnlocksATrinket_AndThePrinterPrintsTrinketsAndFigurinesForNurnies()
 	{
 		NewGame();
 		CameraRig();
@@ -714,6 +714,22 @@ public class ActivityTests
 		Assert.Equal(20, inv.NumberOfThisItem(nurny));
 		Assert.Equal(new Vector3(1, 0, 2), Player.instance.transform.position);
 		Assert.Equal(GameManager.GameState.normal, GameManager.I().currentState);
+
+		// Once the shrumbo is researched, pressing its common figurine on the figurines tab asks to print it for 5 nurnies.
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+		WorldManager.I().rugnoliasResearch.Add(new WorldManager.ResearchOoblet { species = OobletSpecies.shrumbo, rarity = OobletSpeciesData.SpeciesVariation.Rarity.common });
+		CollectableItem figurine = Known("item-figurine-shrumbo");
+		Act(printer, 0);
+		Assert.True(Host.RunUntil(() => UI_Printer.instance != null, 200));
+		panel = UI_Printer.instance;
+		GameObject row = panel.lbh.uiList.items[0];
+		InputController.I().SelectThis(row.transform.Find("common").gameObject);
+		Host.RunFrames(2);
+		panel.lbh.Submit(row);
+		Assert.Equal("Print <color=#000000>Shrumbo</color> figurine for <color=#000000>5</color> nurnies?", UI_ConfirmationDialog.instance.text.text);
+		UI_ConfirmationDialog.instance.Yes();
+		Assert.True(Host.RunUntil(() => inv.NumberOfThisItem(figurine) == 1, 400, 0.05f));
+		Assert.Equal(15, inv.NumberOfThisItem(nurny));
 	}
 
 	[Fact]
