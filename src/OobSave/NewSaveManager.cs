@@ -80,9 +80,9 @@ namespace OobSave
         {
             string path = FOLDER_SAVEDATA + "/"+gameName+"/"+index.ToString()+".sav";
 
-            // A retry rewrites the same path and JSON but drops successAction. So after a retried
-            // success, the follow-up, such as the TOC write from SaveGame, does not run.
-            System.Action retryAction = () => WriteFile_Game(gameName, index, json, logSave);
+            // A retry rewrites the same path and JSON and passes successAction on, so a retried
+            // success still runs the follow-up, such as the TOC write from SaveGame.
+            System.Action retryAction = () => WriteFile_Game(gameName, index, json, logSave, successAction);
             ServiceManager service = ServiceLocator.GetService<ServiceManager>();
             service.SaveFileAsync(path, json, (result) =>
             {
@@ -106,7 +106,7 @@ namespace OobSave
 
         public static void WriteFile_Image(string path, byte[] bytes, System.Action successAction = null)
         {
-            // As with game files, a retry passes no successAction.
+            // Unlike game files, a retry passes no successAction.
             System.Action retryAction = () => WriteFile_Image(path, bytes);
             ServiceManager service = ServiceLocator.GetService<ServiceManager>();
             service.SaveFileAsync(path, bytes, (result) =>

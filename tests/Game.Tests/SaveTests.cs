@@ -185,7 +185,7 @@ public class SaveTests
 	}
 
 	[Fact]
-	public void J6_SaveIsRefusedOutsideNormalPlayAndAStorageErrorOpensTheSaveErrorPanel()
+	public void J6_SaveIsRefusedOutsideNormalPlay_AndAfterAStorageErrorRetryListsTheGame()
 	{
 		string folder = NewGame();
 		GameManager.I().currentState = GameManager.GameState.battle;
@@ -202,6 +202,13 @@ public class SaveTests
 		NewSaveManager.I().SaveGame();
 		Assert.NotNull(UI_PlatformSaveError.instance);
 		Assert.True(UI_PlatformSaveError.instance.continueBtnGrp.activeSelf);
+
+		// The file moved out of the way, Retry writes the game and then the index the load list reads.
+		string name = MetaManager.I().gameName;
+		File.Delete(Path.Combine(folder, "SaveData", name));
+		UI_PlatformSaveError.instance.RetrySave();
+		Assert.True(File.Exists(SlotFile(folder, 1)));
+		Assert.Equal(1, TocOnDisk(folder).GetSave(name, false).latestSave);
 	}
 
 	// ---------------------------------------------------------------- J7 load, slots, index repair
