@@ -28,6 +28,12 @@ namespace UnityEngine
 			PlayerLoop.Frame(dt);
 		}
 
+		/// <summary>Clicks the IMGUI button labelled label in the next frame's OnGUI pass (the first one drawn with it), as a mouse click on it would.</summary>
+		public static void PressGUIButton(string label)
+		{
+			GUI.s_Pressed = label;
+		}
+
 		public static void RunFrames(int n, float dt = 1f / 60f)
 		{
 			for (int i = 0; i < n; i++) PlayerLoop.Frame(dt);
@@ -139,6 +145,7 @@ namespace UnityEngine
 			SceneManager.Reset();
 			AssetRegistry.ResetAdditions();
 			Time.Reset();
+			GUI.s_Pressed = null;
 			PlayerPrefs.ResetInMemory();
 			Application.ResetState();
 		}
@@ -167,6 +174,12 @@ namespace UnityEngine
 				{
 					if (IsRunning(mb) && mb.Messages.LateUpdate != null) MessageSet.Call(mb, mb.Messages.LateUpdate);
 				}
+				// Unity draws the IMGUI after the frame's updates; a pressed label lasts this one pass.
+				foreach (MonoBehaviour mb in s_Behaviours.ToArray())
+				{
+					if (IsRunning(mb) && mb.Messages.OnGUI != null) MessageSet.Call(mb, mb.Messages.OnGUI);
+				}
+				GUI.s_Pressed = null;
 				CoroutineRunner.ResumeEndOfFrame();
 				ProcessDestroys();
 				s_Behaviours.RemoveAll(b => b.m_Destroyed);

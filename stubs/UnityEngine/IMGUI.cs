@@ -1,4 +1,4 @@
-// Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIStyle, GUISkin, GUIUtility): nothing is drawn; buttons are never clicked and fields return what they were given. Written from how src/ calls it.
+// Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIStyle, GUISkin, GUIUtility): nothing is drawn; a button is clicked when the host presses its label for a frame (Host.PressGUIButton), fields return what they were given. Written from how src/ calls it.
 using System;
 
 namespace UnityEngine
@@ -50,15 +50,25 @@ namespace UnityEngine
 
 		public static Color color { get; set; } = Color.white;
 
-		public static bool Button(Rect position, string text) => false;
+		/// <summary>The label the host pressed for this frame's OnGUI pass; the first button drawn with it takes the click.</summary>
+		internal static string s_Pressed;
+
+		internal static bool Clicked(string text)
+		{
+			if (s_Pressed == null || s_Pressed != text) return false;
+			s_Pressed = null;
+			return true;
+		}
+
+		public static bool Button(Rect position, string text) => Clicked(text);
 	}
 
 	public class GUILayout
 	{
 		public static GUILayoutOption Width(float width) => new GUILayoutOption(width);
 
-		public static bool Button(string text, params GUILayoutOption[] options) => false;
-		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => false;
+		public static bool Button(string text, params GUILayoutOption[] options) => GUI.Clicked(text);
+		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => GUI.Clicked(text);
 		public static void Box(string text, params GUILayoutOption[] options) { }
 		public static void Box(Texture image, params GUILayoutOption[] options) { }
 		public static void Label(string text, params GUILayoutOption[] options) { }

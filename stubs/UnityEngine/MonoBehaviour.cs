@@ -149,7 +149,7 @@ namespace UnityEngine
 	{
 		private static readonly Dictionary<Type, MessageSet> s_Cache = new Dictionary<Type, MessageSet>();
 
-		public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy, OnApplicationQuit, OnApplicationFocus, OnApplicationPause;
+		public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, OnGUI, FixedUpdate, OnDisable, OnDestroy, OnApplicationQuit, OnApplicationFocus, OnApplicationPause;
 
 		public static MessageSet For(Type type)
 		{
@@ -164,6 +164,7 @@ namespace UnityEngine
 					Start = Find(type, stop, "Start", 0),
 					Update = Find(type, stop, "Update", 0),
 					LateUpdate = Find(type, stop, "LateUpdate", 0),
+					OnGUI = Find(type, stop, "OnGUI", 0),
 					FixedUpdate = Find(type, stop, "FixedUpdate", 0),
 					OnDisable = Find(type, stop, "OnDisable", 0),
 					OnDestroy = Find(type, stop, "OnDestroy", 0),

@@ -1259,28 +1259,10 @@ public class ActivityTests
 		NewGame();
 	}
 
-	/// <summary>Runs body with a fresh Documents folder for NewGameOn's token file (XDG_DOCUMENTS_DIR: the user's Documents on Linux).</summary>
-	static void InDocuments(Action<string> body)
-	{
-		string documents = Directory.CreateTempSubdirectory("documents").FullName;
-		string before = Environment.GetEnvironmentVariable("XDG_DOCUMENTS_DIR");
-		Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", documents);
-		try
-		{
-			body(documents);
-		}
-		finally
-		{
-			Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", before);
-			File.Delete(documents + "\\stelboo.txt");
-			Directory.Delete(documents);
-		}
-	}
-
 	[Fact]
 	public void J59_TheHalloweenChainRunsOnADateInItsSeasonAndNotAfterIt()
 	{
-		InDocuments(delegate(string documents)
+		World.InDocuments(delegate(string documents)
 		{
 			NewGameOn(documents, "10/1/2026"); // the season's first day
 			Assert.Equal(new DateTime(2026, 10, 1, 1, 1, 1), GameManager.Date());
@@ -1316,7 +1298,7 @@ public class ActivityTests
 	[Fact]
 	public void J59_FestiveDecorShowsFromDecemberToTheTenthOfJanuaryAndWinterCountsOnlyTheirFirstTenDays()
 	{
-		InDocuments(delegate(string documents)
+		World.InDocuments(delegate(string documents)
 		{
 			NewGameOn(documents, "12/20/2026");
 			Assert.True(GameManager.FestiveDate());
@@ -1369,7 +1351,7 @@ public class ActivityTests
 	[Fact]
 	public void J59_ReadingTheGraveSignInTheSeasonStartsTheGraveSecretWhoseGraveBlinksAtNight()
 	{
-		InDocuments(delegate(string documents)
+		World.InDocuments(delegate(string documents)
 		{
 			NewGameOn(documents, "10/20/2026");
 			CameraRig();

@@ -407,6 +407,32 @@ public class InputTests
 		Assert.False(shop.shopIsOpen);
 	}
 
+	/// <summary>A click on the IMGUI button labelled label, in the next frame's OnGUI pass.</summary>
+	static void Click(string label)
+	{
+		Host.PressGUIButton(label);
+		Host.Frame();
+	}
+
+	[Fact]
+	public void J12_WithTheDeveloperTokenTheDebugMenuButtonOpensPagesThatChangeTheGame()
+	{
+		World.InDocuments(delegate(string documents)
+		{
+			System.IO.File.WriteAllText(documents + "\\stelboo.txt", "developer");
+			Rewired.Player player = NewGame();
+			OnTheFarm();
+			DebugGui();
+			Press(player, RAction.DebugMenu);
+
+			// The GameManager page (its mode button) and its hour++ button: the clock an hour on.
+			int time = GameManager.I().timeOfDayInTicks;
+			Click("GameManager");
+			Click("hour++");
+			Assert.InRange(GameManager.I().timeOfDayInTicks - time, 60, 61);
+		});
+	}
+
 	// ---------------------------------------------------------------- J13 audio
 
 	/// <summary>The 2D source prefab the audio library names, and a one-layer track for a music tag.</summary>

@@ -445,6 +445,27 @@ public static class World
 		return folder;
 	}
 
+	/// <summary>
+	/// Runs body with a fresh Documents folder (XDG_DOCUMENTS_DIR: the user's Documents on Linux) for
+	/// the game's developer token file (DebugGUI.TokenFile: "stelboo.txt" after a backslash in it).
+	/// </summary>
+	public static void InDocuments(Action<string> body)
+	{
+		string documents = System.IO.Directory.CreateTempSubdirectory("documents").FullName;
+		string before = Environment.GetEnvironmentVariable("XDG_DOCUMENTS_DIR");
+		Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", documents);
+		try
+		{
+			body(documents);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", before);
+			System.IO.File.Delete(documents + "\\stelboo.txt");
+			System.IO.Directory.Delete(documents);
+		}
+	}
+
 	/// <summary>A private [SerializeField] of a prefab's component, filled as the prefab file would (the game offers no other way in).</summary>
 	public static void Fill(object target, string field, object value)
 	{
