@@ -1,5 +1,6 @@
-// Stand-in for Unity's physics types (Rigidbody, colliders, Physics queries, Collision, RaycastHit, joints): values are kept, nothing is simulated and casts hit nothing. Written from how src/ calls them.
+// Stand-in for Unity's physics types (Rigidbody, colliders, Physics queries, Collision, RaycastHit, joints): values are kept and nothing is simulated; casts test the enabled colliders' world bounds. Written from how src/ calls them.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -64,7 +65,18 @@ namespace UnityEngine
 		public bool isTrigger { get; set; }
 		public PhysicMaterial sharedMaterial { get; set; }
 
-		public Bounds bounds => new Bounds(transform.TransformPoint(LocalCenter), Vector3.Scale(LocalSize, transform.lossyScale));
+		// The world axis-aligned box around the collider's shape: its centre and size (a negative
+		// size counts as its magnitude) through its transform.
+		public Bounds bounds => WorldBounds(transform.TransformPoint, LocalCenter, LocalSize);
+
+		internal static Bounds WorldBounds(Func<Vector3, Vector3> toWorld, Vector3 center, Vector3 size)
+		{
+			Vector3 e = new Vector3(Math.Abs(size.x), Math.Abs(size.y), Math.Abs(size.z)) * 0.5f;
+			var b = new Bounds(toWorld(center), Vector3.zero);
+			for (int i = 0; i < 8; i++)
+				b.Encapsulate(toWorld(center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
+			return b;
+		}
 
 		internal virtual Vector3 LocalCenter => Vector3.zero;
 		internal virtual Vector3 LocalSize => Vector3.zero;
@@ -130,25 +142,85 @@ namespace UnityEngine
 		public Vector3 relativeVelocity { get; internal set; }
 	}
 
-	// There is no physics world here: every query finds nothing.
+	// No physics world is simulated: a cast tests the world bounds (Collider.bounds) of the enabled
+	// colliders on active objects whose layer is in the mask. Triggers count, as by Unity's default.
 	public class Physics
 	{
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
 		{
-			hitInfo = new RaycastHit();
-			return false;
+			RaycastHit[] hits = RaycastAll(ray, maxDistance, layerMask);
+			hitInfo = hits.Length > 0 ? hits[0] : new RaycastHit();
+			return hits.Length > 0;
 		}
 
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
 		{
-			hitInfo = new RaycastHit();
-			return false;
+			return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
 		}
 
-		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask) => new RaycastHit[0];
+		// Nearest first. As in Unity, a ray that starts inside a collider does not hit it.
+		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask)
+		{
+			var hits = new List<RaycastHit>();
+			foreach (Collider c in Colliders(layerMask))
+			{
+				Bounds b = c.bounds;
+				if (!b.Contains(ray.origin) && Enters(b, ray, out float distance, out Vector3 normal) && distance <= maxDistance)
+					hits.Add(new RaycastHit { collider = c, point = ray.origin + ray.direction * distance, normal = normal, distance = distance });
+			}
+			hits.Sort((a, b) => a.distance.CompareTo(b.distance));
+			return hits.ToArray();
+		}
 
-		public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation) => new Collider[0];
+		// Every layer, as Unity's default mask for overlaps; boxes that only touch do not overlap.
+		public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation)
+		{
+			Bounds box = Collider.WorldBounds(p => center + orientation * p, Vector3.zero, halfExtents * 2f);
+			var found = new List<Collider>();
+			foreach (Collider c in Colliders(~0))
+			{
+				Bounds b = c.bounds;
+				if (b.min.x < box.max.x && box.min.x < b.max.x && b.min.y < box.max.y && box.min.y < b.max.y && b.min.z < box.max.z && box.min.z < b.max.z)
+					found.Add(c);
+			}
+			return found.ToArray();
+		}
 
 		public static void IgnoreCollision(Collider collider1, Collider collider2) { }
+
+		static IEnumerable<Collider> Colliders(int layerMask)
+		{
+			foreach (Collider c in Object.FindObjectsOfType<Collider>())
+				if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0) yield return c;
+		}
+
+		// The slab test: where the ray enters the box, and the face it enters through.
+		static bool Enters(Bounds b, Ray ray, out float distance, out Vector3 normal)
+		{
+			float[] o = { ray.origin.x, ray.origin.y, ray.origin.z }, d = { ray.direction.x, ray.direction.y, ray.direction.z };
+			float[] mn = { b.min.x, b.min.y, b.min.z }, mx = { b.max.x, b.max.y, b.max.z };
+			float enter = float.NegativeInfinity, exit = float.PositiveInfinity;
+			int face = 0;
+			for (int i = 0; i < 3; i++)
+			{
+				if (Math.Abs(d[i]) < 1e-8f)
+				{
+					if (o[i] < mn[i] || o[i] > mx[i]) enter = float.PositiveInfinity;
+					continue;
+				}
+				float t1 = (mn[i] - o[i]) / d[i], t2 = (mx[i] - o[i]) / d[i];
+				if (Math.Min(t1, t2) > enter)
+				{
+					enter = Math.Min(t1, t2);
+					face = i;
+				}
+				exit = Math.Min(exit, Math.Max(t1, t2));
+			}
+			float[] n = new float[3];
+			n[face] = d[face] > 0f ? -1f : 1f;
+			normal = new Vector3(n[0], n[1], n[2]);
+			distance = enter;
+			return enter >= 0f && enter <= exit;
+		}
 	}
 }

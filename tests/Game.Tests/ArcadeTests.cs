@@ -957,8 +957,9 @@ public class ArcadeTests
 	}
 
 	/// <summary>
-	/// The pen cabinet's scene: a 4x3 board (columns x -2..1, rows z -1..1), its camera rig and
-	/// screen shake, and the tile, ball, player, wall, wall-segment and dust prefabs.
+	/// The pen cabinet's scene: a 4x4 board (columns x -2..1, rows z -2..1; sides even, as with an
+	/// odd side the far edge would sit on the last row), its camera rig and screen shake, and the
+	/// tile, ball, player, wall, wall-segment and dust prefabs.
 	/// </summary>
 	static void HerderScene()
 	{
@@ -1017,7 +1018,7 @@ public class ArcadeTests
 		scene.SetActive(false);
 		var manager = scene.AddComponent<Minigames.ArcadeHerder.ArcadeHerderManager>();
 		manager.boardSizeX = 4;
-		manager.boardSizeY = 3;
+		manager.boardSizeY = 4;
 		World.Fill(manager, "gameCamera", World.Child<Camera>(World.Child<Transform>(scene, "cameraGrp").gameObject, "camera"));
 		World.Fill(manager, "tilePrefab", tile);
 		World.Fill(manager, "ballPrefab", ball);
@@ -1040,11 +1041,11 @@ public class ArcadeTests
 	}
 
 	/// <summary>
-	/// The arcade button builds a wall where the herder stands; its two spawners lay a segment each
-	/// way (three across the three-row board). The next step would reach the board's edge, whose
-	/// collider the engine's raycast finds: each spawner stops there and reports to the wall.
+	/// The arcade button builds a wall where the herder stands; its two spawners lay segments each
+	/// way until their raycast finds the board's edge, where each stops and reports to the wall:
+	/// four segments across the four-row board, finished (or, with finished false, still growing).
 	/// </summary>
-	static Minigames.ArcadeHerder.ArcadeHerderWall BuildWall(bool reachEdges = true)
+	static Minigames.ArcadeHerder.ArcadeHerderWall BuildWall(bool finished = true)
 	{
 		var rewired = Services.ServiceManager.GetRewiredPlayer();
 		rewired.SetButton(RewiredConsts.Action.ArcadeButton1, true);
@@ -1052,15 +1053,9 @@ public class ArcadeTests
 		Host.Frame();
 		rewired.SetButton(RewiredConsts.Action.ArcadeButton1, false);
 		Minigames.ArcadeHerder.ArcadeHerderWall wall = null;
-		Assert.True(Host.RunUntil(() => (wall = UnityEngine.Object.FindObjectsOfType<Minigames.ArcadeHerder.ArcadeHerderWall>().FirstOrDefault(w => !earlier.Contains(w) && w.GetComponentsInChildren<Minigames.ArcadeHerder.ArcadeHerderWallSegment>().Length == 3 && w.Colliders == null)) != null, 60));
-		if (reachEdges)
-		{
-			foreach (var spawner in wall.GetComponentsInChildren<Minigames.ArcadeHerder.ArcadeHerderWallSpawner>())
-			{
-				spawner.StopAllCoroutines();
-				wall.OnSpawnerComplete();
-			}
-		}
+		Assert.True(Host.RunUntil(() => (wall = UnityEngine.Object.FindObjectsOfType<Minigames.ArcadeHerder.ArcadeHerderWall>().FirstOrDefault(w => !earlier.Contains(w) && (finished ? w.Colliders != null : w.GetComponentsInChildren<Minigames.ArcadeHerder.ArcadeHerderWallSegment>().Length > 1))) != null, 60));
+		Assert.Equal(finished ? 4 : 3, wall.GetComponentsInChildren<Minigames.ArcadeHerder.ArcadeHerderWallSegment>().Length);
+		Assert.Equal(finished, wall.Colliders != null);
 		return wall;
 	}
 
@@ -1080,12 +1075,12 @@ public class ArcadeTests
 		var start = Minigames.ArcadeHerder.UI_ArcadeHerder_StartScreen.instance;
 		Assert.NotNull(start);
 
-		// Start takes the token; level 1 lays the 12 tiles, one plob and the herder.
+		// Start takes the token; level 1 lays the 16 tiles, one plob and the herder.
 		start.OnStartBtn();
 		Assert.True(Host.RunUntil(() => manager.IsPlaying && Minigames.ArcadeHerder.ArcadeHerderPlayer.instance != null, 120));
 		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(Item(Token)));
 		Assert.Equal(1, manager.CurrentLevel());
-		Assert.Equal(12, manager.Tiles.Length);
+		Assert.Equal(16, manager.Tiles.Length);
 		Assert.Single(manager.Balls);
 
 		// Walls across the board next to the plob, on its larger side, pen it in: the wall's tiles and
