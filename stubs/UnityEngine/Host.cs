@@ -146,6 +146,7 @@ namespace UnityEngine
 			AssetRegistry.ResetAdditions();
 			Time.Reset();
 			GUI.s_Pressed = null;
+			QualitySettings.Reset();
 			PlayerPrefs.ResetInMemory();
 			Application.ResetState();
 		}

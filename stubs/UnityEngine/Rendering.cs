@@ -538,12 +538,37 @@ namespace UnityEngine
 		public static Color ambientGroundColor { get; set; }
 	}
 
+	// The project's quality levels, which Unity reads from ProjectSettings/QualitySettings.asset:
+	// here that file (JSON) beside the data files' Assets folder. A reset world starts again on the
+	// file's current level.
 	public sealed class QualitySettings : Object
 	{
-		static int level = 5;
+		[Serializable]
+		internal sealed class ProjectFile
+		{
+			public int m_CurrentQuality;
+			public Level[] m_QualitySettings;
+		}
 
-		public static string[] names => new[] { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
-		public static int GetQualityLevel() => level;
+		[Serializable]
+		internal sealed class Level
+		{
+			public string name;
+		}
+
+		static ProjectFile s_Project;
+		static int level = -1;
+
+		static ProjectFile Project() => s_Project ??= JsonUtility.FromJson<ProjectFile>(System.IO.File.ReadAllText(System.IO.Path.Combine(AssetRegistry.DataRoot, "ProjectSettings", "QualitySettings.asset")));
+
+		internal static void Reset()
+		{
+			s_Project = null;
+			level = -1;
+		}
+
+		public static string[] names => Array.ConvertAll(Project().m_QualitySettings, l => l.name);
+		public static int GetQualityLevel() => level >= 0 ? level : level = Project().m_CurrentQuality;
 		public static void SetQualityLevel(int index) => level = Mathf.Clamp(index, 0, names.Length - 1);
 		public static int antiAliasing { get; set; }
 		public static int pixelLightCount { get; set; } = 4;

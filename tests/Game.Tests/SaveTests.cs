@@ -384,12 +384,14 @@ public class SaveTests
 		UIManager.I().GetPanel<UI_PauseMenu>().OpenSettings();
 		UI_Settings settings = UI_Settings.instance;
 		Assert.Equal(1f, settings.desiredMusicVol);
+		Assert.Equal("fantastic", settings.graphicsQualityText.text); // the project's starting quality level
 
 		settings.MusicInc(-10);
 		settings.SFXInc(-25);
 		settings.ResolutionInc(2);
 		settings.WindowedToggle();
 		settings.QualitySettingsInc(-2);
+		Assert.Equal("good", settings.graphicsQualityText.text);
 		settings.FarmModeToggle();
 		// Volumes are heard at once, the rest waits for Apply.
 		Assert.True(ServiceSingleton<AudioManager>.I().audioMixer.GetFloat("userMusicVolume", out float music));
@@ -400,6 +402,7 @@ public class SaveTests
 		Assert.Equal(new[] { 1280, 720 }, new[] { Screen.width, Screen.height });
 		Assert.False(Screen.fullScreen);
 		Assert.Equal(settings.desiredGraphicsQuality, QualitySettings.GetQualityLevel());
+		Assert.Equal(MetaManager.Quality.pc_good, MetaManager.GetCurrentQuality());
 		var onDisk = JsonUtility.FromJson<MetaManager.UserPreferences>(File.ReadAllText(Path.Combine(folder, NewSaveManager.oobletsPrefsPath)));
 		Assert.Equal(0.8f, onDisk.musicVolume, 3);
 		Assert.Equal(0.5f, onDisk.sfxVolume, 3);
