@@ -676,7 +676,7 @@ public class ActivityTests
 	}
 
 	[Fact]
-	public void J58_AFloppyUnlocksATrinketThatThePrinterPrintsForNurnies()
+	public void J58_AFloppyUnlocksATrinket_AndThePrinterPrintsTrinketsAndFigurinesForNurnies()
 	{
 		NewGame();
 		CameraRig();
@@ -731,6 +731,22 @@ public class ActivityTests
 		Assert.Equal(20, inv.NumberOfThisItem(nurny));
 		Assert.Equal(new Vector3(1, 0, 2), Player.instance.transform.position);
 		Assert.Equal(GameManager.GameState.normal, GameManager.I().currentState);
+
+		// Once the shrumbo is researched, pressing its common figurine on the figurines tab asks to print it for 5 nurnies.
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+		WorldManager.I().rugnoliasResearch.Add(new WorldManager.ResearchOoblet { species = OobletSpecies.shrumbo, rarity = OobletSpeciesData.SpeciesVariation.Rarity.common });
+		CollectableItem figurine = Known("item-figurine-shrumbo");
+		Act(printer, 0);
+		Assert.True(Host.RunUntil(() => UI_Printer.instance != null, 200));
+		panel = UI_Printer.instance;
+		GameObject row = panel.lbh.uiList.items[0];
+		InputController.I().SelectThis(row.transform.Find("common").gameObject);
+		Host.RunFrames(2);
+		panel.lbh.Submit(row);
+		Assert.Equal("Print <color=#000000>Shrumbo</color> figurine for <color=#000000>5</color> nurnies?", UI_ConfirmationDialog.instance.text.text);
+		UI_ConfirmationDialog.instance.Yes();
+		Assert.True(Host.RunUntil(() => inv.NumberOfThisItem(figurine) == 1, 400, 0.05f));
+		Assert.Equal(15, inv.NumberOfThisItem(nurny));
 	}
 
 	[Fact]
@@ -1283,28 +1299,10 @@ public class ActivityTests
 		NewGame();
 	}
 
-	/// <summary>Runs body with a fresh Documents folder for NewGameOn's token file (XDG_DOCUMENTS_DIR: the user's Documents on Linux).</summary>
-	static void InDocuments(Action<string> body)
-	{
-		string documents = Directory.CreateTempSubdirectory("documents").FullName;
-		string before = Environment.GetEnvironmentVariable("XDG_DOCUMENTS_DIR");
-		Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", documents);
-		try
-		{
-			body(documents);
-		}
-		finally
-		{
-			Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", before);
-			File.Delete(documents + "\\stelboo.txt");
-			Directory.Delete(documents);
-		}
-	}
-
 	[Fact]
 	public void J59_TheHalloweenChainRunsOnADateInItsSeasonAndNotAfterIt()
 	{
-		InDocuments(delegate(string documents)
+		World.InDocuments(delegate(string documents)
 		{
 			NewGameOn(documents, "10/1/2026"); // the season's first day
 			Assert.Equal(new DateTime(2026, 10, 1, 1, 1, 1), GameManager.Date());
@@ -1340,7 +1338,7 @@ public class ActivityTests
 	[Fact]
 	public void J59_FestiveDecorShowsFromDecemberToTheTenthOfJanuaryAndWinterCountsOnlyTheirFirstTenDays()
 	{
-		InDocuments(delegate(string documents)
+		World.InDocuments(delegate(string documents)
 		{
 			NewGameOn(documents, "12/20/2026");
 			Assert.True(GameManager.FestiveDate());
@@ -1393,7 +1391,7 @@ public class ActivityTests
 	[Fact]
 	public void J59_ReadingTheGraveSignInTheSeasonStartsTheGraveSecretWhoseGraveBlinksAtNight()
 	{
-		InDocuments(delegate(string documents)
+		World.InDocuments(delegate(string documents)
 		{
 			NewGameOn(documents, "10/20/2026");
 			CameraRig();

@@ -185,7 +185,7 @@ public class SaveTests
 	}
 
 	[Fact]
-	public void J6_SaveIsRefusedOutsideNormalPlayAndAStorageErrorOpensTheSaveErrorPanel()
+	public void J6_SaveIsRefusedOutsideNormalPlay_AndAfterAStorageErrorRetryListsTheGame()
 	{
 		string folder = NewGame();
 		GameManager.I().currentState = GameManager.GameState.battle;
@@ -202,6 +202,13 @@ public class SaveTests
 		NewSaveManager.I().SaveGame();
 		Assert.NotNull(UI_PlatformSaveError.instance);
 		Assert.True(UI_PlatformSaveError.instance.continueBtnGrp.activeSelf);
+
+		// The file moved out of the way, Retry writes the game and then the index the load list reads.
+		string name = MetaManager.I().gameName;
+		File.Delete(Path.Combine(folder, "SaveData", name));
+		UI_PlatformSaveError.instance.RetrySave();
+		Assert.True(File.Exists(SlotFile(folder, 1)));
+		Assert.Equal(1, TocOnDisk(folder).GetSave(name, false).latestSave);
 	}
 
 	// ---------------------------------------------------------------- J7 load, slots, index repair
@@ -377,12 +384,14 @@ public class SaveTests
 		UIManager.I().GetPanel<UI_PauseMenu>().OpenSettings();
 		UI_Settings settings = UI_Settings.instance;
 		Assert.Equal(1f, settings.desiredMusicVol);
+		Assert.Equal("fantastic", settings.graphicsQualityText.text); // the project's starting quality level
 
 		settings.MusicInc(-10);
 		settings.SFXInc(-25);
 		settings.ResolutionInc(2);
 		settings.WindowedToggle();
 		settings.QualitySettingsInc(-2);
+		Assert.Equal("good", settings.graphicsQualityText.text);
 		settings.FarmModeToggle();
 		// Volumes are heard at once, the rest waits for Apply.
 		Assert.True(ServiceSingleton<AudioManager>.I().audioMixer.GetFloat("userMusicVolume", out float music));
@@ -393,6 +402,7 @@ public class SaveTests
 		Assert.Equal(new[] { 1280, 720 }, new[] { Screen.width, Screen.height });
 		Assert.False(Screen.fullScreen);
 		Assert.Equal(settings.desiredGraphicsQuality, QualitySettings.GetQualityLevel());
+		Assert.Equal(MetaManager.Quality.pc_good, MetaManager.GetCurrentQuality());
 		var onDisk = JsonUtility.FromJson<MetaManager.UserPreferences>(File.ReadAllText(Path.Combine(folder, NewSaveManager.oobletsPrefsPath)));
 		Assert.Equal(0.8f, onDisk.musicVolume, 3);
 		Assert.Equal(0.5f, onDisk.sfxVolume, 3);
