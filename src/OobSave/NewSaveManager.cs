@@ -106,8 +106,9 @@ namespace OobSave
 
         public static void WriteFile_Image(string path, byte[] bytes, System.Action successAction = null)
         {
-            // Unlike game files, a retry passes no successAction.
-            System.Action retryAction = () => WriteFile_Image(path, bytes);
+            // As with game files, a retry passes successAction on (the thumb and adjusted photo
+            // written after the full one).
+            System.Action retryAction = () => WriteFile_Image(path, bytes, successAction);
             ServiceManager service = ServiceLocator.GetService<ServiceManager>();
             service.SaveFileAsync(path, bytes, (result) =>
             {
