@@ -1069,10 +1069,6 @@ public class ArcadeTests
 	{
 		NewGame();
 		RegisterHerderPanels();
-		// The HUD's crate count writes the controls glyph for the secondary button, which the game
-		// finds through DataLibrary's input-sprite library (linked here only: linking it in the shared
-		// DataLibrary data file sends other jobs' panels down paths that are not ready yet).
-		DataLibrary.Get().inputSpritesLibrary = AssetRegistry.Load<InputSpritesLibrary>("Assets/Data/Libraries/InputSpritesLibrary.asset");
 		InventoryManager.PlayerInv().Add(Item(Token), 1);
 		ArcadeMinigamesManager.SetTicketsOwed(0, false);
 		EnterCabinet(SceneTag.arcade_herder, "a", HerderScene);

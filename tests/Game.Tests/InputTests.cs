@@ -199,6 +199,12 @@ public class InputTests
 		ActionBinderObject binder = Binder(panel, RAction.Context1);
 		Assert.NotNull(binder);
 		Assert.Null(binder.actionElementMap1);
+		// The HUD's button hints (icon switchers in its prefab) show the unbound action's error glyph.
+		RemappingAssetSwitcher hint = new GameObject("hint", typeof(Image)).AddComponent<RemappingAssetSwitcher>();
+		hint.actionName = "Context1";
+		ControlSchemeAssetSwitcher primary = new GameObject("primary", typeof(Image)).AddComponent<ControlSchemeAssetSwitcher>();
+		Host.Frame();
+		Assert.Same(InputSpritesLibrary.GetErrorSprite(), hint.GetComponent<Image>().sprite);
 
 		Rebind(panel, binder, KeyCode.P);
 		Assert.Equal(KeyCode.P, binder.actionElementMap1.keyCode);
@@ -206,7 +212,10 @@ public class InputTests
 		ControllerMap gameplay = player.controllers.maps.GetFirstMapInCategory(player.controllers.Keyboard, "Gameplay");
 		Assert.Single(gameplay.GetElementMapsWithAction(RAction.Context1));
 
+		// Apply switches the hints to the keyboard's P glyph and stores the binding.
 		panel.Apply();
+		Assert.Equal("P", hint.GetComponent<Image>().sprite.name);
+		Assert.Equal("P", primary.GetComponent<Image>().sprite.name);
 		Assert.Contains("\"keyCode\":112", PlayerPrefs.GetString("RewiredUserData"));
 		Assert.True(Host.RunUntil(() => UIManager.I().highestModal != panel, 300));
 
