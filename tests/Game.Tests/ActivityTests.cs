@@ -144,6 +144,7 @@ public class ActivityTests
 			p.transform.position = player.hand.position;
 		}
 		Assert.True(Host.RunUntil(() => InventoryManager.PlayerInv().NumberOfThisItem(nurny) == drops.Length, 600));
+		Assert.NotNull(GameObject.Find("Nurny").GetComponent<SpinAThing>()); // the new-item pop over the head
 	}
 
 	[Fact]
@@ -1042,7 +1043,7 @@ public class ActivityTests
 		});
 	}
 
-	/// <summary>The station as the scene holds it: four spots (bowl, clump slots, the player's stand point), one timed camera move.</summary>
+	/// <summary>The station as the scene holds it: four spots (bowl, clump slots, the player's stand point), a timed camera move and the made thing's spawn.</summary>
 	static SnowglobeInteractor GlobeStation()
 	{
 		GameObject go = new GameObject("snowglobeStation");
@@ -1060,7 +1061,9 @@ public class ActivityTests
 		station.animationActions = new[]
 		{
 			new SnowglobeInteractor.AnimationAction { type = "camera", obj = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset"), waitTime = 1 },
+			new SnowglobeInteractor.AnimationAction { type = "spawn", waitTime = 2 },
 		};
+		station.spawnTime = station.rotDur = 0.5f;
 		go.SetActive(true);
 		return station;
 	}
@@ -1104,6 +1107,8 @@ public class ActivityTests
 		Host.RunFrames(60 * 6);
 		Assert.Equal("making", panel.state); // the take button comes after 7 s
 		Assert.True(Host.RunUntil(() => panel.state == "take", 120));
+		Assert.NotNull(GameObject.Find("Plamp")); // the made plamp's mesh took the bowl's place
+		Assert.False(station.hooks[3].GetComponent<GlimmyGlobeSpot>().bowl.activeSelf);
 
 		panel.DoTake(); // the take button
 		Assert.Equal(1, inv.NumberOfThisItem(seaweed));
@@ -1196,8 +1201,6 @@ public class ActivityTests
 		GlobePanel();
 		GlobeParts();
 		SnowglobeInteractor station = GlobeStation();
-		station.animationActions = new[] { new SnowglobeInteractor.AnimationAction { type = "spawn", waitTime = 2 } };
-		station.spawnTime = station.rotDur = 0.5f;
 		FigurineItem figurine = (FigurineItem)Known("item-figurine-shrumbo");
 		CollectableItem nurny = Known("item-nurny");
 		InventoryContainer inv = InventoryManager.PlayerInv();
@@ -1447,12 +1450,33 @@ public class ActivityTests
 			panel.chosenBaitT = World.Contained(root, "chosenBait");
 			panel.itemName = new TMP_Text[] { World.Child<TextMeshProUGUI>(root, "itemName") };
 		});
-		new GameObject("bobb").AddComponent<MeshRenderer>();
+		// The scene's bobber rig (its animated hook holds the bobber and the line's end) and ripples.
+		Transform hook = World.Child<Transform>(new GameObject("fishAnim", typeof(Animation)), "hook");
+		World.Child<Transform>(World.Child<MeshRenderer>(hook.gameObject, "bobb").gameObject, "end");
 		new GameObject("ripples").AddComponent<ParticleSystem>();
 		FishingSpot spot = new GameObject("fishingSpot").AddComponent<FishingSpot>();
 		spot.playerHook = World.Child<Transform>(spot.gameObject, "playerHook");
 		spot.playerHook.position = new Vector3(3, 0, 4);
-		spot.rodPrefab = new GameObject("rod"); // the rod's cast and reel are animation (see below)
+		GameObject splash = AssetRegistry.RegisterPrefab("Assets/Prefabs/FX/splash.prefab", null);
+		GameObject dangle = AssetRegistry.RegisterPrefab("Assets/Prefabs/FishDangle.prefab", delegate(GameObject root)
+		{
+			GameObject dangleRoot = World.Child<Transform>(root, "dangleRoot").gameObject;
+			World.Child<Transform>(dangleRoot, "hookToMe");
+			World.Child<Transform>(dangleRoot, "drips_0.1").gameObject.SetActive(false);
+			World.Child<Transform>(dangleRoot, "drips_0.39").gameObject.SetActive(false);
+		});
+		spot.rodPrefab = AssetRegistry.RegisterPrefab("Assets/Prefabs/FishingRod.prefab", delegate(GameObject root)
+		{
+			FishingRod rod = root.AddComponent<FishingRod>();
+			rod.bobber = World.Child<Transform>(root, "bobber");
+			rod.rod_end = World.Child<Transform>(root, "rodEnd");
+			rod.lr = root.AddComponent<LineRenderer>();
+			rod.dangleb = World.Child<Transform>(root, "dangleb").gameObject;
+			rod.testa = rod.testb = new float[5];
+			rod.fishingDuration = 2f;
+			rod.splash = splash;
+			rod.dangle = dangle;
+		});
 		CollectableItem bait = ItemLibrary.Get().baits[0];
 		CollectableItem seaweed = Known("item-seaweed"); // the wildlands basic-bait table; had before, so it goes straight to the bag
 		InventoryContainer inv = InventoryManager.PlayerInv();
@@ -1475,8 +1499,11 @@ public class ActivityTests
 		Assert.Same(seaweed, panel.outputItem);
 		Assert.Equal(0, inv.NumberOfThisItem(bait));
 		Assert.Equal(0, inv.NumberOfThisItem(seaweed));
-		// The rod (FishingRod.CastOut, an animation event of the cast clip) reels in and shows the catch.
-		UI_Fishing.ShowCatchState();
+		// The cast clip's animation event casts the rod, which reels the catch in, hangs it from the
+		// player's hand and shows it.
+		Player.instance.rightHand.GetComponentInChildren<FishingRod>().CastOut();
+		Assert.True(Host.RunUntil(() => UI_Fishing.InShowState(), 600));
+		Assert.NotNull(ToolJoint.Get().transform.Find("FishDangle(Clone)/dangleRoot/hookToMe/Seaweed(Clone)")); // the caught seaweed
 		Assert.Equal(1, inv.NumberOfThisItem(seaweed));
 		Assert.Equal(seaweed.DisplayName(), panel.itemName[0].text);
 		Assert.True(panel.doneGrp.gameObject.activeSelf); // no bait left: only "done"

@@ -757,6 +757,7 @@ public class FarmTests
 			take.TryToTriggerActionMethod();
 		}
 		Assert.Equal(3, inv.NumberOfThisItem(trash));
+		Assert.NotNull(GameObject.Find("TrashItem").GetComponent<SpinAThing>()); // the new-item pop over the head
 		Assert.Equal(0, log.mysteryCanGroups[0].NumPresent());
 		Assert.False(cansInTown[0].gameObject.activeSelf);
 		log.MysteryCanGroups_GrowTime_DayEnd(town);

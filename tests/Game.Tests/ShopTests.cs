@@ -723,10 +723,10 @@ public class ShopTests
 		Assert.Null(UI_ConfirmationDialog.instance);
 		Assert.Equal(GameManager.GameState.dialogue, GameManager.I().currentState);
 
-		// A shelf placed in the shop with a teacup on it; the decorate mode's Donezo revalidates.
+		// A shelf placed in the shop with a floppy disk on it; the decorate mode's Donezo revalidates.
 		var shelf = Item<PlaceableItem>("5e1f0000000000000000000000000001");
 		var shelfContents = new InventoryContainer();
-		shelfContents.Add(Item<CollectableItem>("7eacc0f0000000000000000000000001"), 1);
+		shelfContents.Add(Item<CollectableItem>("item-floppydisk"), 1);
 		Assert.True(TileStuff.TileManager.I().PlaceItem_New(shelf, centre, 0, SceneTag.playerShop, true, shelfContents));
 		Assert.Equal(PlayerShopManager.ShopValidState.Valid, shop.ValidateShopFurniture());
 		Assert.Single(shop.validShopDisplays);
