@@ -867,12 +867,6 @@ public class CreatureTests
 	/// </summary>
 	static void BattleStage()
 	{
-		MultiAudioTrack track = ScriptableObject.CreateInstance<MultiAudioTrack>();
-		track.clips = new AudioClip[] { new AudioClip { name = "battle", samples = 44100 } };
-		track.PushClips();
-		track.sets = new TrackSet[] { new TrackSet { tracks = new int[] { 0 } } };
-		foreach (MusicTag tag in Enum.GetValues(typeof(MusicTag)))
-			AssetRegistry.Register("Music/" + tag + ".asset", track); // the level's and the battle's music
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/Battle/ChallengeLayout.prefab", delegate(GameObject layout)
 		{
 			GameObject ooblets = World.Child<Transform>(layout, "ooblets").gameObject;

@@ -81,10 +81,10 @@ public class InputTests
 		return gm;
 	}
 
-	/// <summary>Walks onto the farm (its music, the player, the fader, the level with its EventSystem) until the player has control.</summary>
+	/// <summary>Walks onto the farm (the audio sources, the player, the fader, the level with its EventSystem) until the player has control.</summary>
 	static void OnTheFarm()
 	{
-		RegisterAudio(MusicTag.twinkleTown);
+		World.RegisterAudioSources();
 		World.RegisterPlayer();
 		World.RegisterFader();
 		World.RegisterLevel("playerFarm", _ => new GameObject("EventSystem").AddComponent<EventSystem>(), (SceneTag.seedShop, new Vector3(3, 0, 4)));
@@ -418,20 +418,6 @@ public class InputTests
 
 	// ---------------------------------------------------------------- J13 audio
 
-	/// <summary>The 2D source prefab the audio library names, and a one-layer track for a music tag.</summary>
-	static void RegisterAudio(params MusicTag[] tags)
-	{
-		AssetRegistry.RegisterPrefab("Assets/Audio/Source2D.prefab", prefab => prefab.AddComponent<AudioSource>());
-		foreach (MusicTag tag in tags)
-		{
-			MultiAudioTrack track = ScriptableObject.CreateInstance<MultiAudioTrack>();
-			track.clips = new AudioClip[] { new AudioClip { name = tag.ToString(), samples = 44100 * 60 } };
-			track.PushClips();
-			track.sets = new TrackSet[] { new TrackSet { tracks = new int[] { 0 }, setName = "all" } };
-			AssetRegistry.Register("Music/" + tag + ".asset", track);
-		}
-	}
-
 	static AudioSource Playing(string clip)
 	{
 		foreach (AudioSource s in Object.FindObjectsOfType<AudioSource>())
@@ -448,7 +434,7 @@ public class InputTests
 	public void J13_SequenceAndSceneMusicAndAmbiencePlayFromTheAudioLibrary()
 	{
 		NewGame();
-		RegisterAudio(MusicTag.cuteBadgetown);
+		World.RegisterAudioSources();
 		GameManager.I().SetTodayTag(GameManager.DayTag.sunny);
 
 		ServiceSingleton<AudioManager>.I().PlaySequence(AudioLibrary.Get().levelUp);

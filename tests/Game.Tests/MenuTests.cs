@@ -17,8 +17,9 @@ public class MenuTests
 {
 	/// <summary>
 	/// Boots the way the start does, with the main menu scene's controller and the prefabs the
-	/// menu opens (fader, dev news, EULA, logo, menu) registered, into a fresh storage folder
-	/// (optionally holding a save index), and runs until the menu's first panels are up.
+	/// menu opens (fader, dev news, EULA, logo, menu, its music's audio sources) registered, into
+	/// a fresh storage folder (optionally holding a save index), and runs until the menu's first
+	/// panels are up.
 	/// </summary>
 	static string BootToMenu(string tocJson = null)
 	{
@@ -28,6 +29,7 @@ public class MenuTests
 		GameHost.Prepare(folder);
 		GameHost.RegisterMainMenu();
 		World.RegisterFader();
+		World.RegisterAudioSources();
 		World.RegisterPanel<UI_DevNews>((root, p) =>
 		{
 			RectTransform card = World.Child<RectTransform>(root, "card");

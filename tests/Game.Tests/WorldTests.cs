@@ -138,12 +138,10 @@ public class WorldTests
 
 	/// <summary>
 	/// A bed a few steps ahead of the player, as its prefab lays it out: SleeperBed with one sleep
-	/// hook (where the player lies, gets up, ends up), the confirmation dialog it asks through and
-	/// the sleepy music.
+	/// hook (where the player lies, gets up, ends up) and the confirmation dialog it asks through.
 	/// </summary>
 	static Interactable Bed()
 	{
-		RegisterMusic(MusicTag.sleepy);
 		World.RegisterConfirmationDialog();
 		Interactable bed = Target(out SleeperBed sleeper);
 		bed.transform.position = Player.instance.transform.position + Player.instance.transform.forward * 2.5f;
@@ -319,16 +317,6 @@ public class WorldTests
 		Assert.InRange(Vector3.Distance(landed.transform.position, new Vector3(30, 0, -4)), 0f, 3f);
 	}
 
-	/// <summary>The music track `tag` (Music/tag.asset): one layer, a minute long.</summary>
-	static void RegisterMusic(MusicTag tag)
-	{
-		MultiAudioTrack track = ScriptableObject.CreateInstance<MultiAudioTrack>();
-		track.clips = new AudioClip[] { new AudioClip { name = tag.ToString(), samples = 44100 * 60 } };
-		track.PushClips();
-		track.sets = new TrackSet[] { new TrackSet { tracks = new int[] { 0 }, setName = "all" } };
-		AssetRegistry.Register("Music/" + tag + ".asset", track);
-	}
-
 	/// <summary>
 	/// The balloon world: the balloon prefab (stands, way in, door), the pilot's prefab, the world
 	/// map panel (a travel button, the map's places: town and Mamoonia) and the two balloon stations
@@ -338,7 +326,6 @@ public class WorldTests
 	{
 		World.RegisterFader();
 		World.RegisterPlayer();
-		RegisterMusic(MusicTag.sunsetsStreamsCampfires); // the map's
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/Balloon.prefab", root =>
 		{
 			World.Child<Transform>(root, "npcStand");
@@ -407,12 +394,11 @@ public class WorldTests
 	/// <summary>
 	/// The town and the seed shop as levels: each has its camera rig and SceneData with an entrance
 	/// from the other; the town holds the shop door (DoorToScene with its walk-in points) up the
-	/// road from the farm's entrance; the town's music.
+	/// road from the farm's entrance.
 	/// </summary>
 	static void RegisterTownAndShop()
 	{
 		World.RegisterFader();
-		RegisterMusic(MusicTag.cuteBadgetown);
 		World.RegisterPlayer();
 		World.RegisterLevel("newBadgetown_whitebox", delegate
 		{
