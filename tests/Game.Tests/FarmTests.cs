@@ -24,6 +24,7 @@ public class FarmTests
 			bone = World.Child<Transform>(bone.gameObject, part);
 		}
 		Player.instance = body.AddComponent<Player>();
+		Player.instance.navMeshAgent = body.AddComponent<UnityEngine.AI.NavMeshAgent>();
 		Player.BeInvisible();
 		World.RegisterAudioSources();
 		AssetRegistry.RegisterPrefab("Assets/UI/InventoryIconForShooting.prefab", delegate(GameObject go)
@@ -91,7 +92,7 @@ public class FarmTests
 	}
 
 	[Fact]
-	public void J20_SeedOnUntilledSoilAndEmptyCanAreRefused()
+	public void J20_SeedOnUntilledSoilAndEmptyCanAreRefusedAndTheHoseFillsTheCan()
 	{
 		NewGame();
 		var seed = Item<SeedItem>("item-plampseed");
@@ -107,6 +108,19 @@ public class FarmTests
 		Assert.Equal("NoWaterInteraction", watering.GetActionString(false));
 		Assert.Equal(0, tile.FarmData().wetness);
 		Assert.Equal(0, InventoryManager.I().GetWateringCanLevel());
+
+		// At the farm's hose the can fills while the camera takes the hose's setting.
+		CameraLerp lerp = World.CameraRig();
+		WaterHose hose = new GameObject("hose").AddComponent<WaterHose>();
+		hose.sys = World.Child<ParticleSystem>(hose.gameObject, "water");
+		hose.playerHook = World.Child<Transform>(hose.gameObject, "playerHook");
+		InventoryManager.I().SelectHotbarItem(0);
+		var filling = new PlayerInteraction(null, InventoryManager.I().SelectedHotbarItem(), 0);
+		hose.DetermineAction(filling);
+		filling.TryToTriggerActionMethod();
+		Assert.Equal("fillHose", lerp.cameraSetting.name);
+		Assert.Equal(100, InventoryManager.I().GetWateringCanLevel());
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState(), 200));
 	}
 
 	[Fact]
