@@ -176,19 +176,15 @@ public class WorldTests
 		Assert.Equal(0, stats.GetCountOfAction(Stats.ActionType.tookNap));
 	}
 
-	// J19: eating raises energy and slots a timed effect that ticks down with the clock.
+	// J19: eating a harvested plamp raises energy and slots its timed effect that ticks down with the clock.
 	[Fact]
 	public void EatingRestoresEnergyAndSlotsATimedEffect()
 	{
 		GameManager gm = Start();
 		InventoryManager inv = InventoryManager.I();
-		HarvestedItem snack = ScriptableObject.CreateInstance<HarvestedItem>();
-		snack.name = "snack";
-		snack.playerEnergyInc = 50;
-		snack.additionalConsumeEffect = HarvestedItem.ItemConsumeEffect.incRunSpeed;
-		snack.additionalConsumeDuration = 30;
-		snack.additionalConsumeValue = 2;
-		InventoryCell cell = new InventoryCell { template = snack, amt = 2 };
+		HarvestedItem plamp = (HarvestedItem)FullItemLibrary.Get().GetItemByUUID("item-plamp");
+		InventoryManager.PlayerInv().Add(plamp, 2);
+		InventoryCell cell = InventoryManager.PlayerInv().GetCellContainingItem(plamp);
 		inv.SetEnergy(100);
 
 		cell.Eat();
