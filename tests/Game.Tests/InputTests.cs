@@ -81,10 +81,10 @@ public class InputTests
 		return gm;
 	}
 
-	/// <summary>Walks onto the farm (its music, the player, the fader, the level with its EventSystem) until the player has control.</summary>
+	/// <summary>Walks onto the farm (the audio sources, the player, the fader, the level with its EventSystem) until the player has control.</summary>
 	static void OnTheFarm()
 	{
-		RegisterAudio(MusicTag.twinkleTown);
+		World.RegisterAudioSources();
 		World.RegisterPlayer();
 		World.RegisterFader();
 		World.RegisterLevel("playerFarm", _ => new GameObject("EventSystem").AddComponent<EventSystem>(), (SceneTag.seedShop, new Vector3(3, 0, 4)));
@@ -199,6 +199,12 @@ public class InputTests
 		ActionBinderObject binder = Binder(panel, RAction.Context1);
 		Assert.NotNull(binder);
 		Assert.Null(binder.actionElementMap1);
+		// The HUD's button hints (icon switchers in its prefab) show the unbound action's error glyph.
+		RemappingAssetSwitcher hint = new GameObject("hint", typeof(Image)).AddComponent<RemappingAssetSwitcher>();
+		hint.actionName = "Context1";
+		ControlSchemeAssetSwitcher primary = new GameObject("primary", typeof(Image)).AddComponent<ControlSchemeAssetSwitcher>();
+		Host.Frame();
+		Assert.Same(InputSpritesLibrary.GetErrorSprite(), hint.GetComponent<Image>().sprite);
 
 		Rebind(panel, binder, KeyCode.P);
 		Assert.Equal(KeyCode.P, binder.actionElementMap1.keyCode);
@@ -206,7 +212,10 @@ public class InputTests
 		ControllerMap gameplay = player.controllers.maps.GetFirstMapInCategory(player.controllers.Keyboard, "Gameplay");
 		Assert.Single(gameplay.GetElementMapsWithAction(RAction.Context1));
 
+		// Apply switches the hints to the keyboard's P glyph and stores the binding.
 		panel.Apply();
+		Assert.Equal("P", hint.GetComponent<Image>().sprite.name);
+		Assert.Equal("P", primary.GetComponent<Image>().sprite.name);
 		Assert.Contains("\"keyCode\":112", PlayerPrefs.GetString("RewiredUserData"));
 		Assert.True(Host.RunUntil(() => UIManager.I().highestModal != panel, 300));
 
@@ -435,20 +444,6 @@ public class InputTests
 
 	// ---------------------------------------------------------------- J13 audio
 
-	/// <summary>The 2D source prefab the audio library names, and a one-layer track for a music tag.</summary>
-	static void RegisterAudio(params MusicTag[] tags)
-	{
-		AssetRegistry.RegisterPrefab("Assets/Audio/Source2D.prefab", prefab => prefab.AddComponent<AudioSource>());
-		foreach (MusicTag tag in tags)
-		{
-			MultiAudioTrack track = ScriptableObject.CreateInstance<MultiAudioTrack>();
-			track.clips = new AudioClip[] { new AudioClip { name = tag.ToString(), samples = 44100 * 60 } };
-			track.PushClips();
-			track.sets = new TrackSet[] { new TrackSet { tracks = new int[] { 0 }, setName = "all" } };
-			AssetRegistry.Register("Music/" + tag + ".asset", track);
-		}
-	}
-
 	static AudioSource Playing(string clip)
 	{
 		foreach (AudioSource s in Object.FindObjectsOfType<AudioSource>())
@@ -465,7 +460,7 @@ public class InputTests
 	public void J13_SequenceAndSceneMusicAndAmbiencePlayFromTheAudioLibrary()
 	{
 		NewGame();
-		RegisterAudio(MusicTag.cuteBadgetown);
+		World.RegisterAudioSources();
 		GameManager.I().SetTodayTag(GameManager.DayTag.sunny);
 
 		ServiceSingleton<AudioManager>.I().PlaySequence(AudioLibrary.Get().levelUp);
