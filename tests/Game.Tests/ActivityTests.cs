@@ -515,17 +515,7 @@ public class ActivityTests
 		pose.humanClip = new AnimationClip();
 		World.Child<Transform>(pose.gameObject, "human");
 
-		GameObject lighting = new GameObject("LightingSystem");
-		lighting.SetActive(false);
-		LightingSystem ls = lighting.AddComponent<LightingSystem>();
-		ls.manualControl = true;
-		ls.templateRamp = new Texture2D(256, 1);
-		ls.cam = World.Child<Camera>(lighting, "cam");
-		ls.cam.gameObject.AddComponent<UnityStandardAssets.ImageEffects.ColorCorrectionRamp>();
-		ls.primaryLight = World.Child<Light>(lighting, "sun");
-		ls.playerLight = World.Child<Light>(lighting, "playerLight");
-		RenderSettings.skybox = ls.skybox = new Material((Shader)null);
-		lighting.SetActive(true);
+		SceneLighting();
 
 		GameObject face = World.Child<Transform>(World.Child<Animator>(Player.instance.gameObject, "allPieces").gameObject, "face").gameObject;
 		face.SetActive(false);
@@ -546,6 +536,22 @@ public class ActivityTests
 		fa.rightEye_scaleGroup = fa.rightEyeMesh.transform;
 		face.SetActive(true);
 		return booth;
+	}
+
+	/// <summary>The scene's lighting system with its camera, sun and player light, which a scene's own lighting is forced on.</summary>
+	static void SceneLighting()
+	{
+		GameObject lighting = new GameObject("LightingSystem");
+		lighting.SetActive(false);
+		LightingSystem ls = lighting.AddComponent<LightingSystem>();
+		ls.manualControl = true;
+		ls.templateRamp = new Texture2D(256, 1);
+		ls.cam = World.Child<Camera>(lighting, "cam");
+		ls.cam.gameObject.AddComponent<UnityStandardAssets.ImageEffects.ColorCorrectionRamp>();
+		ls.primaryLight = World.Child<Light>(lighting, "sun");
+		ls.playerLight = World.Child<Light>(lighting, "playerLight");
+		RenderSettings.skybox = ls.skybox = new Material((Shader)null);
+		lighting.SetActive(true);
 	}
 
 	[Fact]
@@ -1385,6 +1391,131 @@ public class ActivityTests
 			Host.Frame();
 			Assert.Equal(EventChain_HalloweenEvent.EventState.notActive, QuestManager.I().halloween_state);
 			Assert.False(secret.graveIconBlinkers[0].activeSelf);
+		});
+	}
+
+	/// <summary>
+	/// The potion picker (UI_CauldronBrew: three cards, each with its name, button and brew tooltip, the three
+	/// recipes, the ingredient module its hover shows) and the floating describer the module opens in.
+	/// </summary>
+	static void CauldronPanels()
+	{
+		World.RegisterPanel<UI_CauldronBrew>(delegate(GameObject root, UI_CauldronBrew panel)
+		{
+			GameObject list = World.Child<RectTransform>(root, "cards").gameObject;
+			panel.lbh = list.AddComponent<ListBehaviourHandler>();
+			panel.lbh.uiList = list.AddComponent<UI_List>();
+			panel.lbh.useMoreReliableDeselect = true; // the buttons sit below the cards' roots
+			GameObject card = World.Child<RectTransform>(list, "card").gameObject;
+			World.Child<TextMeshProUGUI>(card, "potionName");
+			GameObject grp = World.Child<RectTransform>(card, "grp").gameObject;
+			GameObject btn = World.Child<AltButtonJuice2>(grp, "btn").gameObject;
+			btn.AddComponent<Image>();
+			btn.AddComponent<Button>();
+			World.Child<RectTransform>(btn, "hkForDot");
+			World.Child<RectTransform>(grp, "hkForBox");
+			World.Contained(grp, "brew");
+			panel.lbh.uiList.sourceItem = card;
+			panel.cards = new Sprite[3];
+			panel.recipes = new[] { 0, 1, 2 }.Select(i => AssetRegistry.Load<CraftingRecipe>("Assets/Data/Recipes/Cauldron" + i + ".asset")).ToArray();
+			panel.redBox = World.Child<RectTransform>(root, "redBox").gameObject;
+			panel.redBox.SetActive(false);
+			World.List(panel.redBox, "list1", row =>
+			{
+				World.Child<TextMeshProUGUI>(row, "text");
+				World.Child<Image>(row, "sprite");
+			});
+			World.Contained(World.Child<RectTransform>(panel.redBox, "rewardsGrp").gameObject, "text");
+		});
+		World.RegisterPanel<UI_FloatingGenericDescriber>(delegate(GameObject root, UI_FloatingGenericDescriber describer)
+		{
+			describer.root = World.Child<RectTransform>(root, "root");
+			describer.leftPoint = World.Child<RectTransform>(describer.root.gameObject, "left");
+			describer.rightPoint = World.Child<RectTransform>(describer.root.gameObject, "right");
+			describer.topPoint = World.Child<RectTransform>(describer.root.gameObject, "top");
+			describer.bottomPoint = World.Child<RectTransform>(describer.root.gameObject, "bottom");
+			UI_FloatingGenericDescriber.LineDrawer lines = describer.lineDrawerB = new UI_FloatingGenericDescriber.LineDrawer();
+			lines.horizontalLineA = World.Child<RectTransform>(root, "horizontalA");
+			lines.horizontalLineB = World.Child<RectTransform>(root, "horizontalB");
+			lines.verticalLineA = World.Child<RectTransform>(root, "verticalA");
+			lines.verticalLineB = World.Child<RectTransform>(root, "verticalB");
+			lines.dotA = World.Child<RectTransform>(root, "dotA");
+			lines.dotB = World.Child<RectTransform>(root, "dotB");
+			describer.header = World.Contained(describer.root.gameObject, "header");
+			describer.body = World.Contained(describer.root.gameObject, "body");
+			describer.backgrounds = new[] { World.Child<Image>(describer.root.gameObject, "bg").gameObject };
+		});
+	}
+
+	/// <summary>
+	/// The cauldron as the Halloween level holds it: the player's stand point and look target, its camera moves,
+	/// four colour groups with the brew's materials and particles, the spots an ingredient drops through and the
+	/// potion rises between, the level's lighting it forces.
+	/// </summary>
+	static CauldronInteractor Cauldron()
+	{
+		SceneLighting();
+		GameObject go = new GameObject("cauldron");
+		go.SetActive(false);
+		CauldronInteractor cauldron = go.AddComponent<CauldronInteractor>();
+		cauldron.standHook = World.Child<Transform>(go, "standHook");
+		cauldron.standHook.position = new Vector3(0, 0, 3);
+		cauldron.lookHook = cauldron.camTarget = World.Child<Transform>(go, "pot");
+		cauldron.cauldronSetting = cauldron.cameraSetting2 = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
+		cauldron.colorGrps = new[] { new CauldronInteractor.ColorGrp(), new CauldronInteractor.ColorGrp(), new CauldronInteractor.ColorGrp(), new CauldronInteractor.ColorGrp() };
+		cauldron.materialA = new Material((Shader)null);
+		cauldron.materialB = new Material((Shader)null);
+		cauldron.stirBubbles = World.Child<ParticleSystem>(go, "stirBubbles");
+		cauldron.particlesC = World.Child<ParticleSystem>(go, "particlesC");
+		cauldron.particlesD = World.Child<ParticleSystem>(go, "particlesD");
+		cauldron.splash = World.Child<ParticleSystem>(go, "splash");
+		cauldron.drips = World.Child<ParticleSystem>(go, "drips");
+		cauldron.lightingOverride = ScriptableObject.CreateInstance<LightingSettings>();
+		cauldron.anims = new SnowglobeInteractor.AnimationAction[0];
+		cauldron.spawnItemSpot = World.Child<Transform>(go, "spawnItemSpot");
+		cauldron.plopSpot = World.Child<Transform>(go, "plopSpot");
+		cauldron.plopSpot2 = World.Child<Transform>(go, "plopSpot2");
+		cauldron.raiseFrom = World.Child<Transform>(go, "raiseFrom");
+		cauldron.raiseTo = World.Child<Transform>(go, "raiseTo");
+		cauldron.time1 = cauldron.time2 = cauldron.raiseTime = 0.5f;
+		go.SetActive(true);
+		return cauldron;
+	}
+
+	[Fact]
+	public void J59_TheCauldronBrewsTheChosenCardsPotionFromItsIngredients()
+	{
+		InDocuments(delegate(string documents)
+		{
+			NewGameOn(documents, "10/20/2026");
+			World.MakePlayer();
+			World.RegisterAudioSources();
+			CameraRig();
+			ItemPanels();
+			CauldronPanels();
+			CauldronInteractor cauldron = Cauldron();
+			CollectableItem plamp = Known("item-plamp");
+			InventoryContainer inv = InventoryManager.PlayerInv();
+			inv.Add(plamp, 2, false);
+
+			Act(cauldron, 0);
+			Assert.True(Host.RunUntil(() => UI_CauldronBrew.instance != null, 900));
+			Assert.True(Vector3.Distance(new Vector3(0, 0, 3), Player.instance.transform.position) < 0.5f); // walked to the cauldron
+			UI_CauldronBrew panel = UI_CauldronBrew.instance;
+			Host.RunFrames(2);
+			Transform card = panel.lbh.uiList.items[1].transform;
+			Assert.Equal("Distillate of Decomposition", card.GetComponentInChildren<TMP_Text>().text);
+			// The pad moves onto the second card: its ingredients and the potion's possible items show.
+			InputController.I().SelectThis(card.Find("grp/btn").gameObject);
+			Host.RunFrames(2);
+			Assert.Equal("0/1 unique items conjured", UI_FloatingGenericDescriber.instance.instancedCustomModule.transform.Find("rewardsGrp").GetComponentInChildren<ContainedText>().text);
+
+			panel.lbh.Submit(card.gameObject);
+			Assert.Equal(0, inv.NumberOfThisItem(plamp));
+			World.TakeRewards(1200);
+			Assert.Equal(1, inv.NumberOfThisItem(Item<CollectableItem>("e5ffd1ae959dcae4e8acedadada84b48"))); // potion 1's glimmy petal
+			// The picker comes back for another brew.
+			Assert.True(Host.RunUntil(() => UI_CauldronBrew.instance != null && !UI_CauldronBrew.instance.closing, 600));
 		});
 	}
 
