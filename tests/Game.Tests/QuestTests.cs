@@ -618,20 +618,23 @@ public class QuestTests
 
 	// J41: at the day's first tick one befriendable villager hankers for an item; giving it to her
 	// (the second button with it in hand) gets her thanks and pays friendship once (a second try
-	// is refused with her no-thanks line), and 80 points turn into a sticker.
+	// is refused with her no-thanks line), and 80 points turn into a sticker: the talk goes on to
+	// her sticker line, hands over the sticker she likes next and her friendship reward.
 	[Fact]
 	public void MorningHankerIsChosenAndGivingItRaisesFriendshipOnce()
 	{
 		Running();
 		TalkScene(NPCName.arah);
 		FriendshipHUD();
-		// A save where the printy press (friendship) and the hankerbot (gifts) are done.
+		// A save where the printy press (friendship) and the hankerbot (gifts) are done, and arah
+		// is 50 points along.
 		TownProjectState.Get(TownProjects.TownProjectTag.printyPress).status = TownProjects.TownProjectStatus.done;
 		TownProjectState.Get(TownProjects.TownProjectTag.hankerbot).status = TownProjects.TownProjectStatus.done;
+		NPCStatus arah = NPCStatus.Get(NPCName.arah);
+		arah.friendshipPoints = 50;
 		GameManager.I().timeOfDayInTicks = 1;
 		WorldManager.I().Tick(true, false);
 		Assert.Equal(new[] { NPCName.arah }, WorldManager.I().hankerNPCs);
-		NPCStatus arah = NPCStatus.Get(NPCName.arah);
 		Assert.NotNull(arah.hanker);
 
 		GameObject hook = new GameObject("arahHook");
@@ -640,17 +643,28 @@ public class QuestTests
 		NPCController npc = WorldManager.I().InstanceNPC(NPCName.arah, hook.transform, false, false);
 		InventoryManager.PlayerInv().Add(arah.hanker, 2, false);
 		InventoryCell gift = InventoryManager.PlayerInv().GetCellContainingItem(arah.hanker);
-		Assert.Equal("arah hanker yes", Talk(npc, gift));
-		Assert.Equal(30, arah.friendshipPoints);
+		CollectableItem teacup = AssetRegistry.Load<CollectableItem>("Assets/Data/Items/Teacup.asset");
+		Assert.Equal("arah hanker yes", Line(npc, gift));
+		Assert.Equal(0, arah.friendshipPoints);
 		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(arah.hanker));
 		Assert.Equal(1, Stats.Statistics.I().GetCountOfAction(Stats.ActionType.giftItem));
-		Assert.Equal("arah hanker no", Talk(npc, gift));
-		Assert.Equal(30, arah.friendshipPoints);
-		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(arah.hanker));
-
-		arah.FriendshipEarn(50);
-		Assert.Equal(0, arah.friendshipPoints);
 		Assert.Equal(1, Stats.Statistics.I().GetCountOfAction(Stats.ActionType.friendStickerGot));
+		Confirm();
+		Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC.instance != null && UI_DialogueBubble_NPC.instance.scrollingText.GetComponent<TMP_Text>().text == "arah sticker line", 600));
+		Confirm();
+		Confirm();
+		World.TakeRewards();
+		Assert.Equal(new[] { 0 }, arah.stickers);
+		Assert.True(Host.RunUntil(() => UI_JunkGet_Simple.instance == null, 300));
+		World.TakeRewards();
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && UI_DialogueBubble_NPC.instance == null, 600));
+		// Her reward and the one every friend gives: a teacup each.
+		Assert.Equal(2, InventoryManager.PlayerInv().NumberOfThisItem(teacup));
+		Host.RunFrames(90);
+
+		Assert.Equal("arah hanker no", Talk(npc, gift));
+		Assert.Equal(0, arah.friendshipPoints);
+		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(arah.hanker));
 	}
 
 	// J43: a logged action that reaches a badge's target marks it achieved; Tinstle hands the owed
@@ -846,17 +860,24 @@ public class QuestTests
 
 	/// <summary>
 	/// Talks to npc as the player's press does (with a gift: the second button, that hotbar cell in
-	/// hand), reads its line to the end and closes the talk; gives the line.
+	/// hand) and shows its first line whole; gives the line.
 	/// </summary>
-	static string Talk(NPCController npc, InventoryCell gift = null)
+	static string Line(NPCController npc, InventoryCell gift = null)
 	{
 		PlayerInteraction talk = new PlayerInteraction(npc.GetComponent<Interactable>(), gift, gift == null ? 0 : 1);
 		talk.DetermineAction();
 		talk.TryToTriggerActionMethod();
 		Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC.instance != null, 600));
-		UI_DialogueBubble_NPC bubble = UI_DialogueBubble_NPC.instance;
 		Confirm();
-		string line = bubble.scrollingText.GetComponent<TMP_Text>().text;
+		return UI_DialogueBubble_NPC.instance.scrollingText.GetComponent<TMP_Text>().text;
+	}
+
+	/// <summary>
+	/// Talks to npc as Line does, reads its line to the end and closes the talk; gives the line.
+	/// </summary>
+	static string Talk(NPCController npc, InventoryCell gift = null)
+	{
+		string line = Line(npc, gift);
 		Confirm();
 		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && UI_DialogueBubble_NPC.instance == null, 600));
 		// She can't be talked to again for a second after a talk.
