@@ -513,31 +513,15 @@ public class QuestTests
 
 
 	// J41: a villager's schedule moves her by the clock: in the morning block she is home; when
-	// the next block names another place she journeys there segment by segment, arriving in the
-	// new scene once the walk through it is done.
+	// the next block names another place she journeys there segment by segment (arah's route from
+	// her house to the cafe: a stretch in each scene, two ticks' walk apiece), arriving in the new
+	// scene once the walk through it is done.
 	[Fact]
 	public void TheScheduleWalksAVillagerToHerNextPlaceByTheClock()
 	{
 		Running();
-		NPCSchedule schedule = ScriptableObject.CreateInstance<NPCSchedule>();
-		schedule.blocks = new[]
-		{
-			new NPCSchedule.ScheduleBlocking { startTime = 0, endTime = 600, scene = SceneTag.arahsHouse, standHook = "bed" },
-			new NPCSchedule.ScheduleBlocking { startTime = 601, endTime = 1440, scene = SceneTag.cafe, standHook = "counter" },
-		};
-		StaticNPCData arahData = StaticNPCData.Get(NPCName.arah);
-		arahData.defaultSchedules = new[] { schedule };
-		arahData.defaultSchedules_conditions = new[] { StaticNPCData.NPCScheduleCondition.none };
-		// The route from her house to the cafe: a stretch in each scene, two ticks' walk apiece.
-		NPCJourney route = ScriptableObject.CreateInstance<NPCJourney>();
-		route.from = SceneTag.arahsHouse;
-		route.to = SceneTag.cafe;
-		route.journey = new[]
-		{
-			new NPCJourney.JourneySegment { scene = SceneTag.arahsHouse, approxDistance = 2.6f },
-			new NPCJourney.JourneySegment { scene = SceneTag.cafe, approxDistance = 2.6f },
-		};
-		SceneDataLibrary.Get().journeys = new[] { route };
+		NPCSchedule schedule = StaticNPCData.Get(NPCName.arah).GetDefaultSchedule();
+		NPCJourney route = SceneDataLibrary.Get().FindJourney(SceneTag.arahsHouse, SceneTag.cafe);
 		NPCStatus arah = NPCStatus.Get(NPCName.arah);
 
 		GameManager.I().timeOfDayInTicks = 360;
