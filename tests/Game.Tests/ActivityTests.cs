@@ -1131,6 +1131,7 @@ public class ActivityTests
 			page.scrollbar = World.Child<CustomScrollbar>(root, "scrollbar");
 			page.hookList = World.Child<RectTransform>(root, "hooks");
 			((RectTransform)World.Child<RectTransform>(page.hookList.gameObject, "hook0")).anchoredPosition = new Vector2(40, -60);
+			World.Child<RectTransform>(page.hookList.gameObject, "hook1").anchoredPosition = new Vector2(140, -60);
 			GameObject list = World.Child<RectTransform>(root, "badges").gameObject;
 			page.badgesLbh = list.AddComponent<ListBehaviourHandler>();
 			page.badgesLbh.uiList = list.AddComponent<UI_List>();
@@ -1142,8 +1143,6 @@ public class ActivityTests
 			meter.meterImg = World.Child<Image>(meter.gameObject, "fill");
 			page.badgesLbh.uiList.sourceItem = cell;
 		});
-		Badges.BadgeLibrary.Get().badges = new[] { AssetRegistry.Load<Badges.BadgeObject>("Assets/Data/Badges/Harvest.asset") };
-		Badges.BadgeLibrary.Get().usedBadges_new2 = new[] { Badges.BadgeTag.harvest };
 		Stats.Statistics.I().LogAction(Stats.ActionType.harvestCrop, 2); // two of the badge's five harvests
 		UI_GrumboireModal.lastPage = UILibrary.GrumboirePage.badges;
 
@@ -1151,7 +1150,7 @@ public class ActivityTests
 
 		UI_GrumboireBadges badges = UI_GrumboireBadges.instance;
 		Assert.NotNull(badges);
-		Assert.Equal(1, badges.badgesLbh.uiList.currentSize);
+		Assert.Equal(2, badges.badgesLbh.uiList.currentSize); // the shipped badges, harvest first
 		Transform cell = badges.badgesLbh.uiList.items[0].transform;
 		Assert.Equal(new Vector2(40, -60), ((RectTransform)cell).anchoredPosition);
 		UI_LinearMeter progress = cell.Find("meter").GetComponent<UI_LinearMeter>();

@@ -315,13 +315,9 @@ public class QuestTests
 	}
 
 
-	// J42: the player opens the mailbox: the letter shows, addressed and with its replacements, it
-	// leaves the mailbox (read), the first press only finishes the typing, and closing hands over
-	// the attachment.
-	[Fact]
-	public void OpeningMailShowsTheLetterAndGivesItsAttachment()
+	/// <summary>The letter panel (UI_MailMessage): its button text, the letter with its address, sender, typed message and sign-off.</summary>
+	static void MailPanel()
 	{
-		Running();
 		World.RegisterPanel<UI_MailMessage>((root, mail) =>
 		{
 			GameObject panel = root.transform.Find("panel").gameObject;
@@ -333,6 +329,16 @@ public class QuestTests
 			World.Child<TextMeshProUGUI>(mail.main.gameObject, "end");
 			mail.hankerMail = World.Child<RectTransform>(panel, "hankerMail");
 		});
+	}
+
+	// J42: the player opens the mailbox: the letter shows, addressed and with its replacements, it
+	// leaves the mailbox (read), the first press only finishes the typing, and closing hands over
+	// the attachment.
+	[Fact]
+	public void OpeningMailShowsTheLetterAndGivesItsAttachment()
+	{
+		Running();
+		MailPanel();
 		CollectableItem teacup = AssetRegistry.Load<CollectableItem>("Assets/Data/Items/Teacup.asset");
 		SendableMailData letter = ScriptableObject.CreateInstance<SendableMailData>();
 		letter.message = "Dear [PLAYERNAME], a gift!";
@@ -651,20 +657,17 @@ public class QuestTests
 		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(arah.hanker));
 	}
 
-	// J43: a logged action that reaches a badge's target marks it achieved; Tinstle hands the owed
-	// badge over in her talk, which records it, reports the platform achievement and pays its
-	// wishies (zowies).
+	// J43: a logged action that reaches a badge's target marks it achieved; three seconds on, the
+	// delivery creature walks up beside the player with Tinstle's letter and hands the badge over,
+	// which records it, reports the platform achievement and pays its wishies (zowies).
 	[Fact]
 	public void LoggedActionsEarnABadgeWhoseHandOverPaysWishiesAndTheAchievement()
 	{
 		Running();
-		TalkScene(NPCName.tinstle);
-		BadgeObject farming = ScriptableObject.CreateInstance<BadgeObject>();
-		farming.tag = BadgeTag.farmingIII;
-		farming.amount = 2;
-		farming.sparklesReward = new[] { new Reward { rewardType = Reward.RewardType.item, item = ItemLibrary.Get().zowie, quantity = 3 } };
-		BadgeLibrary.Get().badges = new[] { farming };
-		BadgeLibrary.Get().usedBadges_new2 = new[] { BadgeTag.farmingIII };
+		PlayerAndCamera();
+		World.RegisterAudioSources();
+		World.RegisterShrumbo();
+		MailPanel();
 
 		Stats.Statistics.I().LogAction(Stats.ActionType.plennysOrderComplete);
 		Assert.False(BadgeManager.I().BadgeIsAchieved(BadgeTag.farmingIII));
@@ -672,32 +675,15 @@ public class QuestTests
 		Assert.True(BadgeManager.I().BadgeIsAchieved(BadgeTag.farmingIII));
 		Assert.False(BadgeManager.I().BadgeIsGot(BadgeTag.farmingIII));
 
-		// Her line, then a node that sends EarnBadge to the dialogue's message receiver and holds
-		// the talk until the badge is handed over.
-		DialogueGroup handOver = ScriptableObject.CreateInstance<DialogueGroup>();
-		handOver.nodes = new[]
-		{
-			Node(0, DialogueGroup.NodeType.dialogue, "A badge for you!", 1),
-			Node(1, DialogueGroup.NodeType.broadcast, "EarnBadge", 2),
-			Node(2, DialogueGroup.NodeType.dialogueAction, "end", 0),
-		};
-		handOver.nodes[1].msg_parameter = "";
-		handOver.nodes[1].msg_yieldDialogue = true;
-		handOver.nodes[1].msg_performWhenDialogueOver = false;
-		handOver.nodes[2].action = DialogueGroup.DialogueAction.endDialogue;
-		DialogueHandler.I().OverridePrimaryDialogue(handOver, NPCName.tinstle);
-		GameObject hook = new GameObject("tinstleHook");
-		hook.transform.position = new Vector3(0, 0, 4);
-		Host.Frame();
-		NPCController tinstle = WorldManager.I().InstanceNPC(NPCName.tinstle, hook.transform, false, false);
-		PlayerInteraction talk = new PlayerInteraction(tinstle.GetComponent<Interactable>(), null, 0);
-		talk.DetermineAction();
-		talk.TryToTriggerActionMethod();
-		Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC.instance != null, 600));
-		Confirm();
-		Confirm();
-		World.TakeRewards();
-		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && UI_DialogueBubble_NPC.instance == null, 600));
+		Assert.True(Host.RunUntil(() => UI_MailMessage.instance != null, 900));
+		Assert.Equal(BadgeTag.farmingIII, DeliveryOoblet.instance.badgeToGive);
+		Assert.Equal(GameManager.GameState.cutscene, GameManager.I().currentState);
+		UI_MailMessage letter = UI_MailMessage.instance;
+		letter.Done();
+		Assert.True(Host.RunUntil(() => letter.canClose, 300));
+		letter.Done();
+		World.TakeRewards(600);
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState(), 600));
 		Assert.True(BadgeManager.I().BadgeIsGot(BadgeTag.farmingIII));
 		Assert.Equal(3, InventoryManager.I().sparklePoints.amt);
 		LaundryBear.ServiceLocator.TryGetService(out LaundryBear.PlatformServices.Steam.SteamPlatform steam);

@@ -35,7 +35,8 @@ public static class World
 
 	/// <summary>
 	/// The reward popup (UI_JunkGet_Simple) that hands out items: the circle, name box, quantity,
-	/// four headers, the item's name and description, and the list its meshes are drawn in.
+	/// four headers, the item's name and description, and the list its meshes are drawn in (each
+	/// with its spin).
 	/// </summary>
 	public static void RegisterRewardPanel()
 	{
@@ -54,6 +55,7 @@ public static class World
 			junk.itemName_text = Contained(panel, "itemName_text");
 			junk.uiMeshes = Child<UI_List>(panel, "uiMeshes");
 			junk.uiMeshes.sourceItem = Child<RenderUIMesh>(junk.uiMeshes.gameObject, "mesh").gameObject;
+			junk.uiMeshes.sourceItem.AddComponent<NewNewTest>();
 		});
 	}
 
