@@ -574,6 +574,49 @@ public class QuestTests
 		Assert.Equal(EventChain_PantsabearHill.EventState.assembleStatuePieces, QuestManager.I().pantsabearHill_state);
 	}
 
+	// J37: on the Nullwhere trail Nibby's talk gives the find-the-Oogum quest and the Oogum shows
+	// at its spot; walking up to it marks the quest's sub-quest, the quest completes and the trail
+	// moves on to Dreek. Then Steev's talk asks for bunglebuns: with ten in
+	// the bag his quest completes, takes them, and the trail moves on to Ehrid.
+	[Fact]
+	public void TheTrailsQuestsCompleteAndMoveTheTrailOn()
+	{
+		Running();
+		TalkScene(NPCName.nullwhere_nibby);
+		World.RegisterAudioSources();
+		World.RegisterCreature("Oogum");
+		// The trail as its level holds it: the Oogum's spot and Nibby at her hook; a save where
+		// Glarence is beaten, so Nibby is next.
+		GameManager.I().currentScene = SceneTag.nullwhereTrail;
+		new GameObject("oogumSpot").transform.position = new Vector3(6, 0, 6);
+		GameObject hook = new GameObject("nibbyHook");
+		hook.transform.position = new Vector3(-3, 0, 3);
+		Host.Frame();
+		WorldManager.I().InstanceNPC(NPCName.nullwhere_nibby, hook.transform, false, false);
+		QuestManager.I().nullwhere_state = EventChain_NullwhereTrail3.EventState.nibby;
+
+		// Her talk's message offers the quest; taken on, it runs (the message leaves it offered only).
+		DialogueMessageReciever.I().Nullwhere_OogumQuest();
+		QuestStatus find = QuestManager.I().InitiateQuest(NPCName.nullwhere_nibby, EventLibrary.Get().nullwhere_findOogum, true);
+		Assert.Equal(EventChain_NullwhereTrail3.EventState.findOogum, EventChain_NullwhereTrail3.GetES());
+		GameObject oogum = GameObject.Find("nullwhereOogum");
+		Assert.NotNull(oogum);
+		Player.instance.SetPathTarget(new Vector3(6, 0, 5));
+		Assert.True(Host.RunUntil(() => EventChain_NullwhereTrail3.GetES() == EventChain_NullwhereTrail3.EventState.dreek, 900));
+		Assert.DoesNotContain(find, QuestManager.I().quests);
+
+		// Dreek is beaten: Steev is next.
+		QuestManager.I().nullwhere_state = EventChain_NullwhereTrail3.EventState.spookySteev;
+		DialogueMessageReciever.I().Nullwhere_SpookySteevQuest();
+		QuestStatus bunglebuns = QuestManager.I().InitiateQuest(NPCName.nullwhere_spookySteev, EventLibrary.Get().nullwhere_bunglebuns, true);
+		Assert.Equal(EventChain_NullwhereTrail3.EventState.bringBunglebuns, EventChain_NullwhereTrail3.GetES());
+		CollectableItem bunglebun = AssetRegistry.Load<CollectableItem>("Assets/Data/Items/Bunglebun.asset");
+		InventoryManager.PlayerInv().Add(bunglebun, 10, false);
+		Assert.True(Host.RunUntil(() => EventChain_NullwhereTrail3.GetES() == EventChain_NullwhereTrail3.EventState.ehrid, 900));
+		Assert.DoesNotContain(bunglebuns, QuestManager.I().quests);
+		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(bunglebun));
+	}
+
 	// J39: at noon the board posts the day's orders; an accepted order can't be delivered
 	// without its items, and delivering them takes the items and pays the order's price.
 	[Fact]
