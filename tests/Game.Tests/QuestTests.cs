@@ -617,6 +617,82 @@ public class QuestTests
 		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(bunglebun));
 	}
 
+	// J37: in the tower room the Oobnet chain's server step gives the set-up-the-server quest and
+	// puts out its parts box; the parts given at the box and confirmed complete the quest, and the
+	// chain moves on: its parts cutscene plays and the petition check is given.
+	[Fact]
+	public void TheServerPartsGivenAtTheTowerCompleteTheQuestAndMoveOobnetOn()
+	{
+		Running();
+		TaskPanels();
+		PlayerAndCamera();
+		World.RegisterFader();
+		World.RegisterAudioSources();
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+		GameManager.I().currentScene = SceneTag.badgetownTowerRoom;
+		// The parts box (EventLibrary.oobnet_serverDepositBox) and the tower cutscenes' hooks.
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Oobnet/ServerDepositBox.prefab", root =>
+		{
+			DepositTest box = root.AddComponent<DepositTest>();
+			box.isNotTownProjectDeposit = true;
+			box.stackRoot = World.Child<Transform>(root, "stack");
+			root.AddComponent<Interactable>().interactor = box;
+		});
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Cutscenes/oobnetTowerHooks.prefab", go => World.Child<InteractionHook>(go, "player"));
+		// The step the tower's arrival cutscene ends on.
+		EventChain_Oobnet.instance.SetES(EventChain_Oobnet.EventState.deliverServerParts);
+		QuestStatus setup = QuestManager.I().GetQuestByData(EventLibrary.Get().oobnet_setupServer.questData);
+		Assert.Contains(setup, QuestManager.I().quests);
+		Interactable box = UnityEngine.Object.FindObjectOfType<DepositTest>().GetComponent<Interactable>();
+		CollectableItem parts = AssetRegistry.Load<CollectableItem>("Assets/Data/Items/ServerParts.asset");
+		InventoryManager.PlayerInv().Add(parts, 3, false);
+
+		PlayerInteraction open = new PlayerInteraction(box, null, 0);
+		open.DetermineAction();
+		open.TryToTriggerActionMethod();
+		UI_DepositTest panel = UI_DepositTest.instance;
+		Assert.NotNull(panel);
+		Host.RunFrames(15);
+		panel.DepositAllButton();
+		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(parts));
+		panel.ReadyButton();
+		Yes();
+		Assert.DoesNotContain(setup, QuestManager.I().quests);
+		Assert.Equal(EventChain_Oobnet.EventState.seeOobnetFirstTime, EventChain_Oobnet.GetES());
+		Assert.Contains(QuestManager.I().quests, q => q.questData == EventLibrary.Get().oobnet_checkPetition.questData);
+		Assert.NotNull(NewCutsceneSystem.instance);
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && NewCutsceneSystem.instance == null, 900));
+	}
+
+	// J37: taking the message from a bottle washed up in town shows the island's map and gives the
+	// island quest; arriving on the island ends the quest.
+	[Fact]
+	public void ABottlesIslandQuestEndsOnArrival()
+	{
+		Running();
+		World.RegisterFader();
+		World.RegisterPlayer();
+		World.RegisterAudioSources();
+		SceneTag town = GameManager.I().currentScene;
+		World.RegisterLevel("miniOobletIsland1", null, (town, new Vector3(2, 0, 2)));
+		OobletIslandsBottleMessage bottle = new GameObject("bottle").AddComponent<OobletIslandsBottleMessage>();
+
+		PlayerInteraction read = new PlayerInteraction(null, null, 0);
+		bottle.DetermineAction(read);
+		read.TryToTriggerActionMethod();
+		World.TakeRewards(); // the map's popup
+		QuestStatus island = EventChain_OobletIslands.GetQuestInstance();
+		Assert.Contains(island, QuestManager.I().quests);
+		Assert.True(EventChain_OobletIslands.IsQuestActive());
+
+		GameManager.I().sceneTransition = new SceneTransition(SceneTag.miniOobletIsland1, 0.4f, 0.4f, SceneTransition.TravelMode.walk);
+		GameManager.I().BeginLoadScene();
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && GameManager.I().sceneTransition == null, 900));
+		Assert.Equal(SceneTag.miniOobletIsland1, GameManager.I().WhatSceneAreWeIn());
+		Assert.DoesNotContain(island, QuestManager.I().quests);
+		Assert.Null(EventChain_OobletIslands.GetQuestInstance());
+	}
+
 	// J39: at noon the board posts the day's orders; an accepted order can't be delivered
 	// without its items, and delivering them takes the items and pays the order's price.
 	[Fact]
