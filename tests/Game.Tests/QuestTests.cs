@@ -576,8 +576,8 @@ public class QuestTests
 
 	// J37: on the Nullwhere trail Nibby's talk gives the find-the-Oogum quest and the Oogum shows
 	// at its spot; walking up to it marks the quest's sub-quest, the quest completes and the trail
-	// moves on to Dreek. Then Steev's talk asks for bunglebuns: with ten in
-	// the bag his quest completes, takes them, and the trail moves on to Ehrid.
+	// moves on to Dreek. Then Steev's talk asks for bunglebuns: with ten in the bag his quest
+	// completes, takes them, and the trail moves on to Ehrid.
 	[Fact]
 	public void TheTrailsQuestsCompleteAndMoveTheTrailOn()
 	{
@@ -595,7 +595,7 @@ public class QuestTests
 		WorldManager.I().InstanceNPC(NPCName.nullwhere_nibby, hook.transform, false, false);
 		QuestManager.I().nullwhere_state = EventChain_NullwhereTrail3.EventState.nibby;
 
-		// Her talk's message offers the quest; taken on, it runs (the message leaves it offered only).
+		// Her talk's message offers the quest (QuestManager.initializedQuests); taken on, it runs.
 		DialogueMessageReciever.I().Nullwhere_OogumQuest();
 		QuestStatus find = QuestManager.I().InitiateQuest(NPCName.nullwhere_nibby, EventLibrary.Get().nullwhere_findOogum, true);
 		Assert.Equal(EventChain_NullwhereTrail3.EventState.findOogum, EventChain_NullwhereTrail3.GetES());
