@@ -315,13 +315,9 @@ public class QuestTests
 	}
 
 
-	// J42: the player opens the mailbox: the letter shows, addressed and with its replacements, it
-	// leaves the mailbox (read), the first press only finishes the typing, and closing hands over
-	// the attachment.
-	[Fact]
-	public void OpeningMailShowsTheLetterAndGivesItsAttachment()
+	/// <summary>The letter panel (UI_MailMessage): its button text, the letter with its address, sender, typed message and sign-off.</summary>
+	static void MailPanel()
 	{
-		Running();
 		World.RegisterPanel<UI_MailMessage>((root, mail) =>
 		{
 			GameObject panel = root.transform.Find("panel").gameObject;
@@ -333,6 +329,16 @@ public class QuestTests
 			World.Child<TextMeshProUGUI>(mail.main.gameObject, "end");
 			mail.hankerMail = World.Child<RectTransform>(panel, "hankerMail");
 		});
+	}
+
+	// J42: the player opens the mailbox: the letter shows, addressed and with its replacements, it
+	// leaves the mailbox (read), the first press only finishes the typing, and closing hands over
+	// the attachment.
+	[Fact]
+	public void OpeningMailShowsTheLetterAndGivesItsAttachment()
+	{
+		Running();
+		MailPanel();
 		CollectableItem teacup = AssetRegistry.Load<CollectableItem>("Assets/Data/Items/Teacup.asset");
 		SendableMailData letter = ScriptableObject.CreateInstance<SendableMailData>();
 		letter.message = "Dear [PLAYERNAME], a gift!";
@@ -531,31 +537,15 @@ public class QuestTests
 
 
 	// J41: a villager's schedule moves her by the clock: in the morning block she is home; when
-	// the next block names another place she journeys there segment by segment, arriving in the
-	// new scene once the walk through it is done.
+	// the next block names another place she journeys there segment by segment (arah's route from
+	// her house to the cafe: a stretch in each scene, two ticks' walk apiece), arriving in the new
+	// scene once the walk through it is done.
 	[Fact]
 	public void TheScheduleWalksAVillagerToHerNextPlaceByTheClock()
 	{
 		Running();
-		NPCSchedule schedule = ScriptableObject.CreateInstance<NPCSchedule>();
-		schedule.blocks = new[]
-		{
-			new NPCSchedule.ScheduleBlocking { startTime = 0, endTime = 600, scene = SceneTag.arahsHouse, standHook = "bed" },
-			new NPCSchedule.ScheduleBlocking { startTime = 601, endTime = 1440, scene = SceneTag.cafe, standHook = "counter" },
-		};
-		StaticNPCData arahData = StaticNPCData.Get(NPCName.arah);
-		arahData.defaultSchedules = new[] { schedule };
-		arahData.defaultSchedules_conditions = new[] { StaticNPCData.NPCScheduleCondition.none };
-		// The route from her house to the cafe: a stretch in each scene, two ticks' walk apiece.
-		NPCJourney route = ScriptableObject.CreateInstance<NPCJourney>();
-		route.from = SceneTag.arahsHouse;
-		route.to = SceneTag.cafe;
-		route.journey = new[]
-		{
-			new NPCJourney.JourneySegment { scene = SceneTag.arahsHouse, approxDistance = 2.6f },
-			new NPCJourney.JourneySegment { scene = SceneTag.cafe, approxDistance = 2.6f },
-		};
-		SceneDataLibrary.Get().journeys = new[] { route };
+		NPCSchedule schedule = StaticNPCData.Get(NPCName.arah).GetDefaultSchedule();
+		NPCJourney route = SceneDataLibrary.Get().FindJourney(SceneTag.arahsHouse, SceneTag.cafe);
 		NPCStatus arah = NPCStatus.Get(NPCName.arah);
 
 		GameManager.I().timeOfDayInTicks = 360;
@@ -602,6 +592,125 @@ public class QuestTests
 		Assert.Equal(EventChain_PantsabearHill.EventState.assembleStatuePieces, QuestManager.I().pantsabearHill_state);
 	}
 
+	// J37: on the Nullwhere trail Nibby's talk gives the find-the-Oogum quest and the Oogum shows
+	// at its spot; walking up to it marks the quest's sub-quest, the quest completes and the trail
+	// moves on to Dreek. Then Steev's talk asks for bunglebuns: with ten in the bag his quest
+	// completes, takes them, and the trail moves on to Ehrid.
+	[Fact]
+	public void TheTrailsQuestsCompleteAndMoveTheTrailOn()
+	{
+		Running();
+		TalkScene(NPCName.nullwhere_nibby);
+		World.RegisterAudioSources();
+		World.RegisterCreature("Oogum");
+		// The trail as its level holds it: the Oogum's spot and Nibby at her hook; a save where
+		// Glarence is beaten, so Nibby is next.
+		GameManager.I().currentScene = SceneTag.nullwhereTrail;
+		new GameObject("oogumSpot").transform.position = new Vector3(6, 0, 6);
+		GameObject hook = new GameObject("nibbyHook");
+		hook.transform.position = new Vector3(-3, 0, 3);
+		Host.Frame();
+		WorldManager.I().InstanceNPC(NPCName.nullwhere_nibby, hook.transform, false, false);
+		QuestManager.I().nullwhere_state = EventChain_NullwhereTrail3.EventState.nibby;
+
+		// Her talk's message offers the quest (QuestManager.initializedQuests); taken on, it runs.
+		DialogueMessageReciever.I().Nullwhere_OogumQuest();
+		QuestStatus find = QuestManager.I().InitiateQuest(NPCName.nullwhere_nibby, EventLibrary.Get().nullwhere_findOogum, true);
+		Assert.Equal(EventChain_NullwhereTrail3.EventState.findOogum, EventChain_NullwhereTrail3.GetES());
+		GameObject oogum = GameObject.Find("nullwhereOogum");
+		Assert.NotNull(oogum);
+		Player.instance.SetPathTarget(new Vector3(6, 0, 5));
+		Assert.True(Host.RunUntil(() => EventChain_NullwhereTrail3.GetES() == EventChain_NullwhereTrail3.EventState.dreek, 900));
+		Assert.DoesNotContain(find, QuestManager.I().quests);
+
+		// Dreek is beaten: Steev is next.
+		QuestManager.I().nullwhere_state = EventChain_NullwhereTrail3.EventState.spookySteev;
+		DialogueMessageReciever.I().Nullwhere_SpookySteevQuest();
+		QuestStatus bunglebuns = QuestManager.I().InitiateQuest(NPCName.nullwhere_spookySteev, EventLibrary.Get().nullwhere_bunglebuns, true);
+		Assert.Equal(EventChain_NullwhereTrail3.EventState.bringBunglebuns, EventChain_NullwhereTrail3.GetES());
+		CollectableItem bunglebun = AssetRegistry.Load<CollectableItem>("Assets/Data/Items/Bunglebun.asset");
+		InventoryManager.PlayerInv().Add(bunglebun, 10, false);
+		Assert.True(Host.RunUntil(() => EventChain_NullwhereTrail3.GetES() == EventChain_NullwhereTrail3.EventState.ehrid, 900));
+		Assert.DoesNotContain(bunglebuns, QuestManager.I().quests);
+		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(bunglebun));
+	}
+
+	// J37: in the tower room the Oobnet chain's server step gives the set-up-the-server quest and
+	// puts out its parts box; the parts given at the box and confirmed complete the quest, and the
+	// chain moves on: its parts cutscene plays and the petition check is given.
+	[Fact]
+	public void TheServerPartsGivenAtTheTowerCompleteTheQuestAndMoveOobnetOn()
+	{
+		Running();
+		TaskPanels();
+		PlayerAndCamera();
+		World.RegisterFader();
+		World.RegisterAudioSources();
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+		GameManager.I().currentScene = SceneTag.badgetownTowerRoom;
+		// The parts box (EventLibrary.oobnet_serverDepositBox) and the tower cutscenes' hooks.
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Oobnet/ServerDepositBox.prefab", root =>
+		{
+			DepositTest box = root.AddComponent<DepositTest>();
+			box.isNotTownProjectDeposit = true;
+			box.stackRoot = World.Child<Transform>(root, "stack");
+			root.AddComponent<Interactable>().interactor = box;
+		});
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Cutscenes/oobnetTowerHooks.prefab", go => World.Child<InteractionHook>(go, "player"));
+		// The step the tower's arrival cutscene ends on.
+		EventChain_Oobnet.instance.SetES(EventChain_Oobnet.EventState.deliverServerParts);
+		QuestStatus setup = QuestManager.I().GetQuestByData(EventLibrary.Get().oobnet_setupServer.questData);
+		Assert.Contains(setup, QuestManager.I().quests);
+		Interactable box = UnityEngine.Object.FindObjectOfType<DepositTest>().GetComponent<Interactable>();
+		CollectableItem parts = AssetRegistry.Load<CollectableItem>("Assets/Data/Items/ServerParts.asset");
+		InventoryManager.PlayerInv().Add(parts, 3, false);
+
+		PlayerInteraction open = new PlayerInteraction(box, null, 0);
+		open.DetermineAction();
+		open.TryToTriggerActionMethod();
+		UI_DepositTest panel = UI_DepositTest.instance;
+		Assert.NotNull(panel);
+		Host.RunFrames(15);
+		panel.DepositAllButton();
+		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(parts));
+		panel.ReadyButton();
+		Yes();
+		Assert.DoesNotContain(setup, QuestManager.I().quests);
+		Assert.Equal(EventChain_Oobnet.EventState.seeOobnetFirstTime, EventChain_Oobnet.GetES());
+		Assert.Contains(QuestManager.I().quests, q => q.questData == EventLibrary.Get().oobnet_checkPetition.questData);
+		Assert.NotNull(NewCutsceneSystem.instance);
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && NewCutsceneSystem.instance == null, 900));
+	}
+
+	// J37: taking the message from a bottle washed up in town shows the island's map and gives the
+	// island quest; arriving on the island ends the quest.
+	[Fact]
+	public void ABottlesIslandQuestEndsOnArrival()
+	{
+		Running();
+		World.RegisterFader();
+		World.RegisterPlayer();
+		World.RegisterAudioSources();
+		SceneTag town = GameManager.I().currentScene;
+		World.RegisterLevel("miniOobletIsland1", null, (town, new Vector3(2, 0, 2)));
+		OobletIslandsBottleMessage bottle = new GameObject("bottle").AddComponent<OobletIslandsBottleMessage>();
+
+		PlayerInteraction read = new PlayerInteraction(null, null, 0);
+		bottle.DetermineAction(read);
+		read.TryToTriggerActionMethod();
+		World.TakeRewards(); // the map's popup
+		QuestStatus island = EventChain_OobletIslands.GetQuestInstance();
+		Assert.Contains(island, QuestManager.I().quests);
+		Assert.True(EventChain_OobletIslands.IsQuestActive());
+
+		GameManager.I().sceneTransition = new SceneTransition(SceneTag.miniOobletIsland1, 0.4f, 0.4f, SceneTransition.TravelMode.walk);
+		GameManager.I().BeginLoadScene();
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && GameManager.I().sceneTransition == null, 900));
+		Assert.Equal(SceneTag.miniOobletIsland1, GameManager.I().WhatSceneAreWeIn());
+		Assert.DoesNotContain(island, QuestManager.I().quests);
+		Assert.Null(EventChain_OobletIslands.GetQuestInstance());
+	}
+
 	// J39: at noon the board posts the day's orders; an accepted order can't be delivered
 	// without its items, and delivering them takes the items and pays the order's price.
 	[Fact]
@@ -636,20 +745,23 @@ public class QuestTests
 
 	// J41: at the day's first tick one befriendable villager hankers for an item; giving it to her
 	// (the second button with it in hand) gets her thanks and pays friendship once (a second try
-	// is refused with her no-thanks line), and 80 points turn into a sticker.
+	// is refused with her no-thanks line), and 80 points turn into a sticker: the talk goes on to
+	// her sticker line, hands over the sticker she likes next and her friendship reward.
 	[Fact]
 	public void MorningHankerIsChosenAndGivingItRaisesFriendshipOnce()
 	{
 		Running();
 		TalkScene(NPCName.arah);
 		FriendshipHUD();
-		// A save where the printy press (friendship) and the hankerbot (gifts) are done.
+		// A save where the printy press (friendship) and the hankerbot (gifts) are done, and arah
+		// is 50 points along.
 		TownProjectState.Get(TownProjects.TownProjectTag.printyPress).status = TownProjects.TownProjectStatus.done;
 		TownProjectState.Get(TownProjects.TownProjectTag.hankerbot).status = TownProjects.TownProjectStatus.done;
+		NPCStatus arah = NPCStatus.Get(NPCName.arah);
+		arah.friendshipPoints = 50;
 		GameManager.I().timeOfDayInTicks = 1;
 		WorldManager.I().Tick(true, false);
 		Assert.Equal(new[] { NPCName.arah }, WorldManager.I().hankerNPCs);
-		NPCStatus arah = NPCStatus.Get(NPCName.arah);
 		Assert.NotNull(arah.hanker);
 
 		GameObject hook = new GameObject("arahHook");
@@ -658,33 +770,41 @@ public class QuestTests
 		NPCController npc = WorldManager.I().InstanceNPC(NPCName.arah, hook.transform, false, false);
 		InventoryManager.PlayerInv().Add(arah.hanker, 2, false);
 		InventoryCell gift = InventoryManager.PlayerInv().GetCellContainingItem(arah.hanker);
-		Assert.Equal("arah hanker yes", Talk(npc, gift));
-		Assert.Equal(30, arah.friendshipPoints);
+		CollectableItem teacup = AssetRegistry.Load<CollectableItem>("Assets/Data/Items/Teacup.asset");
+		Assert.Equal("arah hanker yes", Line(npc, gift));
+		Assert.Equal(0, arah.friendshipPoints);
 		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(arah.hanker));
 		Assert.Equal(1, Stats.Statistics.I().GetCountOfAction(Stats.ActionType.giftItem));
-		Assert.Equal("arah hanker no", Talk(npc, gift));
-		Assert.Equal(30, arah.friendshipPoints);
-		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(arah.hanker));
-
-		arah.FriendshipEarn(50);
-		Assert.Equal(0, arah.friendshipPoints);
 		Assert.Equal(1, Stats.Statistics.I().GetCountOfAction(Stats.ActionType.friendStickerGot));
+		Confirm();
+		Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC.instance != null && UI_DialogueBubble_NPC.instance.scrollingText.GetComponent<TMP_Text>().text == "arah sticker line", 600));
+		Confirm();
+		Confirm();
+		World.TakeRewards();
+		Assert.Equal(new[] { 0 }, arah.stickers);
+		Assert.True(Host.RunUntil(() => UI_JunkGet_Simple.instance == null, 300));
+		World.TakeRewards();
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && UI_DialogueBubble_NPC.instance == null, 600));
+		// Her reward and the one every friend gives: a teacup each.
+		Assert.Equal(2, InventoryManager.PlayerInv().NumberOfThisItem(teacup));
+		Host.RunFrames(90);
+
+		Assert.Equal("arah hanker no", Talk(npc, gift));
+		Assert.Equal(0, arah.friendshipPoints);
+		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(arah.hanker));
 	}
 
-	// J43: a logged action that reaches a badge's target marks it achieved; Tinstle hands the owed
-	// badge over in her talk, which records it, reports the platform achievement and pays its
-	// wishies (zowies).
+	// J43: a logged action that reaches a badge's target marks it achieved; three seconds on, the
+	// delivery creature walks up beside the player with Tinstle's letter and hands the badge over,
+	// which records it, reports the platform achievement and pays its wishies (zowies).
 	[Fact]
 	public void LoggedActionsEarnABadgeWhoseHandOverPaysWishiesAndTheAchievement()
 	{
 		Running();
-		TalkScene(NPCName.tinstle);
-		BadgeObject farming = ScriptableObject.CreateInstance<BadgeObject>();
-		farming.tag = BadgeTag.farmingIII;
-		farming.amount = 2;
-		farming.sparklesReward = new[] { new Reward { rewardType = Reward.RewardType.item, item = ItemLibrary.Get().zowie, quantity = 3 } };
-		BadgeLibrary.Get().badges = new[] { farming };
-		BadgeLibrary.Get().usedBadges_new2 = new[] { BadgeTag.farmingIII };
+		PlayerAndCamera();
+		World.RegisterAudioSources();
+		World.RegisterShrumbo();
+		MailPanel();
 
 		Stats.Statistics.I().LogAction(Stats.ActionType.plennysOrderComplete);
 		Assert.False(BadgeManager.I().BadgeIsAchieved(BadgeTag.farmingIII));
@@ -692,32 +812,15 @@ public class QuestTests
 		Assert.True(BadgeManager.I().BadgeIsAchieved(BadgeTag.farmingIII));
 		Assert.False(BadgeManager.I().BadgeIsGot(BadgeTag.farmingIII));
 
-		// Her line, then a node that sends EarnBadge to the dialogue's message receiver and holds
-		// the talk until the badge is handed over.
-		DialogueGroup handOver = ScriptableObject.CreateInstance<DialogueGroup>();
-		handOver.nodes = new[]
-		{
-			Node(0, DialogueGroup.NodeType.dialogue, "A badge for you!", 1),
-			Node(1, DialogueGroup.NodeType.broadcast, "EarnBadge", 2),
-			Node(2, DialogueGroup.NodeType.dialogueAction, "end", 0),
-		};
-		handOver.nodes[1].msg_parameter = "";
-		handOver.nodes[1].msg_yieldDialogue = true;
-		handOver.nodes[1].msg_performWhenDialogueOver = false;
-		handOver.nodes[2].action = DialogueGroup.DialogueAction.endDialogue;
-		DialogueHandler.I().OverridePrimaryDialogue(handOver, NPCName.tinstle);
-		GameObject hook = new GameObject("tinstleHook");
-		hook.transform.position = new Vector3(0, 0, 4);
-		Host.Frame();
-		NPCController tinstle = WorldManager.I().InstanceNPC(NPCName.tinstle, hook.transform, false, false);
-		PlayerInteraction talk = new PlayerInteraction(tinstle.GetComponent<Interactable>(), null, 0);
-		talk.DetermineAction();
-		talk.TryToTriggerActionMethod();
-		Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC.instance != null, 600));
-		Confirm();
-		Confirm();
-		World.TakeRewards();
-		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && UI_DialogueBubble_NPC.instance == null, 600));
+		Assert.True(Host.RunUntil(() => UI_MailMessage.instance != null, 900));
+		Assert.Equal(BadgeTag.farmingIII, DeliveryOoblet.instance.badgeToGive);
+		Assert.Equal(GameManager.GameState.cutscene, GameManager.I().currentState);
+		UI_MailMessage letter = UI_MailMessage.instance;
+		letter.Done();
+		Assert.True(Host.RunUntil(() => letter.canClose, 300));
+		letter.Done();
+		World.TakeRewards(600);
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState(), 600));
 		Assert.True(BadgeManager.I().BadgeIsGot(BadgeTag.farmingIII));
 		Assert.Equal(3, InventoryManager.I().sparklePoints.amt);
 		LaundryBear.ServiceLocator.TryGetService(out LaundryBear.PlatformServices.Steam.SteamPlatform steam);
@@ -865,17 +968,24 @@ public class QuestTests
 
 	/// <summary>
 	/// Talks to npc as the player's press does (with a gift: the second button, that hotbar cell in
-	/// hand), reads its line to the end and closes the talk; gives the line.
+	/// hand) and shows its first line whole; gives the line.
 	/// </summary>
-	static string Talk(NPCController npc, InventoryCell gift = null)
+	static string Line(NPCController npc, InventoryCell gift = null)
 	{
 		PlayerInteraction talk = new PlayerInteraction(npc.GetComponent<Interactable>(), gift, gift == null ? 0 : 1);
 		talk.DetermineAction();
 		talk.TryToTriggerActionMethod();
 		Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC.instance != null, 600));
-		UI_DialogueBubble_NPC bubble = UI_DialogueBubble_NPC.instance;
 		Confirm();
-		string line = bubble.scrollingText.GetComponent<TMP_Text>().text;
+		return UI_DialogueBubble_NPC.instance.scrollingText.GetComponent<TMP_Text>().text;
+	}
+
+	/// <summary>
+	/// Talks to npc as Line does, reads its line to the end and closes the talk; gives the line.
+	/// </summary>
+	static string Talk(NPCController npc, InventoryCell gift = null)
+	{
+		string line = Line(npc, gift);
 		Confirm();
 		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && UI_DialogueBubble_NPC.instance == null, 600));
 		// She can't be talked to again for a second after a talk.
