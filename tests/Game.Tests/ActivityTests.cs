@@ -1525,7 +1525,7 @@ public class ActivityTests
 	[Fact]
 	public void J59_TheCauldronBrewsTheChosenCardsPotionFromItsIngredients()
 	{
-		InDocuments(delegate(string documents)
+		World.InDocuments(delegate(string documents)
 		{
 			NewGameOn(documents, "10/20/2026");
 			World.MakePlayer();
