@@ -1136,6 +1136,20 @@ public class ActivityTests
 			meter.meterImg = World.Child<Image>(meter.gameObject, "fill");
 			page.badgesLbh.uiList.sourceItem = cell;
 		});
+		// The detail box the selected badge opens: its description, progress meter and rewards list.
+		World.RegisterPanel<UI_BadgeInfo>(delegate(GameObject root, UI_BadgeInfo info)
+		{
+			StayOnScreenElement sos = root.AddComponent<StayOnScreenElement>();
+			sos.moveableRectTr = sos.sizeRectTr = World.Child<RectTransform>(root, "box");
+			info.infoBox = sos.moveableRectTr.gameObject;
+			info.infoBox_desc = World.Contained(info.infoBox, "desc");
+			info.line = World.Child<RectTransform>(root, "line").gameObject;
+			info.progressMeter = World.Child<UI_LinearMeter>(info.infoBox, "meter");
+			info.progressMeter.meterImg = World.Child<Image>(info.progressMeter.gameObject, "fill");
+			info.fitters = new MyContentSizeFitter[0];
+			info.zeroPercent = World.Child<RectTransform>(info.infoBox, "zero").gameObject;
+			info.rewardsList = World.List(info.infoBox, "rewards", null);
+		});
 		Badges.BadgeLibrary.Get().badges = new[] { AssetRegistry.Load<Badges.BadgeObject>("Assets/Data/Badges/Harvest.asset") };
 		Badges.BadgeLibrary.Get().usedBadges_new2 = new[] { Badges.BadgeTag.harvest };
 		Stats.Statistics.I().LogAction(Stats.ActionType.harvestCrop, 2); // two of the badge's five harvests
@@ -1154,6 +1168,12 @@ public class ActivityTests
 		Assert.True(cell.Find("slot").gameObject.activeSelf); // not got: the empty slot, no badge art
 		Assert.False(cell.Find("badge").gameObject.activeSelf);
 		Assert.False(Badges.BadgeManager.I().BadgeIsAchieved(Badges.BadgeTag.harvest));
+
+		// The badge is selected (the list's first): its detail box opens beside it with the progress.
+		Assert.True(Host.RunUntil(() => UI_BadgeInfo.instance != null, 10));
+		Assert.True(UI_BadgeInfo.instance.infoBox.activeSelf);
+		Assert.Equal("Crops harvested: " + NumberLibrary.FractionStr(2, 5), UI_BadgeInfo.instance.infoBox_desc.text);
+		Assert.Equal(0.4f, UI_BadgeInfo.instance.progressMeter.meterImg.fillAmount, 3);
 	}
 
 	/// <summary>

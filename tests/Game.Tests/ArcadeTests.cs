@@ -163,6 +163,62 @@ public class ArcadeTests
 		Assert.Equal(0, ArcadeMinigamesManager.GetTicketsOwed());
 		Assert.Equal(10, inv.NumberOfThisItem(Item(Ticket)));
 		Assert.Equal(GameManager.GameState.normal, GameManager.I().currentState);
+
+		// The hub's leader board shows each game's top score.
+		Panel<UI_PortforwardHighScoreBoard>(delegate(GameObject root, UI_PortforwardHighScoreBoard board)
+		{
+			board.title = Text(root, "title");
+			board.entry_legit = Text(root, "entry_legit");
+			board.entry_letloose = Text(root, "entry_letloose");
+			board.entry_herder = Text(root, "entry_herder");
+			board.entry_burrow = Text(root, "entry_burrow");
+			board.entry_glider = Text(root, "entry_glider");
+			board.entry_weave = Text(root, "entry_weave");
+			board.title_legit = Text(root, "title_legit");
+			board.title_letloose = Text(root, "title_letloose");
+			board.title_herder = Text(root, "title_herder");
+			board.title_burrow = Text(root, "title_burrow");
+			board.title_glider = Text(root, "title_glider");
+			board.title_weave = Text(root, "title_weave");
+		});
+		var look = new PlayerInteraction(null, null, 0);
+		new GameObject("leaderBoard").AddComponent<PortforwardHighScoreBoard_Launcher>().DetermineAction(look);
+		look.TryToTriggerActionMethod();
+		Assert.NotNull(UI_PortforwardHighScoreBoard.instance);
+		Assert.Equal(table[0].name + " - 1000", UI_PortforwardHighScoreBoard.instance.entry_weave.text);
+	}
+
+	/// <summary>The cheat screen with an entry per game: its button, the doodle and title images.</summary>
+	static void RegisterCheatScreen(params string[] games)
+	{
+		Panel<Minigames.UI_ArcadeCheatScreen>(delegate(GameObject root, Minigames.UI_ArcadeCheatScreen screen)
+		{
+			screen.isModal = true;
+			foreach (string game in games)
+			{
+				GameObject entry = World.Child<CanvasGroup>(root, game).gameObject;
+				var anim = entry.AddComponent<ArcadeCheatScreenAnim>();
+				World.Fill(anim, "btnJuice", World.Child<UnityEngine.UI.Button>(entry, "btn").gameObject.AddComponent<AltButtonJuice2>());
+				World.Fill(anim, "minigameID", game);
+				foreach (string image in new[] { "imgDoodleLine", "imgDoodleColor", "imgTitleLine", "imgTitleColor1", "imgTitleColor2", "pointer", "imgHaxed" })
+				{
+					World.Fill(anim, image, World.Child<UnityEngine.UI.Image>(entry, image));
+				}
+			}
+		});
+	}
+
+	/// <summary>
+	/// The cheat screen an NPC's line opens (its dialogue message): the player picks a game's entry
+	/// and says yes; the screen closes.
+	/// </summary>
+	static void CheatOnTheScreen(string game)
+	{
+		DialogueMessageReciever.I().OpenPortForwardCheatSheet();
+		Assert.NotNull(Minigames.UI_ArcadeCheatScreen.instance);
+		Minigames.UI_ArcadeCheatScreen.instance.transform.Find(game).GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+		UI_ConfirmationDialog.instance.Yes();
+		Assert.True(Host.RunUntil(() => Minigames.UI_ArcadeCheatScreen.instance == null, 120));
 	}
 
 	[Fact]
@@ -187,13 +243,16 @@ public class ArcadeTests
 		Assert.Equal(5, table.Length);
 
 		// The cheat screen: not enough gummies is refused; paying buys the top default + 100.
+		World.CameraRig();
+		World.RegisterConfirmationDialog();
+		RegisterCheatScreen("arcadeGleamyGlider", "arcadePlobpen");
 		InventoryManager.I().money = 299;
-		Arcade.CheatMinigame("arcadeGleamyGlider");
+		CheatOnTheScreen("arcadeGleamyGlider");
 		Assert.Equal(0, Arcade.minigamesCheated);
 		Assert.NotNull(UI_ErrorTip.instance);
 		InventoryManager.I().money = 1000;
-		Arcade.CheatMinigame("arcadeGleamyGlider");
-		Arcade.CheatMinigame("arcadePlobpen");
+		CheatOnTheScreen("arcadeGleamyGlider");
+		CheatOnTheScreen("arcadePlobpen");
 		Assert.Equal(400, InventoryManager.I().money);
 		Assert.Equal(400, Arcade.CostOfCheat());
 		ArcadeHighScoreContext top = Arcade.GetHighScores("arcadeGleamyGlider")[0];
@@ -931,6 +990,7 @@ public class ArcadeTests
 	static void RegisterHerderPanels()
 	{
 		Panel<Minigames.ArcadeHerder.UI_ArcadeHerder_Cabinet>();
+		Panel<Minigames.UI_QuitMinigame>((root, panel) => panel.isModal = true);
 		Panel<Minigames.ArcadeHerder.UI_ArcadeHerder_StartScreen>((root, panel) => World.Fill(panel, "howToPlay", World.Child<RectTransform>(root, "howToPlay").gameObject));
 		Panel<Minigames.ArcadeHerder.UI_ArcadeHerder_Game>(delegate(GameObject root, Minigames.ArcadeHerder.UI_ArcadeHerder_Game panel)
 		{
@@ -1138,13 +1198,16 @@ public class ArcadeTests
 		Assert.Equal(100, Arcade.GetPlayerBestScore("arcadePlobpen"));
 		Assert.NotNull(Minigames.ArcadeHerder.UI_ArcadeHerderGameOver.instance);
 
-		// Continue back to the start screen, quit: back in the hub at this cabinet.
+		// Continue back to the start screen; the pause button opens the quit menu, whose quit leaves:
+		// back in the hub at this cabinet.
 		LeaveForTheHub(SceneTag.arcade_herder, "a", delegate
 		{
 			Host.RunFrames(100);
 			((UnityEngine.UI.Button)Read(Minigames.ArcadeHerder.UI_ArcadeHerderGameOver.instance, "btnContine")).onClick.Invoke();
-			Assert.True(Host.RunUntil(() => Minigames.ArcadeHerder.UI_ArcadeHerder_StartScreen.instance != null, 120));
-			Minigames.ArcadeHerder.UI_ArcadeHerder_StartScreen.instance.BtnOnQuit();
+			Assert.True(Host.RunUntil(() => Minigames.ArcadeHerder.UI_ArcadeHerder_StartScreen.instance != null && Minigames.ArcadeHerder.UI_ArcadeHerderGameOver.instance == null, 120));
+			World.Press(RewiredConsts.Action.Pause);
+			Assert.NotNull(Minigames.UI_QuitMinigame.instance);
+			Minigames.UI_QuitMinigame.instance.QuitMiniGame();
 		});
 	}
 }

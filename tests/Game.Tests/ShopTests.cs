@@ -295,7 +295,7 @@ public class ShopTests
 	/// </summary>
 	static Oobnet_Interactor HomeComputer()
 	{
-		Panel<UI_OobnetModal>();
+		Panel<UI_OobnetModal>((root, browser) => browser.isModal = true);
 		Panel<UI_OobnetOverlay>();
 		Panel<UI_OobnetHome>(delegate(GameObject root, UI_OobnetHome home)
 		{
@@ -316,13 +316,10 @@ public class ShopTests
 		return computer;
 	}
 
-	[Fact]
-	public void J26_HomeComputerGroceryPurchasePaysAndDeliversAndRefusesWithoutTheMoney()
+	/// <summary>A home computer shop page as its prefab lays it out: a row per item with its button and icon.</summary>
+	static void ShopPage<T>() where T : UI_OobnetShop
 	{
-		NewGame(SceneTag.playerHouse);
-		World.RegisterItemAlert();
-		World.RegisterErrorTip();
-		Panel<UI_OobnetGroceries>(delegate(GameObject root, UI_OobnetGroceries page)
+		Panel<T>(delegate(GameObject root, T page)
 		{
 			page.colors = new NumberLibrary.ColourPairing[] { new NumberLibrary.ColourPairing() };
 			page.colors_bgs = new Sprite[1];
@@ -332,6 +329,24 @@ public class ShopTests
 			Wire(entry, 2);
 			entry.itemIcon = new[] { World.Child<Image>(row, "icon") };
 		});
+	}
+
+	/// <summary>The items a shop page lists, once its rows are filled.</summary>
+	static CollectableItem[] Listed(UI_OobnetShop page)
+	{
+		Host.RunFrames(15);
+		return Array.ConvertAll(page.list.uiList.items, r => r.GetComponent<UI_OobnetShopItem>().entryItem);
+	}
+
+	[Fact]
+	public void J26_HomeComputerGroceryPurchasePaysAndDeliversAndRefusesWithoutTheMoney()
+	{
+		NewGame(SceneTag.playerHouse);
+		World.RegisterItemAlert();
+		World.RegisterErrorTip();
+		ShopPage<UI_OobnetGroceries>();
+		ShopPage<UI_OobnetFurniture>();
+		ShopPage<UI_OobnetClothes>();
 		Panel<UI_Oobnet_Purchase>(delegate(GameObject root, UI_Oobnet_Purchase popup)
 		{
 			GameObject window = World.Child<RectTransform>(root, "window").gameObject;
@@ -351,6 +366,18 @@ public class ShopTests
 
 		// The computer's home page's grocery button opens the page; the player submits the milk's row.
 		Press(computer);
+		Assert.True(Host.RunUntil(() => UI_OobnetHome.instance != null && UI_OobnetModal.instance.currentPage == UI_OobnetHome.instance, 300));
+		// The furniture and clothes buttons open their pages with the shops' furniture and clothes;
+		// back returns home.
+		UI_OobnetHome.instance.ClickedFurniture();
+		Assert.True(Host.RunUntil(() => UI_OobnetFurniture.instance != null && UI_OobnetModal.instance.currentPage == UI_OobnetFurniture.instance, 300));
+		Assert.Contains(Item<PlaceableItem>("5e1f0000000000000000000000000001"), Listed(UI_OobnetFurniture.instance));
+		UI_OobnetModal.instance.TryBackOobnet();
+		Assert.True(Host.RunUntil(() => UI_OobnetHome.instance != null && UI_OobnetModal.instance.currentPage == UI_OobnetHome.instance, 300));
+		UI_OobnetHome.instance.ClickedClothes();
+		Assert.True(Host.RunUntil(() => UI_OobnetClothes.instance != null && UI_OobnetModal.instance.currentPage == UI_OobnetClothes.instance, 300));
+		Assert.NotEmpty(Listed(UI_OobnetClothes.instance));
+		UI_OobnetModal.instance.TryBackOobnet();
 		Assert.True(Host.RunUntil(() => UI_OobnetHome.instance != null && UI_OobnetModal.instance.currentPage == UI_OobnetHome.instance, 300));
 		UI_OobnetHome.instance.ClickedGroceries();
 		Assert.True(Host.RunUntil(() => UI_OobnetGroceries.instance != null && UI_OobnetModal.instance.currentPage == UI_OobnetGroceries.instance, 300));
@@ -709,6 +736,49 @@ public class ShopTests
 		return sign;
 	}
 
+	/// <summary>A tutorial box as its prefab lays it out: the box and the scrolling text in it.</summary>
+	static void TutorialBox()
+	{
+		World.RegisterPanel<UI_TutorializedText>(delegate(GameObject root, UI_TutorializedText box)
+		{
+			box.container = World.Child<RectTransform>(root, "box");
+			box.scrollingText = World.Child<TextMeshProUGUI>(box.container.gameObject, "text").gameObject.AddComponent<NewScrollingText>();
+		});
+	}
+
+	/// <summary>
+	/// A display's panel as its prefab lays it out: the surface view, a slot per hook (its line, the
+	/// button with the item's sprite, the empty circle, the in-use mark, the price tag and tooltip),
+	/// the energy meter's place and warning, and the shop's first-time tutorial.
+	/// </summary>
+	static void DisplayPanel()
+	{
+		AssetRegistry.RegisterPrefab("Assets/UI/EnergyMeter.prefab", root => Wire(World.Child<EnergyMeter>(root, "meter"), 2));
+		TutorialBox();
+		World.RegisterPanel<UI_PlacerDoodad>(delegate(GameObject root, UI_PlacerDoodad panel)
+		{
+			panel.isModal = true;
+			panel.canvas = root.GetComponent<Canvas>();
+			panel.mshR = World.Child<RenderUIMesh>(root, "surface");
+			panel.energyWarning = World.Child<RectTransform>(root, "energyWarning").gameObject;
+			GameObject forEnergy = World.Child<RectTransform>(root, "forEnergy").gameObject;
+			World.Child<RectTransform>(forEnergy, "offScreen");
+			World.Child<RectTransform>(forEnergy, "onScreen");
+			panel.energyMeterPrefab = AssetRegistry.Load<GameObject>("Assets/UI/EnergyMeter.prefab");
+			panel.tto = AssetRegistry.Load<TutorialTextObject>("Assets/Data/UI/Tutorials/shopDisplay.asset");
+			panel.slotsList = World.List(root, "slots", delegate(GameObject slot)
+			{
+				World.Child<RectTransform>(slot, "line");
+				GameObject btn = World.Child<Button>(slot, "btn").gameObject;
+				btn.AddComponent<ToolTippableUI>();
+				World.Child<Image>(btn, "sprite");
+				World.Child<RectTransform>(btn, "circle");
+				World.Child<RectTransform>(btn, "greyedOut");
+				World.Child<TextMeshProUGUI>(World.Child<RectTransform>(slot, "gummyCost").gameObject, "txt");
+			});
+		});
+	}
+
 	[Fact]
 	public void J27_TheOpenSignRefusesWithoutDisplaysAndOpensTheShopOnceAnItemIsDisplayed()
 	{
@@ -723,14 +793,36 @@ public class ShopTests
 		Assert.Null(UI_ConfirmationDialog.instance);
 		Assert.Equal(GameManager.GameState.dialogue, GameManager.I().currentState);
 
-		// A shelf placed in the shop with a teacup on it; the decorate mode's Donezo revalidates.
-		var shelf = Item<PlaceableItem>("5e1f0000000000000000000000000001");
-		var shelfContents = new InventoryContainer();
-		shelfContents.Add(Item<CollectableItem>("7eacc0f0000000000000000000000001"), 1);
-		Assert.True(TileStuff.TileManager.I().PlaceItem_New(shelf, centre, 0, SceneTag.playerShop, true, shelfContents));
+		// A shelf placed in the shop, stocked with a teacup: the shelf opens its display panel (and the
+		// first time its tutorial), its empty spot the picker, whose selected cell shows its hint; the
+		// teacup goes on the shelf, and the decorate mode's Donezo revalidates.
+		GameManager.I().GoToNormalState();
+		World.MountStorage(null, true); // the user's settings the menu reads (the hints' text size)
+		World.RegisterAudioSources();
+		DisplayPanel();
+		World.RegisterItemPicker();
+		World.RegisterTooltipper();
+		var cup = Item<CollectableItem>("7eacc0f0000000000000000000000001");
+		InventoryManager.PlayerInv().Add(cup, 1);
+		Assert.True(TileStuff.TileManager.I().PlaceItem_New(Item<PlaceableItem>("5e1f0000000000000000000000000001"), centre, 0, SceneTag.playerShop, true));
+		TileStuff.TileObject_Furniture shelf = Assert.Single(TileStuff.TileManager.I().furniture);
+		Press(shelf.interactor);
+		UI_PlacerDoodad display = UI_PlacerDoodad.instance;
+		Assert.NotNull(display);
+		Assert.True(display.isShopDisplay);
+		Assert.NotNull(UI_TutorializedText.instance);
+		display.slotsList.Submit(display.slotsList.uiList.items[0]);
+		UI_FilteredInventoryList picker = UI_FilteredInventoryList.instance;
+		Assert.NotNull(picker);
+		Assert.True(Host.RunUntil(() => UI_Tooltipper.instance != null, 10));
+		Host.RunFrames(2);
+		Assert.Contains(UI_Tooltipper.instance.GetComponentsInChildren<ContainedText>(), hint => hint.text == UI_Processor.addTooltip.ToString());
+		int cupsRow = InventoryManager.PlayerInv().GetFilteredCells(item => true).FindIndex(cell => cell.template == cup);
+		picker.renderedItems.Submit(picker.renderedItems.uiList.items[cupsRow]);
+		Assert.Same(cup, shelf.contents.itms[0].template);
+		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(cup));
 		Assert.Equal(PlayerShopManager.ShopValidState.Valid, shop.ValidateShopFurniture());
 		Assert.Single(shop.validShopDisplays);
-		GameManager.I().GoToNormalState();
 
 		Press(sign);
 		UI_ConfirmationDialog.instance.Yes();
@@ -816,6 +908,52 @@ public class ShopTests
 		NPCLibrary.Get().allowedShopNPCS = new[] { who };
 	}
 
+	/// <summary>
+	/// The register's two panels as their prefabs lay them out, each with its first-time tutorial:
+	/// the week's events (a row per day: its event and day names on their backings, the tooltip's
+	/// hook; the event's item icons) and the upgrade catalogue (a row per upgrade: its name, dims,
+	/// mesh, cost and marks; the points and their icon).
+	/// </summary>
+	static void RegisterCounterPanels()
+	{
+		TutorialBox();
+		World.RegisterPanel<UI_WeeklyEvents>(delegate(GameObject root, UI_WeeklyEvents panel)
+		{
+			panel.isModal = true;
+			panel.tto = AssetRegistry.Load<TutorialTextObject>("Assets/Data/UI/Tutorials/shopEvents.asset");
+			panel.title = World.Contained(root, "title");
+			panel.weekInfo = Array.ConvertAll(new int[7], day => new UI_WeeklyEvents.DayInfo());
+			panel.eventTooltip = World.Child<RectTransform>(root, "eventTooltip").gameObject;
+			panel.dayList = World.List(root, "days", delegate(GameObject day)
+			{
+				GameObject bg = World.Child<Image>(World.Child<Button>(day, "btn").gameObject, "bg").gameObject;
+				World.Contained(bg, "eventText");
+				World.Child<Image>(World.Contained(bg, "dayText").gameObject, "bg");
+				World.Child<RectTransform>(day, "tooltipHook");
+			});
+			panel.itemList = World.List(root, "items", item => World.Child<Image>(item, "icon"));
+		});
+		World.RegisterPanel<UI_PlayerShopCatalog>(delegate(GameObject root, UI_PlayerShopCatalog panel)
+		{
+			panel.isModal = true;
+			panel.tto = AssetRegistry.Load<TutorialTextObject>("Assets/Data/UI/Tutorials/shopUpgrades.asset");
+			panel.eventDayColors = panel.sellPriceColors = panel.ringupSpeedColors = panel.furnitureColors = new NumberLibrary.ColourPairing();
+			panel.tokenText = World.Contained(root, "points");
+			panel.tokenIcon = World.Child<RenderUIMesh>(root, "pointsIcon");
+			panel.rewardlbh = World.List(root, "upgrades", delegate(GameObject row)
+			{
+				GameObject btn = World.Child<Image>(row, "btn").gameObject;
+				btn.AddComponent<ToolTippableUI>();
+				World.Child<TextMeshProUGUI>(World.Child<TextMeshProUGUI>(btn, "name").gameObject, "name");
+				World.Child<RectTransform>(btn, "dim");
+				World.Child<RectTransform>(btn, "dim_purchased");
+				World.Child<RenderUIMesh>(btn, "mesh");
+				World.Contained(btn, "costBg");
+				World.Child<RectTransform>(btn, "purchased");
+			});
+		});
+	}
+
 	[Fact]
 	public void J27_AVisitingCustomerBuysTheDisplayedItemAtItsComputedPriceAndLeavesAtClosing()
 	{
@@ -877,6 +1015,21 @@ public class ShopTests
 		Assert.Equal(2, shop.playerShopXP);
 		Assert.Equal(1, shop.upgradePoints);
 		Assert.True(shop.shopActuallyClosed);
+
+		// The register's context button shows the week's events; its pickup button the upgrade
+		// catalogue, where the level's point buys the faster register.
+		RegisterCounterPanels();
+		Press(register, 1);
+		Assert.NotNull(UI_WeeklyEvents.instance);
+		Assert.Equal(7, UI_WeeklyEvents.instance.dayList.uiList.currentSize);
+		Press(register, 2);
+		UI_PlayerShopCatalog catalogue = UI_PlayerShopCatalog.instance;
+		Assert.NotNull(catalogue);
+		Assert.Equal(1, catalogue.rewardlbh.uiList.currentSize);
+		catalogue.rewardlbh.Submit(catalogue.rewardlbh.uiList.items[0]);
+		UI_ConfirmationDialog.instance.Yes();
+		Assert.Equal(0, shop.upgradePoints);
+		Assert.Equal(1, shop.ringupBoostLvl);
 	}
 
 	[Fact]

@@ -325,6 +325,22 @@ public static class World
 		});
 	}
 
+	/// <summary>The button hints a selected cell's ToolTipper shows (UI_Tooltipper): a row per button, each with its text.</summary>
+	public static void RegisterTooltipper()
+	{
+		RegisterPanel<UI_Tooltipper>((root, tip) =>
+		{
+			tip.main = Child<RectTransform>(root, "main");
+			tip.btn0 = Contained(tip.main.gameObject, "btn0").gameObject;
+			tip.btn1 = Contained(tip.main.gameObject, "btn1").gameObject;
+			tip.btn2 = Contained(tip.main.gameObject, "btn2").gameObject;
+			tip.btn3 = Contained(tip.main.gameObject, "btn3").gameObject;
+			tip.click0 = Contained(tip.main.gameObject, "click0").gameObject;
+			tip.click1 = Contained(tip.main.gameObject, "click1").gameObject;
+			tip.stackModifier = Contained(tip.main.gameObject, "stackModifier").gameObject;
+		});
+	}
+
 	/// <summary>The on-screen keyboard (UI_NewOnScreenKeyboard) as its prefab lays it out: keys, text field, output, done button.</summary>
 	public static void RegisterKeyboard()
 	{
