@@ -896,13 +896,13 @@ public class DialogueMessageReciever : MonoBehaviour
 
     public void Nullwhere_OogumQuest()
     {
-        ManagerSingleton<QuestManager>.I().InitiateQuest(NPCName.nullwhere_nibby, EventLibrary.Get().nullwhere_findOogum);
+        ManagerSingleton<QuestManager>.I().InitiateQuest(NPCName.nullwhere_nibby, EventLibrary.Get().nullwhere_findOogum, true);
         EventChain_NullwhereTrail3.instance.SetES(EventChain_NullwhereTrail3.EventState.findOogum);
     }
 
     public void Nullwhere_SpookySteevQuest()
     {
-        ManagerSingleton<QuestManager>.I().InitiateQuest(NPCName.nullwhere_spookySteev, EventLibrary.Get().nullwhere_bunglebuns);
+        ManagerSingleton<QuestManager>.I().InitiateQuest(NPCName.nullwhere_spookySteev, EventLibrary.Get().nullwhere_bunglebuns, true);
         EventChain_NullwhereTrail3.instance.SetES(EventChain_NullwhereTrail3.EventState.bringBunglebuns);
     }
 

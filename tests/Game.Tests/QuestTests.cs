@@ -613,9 +613,10 @@ public class QuestTests
 		WorldManager.I().InstanceNPC(NPCName.nullwhere_nibby, hook.transform, false, false);
 		QuestManager.I().nullwhere_state = EventChain_NullwhereTrail3.EventState.nibby;
 
-		// Her talk's message offers the quest (QuestManager.initializedQuests); taken on, it runs.
+		// Her talk's message gives the quest and sends the player to find the Oogum.
 		DialogueMessageReciever.I().Nullwhere_OogumQuest();
-		QuestStatus find = QuestManager.I().InitiateQuest(NPCName.nullwhere_nibby, EventLibrary.Get().nullwhere_findOogum, true);
+		QuestStatus find = QuestManager.I().GetQuestByData(EventLibrary.Get().nullwhere_findOogum.questData);
+		Assert.Contains(find, QuestManager.I().quests);
 		Assert.Equal(EventChain_NullwhereTrail3.EventState.findOogum, EventChain_NullwhereTrail3.GetES());
 		GameObject oogum = GameObject.Find("nullwhereOogum");
 		Assert.NotNull(oogum);
@@ -626,7 +627,8 @@ public class QuestTests
 		// Dreek is beaten: Steev is next.
 		QuestManager.I().nullwhere_state = EventChain_NullwhereTrail3.EventState.spookySteev;
 		DialogueMessageReciever.I().Nullwhere_SpookySteevQuest();
-		QuestStatus bunglebuns = QuestManager.I().InitiateQuest(NPCName.nullwhere_spookySteev, EventLibrary.Get().nullwhere_bunglebuns, true);
+		QuestStatus bunglebuns = QuestManager.I().GetQuestByData(EventLibrary.Get().nullwhere_bunglebuns.questData);
+		Assert.Contains(bunglebuns, QuestManager.I().quests);
 		Assert.Equal(EventChain_NullwhereTrail3.EventState.bringBunglebuns, EventChain_NullwhereTrail3.GetES());
 		CollectableItem bunglebun = AssetRegistry.Load<CollectableItem>("Assets/Data/Items/Bunglebun.asset");
 		InventoryManager.PlayerInv().Add(bunglebun, 10, false);
