@@ -87,7 +87,7 @@ public class InputTests
 		World.RegisterAudioSources();
 		World.RegisterPlayer();
 		World.RegisterFader();
-		World.RegisterLevel("playerFarm", _ => new GameObject("EventSystem").AddComponent<EventSystem>(), (SceneTag.seedShop, new Vector3(3, 0, 4)));
+		World.RegisterLevel("playerFarm", null, (SceneTag.seedShop, new Vector3(3, 0, 4)));
 		WalkInto(SceneTag.playerFarm);
 		Assert.True(Host.RunUntil(() => !Player.instance.HasInteraction() && !InputController.I().playerControlsEscaped, 300));
 	}
@@ -481,7 +481,7 @@ public class InputTests
 
 		// On into the seed shop (the library's default entry): the farm's track fades out and
 		// stops, the default music fades in.
-		World.RegisterLevel("seedShop", _ => new GameObject("EventSystem").AddComponent<EventSystem>(), (SceneTag.playerFarm, new Vector3(0, 0, 2)));
+		World.RegisterLevel("seedShop", null, (SceneTag.playerFarm, new Vector3(0, 0, 2)));
 		WalkInto(SceneTag.seedShop);
 		Host.RunFrames(120);
 		Assert.Equal(MusicTag.cuteBadgetown, MusicManager.I().currentMusic);

@@ -532,7 +532,6 @@ public class MenuTests
 		// clubhouse for its creature, and the stage the player stands on.
 		World.RegisterLevel("creatorStage", scene =>
 		{
-			new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
 			SceneData data = Object.FindObjectOfType<SceneData>();
 			data.cameraSetting = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
 			data.mobletFleePosition = World.Child<Transform>(data.gameObject, "oobEntrance");

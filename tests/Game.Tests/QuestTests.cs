@@ -65,35 +65,19 @@ public class QuestTests
 		World.CameraRig();
 	}
 
-	static QuestStatus Quest(Reward reward, params SubQuest[] subQuests)
-	{
-		QuestData data = ScriptableObject.CreateInstance<QuestData>();
-		data.autoComplete = true;
-		data.shortDescription = "[useCurSubquest]";
-		data.subQuests = subQuests;
-		data.reward = new[] { reward };
-		QuestStatus quest = ScriptableObject.CreateInstance<QuestStatus>();
-		quest.questData = data;
-		return quest;
-	}
-
-	// J37: a quest whose sub-quests are all done completes itself on the next tick and gives its reward.
+	// J37: a quest whose sub-quests are all done completes itself on the next tick and gives its
+	// reward (the mossprouts club's first quest: a tilled tile, the reconstitooter's second level).
 	[Fact]
 	public void CompletingAQuestsSubQuestsCompletesItAndGivesItsReward()
 	{
 		Running();
-		Reward unlock = new Reward { rewardType = Reward.RewardType.customUnlock, customUnlockType = Reward.CustomUnlock.reconstitooterLvl2 };
-		SubQuest metMayor = new SubQuest { type = SubQuest.SubQuestType.custom, customRequirement = "metTheMayor" };
-		SubQuest talked = new SubQuest { type = SubQuest.SubQuestType.manual, desiredNumber = 2 };
-		QuestStatus quest = QuestManager.I().InitiateQuest(NPCName.arah, Quest(unlock, metMayor, talked), true);
+		QuestStatus quest = QuestManager.I().InitiateQuest(NPCName.nobody, QuestLibrary.Get().mossprouts_clubhouseQuests[0], true);
 
-		QuestManager.I().LogCustomQuestEvent("MetTheMayor");
-		quest.SetManualNum(1, 1);
 		QuestManager.I().Tick();
 		Assert.Contains(quest, QuestManager.I().quests);
-		Assert.Equal(1, quest.IndexOfFirstIncompleteSubQuest());
+		Assert.Equal(0, quest.IndexOfFirstIncompleteSubQuest());
 
-		quest.SetManualNum(1, 2);
+		Stats.Statistics.I().LogAction(Stats.ActionType.tileTilled, 1);
 		QuestManager.I().Tick();
 		Assert.DoesNotContain(quest, QuestManager.I().quests);
 		Assert.All(quest.subquestStatuses, s => Assert.True(s.done));
@@ -302,8 +286,7 @@ public class QuestTests
 		box.SetActive(false);
 		MailBox mailBox = box.AddComponent<MailBox>();
 		GameManager.I().timeOfDayInTicks = 600;
-		SendableMailData letter = ScriptableObject.CreateInstance<SendableMailData>();
-		SentMail sent = SentMail.SendMailMessage(letter, "The Mayor");
+		SentMail sent = SentMail.SendMailMessage(QuestLibrary.Get().gleamyGraveMail, "Unknown");
 		Assert.Contains(sent, InventoryManager.I().mail2);
 		Assert.False(mailBox.MailCanBeCollected());
 
@@ -340,9 +323,8 @@ public class QuestTests
 		Running();
 		MailPanel();
 		CollectableItem teacup = AssetRegistry.Load<CollectableItem>("Assets/Data/Items/Teacup.asset");
-		SendableMailData letter = ScriptableObject.CreateInstance<SendableMailData>();
-		letter.message = "Dear [PLAYERNAME], a gift!";
-		letter.giftItems = new ItemLibrary.ItemAndAmountGroup { items = new[] { new ItemLibrary.ItemAndAmount { itm = teacup, amount = 2 } } };
+		// Arah's letter after the town hall (its line and two teacups).
+		SendableMailData letter = QuestLibrary.Get().scheduledMail_day2;
 		SentMail sent = letter.Send(NPCName.arah);
 		Assert.Contains(letter, WorldItemManager.I().everSentMail);
 		GameManager.I().day = sent.deliverOnDay;
@@ -838,7 +820,7 @@ public class QuestTests
 		World.RegisterNPCBubble<UI_DialogueBubble_NPC>();
 		World.RegisterNPCBubble<UI_DialogueBubble_NPC_Zoom>((root, zoom) => zoom.dialogueBubble = zoom.bubbleRoot);
 		PlayerAndCamera();
-		new GameObject("LightingSystem").AddComponent<LightingSystem>().manualControl = true;
+		World.SceneLighting();
 		World.RegisterNPC(npc);
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/DailyoIndicator.prefab", root =>
 		{
@@ -846,11 +828,6 @@ public class QuestTests
 			indicator.sprite = World.Child<SpriteRenderer>(root, "sprite").gameObject;
 			indicator.sprite.AddComponent<SinScaleAnimate>();
 		});
-	}
-
-	static DialogueGroup.DialogueNode Node(int id, DialogueGroup.NodeType type, string text, params int[] to)
-	{
-		return new DialogueGroup.DialogueNode(null, type, id) { text = text, dontLocalize = true, connections = Array.ConvertAll(to, c => new DialogueGroup.Connection(c)) };
 	}
 
 	static void Confirm()
@@ -871,22 +848,8 @@ public class QuestTests
 		Host.Frame();
 		NPCController zuffle = WorldManager.I().InstanceNPC(NPCName.zuffle, hook.transform, false, false);
 
-		// The hankerbot project (not yet built) that talking checks for.
-		TownProjects.TownProject hankerbot = ScriptableObject.CreateInstance<TownProjects.TownProject>();
-		hankerbot.tag = TownProjects.TownProjectTag.hankerbot;
-		UnlockLibrary.Get().townProjects[(int)hankerbot.tag] = hankerbot;
-		DialogueGroup chat = ScriptableObject.CreateInstance<DialogueGroup>();
-		chat.nodes = new[]
-		{
-			Node(0, DialogueGroup.NodeType.dialogue, "Hi [PLAYERNAME]! Seen my [thing]?", 1, 2),
-			Node(1, DialogueGroup.NodeType.response, "Yes", 3),
-			Node(2, DialogueGroup.NodeType.response, "No", 4),
-			Node(3, DialogueGroup.NodeType.dialogue, "Great!", 5),
-			Node(4, DialogueGroup.NodeType.dialogue, "Oh well.", 5),
-			Node(5, DialogueGroup.NodeType.dialogueAction, "ok", 0),
-		};
-		chat.nodes[5].action = DialogueGroup.DialogueAction.endDialogue;
-		DialogueHandler.I().OverridePrimaryDialogue(chat, NPCName.zuffle);
+		// Between her daily stories zuffle talks from her fallback chat.
+		NPCStatus.Get(NPCName.zuffle).PauseDailyos();
 		DialogueHandler.I().AddStringReplacer("[thing]", "teacup");
 		NPCStatus status = NPCStatus.Get(NPCName.zuffle);
 		Assert.False(status.met);
@@ -917,20 +880,6 @@ public class QuestTests
 		Assert.Equal(1, Stats.Statistics.I().GetCountOfAction(Stats.ActionType.npcMet));
 	}
 
-	/// <summary>A cutscene with arah at the hooks prefab's "arahSpot", saying line and ending the tree.</summary>
-	static CutsceneTemplate Cutscene(string line)
-	{
-		CutsceneTemplate scene = ScriptableObject.CreateInstance<CutsceneTemplate>();
-		scene.actors = new[] { new CutsceneTemplate.Actor { npc = NPCName.arah, startAtHook = "arahSpot" } };
-		scene.hooks = AssetRegistry.Load<GameObject>("Assets/Prefabs/Cutscenes/hooks.prefab");
-		scene.preDialogueRoutine = scene.preDialogueRoutine2 = "";
-		scene.resetEveryoneAtEnd = true;
-		scene.dialogueGroup = ScriptableObject.CreateInstance<DialogueGroup>();
-		scene.dialogueGroup.nodes = new[] { Node(0, DialogueGroup.NodeType.dialogue, line, 1), Node(1, DialogueGroup.NodeType.dialogueAction, "end", 0) };
-		scene.dialogueGroup.nodes[1].action = DialogueGroup.DialogueAction.endDialogueCutscene;
-		return scene;
-	}
-
 	// J37: a cutscene puts its actors on the template's hooks, holds the game in the cutscene
 	// state while its lines run, chains into the next template, and at the last one's end hands
 	// the game back, clears its actors and runs its end action.
@@ -940,18 +889,19 @@ public class QuestTests
 		Running();
 		TalkScene(NPCName.arah);
 		World.RegisterFader();
-		AssetRegistry.RegisterPrefab("Assets/Prefabs/Cutscenes/hooks.prefab", root =>
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Cutscenes/arahStickersHooks.prefab", root =>
 		{
-			World.Child<InteractionHook>(root, "arahSpot").transform.position = new Vector3(2, 0, 3);
+			World.Child<InteractionHook>(root, "arah").transform.position = new Vector3(2, 0, 3);
 		});
-		CutsceneTemplate first = Cutscene("Welcome to town!");
-		first.chainedCutscene = Cutscene("See you around.");
+		// The printing press's opening cutscene (arah's line), chained into its second part.
+		CutsceneTemplate first = UnlockLibrary.Get().arahStickersCutscene;
+		Assert.NotNull(first.chainedCutscene);
 		bool ended = false;
 		Host.Frame();
 		NewCutsceneSystem.StaticGO(first);
 		NewCutsceneSystem.instance.endAction_afterFade += () => ended = true;
 
-		foreach (string line in new[] { "Welcome to town!", "See you around." })
+		foreach (string line in new[] { "arah stickers line 1", "arah stickers line 2" })
 		{
 			// The cutscene talks in the zoomed bubble.
 			Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC_Zoom.instance != null && UI_DialogueBubble_NPC_Zoom.instance.scrollingText.GetComponent<TMP_Text>().text == line, 600));

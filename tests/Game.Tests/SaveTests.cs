@@ -21,6 +21,7 @@ public class SaveTests
 	static string NewGame(string folder = null)
 	{
 		World.NewGame();
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 		// The prefs live in a static across restarts; each test reads its own folder's.
 		MetaManager.userPreferences_preLoaded = null;
 		RegisterPrefabs();
@@ -47,8 +48,7 @@ public class SaveTests
 		World.RegisterPlayer();
 		World.RegisterFader();
 		World.RegisterAudioSources();
-		World.RegisterLevel("playerFarm", scene => new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>(),
-			(SceneTag.seedShop, new Vector3(3, 0, 4)));
+		World.RegisterLevel("playerFarm", null, (SceneTag.seedShop, new Vector3(3, 0, 4)));
 		Panel<UI_PlatformSaveError>(delegate(GameObject root, UI_PlatformSaveError panel)
 		{
 			panel.isModal = true;

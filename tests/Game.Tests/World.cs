@@ -202,7 +202,8 @@ public static class World
 
 	/// <summary>
 	/// The prefab of NPC `npc` (Assets/Prefabs/NPCs/npc.prefab), made the prefab of its data: agent,
-	/// animator, controller with neck and head, right hand; with face, a blinking face on the head.
+	/// animator, controller with neck and head, right hand; with face, a blinking face on the head
+	/// (mouth, eyes, eyebrows) showing the shipped NPC face data.
 	/// </summary>
 	public static void RegisterNPC(NPCName npc, bool face = false)
 	{
@@ -217,12 +218,20 @@ public static class World
 			if (face)
 			{
 				FaceAnimator blink = Child<FaceAnimator>(controller.head.gameObject, "face");
-				blink.mouthMesh = Child<MeshFilter>(blink.gameObject, "mouth");
-				blink.mouthMesh.gameObject.AddComponent<MeshRenderer>();
+				MeshFilter Part(Transform parent, string name)
+				{
+					MeshFilter part = Child<MeshFilter>(parent.gameObject, name);
+					part.gameObject.AddComponent<MeshRenderer>();
+					return part;
+				}
+				blink.mouthMesh = Part(blink.transform, "mouth");
 				blink.leftEye_scaleGroup = Child<Transform>(blink.gameObject, "leftEye");
 				blink.rightEye_scaleGroup = Child<Transform>(blink.gameObject, "rightEye");
-				blink.faceData = ScriptableObject.CreateInstance<FaceData>();
-				blink.faceData.eyes = new FaceData.MeshTransform[0];
+				blink.leftEyeMesh = Part(blink.leftEye_scaleGroup, "eye");
+				blink.rightEyeMesh = Part(blink.rightEye_scaleGroup, "eye");
+				blink.leftEyebrowMesh = Part(blink.transform, "leftEyebrow");
+				blink.rightEyebrowMesh = Part(blink.transform, "rightEyebrow");
+				blink.faceData = AssetRegistry.Load<FaceData>("Assets/Data/Faces/NPCFace.asset");
 				blink.justBlink = true;
 			}
 		});
@@ -526,6 +535,26 @@ public static class World
 		RegisterErrorTip();
 	}
 
+	/// <summary>
+	/// The scene's lighting system (LightingSystem) with its camera (and colour ramp), sun and
+	/// player light, held at its time (manualControl) as the tests' scenes want it.
+	/// </summary>
+	public static LightingSystem SceneLighting()
+	{
+		GameObject lighting = new GameObject("LightingSystem");
+		lighting.SetActive(false);
+		LightingSystem ls = lighting.AddComponent<LightingSystem>();
+		ls.manualControl = true;
+		ls.templateRamp = new Texture2D(256, 1);
+		ls.cam = Child<Camera>(lighting, "cam");
+		ls.cam.gameObject.AddComponent<UnityStandardAssets.ImageEffects.ColorCorrectionRamp>();
+		ls.primaryLight = Child<Light>(lighting, "sun");
+		ls.playerLight = Child<Light>(lighting, "playerLight");
+		RenderSettings.skybox = ls.skybox = new Material((Shader)null);
+		lighting.SetActive(true);
+		return ls;
+	}
+
 	/// <summary>A level's camera rig: CameraLerp on the rig, its pitch (and twist) controller, the main camera under it.</summary>
 	public static CameraLerp CameraRig()
 	{
@@ -543,7 +572,7 @@ public static class World
 	/// <summary>
 	/// Registers the level scene `name` laid out as a level is: a camera rig (CameraRig), SceneData
 	/// whose sceneEntrances hold one SceneEntrance per (connected scene, spot) with its "player"
-	/// stand point, then whatever build adds.
+	/// stand point, then whatever build adds, and the UI's EventSystem (unless build made it).
 	/// </summary>
 	public static void RegisterLevel(string name, Action<Scene> build, params (SceneTag from, Vector3 at)[] entrances)
 	{
@@ -562,6 +591,10 @@ public static class World
 				Child<Transform>(entrance.gameObject, "npc");
 			}
 			build?.Invoke(scene);
+			if (!Array.Exists(scene.GetRootGameObjects(), go => go.GetComponent<UnityEngine.EventSystems.EventSystem>() != null))
+			{
+				new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+			}
 		});
 	}
 

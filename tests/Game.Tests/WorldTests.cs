@@ -221,12 +221,10 @@ public class WorldTests
 		GameObject pageObject = new GameObject("inventoryPage");
 		pageObject.SetActive(false);
 		UI_Inventory page = pageObject.AddComponent<UI_Inventory>();
-		CollectableItem pebble = ScriptableObject.CreateInstance<CollectableItem>();
-		pebble.name = "pebble";
-		pebble.referenceUUID = "test-pebble";
-		pebble.canBeDeleted = true;
-		InventoryManager.PlayerInv().Add(pebble, 2);
-		int at = InventoryManager.PlayerInv().GetCellIndexContainingItem(pebble.referenceUUID);
+		CollectableItem trinket = AssetRegistry.Load<CollectableItem>("Assets/Data/Items/Trinket.asset");
+		CollectableItem milk = AssetRegistry.Load<CollectableItem>("Assets/Data/Items/Groceries/Milk.asset");
+		InventoryManager.PlayerInv().Add(trinket, 2);
+		InventoryManager.PlayerInv().Add(milk, 2);
 		inv.SetEnergy(100);
 
 		string[] Entries() => System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(
@@ -234,22 +232,21 @@ public class WorldTests
 			i => i.GetComponentInChildren<TMPro.TMP_Text>().text));
 
 		// Untagged: the menu has no eat entry.
-		page.RightClickCell(at, null);
+		page.RightClickCell(InventoryManager.PlayerInv().GetCellIndexContainingItem(trinket.referenceUUID), null);
 		Host.Frame();
 		Assert.DoesNotContain(UI_ContextMenu.eatBtn.ToString(), Entries());
 		Assert.Contains(UI_ContextMenu.deleteBtn.ToString(), Entries());
 		UI_ContextMenu.instance.BeginClose();
 		Assert.True(Host.RunUntil(() => UI_ContextMenu.instance == null, 120));
 
-		// Tagged as food but no harvested item: the eat entry is there; choosing it eats nothing.
-		pebble.tags = new[] { ItemTag.playerEat };
-		page.RightClickCell(at, null);
+		// Tagged as food but no harvested item (milk): the eat entry is there; choosing it eats nothing.
+		page.RightClickCell(InventoryManager.PlayerInv().GetCellIndexContainingItem(milk.referenceUUID), null);
 		Host.Frame();
 		int eat = System.Array.IndexOf(Entries(), UI_ContextMenu.eatBtn.ToString());
 		Assert.Equal(0, eat);
 		UI_ContextMenu.instance.lbh.Submit(UI_ContextMenu.instance.lbh.uiList.items[eat]);
 		Assert.True(Host.RunUntil(() => UI_ContextMenu.instance == null, 120));
-		Assert.Equal(2, InventoryManager.PlayerInv().NumberOfThisItem(pebble));
+		Assert.Equal(2, InventoryManager.PlayerInv().NumberOfThisItem(milk));
 		Assert.Equal(100, inv.currentPlayerEnergy);
 	}
 
@@ -378,8 +375,7 @@ public class WorldTests
 			caller.time1 = 1f;
 			station.AddComponent<LanderBalloon>();
 			World.Child<Transform>(station, "balloonSpot_mustBePresentInBalloonScenes").localPosition = new Vector3(0, 0, -4);
-			new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-			new GameObject("LightingSystem").AddComponent<LightingSystem>().manualControl = true;
+			World.SceneLighting();
 		}
 		World.RegisterLevel("newBadgetown_whitebox", _ => Station(SceneTag.mamoonia, new Vector3(10, 0, 0)),
 			(SceneTag.playerFarm, new Vector3(-20, 0, 0)), (SceneTag.mamoonia, new Vector3(10, 0, -4)));
@@ -457,7 +453,7 @@ public class WorldTests
 	public void WalkingIntoAreaTriggersLoadsTheNextScene()
 	{
 		GameManager gm = InTown();
-		World.RegisterLevel("playerFarm", _ => new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>(), (SceneTag.newBadgetown_whitebox, new Vector3(4, 0, 4)));
+		World.RegisterLevel("playerFarm", null, (SceneTag.newBadgetown_whitebox, new Vector3(4, 0, 4)));
 		Rewired.Player pad = Controls();
 		bool InControl() => !Player.instance.HasInteraction() && !InputController.I().playerControlsEscaped;
 		Assert.True(Host.RunUntil(InControl, 300));
