@@ -236,6 +236,9 @@ public class SaveTests
 		InventoryManager.I().money = 777;
 		InventoryManager.PlayerInv().Add(hoe, 1);
 		int hoes = InventoryManager.PlayerInv().NumberOfThisItem(hoe);
+		// Server parts from the Oobnet fetch, an item of this round's data.
+		CollectableItem parts = AssetRegistry.Load<CollectableItem>("Assets/Data/Items/ServerParts.asset");
+		InventoryManager.PlayerInv().Add(parts, 3);
 		GameManager.I().day = 12;
 		Player.instance.transform.position = new Vector3(6, 0, 2);
 		// A tilled and planted farm tile, a named creature and a started quest part-way done.
@@ -271,6 +274,8 @@ public class SaveTests
 		Assert.Equal(777, InventoryManager.I().money);
 		Assert.Equal(12, gm.day);
 		Assert.Equal(hoes, InventoryManager.PlayerInv().NumberOfThisItem(hoe));
+		Assert.Equal(3, InventoryManager.PlayerInv().NumberOfThisItem(parts));
+		Assert.Same(DataLibrary.Get().cola, MetaManager.I().currentScenario);
 		Assert.InRange(Vector3.Distance(Player.instance.transform.position, new Vector3(6, 0, 2)), 0f, 0.5f);
 		TileData loadedTile = TileManager.I().FindTile(SceneTag.playerFarm, new Vector3(5, 0, 7));
 		Assert.Equal(TileStatus.farm, loadedTile.status);
