@@ -11,13 +11,14 @@ using RAction = RewiredConsts.Action;
 [Collection("engine")]
 public class InputTests
 {
-	/// <summary>A new game on the farm with the scene's EventSystem; the input manager is past its 1.5 s start-up hold.</summary>
+	/// <summary>A new game on the farm with the scene's EventSystem and the audio sources; the input manager is past its 1.5 s start-up hold.</summary>
 	static Rewired.Player NewGame()
 	{
 		World.NewGame();
 		GameManager.I().currentScene = SceneTag.playerFarm;
 		LoadPrefs();
 		new GameObject("EventSystem").AddComponent<EventSystem>();
+		World.RegisterAudioSources();
 		InputController.I();
 		Assert.True(Host.RunUntil(() => Time.time > 1.6f, 200));
 		return ReInput.players.GetPlayer(0);
@@ -460,7 +461,6 @@ public class InputTests
 	public void J13_SequenceAndSceneMusicAndAmbiencePlayFromTheAudioLibrary()
 	{
 		NewGame();
-		World.RegisterAudioSources();
 		GameManager.I().SetTodayTag(GameManager.DayTag.sunny);
 
 		ServiceSingleton<AudioManager>.I().PlaySequence(AudioLibrary.Get().levelUp);

@@ -197,6 +197,7 @@ public class MenuTests
 		Assert.True(SceneManager.GetSceneByName("bt_ForMM").isLoaded);
 		Assert.NotNull(FadeInFadeOut.instance);
 		Assert.Equal("Welcome back", UI_DevNews.instance.newsItems[0].carouselRt.Find("header").GetComponent<TMP_Text>().text);
+		Assert.Equal("What is new in this version.", UI_DevNews.instance.newsItems[0].carouselRt.Find("body").GetComponent<TMP_Text>().text);
 		Assert.Equal("Read the <b><color=#FF5533>terms</b></color>.", UI_Eula.instance.t.text);
 
 		UI_Eula.instance.Agree();
@@ -296,6 +297,7 @@ public class MenuTests
 			btn.AddComponent<ToolTipper>();
 			p.savesLbh.uiList.sourceItem = item;
 		});
+		World.RegisterTooltipper(); // the selected save's hints
 		// The empty scene holds only the UI event system.
 		AssetRegistry.RegisterScene("emptyScene", scene => new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem)));
 		UI_NewMainMenu.instance.VerifyUserSelectionAndLoadSaveGame();
@@ -401,6 +403,7 @@ public class MenuTests
 	public void NewGameSeedsTheWorldFromTheColaScenario()
 	{
 		World.NewGame();
+		World.RegisterAudioSources();
 		StartingScenario cola = DataLibrary.Get().cola;
 		Assert.Same(cola, MetaManager.I().currentScenario);
 		Assert.Equal(MetaManager.MetaManagerState.game, MetaManager.I().state);

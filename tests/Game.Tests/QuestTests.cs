@@ -10,11 +10,12 @@ using Xunit;
 [Collection("engine")]
 public class QuestTests
 {
-	/// <summary>A new game (World.NewGame) plus the popups a finished quest opens.</summary>
+	/// <summary>A new game (World.NewGame) plus the popups a finished quest opens and the audio sources its sounds play through.</summary>
 	static void Running()
 	{
 		World.NewGame();
 		RewardPanels();
+		World.RegisterAudioSources();
 	}
 
 	/// <summary>The alert and reward popups a finished quest opens.</summary>
@@ -460,7 +461,6 @@ public class QuestTests
 		{
 			World.Child<InteractionHook>(root, "tinstle").transform.position = new Vector3(2, 0, 3);
 		});
-		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 		TownProjectState plennys = TownProjectState.Get(TownProjects.TownProjectTag.threePlennysOrders);
 		plennys.MakeAvailable();
 		GameObject go = new GameObject("questBoard");
@@ -583,7 +583,6 @@ public class QuestTests
 	{
 		Running();
 		TalkScene(NPCName.nullwhere_nibby);
-		World.RegisterAudioSources();
 		World.RegisterCreature("Oogum");
 		// The trail as its level holds it: the Oogum's spot and Nibby at her hook; a save where
 		// Glarence is beaten, so Nibby is next.
@@ -629,7 +628,6 @@ public class QuestTests
 		TaskPanels();
 		PlayerAndCamera();
 		World.RegisterFader();
-		World.RegisterAudioSources();
 		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 		GameManager.I().currentScene = SceneTag.badgetownTowerRoom;
 		// The parts box (EventLibrary.oobnet_serverDepositBox) and the tower cutscenes' hooks.
@@ -674,7 +672,6 @@ public class QuestTests
 		Running();
 		World.RegisterFader();
 		World.RegisterPlayer();
-		World.RegisterAudioSources();
 		SceneTag town = GameManager.I().currentScene;
 		World.RegisterLevel("miniOobletIsland1", null, (town, new Vector3(2, 0, 2)));
 		OobletIslandsBottleMessage bottle = new GameObject("bottle").AddComponent<OobletIslandsBottleMessage>();
@@ -786,7 +783,6 @@ public class QuestTests
 	{
 		Running();
 		PlayerAndCamera();
-		World.RegisterAudioSources();
 		World.RegisterShrumbo();
 		MailPanel();
 
@@ -812,11 +808,13 @@ public class QuestTests
 	}
 
 	/// <summary>
-	/// A scene to talk in: the speech bubbles, the player and camera rig, the lighting, and npc's
-	/// prefab with the daily-talk indicator it carries.
+	/// A scene to talk in: the speech bubbles, the player and camera rig, the lighting, the UI's
+	/// event system, the audio sources, and npc's prefab with the daily-talk indicator it carries.
 	/// </summary>
 	static void TalkScene(NPCName npc)
 	{
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+		World.RegisterAudioSources();
 		World.RegisterNPCBubble<UI_DialogueBubble_NPC>();
 		World.RegisterNPCBubble<UI_DialogueBubble_NPC_Zoom>((root, zoom) => zoom.dialogueBubble = zoom.bubbleRoot);
 		PlayerAndCamera();
@@ -1056,8 +1054,6 @@ public class QuestTests
 		World.RegisterFader();
 		TalkScene(NPCName.bazil);
 		ChooserPanels();
-		World.RegisterAudioSources();
-		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 		World.RegisterCreature(creature);
 		// The joiny hooks: where the leaders stand, where the club's ooblet appears and walks to.
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/Cutscenes/joinyHooks.prefab", root =>
@@ -1159,7 +1155,6 @@ public class QuestTests
 		Running();
 		ClubhouseQuestPanel();
 		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-		World.RegisterAudioSources();
 		PlayerAndCamera();
 		foreach (Clubhouse club in new[] { Clubhouse.mossprouts, Clubhouse.peaksnubs, Clubhouse.mimpins })
 		{

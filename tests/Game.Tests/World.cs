@@ -572,7 +572,8 @@ public static class World
 	/// <summary>
 	/// Registers the level scene `name` laid out as a level is: a camera rig (CameraRig), SceneData
 	/// whose sceneEntrances hold one SceneEntrance per (connected scene, spot) with its "player"
-	/// stand point, then whatever build adds, and the UI's EventSystem (unless build made it).
+	/// stand point (the farm also its house hook), then whatever build adds, and the UI's
+	/// EventSystem (unless build made it).
 	/// </summary>
 	public static void RegisterLevel(string name, Action<Scene> build, params (SceneTag from, Vector3 at)[] entrances)
 	{
@@ -589,6 +590,10 @@ public static class World
 				entrance.transform.position = at;
 				Child<Transform>(entrance.gameObject, "player");
 				Child<Transform>(entrance.gameObject, "npc");
+			}
+			if (name == SceneTag.playerFarm.ToString())
+			{
+				new GameObject("playerHouseHook"); // where the farm draws the player's house
 			}
 			build?.Invoke(scene);
 			if (!Array.Exists(scene.GetRootGameObjects(), go => go.GetComponent<UnityEngine.EventSystems.EventSystem>() != null))
