@@ -268,7 +268,7 @@ public class TownProjectState : SaveableClass
             return;
         }
 
-        ManagerSingleton<QuestManager>.I().InitiateQuest(tmp.npc, tmp);
+        ManagerSingleton<QuestManager>.I().InitiateQuest(tmp.npc, tmp, true);
     }
 
     /// <summary>

@@ -240,8 +240,9 @@ public class QuestTests
 		UI_TinstleTaskInitiate.instance.Yes();
 		Assert.True(Host.RunUntil(() => UI_TinstleTaskInitiate.instance == null && GameManager.I().InNormalState(), 300));
 		Assert.Equal(new[] { "active", "hidden" }, BoardTags(board));
-		// Beginning it offers the task's quest.
-		Assert.NotNull(tower.GetAssociatedQuest());
+		// Beginning it starts the task's quest.
+		QuestStatus quest = tower.GetAssociatedQuest();
+		Assert.Contains(quest, QuestManager.I().quests);
 
 		// The tower's repair kit, set up for the task as its handler spawns it.
 		go = new GameObject("repairKit");
@@ -273,6 +274,7 @@ public class QuestTests
 		panel.ReadyButton();
 		Yes();
 		Assert.True(tower.IsDone());
+		Assert.DoesNotContain(quest, QuestManager.I().quests); // the task's quest completes with it
 		Assert.Equal(0, tower.Deposit().NumberOfThisItem(teacup));
 		Assert.True(Host.RunUntil(() => UI_DepositTest.instance == null, 300));
 		Assert.Equal(new[] { "complete", "available" }, BoardTags(board));
