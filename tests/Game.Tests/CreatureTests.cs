@@ -11,10 +11,14 @@ using Xunit;
 [Collection("engine")]
 public class CreatureTests
 {
-	/// <summary>A new game (World.NewGame) with the creature prefab the species data names (prefabs are not in the repository).</summary>
+	/// <summary>
+	/// A new game (World.NewGame) with the scene's event system and the creature prefab the species
+	/// data names (prefabs are not in the repository).
+	/// </summary>
 	static void NewGame()
 	{
 		World.NewGame();
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 		// The user's preferences, as the menu loads them before a game (the input loop waits for them).
 		MetaManager.userPreferences_preLoaded = new MetaManager.UserPreferences().Init();
 		World.RegisterShrumbo();
@@ -167,8 +171,8 @@ public class CreatureTests
 	{
 		NewGame();
 		PlayerOoblet po = Own(OobletStats.Status.following);
-		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 		World.RegisterKeyboard();
+		CarPrefab();
 		UI_GrumboireNewOoblets page = GrumboirePage();
 		UI_OobletInfoNew info = page.oobletInfo;
 		page.ChooseOoblet(po.stats);
@@ -460,6 +464,10 @@ public class CreatureTests
 				wilds.plants[i] = plant.AddComponent<WildlandsPlant_Interactor>();
 				plant.AddComponent<Interactable>().interactor = wilds.plants[i];
 			}
+			// The spots the creatures deposited in the wildlands stand at.
+			GameObject deposited = new GameObject("depositedOobletHooksRoot");
+			for (int i = 0; i < 3; i++)
+				World.Child<Transform>(deposited, "hook" + i);
 		});
 		WildlandsPlant_Interactor[] plants = Object.FindObjectOfType<WildsQuestManager>().plants;
 		Assert.All(plants, p => Assert.True(p.CanBeInteractedWith()));
@@ -485,12 +493,24 @@ public class CreatureTests
 		Assert.True(c.ReadyToBeDone());
 	}
 
-	/// <summary>The car the data names (Oobmobile.asset's prefab): the car and its body.</summary>
+	/// <summary>The licensing office's alarm: its spinning lamp and light.</summary>
+	static void Alarm()
+	{
+		FactoryAlarm alarm = new GameObject("alarm").AddComponent<FactoryAlarm>();
+		alarm.spinny = World.Child<SpinAThing>(alarm.gameObject, "spinny").transform;
+		alarm.light = World.Child<Light>(alarm.gameObject, "light");
+	}
+
+	/// <summary>The car the data names (Oobmobile.asset's prefab): the car with its driving data, motor sound, seat and collider, and its body.</summary>
 	static void CarPrefab()
 	{
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/Oobmobiles/Oobmobile.prefab", delegate(GameObject car)
 		{
-			car.AddComponent<Oobmobile>();
+			Oobmobile oobmobile = car.AddComponent<Oobmobile>();
+			oobmobile.data = AssetRegistry.Load<OobmobileData>("Assets/Data/Oobmobiles/OobmobileData.asset");
+			oobmobile.motorSound = AssetRegistry.Load<AudioSequence>("Assets/Data/Audio/OobmobileMotor.asset");
+			oobmobile.seatHook = World.Child<Transform>(car, "seat");
+			car.AddComponent<CapsuleCollider>();
 			World.Child<MeshRenderer>(car, "body");
 		});
 	}
@@ -514,7 +534,7 @@ public class CreatureTests
 		QuestManager.I().licensesAvailableOnDay = 1;
 		EnterLevel(SceneTag.dmvOffice, delegate
 		{
-			new GameObject("alarm").AddComponent<FactoryAlarm>();
+			Alarm();
 			GameObject go = new GameObject("kiosk", typeof(MeshRenderer));
 			DMVKiosk k = go.AddComponent<DMVKiosk>();
 			go.AddComponent<Interactable>().interactor = k;
@@ -610,7 +630,7 @@ public class CreatureTests
 		QuestManager.I().licensesAvailableOnDay = 1;
 		EnterLevel(SceneTag.dmvOffice, delegate
 		{
-			new GameObject("alarm").AddComponent<FactoryAlarm>();
+			Alarm();
 			GameObject go = new GameObject("counter");
 			DMVCounter c = go.AddComponent<DMVCounter>();
 			go.AddComponent<Interactable>().interactor = c;
@@ -1167,9 +1187,15 @@ public class CreatureTests
 		World.Child<TMPro.TextMeshProUGUI>(parent, "desc");
 	}
 
-	/// <summary>The dance barn with its signup sheet and preview spot, and the ledger's, battle's and rewards' panels.</summary>
+	/// <summary>
+	/// The dance barn with its signup sheet and preview spot (the opponent's preview hook on it), the
+	/// arena's battle hook, the spot the opponent talks from after a battle and the lighting the NPCs
+	/// count into; the barn's dancers' NPC prefabs, and the ledger's, battle's and rewards' panels.
+	/// </summary>
 	static void DanceBarn()
 	{
+		foreach (NPCName dancer in new[] { NPCName.bazil, NPCName.melda, NPCName.zuffle })
+			World.RegisterNPC(dancer);
 		LedgerPanel();
 		BattlePanels();
 		RewardPanels();
@@ -1179,7 +1205,15 @@ public class CreatureTests
 		{
 			GameObject sheet = new GameObject("signupSheet");
 			sheet.AddComponent<Interactable>().interactor = sheet.AddComponent<TournamentInteractor>();
-			new GameObject("oobletSpotThing").transform.position = new Vector3(0, 0, 5);
+			GameObject spot = new GameObject("oobletSpotThing");
+			spot.transform.position = new Vector3(0, 0, 5);
+			World.Child<InteractionHook>(spot, "battlePreview_npc");
+			Object.FindObjectOfType<SceneData>().arenaBattleHook = World.Child<Transform>(new GameObject("arena"), "battleHook");
+			World.Child<InteractionHook>(new GameObject("hooks"), "tournamentSpot").transform.position = new Vector3(0, 0, 3);
+			GameObject lighting = new GameObject("LightingSystem");
+			lighting.SetActive(false);
+			lighting.AddComponent<LightingSystem>().manualControl = true;
+			lighting.SetActive(true);
 		});
 	}
 
@@ -1224,21 +1258,10 @@ public class CreatureTests
 	{
 		NewGame();
 		Own(OobletStats.Status.following);
-		foreach (NPCName dancer in new[] { NPCName.bazil, NPCName.melda, NPCName.zuffle })
-			World.RegisterNPC(dancer);
 		World.RegisterNPCBubble<UI_DialogueBubble_NPC>();
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/FX/alarmed.prefab", go => go.AddComponent<ParticleSystem>());
 		string folder = World.MountStorage();
 		DanceBarn();
-		// The barn's spots: the opponent's preview hook, the arena's battle hook and the spot the
-		// opponent talks from after the battle; the lighting the NPCs count into.
-		World.Child<InteractionHook>(GameObject.Find("oobletSpotThing"), "battlePreview_npc");
-		Object.FindObjectOfType<SceneData>().arenaBattleHook = World.Child<Transform>(new GameObject("arena"), "battleHook");
-		World.Child<InteractionHook>(new GameObject("hooks"), "tournamentSpot").transform.position = new Vector3(0, 0, 3);
-		GameObject lighting = new GameObject("LightingSystem");
-		lighting.SetActive(false);
-		lighting.AddComponent<LightingSystem>().manualControl = true;
-		lighting.SetActive(true);
 		Press(Object.FindObjectOfType<TournamentInteractor>());
 		Assert.True(Host.RunUntil(() => UI_TournamentLedger.instance != null && !UI_TournamentLedger.instance.opening, 600));
 		Tournament t = Tournament.Get();
@@ -1447,8 +1470,8 @@ public class CreatureTests
 	{
 		NewGame();
 		PlayerOoblet po = OobletManager.I().MakePlayerOoblet(ShrumboTemplate(), false);
-		GameObject body = new GameObject("battler");
-		body.AddComponent<OobletController>().stats = po.stats;
+		GameObject body = Object.Instantiate(AssetRegistry.Load<GameObject>("Assets/Prefabs/Ooblets/Shrumbo.prefab"));
+		body.GetComponent<OobletController>().stats = po.stats;
 		BattleOoblet bo = body.AddComponent<BattleOoblet>();
 		BattleHandler.I().battleData = BattleData.Create(new BattlePlan { npcName = NPCName.nobody, plannedOpponents = new BattleableOoblet[0], plannedPlayers = new BattleableOoblet[0] });
 		BattleHandler.I().currentTurnID = 1;

@@ -9,8 +9,9 @@ public class FarmTests
 	/// <summary>
 	/// A new game (World.NewGame: COLA scenario, day one on the farm, watering can and hoe in the
 	/// first two slots), with what the farm's feedback reaches for: the player's rig as far as the
-	/// indicators read it (the body stays asleep and unseen), the audio sources, the icon shooter and
-	/// the farming indicators panel; and the scene's event system, which the panels select into.
+	/// indicators and the new-item pop read it (the body stays asleep and unseen), the audio sources,
+	/// the icon shooter, the pop's bouncer, the farming indicators and the processors' progress meters
+	/// (a row: meter, output count and sprite); and the scene's event system, which the panels select into.
 	/// </summary>
 	static void NewGame()
 	{
@@ -25,19 +26,24 @@ public class FarmTests
 		}
 		Player.instance = body.AddComponent<Player>();
 		Player.instance.navMeshAgent = body.AddComponent<UnityEngine.AI.NavMeshAgent>();
+		Player.instance.head = World.Child<Transform>(bone.gameObject, "head");
 		Player.BeInvisible();
 		World.RegisterAudioSources();
-		AssetRegistry.RegisterPrefab("Assets/UI/InventoryIconForShooting.prefab", delegate(GameObject go)
-		{
-			go.AddComponent<InventoryIconShooter>().cvs = go.AddComponent<Canvas>();
-			World.Child<UnityEngine.UI.Image>(World.Child<RectTransform>(go, "root").gameObject, "icon");
-		});
+		World.RegisterIconShooter();
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/RootBouncer.prefab", go => go.AddComponent<Animation>());
 		World.RegisterFarmingIndicators();
 		World.RegisterItemAlert();
 		World.RegisterPanel<UI_ProgressMeters>(delegate(GameObject root, UI_ProgressMeters panel)
 		{
 			panel.canvas = root.GetComponent<Canvas>();
 			panel.meters = World.Child<UI_List>(root, "meters");
+			GameObject row = World.Child<RectTransform>(panel.meters.gameObject, "row").gameObject;
+			GameObject meter = World.Child<RectTransform>(row, "meter").gameObject;
+			World.Child<UI_LinearMeter>(meter, "meter").meterImg = World.Child<UnityEngine.UI.Image>(meter, "fill");
+			GameObject stuff = World.Child<RectTransform>(meter, "processorStuff").gameObject;
+			World.Child<TMPro.TextMeshProUGUI>(World.Child<RectTransform>(stuff, "amt").gameObject, "n");
+			World.Child<UnityEngine.UI.Image>(stuff, "sprite");
+			panel.meters.sourceItem = row;
 		});
 	}
 
@@ -227,10 +233,7 @@ public class FarmTests
 		var seed = Item<SeedItem>("item-plampseed");
 		InventoryContainer inv = InventoryManager.PlayerInv();
 		inv.Add(seed, 5);
-		var chestItem = ScriptableObject.CreateInstance<PlaceableItem>();
-		chestItem.name = "Chest";
-		chestItem.tags = new[] { ItemTag.furniture, ItemTag.container };
-		chestItem.containerSize_str = "2x2";
+		var chestItem = Item<PlaceableItem>("c4e57000000000000000000000000001");
 		TileManager.I().FindOrCreateTile(SceneTag.playerFarm, new Vector3(8, 0, 8));
 		Assert.True(TileManager.I().PlaceItem_New(chestItem, new Vector3(8, 0, 8), 0, SceneTag.playerFarm));
 		TileObject_Furniture chest = TileManager.I().FindTile(SceneTag.playerFarm, new Vector3(8, 0, 8)).FurnitureData();
@@ -437,6 +440,19 @@ public class FarmTests
 	}
 
 	/// <summary>
+	/// The coop's interior scene as GoIntoOobCoop enters it: its system and the director that plays
+	/// the entrance, after which the system opens the coop panel.
+	/// </summary>
+	static void CoopInterior(TileObject_Furniture coop)
+	{
+		GameManager.I().currentCoop = coop;
+		OobCoopInteriorSystem interior = new GameObject("oobCoopInterior").AddComponent<OobCoopInteriorSystem>();
+		interior.director = World.Child<RuntimeDirectorAssistant>(interior.gameObject, "director");
+		interior.director.directors = new[] { interior.director.gameObject.AddComponent<UnityEngine.Playables.PlayableDirector>() };
+		Assert.True(Host.RunUntil(() => UI_OobCoopUI.instance != null, 120));
+	}
+
+	/// <summary>
 	/// What the coop's interior (OobCoopInteriorSystem, the creature's model) and its panels hand
 	/// the player: the coop panel (creature slots, seed slots, comments, upgrades, bonus stats), its
 	/// upgrade popup (the blueprint's cost rows, the two coops' stats) and the creature picker
@@ -538,10 +554,7 @@ public class FarmTests
 		OobletStats worker = OobletManager.I().MakePlayerOoblet(OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).defaultStats[0], true).stats;
 
 		// Inside the coop (GoIntoOobCoop's scene): its interior system opens the coop panel.
-		GameManager.I().currentCoop = coop;
-		new GameObject("oobCoopInterior").AddComponent<OobCoopInteriorSystem>().currentCoop = coop;
-		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-		UIManager.I().GetPanel<UI_OobCoopUI>().Init(coop);
+		CoopInterior(coop);
 		Assert.Single(UI_OobCoopUI.instance.oobletList.uiList.items);
 		Click(UI_OobCoopUI.instance.oobletList, 0);
 		UI_GenericOobletList picker = UI_GenericOobletList.instance;
@@ -581,9 +594,7 @@ public class FarmTests
 		TileManager.I().FindOrCreateTile(SceneTag.playerFarm, new Vector3(10, 0, 10));
 		Assert.True(TileManager.I().PlaceItem_New(ItemLibrary.Get().oobcoops[0] as PlaceableItem, new Vector3(10, 0, 10), 0, SceneTag.playerFarm));
 		TileObject_Furniture coop = TileManager.I().FindTile(SceneTag.playerFarm, new Vector3(10, 0, 10)).FurnitureData();
-		GameManager.I().currentCoop = coop;
-		new GameObject("oobCoopInterior").AddComponent<OobCoopInteriorSystem>().currentCoop = coop;
-		UIManager.I().GetPanel<UI_OobCoopUI>().Init(coop);
+		CoopInterior(coop);
 		Host.RunFrames(30);
 
 		// Refused until the level-two blueprint is found.
@@ -692,6 +703,7 @@ public class FarmTests
 	public void J23_ForageablePickedUpIsLoggedUntilTheRegionRegrowsIt()
 	{
 		NewGame();
+		World.RegisterShrumbo(); // the creature of the wilds' herd
 		var plamp = Item<HarvestedItem>("item-plamp");
 		InventoryContainer inv = InventoryManager.PlayerInv();
 		inv.Add(plamp, 1);

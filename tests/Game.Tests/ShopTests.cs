@@ -10,12 +10,17 @@ using Xunit;
 [Collection("engine")]
 public class ShopTests
 {
-	/// <summary>A new game (World.NewGame) standing in the given scene, with the UI's event system.</summary>
+	/// <summary>
+	/// A new game (World.NewGame) standing in the given scene, with the UI's event system, the audio
+	/// sources and the icon shooter a purchase's feedback uses.
+	/// </summary>
 	static void NewGame(SceneTag scene = SceneTag.playerFarm)
 	{
 		World.NewGame();
 		GameManager.I().currentScene = scene;
 		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+		World.RegisterAudioSources();
+		World.RegisterIconShooter();
 	}
 
 	static T Item<T>(string uuid) where T : CollectableItem
@@ -25,7 +30,9 @@ public class ShopTests
 
 	/// <summary>
 	/// Registers panel T's prefab with its inner objects wired as a prefab would have them: every
-	/// empty object or component field gets a child carrying it (four levels deep), arrays start empty.
+	/// empty object or component field gets a child carrying it (four levels deep), a button's juice
+	/// on its Button with a backing image, a scrolling text on its text; arrays stay as the
+	/// serializer gives them (empty).
 	/// </summary>
 	static void Panel<T>(Action<GameObject, T> build = null) where T : UI_Panel
 	{
@@ -52,11 +59,6 @@ public class ShopTests
 					continue;
 				}
 				Type ft = f.FieldType;
-				if (ft.IsArray && (typeof(Component).IsAssignableFrom(ft.GetElementType()) || ft.GetElementType() == typeof(GameObject)))
-				{
-					f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
-					continue;
-				}
 				if (typeof(UI_Panel).IsAssignableFrom(ft))
 				{
 					continue;
@@ -79,8 +81,21 @@ public class ShopTests
 					UnityEngine.Object.DestroyImmediate(child);
 					continue;
 				}
+				// A button's juice sits on its Button (its backing an image), a scrolling text on its text.
+				if (make == typeof(AltButtonJuice2))
+				{
+					child.AddComponent<Button>();
+				}
+				if (make == typeof(NewScrollingText))
+				{
+					child.AddComponent<TextMeshProUGUI>();
+				}
 				Component made = child.GetComponent(make) ?? child.AddComponent(make);
 				f.SetValue(c, made);
+				if (made is AltButtonJuice2 juice)
+				{
+					juice.backing = World.Child<Image>(child, "backing").transform;
+				}
 				Wire(made, depth - 1);
 			}
 		}
@@ -108,8 +123,10 @@ public class ShopTests
 		i.TryToTriggerActionMethod();
 	}
 
+	/// <summary>The player at the shop's counter, and the purchase panel with the tips and alerts a purchase shows.</summary>
 	static void ShopPanels()
 	{
+		World.MakePlayer();
 		Panel<UI_Purchase_New2>(delegate(GameObject root, UI_Purchase_New2 panel)
 		{
 			panel.describer.tagContainer = null;
@@ -284,9 +301,13 @@ public class ShopTests
 		Host.RunFrames(1);
 		Assert.True(shop.shopIsOpen);
 
+		// Closing time: the shop closes and fades to the day's summary.
+		ShopClosing();
 		GameManager.I().timeOfDayInTicks = PlayerShopLibrary.Get().closeTime + 1;
 		Host.RunFrames(1);
 		Assert.False(shop.shopIsOpen);
+		Assert.True(Host.RunUntil(() => shop.shopActuallyClosed, 600, 0.1f));
+		Assert.NotNull(UI_PlayerShopSummary.instance);
 	}
 
 	/// <summary>
@@ -555,7 +576,10 @@ public class ShopTests
 		PlayerWithCreator();
 		Describer();
 		Panel<UI_GenericModal>();
-		new GameObject("LightingSystem").AddComponent<LightingSystem>();
+		World.MountStorage(null, true); // the user's settings the menu reads (the tooltips' text size)
+		World.RegisterTooltipper();
+		LightingSystem lighting = new GameObject("LightingSystem").AddComponent<LightingSystem>();
+		lighting.primaryLight = World.Child<Light>(lighting.gameObject, "sun");
 		Panel<UI_Wardrobe>(delegate(GameObject root, UI_Wardrobe panel)
 		{
 			WardrobeRow(panel.wardrobeLbh);
@@ -589,8 +613,8 @@ public class ShopTests
 
 	/// <summary>
 	/// The player prefab (World.RegisterPlayer) with the PlayerCreator its model carries: the spine
-	/// and head hooks (wear effects, hair) and the face's eyebrows beside the head. UIPlayer copies
-	/// this for the UI.
+	/// and head hooks (wear effects, hair) and the face's eyebrows beside the head, and the player
+	/// made from it. UIPlayer copies this for the UI.
 	/// </summary>
 	static void PlayerWithCreator()
 	{
@@ -603,6 +627,7 @@ public class ShopTests
 		GameObject face = World.Child<Transform>(head.gameObject, "face").gameObject;
 		World.Child<MeshFilter>(World.Child<Transform>(face, "leftEyebrow_grp").gameObject, "leftEyebrow");
 		World.Child<MeshFilter>(World.Child<Transform>(face, "rightEyebrow_grp").gameObject, "rightEyebrow");
+		Player.instance = UnityEngine.Object.Instantiate(prefab).GetComponent<Player>();
 	}
 
 	/// <summary>A salon chooser's row: its button with the owned/price marks, sprite and tooltip.</summary>
@@ -623,6 +648,8 @@ public class ShopTests
 		Panel<UI_HairChooser_New>((root, panel) => SalonRow(panel.hairList));
 		Panel<UI_HairColourChooser>((root, panel) => SalonRow(panel.hairList));
 		World.RegisterConfirmationDialog();
+		World.MountStorage(null, true); // the user's settings the menu reads (the tooltips' text size)
+		World.RegisterTooltipper();
 		Panel<UI_InfoDialog>();
 	}
 
@@ -720,12 +747,13 @@ public class ShopTests
 	}
 
 	/// <summary>
-	/// A new game in the player's shop at opening time, the shop scene around centre, and its open
-	/// sign (the alert and confirmation panels it opens).
+	/// A new game in the player's shop at opening time with the player in it, the shop scene around
+	/// centre, and its open sign (the alert and confirmation panels it opens).
 	/// </summary>
 	static ShopOpenSign ShopWithItsSign(Vector3 centre)
 	{
 		NewGame(SceneTag.playerShop);
+		World.MakePlayer();
 		World.RegisterItemAlert();
 		World.RegisterConfirmationDialog();
 		GameManager.I().timeOfDayInTicks = PlayerShopLibrary.Get().openTime + 10;
@@ -788,10 +816,13 @@ public class ShopTests
 		shop.SceneWasLoaded(SceneTag.playerShop);
 
 		// Refused: the player's own thought says there are no displays.
+		World.RegisterThoughtBubble();
 		Press(sign);
 		Assert.False(shop.shopIsOpen);
 		Assert.Null(UI_ConfirmationDialog.instance);
 		Assert.Equal(GameManager.GameState.dialogue, GameManager.I().currentState);
+		Assert.True(Host.RunUntil(() => UI_DialogueBubble_Player.instance != null && UI_DialogueBubble_Player.instance.scrollingText.IsComplete(), 600));
+		Assert.Equal(UI_ShopCheckout.cantOpenNoDisplays.ToString(), UI_DialogueBubble_Player.instance.scrollingText.GetComponent<TMP_Text>().text);
 
 		// A shelf placed in the shop, stocked with a floppy disk: the shelf opens its display panel (and the
 		// first time its tutorial), its empty spot the picker, whose selected cell shows its hint; the
@@ -832,22 +863,12 @@ public class ShopTests
 	}
 
 	/// <summary>
-	/// The shop scene's customer parts: the main camera the reactions face, the lighting the NPCs
-	/// count into, SceneData with the entrance from town (its "npc" point), the town door with no
-	/// door leaves, the reaction prefab, and arah's shop NPC prefab on its NavMeshAgent.
+	/// What the shop's closing reaches: the camera rig and its closing point, the fader, and the
+	/// day's summary (a row per sale) over its modal.
 	/// </summary>
-	static void ShopCustomers(NPCName who)
+	static void ShopClosing()
 	{
 		World.CameraRig();
-		World.MakePlayer();
-		Panel<UI_ShoppingTooltip>(delegate(GameObject root, UI_ShoppingTooltip bar)
-		{
-			root.AddComponent<Canvas>();
-			bar.checkoutSequence = ScriptableObject.CreateInstance<AudioSequence>();
-			bar.checkoutSequence.chain = new[] { new AudioProperties() };
-		});
-		AssetRegistry.RegisterPrefab("Assets/UI/EnergyMeter.prefab", root => Wire(World.Child<EnergyMeter>(root, "meter"), 2));
-		Panel<UI_GameHUD>();
 		World.RegisterFader();
 		new GameObject("closeCam_point");
 		Panel<UI_GenericModal>();
@@ -863,6 +884,29 @@ public class ShopTests
 			World.Child<TextMeshProUGUI>(World.Child<Image>(bonus, "stat").gameObject, "statTxt");
 			World.Child<TextMeshProUGUI>(bonus, "txt");
 		});
+	}
+
+	/// <summary>
+	/// The shop scene's customer parts: the closing (ShopClosing), the checkout's panels, the HUD's
+	/// sale banner, the lighting the NPCs count into, SceneData with the entrance from town (its
+	/// "npc" point), the town door with no door leaves, the reaction prefab, and the customer's
+	/// shop NPC prefab on its NavMeshAgent.
+	/// </summary>
+	static void ShopCustomers(NPCName who)
+	{
+		ShopClosing();
+		Panel<UI_ShoppingTooltip>(delegate(GameObject root, UI_ShoppingTooltip bar)
+		{
+			root.AddComponent<Canvas>();
+			bar.checkoutSequence = AssetRegistry.Load<AudioSequence>("Assets/Data/Audio/ShopCheckout.asset");
+		});
+		AssetRegistry.RegisterPrefab("Assets/UI/EnergyMeter.prefab", root => Wire(World.Child<EnergyMeter>(root, "meter"), 2));
+		Panel<UI_GameHUD>(delegate(GameObject root, UI_GameHUD hud)
+		{
+			hud.hudQuests_tt.gameObject.AddComponent<TextMeshProUGUI>();
+			World.Child<Image>(World.Child<RectTransform>(hud.shopGrp.gameObject, "iconBg").gameObject, "icon");
+			World.Child<TextMeshProUGUI>(World.Child<Image>(World.Child<RectTransform>(hud.shopGrp.gameObject, "bonus").gameObject, "stat").gameObject, "statTxt");
+		});
 		World.RegisterNPCBubble<UI_DialogueBubble_WithinModal>(delegate(GameObject root, UI_DialogueBubble_WithinModal bubble)
 		{
 			bubble.tweenTemplates = AssetRegistry.Load<UIPanelTween>("Assets/UI/Tweens/PanelOpen.asset");
@@ -871,8 +915,7 @@ public class ShopTests
 		});
 		Panel<UI_ShopCheckout>(delegate(GameObject root, UI_ShopCheckout checkout)
 		{
-			checkout.defaultTextObj = ScriptableObject.CreateInstance<TutorialTextObject>();
-			checkout.defaultTextObj.texts = new[] { "How much for this?" };
+			checkout.defaultTextObj = AssetRegistry.Load<TutorialTextObject>("Assets/Data/UI/Tutorials/shopCheckout.asset");
 			checkout.energyMeterPrefab = AssetRegistry.Load<GameObject>("Assets/UI/EnergyMeter.prefab");
 			GameObject forEnergy = World.Child<RectTransform>(root, "forEnergy").gameObject;
 			World.Child<RectTransform>(forEnergy, "offScreen");
@@ -989,7 +1032,7 @@ public class ShopTests
 		// Arah says her line in the checkout's speech bubble.
 		Assert.True(Host.RunUntil(() => UI_DialogueBubble_WithinModal.instance != null, 600));
 		Host.RunFrames(2);
-		Assert.Equal("How much for this?", UI_DialogueBubble_WithinModal.instance.scrollingText.GetComponent<TMP_Text>().text);
+		Assert.Equal(UI_ShopCheckout.instance.defaultTextObj.texts[0], UI_DialogueBubble_WithinModal.instance.scrollingText.GetComponent<TMP_Text>().text);
 		UI_ShopCheckout.instance.NormalSaleBtn();
 		Assert.Equal(price, InventoryManager.I().money);
 		PlayerShopManager.ShopPurchaseEntry sale = Assert.Single(shop.purchaseHistory);
@@ -1014,8 +1057,19 @@ public class ShopTests
 		// catalogue, where the level's point buys the faster register.
 		RegisterCounterPanels();
 		Press(register, 1);
-		Assert.NotNull(UI_WeeklyEvents.instance);
-		Assert.Equal(7, UI_WeeklyEvents.instance.dayList.uiList.currentSize);
+		UI_WeeklyEvents events = UI_WeeklyEvents.instance;
+		Assert.NotNull(events);
+		Assert.Equal(7, events.dayList.uiList.currentSize);
+		// A day of the week with one of the shipped events shows its name; selected, its items.
+		int eventDay = Array.FindIndex(shop.thisWeeksEvents, day => day != null && day.dayName != "None");
+		Assert.InRange(eventDay, 0, 6);
+		PlayerShopManager.ShopEventDay preset = Assert.Single(DataLibrary.Get().shopEventPresets, p => p.dayName == shop.thisWeeksEvents[eventDay].dayName);
+		Transform row = events.dayList.uiList.items[eventDay].transform;
+		Assert.Equal(preset.dayName, row.Find("btn/bg/eventText").GetComponent<ContainedText>().text);
+		UIManager.I().SelectAButton(row.Find("btn"));
+		Host.Frame();
+		Assert.True(events.eventTooltip.activeSelf);
+		Assert.Equal(events.GetEventItemsCount(preset), events.itemList.uiList.currentSize);
 		Press(register, 2);
 		UI_PlayerShopCatalog catalogue = UI_PlayerShopCatalog.instance;
 		Assert.NotNull(catalogue);
@@ -1089,6 +1143,7 @@ public class ShopTests
 		Panel<UI_OobnetPlennys>(delegate(GameObject root, UI_OobnetPlennys page)
 		{
 			page.questBoardComponent.isPlennysPlus = true;
+			page.questBoardComponent.maxNumberText = World.Contained(page.questBoardComponent.gameObject, "maxNumber").textComponent;
 			GameObject row = page.questBoardComponent.questsLbh.uiList.sourceItem;
 			row.AddComponent<ToolTipper>();
 			GameObject btn = World.Child<Button>(row, "btn").gameObject;

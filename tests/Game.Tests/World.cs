@@ -84,6 +84,18 @@ public static class World
 		AssetRegistry.RegisterPrefab("Assets/Audio/Source3D.prefab", go => go.AddComponent<AudioSource>());
 	}
 
+	/// <summary>The icon prefab (DataLibrary.inventoryIconForShooting) that flies an item or its price between the player and the world: its canvas and flight curves, the icon under its root.</summary>
+	public static void RegisterIconShooter()
+	{
+		AssetRegistry.RegisterPrefab("Assets/UI/InventoryIconForShooting.prefab", delegate(GameObject go)
+		{
+			InventoryIconShooter shooter = go.AddComponent<InventoryIconShooter>();
+			shooter.cvs = go.AddComponent<Canvas>();
+			shooter.scaleCurve = shooter.positionCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+			Child<UnityEngine.UI.Image>(Child<RectTransform>(go, "root").gameObject, "icon");
+		});
+	}
+
 	/// <summary>A press and release of a pad button, one frame each, as InputController reads it.</summary>
 	public static void Press(int action)
 	{
@@ -696,7 +708,7 @@ public static class World
 		return tabs;
 	}
 
-	/// <summary>The watering-can HUD (UI_FarmingIndicators): the no-water mark, the water level and its meter.</summary>
+	/// <summary>The watering-can HUD (UI_FarmingIndicators): the no-water mark, the water level and its meter (with its fill).</summary>
 	public static void RegisterFarmingIndicators()
 	{
 		RegisterPanel<UI_FarmingIndicators>(delegate(GameObject root, UI_FarmingIndicators panel)
@@ -707,6 +719,7 @@ public static class World
 			panel.waterLevelMeter = Child<RectTransform>(root, "waterLevelMeter");
 			panel.waterLevelMeter.gameObject.AddComponent<CanvasGroup>();
 			panel.meter = Child<UI_LinearMeter>(root, "meter");
+			panel.meter.meterImg = Child<UnityEngine.UI.Image>(panel.meter.gameObject, "fill");
 		});
 	}
 }
