@@ -214,7 +214,8 @@ public static class World
 
 	/// <summary>
 	/// The prefab of NPC `npc` (Assets/Prefabs/NPCs/npc.prefab), made the prefab of its data: agent,
-	/// animator, controller with neck and head, right hand; with face, a blinking face on the head.
+	/// animator, controller with neck and head, right hand; with face, a blinking face on the head
+	/// (its face data the shipped NPCBlink).
 	/// </summary>
 	public static void RegisterNPC(NPCName npc, bool face = false)
 	{
@@ -233,8 +234,7 @@ public static class World
 				blink.mouthMesh.gameObject.AddComponent<MeshRenderer>();
 				blink.leftEye_scaleGroup = Child<Transform>(blink.gameObject, "leftEye");
 				blink.rightEye_scaleGroup = Child<Transform>(blink.gameObject, "rightEye");
-				blink.faceData = ScriptableObject.CreateInstance<FaceData>();
-				blink.faceData.eyes = new FaceData.MeshTransform[0];
+				blink.faceData = AssetRegistry.Load<FaceData>("Assets/Data/Faces/NPCBlink.asset");
 				blink.justBlink = true;
 			}
 		});
