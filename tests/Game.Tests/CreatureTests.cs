@@ -387,7 +387,7 @@ public class CreatureTests
 		World.RegisterNPCBubble<UI_DialogueBubble_NPC>();
 		EnterLevel(SceneTag.laboratory, delegate
 		{
-			new GameObject("LightingSystem").AddComponent<LightingSystem>().manualControl = true; // the NPCs count into it
+			World.SceneLighting(); // the NPCs count into it
 			GameObject go = new GameObject("scanner");
 			OobletScanner s = go.AddComponent<OobletScanner>();
 			go.AddComponent<Interactable>().interactor = s;
@@ -1210,10 +1210,7 @@ public class CreatureTests
 			World.Child<InteractionHook>(spot, "battlePreview_npc");
 			Object.FindObjectOfType<SceneData>().arenaBattleHook = World.Child<Transform>(new GameObject("arena"), "battleHook");
 			World.Child<InteractionHook>(new GameObject("hooks"), "tournamentSpot").transform.position = new Vector3(0, 0, 3);
-			GameObject lighting = new GameObject("LightingSystem");
-			lighting.SetActive(false);
-			lighting.AddComponent<LightingSystem>().manualControl = true;
-			lighting.SetActive(true);
+			World.SceneLighting();
 		});
 	}
 

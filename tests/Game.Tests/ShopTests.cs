@@ -268,7 +268,7 @@ public class ShopTests
 		merchant.GetComponent<Interactable>().interactor = merchant;
 		// The merchant in the cafe, as their schedule spawns them (the panel opens only then).
 		World.RegisterNPC(merchant.merchant);
-		new GameObject("LightingSystem").AddComponent<LightingSystem>().manualControl = true;
+		World.SceneLighting();
 		Host.Frame();
 		WorldManager.I().InstanceNPC(merchant.merchant, new GameObject("merchantSpot").transform, false, false);
 
@@ -578,8 +578,7 @@ public class ShopTests
 		Panel<UI_GenericModal>();
 		World.MountStorage(null, true); // the user's settings the menu reads (the tooltips' text size)
 		World.RegisterTooltipper();
-		LightingSystem lighting = new GameObject("LightingSystem").AddComponent<LightingSystem>();
-		lighting.primaryLight = World.Child<Light>(lighting.gameObject, "sun");
+		World.SceneLighting().manualControl = false;
 		Panel<UI_Wardrobe>(delegate(GameObject root, UI_Wardrobe panel)
 		{
 			WardrobeRow(panel.wardrobeLbh);
@@ -926,7 +925,7 @@ public class ShopTests
 				btn.AddComponent<ToolTippableUI>();
 			}
 		});
-		new GameObject("LightingSystem").AddComponent<LightingSystem>().manualControl = true;
+		World.SceneLighting();
 		SceneData data = new GameObject("SceneData").AddComponent<SceneData>();
 		data.sceneEntrances = World.Child<Transform>(data.gameObject, "sceneEntrances");
 		SceneEntrance entrance = World.Child<SceneEntrance>(data.sceneEntrances.gameObject, "fromTown");
