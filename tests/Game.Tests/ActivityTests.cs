@@ -19,6 +19,7 @@ public class ActivityTests
 	static Player NewGame()
 	{
 		World.NewGame();
+		MetaManager.userPreferences_preLoaded = new MetaManager.UserPreferences().Init(); // the user's preferences, as the menu loads them before a game
 		Player player = World.MakePlayer();
 		WorldManager.I().CreateRegionLog(SceneTag.playerFarm);
 		World.RegisterAudioSources();
@@ -48,10 +49,11 @@ public class ActivityTests
 
 	// ---------------------------------------------------------------- J45 mining
 
-	/// <summary>The energy HUD the mining overlay keeps open: day, clock, weather, the energy and stamina meters.</summary>
+	/// <summary>The energy HUD the mining overlay keeps open: day, clock, weather, the energy and stamina meters; the low-energy darkener.</summary>
 	static void EnergyHud()
 	{
 		World.RegisterPanel<UI_MiningUI>((root, panel) => { });
+		World.RegisterPanel<UI_SleepyDarkener>(); // low energy darkens the screen
 		World.RegisterPanel<UI_EnergyHUD>(delegate(GameObject root, UI_EnergyHUD hud)
 		{
 			hud.day = World.Child<TextMeshProUGUI>(root, "day");
@@ -59,19 +61,26 @@ public class ActivityTests
 			hud.weather = World.Child<Image>(root, "weather");
 			hud.sleepSoonAlert = World.Child<Transform>(root, "sleepSoon").gameObject;
 			hud.sleepyAlert = World.Child<Transform>(root, "sleepy").gameObject;
-			EnergyMeter meter = hud.energyMeterrr = World.Child<EnergyMeter>(root, "energy");
-			meter.energyMeter_bg = World.Child<RectTransform>(meter.gameObject, "bg");
-			meter.energyMeter = World.Child<UI_LinearMeter>(meter.gameObject, "meter");
-			meter.energyMeter2 = World.Child<UI_LinearMeter>(meter.gameObject, "meter2");
-			meter.energyMeter3 = World.Child<UI_LinearMeter>(meter.gameObject, "meter3");
-			meter.energyMeter_max = World.Child<UI_LinearMeter>(meter.gameObject, "max");
-			meter.energyText = World.Child<TextMeshProUGUI>(World.Child<RectTransform>(meter.gameObject, "text").gameObject, "amount");
-			meter.staminaMeter_bg = World.Child<RectTransform>(meter.gameObject, "staminaBg");
-			meter.staminaMeter = World.Child<UI_LinearMeter>(meter.gameObject, "stamina");
-			meter.overtiredIndicator = World.Child<Transform>(meter.gameObject, "overtired").gameObject;
-			foreach (UI_LinearMeter m in meter.GetComponentsInChildren<UI_LinearMeter>())
-				m.meterImg = World.Child<Image>(m.gameObject, "fill");
+			hud.energyMeterrr = EnergyMeter(root, "energy");
 		});
+	}
+
+	/// <summary>An energy meter as its prefab lays it out: backing, the energy bars and the max bar, the amount text, the stamina bar, the overtired mark.</summary>
+	static EnergyMeter EnergyMeter(GameObject parent, string name)
+	{
+		EnergyMeter meter = World.Child<EnergyMeter>(parent, name);
+		meter.energyMeter_bg = World.Child<RectTransform>(meter.gameObject, "bg");
+		meter.energyMeter = World.Child<UI_LinearMeter>(meter.gameObject, "meter");
+		meter.energyMeter2 = World.Child<UI_LinearMeter>(meter.gameObject, "meter2");
+		meter.energyMeter3 = World.Child<UI_LinearMeter>(meter.gameObject, "meter3");
+		meter.energyMeter_max = World.Child<UI_LinearMeter>(meter.gameObject, "max");
+		meter.energyText = World.Child<TextMeshProUGUI>(World.Child<RectTransform>(meter.gameObject, "text").gameObject, "amount");
+		meter.staminaMeter_bg = World.Child<RectTransform>(meter.gameObject, "staminaBg");
+		meter.staminaMeter = World.Child<UI_LinearMeter>(meter.gameObject, "stamina");
+		meter.overtiredIndicator = World.Child<Transform>(meter.gameObject, "overtired").gameObject;
+		foreach (UI_LinearMeter m in meter.GetComponentsInChildren<UI_LinearMeter>())
+			m.meterImg = World.Child<Image>(m.gameObject, "fill");
+		return meter;
 	}
 
 	[Fact]
@@ -147,67 +156,120 @@ public class ActivityTests
 		Assert.NotNull(GameObject.Find("Nurny").GetComponent<SpinAThing>()); // the new-item pop over the head
 	}
 
+	/// <summary>The Tippy Top level's own prefabs its event chain opens: the frost overlay panel (UI_TippyTop) and the wind sound (EventLibrary.tippyTopSoundPrefab).</summary>
+	static void TippyTopLevel()
+	{
+		World.RegisterPanel<UI_TippyTop>(delegate(GameObject root, UI_TippyTop frost)
+		{
+			frost.imgScreenFrost = World.Child<Image>(root, "frost");
+			frost.alphaFade = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+		});
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/TippyTopWind.prefab", go => go.AddComponent<AudioSource>());
+	}
+
 	[Fact]
-	public void J45_ABoulderBrokenWithThePickaxeCostsEnergyYieldsItsFindAndStaysBrokenThatDay()
+	public void J45_BouldersBrokenWithThePickaxeCostEnergyGiveAHerdOrTheirFindAndStayBrokenThatDay()
 	{
 		NewGame();
 		CameraRig();
 		ItemPanels();
 		World.RegisterErrorTip();
-		// The boulder as the level holds it: its interactable, the rock shown until it breaks and the rubble after.
+		World.RegisterFader();
+		World.RegisterCreature("Rockstack");
+		TippyTopLevel();
+		// A boulder as the level holds it: its interactable, the rock shown until it breaks and the rubble after,
+		// and its herd spot, on one of the level's wander radii (SceneInfo tippytop).
 		GameObject prefab = AssetRegistry.RegisterPrefab("Assets/Prefabs/TippyTopBoulder.prefab", delegate(GameObject go)
 		{
 			TippyTopBoulder b = go.AddComponent<TippyTopBoulder>();
 			go.AddComponent<Interactable>().interactor = b;
-			b.id = 7;
 			World.Fill(b, "particlesOnUse", new ParticleSystem[0]);
 			World.Fill(b, "enableOnUse", new[] { World.Child<Transform>(go, "rubble").gameObject });
 			World.Fill(b, "disableOnUse", new[] { World.Child<Transform>(go, "rock").gameObject });
 			World.Fill(b, "geodeOnlyObjs", new GameObject[0]);
 			World.Fill(b, "geodeMatAsset", new Material(Shader.Find("geode")));
 			World.Fill(b, "geodeRenderers", new Renderer[0]);
-			World.Fill(b, "herdRadius", new Transform[0]);
+			World.Fill(b, "herdRadius", new[] { World.Child<Transform>(go, "herdSpot") });
 		});
-		TippyTopBoulder boulder = UnityEngine.Object.Instantiate(prefab).GetComponent<TippyTopBoulder>();
-		RegionLog log = RegionLog.Get(SceneTag.playerFarm);
-		log.SceneLoad_TippyTopBoulders(); // the level's load
-		Assert.True(boulder.CanBeInteractedWith());
-		Assert.True(boulder.transform.Find("rock").gameObject.activeSelf);
+		TippyTopBoulder Boulder(int id, Vector3 herdSpot)
+		{
+			TippyTopBoulder b = UnityEngine.Object.Instantiate(prefab, herdSpot + new Vector3(0, 0, -4), Quaternion.identity).GetComponent<TippyTopBoulder>();
+			b.id = id;
+			b.transform.Find("herdSpot").position = herdSpot;
+			return b;
+		}
+		// The level: the first boulder on the way up (its first break always frees a rockstack herd) and three more.
+		TippyTopBoulder first = null;
+		var others = new List<TippyTopBoulder>();
+		World.RegisterLevel(SceneTag.tippytop.ToString(), delegate
+		{
+			CameraRig();
+			new GameObject("summitBench").AddComponent<FurnitureInteractable>();
+			new GameObject("tippytopGelidiaShop_hk00");
+			first = Boulder(1, new Vector3(6, 0, 8));
+			World.Fill(first, "isFirstBoulder", true);
+			others.Add(Boulder(2, new Vector3(-6, 0, 8)));
+			others.Add(Boulder(3, new Vector3(0, 0, 14)));
+			others.Add(Boulder(4, new Vector3(0, 0, -8)));
+		}, (SceneTag.playerFarm, Vector3.zero));
+		GameManager gm = GameManager.I();
+		gm.sceneTransition = new SceneTransition(SceneTag.tippytop, 0.4f, 0.4f, SceneTransition.TravelMode.walk);
+		gm.BeginLoadScene();
+		Assert.True(Host.RunUntil(() => gm.InNormalState() && gm.sceneTransition == null, 900));
+		RegionLog log = RegionLog.Get(SceneTag.tippytop);
+		Assert.Equal(4, log.tippytopBoulders.Length); // a save slot per boulder, made by the level's load
+		Assert.True(first.CanBeInteractedWith());
+		Assert.True(first.transform.Find("rock").gameObject.activeSelf);
 		float energy = InventoryManager.I().currentPlayerEnergy;
 		InventoryContainer inv = InventoryManager.PlayerInv();
-		CollectableItem nurny = Known("item-nurny");
 
-		PlayerInteraction Swing()
+		int swings = 0;
+		RegionLog.TippyTopBoulderData Swing(TippyTopBoulder at)
 		{
-			var i = new PlayerInteraction(boulder.GetComponent<Interactable>(), InventoryManager.I().SelectedHotbarItem(), 0);
+			Player.instance.Teleport(at.transform.position, Quaternion.identity); // walked up to it
+			var i = new PlayerInteraction(at.GetComponent<Interactable>(), InventoryManager.I().SelectedHotbarItem(), 0);
 			i.DetermineAction();
 			i.TryToTriggerActionMethod();
-			return i;
+			if (!at.CanBeInteractedWith())
+			{
+				swings++;
+				Assert.True(Host.RunUntil(() => Stats.Statistics.I().GetCountOfAction(Stats.ActionType.pickaxeBoulder) == swings, 120));
+			}
+			return log.tippytopBoulders.Single(b => b.monoID == at.id);
 		}
-		Swing(); // no pickaxe in hand
+		Swing(first); // no pickaxe in hand
 		Assert.NotNull(UI_ErrorTip.instance);
 		Assert.Equal(energy, InventoryManager.I().currentPlayerEnergy);
-		Assert.True(boulder.CanBeInteractedWith());
+		Assert.True(first.CanBeInteractedWith());
 
 		inv.Add(Known("ffc722f634c8c18489c2215faa3627b2"), 1);
 		InventoryManager.I().SelectHotbarItem(inv.itms.IndexOf(inv.GetCellContainingItem(Item<CollectableItem>("ffc722f634c8c18489c2215faa3627b2"))));
-		UnityEngine.Random.InitState(1); // the dice: this roll finds nurnies
-		Swing();
+		// The first boulder frees a common rockstack herd of three at its herd spot.
+		RegionLog.TippyTopBoulderData saved = Swing(first);
 		Assert.Equal(energy - 40, InventoryManager.I().currentPlayerEnergy);
-		Assert.False(boulder.CanBeInteractedWith());
-		Assert.True(Host.RunUntil(() => Stats.Statistics.I().GetCountOfAction(Stats.ActionType.pickaxeBoulder) == 1, 120));
-		RegionLog.TippyTopBoulderData saved = Assert.Single(log.tippytopBoulders);
-		Assert.Equal(7, saved.monoID);
+		Assert.False(first.CanBeInteractedWith());
 		Assert.Equal(GameManager.I().day, saved.lastUsedDay);
-		Assert.Equal((int)TippyTopBoulder.Reward.Nurny, saved.spawnedID);
-		Assert.False(boulder.transform.Find("rock").gameObject.activeSelf);
-		Assert.True(boulder.transform.Find("rubble").gameObject.activeSelf);
-		// The nurnies burst out and are picked up by themselves.
-		Assert.True(Host.RunUntil(() => inv.NumberOfThisItem(nurny) >= 2, 600));
-		Assert.InRange(inv.NumberOfThisItem(nurny), 2, 4);
+		Assert.Equal((int)TippyTopBoulder.Reward.Rockstack_C, saved.spawnedID);
+		Assert.False(first.transform.Find("rock").gameObject.activeSelf);
+		Assert.True(first.transform.Find("rubble").gameObject.activeSelf);
+		SimpleHerder[] herd = UnityEngine.Object.FindObjectsOfType<SimpleHerder>();
+		Assert.Equal(3, herd.Length);
+		Assert.All(herd, h => Assert.Equal(OobletSpecies.rockstack, h.herd.ooblets[0].oobletType.species));
+		Assert.All(herd, h => Assert.True(Vector3.Distance(new Vector3(6, 0, 8), h.transform.position) <= 3));
+
+		// Swung on, boulder by boulder, each rolls its find with the game's own dice until one gives droostrals, which
+		// burst out and are picked up by themselves.
+		CollectableItem droostral = Known("item-droostral");
+		TippyTopBoulder boulder = others.FirstOrDefault(b => Swing(b).spawnedID == (int)TippyTopBoulder.Reward.Droostrals);
+		Assert.NotNull(boulder);
+		Assert.Equal(energy - 40 * swings, InventoryManager.I().currentPlayerEnergy);
+		Assert.False(boulder.CanBeInteractedWith());
+		Assert.Equal(GameManager.I().day, log.tippytopBoulders.Single(b => b.monoID == boulder.id).lastUsedDay);
+		Assert.True(Host.RunUntil(() => inv.NumberOfThisItem(droostral) >= 2, 600));
+		Assert.InRange(inv.NumberOfThisItem(droostral), 2, 4);
 
 		// Loaded again the same day, it is still broken.
-		TippyTopBoulder again = UnityEngine.Object.Instantiate(prefab).GetComponent<TippyTopBoulder>();
+		TippyTopBoulder again = Boulder(boulder.id, new Vector3(0, 0, 20));
 		again.Go(log);
 		Assert.False(again.CanBeInteractedWith());
 		Assert.False(again.transform.Find("rock").gameObject.activeSelf);
@@ -219,11 +281,13 @@ public class ActivityTests
 	public void J47_CanDepositedFromTheHotbarTurnsIntoSlurryOverTime()
 	{
 		NewGame();
+		CameraRig();
 		World.RegisterPanel<UI_ReconstitooterHUD>(delegate(GameObject root, UI_ReconstitooterHUD hud)
 		{
 			hud.cvs = root.GetComponent<Canvas>();
 			hud.slurryNum = World.Child<TextMeshProUGUI>(root, "slurry");
 			hud.meter = World.Child<UI_LinearMeter>(root, "meter");
+			hud.meter.meterImg = World.Child<Image>(hud.meter.gameObject, "fill");
 			hud.indicator = World.Child<RectTransform>(root, "indicator");
 		});
 		CollectableItem can = Item<CollectableItem>("0aeb9d3a37f04964198633c3cea10d3c");
@@ -257,7 +321,6 @@ public class ActivityTests
 		Assert.Equal(3, data.slurry);
 
 		// At the machine, the panel turns slurry into bait (a basic bait costs 2); 1 left buys none.
-		CameraRig();
 		machine.camSetting = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
 		machine.playerHook = World.Child<Transform>(go, "playerHook");
 		World.RegisterPanel<UI_NewReconstitooter>(delegate(GameObject root, UI_NewReconstitooter panel)
@@ -280,6 +343,8 @@ public class ActivityTests
 		CollectableItem bait = ItemLibrary.Get().baits[0];
 		Known(bait.referenceUUID);
 		ItemPanels();
+		ItemDescriber();
+		World.RegisterTooltipper();
 		Act(machine, 0);
 		Assert.True(Host.RunUntil(() => UI_NewReconstitooter.instance != null, 120));
 		UI_NewReconstitooter ui = UI_NewReconstitooter.instance;
@@ -292,6 +357,36 @@ public class ActivityTests
 		ui.baitsLbh.Submit(ui.baitsLbh.uiList.items[0]);
 		Assert.Equal(1, data.slurry);
 		Assert.Equal(1, inv.NumberOfThisItem(bait));
+	}
+
+	/// <summary>
+	/// The item describer a selected row opens beside it (UI_FloatingItemDescriber): kept on screen, its pointer line with
+	/// its tail, the describer on its backing (bg and empty bg) with header, description, tag box and stat rows.
+	/// </summary>
+	static void ItemDescriber()
+	{
+		World.RegisterPanel<UI_FloatingItemDescriber>(delegate(GameObject root, UI_FloatingItemDescriber panel)
+		{
+			panel.root = World.Child<RectTransform>(root, "root");
+			StayOnScreenElement sos = root.AddComponent<StayOnScreenElement>();
+			sos.moveableRectTr = sos.sizeRectTr = panel.root;
+			panel.line = World.Child<RectTransform>(root, "line");
+			World.Child<RectTransform>(panel.line.gameObject, "tail");
+			GameObject back = World.Child<Image>(panel.root.gameObject, "back").gameObject;
+			World.Child<Image>(back, "bg");
+			World.Child<Image>(back, "bg_empty");
+			UI_SimpleItemDescriber describer = panel.describer = World.Child<UI_SimpleItemDescriber>(back, "describer");
+			describer.headerContainer = World.Contained(describer.gameObject, "header");
+			describer.descContainer = World.Contained(describer.gameObject, "desc");
+			describer.tagContainer = World.Contained(describer.gameObject, "tag");
+			describer.tagContainer.container.gameObject.AddComponent<Image>();
+			describer.fitters = new MyContentSizeFitter[0];
+			describer.statsGrp = World.Child<RectTransform>(describer.gameObject, "stats").gameObject;
+			TMP_Text Stat(string name) => World.Child<TextMeshProUGUI>(World.Child<RectTransform>(describer.statsGrp, name).gameObject, "n");
+			describer.stats_playerEnergy = Stat("energy");
+			describer.stats_growTime = Stat("growTime");
+			describer.stats_slurryValue = Stat("slurry");
+		});
 	}
 
 	// ---------------------------------------------------------------- J48 capsule machine
@@ -311,7 +406,8 @@ public class ActivityTests
 		NewGame();
 		CameraRig();
 		ItemPanels();
-		World.RegisterPanel<UI_InfoDialog>((root, dialog) => dialog.text = World.Child<TextMeshProUGUI>(root, "text"));
+		InfoDialog();
+		World.RegisterTooltipper();
 		World.RegisterPanel<UI_Gotsapon_New>(delegate(GameObject root, UI_Gotsapon_New panel)
 		{
 			panel.getButton = World.Child<AltButtonJuice2>(root, "get");
@@ -689,6 +785,7 @@ public class ActivityTests
 		CameraRig();
 		ItemPanels();
 		World.RegisterConfirmationDialog();
+		World.RegisterTooltipper();
 		GameObject go = new GameObject("printer");
 		ThreeDeePrinter printer = go.AddComponent<ThreeDeePrinter>();
 		printer.hookA = World.Child<Transform>(go, "hookA");
@@ -890,11 +987,24 @@ public class ActivityTests
 		Assert.Equal(new Vector2(100, -200), ((RectTransform)map.npcsList.uiList.items[row].transform).anchoredPosition);
 	}
 
-	/// <summary>The book's prefab: its page tabs.</summary>
+	/// <summary>
+	/// The book's prefab: its page tabs, the tabs' labels, and the spot the energy meter (its own prefab) slides in and out
+	/// of view at.
+	/// </summary>
 	static void Book()
 	{
+		GameObject meter = AssetRegistry.RegisterPrefab("Assets/UI/EnergyMeter.prefab", go => EnergyMeter(go, "meter"));
 		World.RegisterPanel<UI_GrumboireModal>(delegate(GameObject root, UI_GrumboireModal book)
 		{
+			book.stuffLabel = World.Child<TextMeshProUGUI>(root, "stuffLabel");
+			book.frenzLabel = World.Child<TextMeshProUGUI>(root, "frenzLabel");
+			book.oobletsLabel = World.Child<TextMeshProUGUI>(root, "oobletsLabel");
+			book.badgesLabel = World.Child<TextMeshProUGUI>(root, "badgesLabel");
+			book.almanacLabel = World.Child<TextMeshProUGUI>(root, "almanacLabel");
+			GameObject forEnergy = World.Child<RectTransform>(root, "forEnergy").gameObject;
+			World.Child<RectTransform>(forEnergy, "onScreen");
+			World.Child<RectTransform>(forEnergy, "offScreen");
+			book.energyMeterPrefab = meter;
 			GrumboireTabs tabs = World.Child<GrumboireTabs>(root, "tabs");
 			int pages = UILibrary.Get().grumboirePages.Length;
 			tabs.tabs = new Transform[pages];
@@ -932,6 +1042,8 @@ public class ActivityTests
 		UI_GrumboireModal.lastPage = UILibrary.GrumboirePage.friends; // the page the book was last left on
 
 		UIManager.I().GetPanel<UI_GrumboireModal>().OpenLast(); // the book button (InputController.GrumboireBtn)
+		Host.Frame();
+		Assert.NotNull(UI_GrumboireModal.instance.transform.Find("forEnergy").GetComponentInChildren<EnergyMeter>(true)); // the energy meter put in the book, out of view
 
 		UI_AlmanacFriends friends = UI_AlmanacFriends.instance;
 		Assert.NotNull(friends);
@@ -1255,6 +1367,7 @@ public class ActivityTests
 		ItemPanels();
 		World.RegisterErrorTip();
 		World.RegisterItemPicker();
+		World.RegisterTooltipper();
 		World.RegisterConfirmationDialog();
 		GlobePanel();
 		GlobeParts();
@@ -1338,7 +1451,6 @@ public class ActivityTests
 			Assert.NotNull(EventChain_HalloweenEvent.instance); // the new game's chains (EventChainHelper.Load)
 			Assert.Equal(EventChain_HalloweenEvent.EventState.readingGrave, QuestManager.I().halloween_state);
 			Assert.True(QuestLibrary.Get().halloweenMail.EverSent());
-			MetaManager.userPreferences_preLoaded = new MetaManager.UserPreferences().Init(); // the user's preferences, as the menu loads them
 			MetaManager.I().UserPrefs().seasonalContent = false; // the settings' seasonal toggle (UI_Settings)
 			GameManager.seasonalContentDisabled_gm = 0;
 			Assert.False(GameManager.HalloweenDate());
@@ -1416,6 +1528,12 @@ public class ActivityTests
 		return secret;
 	}
 
+	/// <summary>The info dialog (UI_InfoDialog) a read sign or a refusal shows its text in.</summary>
+	static void InfoDialog()
+	{
+		World.RegisterPanel<UI_InfoDialog>((root, dialog) => dialog.text = World.Child<TextMeshProUGUI>(root, "text"));
+	}
+
 	[Fact]
 	public void J59_ReadingTheGraveSignInTheSeasonStartsTheGraveSecretWhoseGraveBlinksAtNight()
 	{
@@ -1423,7 +1541,7 @@ public class ActivityTests
 		{
 			NewGameOn(documents, "10/20/2026");
 			CameraRig();
-			World.RegisterPanel<UI_InfoDialog>((root, dialog) => dialog.text = World.Child<TextMeshProUGUI>(root, "text"));
+			InfoDialog();
 			GraveSecret secret = Graveyard();
 			Host.Frame();
 			GraveDropZone zone = secret.selectedGraveZone;
@@ -1445,9 +1563,11 @@ public class ActivityTests
 			// Out of season the sign starts nothing and the grave never blinks.
 			NewGameOn(documents, "11/16/2026");
 			CameraRig();
+			InfoDialog();
 			secret = Graveyard();
 			GameManager.I().timeOfDayInTicks = 1320;
 			Act(secret.posGraveSign, 0);
+			Assert.NotNull(UI_InfoDialog.instance); // the sign is read all the same
 			Host.Frame();
 			Assert.Equal(EventChain_HalloweenEvent.EventState.notActive, QuestManager.I().halloween_state);
 			Assert.False(secret.graveIconBlinkers[0].activeSelf);
@@ -1582,8 +1702,8 @@ public class ActivityTests
 	// ---------------------------------------------------------------- J46 fishing
 
 	/// <summary>
-	/// A list of a panel prefab: UI_List with its handler and the usual cell (btn with icon and
-	/// amount badge, tooltip).
+	/// A list of a panel prefab: UI_List with its handler and the usual cell (btn with its juice, icon
+	/// and amount badge, tooltip).
 	/// </summary>
 	static ListBehaviourHandler List(GameObject parent, string name)
 	{
@@ -1593,6 +1713,7 @@ public class ActivityTests
 		GameObject cell = World.Child<RectTransform>(list, "cell").gameObject;
 		GameObject btn = World.Child<Button>(cell, "btn").gameObject;
 		btn.AddComponent<Image>();
+		btn.AddComponent<AltButtonJuice2>();
 		btn.AddComponent<ToolTipper>();
 		World.Child<Image>(btn, "icon");
 		World.Child<TextMeshProUGUI>(World.Child<Image>(btn, "amt_bg").gameObject, "amt");
@@ -1744,6 +1865,7 @@ public class ActivityTests
 	public void J46_CastingWithoutBaitIsRefused()
 	{
 		NewGame();
+		CameraRig();
 		World.RegisterErrorTip();
 		FishingSpot spot = Spot();
 

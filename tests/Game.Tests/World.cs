@@ -271,9 +271,14 @@ public static class World
 		});
 	}
 
-	/// <summary>The little item alert (UI_BetterLittleAlert) an added item shows: its five colours (the game's alerts pick 0-4) and the list whose row (box with count and sprite) it copies.</summary>
+	/// <summary>
+	/// The little item alert (UI_BetterLittleAlert) an added item shows: its five colours (the game's alerts pick 0-4) and
+	/// the list whose row (box with count and sprite) it copies; and the bouncer (OobletLibrary.rootBouncer, an Animation)
+	/// that bounces a got item's mesh over the player's head.
+	/// </summary>
 	public static void RegisterItemAlert()
 	{
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/RootBouncer.prefab", go => go.AddComponent<Animation>());
 		RegisterPanel<UI_BetterLittleAlert>((root, alert) =>
 		{
 			alert.colors = Array.ConvertAll(new int[5], i => new NumberLibrary.ColourPairing());
