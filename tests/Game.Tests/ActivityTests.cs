@@ -623,8 +623,7 @@ public class ActivityTests
 		booth.flashLight = World.Child<Light>(go, "flash");
 		booth.cameraSetting = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
 		booth.playerAnimator = new RuntimeAnimatorController { name = "player" };
-		booth.photoBoothLighting = ScriptableObject.CreateInstance<DaySchedule>();
-		booth.photoBoothLighting.chunks = new[] { new DaySchedule.DayChunk { end = 24 * 60, fadeOutBegin = 24 * 60, setting = ScriptableObject.CreateInstance<LightingSettings>() } };
+		booth.photoBoothLighting = AssetRegistry.Load<DaySchedule>("Assets/Data/Lighting/PhotoBooth.asset");
 		PhotoBoothPoseGrp pose = World.Child<PhotoBoothPoseGrp>(go, "pose");
 		pose.humanClip = new AnimationClip();
 		World.Child<Transform>(pose.gameObject, "human");
@@ -1042,8 +1041,6 @@ public class ActivityTests
 		UI_GrumboireModal.lastPage = UILibrary.GrumboirePage.friends; // the page the book was last left on
 
 		UIManager.I().GetPanel<UI_GrumboireModal>().OpenLast(); // the book button (InputController.GrumboireBtn)
-		Host.Frame();
-		Assert.NotNull(UI_GrumboireModal.instance.transform.Find("forEnergy").GetComponentInChildren<EnergyMeter>(true)); // the energy meter put in the book, out of view
 
 		UI_AlmanacFriends friends = UI_AlmanacFriends.instance;
 		Assert.NotNull(friends);
@@ -1149,6 +1146,7 @@ public class ActivityTests
 		Assert.Equal(4, almanac.tabs_kbm.lbh.uiList.currentSize); // ooblets, crops, recipes, found items
 		Assert.Equal(1, almanac.ooblets.list.uiList.currentSize);
 		Host.RunFrames(2); // the first species, selected, is described
+		Assert.NotNull(UI_GrumboireModal.instance.transform.Find("forEnergy").GetComponentInChildren<EnergyMeter>(true)); // the energy meter put in the book, out of view
 		UI_G_Almanac_OobletInfo info = almanac.oobletInfo;
 		Assert.True(info.gameObject.activeSelf);
 		Assert.Equal("Shrumbo", info.oobletSpecies.textComponent.text);
@@ -1650,7 +1648,7 @@ public class ActivityTests
 		cauldron.particlesD = World.Child<ParticleSystem>(go, "particlesD");
 		cauldron.splash = World.Child<ParticleSystem>(go, "splash");
 		cauldron.drips = World.Child<ParticleSystem>(go, "drips");
-		cauldron.lightingOverride = ScriptableObject.CreateInstance<LightingSettings>();
+		cauldron.lightingOverride = AssetRegistry.Load<LightingSettings>("Assets/Data/Lighting/Cauldron.asset");
 		cauldron.anims = new SnowglobeInteractor.AnimationAction[0];
 		cauldron.spawnItemSpot = World.Child<Transform>(go, "spawnItemSpot");
 		cauldron.plopSpot = World.Child<Transform>(go, "plopSpot");
