@@ -1,4 +1,4 @@
-// Stand-in for the Unity player loop: UnityEngine.Host is the one non-Unity entry a host (example/, tests) uses to reset the world and run frames.
+// Stand-in for the Unity player loop: UnityEngine.Host is the one non-Unity entry a host (example/, tests) uses to reset the world, run frames and report what a player or the physics would (an IMGUI button press, a collision).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -32,6 +32,12 @@ namespace UnityEngine
 		public static void PressGUIButton(string label)
 		{
 			GUI.s_Pressed = label;
+		}
+
+		/// <summary>The collision the engine reports (OnCollisionEnter) when a body runs into collider: no physics is simulated, so the host reports contacts.</summary>
+		public static Collision Collision(Collider collider)
+		{
+			return new Collision { collider = collider };
 		}
 
 		public static void RunFrames(int n, float dt = 1f / 60f)

@@ -1,4 +1,4 @@
-// Stand-in for Unity's physics types (Rigidbody, colliders, Physics queries, Collision, RaycastHit, joints): values are kept and nothing is simulated; casts test the enabled colliders' world bounds. Written from how src/ calls them.
+// Stand-in for Unity's physics types (Rigidbody, colliders, Physics queries, Collision, RaycastHit, joints): values are kept and nothing is simulated; casts test the enabled colliders' world bounds; a contact's Collision is made by the host (Host.Collision). Written from how src/ calls them.
 using System;
 using System.Collections.Generic;
 

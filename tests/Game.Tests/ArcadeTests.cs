@@ -16,9 +16,8 @@ public class ArcadeTests
 	const string Ticket = "8d568f3cf5234a8498dcac5f95c6eb03";
 
 	/// <summary>
-	/// A running game at the arcade with its save storage mounted, seeded as jobs.md 0.3.5 skips
-	/// scenes (World.NewGame's full day one may not run yet); the player prefab and the panels the
-	/// hub opens are registered.
+	/// A new game (the new-game seeding World.NewGame runs) standing at the arcade, with its save
+	/// storage mounted; the player prefab and the panels the hub opens are registered.
 	/// </summary>
 	static string NewGame()
 	{
@@ -29,10 +28,8 @@ public class ArcadeTests
 		World.RegisterErrorTip();
 		Assert.True(Host.RunUntil(GameHost.Booted, 3000));
 		World.MountStorage(folder, true);
-		MetaManager.I().EnterState(MetaManager.MetaManagerState.game);
-		MetaManager.I().CreateNewSaveFile();
-		GameManager.I().systemToggle = new SystemToggle();
-		GameManager.I().gameRunning = true;
+		MetaManager.I().currentScenario = DataLibrary.Get().cola;
+		StartingScenario.Get().Initialize();
 		InventoryManager.I().RefreshInventorySize();
 		InventoryManager.I().PlayerName = "Tester";
 		GameManager.I().currentScene = SceneTag.portForward;
@@ -47,33 +44,40 @@ public class ArcadeTests
 		return folder;
 	}
 
-	static void Panel<T>(Action<GameObject, T> build = null) where T : UI_Panel
-	{
-		World.RegisterPanel<T>(delegate(GameObject root, T panel)
-		{
-			panel.tweenTemplates = ScriptableObject.CreateInstance<UIPanelTween>();
-			panel.tweenTemplates.tweens = new UIPanelTween.Tween[0];
-			build?.Invoke(root, panel);
-		});
-	}
-
-	/// <summary>A results panel's parts (all five games lay it out alike).</summary>
+	/// <summary>
+	/// A results panel's parts (all five games lay it out alike): the continue button, the new-best
+	/// label, the title, the score, and the high-score table (a display list of rank, name and score rows).
+	/// </summary>
 	static void FillGameOver(GameObject root, object panel)
 	{
 		World.Fill(panel, "btnContine", World.Child<UnityEngine.UI.Button>(root, "continue"));
-		World.Fill(panel, "newBestLabel", World.Child<RectTransform>(root, "newBest").gameObject);
+		GameObject newBest = World.Child<RectTransform>(root, "newBest").gameObject;
+		World.Contained(newBest, "label");
+		World.Fill(panel, "newBestLabel", newBest);
 		World.Fill(panel, "gameOverTitle", World.Child<RectTransform>(root, "title").gameObject);
 		GameObject score = World.Child<RectTransform>(root, "score").gameObject;
 		World.Fill(panel, "txtScore", Text(score, "txtScore"));
 		World.Fill(panel, "txtScoreBg", Text(score, "txtScoreBg"));
+		var table = World.Child<UI_ArcadeHighScoreRenderer>(root, "highscore");
+		table.title = new TMP_Text[] { Text(root, "highscoreTitle") };
+		var rows = table.gameObject.AddComponent<ListBehaviourHandler>();
+		rows.selectFirstItem = false;
+		rows.uiList = table.gameObject.AddComponent<UI_List>();
+		rows.uiList.sourceItem = World.Child<RectTransform>(table.gameObject, "row").gameObject;
+		Text(rows.uiList.sourceItem, "txtRank");
+		Text(rows.uiList.sourceItem, "txtName");
+		Text(rows.uiList.sourceItem, "txtScore");
+		World.Fill(table, "lhbScores", rows);
+		World.Fill(panel, "highscore", table);
+	}
+
+	/// <summary>The player's confirm on the button the panel selected (a results panel's continue).</summary>
+	static void ConfirmSelected()
+	{
+		UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 	}
 
 	static TextMeshProUGUI Text(GameObject parent, string name) => World.Child<TextMeshProUGUI>(parent, name);
-
-	static object Read(object target, string field)
-	{
-		return target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
-	}
 
 	static CollectableItem Item(string uuid) => FullItemLibrary.Get().GetItemByUUID(uuid);
 
@@ -118,17 +122,13 @@ public class ArcadeTests
 	public void J49_CabinetTokenScoreTicketsHighScoreSaveAndPayout()
 	{
 		string folder = NewGame();
+		RegisterWeavePanels();
 		InventoryContainer inv = InventoryManager.PlayerInv();
 		inv.Add(Item(Token), 1);
-		ArcadeInteractable cabinet = Cabinet(SceneTag.arcade_weave, "B");
 
-		// The player presses the cabinet: walk in (already standing there), set the mode, load the game.
-		var press = new PlayerInteraction(null, null, 0);
-		cabinet.DetermineAction(press);
-		press.TryToTriggerActionMethod();
-		Host.RunFrames(2);
+		// The player presses the cabinet: walk in, set the mode, and the game's scene loads.
+		EnterCabinet(SceneTag.arcade_weave, "b", WeaveScene);
 		Assert.Equal("b", ArcadeMinigamesManager.GetGameMode());
-		Assert.Equal(SceneTag.arcade_weave, GameManager.I().sceneTransition._sceneTag);
 
 		// The game's start screen shows the table (defaults fill it) and takes the token; a second play has none left.
 		Assert.Equal(1000, Arcade.GetHighScores("arcadeWeave")[0].score);
@@ -157,15 +157,11 @@ public class ArcadeTests
 
 		// Back at the cabinet the feed pays out: above 50 the rest goes straight to the inventory.
 		ArcadeMinigamesManager.SetTicketsOwed(60, false);
-		cabinet.PlayEndGameCutscene();
-		Assert.True(cabinet.DoingCutscene);
-		Assert.True(Host.RunUntil(() => !cabinet.DoingCutscene, 600));
-		Assert.Equal(0, ArcadeMinigamesManager.GetTicketsOwed());
+		LeaveForTheHub(SceneTag.arcade_weave, "b", () => Arcade.ExitMinigame());
 		Assert.Equal(10, inv.NumberOfThisItem(Item(Ticket)));
-		Assert.Equal(GameManager.GameState.normal, GameManager.I().currentState);
 
 		// The hub's leader board shows each game's top score.
-		Panel<UI_PortforwardHighScoreBoard>(delegate(GameObject root, UI_PortforwardHighScoreBoard board)
+		World.RegisterPanel<UI_PortforwardHighScoreBoard>(delegate(GameObject root, UI_PortforwardHighScoreBoard board)
 		{
 			board.title = Text(root, "title");
 			board.entry_legit = Text(root, "entry_legit");
@@ -191,7 +187,7 @@ public class ArcadeTests
 	/// <summary>The cheat screen with an entry per game: its button, the doodle and title images.</summary>
 	static void RegisterCheatScreen(params string[] games)
 	{
-		Panel<Minigames.UI_ArcadeCheatScreen>(delegate(GameObject root, Minigames.UI_ArcadeCheatScreen screen)
+		World.RegisterPanel<Minigames.UI_ArcadeCheatScreen>(delegate(GameObject root, Minigames.UI_ArcadeCheatScreen screen)
 		{
 			screen.isModal = true;
 			foreach (string game in games)
@@ -208,17 +204,50 @@ public class ArcadeTests
 		});
 	}
 
-	/// <summary>
-	/// The cheat screen an NPC's line opens (its dialogue message): the player picks a game's entry
-	/// and says yes; the screen closes.
-	/// </summary>
-	static void CheatOnTheScreen(string game)
+	/// <summary>Cabbudge, who sells hacked high scores in the hub, standing there (the hub's lighting counts him in), and the speech bubble he talks in.</summary>
+	static NPCController Cabbudge()
 	{
-		DialogueMessageReciever.I().OpenPortForwardCheatSheet();
-		Assert.NotNull(Minigames.UI_ArcadeCheatScreen.instance);
+		GameObject lighting = new GameObject("LightingSystem");
+		lighting.SetActive(false);
+		lighting.AddComponent<LightingSystem>().manualControl = true;
+		lighting.SetActive(true);
+		World.RegisterNPCBubble<UI_DialogueBubble_NPC>();
+		World.RegisterNPC(NPCName.portforward_cabbudge);
+		GameObject hook = new GameObject("cabbudgeHook");
+		hook.transform.position = new Vector3(0, 0, 4);
+		Host.Frame();
+		return WorldManager.I().InstanceNPC(NPCName.portforward_cabbudge, hook.transform, false, false);
+	}
+
+	/// <summary>The bubble's next line (after `previous`), shown whole (the first confirm), then read on (the second).</summary>
+	static string ReadLine(string previous = "")
+	{
+		Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC.instance != null && UI_DialogueBubble_NPC.instance.scrollingText.GetComponent<TMP_Text>().text is string t && t != "" && t != previous, 600));
+		World.Press(RewiredConsts.Action.Select);
+		string line = UI_DialogueBubble_NPC.instance.scrollingText.GetComponent<TMP_Text>().text;
+		World.Press(RewiredConsts.Action.Select);
+		return line;
+	}
+
+	/// <summary>
+	/// A talk with cabbudge: his offer opens the cheat screen (its dialogue message), where the player
+	/// picks a game's entry and says yes; the screen closes and his answer ends the talk. Gives the answer.
+	/// </summary>
+	static string CheatOnTheScreen(NPCController cabbudge, string game)
+	{
+		var talk = new PlayerInteraction(cabbudge.GetComponent<Interactable>(), null, 0);
+		talk.DetermineAction();
+		talk.TryToTriggerActionMethod();
+		string offer = ReadLine();
+		Assert.StartsWith("cabbudge cheat offer line", offer);
+		Assert.True(Host.RunUntil(() => Minigames.UI_ArcadeCheatScreen.instance != null && !Minigames.UI_ArcadeCheatScreen.instance.opening, 120));
 		Minigames.UI_ArcadeCheatScreen.instance.transform.Find(game).GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
 		UI_ConfirmationDialog.instance.Yes();
 		Assert.True(Host.RunUntil(() => Minigames.UI_ArcadeCheatScreen.instance == null, 120));
+		string answer = ReadLine(offer);
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && UI_DialogueBubble_NPC.instance == null, 600));
+		Host.RunFrames(90); // he can't be talked to again for a second after a talk
+		return answer;
 	}
 
 	[Fact]
@@ -246,13 +275,14 @@ public class ArcadeTests
 		World.CameraRig();
 		World.RegisterConfirmationDialog();
 		RegisterCheatScreen("arcadeGleamyGlider", "arcadePlobpen");
+		NPCController cabbudge = Cabbudge();
 		InventoryManager.I().money = 299;
-		CheatOnTheScreen("arcadeGleamyGlider");
+		Assert.Equal("cabbudge no deal line", CheatOnTheScreen(cabbudge, "arcadeGleamyGlider"));
 		Assert.Equal(0, Arcade.minigamesCheated);
 		Assert.NotNull(UI_ErrorTip.instance);
 		InventoryManager.I().money = 1000;
-		CheatOnTheScreen("arcadeGleamyGlider");
-		CheatOnTheScreen("arcadePlobpen");
+		Assert.Equal("cabbudge hacked <color=#000000>Gleamy Glider</color> line", CheatOnTheScreen(cabbudge, "arcadeGleamyGlider"));
+		Assert.Equal("cabbudge hacked <color=#000000>Plobpen</color> line", CheatOnTheScreen(cabbudge, "arcadePlobpen"));
 		Assert.Equal(400, InventoryManager.I().money);
 		Assert.Equal(400, Arcade.CostOfCheat());
 		ArcadeHighScoreContext top = Arcade.GetHighScores("arcadeGleamyGlider")[0];
@@ -272,9 +302,9 @@ public class ArcadeTests
 	/// <summary>The cabinet's four panels, with the parts their code touches.</summary>
 	static void RegisterGliderPanels()
 	{
-		Panel<Minigames.ArcadeGleamyGlider.UI_ArcadeGleamyGlider_Cabinet>((root, panel) => root.AddComponent<Animator>());
-		Panel<Minigames.ArcadeGleamyGlider.UI_ArcadeGleamyGlider_StartScreen>((root, panel) => World.Fill(panel, "howToPlay", World.Child<RectTransform>(root, "howToPlay").gameObject));
-		Panel<Minigames.ArcadeGleamyGlider.UI_ArcadeGleamyGlider_Game>(delegate(GameObject root, Minigames.ArcadeGleamyGlider.UI_ArcadeGleamyGlider_Game panel)
+		World.RegisterPanel<Minigames.ArcadeGleamyGlider.UI_ArcadeGleamyGlider_Cabinet>((root, panel) => root.AddComponent<Animator>());
+		World.RegisterPanel<Minigames.ArcadeGleamyGlider.UI_ArcadeGleamyGlider_StartScreen>((root, panel) => World.Fill(panel, "howToPlay", World.Child<RectTransform>(root, "howToPlay").gameObject));
+		World.RegisterPanel<Minigames.ArcadeGleamyGlider.UI_ArcadeGleamyGlider_Game>(delegate(GameObject root, Minigames.ArcadeGleamyGlider.UI_ArcadeGleamyGlider_Game panel)
 		{
 			panel.StopGameGrp = World.Child<CanvasGroup>(root, "stop");
 			panel.GameHUD = World.Child<CanvasGroup>(root, "hud");
@@ -285,29 +315,12 @@ public class ArcadeTests
 			panel.livesTexts = new TMP_Text[] { Text(root, "livesText") };
 			panel.levelTexts = new TMP_Text[] { Text(root, "levelText") };
 		});
-		Panel<Minigames.ArcadeGleamyGlider.UI_ArcadeGleamyGlider_GameOver>(delegate(GameObject root, Minigames.ArcadeGleamyGlider.UI_ArcadeGleamyGlider_GameOver panel)
-		{
-			FillGameOver(root, panel);
-			// The high-score table: a display list of rank, name and score rows.
-			var table = World.Child<UI_ArcadeHighScoreRenderer>(root, "highscore");
-			table.title = new TMP_Text[] { Text(root, "highscoreTitle") };
-			var rows = table.gameObject.AddComponent<ListBehaviourHandler>();
-			rows.selectFirstItem = false;
-			rows.uiList = table.gameObject.AddComponent<UI_List>();
-			rows.uiList.sourceItem = World.Child<RectTransform>(table.gameObject, "row").gameObject;
-			Text(rows.uiList.sourceItem, "txtRank");
-			Text(rows.uiList.sourceItem, "txtName");
-			Text(rows.uiList.sourceItem, "txtScore");
-			World.Fill(table, "lhbScores", rows);
-			World.Fill(panel, "highscore", table);
-		});
+		World.RegisterPanel<Minigames.ArcadeGleamyGlider.UI_ArcadeGleamyGlider_GameOver>((root, panel) => FillGameOver(root, panel));
 	}
 
 	/// <summary>The cabinet scene: the spinner, its lamps and two targets, and the manager.</summary>
 	static Minigames.ArcadeGleamyGlider.ArcadeGleamyGliderManager GliderScene(out Minigames.ArcadeGleamyGlider.ArcadeGleamyGlider_Target[] targets)
 	{
-		var sound = ScriptableObject.CreateInstance<AudioSequence>();
-		sound.chain = new[] { new AudioProperties() };
 		GameObject scene = new GameObject("gleamyGlider");
 		scene.SetActive(false);
 		targets = new Minigames.ArcadeGleamyGlider.ArcadeGleamyGlider_Target[2];
@@ -329,9 +342,9 @@ public class ArcadeTests
 			targets[i] = target;
 		}
 		var objective = World.Child<Minigames.ArcadeGleamyGlider.ArcadeGleamyGlider_Objective>(scene, "spinner");
-		objective.soundMovingLoop = sound;
+		objective.soundMovingLoop = Sound("Glider_soundMovingLoop");
 		var manager = scene.AddComponent<Minigames.ArcadeGleamyGlider.ArcadeGleamyGliderManager>();
-		manager.soundMachineLoop = sound;
+		manager.soundMachineLoop = Sound("Glider_soundMachineLoop");
 		World.Fill(manager, "camera", Animated(scene, "camera").transform);
 		var next = Minigames.ArcadeGleamyGlider.ArcadeGleamyGliderManager.ObjectiveType.NextLevel;
 		var roll = Minigames.ArcadeGleamyGlider.ArcadeGleamyGliderManager.ObjectiveType.RollAgain;
@@ -408,12 +421,10 @@ public class ArcadeTests
 
 	// ---------------------------------------------------------------- the cabinets' scenes
 
-	static AudioSequence Sound()
+	/// <summary>A cabinet's sound as its prefab names it (Assets/Data/Audio/Arcade/name).</summary>
+	static AudioSequence Sound(string name)
 	{
-		var sound = ScriptableObject.CreateInstance<AudioSequence>();
-		sound.chain = new[] { new AudioProperties() };
-		sound.timing = new[] { 0f };
-		return sound;
+		return AssetRegistry.Load<AudioSequence>("Assets/Data/Audio/Arcade/" + name + ".asset");
 	}
 
 	/// <summary>
@@ -471,16 +482,16 @@ public class ArcadeTests
 
 	static void RegisterBurrowPanels()
 	{
-		Panel<Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_Cabinet>();
-		Panel<Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_StartScreen>((root, panel) => World.Fill(panel, "howToPlay", World.Child<RectTransform>(root, "howToPlay").gameObject));
-		Panel<Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_Game>(delegate(GameObject root, Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_Game panel)
+		World.RegisterPanel<Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_Cabinet>();
+		World.RegisterPanel<Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_StartScreen>((root, panel) => World.Fill(panel, "howToPlay", World.Child<RectTransform>(root, "howToPlay").gameObject));
+		World.RegisterPanel<Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_Game>(delegate(GameObject root, Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_Game panel)
 		{
 			panel.txtScore = Text(root, "score");
 			panel.txtScoreBg1 = Text(root, "scoreBg");
 			panel.canvasGroup = World.Child<CanvasGroup>(root, "hud");
 			World.Fill(panel, "gameRenderer", World.Child<UnityEngine.UI.RawImage>(root, "renderer"));
 		});
-		Panel<Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_GameOver>((root, panel) => FillGameOver(root, panel));
+		World.RegisterPanel<Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_GameOver>((root, panel) => FillGameOver(root, panel));
 	}
 
 	/// <summary>The burrow cabinet's scene: its camera, the manager and the player, floor and kill-plane prefabs.</summary>
@@ -492,8 +503,8 @@ public class ArcadeTests
 			World.Child<MeshRenderer>(go, "model");
 			var bittle = go.AddComponent<Minigames.ArcadeBittleBurrow.ArcadeBittleBurrowPlayer>();
 			World.Fill(bittle, "diggingFx", World.Child<Transform>(go, "diggingFx"));
-			World.Fill(bittle, "diggingSound", Sound());
-			World.Fill(bittle, "impactSound", Sound());
+			World.Fill(bittle, "diggingSound", Sound("Bittle_diggingSound"));
+			World.Fill(bittle, "impactSound", Sound("Bittle_impactSound"));
 		});
 		GameObject tile = AssetRegistry.RegisterPrefab("Assets/Minigames/BittleBurrow/Tile.prefab", go => World.Child<BoxCollider>(go, "collider"));
 		GameObject floor = AssetRegistry.RegisterPrefab("Assets/Minigames/BittleBurrow/Floor.prefab", delegate(GameObject go)
@@ -513,7 +524,7 @@ public class ArcadeTests
 		World.Fill(manager, "levelPrefab", floor.transform);
 		World.Fill(manager, "killplanePrefab", killPlane.transform);
 		World.Fill(manager, "bgGradient", new Gradient());
-		World.Fill(manager, "soundGameOver", Sound());
+		World.Fill(manager, "soundGameOver", Sound("Bittle_soundGameOver"));
 		scene.SetActive(true);
 	}
 
@@ -559,7 +570,7 @@ public class ArcadeTests
 		LeaveForTheHub(SceneTag.arcade_bittleBurrow, "a", delegate
 		{
 			Host.RunFrames(100);
-			((UnityEngine.UI.Button)Read(Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_GameOver.instance, "btnContine")).onClick.Invoke();
+			ConfirmSelected();
 			Assert.True(Host.RunUntil(() => Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_StartScreen.instance != null, 120));
 			Minigames.ArcadeBittleBurrow.UI_ArcadeBittleBurrow_StartScreen.instance.BtnOnQuit();
 		});
@@ -569,16 +580,16 @@ public class ArcadeTests
 
 	static void RegisterWeavePanels()
 	{
-		Panel<Minigames.ArcadeWeave.UI_ArcadeWeave_Cabinet>();
-		Panel<Minigames.ArcadeWeave.UI_ArcadeWeave_StartScreen>((root, panel) => World.Fill(panel, "howToPlay", World.Child<RectTransform>(root, "howToPlay").gameObject));
-		Panel<Minigames.ArcadeWeave.UI_ArcadeWeave_Game>(delegate(GameObject root, Minigames.ArcadeWeave.UI_ArcadeWeave_Game panel)
+		World.RegisterPanel<Minigames.ArcadeWeave.UI_ArcadeWeave_Cabinet>();
+		World.RegisterPanel<Minigames.ArcadeWeave.UI_ArcadeWeave_StartScreen>((root, panel) => World.Fill(panel, "howToPlay", World.Child<RectTransform>(root, "howToPlay").gameObject));
+		World.RegisterPanel<Minigames.ArcadeWeave.UI_ArcadeWeave_Game>(delegate(GameObject root, Minigames.ArcadeWeave.UI_ArcadeWeave_Game panel)
 		{
 			World.Fill(panel, "txtScore", Text(root, "score"));
 			World.Fill(panel, "txtLife", Text(root, "lives"));
 			World.Fill(panel, "hudCanvasGrp", World.Child<CanvasGroup>(root, "hud"));
 			World.Fill(panel, "gameRenderer", World.Child<UnityEngine.UI.RawImage>(root, "renderer"));
 		});
-		Panel<Minigames.ArcadeWeave.UI_ArcadeWeave_GameOver>((root, panel) => FillGameOver(root, panel));
+		World.RegisterPanel<Minigames.ArcadeWeave.UI_ArcadeWeave_GameOver>((root, panel) => FillGameOver(root, panel));
 	}
 
 	/// <summary>
@@ -597,7 +608,7 @@ public class ArcadeTests
 			World.Fill(flyer, "flameEffect", World.Child<Transform>(go, "flame"));
 			foreach (string sound in new[] { "goFastStartSound", "goFastSound", "stopGoFastSound", "fallingSound", "climbingSound", "climbingStartSound", "climbingEndSound", "damageSound", "deathSound" })
 			{
-				World.Fill(flyer, sound, Sound());
+				World.Fill(flyer, sound, Sound("Weave_" + sound));
 			}
 		});
 		GameObject points = AssetRegistry.RegisterPrefab("Assets/Minigames/Weave/Points.prefab", delegate(GameObject go)
@@ -614,7 +625,7 @@ public class ArcadeTests
 		GameObject hazard = AssetRegistry.RegisterPrefab("Assets/Minigames/Weave/Hazard.prefab", delegate(GameObject go)
 		{
 			go.AddComponent<BoxCollider>();
-			World.Fill(go.AddComponent<Minigames.ArcadeWeave.ArcadeWeave_HurtPlayer>(), "hurtPlayerSound", Sound());
+			World.Fill(go.AddComponent<Minigames.ArcadeWeave.ArcadeWeave_HurtPlayer>(), "hurtPlayerSound", Sound("Weave_hurtPlayerSound"));
 		});
 		GameObject section = AssetRegistry.RegisterPrefab("Assets/Minigames/Weave/Section.prefab", delegate(GameObject go)
 		{
@@ -633,7 +644,7 @@ public class ArcadeTests
 		World.Fill(manager, "firstLevelSectionPrefab", section);
 		World.Fill(manager, "levelSectionPrefabs", new[] { section, section });
 		World.Fill(manager, "gameSpeedMaterials", new Material[0]);
-		World.Fill(manager, "soundGameOver", Sound());
+		World.Fill(manager, "soundGameOver", Sound("Weave_soundGameOver"));
 		World.Fill(manager, "gameCamera", World.Child<Camera>(scene, "camera"));
 		scene.SetActive(true);
 	}
@@ -696,7 +707,7 @@ public class ArcadeTests
 		LeaveForTheHub(SceneTag.arcade_weave, "a", delegate
 		{
 			Host.RunFrames(100);
-			((UnityEngine.UI.Button)Read(Minigames.ArcadeWeave.UI_ArcadeWeave_GameOver.instance, "btnContine")).onClick.Invoke();
+			ConfirmSelected();
 			Assert.True(Host.RunUntil(() => Minigames.ArcadeWeave.UI_ArcadeWeave_StartScreen.instance != null, 120));
 			Minigames.ArcadeWeave.UI_ArcadeWeave_StartScreen.instance.BtnOnQuit();
 		});
@@ -706,15 +717,15 @@ public class ArcadeTests
 
 	static void RegisterLegsyPanels()
 	{
-		Panel<Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_Cabinet>((root, panel) => World.Fill(panel, "image", World.Child<UnityEngine.UI.Image>(root, "image")));
-		Panel<Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_StartScreen>(delegate(GameObject root, Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_StartScreen panel)
+		World.RegisterPanel<Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_Cabinet>((root, panel) => World.Fill(panel, "image", World.Child<UnityEngine.UI.Image>(root, "image")));
+		World.RegisterPanel<Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_StartScreen>(delegate(GameObject root, Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_StartScreen panel)
 		{
 			foreach (string part in new[] { "gameModeAGrp", "howToPlayA", "gameModeBGrp", "howToPlayB" })
 			{
 				World.Fill(panel, part, World.Child<RectTransform>(root, part).gameObject);
 			}
 		});
-		Panel<Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_Game>(delegate(GameObject root, Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_Game panel)
+		World.RegisterPanel<Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_Game>(delegate(GameObject root, Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_Game panel)
 		{
 			World.Fill(panel, "grpModeA", World.Child<RectTransform>(root, "modeA").gameObject);
 			World.Fill(panel, "grpModeB", World.Child<RectTransform>(root, "modeB").gameObject);
@@ -722,8 +733,8 @@ public class ArcadeTests
 			World.Fill(panel, "txtLife", new TMP_Text[] { Text(root, "lives") });
 			World.Fill(panel, "gameRenderer", World.Child<UnityEngine.UI.RawImage>(root, "renderer"));
 		});
-		Panel<Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_GameOver>((root, panel) => FillGameOver(root, panel));
-		Panel<Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_LevelEnd>(delegate(GameObject root, Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_LevelEnd panel)
+		World.RegisterPanel<Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_GameOver>((root, panel) => FillGameOver(root, panel));
+		World.RegisterPanel<Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_LevelEnd>(delegate(GameObject root, Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_LevelEnd panel)
 		{
 			World.Fill(panel, "btnContinue", World.Child<UnityEngine.UI.Button>(root, "continue"));
 			foreach (string part in new[] { "levelScores", "totalScores" })
@@ -775,8 +786,8 @@ public class ArcadeTests
 			var collectable = go.AddComponent<Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_Collectable>();
 			World.Fill(collectable, "allSettings", new[]
 			{
-				new Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_Collectable.CollectableSettings { gameMode = "a", lives = lives, goFast = goFast, spawnProbability = weightA, collectSound = Sound() },
-				new Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_Collectable.CollectableSettings { gameMode = "b", lives = lives, points = pointsB, spawnProbability = weightB, collectSound = Sound() }
+				new Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_Collectable.CollectableSettings { gameMode = "a", lives = lives, goFast = goFast, spawnProbability = weightA, collectSound = Sound("Legsy_collectSound") },
+				new Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_Collectable.CollectableSettings { gameMode = "b", lives = lives, points = pointsB, spawnProbability = weightB, collectSound = Sound("Legsy_collectSound") }
 			});
 		});
 	}
@@ -800,7 +811,7 @@ public class ArcadeTests
 			World.Fill(legsy, "jumpCurve", new AnimationCurve());
 			World.Fill(legsy, "rotateCurve", new AnimationCurve());
 			World.Fill(legsy, "flipCurve", new AnimationCurve());
-			World.Fill(legsy, "kickSound", Sound());
+			World.Fill(legsy, "kickSound", Sound("Legsy_kickSound"));
 			World.Fill(legsy, "legsyMaterial", new Material((Shader)null));
 			World.Fill(legsy, "bamParticle", World.Child<ParticleSystem>(go, "bam"));
 		});
@@ -902,7 +913,7 @@ public class ArcadeTests
 		LeaveForTheHub(SceneTag.arcade_legsyRunner, "a", delegate
 		{
 			Host.RunFrames(100);
-			((UnityEngine.UI.Button)Read(Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_GameOver.instance, "btnContine")).onClick.Invoke();
+			ConfirmSelected();
 			Assert.True(Host.RunUntil(() => Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_StartScreen.instance != null, 120));
 			Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_StartScreen.instance.BtnOnQuit();
 		});
@@ -947,11 +958,11 @@ public class ArcadeTests
 		Assert.Equal("+60", levelEnd.GetComponentsInChildren<TMP_Text>().First(t => t.name == "text").text);
 
 		// Continue (once the count-up is done) starts level 2: score kept, level score fresh, harder and faster.
-		var next = (UnityEngine.UI.Button)Read(levelEnd, "btnContinue");
+		var next = levelEnd.transform.Find("continue").GetComponent<UnityEngine.UI.Button>();
 		Assert.True(Host.RunUntil(() => !next.interactable, 10));
 		Assert.True(Host.RunUntil(() => next.interactable, 300));
-		Assert.Equal("Total: 60", ((RectTransform)Read(levelEnd, "totalScores")).GetComponentInChildren<TMP_Text>().text);
-		next.onClick.Invoke();
+		Assert.Equal("Total: 60", levelEnd.transform.Find("totalScores/text").GetComponent<TMP_Text>().text);
+		ConfirmSelected();
 		// (The old board, Legsy with it, is gone before the new Legsy wakes.)
 		Assert.True(Host.RunUntil(() => manager.IsPlaying && Minigames.ArcadeLegsyRunner.ArcadeLegsyRunnerPlayer.instance != null && manager.BoardTransform.GetComponentsInChildren<Minigames.ArcadeLegsyRunner.ArcadeLegsyRunner_LevelSection>().Length == 6, 120));
 		Assert.Equal(60, manager.GetScore());
@@ -978,7 +989,7 @@ public class ArcadeTests
 		LeaveForTheHub(SceneTag.arcade_legsyRunner, "b", delegate
 		{
 			Host.RunFrames(100);
-			((UnityEngine.UI.Button)Read(Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_GameOver.instance, "btnContine")).onClick.Invoke();
+			ConfirmSelected();
 			Assert.True(Host.RunUntil(() => Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_StartScreen.instance != null, 120));
 			Minigames.ArcadeLegsyRunner.UI_ArcadeLegsyRunner_StartScreen.instance.BtnOnQuit();
 		});
@@ -989,10 +1000,10 @@ public class ArcadeTests
 
 	static void RegisterHerderPanels()
 	{
-		Panel<Minigames.ArcadeHerder.UI_ArcadeHerder_Cabinet>();
-		Panel<Minigames.UI_QuitMinigame>((root, panel) => panel.isModal = true);
-		Panel<Minigames.ArcadeHerder.UI_ArcadeHerder_StartScreen>((root, panel) => World.Fill(panel, "howToPlay", World.Child<RectTransform>(root, "howToPlay").gameObject));
-		Panel<Minigames.ArcadeHerder.UI_ArcadeHerder_Game>(delegate(GameObject root, Minigames.ArcadeHerder.UI_ArcadeHerder_Game panel)
+		World.RegisterPanel<Minigames.ArcadeHerder.UI_ArcadeHerder_Cabinet>();
+		World.RegisterPanel<Minigames.UI_QuitMinigame>((root, panel) => panel.isModal = true);
+		World.RegisterPanel<Minigames.ArcadeHerder.UI_ArcadeHerder_StartScreen>((root, panel) => World.Fill(panel, "howToPlay", World.Child<RectTransform>(root, "howToPlay").gameObject));
+		World.RegisterPanel<Minigames.ArcadeHerder.UI_ArcadeHerder_Game>(delegate(GameObject root, Minigames.ArcadeHerder.UI_ArcadeHerder_Game panel)
 		{
 			panel.txtScore = Text(root, "score");
 			panel.txtScoreBg1 = Text(root, "scoreBg");
@@ -1010,10 +1021,10 @@ public class ArcadeTests
 			panel.levelTransition = World.Child<RectTransform>(root, "levelTransition").gameObject;
 			panel.txtLevelTransitionNum = Text(panel.levelTransition, "num");
 			panel.txtLevelTransitionNumBg1 = Text(panel.levelTransition, "numBg");
-			World.Fill(panel, "soundNextLevel", Sound());
+			World.Fill(panel, "soundNextLevel", Sound("Herder_soundNextLevel"));
 			World.Fill(panel, "gameRenderer", World.Child<UnityEngine.UI.RawImage>(root, "renderer"));
 		});
-		Panel<Minigames.ArcadeHerder.UI_ArcadeHerderGameOver>((root, panel) => FillGameOver(root, panel));
+		World.RegisterPanel<Minigames.ArcadeHerder.UI_ArcadeHerderGameOver>((root, panel) => FillGameOver(root, panel));
 	}
 
 	/// <summary>
@@ -1031,7 +1042,7 @@ public class ArcadeTests
 			go.AddComponent<BoxCollider>();
 			var plob = go.AddComponent<Minigames.ArcadeHerder.ArcadeHerderBall>();
 			plob.visualsTransform = World.Child<Transform>(go, "visuals");
-			plob.soundCollide = Sound();
+			plob.soundCollide = Sound("HerderPlob_soundCollide");
 		});
 		GameObject segment = AssetRegistry.RegisterPrefab("Assets/Minigames/Herder/WallSegment.prefab", delegate(GameObject go)
 		{
@@ -1042,8 +1053,8 @@ public class ArcadeTests
 			World.Fill(seg, "mBuildVisuals", World.Child<Transform>(go, "build"));
 			World.Fill(seg, "mDestroyVisuals", World.Child<Transform>(go, "destroy"));
 			World.Fill(seg, "mTileData", new Minigames.ArcadeHerder.ArcadeHerderWallSegment.TileData[0]);
-			World.Fill(seg, "soundBuild", Sound());
-			World.Fill(seg, "soundDestroy", Sound());
+			World.Fill(seg, "soundBuild", Sound("HerderWall_soundBuild"));
+			World.Fill(seg, "soundDestroy", Sound("HerderWall_soundDestroy"));
 		});
 		GameObject wall = AssetRegistry.RegisterPrefab("Assets/Minigames/Herder/Wall.prefab", delegate(GameObject go)
 		{
@@ -1070,7 +1081,7 @@ public class ArcadeTests
 			World.Fill(herder, "dustPrefab", dust);
 			foreach (string sound in new[] { "soundWalk", "soundBuild", "soundWallBuildComplete", "soundSwitchModes", "soundSwitchModeFail" })
 			{
-				World.Fill(herder, sound, Sound());
+				World.Fill(herder, sound, Sound("Herder_" + sound));
 			}
 		});
 		World.Child<Minigames.ArcadeHerder.ArcadeHerderScreenShake>(new GameObject("shakeRig"), "shake");
@@ -1083,8 +1094,8 @@ public class ArcadeTests
 		World.Fill(manager, "tilePrefab", tile);
 		World.Fill(manager, "ballPrefab", ball);
 		World.Fill(manager, "playerPrefab", player);
-		World.Fill(manager, "soundLoseHp", Sound());
-		World.Fill(manager, "soundGameOver", Sound());
+		World.Fill(manager, "soundLoseHp", Sound("Herder_soundLoseHp"));
+		World.Fill(manager, "soundGameOver", Sound("Herder_soundGameOver"));
 		scene.SetActive(true);
 	}
 
@@ -1170,10 +1181,8 @@ public class ArcadeTests
 		for (int life = 1; life >= 0; life--)
 		{
 			var wall = BuildWall(false);
-			// The collision the engine reports to the segment (its collider is the engine's to set).
-			var hit = new Collision();
-			typeof(Collision).GetProperty("collider").SetValue(hit, manager.Balls[0].Collider);
-			wall.GetComponentsInChildren<Minigames.ArcadeHerder.ArcadeHerderWallSegment>()[0].SendMessage("OnCollisionEnter", hit);
+			// The collision the engine reports to the segment.
+			wall.GetComponentsInChildren<Minigames.ArcadeHerder.ArcadeHerderWallSegment>()[0].SendMessage("OnCollisionEnter", Host.Collision(manager.Balls[0].Collider));
 			if (life > 0)
 			{
 				Assert.True(manager.IsPlaying);
@@ -1194,7 +1203,7 @@ public class ArcadeTests
 		LeaveForTheHub(SceneTag.arcade_herder, "a", delegate
 		{
 			Host.RunFrames(100);
-			((UnityEngine.UI.Button)Read(Minigames.ArcadeHerder.UI_ArcadeHerderGameOver.instance, "btnContine")).onClick.Invoke();
+			ConfirmSelected();
 			Assert.True(Host.RunUntil(() => Minigames.ArcadeHerder.UI_ArcadeHerder_StartScreen.instance != null && Minigames.ArcadeHerder.UI_ArcadeHerderGameOver.instance == null, 120));
 			World.Press(RewiredConsts.Action.Pause);
 			Assert.NotNull(Minigames.UI_QuitMinigame.instance);
