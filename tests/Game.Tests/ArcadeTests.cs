@@ -138,7 +138,6 @@ public class ArcadeTests
 		Assert.NotNull(UI_ErrorTip.instance);
 
 		// Game over: the score becomes tickets (defaults 200..1000 map onto 2..30) and a high score.
-		GameManager.I().currentState = GameManager.GameState.normal;
 		ArcadeMinigamesManager.SetTicketsOwed(0, false);
 		ArcadeMinigamesManager.SetTicketsOwed(Arcade.ScoreToTickets("arcadeWeave", 600));
 		Assert.Equal(16, ArcadeMinigamesManager.GetTicketsOwed());
@@ -150,15 +149,17 @@ public class ArcadeTests
 		Assert.Equal(2, table[1].rank);
 		Assert.Equal(900, Arcade.GetPlayerBestScore("arcadeWeave"));
 
-		// The save holds the player's row and best only.
-		var saved = JsonUtility.FromJson<NewSaveManager.AllSaveableData>(File.ReadAllText(SlotFile(folder)));
-		Assert.Contains(saved.listOfMinigamesHighscores, h => h?.score == 900);
-		Assert.DoesNotContain(saved.listOfMinigamesHighscores, h => h?.score == 1000);
-
 		// Back at the cabinet the feed pays out: above 50 the rest goes straight to the inventory.
 		ArcadeMinigamesManager.SetTicketsOwed(60, false);
 		LeaveForTheHub(SceneTag.arcade_weave, "b", () => Arcade.ExitMinigame());
 		Assert.Equal(10, inv.NumberOfThisItem(Item(Ticket)));
+
+		// Back in normal play the game autosaves: the save holds the player's row and best only.
+		World.RegisterItemAlert(); // the "saving" alert
+		Assert.True(Host.RunUntil(() => File.Exists(SlotFile(folder)), 400, 0.25f));
+		var saved = JsonUtility.FromJson<NewSaveManager.AllSaveableData>(File.ReadAllText(SlotFile(folder)));
+		Assert.Contains(saved.listOfMinigamesHighscores, h => h?.score == 900);
+		Assert.DoesNotContain(saved.listOfMinigamesHighscores, h => h?.score == 1000);
 
 		// The hub's leader board shows each game's top score.
 		World.RegisterPanel<UI_PortforwardHighScoreBoard>(delegate(GameObject root, UI_PortforwardHighScoreBoard board)
