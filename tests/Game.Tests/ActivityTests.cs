@@ -628,7 +628,7 @@ public class ActivityTests
 		pose.humanClip = new AnimationClip();
 		World.Child<Transform>(pose.gameObject, "human");
 
-		SceneLighting();
+		World.SceneLighting();
 
 		GameObject face = World.Child<Transform>(World.Child<Animator>(Player.instance.gameObject, "allPieces").gameObject, "face").gameObject;
 		face.SetActive(false);
@@ -649,22 +649,6 @@ public class ActivityTests
 		fa.rightEye_scaleGroup = fa.rightEyeMesh.transform;
 		face.SetActive(true);
 		return booth;
-	}
-
-	/// <summary>The scene's lighting system with its camera, sun and player light, which a scene's own lighting is forced on.</summary>
-	static void SceneLighting()
-	{
-		GameObject lighting = new GameObject("LightingSystem");
-		lighting.SetActive(false);
-		LightingSystem ls = lighting.AddComponent<LightingSystem>();
-		ls.manualControl = true;
-		ls.templateRamp = new Texture2D(256, 1);
-		ls.cam = World.Child<Camera>(lighting, "cam");
-		ls.cam.gameObject.AddComponent<UnityStandardAssets.ImageEffects.ColorCorrectionRamp>();
-		ls.primaryLight = World.Child<Light>(lighting, "sun");
-		ls.playerLight = World.Child<Light>(lighting, "playerLight");
-		RenderSettings.skybox = ls.skybox = new Material((Shader)null);
-		lighting.SetActive(true);
 	}
 
 	[Fact]
@@ -1632,7 +1616,7 @@ public class ActivityTests
 	/// </summary>
 	static CauldronInteractor Cauldron()
 	{
-		SceneLighting();
+		World.SceneLighting();
 		GameObject go = new GameObject("cauldron");
 		go.SetActive(false);
 		CauldronInteractor cauldron = go.AddComponent<CauldronInteractor>();

@@ -30,7 +30,6 @@ public class FarmTests
 		Player.BeInvisible();
 		World.RegisterAudioSources();
 		World.RegisterIconShooter();
-		AssetRegistry.RegisterPrefab("Assets/Prefabs/RootBouncer.prefab", go => go.AddComponent<Animation>());
 		World.RegisterFarmingIndicators();
 		World.RegisterItemAlert();
 		World.RegisterPanel<UI_ProgressMeters>(delegate(GameObject root, UI_ProgressMeters panel)
