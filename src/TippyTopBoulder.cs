@@ -333,7 +333,7 @@ public class TippyTopBoulder : MonoBehaviour, IInteractable, IRepeatActionHelper
                 return;
             if (regionLog.herdLogs == null)
                 regionLog.herdLogs = new HerdLog[] { };
-            // The array grows by one slot, presumably filled by InitializeHerd.
+            // The array grows by one slot, which InitializeHerd fills below.
             regionLog.herdLogs = HelperMonkey.ResizeArray(regionLog.herdLogs, regionLog.herdLogs.Length + 1);
 
             // The scene wander radius with the same position as one of this boulder's herd spots
@@ -363,7 +363,7 @@ public class TippyTopBoulder : MonoBehaviour, IInteractable, IRepeatActionHelper
             if (mCachedWanderRadiiIndex < 0)
                 Debug.LogError("Failed to find SceneInfo wander radii that matches this obj", transform);
 
-            var herdLog = regionLog.InitializeHerd(sceneInfo, 0, mCachedWanderRadiiIndex);
+            var herdLog = regionLog.InitializeHerd(sceneInfo, regionLog.herdLogs.Length - 1, mCachedWanderRadiiIndex);
             var herdData = OobletLibrary.Get().tippyTop_rockstackHerd;
             var specificSpecies = herdData.specificSpecies;
             // Herds are always made of exactly three creatures of the given rarity.
