@@ -687,8 +687,10 @@ public class CreatureTests
 		// the player's line, with no creature list, no permit and no charge.
 		World.RegisterNPCBubble<UI_DialogueBubble_Player_Zoom>((panelRoot, zoom) => zoom.dialogueBubble = zoom.bubbleRoot);
 		young.stats.level = 10;
+		string firstTicket = counter.ticketNumberText.text;
 		Press(counter);
 		Assert.True(Host.RunUntil(() => UI_DialogueBubble_Player_Zoom.instance != null && UI_DialogueBubble_Player_Zoom.instance.scrollingText.IsComplete(), 1200));
+		Assert.NotEqual(firstTicket, counter.ticketNumberText.text); // the next ticket is printed
 		Assert.True(UI_GenericOobletList.instance == null);
 		Confirm();
 		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && NewCutsceneSystem.instance == null, 1500));
