@@ -215,6 +215,17 @@ public class ShopTests
 		Assert.Equal(1, WorldItemManager.I().playerHouse.buildingSize);
 		Assert.Equal(1, ManagerSingleton<Stats.Statistics>.I().GetCountOfAction(Stats.ActionType.increasedHouseSize));
 		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(Item<CollectableItem>("db1c97f61a11f2c4cb60acd7a5e23b87")));
+
+		// Back on the farm the house stands at its new size.
+		World.RegisterFader();
+		World.RegisterLevel("playerFarm", null, (SceneTag.furnitureShop, new Vector3(3, 0, 4)));
+		GameManager gm = GameManager.I();
+		gm.sceneTransition = new SceneTransition(SceneTag.playerFarm, 0.4f, 0.4f, SceneTransition.TravelMode.walk);
+		gm.BeginLoadScene();
+		Assert.True(Host.RunUntil(() => gm.InNormalState() && gm.sceneTransition == null, 900));
+		Transform house = GameObject.Find("playerHouseHook").transform;
+		Assert.NotNull(house.Find("house_1(Clone)"));
+		Assert.Null(house.Find("house_0(Clone)"));
 	}
 
 	[Fact]

@@ -589,11 +589,15 @@ public static class World
 	/// <summary>
 	/// Registers the level scene `name` laid out as a level is: a camera rig (CameraRig), SceneData
 	/// whose sceneEntrances hold one SceneEntrance per (connected scene, spot) with its "player"
-	/// stand point (the farm also its house hook), then whatever build adds, and the UI's
-	/// EventSystem (unless build made it).
+	/// stand point (the farm also its house hook, and the house's prefabs: RegisterPlayerHouse), then
+	/// whatever build adds, and the UI's EventSystem (unless build made it).
 	/// </summary>
 	public static void RegisterLevel(string name, Action<Scene> build, params (SceneTag from, Vector3 at)[] entrances)
 	{
+		if (name == SceneTag.playerFarm.ToString())
+		{
+			RegisterPlayerHouse();
+		}
 		AssetRegistry.RegisterScene(name, delegate(Scene scene)
 		{
 			CameraRig();
@@ -618,6 +622,19 @@ public static class World
 				new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 			}
 		});
+	}
+
+	/// <summary>
+	/// The player's house prefabs PlayerBuildingLibrary lists, which the farm draws on its house
+	/// hook: the building of each size (its "walls" mesh, which a paint retextures) and the door.
+	/// </summary>
+	public static void RegisterPlayerHouse()
+	{
+		for (int size = 0; size < 3; size++)
+		{
+			AssetRegistry.RegisterPrefab("Assets/Prefabs/PlayerHouse/house_" + size + ".prefab", go => Child<MeshRenderer>(go, "walls"));
+		}
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/PlayerHouse/door.prefab", null);
 	}
 
 	/// <summary>
