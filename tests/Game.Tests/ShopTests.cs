@@ -623,20 +623,20 @@ public class ShopTests
 
 	/// <summary>
 	/// The player prefab (World.RegisterPlayer) with the PlayerCreator its model carries: the spine
-	/// and head hooks (wear effects, hair) and the face's eyebrows beside the head, and the player
-	/// made from it. UIPlayer copies this for the UI.
+	/// and head hooks (wear effects, hair) and the face beside the head (World.PlayerFace), and the
+	/// player made from it, and the skinned meshes its body skins come from. UIPlayer copies this for
+	/// the UI.
 	/// </summary>
 	static void PlayerWithCreator()
 	{
 		World.RegisterPlayer();
+		World.RegisterPlayerSkins();
 		GameObject prefab = AssetRegistry.Load<GameObject>("Assets/Prefabs/Player.prefab");
 		Transform head = prefab.transform.Find("model/spine/head");
 		PlayerCreator creator = prefab.transform.Find("model").gameObject.AddComponent<PlayerCreator>();
 		creator.headHook = World.Child<Transform>(head.gameObject, "headHook");
 		creator.spine2Hook = head.parent;
-		GameObject face = World.Child<Transform>(head.gameObject, "face").gameObject;
-		World.Child<MeshFilter>(World.Child<Transform>(face, "leftEyebrow_grp").gameObject, "leftEyebrow");
-		World.Child<MeshFilter>(World.Child<Transform>(face, "rightEyebrow_grp").gameObject, "rightEyebrow");
+		World.PlayerFace(head);
 		Player.instance = UnityEngine.Object.Instantiate(prefab).GetComponent<Player>();
 	}
 

@@ -435,6 +435,47 @@ public static class World
 		});
 	}
 
+	/// <summary>
+	/// The player's skinned meshes prefab (ItemLibrary.playerSkinnedMeshes) that PlayerCreator copies
+	/// its body skins from: a child per skin, its SkinnedMeshRenderer holding the mesh of that name.
+	/// </summary>
+	public static void RegisterPlayerSkins()
+	{
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Player/PlayerSkins.prefab", delegate(GameObject root)
+		{
+			foreach (string skin in new[] { "underShirt", "underShorts" })
+			{
+				Child<SkinnedMeshRenderer>(root, skin).sharedMesh = new Mesh { name = skin };
+			}
+		});
+	}
+
+	/// <summary>
+	/// The player model's face under its head as the player prefab lays it out: the FaceAnimator
+	/// (the player's face data) with its eyes, eyebrows (each in its group) and mouth.
+	/// </summary>
+	public static FaceAnimator PlayerFace(Transform head)
+	{
+		GameObject face = Child<Transform>(head.gameObject, "face").gameObject;
+		FaceAnimator fa = face.AddComponent<FaceAnimator>();
+		fa.faceData = ItemLibrary.Get().faceDatas[0];
+		fa.leftEyebrowMesh = FacePart(Child<Transform>(face, "leftEyebrow_grp").gameObject, "leftEyebrow");
+		fa.rightEyebrowMesh = FacePart(Child<Transform>(face, "rightEyebrow_grp").gameObject, "rightEyebrow");
+		fa.leftEyeMesh = FacePart(face, "leftEye");
+		fa.rightEyeMesh = FacePart(face, "rightEye");
+		fa.mouthMesh = FacePart(face, "mouth");
+		fa.leftEye_scaleGroup = fa.leftEyeMesh.transform;
+		fa.rightEye_scaleGroup = fa.rightEyeMesh.transform;
+		return fa;
+	}
+
+	static MeshFilter FacePart(GameObject parent, string name)
+	{
+		MeshFilter f = Child<MeshFilter>(parent, name);
+		f.gameObject.AddComponent<MeshRenderer>();
+		return f;
+	}
+
 	/// <summary>The player as a scene load's MakePlayer makes it from its prefab (RegisterPlayer), standing at the origin.</summary>
 	public static Player MakePlayer()
 	{
