@@ -701,14 +701,12 @@ public class QuestTests
 	{
 		Running();
 		WorldManager.I().questBoardQuests.Clear();
-		CollectableItem teacup = AssetRegistry.Load<CollectableItem>("Assets/Data/Items/Teacup.asset");
-		QuestLibrary.Get().plennysItems_tier1 = new[] { teacup };
 		GameManager.I().timeOfDayInTicks = 360;
 		WorldManager.I().Tick(true, false);
 		Assert.Equal(4, WorldManager.I().questBoardQuests.Count);
 		QuestBoardQuest order = WorldManager.I().questBoardQuests[0];
 		CollectableItem wanted = order.wanted_itm[0];
-		Assert.Equal(teacup, wanted);
+		Assert.Contains(wanted, QuestLibrary.Get().plennysItems_tier1);
 		Assert.True(order.payment > 0);
 		Assert.True(order.CanBeAccepted());
 
