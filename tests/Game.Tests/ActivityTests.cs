@@ -795,13 +795,11 @@ public class ActivityTests
 		// Printing opens the printer panel; its trinkets tab lists the unlocked trinket, printed for 100 nurnies once confirmed.
 		PrinterPanel();
 		World.RegisterErrorTip();
-		World.RegisterShrumbo();
-		// Only the shrumbo's species data is filled in here: the others stay off the figurine list, as unlisted species do.
-		ListOnlyShrumbo();
+		World.RegisterCreatures();
 		Act(printer, 0);
 		Assert.True(Host.RunUntil(() => UI_Printer.instance != null, 200));
 		UI_Printer panel = UI_Printer.instance;
-		Assert.Equal(1, panel.lbh.uiList.currentSize); // the shrumbo's row
+		Assert.Equal(OobletLibrary.Get().AppropriateOoblets().Count - 1, panel.lbh.uiList.currentSize); // a row per species but the bee, not yet seen
 		panel.tabs.lbh.Submit(panel.tabs.lbh.uiList.items[1]);
 		Assert.Equal(1, panel.panelState);
 		Assert.True(panel.lbh_other.gameObject.activeInHierarchy);
@@ -826,7 +824,8 @@ public class ActivityTests
 		Act(printer, 0);
 		Assert.True(Host.RunUntil(() => UI_Printer.instance != null, 200));
 		panel = UI_Printer.instance;
-		GameObject row = panel.lbh.uiList.items[0];
+		GameObject row = panel.lbh.uiList.items[0]; // the researched species come first
+		Assert.Equal("Shrumbo", row.transform.Find("speciesContainer").GetComponent<ContainedText>().text);
 		InputController.I().SelectThis(row.transform.Find("common").gameObject);
 		Host.RunFrames(2);
 		panel.lbh.Submit(row);
@@ -1065,12 +1064,6 @@ public class ActivityTests
 		Assert.False(page.oobletInfo.IsFocussed());
 	}
 
-	/// <summary>Marks every species but the shrumbo unlisted (inappropriateOoblets).</summary>
-	static void ListOnlyShrumbo()
-	{
-		OobletLibrary.Get().inappropriateOoblets = OobletLibrary.Get().AppropriateOoblets().FindAll(s => s != OobletSpecies.shrumbo).ToArray();
-	}
-
 	/// <summary>The almanac's species pane for one rarity: its label, owned tick and info icons.</summary>
 	static Transform RarityPane(GameObject parent, string name)
 	{
@@ -1090,7 +1083,7 @@ public class ActivityTests
 		NewGame();
 		CameraRig();
 		Book();
-		World.RegisterShrumbo();
+		World.RegisterCreatures();
 		World.RegisterPanel<UI_GrumboireAlmanac>(delegate(GameObject root, UI_GrumboireAlmanac page)
 		{
 			page.tabs_kbm = World.Child<UI_Tabs>(root, "tabs");
@@ -1118,8 +1111,6 @@ public class ActivityTests
 			item.oobHook = World.Child<RectTransform>(row, "hook");
 			World.Child<Button>(row, "btn");
 		});
-		// Only the shrumbo's species data is filled in here: the others stay out of the book, as unlisted species do.
-		ListOnlyShrumbo();
 		OobletManager.I().MakePlayerOoblet(OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).defaultStats[0], true); // a common one caught
 		UI_GrumboireModal.lastPage = UILibrary.GrumboirePage.almanac;
 
@@ -1128,11 +1119,14 @@ public class ActivityTests
 		UI_GrumboireAlmanac almanac = UI_GrumboireAlmanac.instance;
 		Assert.NotNull(almanac);
 		Assert.Equal(4, almanac.tabs_kbm.lbh.uiList.currentSize); // ooblets, crops, recipes, found items
-		Assert.Equal(1, almanac.ooblets.list.uiList.currentSize);
+		List<OobletSpecies> listed = UI_G_Almanac_OobletList.SortOobletTypes(OobletLibrary.Get().AppropriateOoblets().FindAll(s => s != OobletSpecies.bee)); // the bee, not yet seen, is left out
+		Assert.Equal(listed.Count, almanac.ooblets.list.uiList.currentSize);
 		Host.RunFrames(2); // the first species, selected, is described
 		Assert.NotNull(UI_GrumboireModal.instance.transform.Find("forEnergy").GetComponentInChildren<EnergyMeter>(true)); // the energy meter put in the book, out of view
 		UI_G_Almanac_OobletInfo info = almanac.oobletInfo;
 		Assert.True(info.gameObject.activeSelf);
+		InputController.I().SelectThis(almanac.ooblets.list.uiList.items[listed.IndexOf(OobletSpecies.shrumbo)]); // the shrumbo's row
+		Host.RunFrames(2);
 		Assert.Equal("Shrumbo", info.oobletSpecies.textComponent.text);
 		Assert.True(info.c_root.Find("checkbox/check").gameObject.activeSelf);
 		Assert.False(info.u_root.Find("checkbox/check").gameObject.activeSelf);

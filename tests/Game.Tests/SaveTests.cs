@@ -250,6 +250,7 @@ public class SaveTests
 		OobletStats oob = OobletManager.I().MakePlayerOoblet(OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).defaultStats[0], true).stats;
 		oob.level = 4;
 		oob.nickName = "Sporey";
+		OobletManager.I().MakePlayerOoblet(OobletLibrary.Get().GetOobletType(OobletSpecies.rockstack).defaultStats[0], true); // one of a boulder's herd
 		QuestStatus quest = QuestManager.I().InitiateQuest(NPCName.arah, EventLibrary.Get().pbh_findStatuePieces, true);
 		quest.SetManualNum(0, 1);
 		// The salon's hair style and colour.
@@ -284,6 +285,7 @@ public class SaveTests
 		OobletStats loadedOob = OobletManager.I().playerOoblets.Single(o => o.stats.nickName == "Sporey").stats;
 		Assert.Equal(OobletSpecies.shrumbo, loadedOob.oobletType.species);
 		Assert.Equal(4, loadedOob.level);
+		Assert.Contains(OobletManager.I().playerOoblets, o => o.stats.oobletType.species == OobletSpecies.rockstack);
 		QuestStatus loadedQuest = QuestManager.I().quests.Single(q => q.questData.referenceUUID == "quest-pbh_findStatuePieces");
 		Assert.Equal(NPCName.arah, loadedQuest.npc);
 		Assert.Equal(1, loadedQuest.subquestStatuses[0].manualNum);

@@ -124,6 +124,18 @@ public static class World
 		});
 	}
 
+	/// <summary>The creature prefab of every species the creature library lists (its variations' prefab), each built as RegisterCreature's.</summary>
+	public static void RegisterCreatures()
+	{
+		foreach (OobletSpeciesData species in OobletLibrary.Get().allCreatures)
+		{
+			if (species != null)
+			{
+				RegisterCreature(species.variations[0].prefab.name);
+			}
+		}
+	}
+
 	/// <summary>
 	/// A creature page's info panel (UI_OobletInfoNew) as its prefab lays it out under root: hooks,
 	/// XP, level and names, its buttons, the worn-accessory slots and the accessories in the bag;
