@@ -585,7 +585,7 @@ public class QuestTests
 	{
 		Running();
 		TalkScene(NPCName.nullwhere_nibby);
-		World.RegisterCreature("Oogum");
+		World.RegisterCreatures(); // the Oogum, and the shrumbos of the trail's herd
 		// The trail as its level holds it: the Oogum's spot and Nibby at her hook; a save where
 		// Glarence is beaten, so Nibby is next.
 		GameManager.I().currentScene = SceneTag.nullwhereTrail;
