@@ -247,7 +247,9 @@ public class SaveTests
 		tile.FarmData().Till(null);
 		Assert.True(tile.FarmData().PlantSeed_Simple(seed));
 		WorldItemManager.CropTag crop = tile.FarmData().crop.cropTag;
+		World.RegisterShrumbo();
 		OobletStats oob = OobletManager.I().MakePlayerOoblet(OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).defaultStats[0], true).stats;
+		Assert.Equal(OobletStats.Status.atHome, oob.status);
 		oob.level = 4;
 		oob.nickName = "Sporey";
 		QuestStatus quest = QuestManager.I().InitiateQuest(NPCName.arah, EventLibrary.Get().pbh_findStatuePieces, true);
@@ -284,6 +286,9 @@ public class SaveTests
 		OobletStats loadedOob = OobletManager.I().playerOoblets.Single(o => o.stats.nickName == "Sporey").stats;
 		Assert.Equal(OobletSpecies.shrumbo, loadedOob.oobletType.species);
 		Assert.Equal(4, loadedOob.level);
+		// At home: back on the farm as a home buddy.
+		Assert.NotNull(loadedOob.oobletInWorld.GetComponent<HomeBuddy>());
+		Assert.Equal(SceneTag.playerFarm.ToString(), loadedOob.oobletInWorld.scene.name);
 		QuestStatus loadedQuest = QuestManager.I().quests.Single(q => q.questData.referenceUUID == "quest-pbh_findStatuePieces");
 		Assert.Equal(NPCName.arah, loadedQuest.npc);
 		Assert.Equal(1, loadedQuest.subquestStatuses[0].manualNum);

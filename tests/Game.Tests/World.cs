@@ -405,7 +405,8 @@ public static class World
 	/// <summary>
 	/// The player prefab (DataLibrary.playerPrefab2) that a scene load makes: the Player on a
 	/// NavMeshAgent, and the model with its Animator, PlayerAnimator (spine, head, zzz particles,
-	/// sleepy-pose curves, the speech-bubble hook), hands and tool joint; the followers' hooker (NewFollowbabyTest).
+	/// sleepy-pose curves, the speech-bubble hook), hands, tool joint and the vertical lerper with the hips it
+	/// smooths; the followers' hooker (NewFollowbabyTest).
 	/// </summary>
 	public static void RegisterPlayer()
 	{
@@ -431,6 +432,7 @@ public static class World
 			player.hand = Child<Transform>(model, "hand");
 			player.rightHand = Child<Transform>(model, "rightHand");
 			Child<ToolJoint>(model, "toolJoint");
+			model.AddComponent<NewVerticalLerper>().hips = Child<Transform>(model, "hips");
 			Child<NewFollowbabyTest>(root, "followBabyHooker");
 		});
 	}
@@ -589,7 +591,7 @@ public static class World
 	/// <summary>
 	/// Registers the level scene `name` laid out as a level is: a camera rig (CameraRig), SceneData
 	/// whose sceneEntrances hold one SceneEntrance per (connected scene, spot) with its "player"
-	/// stand point (the farm also its house hook), then whatever build adds, and the UI's
+	/// stand point (the farm also its house hook and a ground tile), then whatever build adds, and the UI's
 	/// EventSystem (unless build made it).
 	/// </summary>
 	public static void RegisterLevel(string name, Action<Scene> build, params (SceneTag from, Vector3 at)[] entrances)
@@ -611,6 +613,7 @@ public static class World
 			if (name == SceneTag.playerFarm.ToString())
 			{
 				new GameObject("playerHouseHook"); // where the farm draws the player's house
+				new GameObject("tile").AddComponent<TileInteractor>(); // the ground, where home buddies stand
 			}
 			build?.Invoke(scene);
 			if (!Array.Exists(scene.GetRootGameObjects(), go => go.GetComponent<UnityEngine.EventSystems.EventSystem>() != null))
