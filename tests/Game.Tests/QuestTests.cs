@@ -560,11 +560,17 @@ public class QuestTests
 
 
 	// J37: the new game spawns the always-on story chains, and finishing a chain's quest moves
-	// that chain's state (the hill's statue-piece hunt leads on to assembling the statue).
+	// that chain's state (the hill's statue-piece hunt leads on to assembling the statue, whose
+	// cutscene's end turns the statue on).
 	[Fact]
 	public void NewGameCreatesTheStoryChainsAndAFinishedQuestMovesOne()
 	{
 		Running();
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+		PlayerAndCamera();
+		World.RegisterFader();
+		World.RegisterNPCBubble<UI_DialogueBubble_Player_Zoom>((root, zoom) => zoom.dialogueBubble = zoom.bubbleRoot); // the cutscene's thought bubble
+		AssetRegistry.RegisterPrefab("Assets/Prefabs/Cutscenes/pbhStatueHooks.prefab", go => World.Child<InteractionHook>(go, "player"));
 		List<WorldEventChain> chains = WorldManager.I().currentEventChains;
 		Assert.Contains(chains, c => c is EventChain_PantsabearHill);
 		Assert.Contains(chains, c => c is EventChain_StoryFinale);
@@ -574,6 +580,11 @@ public class QuestTests
 		QuestStatus hunt = QuestManager.I().InitiateQuest(NPCName.nobody, EventLibrary.Get().pbh_findStatuePieces, true);
 		QuestManager.I().CompleteQuest(hunt);
 		Assert.Equal(EventChain_PantsabearHill.EventState.assembleStatuePieces, QuestManager.I().pantsabearHill_state);
+		Assert.True(Host.RunUntil(() => UI_DialogueBubble_Player_Zoom.instance != null && UI_DialogueBubble_Player_Zoom.instance.scrollingText.GetComponent<TMP_Text>().text == "pbh assemble pieces line 1", 600));
+		Confirm();
+		Confirm();
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && NewCutsceneSystem.instance == null, 600));
+		Assert.Equal(EventChain_PantsabearHill.EventState.turnOn, QuestManager.I().pantsabearHill_state);
 	}
 
 	// J37: on the Nullwhere trail Nibby's talk gives the find-the-Oogum quest and the Oogum shows
