@@ -373,6 +373,8 @@ public class MenuTests
 	public void PadsComeAndGoWithoutUserBindingOnPc()
 	{
 		World.NewGame();
+		// The menu has mounted storage and read the user's settings (keyboard and mouse) before.
+		World.MountStorage(null, true);
 		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
 		World.RegisterErrorTip();
 		World.RegisterPanel<UI_PauseMenu>((root, p) =>
@@ -391,10 +393,13 @@ public class MenuTests
 		Assert.Equal(before, sm.GetRewiredPlayer().controllers.joystickCount);
 		Assert.Null(Object.FindObjectOfType<UI_PlatformNoControllers>());
 
+		// Playing on the pad; pulling the last pad goes back to keyboard and mouse.
+		MetaManager.I().SetControlSchemeTo(DeveloperSettings.ControlScheme.controller);
 		Rewired.ReInput.controllers.DisconnectJoystick(pad.id);
 		Host.RunFrames(2);
 		Assert.NotNull(UI_PauseMenu.instance);
 		Assert.Equal("Controller \"Pad\" has disconnected!", UI_ErrorTip.instance.textContainer.text);
+		Assert.Equal(DeveloperSettings.ControlScheme.keyboardAndMouse, MetaManager.I().ControlScheme());
 		Assert.Null(Object.FindObjectOfType<UI_PlatformNoControllers>());
 	}
 

@@ -409,7 +409,7 @@ public class QuestTests
 		{
 			GameObject panel = root.transform.Find("panel").gameObject;
 			board.questBoardComponent = panel.AddComponent<QuestBoardQuestsComponent>();
-			board.questBoardComponent.maxNumberText = World.Child<TextMeshProUGUI>(panel, "max");
+			board.questBoardComponent.maxNumberText = World.Contained(panel, "max").textComponent;
 			ListBehaviourHandler list = board.questBoardComponent.questsLbh = World.Child<ListBehaviourHandler>(panel, "orders");
 			list.uiList = list.gameObject.AddComponent<UI_List>();
 			list.selectFirstItem = false;
