@@ -426,11 +426,16 @@ public class MenuTests
 		Assert.True(GameManager.I().timeOfDayInTicks > t);
 	}
 
-	// J5 from the menu: "New game" launches the COLA scenario, fades out and loads its first scene.
+	// J5 from the menu: "New game" launches the COLA scenario, fades out and loads its first scene,
+	// the creator stage: the player is made at its entrance and stands on the stage, the screen
+	// fades back in, and the game, still held out of play, hands over to the name screen.
 	[Fact]
 	public void MenuNewGameLaunchesColaIntoItsFirstScene()
 	{
 		BootToMenu();
+		RegisterCreatorPlayer();
+		RegisterNamePanels();
+		RegisterCreatorStage(DataLibrary.Get().cola.defaultScene.ToString());
 		UI_DevNews.instance.Play();
 		Host.RunFrames(2);
 		UI_NewMainMenu.instance.VerifyUserSelectionAndLaunchScenario("COLA");
@@ -441,6 +446,10 @@ public class MenuTests
 		Assert.True(UI_NewMainMenu.instance == null || UI_NewMainMenu.instance.closing);
 		Assert.True(Host.RunUntil(() => GameManager.I().currentScene == cola.defaultScene, 900));
 		Assert.Equal(cola.defaultScene.ToString(), SceneManager.GetActiveScene().name);
+		Assert.True(Host.RunUntil(() => GameManager.I().sceneTransition == null && FadeInFadeOut.instance.tweenValue <= 0.01f, 300));
+		Assert.NotNull(UI_NewOnScreenKeyboard.instance);
+		Assert.Equal(new Vector3(0, 0, 8), Player.instance.transform.position);
+		Assert.Equal(GameManager.GameState.cutscene, GameManager.I().currentState);
 	}
 
 	// J5 name entry: arriving in the new-game state opens the name screen; the keyboard refuses a
@@ -514,6 +523,27 @@ public class MenuTests
 		Assert.Equal(SceneTag.newBadgetown_whitebox, GameManager.I().sceneTransition._sceneTag);
 	}
 
+	/// <summary>
+	/// The creator stage scene `name` (a level whose one entrance walks in to the stage): its camera
+	/// setting, the creatures' entrance, a spot named after each clubhouse for its creature (and the
+	/// four creatures' prefabs), and the stage the player stands on.
+	/// </summary>
+	static void RegisterCreatorStage(string name)
+	{
+		foreach (string species in new[] { "Shrumbo", "Tud", "Bittle", "Sidekey" })
+			World.RegisterCreature(species);
+		World.RegisterLevel(name, scene =>
+		{
+			SceneData data = Object.FindObjectOfType<SceneData>();
+			data.cameraSetting = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
+			data.mobletFleePosition = World.Child<Transform>(data.gameObject, "oobEntrance");
+			data.mobletFleePosition.position = new Vector3(4, 0, 6);
+			for (int i = 1; i < 5; i++)
+				new GameObject(((Clubhouse)i).ToString()).transform.position = new Vector3(i, 0, 10);
+			new GameObject("stage").AddComponent<PlayerCreatorScene>().transform.position = new Vector3(0, 0, 8);
+		}, (SceneTag.notApplicable, new Vector3(0, 0, 2)));
+	}
+
 	// J5 creator stage: the stage (camera rig, the player made by GameManager.MakePlayer) sets up
 	// the camera, shows the four clubhouse creatures and opens the name screen, whose name opens
 	// the look screen. It lists the library's skins, hairs and hair colours; Done refuses until
@@ -534,20 +564,7 @@ public class MenuTests
 		RegisterLookPanels();
 		RegisterNamePanels();
 		World.RegisterFader();
-		foreach (string species in new[] { "Shrumbo", "Tud", "Bittle", "Sidekey" })
-			World.RegisterCreature(species);
-		// The stage scene: its camera setting, the creatures' entrance, a spot named after each
-		// clubhouse for its creature, and the stage the player stands on.
-		World.RegisterLevel("creatorStage", scene =>
-		{
-			SceneData data = Object.FindObjectOfType<SceneData>();
-			data.cameraSetting = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
-			data.mobletFleePosition = World.Child<Transform>(data.gameObject, "oobEntrance");
-			data.mobletFleePosition.position = new Vector3(4, 0, 6);
-			for (int i = 1; i < 5; i++)
-				new GameObject(((Clubhouse)i).ToString()).transform.position = new Vector3(i, 0, 10);
-			new GameObject("stage").AddComponent<PlayerCreatorScene>();
-		});
+		RegisterCreatorStage("creatorStage");
 		SceneManager.LoadScene("creatorStage");
 		Host.RunFrames(2);
 		GameManager.I().MakePlayer(Vector3.zero, Quaternion.identity);
@@ -608,12 +625,18 @@ public class MenuTests
 		Assert.NotNull(starter.stats.oobletInWorld.GetComponent<FollowBaby>());
 	}
 
-	// J4: a debug quickstart scenario seeds a running game straight away.
+	// J4: a debug quickstart scenario seeds a running game straight away and walks the player
+	// into its scene at the cauldron's stand, where play starts.
 	[Fact]
 	public void DebugScenarioSeedsARunningGame()
 	{
 		Assert.True(GameHost.Boot());
+		World.RegisterFader();
+		World.RegisterPlayer();
+		World.RegisterAudioSources();
 		StartingScenario debug = DataLibrary.Get().debugScenarios[0] as StartingScenario;
+		World.RegisterLevel(debug.defaultScene.ToString(), scene => new GameObject("cauldron_standHook").transform.position = new Vector3(-4, 0, 6),
+			(SceneTag.seedShop, new Vector3(3, 0, 4)));
 		Assert.Equal(StartingScenario.GameInitType.quickstart_debug, debug.gameInitType);
 		UI_NewMainMenu.LaunchViaScenario(debug);
 		Assert.Equal(MetaManager.MetaManagerState.game, MetaManager.I().state);
@@ -621,6 +644,11 @@ public class MenuTests
 		Assert.Equal(debug.startDay, GameManager.I().day);
 		Assert.Equal(debug.defaultScene, GameManager.I().sceneTransition._sceneTag);
 		Assert.Equal("cauldron_standHook", GameManager.I().sceneTransition.customEntrance);
+		GameManager gm = GameManager.I();
+		Assert.True(Host.RunUntil(() => gm.InNormalState() && gm.sceneTransition == null, 900));
+		Assert.Equal(debug.defaultScene, gm.currentScene);
+		Assert.Equal(debug.defaultScene.ToString(), SceneManager.GetActiveScene().name);
+		Assert.InRange(Vector3.Distance(Player.instance.transform.position, new Vector3(-4, 0, 6)), 0f, 1.5f);
 	}
 
 	// J4: a baked save text loads into the managers and switches saving off.
