@@ -70,6 +70,12 @@ public class MenuTests
 			p.tipContainer = World.Child<RectTransform>(root, "tipContainer");
 			p.eases = new Prime31.ZestKit.EaseType[4];
 			p.tipTime = new float[8];
+			// The debug scenarios' buttons: a row per scenario, its label and tooltip.
+			p.debugScenarioButtons = World.List(root, "debugScenarios", row =>
+			{
+				row.AddComponent<ToolTippableUI>();
+				World.Child<TextMeshProUGUI>(row, "text");
+			});
 		});
 		Assert.True(Host.RunUntil(() => GameHost.Booted() && UI_DevNews.instance != null, 3000));
 		return folder;
@@ -651,18 +657,30 @@ public class MenuTests
 		Assert.InRange(Vector3.Distance(Player.instance.transform.position, new Vector3(-4, 0, 6)), 0f, 1.5f);
 	}
 
-	// J4: a baked save text loads into the managers and switches saving off.
+	// J4: the menu's debug buttons list the debug scenarios; the baked save's button (a save the
+	// game wrote of a new game on the farm) loads it into the managers, switches saving off and
+	// brings the game back to the saved scene and spot.
 	[Fact]
 	public void BakedSaveLoadsIntoTheManagers()
 	{
-		Assert.True(GameHost.Boot());
-		NewSaveManager.debugLoadingBakedSaveFile = new TextAsset(
-			"{\"listOfMetaManager\":[{\"versionSavedOn\":\"v1.0.0_pc\",\"gameName\":\"baked\"}],\"listOfInventoryManager\":[{\"money\":777}]}");
-		bool loaded = false;
-		ManagerSingleton<NewSaveManager>.I().LoadGame(null, () => loaded = true, null);
-		Assert.True(loaded);
+		BootToMenu(TocWithOneGame);
+		UI_DevNews.instance.Play();
+		Host.RunFrames(2);
+		World.RegisterPlayer();
+		World.RegisterPanel<UI_CutsceneFrame>(); // the arrival's frame
+		World.RegisterLevel("playerFarm", null, (SceneTag.seedShop, new Vector3(3, 0, 4)));
+		UI_NewMainMenu menu = UI_NewMainMenu.instance;
+		menu.DrawDebugScenarioButtons();
+		GameObject baked = menu.debugScenarioButtons.uiList.items[1];
+		Assert.Equal("bakedFarmSave", baked.transform.Find("text").GetComponent<TMP_Text>().text);
+		menu.LaunchViaScenarioButton(baked);
 		Assert.Equal(777, ManagerSingleton<InventoryManager>.I().money);
 		Assert.True(MetaManager.I().dontAllowSave);
 		Assert.Null(NewSaveManager.debugLoadingBakedSaveFile);
+		Assert.NotNull(ShopManager.I().seedShop);
+		GameManager gm = GameManager.I();
+		Assert.True(Host.RunUntil(() => gm.currentScene == SceneTag.playerFarm && gm.InNormalState() && gm.sceneTransition == null, 900));
+		Assert.Equal(MetaManager.MetaManagerState.game, MetaManager.I().state);
+		Assert.InRange(Vector3.Distance(Player.instance.transform.position, MetaManager.I().lastKnownPosition), 0f, 0.5f);
 	}
 }
