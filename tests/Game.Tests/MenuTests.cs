@@ -70,6 +70,12 @@ public class MenuTests
 			p.tipContainer = World.Child<RectTransform>(root, "tipContainer");
 			p.eases = new Prime31.ZestKit.EaseType[4];
 			p.tipTime = new float[8];
+			// The debug scenarios' buttons: a row per scenario, its label and tooltip.
+			p.debugScenarioButtons = World.List(root, "debugScenarios", row =>
+			{
+				row.AddComponent<ToolTippableUI>();
+				World.Child<TextMeshProUGUI>(row, "text");
+			});
 		});
 		Assert.True(Host.RunUntil(() => GameHost.Booted() && UI_DevNews.instance != null, 3000));
 		return folder;
@@ -373,6 +379,8 @@ public class MenuTests
 	public void PadsComeAndGoWithoutUserBindingOnPc()
 	{
 		World.NewGame();
+		// The menu has mounted storage and read the user's settings (keyboard and mouse) before.
+		World.MountStorage(null, true);
 		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
 		World.RegisterErrorTip();
 		World.RegisterPanel<UI_PauseMenu>((root, p) =>
@@ -391,10 +399,13 @@ public class MenuTests
 		Assert.Equal(before, sm.GetRewiredPlayer().controllers.joystickCount);
 		Assert.Null(Object.FindObjectOfType<UI_PlatformNoControllers>());
 
+		// Playing on the pad; pulling the last pad goes back to keyboard and mouse.
+		MetaManager.I().SetControlSchemeTo(DeveloperSettings.ControlScheme.controller);
 		Rewired.ReInput.controllers.DisconnectJoystick(pad.id);
 		Host.RunFrames(2);
 		Assert.NotNull(UI_PauseMenu.instance);
 		Assert.Equal("Controller \"Pad\" has disconnected!", UI_ErrorTip.instance.textContainer.text);
+		Assert.Equal(DeveloperSettings.ControlScheme.keyboardAndMouse, MetaManager.I().ControlScheme());
 		Assert.Null(Object.FindObjectOfType<UI_PlatformNoControllers>());
 	}
 
@@ -421,11 +432,16 @@ public class MenuTests
 		Assert.True(GameManager.I().timeOfDayInTicks > t);
 	}
 
-	// J5 from the menu: "New game" launches the COLA scenario, fades out and loads its first scene.
+	// J5 from the menu: "New game" launches the COLA scenario, fades out and loads its first scene,
+	// the creator stage: the player is made at its entrance and stands on the stage, the screen
+	// fades back in, and the game, still held out of play, hands over to the name screen.
 	[Fact]
 	public void MenuNewGameLaunchesColaIntoItsFirstScene()
 	{
 		BootToMenu();
+		RegisterCreatorPlayer();
+		RegisterNamePanels();
+		RegisterCreatorStage(DataLibrary.Get().cola.defaultScene.ToString());
 		UI_DevNews.instance.Play();
 		Host.RunFrames(2);
 		UI_NewMainMenu.instance.VerifyUserSelectionAndLaunchScenario("COLA");
@@ -436,6 +452,10 @@ public class MenuTests
 		Assert.True(UI_NewMainMenu.instance == null || UI_NewMainMenu.instance.closing);
 		Assert.True(Host.RunUntil(() => GameManager.I().currentScene == cola.defaultScene, 900));
 		Assert.Equal(cola.defaultScene.ToString(), SceneManager.GetActiveScene().name);
+		Assert.True(Host.RunUntil(() => GameManager.I().sceneTransition == null && FadeInFadeOut.instance.tweenValue <= 0.01f, 300));
+		Assert.NotNull(UI_NewOnScreenKeyboard.instance);
+		Assert.Equal(new Vector3(0, 0, 8), Player.instance.transform.position);
+		Assert.Equal(GameManager.GameState.cutscene, GameManager.I().currentState);
 	}
 
 	// J5 name entry: arriving in the new-game state opens the name screen; the keyboard refuses a
@@ -509,6 +529,27 @@ public class MenuTests
 		Assert.Equal(SceneTag.newBadgetown_whitebox, GameManager.I().sceneTransition._sceneTag);
 	}
 
+	/// <summary>
+	/// The creator stage scene `name` (a level whose one entrance walks in to the stage): its camera
+	/// setting, the creatures' entrance, a spot named after each clubhouse for its creature (and the
+	/// four creatures' prefabs), and the stage the player stands on.
+	/// </summary>
+	static void RegisterCreatorStage(string name)
+	{
+		foreach (string species in new[] { "Shrumbo", "Tud", "Bittle", "Sidekey" })
+			World.RegisterCreature(species);
+		World.RegisterLevel(name, scene =>
+		{
+			SceneData data = Object.FindObjectOfType<SceneData>();
+			data.cameraSetting = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
+			data.mobletFleePosition = World.Child<Transform>(data.gameObject, "oobEntrance");
+			data.mobletFleePosition.position = new Vector3(4, 0, 6);
+			for (int i = 1; i < 5; i++)
+				new GameObject(((Clubhouse)i).ToString()).transform.position = new Vector3(i, 0, 10);
+			new GameObject("stage").AddComponent<PlayerCreatorScene>().transform.position = new Vector3(0, 0, 8);
+		}, (SceneTag.notApplicable, new Vector3(0, 0, 2)));
+	}
+
 	// J5 creator stage: the stage (camera rig, the player made by GameManager.MakePlayer) sets up
 	// the camera, shows the four clubhouse creatures and opens the name screen, whose name opens
 	// the look screen. It lists the library's skins, hairs and hair colours; Done refuses until
@@ -529,20 +570,7 @@ public class MenuTests
 		RegisterLookPanels();
 		RegisterNamePanels();
 		World.RegisterFader();
-		foreach (string species in new[] { "Shrumbo", "Tud", "Bittle", "Sidekey" })
-			World.RegisterCreature(species);
-		// The stage scene: its camera setting, the creatures' entrance, a spot named after each
-		// clubhouse for its creature, and the stage the player stands on.
-		World.RegisterLevel("creatorStage", scene =>
-		{
-			SceneData data = Object.FindObjectOfType<SceneData>();
-			data.cameraSetting = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
-			data.mobletFleePosition = World.Child<Transform>(data.gameObject, "oobEntrance");
-			data.mobletFleePosition.position = new Vector3(4, 0, 6);
-			for (int i = 1; i < 5; i++)
-				new GameObject(((Clubhouse)i).ToString()).transform.position = new Vector3(i, 0, 10);
-			new GameObject("stage").AddComponent<PlayerCreatorScene>();
-		});
+		RegisterCreatorStage("creatorStage");
 		SceneManager.LoadScene("creatorStage");
 		Host.RunFrames(2);
 		GameManager.I().MakePlayer(Vector3.zero, Quaternion.identity);
@@ -603,12 +631,18 @@ public class MenuTests
 		Assert.NotNull(starter.stats.oobletInWorld.GetComponent<FollowBaby>());
 	}
 
-	// J4: a debug quickstart scenario seeds a running game straight away.
+	// J4: a debug quickstart scenario seeds a running game straight away and walks the player
+	// into its scene at the cauldron's stand, where play starts.
 	[Fact]
 	public void DebugScenarioSeedsARunningGame()
 	{
 		Assert.True(GameHost.Boot());
+		World.RegisterFader();
+		World.RegisterPlayer();
+		World.RegisterAudioSources();
 		StartingScenario debug = DataLibrary.Get().debugScenarios[0] as StartingScenario;
+		World.RegisterLevel(debug.defaultScene.ToString(), scene => new GameObject("cauldron_standHook").transform.position = new Vector3(-4, 0, 6),
+			(SceneTag.seedShop, new Vector3(3, 0, 4)));
 		Assert.Equal(StartingScenario.GameInitType.quickstart_debug, debug.gameInitType);
 		UI_NewMainMenu.LaunchViaScenario(debug);
 		Assert.Equal(MetaManager.MetaManagerState.game, MetaManager.I().state);
@@ -616,20 +650,37 @@ public class MenuTests
 		Assert.Equal(debug.startDay, GameManager.I().day);
 		Assert.Equal(debug.defaultScene, GameManager.I().sceneTransition._sceneTag);
 		Assert.Equal("cauldron_standHook", GameManager.I().sceneTransition.customEntrance);
+		GameManager gm = GameManager.I();
+		Assert.True(Host.RunUntil(() => gm.InNormalState() && gm.sceneTransition == null, 900));
+		Assert.Equal(debug.defaultScene, gm.currentScene);
+		Assert.Equal(debug.defaultScene.ToString(), SceneManager.GetActiveScene().name);
+		Assert.InRange(Vector3.Distance(Player.instance.transform.position, new Vector3(-4, 0, 6)), 0f, 1.5f);
 	}
 
-	// J4: a baked save text loads into the managers and switches saving off.
+	// J4: the menu's debug buttons list the debug scenarios; the baked save's button (a save the
+	// game wrote of a new game on the farm) loads it into the managers, switches saving off and
+	// brings the game back to the saved scene and spot.
 	[Fact]
 	public void BakedSaveLoadsIntoTheManagers()
 	{
-		Assert.True(GameHost.Boot());
-		NewSaveManager.debugLoadingBakedSaveFile = new TextAsset(
-			"{\"listOfMetaManager\":[{\"versionSavedOn\":\"v1.0.0_pc\",\"gameName\":\"baked\"}],\"listOfInventoryManager\":[{\"money\":777}]}");
-		bool loaded = false;
-		ManagerSingleton<NewSaveManager>.I().LoadGame(null, () => loaded = true, null);
-		Assert.True(loaded);
+		BootToMenu(TocWithOneGame);
+		UI_DevNews.instance.Play();
+		Host.RunFrames(2);
+		World.RegisterPlayer();
+		World.RegisterPanel<UI_CutsceneFrame>(); // the arrival's frame
+		World.RegisterLevel("playerFarm", null, (SceneTag.seedShop, new Vector3(3, 0, 4)));
+		UI_NewMainMenu menu = UI_NewMainMenu.instance;
+		menu.DrawDebugScenarioButtons();
+		GameObject baked = menu.debugScenarioButtons.uiList.items[1];
+		Assert.Equal("bakedFarmSave", baked.transform.Find("text").GetComponent<TMP_Text>().text);
+		menu.LaunchViaScenarioButton(baked);
 		Assert.Equal(777, ManagerSingleton<InventoryManager>.I().money);
 		Assert.True(MetaManager.I().dontAllowSave);
 		Assert.Null(NewSaveManager.debugLoadingBakedSaveFile);
+		Assert.NotNull(ShopManager.I().seedShop);
+		GameManager gm = GameManager.I();
+		Assert.True(Host.RunUntil(() => gm.currentScene == SceneTag.playerFarm && gm.InNormalState() && gm.sceneTransition == null, 900));
+		Assert.Equal(MetaManager.MetaManagerState.game, MetaManager.I().state);
+		Assert.InRange(Vector3.Distance(Player.instance.transform.position, MetaManager.I().lastKnownPosition), 0f, 0.5f);
 	}
 }

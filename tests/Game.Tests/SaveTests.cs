@@ -247,7 +247,9 @@ public class SaveTests
 		tile.FarmData().Till(null);
 		Assert.True(tile.FarmData().PlantSeed_Simple(seed));
 		WorldItemManager.CropTag crop = tile.FarmData().crop.cropTag;
+		World.RegisterShrumbo();
 		OobletStats oob = OobletManager.I().MakePlayerOoblet(OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).defaultStats[0], true).stats;
+		Assert.Equal(OobletStats.Status.atHome, oob.status);
 		oob.level = 4;
 		oob.nickName = "Sporey";
 		OobletManager.I().MakePlayerOoblet(OobletLibrary.Get().GetOobletType(OobletSpecies.rockstack).defaultStats[0], true); // one of a boulder's herd
@@ -286,6 +288,9 @@ public class SaveTests
 		Assert.Equal(OobletSpecies.shrumbo, loadedOob.oobletType.species);
 		Assert.Equal(4, loadedOob.level);
 		Assert.Contains(OobletManager.I().playerOoblets, o => o.stats.oobletType.species == OobletSpecies.rockstack);
+		// At home: back on the farm as a home buddy.
+		Assert.NotNull(loadedOob.oobletInWorld.GetComponent<HomeBuddy>());
+		Assert.Equal(SceneTag.playerFarm.ToString(), loadedOob.oobletInWorld.scene.name);
 		QuestStatus loadedQuest = QuestManager.I().quests.Single(q => q.questData.referenceUUID == "quest-pbh_findStatuePieces");
 		Assert.Equal(NPCName.arah, loadedQuest.npc);
 		Assert.Equal(1, loadedQuest.subquestStatuses[0].manualNum);
