@@ -247,7 +247,7 @@ public class SaveTests
 		tile.FarmData().Till(null);
 		Assert.True(tile.FarmData().PlantSeed_Simple(seed));
 		WorldItemManager.CropTag crop = tile.FarmData().crop.cropTag;
-		World.RegisterShrumbo();
+		World.RegisterCreatures();
 		OobletStats oob = OobletManager.I().MakePlayerOoblet(OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).defaultStats[0], true).stats;
 		Assert.Equal(OobletStats.Status.atHome, oob.status);
 		oob.level = 4;
