@@ -1380,28 +1380,31 @@ public class ActivityTests
 		Assert.NotNull(UI_LookAtGlimmy.instance); // the new globe is shown
 		Assert.Equal(GameManager.GameState.cutscene, GameManager.I().currentState);
 
-		// Put away, the station is back at its first spot; two to the right (the panel's right
-		// input) is the third, whose exquisite globe (size 2) is made from the next figurine.
-		Host.RunUntil(() => !UI_LookAtGlimmy.instance.opening, 120);
-		World.Press(RewiredConsts.Action.Cancel);
-		Assert.True(Host.RunUntil(() => panel.state == "normal" && UI_LookAtGlimmy.instance == null, 120));
-		inv.Add(nurny, 5);
-		inv.Add(figurine, 1);
-		Assert.True(station.LookAtSnowGlobeInstance(1));
-		Assert.True(station.LookAtSnowGlobeInstance(1));
-		panel.Refresh(SnowglobeInteractor.spotLookingAt);
-		Assert.Equal(2, SnowglobeInteractor.spotLookingAt);
-		Assert.True(Host.RunUntil(() => panel.state == "normal", 60));
-		panel.TryMake();
-		picker = UI_FilteredInventoryList.instance;
-		picker.renderedItems.Submit(picker.renderedItems.uiList.items[0]);
-		UI_ConfirmationDialog.instance.Yes();
-		Assert.True(Host.RunUntil(() => panel.state == "take", 60 * 8));
-		Assert.NotNull(station.hooks[2].GetComponent<GlimmyGlobeSpot>().spawnedGlimmy.GetComponent<Snowglobe>().petals);
-		panel.DoTake();
-		Assert.Equal(0, inv.NumberOfThisItem(figurine));
-		Assert.Contains(inv.GetFilteredCells(item => item is RuntimeItem), cell => cell.template.referenceUUID == "runtime_gg_2_1_0");
-		Assert.NotNull(UI_LookAtGlimmy.instance);
+		// Put away, the globe leaves the station at its spot; the spots to the right (the panel's
+		// right input) make the bigger globes, the second a size-1 globe, the third an exquisite one
+		// (size 2), each from the next figurine.
+		for (int size = 1; size <= 2; size++)
+		{
+			Host.RunUntil(() => !UI_LookAtGlimmy.instance.opening, 120);
+			World.Press(RewiredConsts.Action.Cancel);
+			Assert.True(Host.RunUntil(() => panel.state == "normal" && UI_LookAtGlimmy.instance == null, 120));
+			inv.Add(nurny, 5);
+			inv.Add(figurine, 1);
+			Assert.True(station.LookAtSnowGlobeInstance(1));
+			panel.Refresh(SnowglobeInteractor.spotLookingAt);
+			Assert.Equal(size, SnowglobeInteractor.spotLookingAt);
+			Assert.True(Host.RunUntil(() => panel.state == "normal", 60));
+			panel.TryMake();
+			picker = UI_FilteredInventoryList.instance;
+			picker.renderedItems.Submit(picker.renderedItems.uiList.items[0]);
+			UI_ConfirmationDialog.instance.Yes();
+			Assert.True(Host.RunUntil(() => panel.state == "take", 60 * 8));
+			Assert.NotNull(station.hooks[size].GetComponent<GlimmyGlobeSpot>().spawnedGlimmy.GetComponent<Snowglobe>().petals);
+			panel.DoTake();
+			Assert.Equal(0, inv.NumberOfThisItem(figurine));
+			Assert.Contains(inv.GetFilteredCells(item => item is RuntimeItem), cell => cell.template.referenceUUID == "runtime_gg_" + size + "_1_0");
+			Assert.NotNull(UI_LookAtGlimmy.instance);
+		}
 	}
 
 	// ---------------------------------------------------------------- J59 seasonal events
