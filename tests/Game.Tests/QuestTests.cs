@@ -607,8 +607,14 @@ public class QuestTests
 		WorldManager.I().InstanceNPC(NPCName.nullwhere_nibby, hook.transform, false, false);
 		QuestManager.I().nullwhere_state = EventChain_NullwhereTrail3.EventState.nibby;
 
-		// Her talk's message gives the quest and sends the player to find the Oogum.
-		DialogueMessageReciever.I().Nullwhere_OogumQuest();
+		// Walking up to her starts her talk, whose message gives the quest and sends the player to
+		// find the Oogum.
+		Player.instance.SetPathTarget(new Vector3(-3, 0, 2));
+		Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC.instance != null, 600));
+		Confirm();
+		Assert.Equal("nibby nullwhere line", UI_DialogueBubble_NPC.instance.scrollingText.GetComponent<TMP_Text>().text);
+		Confirm();
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && UI_DialogueBubble_NPC.instance == null, 600));
 		QuestStatus find = QuestManager.I().GetQuestByData(EventLibrary.Get().nullwhere_findOogum.questData);
 		Assert.Contains(find, QuestManager.I().quests);
 		Assert.Equal(EventChain_NullwhereTrail3.EventState.findOogum, EventChain_NullwhereTrail3.GetES());
@@ -618,9 +624,13 @@ public class QuestTests
 		Assert.True(Host.RunUntil(() => EventChain_NullwhereTrail3.GetES() == EventChain_NullwhereTrail3.EventState.dreek, 900));
 		Assert.DoesNotContain(find, QuestManager.I().quests);
 
-		// Dreek is beaten: Steev is next.
+		// Dreek is beaten: Steev is next, and talking to him gives his quest.
 		QuestManager.I().nullwhere_state = EventChain_NullwhereTrail3.EventState.spookySteev;
-		DialogueMessageReciever.I().Nullwhere_SpookySteevQuest();
+		World.RegisterNPC(NPCName.nullwhere_spookySteev);
+		GameObject steevHook = new GameObject("steevHook");
+		steevHook.transform.position = new Vector3(8, 0, 8);
+		WorldManager.I().InstanceNPC(NPCName.nullwhere_spookySteev, steevHook.transform, false, false);
+		Assert.Equal("steev nullwhere line", Talk(NPCController.Get(NPCName.nullwhere_spookySteev)));
 		QuestStatus bunglebuns = QuestManager.I().GetQuestByData(EventLibrary.Get().nullwhere_bunglebuns.questData);
 		Assert.Contains(bunglebuns, QuestManager.I().quests);
 		Assert.Equal(EventChain_NullwhereTrail3.EventState.bringBunglebuns, EventChain_NullwhereTrail3.GetES());
