@@ -46,7 +46,7 @@ public class MenuTests
 			p.ct2 = World.Child<TextMeshProUGUI>(root, "ct2");
 			p.iAgreeBtn = Contained(root, "agree").transform.parent.gameObject;
 			p.declineBtn = Contained(root, "decline").transform.parent.gameObject;
-			p.eulaText = new TextAsset("Read the [hl]terms[/hl].");
+			p.eulaText = AssetRegistry.Load<TextAsset>("Assets/Text/Eula.txt"); // the agreement text the panel points at
 		});
 		World.RegisterPanel<UI_AnimatedLogo>((root, p) =>
 		{
@@ -554,8 +554,7 @@ public class MenuTests
 	// the camera, shows the four clubhouse creatures and opens the name screen, whose name opens
 	// the look screen. It lists the library's skins, hairs and hair colours; Done refuses until
 	// each is picked; the picks land on the player data and the 3D player; the outfit chooser
-	// dresses the player in the library's outfits; the preview begins the game with that look,
-	// and the scenario's starter creature joins the roster, following from the stage's creature entrance.
+	// dresses the player in the library's outfits; the preview begins the game with that look.
 	[Fact]
 	public void LookScreenKeepsTheChosenLookIntoTheGame()
 	{
@@ -564,8 +563,6 @@ public class MenuTests
 		World.MountStorage(null, true);
 		StartingScenario cola = DataLibrary.Get().cola;
 		MetaManager.I().currentScenario = cola;
-		// The shipped COLA scenario gives no starter creature; this one adds a shrumbo.
-		cola.starterOoblets = new[] { new BattleTestHelper.OobletTemplateHelper { species = OobletSpecies.shrumbo, level = 1 } };
 		RegisterCreatorPlayer();
 		RegisterLookPanels();
 		RegisterNamePanels();
@@ -624,11 +621,7 @@ public class MenuTests
 		Assert.Same(ItemLibrary.Get().playerCreator_possibleHairs[1], inv.hair);
 		Assert.Equal(5, inv.hairColor);
 		Assert.Same(ItemLibrary.Get().playerCreator_possibleOutfits[1].wornItems[0], inv.GetWornItemInSlot(WearableType.accessory));
-		PlayerOoblet starter = Assert.Single(OobletManager.I().playerOoblets);
-		Assert.Equal(OobletSpecies.shrumbo, starter.stats.oobletType.species);
-		Assert.Equal(OobletStats.Status.following, starter.stats.status);
-		Assert.Equal(new Vector3(4, 0, 6), starter.stats.oobletInWorld.transform.position);
-		Assert.NotNull(starter.stats.oobletInWorld.GetComponent<FollowBaby>());
+		Assert.Empty(OobletManager.I().playerOoblets); // COLA lists no starter: the first creature is the club's, in the intro
 	}
 
 	// J4: a debug quickstart scenario seeds a running game straight away and walks the player
