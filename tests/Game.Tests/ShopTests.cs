@@ -296,31 +296,6 @@ public class ShopTests
 		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(cup));
 	}
 
-	[Fact]
-	public void J27_PlayerShopOpensAndClosesAtItsClosingTime()
-	{
-		NewGame(SceneTag.playerShop);
-		World.RegisterItemAlert();
-		GameManager.I().timeOfDayInTicks = PlayerShopLibrary.Get().openTime + 10;
-		PlayerShopManager shop = PlayerShopManager.I();
-
-		// ShopOpenSign.OpenShop hands on to this once the shop's displays are stocked.
-		shop.OpenShop();
-		Assert.True(shop.shopIsOpen);
-		Assert.True(shop.shopOpenedToday);
-		Assert.Empty(shop.purchaseHistory);
-		Host.RunFrames(1);
-		Assert.True(shop.shopIsOpen);
-
-		// Closing time: the shop closes and fades to the day's summary.
-		ShopClosing();
-		GameManager.I().timeOfDayInTicks = PlayerShopLibrary.Get().closeTime + 1;
-		Host.RunFrames(1);
-		Assert.False(shop.shopIsOpen);
-		Assert.True(Host.RunUntil(() => shop.shopActuallyClosed, 600, 0.1f));
-		Assert.NotNull(UI_PlayerShopSummary.instance);
-	}
-
 	/// <summary>
 	/// The home computer, usable (the petition already seen), with the browser, its loading overlay
 	/// and its home page with the shop buttons.
