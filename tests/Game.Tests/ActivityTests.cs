@@ -61,27 +61,10 @@ public class ActivityTests
 			hud.weather = World.Child<Image>(root, "weather");
 			hud.sleepSoonAlert = World.Child<Transform>(root, "sleepSoon").gameObject;
 			hud.sleepyAlert = World.Child<Transform>(root, "sleepy").gameObject;
-			hud.energyMeterrr = EnergyMeter(root, "energy");
+			hud.energyMeterrr = World.EnergyMeter(root, "energy");
 		});
 	}
 
-	/// <summary>An energy meter as its prefab lays it out: backing, the energy bars and the max bar, the amount text, the stamina bar, the overtired mark.</summary>
-	static EnergyMeter EnergyMeter(GameObject parent, string name)
-	{
-		EnergyMeter meter = World.Child<EnergyMeter>(parent, name);
-		meter.energyMeter_bg = World.Child<RectTransform>(meter.gameObject, "bg");
-		meter.energyMeter = World.Child<UI_LinearMeter>(meter.gameObject, "meter");
-		meter.energyMeter2 = World.Child<UI_LinearMeter>(meter.gameObject, "meter2");
-		meter.energyMeter3 = World.Child<UI_LinearMeter>(meter.gameObject, "meter3");
-		meter.energyMeter_max = World.Child<UI_LinearMeter>(meter.gameObject, "max");
-		meter.energyText = World.Child<TextMeshProUGUI>(World.Child<RectTransform>(meter.gameObject, "text").gameObject, "amount");
-		meter.staminaMeter_bg = World.Child<RectTransform>(meter.gameObject, "staminaBg");
-		meter.staminaMeter = World.Child<UI_LinearMeter>(meter.gameObject, "stamina");
-		meter.overtiredIndicator = World.Child<Transform>(meter.gameObject, "overtired").gameObject;
-		foreach (UI_LinearMeter m in meter.GetComponentsInChildren<UI_LinearMeter>())
-			m.meterImg = World.Child<Image>(m.gameObject, "fill");
-		return meter;
-	}
 
 	[Fact]
 	public void J45_SwingsAtTheMineCostEnergyAndBurstNurniesThatArePickedUp()
@@ -969,44 +952,13 @@ public class ActivityTests
 		Assert.Equal(new Vector2(100, -200), ((RectTransform)map.npcsList.uiList.items[row].transform).anchoredPosition);
 	}
 
-	/// <summary>
-	/// The book's prefab: its page tabs, the tabs' labels, and the spot the energy meter (its own prefab) slides in and out
-	/// of view at.
-	/// </summary>
-	static void Book()
-	{
-		GameObject meter = AssetRegistry.RegisterPrefab("Assets/UI/EnergyMeter.prefab", go => EnergyMeter(go, "meter"));
-		World.RegisterPanel<UI_GrumboireModal>(delegate(GameObject root, UI_GrumboireModal book)
-		{
-			book.stuffLabel = World.Child<TextMeshProUGUI>(root, "stuffLabel");
-			book.frenzLabel = World.Child<TextMeshProUGUI>(root, "frenzLabel");
-			book.oobletsLabel = World.Child<TextMeshProUGUI>(root, "oobletsLabel");
-			book.badgesLabel = World.Child<TextMeshProUGUI>(root, "badgesLabel");
-			book.almanacLabel = World.Child<TextMeshProUGUI>(root, "almanacLabel");
-			GameObject forEnergy = World.Child<RectTransform>(root, "forEnergy").gameObject;
-			World.Child<RectTransform>(forEnergy, "onScreen");
-			World.Child<RectTransform>(forEnergy, "offScreen");
-			book.energyMeterPrefab = meter;
-			GrumboireTabs tabs = World.Child<GrumboireTabs>(root, "tabs");
-			int pages = UILibrary.Get().grumboirePages.Length;
-			tabs.tabs = new Transform[pages];
-			tabs.texts = new TMP_Text[pages];
-			for (int i = 0; i < pages; i++)
-			{
-				tabs.texts[i] = World.Child<TextMeshProUGUI>(root, "tab" + i);
-				tabs.tabs[i] = tabs.texts[i].transform;
-			}
-			tabs.colors = new[] { Color.white, Color.gray };
-			tabs.scale = new[] { 1f, 0.9f };
-		});
-	}
 
 	[Fact]
 	public void J60_TheBookOpensOnItsLastPageTheFriendsListedMetFirst()
 	{
 		NewGame();
 		CameraRig();
-		Book();
+		World.RegisterBook();
 		World.RegisterPanel<UI_AlmanacFriends>(delegate(GameObject root, UI_AlmanacFriends page)
 		{
 			page.npcsLbh = MapList(root, "npcs");
@@ -1042,7 +994,7 @@ public class ActivityTests
 	{
 		NewGame();
 		CameraRig();
-		Book();
+		World.RegisterBook();
 		World.RegisterShrumbo();
 		World.RegisterCreaturePage();
 		OobletStats caught = OobletManager.I().MakePlayerOoblet(OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).defaultStats[0], true).stats;
@@ -1082,7 +1034,7 @@ public class ActivityTests
 	{
 		NewGame();
 		CameraRig();
-		Book();
+		World.RegisterBook();
 		World.RegisterCreatures();
 		World.RegisterPanel<UI_GrumboireAlmanac>(delegate(GameObject root, UI_GrumboireAlmanac page)
 		{
@@ -1249,7 +1201,7 @@ public class ActivityTests
 	{
 		NewGame();
 		CameraRig();
-		Book();
+		World.RegisterBook();
 		World.RegisterPanel<UI_GrumboireBadges>(delegate(GameObject root, UI_GrumboireBadges page)
 		{
 			page.scroller = World.Child<SimpleScroller2>(root, "scroller");

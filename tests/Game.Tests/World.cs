@@ -838,4 +838,55 @@ public static class World
 			panel.meter.meterImg = Child<UnityEngine.UI.Image>(panel.meter.gameObject, "fill");
 		});
 	}
+
+	/// <summary>An energy meter as its prefab lays it out: backing, the energy bars and the max bar, the amount text, the stamina bar, the overtired mark.</summary>
+	public static EnergyMeter EnergyMeter(GameObject parent, string name)
+	{
+		EnergyMeter meter = Child<EnergyMeter>(parent, name);
+		meter.energyMeter_bg = Child<RectTransform>(meter.gameObject, "bg");
+		meter.energyMeter = Child<UI_LinearMeter>(meter.gameObject, "meter");
+		meter.energyMeter2 = Child<UI_LinearMeter>(meter.gameObject, "meter2");
+		meter.energyMeter3 = Child<UI_LinearMeter>(meter.gameObject, "meter3");
+		meter.energyMeter_max = Child<UI_LinearMeter>(meter.gameObject, "max");
+		meter.energyText = Child<TMPro.TextMeshProUGUI>(Child<RectTransform>(meter.gameObject, "text").gameObject, "amount");
+		meter.staminaMeter_bg = Child<RectTransform>(meter.gameObject, "staminaBg");
+		meter.staminaMeter = Child<UI_LinearMeter>(meter.gameObject, "stamina");
+		meter.overtiredIndicator = Child<Transform>(meter.gameObject, "overtired").gameObject;
+		foreach (UI_LinearMeter m in meter.GetComponentsInChildren<UI_LinearMeter>())
+			m.meterImg = Child<UnityEngine.UI.Image>(m.gameObject, "fill");
+		return meter;
+	}
+
+	/// <summary>
+	/// The book's prefab: its page tabs, the tabs' labels, and the spot the energy meter (its own prefab) slides in and out
+	/// of view at.
+	/// </summary>
+	public static void RegisterBook()
+	{
+		GameObject meter = AssetRegistry.RegisterPrefab("Assets/UI/EnergyMeter.prefab", go => EnergyMeter(go, "meter"));
+		RegisterPanel<UI_GrumboireModal>(delegate(GameObject root, UI_GrumboireModal book)
+		{
+			book.stuffLabel = Child<TMPro.TextMeshProUGUI>(root, "stuffLabel");
+			book.frenzLabel = Child<TMPro.TextMeshProUGUI>(root, "frenzLabel");
+			book.oobletsLabel = Child<TMPro.TextMeshProUGUI>(root, "oobletsLabel");
+			book.badgesLabel = Child<TMPro.TextMeshProUGUI>(root, "badgesLabel");
+			book.almanacLabel = Child<TMPro.TextMeshProUGUI>(root, "almanacLabel");
+			GameObject forEnergy = Child<RectTransform>(root, "forEnergy").gameObject;
+			Child<RectTransform>(forEnergy, "onScreen");
+			Child<RectTransform>(forEnergy, "offScreen");
+			book.energyMeterPrefab = meter;
+			GrumboireTabs tabs = Child<GrumboireTabs>(root, "tabs");
+			int pages = UILibrary.Get().grumboirePages.Length;
+			tabs.tabs = new Transform[pages];
+			tabs.texts = new TMPro.TMP_Text[pages];
+			for (int i = 0; i < pages; i++)
+			{
+				tabs.texts[i] = Child<TMPro.TextMeshProUGUI>(root, "tab" + i);
+				tabs.tabs[i] = tabs.texts[i].transform;
+			}
+			tabs.colors = new[] { Color.white, Color.gray };
+			tabs.scale = new[] { 1f, 0.9f };
+		});
+	}
+
 }

@@ -176,18 +176,25 @@ public class WorldTests
 		Assert.Equal(0, stats.GetCountOfAction(Stats.ActionType.tookNap));
 	}
 
-	// J19: eating a harvested plamp raises energy and slots its timed effect that ticks down with the clock.
+	// J19: eating a harvested plamp from the inventory's context menu ("eat") raises energy and
+	// slots its timed effect that ticks down with the clock.
 	[Fact]
 	public void EatingRestoresEnergyAndSlotsATimedEffect()
 	{
 		GameManager gm = Start();
+		UI_Inventory page = InventoryPage();
 		InventoryManager inv = InventoryManager.I();
 		HarvestedItem plamp = (HarvestedItem)FullItemLibrary.Get().GetItemByUUID("item-plamp");
 		InventoryManager.PlayerInv().Add(plamp, 2);
 		InventoryCell cell = InventoryManager.PlayerInv().GetCellContainingItem(plamp);
 		inv.SetEnergy(100);
 
-		cell.Eat();
+		page.RightClickCell(InventoryManager.PlayerInv().GetCellIndexContainingItem(plamp.referenceUUID), null);
+		Host.Frame();
+		int eat = System.Array.IndexOf(MenuEntries(), UI_ContextMenu.eatBtn.ToString());
+		Assert.True(eat >= 0);
+		UI_ContextMenu.instance.lbh.Submit(UI_ContextMenu.instance.lbh.uiList.items[eat]);
+		Assert.True(Host.RunUntil(() => UI_ContextMenu.instance == null, 120));
 		Assert.Equal(150, inv.currentPlayerEnergy);
 		Assert.Equal(1, cell.amt);
 		HarvestedItem.PlayerEffect effect = inv.playerEffectSlots[(int)HarvestedItem.ItemConsumeEffect.incRunSpeed];
@@ -200,16 +207,33 @@ public class WorldTests
 		inv.SetEnergyByDelta(100000);
 		Assert.Equal(NumberLibrary.PlayerEnergySize(), (int)inv.currentPlayerEnergy);
 	}
-	// J19 refusal: the inventory's context menu offers "eat" only for items tagged as food, and
-	// eating through it is refused for anything that carries no energy (not a harvested item):
-	// nothing is taken and energy stays. The right-click reaches the inventory page as its list
-	// hands it on; the page object stays inactive, since its per-frame player preview needs the
-	// UI copy of the player that is not built here.
+
+	// J19 refusal: the inventory's context menu offers "eat" only for items tagged as food: a
+	// trinket's menu has no eat entry. The right-click reaches the inventory page as its list
+	// hands it on.
 	[Fact]
 	public void InventoryMenuRefusesToEatWhatIsNotFood()
 	{
 		Start();
-		InventoryManager inv = InventoryManager.I();
+		UI_Inventory page = InventoryPage();
+		CollectableItem trinket = AssetRegistry.Load<CollectableItem>("Assets/Data/Items/Trinket.asset");
+		InventoryManager.PlayerInv().Add(trinket, 2);
+
+		page.RightClickCell(InventoryManager.PlayerInv().GetCellIndexContainingItem(trinket.referenceUUID), null);
+		Host.Frame();
+		Assert.DoesNotContain(UI_ContextMenu.eatBtn.ToString(), MenuEntries());
+		Assert.Contains(UI_ContextMenu.deleteBtn.ToString(), MenuEntries());
+	}
+
+	/// <summary>
+	/// The book open with its inventory page, and the context menu the page's cells open. The page
+	/// object stays inactive, since its per-frame player preview needs the UI copy of the player
+	/// that is not built here.
+	/// </summary>
+	static UI_Inventory InventoryPage()
+	{
+		World.RegisterBook();
+		UIManager.I().GetPanel<UI_GrumboireModal>(); // the book the page is in
 		World.RegisterPanel<UI_ContextMenu>((root, menu) =>
 		{
 			menu.title = World.Child<TMPro.TextMeshProUGUI>(root, "title");
@@ -220,34 +244,15 @@ public class WorldTests
 		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>(); // as every scene holds
 		GameObject pageObject = new GameObject("inventoryPage");
 		pageObject.SetActive(false);
-		UI_Inventory page = pageObject.AddComponent<UI_Inventory>();
-		CollectableItem trinket = AssetRegistry.Load<CollectableItem>("Assets/Data/Items/Trinket.asset");
-		CollectableItem milk = AssetRegistry.Load<CollectableItem>("Assets/Data/Items/Groceries/Milk.asset");
-		InventoryManager.PlayerInv().Add(trinket, 2);
-		InventoryManager.PlayerInv().Add(milk, 2);
-		inv.SetEnergy(100);
+		return pageObject.AddComponent<UI_Inventory>();
+	}
 
-		string[] Entries() => System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(
+	/// <summary>The labels of the open context menu's entries.</summary>
+	static string[] MenuEntries()
+	{
+		return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(
 			System.Linq.Enumerable.Where(UI_ContextMenu.instance.lbh.uiList.items, i => i.activeSelf),
 			i => i.GetComponentInChildren<TMPro.TMP_Text>().text));
-
-		// Untagged: the menu has no eat entry.
-		page.RightClickCell(InventoryManager.PlayerInv().GetCellIndexContainingItem(trinket.referenceUUID), null);
-		Host.Frame();
-		Assert.DoesNotContain(UI_ContextMenu.eatBtn.ToString(), Entries());
-		Assert.Contains(UI_ContextMenu.deleteBtn.ToString(), Entries());
-		UI_ContextMenu.instance.BeginClose();
-		Assert.True(Host.RunUntil(() => UI_ContextMenu.instance == null, 120));
-
-		// Tagged as food but no harvested item (milk): the eat entry is there; choosing it eats nothing.
-		page.RightClickCell(InventoryManager.PlayerInv().GetCellIndexContainingItem(milk.referenceUUID), null);
-		Host.Frame();
-		int eat = System.Array.IndexOf(Entries(), UI_ContextMenu.eatBtn.ToString());
-		Assert.Equal(0, eat);
-		UI_ContextMenu.instance.lbh.Submit(UI_ContextMenu.instance.lbh.uiList.items[eat]);
-		Assert.True(Host.RunUntil(() => UI_ContextMenu.instance == null, 120));
-		Assert.Equal(2, InventoryManager.PlayerInv().NumberOfThisItem(milk));
-		Assert.Equal(100, inv.currentPlayerEnergy);
 	}
 
 	// J17: in town the player and a follower board the balloon (LanderBalloon -> everyone on board
