@@ -613,24 +613,7 @@ public class ActivityTests
 
 		World.SceneLighting();
 
-		GameObject face = World.Child<Transform>(World.Child<Animator>(Player.instance.gameObject, "allPieces").gameObject, "face").gameObject;
-		face.SetActive(false);
-		FaceAnimator fa = face.AddComponent<FaceAnimator>();
-		fa.faceData = ItemLibrary.Get().faceDatas[0];
-		MeshFilter Part(string name)
-		{
-			MeshFilter f = World.Child<MeshFilter>(face, name);
-			f.gameObject.AddComponent<MeshRenderer>();
-			return f;
-		}
-		fa.leftEyebrowMesh = Part("leftEyebrow");
-		fa.rightEyebrowMesh = Part("rightEyebrow");
-		fa.leftEyeMesh = Part("leftEye");
-		fa.rightEyeMesh = Part("rightEye");
-		fa.mouthMesh = Part("mouth");
-		fa.leftEye_scaleGroup = fa.leftEyeMesh.transform;
-		fa.rightEye_scaleGroup = fa.rightEyeMesh.transform;
-		face.SetActive(true);
+		World.PlayerFace(World.Child<Animator>(Player.instance.gameObject, "allPieces").transform);
 		return booth;
 	}
 

@@ -115,23 +115,7 @@ public class MenuTests
 			r.sharedMesh = new Mesh { name = skin };
 			if (skin == "underShirt") creator.upperSkin = r; else creator.lowerSkin = r;
 		}
-		GameObject face = World.Child<Transform>(head.gameObject, "face").gameObject;
-		FaceAnimator fa = face.AddComponent<FaceAnimator>();
-		fa.faceData = ItemLibrary.Get().faceDatas[0];
-		fa.leftEyebrowMesh = FacePart(World.Child<Transform>(face, "leftEyebrow_grp").gameObject, "leftEyebrow");
-		fa.rightEyebrowMesh = FacePart(World.Child<Transform>(face, "rightEyebrow_grp").gameObject, "rightEyebrow");
-		fa.leftEyeMesh = FacePart(face, "leftEye");
-		fa.rightEyeMesh = FacePart(face, "rightEye");
-		fa.mouthMesh = FacePart(face, "mouth");
-		fa.leftEye_scaleGroup = fa.leftEyeMesh.transform;
-		fa.rightEye_scaleGroup = fa.rightEyeMesh.transform;
-	}
-
-	static MeshFilter FacePart(GameObject parent, string name)
-	{
-		MeshFilter f = World.Child<MeshFilter>(parent, name);
-		f.gameObject.AddComponent<MeshRenderer>();
-		return f;
+		World.PlayerFace(head);
 	}
 
 	/// <summary>

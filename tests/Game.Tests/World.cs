@@ -242,19 +242,13 @@ public static class World
 			if (face)
 			{
 				FaceAnimator blink = Child<FaceAnimator>(controller.head.gameObject, "face");
-				MeshFilter Part(Transform parent, string name)
-				{
-					MeshFilter part = Child<MeshFilter>(parent.gameObject, name);
-					part.gameObject.AddComponent<MeshRenderer>();
-					return part;
-				}
-				blink.mouthMesh = Part(blink.transform, "mouth");
+				blink.mouthMesh = FacePart(blink.gameObject, "mouth");
 				blink.leftEye_scaleGroup = Child<Transform>(blink.gameObject, "leftEye");
 				blink.rightEye_scaleGroup = Child<Transform>(blink.gameObject, "rightEye");
-				blink.leftEyeMesh = Part(blink.leftEye_scaleGroup, "eye");
-				blink.rightEyeMesh = Part(blink.rightEye_scaleGroup, "eye");
-				blink.leftEyebrowMesh = Part(blink.transform, "leftEyebrow");
-				blink.rightEyebrowMesh = Part(blink.transform, "rightEyebrow");
+				blink.leftEyeMesh = FacePart(blink.leftEye_scaleGroup.gameObject, "eye");
+				blink.rightEyeMesh = FacePart(blink.rightEye_scaleGroup.gameObject, "eye");
+				blink.leftEyebrowMesh = FacePart(blink.gameObject, "leftEyebrow");
+				blink.rightEyebrowMesh = FacePart(blink.gameObject, "rightEyebrow");
 				blink.faceData = AssetRegistry.Load<FaceData>("Assets/Data/Faces/NPCFace.asset");
 				blink.justBlink = true;
 			}
@@ -466,11 +460,13 @@ public static class World
 
 	/// <summary>
 	/// The player model's face under its head as the player prefab lays it out: the FaceAnimator
-	/// (the player's face data) with its eyes, eyebrows (each in its group) and mouth.
+	/// (the player's face data) with its eyes, eyebrows (each in its group) and mouth. On a live
+	/// player the face wakes once its parts are set.
 	/// </summary>
 	public static FaceAnimator PlayerFace(Transform head)
 	{
 		GameObject face = Child<Transform>(head.gameObject, "face").gameObject;
+		face.SetActive(false);
 		FaceAnimator fa = face.AddComponent<FaceAnimator>();
 		fa.faceData = ItemLibrary.Get().faceDatas[0];
 		fa.leftEyebrowMesh = FacePart(Child<Transform>(face, "leftEyebrow_grp").gameObject, "leftEyebrow");
@@ -480,9 +476,11 @@ public static class World
 		fa.mouthMesh = FacePart(face, "mouth");
 		fa.leftEye_scaleGroup = fa.leftEyeMesh.transform;
 		fa.rightEye_scaleGroup = fa.rightEyeMesh.transform;
+		face.SetActive(true);
 		return fa;
 	}
 
+	/// <summary>A face part: its mesh and the renderer that draws it.</summary>
 	static MeshFilter FacePart(GameObject parent, string name)
 	{
 		MeshFilter f = Child<MeshFilter>(parent, name);
