@@ -64,14 +64,6 @@ public class CreatureTests
 		World.Press(RewiredConsts.Action.Select);
 	}
 
-	/// <summary>The player's button press on an interactable, as Player.SetInteractionTarget hands it on.</summary>
-	static void Press(Component target, int btn = 0)
-	{
-		var i = new PlayerInteraction(target.GetComponent<Interactable>(), null, btn);
-		i.DetermineAction();
-		i.TryToTriggerActionMethod();
-	}
-
 	// J31: a home buddy loads on the farm with the level (at the farm's tile interactor). The
 	// player's second button pets it through the petting cutscene back to normal play; the first
 	// opens its dialog, whose "join" makes it a follower; fed in the world, it eats one of the food.
@@ -94,11 +86,11 @@ public class CreatureTests
 		Assert.NotNull(buddy);
 		Assert.Equal(0, OobletManager.I().NumberOfFollowBabies());
 
-		Press(buddy, 1);
+		World.Press(buddy, 1);
 		Assert.True(Host.RunUntil(() => Stats.Statistics.I().GetCountOfAction(Stats.ActionType.petAnOoblet) == 1, 900));
 		Assert.True(gm.InNormalState());
 
-		Press(buddy, 0);
+		World.Press(buddy, 0);
 		Assert.NotNull(UI_HomebuddyDialog.instance);
 		Assert.Equal("shrumbo", UI_HomebuddyDialog.instance.text[0].text);
 		Assert.False(gm.InNormalState());
@@ -303,7 +295,7 @@ public class CreatureTests
 		EnterLevel(SceneTag.newBadgetown_whitebox, WildlandsPod);
 		OobletDepositInteractor pod = Object.FindObjectOfType<OobletDepositInteractor>();
 
-		Press(pod);
+		World.Press(pod);
 		Assert.True(Host.RunUntil(() => UI_Wildlands.instance != null && !UI_Wildlands.instance.opening, 300));
 		Assert.True(c.seen);
 		Assert.True(OobletManager.I().wildlandsUIOpened);
@@ -405,7 +397,7 @@ public class CreatureTests
 
 		// The scanner project under way (its start cutscene seen).
 		TownProjectState.Get(TownProjects.TownProjectTag.scanner).Status = TownProjects.TownProjectStatus.activeSeen;
-		Press(scanner);
+		World.Press(scanner);
 		Assert.Contains("not around", UI_InfoDialog.instance.text.text);
 		UI_InfoDialog.instance.BeginClose();
 		Assert.True(Host.RunUntil(() => UI_InfoDialog.instance == null, 300));
@@ -415,7 +407,7 @@ public class CreatureTests
 		desk.transform.position = new Vector3(4, 0, 0);
 		WorldManager.I().InstanceNPC(NPCName.rugnolia, desk.transform, false, false);
 		int money = InventoryManager.I().money;
-		Press(scanner);
+		World.Press(scanner);
 		Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC.instance != null && UI_DialogueBubble_NPC.instance.scrollingText.IsComplete(), 1200));
 		Confirm();
 		Assert.True(Host.RunUntil(() => Stats.Statistics.I().GetCountOfAction(Stats.ActionType.scanOoblet) == 1, 600));
@@ -432,7 +424,7 @@ public class CreatureTests
 		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(FigurineLibrary.Get().GetFig(OobletSpecies.shrumbo, entry.rarity)));
 
 		// Nothing new to research: her refusal, and no scan.
-		Press(scanner);
+		World.Press(scanner);
 		Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC.instance != null && UI_DialogueBubble_NPC.instance.scrollingText.IsComplete()
 			&& UI_DialogueBubble_NPC.instance.scrollingText.GetComponent<TMPro.TMP_Text>().text == "rugnolia nothing new line", 1200));
 		Confirm();
@@ -554,7 +546,7 @@ public class CreatureTests
 		Assert.Same(AssetRegistry.Load<OobletAccessory>("Assets/Data/Items/Oobmobile.asset"), car);
 		int fee = car.BuyPrice();
 
-		Press(kiosk);
+		World.Press(kiosk);
 		Assert.Contains("permit", UI_InfoDialog.instance.text.text);
 		Host.RunFrames(20);
 		UI_InfoDialog.instance.Done(); // the player confirms the notice; its close opens the kiosk
@@ -658,7 +650,7 @@ public class CreatureTests
 		});
 		DMVCounter counter = Object.FindObjectOfType<DMVCounter>();
 		InventoryManager.I().money = 1000;
-		Press(counter);
+		World.Press(counter);
 		Assert.NotNull(NewCutsceneSystem.instance);
 		Assert.True(Host.RunUntil(() => UI_GenericOobletList.instance != null && !UI_GenericOobletList.instance.opening, 1200));
 		Assert.NotEqual("", counter.ticketNumberText.text);
@@ -688,7 +680,7 @@ public class CreatureTests
 		World.RegisterNPCBubble<UI_DialogueBubble_Player_Zoom>((panelRoot, zoom) => zoom.dialogueBubble = zoom.bubbleRoot);
 		young.stats.level = 10;
 		string firstTicket = counter.ticketNumberText.text;
-		Press(counter);
+		World.Press(counter);
 		Assert.True(Host.RunUntil(() => UI_DialogueBubble_Player_Zoom.instance != null && UI_DialogueBubble_Player_Zoom.instance.scrollingText.IsComplete(), 1200));
 		Assert.NotEqual(firstTicket, counter.ticketNumberText.text); // the next ticket is printed
 		Assert.True(UI_GenericOobletList.instance == null);
@@ -991,7 +983,7 @@ public class CreatureTests
 		Assert.True(Host.RunUntil(() => herder.CanBeInteractedWith(), 120));
 		ItemLibrary.ItemAndAmountGroup food = herder.herd.ooblets[0].oobletType.FavouriteFoods();
 		InventoryManager.PlayerInv().Add(food.items[0].itm, food.items[0].amount);
-		Press(herder);
+		World.Press(herder);
 		Confirm();
 		UI_BattlePlanner planner = UI_BattlePlanner.instance;
 		Assert.NotNull(planner);
@@ -1225,7 +1217,7 @@ public class CreatureTests
 	{
 		NewGame();
 		DanceBarn();
-		Press(Object.FindObjectOfType<TournamentInteractor>());
+		World.Press(Object.FindObjectOfType<TournamentInteractor>());
 		Assert.True(Host.RunUntil(() => UI_TournamentLedger.instance != null && !UI_TournamentLedger.instance.opening, 600));
 		Tournament t = Tournament.Get();
 		Assert.Equal(new[] { -1, -1, -1 }, t.state);
@@ -1261,7 +1253,7 @@ public class CreatureTests
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/FX/alarmed.prefab", go => go.AddComponent<ParticleSystem>());
 		string folder = World.MountStorage();
 		DanceBarn();
-		Press(Object.FindObjectOfType<TournamentInteractor>());
+		World.Press(Object.FindObjectOfType<TournamentInteractor>());
 		Assert.True(Host.RunUntil(() => UI_TournamentLedger.instance != null && !UI_TournamentLedger.instance.opening, 600));
 		Tournament t = Tournament.Get();
 		UI_TournamentLedger.instance.LetsGo();
@@ -1297,7 +1289,7 @@ public class CreatureTests
 		System.IO.Directory.Delete(folder, true);
 
 		// The same day the ledger offers the second stage, against its opponent.
-		Press(Object.FindObjectOfType<TournamentInteractor>());
+		World.Press(Object.FindObjectOfType<TournamentInteractor>());
 		Assert.True(Host.RunUntil(() => UI_TournamentLedger.instance != null && !UI_TournamentLedger.instance.opening, 600));
 		Assert.Contains(StaticNPCData.Get(t.battleWhom[1]).npcName_obj, UI_TournamentLedger.instance.msg.text);
 	}
@@ -1310,7 +1302,7 @@ public class CreatureTests
 		DanceBarn();
 		Own(OobletStats.Status.following);
 		Tournament.ReturnedFromBattle(BattlePlan.BattleType.tournament, false);
-		Press(Object.FindObjectOfType<TournamentInteractor>());
+		World.Press(Object.FindObjectOfType<TournamentInteractor>());
 		Assert.True(Host.RunUntil(() => UI_TournamentLedger.instance != null && !UI_TournamentLedger.instance.opening, 600));
 		Assert.Equal(UI_TournamentLedger.defeatedMsg.ToString(), UI_TournamentLedger.instance.msg.text);
 		Assert.False(UI_TournamentLedger.instance.letsGoBtn.gameObject.activeSelf);
@@ -1339,7 +1331,7 @@ public class CreatureTests
 		Player.instance.Teleport(herder.transform.position + new Vector3(1, 0, 0), Quaternion.identity);
 		Assert.True(Host.RunUntil(() => herder.CanBeInteractedWith(), 120));
 
-		Press(herder);
+		World.Press(herder);
 		UI_OobletChallengePopup2 popup = UI_OobletChallengePopup2.instance;
 		Assert.NotNull(popup);
 		Assert.Contains("Shrumbo", popup.msg.GetComponent<TMPro.TMP_Text>().text);

@@ -144,9 +144,7 @@ public class QuestTests
 	/// <summary>The player opens the board at Tinstle's launcher; gives each row's status tag and closes it.</summary>
 	static string[] BoardTags(Interactable launcher)
 	{
-		PlayerInteraction open = new PlayerInteraction(launcher, null, 0);
-		open.DetermineAction();
-		open.TryToTriggerActionMethod();
+		World.Press(launcher);
 		UI_TinstleTasks_New board = UI_TinstleTasks_New.instance;
 		Host.RunFrames(2);
 		string[] tags = Array.ConvertAll(board.lbh.uiList.items, r => r.transform.Find("btn/bg/tag").GetComponent<ContainedText>().textComponent.text);
@@ -233,9 +231,7 @@ public class QuestTests
 		JsonUtility.FromJsonOverwrite("{\"townProjectTag\":" + (int)TownProjects.TownProjectTag.mamooniaTower + "}", sign);
 		Interactable signInteractable = go.AddComponent<Interactable>();
 		signInteractable.interactor = sign;
-		PlayerInteraction look = new PlayerInteraction(signInteractable, null, 0);
-		look.DetermineAction();
-		look.TryToTriggerActionMethod();
+		World.Press(signInteractable);
 		Host.RunFrames(2);
 		UI_TinstleTaskInitiate.instance.Yes();
 		Assert.True(Host.RunUntil(() => UI_TinstleTaskInitiate.instance == null && GameManager.I().InNormalState(), 300));
@@ -254,9 +250,7 @@ public class QuestTests
 		CollectableItem teacup = AssetRegistry.Load<CollectableItem>("Assets/Data/Items/Teacup.asset");
 		InventoryContainer pockets = InventoryManager.PlayerInv();
 		pockets.Add(teacup, 1, false);
-		PlayerInteraction open = new PlayerInteraction(kitInteractable, null, 0);
-		open.DetermineAction();
-		open.TryToTriggerActionMethod();
+		World.Press(kitInteractable);
 		UI_DepositTest panel = UI_DepositTest.instance;
 		Assert.NotNull(panel);
 		Host.RunFrames(15);
@@ -337,9 +331,7 @@ public class QuestTests
 		Interactable interactable = box.AddComponent<Interactable>();
 		interactable.interactor = mailBox;
 		Assert.True(mailBox.CanBeInteractedWith());
-		PlayerInteraction open = new PlayerInteraction(interactable, null, 0);
-		open.DetermineAction();
-		open.TryToTriggerActionMethod();
+		World.Press(interactable);
 		Assert.DoesNotContain(sent, InventoryManager.I().mail2);
 		Assert.False(mailBox.MailCanBeCollected());
 
@@ -371,9 +363,7 @@ public class QuestTests
 		GameObject well = new GameObject("wishyWell");
 		Interactable interactable = well.AddComponent<Interactable>();
 		interactable.interactor = well.AddComponent<WishyWellInteractor>();
-		PlayerInteraction open = new PlayerInteraction(interactable, null, 0);
-		open.DetermineAction();
-		open.TryToTriggerActionMethod();
+		World.Press(interactable);
 		UI_SparkleSpend shop = UI_SparkleSpend.instance;
 		Assert.NotNull(shop);
 		Host.RunFrames(2);
@@ -468,9 +458,7 @@ public class QuestTests
 		GameObject go = new GameObject("questBoard");
 		Interactable interactable = go.AddComponent<Interactable>();
 		interactable.interactor = go.AddComponent<Temp_QuestBoard>();
-		PlayerInteraction open = new PlayerInteraction(interactable, null, 0);
-		open.DetermineAction();
-		open.TryToTriggerActionMethod();
+		World.Press(interactable);
 		Host.RunFrames(2);
 		UI_TinstleTaskInitiate.instance.Yes();
 		Assert.True(Host.RunUntil(() => UI_DialogueBubble_NPC_Zoom.instance != null && UI_DialogueBubble_NPC_Zoom.instance.scrollingText.GetComponent<TMP_Text>().text == "gotsaplop line 1", 600));
@@ -482,9 +470,7 @@ public class QuestTests
 		WorldManager.I().questBoardQuests.Clear();
 		GameManager.I().timeOfDayInTicks = 360;
 		WorldManager.I().Tick(true, false);
-		open = new PlayerInteraction(interactable, null, 0);
-		open.DetermineAction();
-		open.TryToTriggerActionMethod();
+		World.Press(interactable);
 		Assert.NotNull(UI_QuestBoardQuests.instance);
 		Host.RunFrames(2);
 		ListBehaviourHandler list = UI_QuestBoardQuests.instance.questBoardComponent.questsLbh;
@@ -670,9 +656,7 @@ public class QuestTests
 		CollectableItem parts = AssetRegistry.Load<CollectableItem>("Assets/Data/Items/ServerParts.asset");
 		InventoryManager.PlayerInv().Add(parts, 3, false);
 
-		PlayerInteraction open = new PlayerInteraction(box, null, 0);
-		open.DetermineAction();
-		open.TryToTriggerActionMethod();
+		World.Press(box);
 		UI_DepositTest panel = UI_DepositTest.instance;
 		Assert.NotNull(panel);
 		Host.RunFrames(15);
@@ -1236,9 +1220,7 @@ public class QuestTests
 	/// <summary>The player presses the desk, and its quest panel opens after the camera move.</summary>
 	static void Open(Interactable desk)
 	{
-		PlayerInteraction open = new PlayerInteraction(desk, null, 0);
-		open.DetermineAction();
-		open.TryToTriggerActionMethod();
+		World.Press(desk);
 		Assert.Equal(GameManager.GameState.cutscene, GameManager.I().currentState);
 		Assert.True(Host.RunUntil(() => UI_ClubhouseQuest.instance != null, 300));
 	}

@@ -115,14 +115,6 @@ public class ShopTests
 		return grp;
 	}
 
-	/// <summary>The player's button press on an interactable, as Player.SetInteractionTarget hands it on.</summary>
-	static void Press(Component target, int btn = 0)
-	{
-		var i = new PlayerInteraction(target.GetComponent<Interactable>(), null, btn);
-		i.DetermineAction();
-		i.TryToTriggerActionMethod();
-	}
-
 	/// <summary>The player at the shop's counter, and the purchase panel with the tips and alerts a purchase shows.</summary>
 	static void ShopPanels()
 	{
@@ -152,7 +144,7 @@ public class ShopTests
 		Assert.Equal(3, stand.sellItem.quantity);
 		Host.RunFrames(1);
 
-		Press(stand);
+		World.Press(stand);
 		UI_Purchase_New2.instance.Buy();
 		Assert.Equal(15, InventoryManager.I().money);
 		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(cup));
@@ -168,7 +160,7 @@ public class ShopTests
 		var cup = Item<CollectableItem>("7eacc0f0000000000000000000000001");
 		InventoryManager.I().money = 9;
 		ShopManager.I().SceneLoaded(SceneTag.cafe);
-		Press(UnityEngine.Object.FindObjectOfType<PurchaseableItem>());
+		World.Press(UnityEngine.Object.FindObjectOfType<PurchaseableItem>());
 
 		UI_Purchase_New2.instance.Buy();
 		Assert.Equal(9, InventoryManager.I().money);
@@ -180,7 +172,7 @@ public class ShopTests
 		for (int n = 0; n < 3; n++)
 		{
 			Host.RunFrames(30);
-			Press(UnityEngine.Object.FindObjectOfType<PurchaseableItem>());
+			World.Press(UnityEngine.Object.FindObjectOfType<PurchaseableItem>());
 			UI_Purchase_New2.instance.Buy();
 		}
 		Assert.Equal(3, InventoryManager.PlayerInv().NumberOfThisItem(cup));
@@ -203,7 +195,7 @@ public class ShopTests
 		Host.RunFrames(1);
 
 		// Before the shack is fixed up the upgrade is refused and nothing is paid.
-		Press(UnityEngine.Object.FindObjectOfType<PurchaseableItem>());
+		World.Press(UnityEngine.Object.FindObjectOfType<PurchaseableItem>());
 		UI_Purchase_New2.instance.Buy();
 		Assert.Equal(500, InventoryManager.I().money);
 		Assert.Equal(0, WorldItemManager.I().playerHouse.buildingSize);
@@ -245,7 +237,7 @@ public class ShopTests
 		WishyWellInteractor well = new GameObject("wishyWell", typeof(Interactable)).AddComponent<WishyWellInteractor>();
 		well.GetComponent<Interactable>().interactor = well;
 
-		Press(well);
+		World.Press(well);
 		Host.RunFrames(2);
 		// The store's second wish, after the teacup, is the bigger farm.
 		Assert.Equal("wish-biggerFarm", UI_SparkleSpend.instance.rewards[1].id);
@@ -284,7 +276,7 @@ public class ShopTests
 		WorldManager.I().InstanceNPC(merchant.merchant, new GameObject("merchantSpot").transform, false, false);
 
 		// Pressing the merchant opens the seller on the scene's merchant stock.
-		Press(merchant);
+		World.Press(merchant);
 		Assert.True(Host.RunUntil(() => UI_Seller.instance != null, 300));
 		UI_Seller seller = UI_Seller.instance;
 		seller.CellChosen(0, seller.itemsLbh.uiList.items[0].transform);
@@ -372,7 +364,7 @@ public class ShopTests
 		Oobnet_Interactor computer = HomeComputer();
 
 		// The computer's home page's grocery button opens the page; the player submits the milk's row.
-		Press(computer);
+		World.Press(computer);
 		Assert.True(Host.RunUntil(() => UI_OobnetHome.instance != null && UI_OobnetModal.instance.currentPage == UI_OobnetHome.instance, 300));
 		// The furniture and clothes buttons open their pages with the shops' furniture and clothes;
 		// back returns home.
@@ -580,7 +572,7 @@ public class ShopTests
 		// The player uses a mirror standing in the house, then submits the wardrobe's rows.
 		TileStuff.TileManager.I().FindOrCreateTile(SceneTag.playerHouse, new Vector3(2, 0, 2));
 		Assert.True(TileStuff.TileManager.I().PlaceItem_New(Item<PlaceableItem>("a1b0000000000000000000000000000c"), new Vector3(2, 0, 2), 0, SceneTag.playerHouse, true));
-		Press(Assert.Single(TileStuff.TileManager.I().furniture).interactor);
+		World.Press(Assert.Single(TileStuff.TileManager.I().furniture).interactor);
 		ListBehaviourHandler list = UI_Wardrobe.instance.wardrobeLbh;
 		Host.RunFrames(1);
 		list.Submit(list.uiList.items[0]);
@@ -802,7 +794,7 @@ public class ShopTests
 
 		// Refused: the player's own thought says there are no displays.
 		World.RegisterThoughtBubble();
-		Press(sign);
+		World.Press(sign);
 		Assert.False(shop.shopIsOpen);
 		Assert.Null(UI_ConfirmationDialog.instance);
 		Assert.Equal(GameManager.GameState.dialogue, GameManager.I().currentState);
@@ -822,7 +814,7 @@ public class ShopTests
 		InventoryManager.PlayerInv().Add(disk, 1);
 		Assert.True(TileStuff.TileManager.I().PlaceItem_New(Item<PlaceableItem>("5e1f0000000000000000000000000001"), centre, 0, SceneTag.playerShop, true));
 		TileStuff.TileObject_Furniture shelf = Assert.Single(TileStuff.TileManager.I().furniture);
-		Press(shelf.interactor);
+		World.Press(shelf.interactor);
 		UI_PlacerDoodad display = UI_PlacerDoodad.instance;
 		Assert.NotNull(display);
 		Assert.True(display.isShopDisplay);
@@ -840,7 +832,7 @@ public class ShopTests
 		Assert.Equal(PlayerShopManager.ShopValidState.Valid, shop.ValidateShopFurniture());
 		Assert.Single(shop.validShopDisplays);
 
-		Press(sign);
+		World.Press(sign);
 		UI_ConfirmationDialog.instance.Yes();
 		Assert.True(shop.shopIsOpen);
 		Assert.True(shop.shopOpenedToday);
@@ -991,7 +983,7 @@ public class ShopTests
 		shop.SceneWasLoaded(SceneTag.playerShop);
 		InventoryManager.I().money = 0;
 
-		Press(sign);
+		World.Press(sign);
 		UI_ConfirmationDialog.instance.Yes();
 		Assert.True(shop.shopIsOpen);
 
@@ -1009,7 +1001,7 @@ public class ShopTests
 		register.registerIndicator = World.Child<Transform>(register.gameObject, "indicator").gameObject;
 		register.GetComponent<Interactable>().interactor = register;
 		register.ringingUpCustomer = AssetRegistry.Load<CameraSetting>("Assets/Data/Cameras/default.asset");
-		Press(register);
+		World.Press(register);
 		Assert.True(Host.RunUntil(() => UI_ShopCheckout.instance != null, 600));
 		int[] stats = shop.GetSellStats(arah, PlayerShopManager.ShopPurchaseType.Normal);
 		Assert.Equal(new[] { 115, 10 }, stats);
@@ -1041,7 +1033,7 @@ public class ShopTests
 		// The register's context button shows the week's events; its pickup button the upgrade
 		// catalogue, where the level's point buys the faster register.
 		RegisterCounterPanels();
-		Press(register, 1);
+		World.Press(register, 1);
 		UI_WeeklyEvents events = UI_WeeklyEvents.instance;
 		Assert.NotNull(events);
 		Assert.Equal(7, events.dayList.uiList.currentSize);
@@ -1055,7 +1047,7 @@ public class ShopTests
 		Host.Frame();
 		Assert.True(events.eventTooltip.activeSelf);
 		Assert.Equal(events.GetEventItemsCount(preset), events.itemList.uiList.currentSize);
-		Press(register, 2);
+		World.Press(register, 2);
 		UI_PlayerShopCatalog catalogue = UI_PlayerShopCatalog.instance;
 		Assert.NotNull(catalogue);
 		Assert.Equal(1, catalogue.rewardlbh.uiList.currentSize);
@@ -1149,7 +1141,7 @@ public class ShopTests
 		QuestBoardQuest order = WorldManager.I().plentysPlusQuests[0];
 		Oobnet_Interactor computer = HomeComputer();
 
-		Press(computer);
+		World.Press(computer);
 		Assert.True(Host.RunUntil(() => UI_OobnetModal.instance != null && UI_OobnetModal.instance.currentPage == UI_OobnetHome.instance && UI_OobnetHome.instance != null, 300));
 		UI_OobnetHome.instance.ClickedPlennys();
 		Assert.True(Host.RunUntil(() => UI_OobnetPlennys.instance != null && UI_OobnetModal.instance.currentPage == UI_OobnetPlennys.instance, 300));

@@ -96,6 +96,14 @@ public static class World
 		});
 	}
 
+	/// <summary>The player's button press on an interactable, as Player.SetInteractionTarget hands it on.</summary>
+	public static void Press(Component target, int btn = 0)
+	{
+		var i = new PlayerInteraction(target.GetComponent<Interactable>(), null, btn);
+		i.DetermineAction();
+		i.TryToTriggerActionMethod();
+	}
+
 	/// <summary>A press and release of a pad button, one frame each, as InputController reads it.</summary>
 	public static void Press(int action)
 	{
