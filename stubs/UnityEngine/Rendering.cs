@@ -539,8 +539,8 @@ namespace UnityEngine
 	}
 
 	// The project's quality levels, which Unity reads from ProjectSettings/QualitySettings.asset:
-	// here that file (JSON) beside the data files' Assets folder. A reset world starts again on the
-	// file's current level.
+	// here that file (JSON) beside the data files' Assets folder, read once. A reset world starts
+	// again on the file's current level.
 	public sealed class QualitySettings : Object
 	{
 		[Serializable]
@@ -561,11 +561,7 @@ namespace UnityEngine
 
 		static ProjectFile Project() => s_Project ??= JsonUtility.FromJson<ProjectFile>(System.IO.File.ReadAllText(System.IO.Path.Combine(AssetRegistry.DataRoot, "ProjectSettings", "QualitySettings.asset")));
 
-		internal static void Reset()
-		{
-			s_Project = null;
-			level = -1;
-		}
+		internal static void Reset() => level = -1;
 
 		public static string[] names => Array.ConvertAll(Project().m_QualitySettings, l => l.name);
 		public static int GetQualityLevel() => level >= 0 ? level : level = Project().m_CurrentQuality;
