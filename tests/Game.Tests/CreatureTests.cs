@@ -119,6 +119,29 @@ public class CreatureTests
 		Assert.NotNull(po.stats.OC().GetComponent<HomeBuddy>());
 	}
 
+	// J31: a gleamy follower (raised from a gleamy bulb: the harvest makes it with the bulb's rarity)
+	// walks into the level with the player: the load completes, it follows, and it wears its gleam
+	// (a sparkle on each hand and the belly's two effects, on the creature for want of those bones).
+	[Fact]
+	public void J31_GleamyFollowerWalksIntoTheLevelWithItsGleam()
+	{
+		NewGame();
+		PlayerOoblet po = OobletManager.I().MakePlayerOoblet(ShrumboTemplate(), true, false, OobletSpeciesData.SpeciesVariation.Rarity.gleamy);
+		po.stats.status = OobletStats.Status.following;
+		EnterLevel(SceneTag.playerFarm, scene => new GameObject("tiles").AddComponent<TileInteractor>());
+		Assert.True(FadeInFadeOut.TotallyNotBlack()); // the load completed: the screen faded back in
+		Assert.Equal(1, OobletManager.I().NumberOfFollowBabies());
+		Transform oob = po.stats.OC().transform;
+		Assert.NotNull(oob.GetComponent<FollowBaby>());
+		GameObject[] fx = OobletLibrary.Get().shinyFX;
+		int[] worn = new int[fx.Length];
+		foreach (Transform t in oob.GetComponentsInChildren<Transform>())
+			for (int i = 0; i < fx.Length; i++)
+				if (t.name == fx[i].name + "(Clone)")
+					worn[i]++;
+		Assert.Equal(new[] { 2, 1, 1, 0 }, worn); // the fourth is the book's (UI) gleam
+	}
+
 	/// <summary>A list of rows (one per item) from a row template, as the info panel's prefab lays out its lists.</summary>
 	static ListBehaviourHandler RowList(GameObject parent, string name, Action<GameObject> row)
 	{
