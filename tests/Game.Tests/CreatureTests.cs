@@ -363,14 +363,15 @@ public class CreatureTests
 
 	// J34: with the scanner project running and the researcher away, the scanner says she isn't
 	// around; once she is in the lab, the scanner calls her over and her work dialogue runs the
-	// scan on the first unresearched follower, which records its species and rarity once and pays
-	// the common rarity's 50 and its figurine. A second visit with nothing new to research gets
-	// her refusal: no scan.
+	// scan on the first unresearched follower (an unusual one), which records its species and
+	// rarity once and pays the unusual rarity's 100 and its unusual figurine. A second visit with
+	// nothing new to research gets her refusal: no scan.
 	[Fact]
 	public void J34_ScannerResearchesTheFollowerOnce()
 	{
 		NewGame();
-		PlayerOoblet po = Own(OobletStats.Status.following);
+		PlayerOoblet po = OobletManager.I().MakePlayerOoblet(ShrumboTemplate(), true, false, OobletSpeciesData.SpeciesVariation.Rarity.unusual);
+		po.stats.status = OobletStats.Status.following;
 		World.RegisterItemAlert();
 		World.RegisterPanel<UI_GenericModal>((root, modal) => modal.randomizedColors = new[] { Color.white });
 		World.RegisterRewardPanel();
@@ -413,6 +414,7 @@ public class CreatureTests
 		Assert.True(Host.RunUntil(() => Stats.Statistics.I().GetCountOfAction(Stats.ActionType.scanOoblet) == 1, 600));
 		WorldManager.ResearchOoblet entry = Assert.Single(WorldManager.I().rugnoliasResearch);
 		Assert.Equal(OobletSpecies.shrumbo, entry.species);
+		Assert.Equal(OobletSpeciesData.SpeciesVariation.Rarity.unusual, entry.rarity);
 		Assert.True(WorldManager.ResearchOoblet.OobletHasBeenResearched(po.stats));
 		Assert.False(WorldManager.ResearchOoblet.PlayerHasANonResearchedOoblet());
 		Assert.True(po.stats.OC().GetComponent<FollowBaby>().doFollow);
@@ -420,7 +422,7 @@ public class CreatureTests
 		Assert.True(Host.RunUntil(() => UI_JunkGet_Simple.instance == null, 300));
 		World.TakeRewards(600); // the figurine
 		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState(), 600));
-		Assert.Equal(money + 50, InventoryManager.I().money);
+		Assert.Equal(money + 100, InventoryManager.I().money);
 		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(FigurineLibrary.Get().GetFig(OobletSpecies.shrumbo, entry.rarity)));
 
 		// Nothing new to research: her refusal, and no scan.
@@ -431,7 +433,7 @@ public class CreatureTests
 		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState(), 600));
 		Assert.Equal(1, Stats.Statistics.I().GetCountOfAction(Stats.ActionType.scanOoblet));
 		Assert.Single(WorldManager.I().rugnoliasResearch);
-		Assert.Equal(money + 50, InventoryManager.I().money);
+		Assert.Equal(money + 100, InventoryManager.I().money);
 	}
 
 	// J36: a water-the-plants wildlands challenge wilts the wilds' plants when the level loads;
