@@ -159,6 +159,7 @@ public class ActivityTests
 		World.RegisterErrorTip();
 		World.RegisterFader();
 		World.RegisterCreature("Rockstack");
+		World.RegisterChallengePopups();
 		TippyTopLevel();
 		// A boulder as the level holds it: its interactable, the rock shown until it breaks and the rubble after,
 		// and its herd spot, on one of the level's wander radii (SceneInfo tippytop).
@@ -256,6 +257,16 @@ public class ActivityTests
 		again.Go(log);
 		Assert.False(again.CanBeInteractedWith());
 		Assert.False(again.transform.Find("rock").gameObject.activeSelf);
+
+		// J30: back by the freed herd with a quib in the bag (rockstacks have no favourite food of their own, so
+		// they ask for a quib), the herd runs up to the player and its challenger's popup opens asking for it, ticked.
+		inv.Add(Known("item-quib"), 1);
+		SimpleHerder challenger = herd.Single(h => h.amChallenger);
+		Player.instance.Teleport(challenger.transform.position + new Vector3(1, 0, 0), Quaternion.identity);
+		Assert.True(Host.RunUntil(() => UI_OobletChallengePopup3.instance != null, 300));
+		UI_List foods = UI_OobletChallengePopup3.instance.itemList.uiList;
+		Assert.Single(foods.items);
+		Assert.True(foods.items[0].transform.Find("check").gameObject.activeSelf);
 	}
 
 	// ---------------------------------------------------------------- J47 reconstitooter

@@ -690,27 +690,6 @@ public class CreatureTests
 		Assert.Equal(1000 - DMVCounter.costOfLicense, InventoryManager.I().money);
 	}
 
-	/// <summary>The herd's challenge popup (favourite-food list with its row template), as its prefab lays it out.</summary>
-	static void ChallengePopup()
-	{
-		World.RegisterPanel<UI_OobletChallengePopup2>(delegate(GameObject root, UI_OobletChallengePopup2 popup)
-		{
-			popup.msg = World.Child<TMPro.TextMeshProUGUI>(root, "msg").gameObject.AddComponent<NewScrollingText>();
-			popup.itemList = World.Child<ListBehaviourHandler>(root, "items");
-			popup.itemList.selectFirstItem = false;
-			popup.itemList.uiList = popup.itemList.gameObject.AddComponent<UI_List>();
-			GameObject row = World.Child<RectTransform>(popup.itemList.gameObject, "row").gameObject;
-			World.Child<UnityEngine.UI.Image>(row, "icon");
-			World.Child<RectTransform>(row, "check");
-			popup.itemList.uiList.sourceItem = row;
-			popup.uiRoot = World.Child<RectTransform>(root, "uiRoot");
-			popup.itemNeedDesc = World.Child<TMPro.TextMeshProUGUI>(root, "need");
-			popup.itemHaveDesc = World.Child<TMPro.TextMeshProUGUI>(root, "have");
-			popup.danceDmandsHeader = World.Child<TMPro.TextMeshProUGUI>(root, "header");
-			popup.canvas = root.GetComponent<Canvas>();
-		});
-	}
-
 	/// <summary>
 	/// The battle's panels as their prefabs lay them out: the planner (a follower list whose row
 	/// shows the creature's info, and the opponents' hooks grouped by count) over its modal.
@@ -963,7 +942,7 @@ public class CreatureTests
 	{
 		NewGame();
 		po = Own(OobletStats.Status.following);
-		ChallengePopup();
+		World.RegisterChallengePopups();
 		World.RegisterItemAlert();
 		BattlePanels();
 		RewardPanels();
@@ -1320,7 +1299,7 @@ public class CreatureTests
 	{
 		NewGame();
 		Own(OobletStats.Status.following);
-		ChallengePopup();
+		World.RegisterChallengePopups();
 		World.RegisterItemAlert();
 		World.RegisterErrorTip();
 		AssetRegistry.RegisterPrefab("Assets/Prefabs/FX/poof.prefab", go => go.AddComponent<ParticleSystem>());

@@ -514,6 +514,36 @@ public static class World
 		});
 	}
 
+	/// <summary>
+	/// A herd's challenge popups as their prefabs lay them out: the one the player's button opens
+	/// (UI_OobletChallengePopup2) and the challenger's passive one (UI_OobletChallengePopup3), each
+	/// with its favourite-food list (a row template with the food's icon and its check).
+	/// </summary>
+	public static void RegisterChallengePopups()
+	{
+		void FoodRow(GameObject row)
+		{
+			Child<UnityEngine.UI.Image>(row, "icon");
+			Child<RectTransform>(row, "check");
+		}
+		RegisterPanel<UI_OobletChallengePopup2>((root, popup) =>
+		{
+			popup.msg = Child<TMPro.TextMeshProUGUI>(root, "msg").gameObject.AddComponent<NewScrollingText>();
+			popup.itemList = List(root, "items", FoodRow);
+			popup.uiRoot = Child<RectTransform>(root, "uiRoot");
+			popup.itemNeedDesc = Child<TMPro.TextMeshProUGUI>(root, "need");
+			popup.itemHaveDesc = Child<TMPro.TextMeshProUGUI>(root, "have");
+			popup.danceDmandsHeader = Child<TMPro.TextMeshProUGUI>(root, "header");
+			popup.canvas = root.GetComponent<Canvas>();
+		});
+		RegisterPanel<UI_OobletChallengePopup3>((root, popup) =>
+		{
+			popup.itemList = List(root, "items", FoodRow);
+			popup.uiRoot = Child<RectTransform>(root, "uiRoot");
+			popup.canvas = root.GetComponent<Canvas>();
+		});
+	}
+
 	/// <summary>The modal yes/no dialog (UI_ConfirmationDialog): its text, box and the two buttons, the no one's juice named "nuh" as the dialog finds it.</summary>
 	public static void RegisterConfirmationDialog()
 	{
