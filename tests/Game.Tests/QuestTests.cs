@@ -810,6 +810,22 @@ public class QuestTests
 		Assert.Equal(3, InventoryManager.I().sparklePoints.amt);
 		LaundryBear.ServiceLocator.TryGetService(out LaundryBear.PlatformServices.Steam.SteamPlatform steam);
 		Assert.Equal(100, steam.GetAchievementProgress("farmingIII"));
+
+		// J43: once the creature is gone, a second badge (five harvests) comes with the next
+		// letter, and its hand-over ends the same way.
+		Assert.True(Host.RunUntil(() => DeliveryOoblet.instance == null, 300));
+		Stats.Statistics.I().LogAction(Stats.ActionType.harvestCrop, 5);
+		Assert.True(BadgeManager.I().BadgeIsAchieved(BadgeTag.harvest));
+		Assert.True(Host.RunUntil(() => UI_MailMessage.instance != null, 900));
+		Assert.Equal(BadgeTag.harvest, DeliveryOoblet.instance.badgeToGive);
+		letter = UI_MailMessage.instance;
+		letter.Done();
+		Assert.Contains("Dear " + InventoryManager.I().PlayerName + ", another badge", letter.main.GetComponent<TMP_Text>().text);
+		Assert.True(Host.RunUntil(() => letter.canClose, 300));
+		letter.Done();
+		World.TakeRewards(600);
+		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && DeliveryOoblet.instance == null, 600));
+		Assert.True(BadgeManager.I().BadgeIsGot(BadgeTag.harvest));
 	}
 
 	/// <summary>
