@@ -390,7 +390,7 @@ public class InputTests
 		Submit(UI_DebugBox.instance, "add item");
 		UI_NewOnScreenKeyboard.instance.inputField.text = "TEAcup";
 		UI_NewOnScreenKeyboard.instance.Done();
-		Submit(UI_DebugBox.instance, teacup.DisplayName(false));
+		Submit(UI_DebugBox.instance, "Teacup"); // the row names the item
 		Assert.Equal(cups + 1, InventoryManager.PlayerInv().NumberOfThisItem(teacup));
 	}
 

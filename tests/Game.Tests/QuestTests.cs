@@ -371,7 +371,7 @@ public class QuestTests
 		Assert.Equal(2, shop.rewards.Length);
 		Assert.Same(teacup, shop.rewards[0].Item());
 		GameObject row = shop.rewardlbh.uiList.items[0];
-		Assert.Equal("3 " + ItemLibrary.Get().zowie.DisplayName(true), row.transform.Find("btn/cost/price").GetComponent<TMP_Text>().text);
+		Assert.Equal("3 Zowies", row.transform.Find("btn/cost/price").GetComponent<TMP_Text>().text);
 
 		row.GetComponent<ListBehaviourHandler_Element>().Click();
 		Assert.NotNull(UI_ErrorTip.instance);
