@@ -1047,7 +1047,7 @@ public class QuestTests
 	// J39: in the intro, once the meet-the-townsfolk quest is done the chain shows the clubhouses;
 	// in the club picker, declining the join confirmation leaves the player clubless; confirming
 	// records the shown club as hers, and the chain moves on to meeting that club's ooblet: its
-	// leader's cutscene gives it to her.
+	// leader's cutscene gives it to her, going by its species' name.
 	[Theory]
 	[InlineData(0, Clubhouse.frunbuns, NPCName.melda, OobletSpecies.tud, "Tud")]
 	[InlineData(1, Clubhouse.peaksnubs, NPCName.bazil, OobletSpecies.bittle, "Bittle")]
@@ -1117,6 +1117,7 @@ public class QuestTests
 		Assert.True(Host.RunUntil(() => chain.GetES() == EventChain_Cola_A.EventState.battle, 1200));
 		PlayerOoblet ooblet = Assert.Single(OobletManager.I().playerOoblets);
 		Assert.Equal(species, ooblet.stats.oobletType.species);
+		Assert.Equal(creature, ooblet.stats.NickName);
 		Assert.Equal(1, ooblet.stats.level);
 		Assert.True(ooblet.stats.OC().GetComponent<FollowBaby>().doFollow);
 	}
