@@ -952,6 +952,19 @@ public class ActivityTests
 			friend.dailyoIndicator = World.Child<Image>(row, "daily");
 			friend.hankerIndicator = World.Child<RectTransform>(row, "hanker").gameObject;
 			page.stickersLbh = MapList(World.Child<RectTransform>(root, "stickers").gameObject, "list");
+			GameObject sticker = page.stickersLbh.uiList.sourceItem;
+			World.Child<Image>(sticker, "sticker");
+			World.Child<Image>(sticker, "noSticker");
+			World.Child<UI_LinearMeter>(sticker, "meter").meterImg = World.Child<Image>(sticker, "meterImg");
+			page.deets_met = World.Child<RectTransform>(root, "met").gameObject;
+			page.deets_notMet = World.Child<RectTransform>(root, "notMet").gameObject;
+			page.portrait_bg = World.Child<Image>(page.deets_met, "portraitBg");
+			page.portrait = World.Child<Image>(page.deets_met, "portrait");
+			page.npcName = World.Contained(page.deets_met, "name");
+			page.hankerRoot = World.Child<RectTransform>(page.deets_met, "hanker").gameObject;
+			page.hankerItemSprite = World.Child<Image>(page.hankerRoot, "item");
+			page.currentLocation = World.Child<TextMeshProUGUI>(page.deets_met, "location");
+			page.clubhouse = World.Contained(page.deets_met, "clubhouse");
 		});
 		List<NPCName> townsfolk = NPCLibrary.Get().GetBefriendableNPCs();
 		NPCName pal = townsfolk[townsfolk.Count - 1];
@@ -969,6 +982,11 @@ public class ActivityTests
 		{
 			Assert.True(friends.npcsLbh.uiList.items[i].GetComponent<UI_AlmanacFriend>().notMet.activeSelf);
 		}
+		// J60: the first friend (arah), selected, is drawn beside the list under her name, on her colour.
+		Host.RunFrames(1);
+		Assert.True(friends.deets_met.activeSelf);
+		Assert.Equal("Arah", friends.npcName.text);
+		Assert.Equal(StaticNPCData.Get(pal).npcColors[0], friends.portrait_bg.color);
 		Assert.Equal(UILibrary.GrumboirePage.friends, UI_GrumboireModal.lastPage);
 	}
 

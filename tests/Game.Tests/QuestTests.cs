@@ -339,6 +339,7 @@ public class QuestTests
 		Assert.NotNull(message);
 		string player = InventoryManager.I().PlayerName;
 		Assert.Equal("To: " + player, message.defaultMail.Find("addressPlayer").GetComponent<TMP_Text>().text);
+		Assert.Equal("From: Arah", message.defaultMail.Find("fromwhom").GetComponent<TMP_Text>().text);
 		Assert.Contains("Dear " + player + ", a gift!", message.main.GetComponent<TMP_Text>().text);
 		message.Done();
 		Assert.True(message.main.IsComplete());
