@@ -382,12 +382,14 @@ public class FarmTests
 		Assert.Equal(1, inv.NumberOfThisItem(plamp));
 		Assert.Equal(1, inv.NumberOfThisItem(fertilizer));
 
-		// Picking up the recipe teaches it (RecipeItem goes nowhere but into the known recipes).
+		// Picking up the recipe pops it over the head and teaches it (RecipeItem goes nowhere but
+		// into the known recipes).
 		var learned = Item<RecipeItem>("item-recipe-fertilizedseeds");
 		Assert.Same(ItemLibrary.Get().fabricuterRecipes[1], learned.recipe);
-		inv.Add(learned, 1);
+		InventoryManager.PlayerInventoryGetItem(learned, false);
 		Assert.True(learned.recipe.IsUnlocked());
 		Host.RunFrames(20);
+		Assert.NotNull(Object.FindObjectOfType<SpinAThing>()); // the recipe spinning over the head
 		rows[1].GetComponent<ListBehaviourHandler_Element>().Click();
 		Assert.Equal(0, inv.NumberOfThisItem(fertilizer));
 		Assert.True(Host.RunUntil(() => inv.NumberOfThisItem(seed) == 5, 300));
