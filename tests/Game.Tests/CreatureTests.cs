@@ -961,12 +961,15 @@ public class CreatureTests
 
 	/// <summary>
 	/// A new game with one follower on the herd's trail (its arena hook in the level), with the
-	/// battle's panels and stage registered; the player stands by the herd.
+	/// battle's panels and stage registered; the player stands by the herd, of the rarity the
+	/// day's roll drew for it (common unless given).
 	/// </summary>
-	static SimpleHerder HerdBattleLevel(out PlayerOoblet po)
+	static SimpleHerder HerdBattleLevel(out PlayerOoblet po, OobletSpeciesData.SpeciesVariation.Rarity rarity = OobletSpeciesData.SpeciesVariation.Rarity.common)
 	{
 		NewGame();
 		po = Own(OobletStats.Status.following);
+		RegionLog.ResetHerds_STATIC(); // the day-end re-roll: the trail's shrumbo, of a rarity drawn 359:40:1
+		RegionLog.Get(SceneTag.nullwhereTrail).herdLogs[0].ooblets[0].rarity = rarity;
 		World.RegisterChallengePopups();
 		World.RegisterItemAlert();
 		BattlePanels();
@@ -1059,12 +1062,15 @@ public class CreatureTests
 	// the follower picked and the battle begun, everyone is teleported to the arena and the dance
 	// runs turn by turn (the player's cards played on the wild creature, the AI answering) until
 	// the points decide it; the follower earns XP, which takes it up a level and unlocks its next
-	// move, and the wild one's seed is given. Fleeing this voluntary battle asks first.
-	[Fact]
-	public void J32_HerdBattleIsDancedToTheEndForXPAndTheSeed()
+	// move, and the wild one's seed is given, of its rarity. Fleeing this voluntary battle asks first.
+	[Theory]
+	[InlineData(OobletSpeciesData.SpeciesVariation.Rarity.common, "Common Shrumbo Seed")]
+	[InlineData(OobletSpeciesData.SpeciesVariation.Rarity.unusual, "Unusual Shrumbo Seed")]
+	[InlineData(OobletSpeciesData.SpeciesVariation.Rarity.gleamy, "Gleamy Shrumbo Seed")]
+	public void J32_HerdBattleIsDancedToTheEndForXPAndTheSeed(OobletSpeciesData.SpeciesVariation.Rarity rarity, string seedName)
 	{
 		PlayerOoblet po;
-		BattleHandler battle = ChallengeHerd(HerdBattleLevel(out po));
+		BattleHandler battle = ChallengeHerd(HerdBattleLevel(out po, rarity));
 		// A voluntary battle may be fled: the flee button asks first; the player stays to dance.
 		UI_BattleOobletSelector.instance.FleeButton();
 		Assert.True(Host.RunUntil(() => UI_ConfirmationDialog.instance != null, 60));
@@ -1099,10 +1105,17 @@ public class CreatureTests
 		UI_ConfirmationDialog.instance.Yes();
 		Assert.True(Host.RunUntil(() => UI_DialogueBubble_Player.instance != null && UI_DialogueBubble_Player.instance.scrollingText.IsComplete(), 1200));
 		Confirm();
-		World.TakeRewards(1200);
+		Assert.True(Host.RunUntil(() => UI_JunkGet_Simple.instance != null && !UI_JunkGet_Simple.instance.opening, 1200));
+		Assert.Equal(seedName, UI_JunkGet_Simple.instance.itemName_text.textComponent.text);
+		World.TakeRewards();
 		Assert.True(Host.RunUntil(() => !ManagerSingleton<BattleHandler>.HasInstance, 6000));
-		// The seed is in the bag, and play is back to normal.
-		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).seed));
+		// The seed is in the bag, of the wild one's rarity, and play is back to normal.
+		InventoryCell won = InventoryManager.PlayerInv().itms.Find(c => c.template is SeedItem s && s.associatedCrop == WorldItemManager.CropTag.oobletBulb);
+		Assert.NotNull(won);
+		SeedItem seed = (SeedItem)won.template;
+		Assert.Equal(1, InventoryManager.PlayerInv().NumberOfThisItem(seed));
+		Assert.Equal(OobletSpecies.shrumbo, seed.associatedOoblet);
+		Assert.Equal(rarity, seed.oobletRarity);
 		Assert.False(BattleHandler.currentlyInBattle);
 		Assert.True(OobletManager.I().playerWonLastBattle);
 		Assert.Equal(1, Stats.Statistics.I().GetCountOfAction(Stats.ActionType.winBattle));
