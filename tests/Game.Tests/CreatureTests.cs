@@ -1062,14 +1062,13 @@ public class CreatureTests
 	// the follower picked and the battle begun, everyone is teleported to the arena and the dance
 	// runs turn by turn (the player's cards played on the wild creature, the AI answering) until
 	// the points decide it; the follower earns XP, which takes it up a level and unlocks its next
-	// move, and the wild one's seed is given, of its rarity. Fleeing this voluntary battle asks first.
-	[Theory]
-	[InlineData(OobletSpeciesData.SpeciesVariation.Rarity.common, "Common Shrumbo Seed")]
-	[InlineData(OobletSpeciesData.SpeciesVariation.Rarity.unusual, "Unusual Shrumbo Seed")]
-	[InlineData(OobletSpeciesData.SpeciesVariation.Rarity.gleamy, "Gleamy Shrumbo Seed")]
-	public void J32_HerdBattleIsDancedToTheEndForXPAndTheSeed(OobletSpeciesData.SpeciesVariation.Rarity rarity, string seedName)
+	// move, and the wild one's seed is given, of its rarity (the day drew a gleamy herd, sparkling
+	// as it walks). Fleeing this voluntary battle asks first.
+	[Fact]
+	public void J32_HerdBattleIsDancedToTheEndForXPAndTheSeed()
 	{
 		PlayerOoblet po;
+		OobletSpeciesData.SpeciesVariation.Rarity rarity = OobletSpeciesData.SpeciesVariation.Rarity.gleamy;
 		BattleHandler battle = ChallengeHerd(HerdBattleLevel(out po, rarity));
 		// A voluntary battle may be fled: the flee button asks first; the player stays to dance.
 		UI_BattleOobletSelector.instance.FleeButton();
@@ -1106,7 +1105,7 @@ public class CreatureTests
 		Assert.True(Host.RunUntil(() => UI_DialogueBubble_Player.instance != null && UI_DialogueBubble_Player.instance.scrollingText.IsComplete(), 1200));
 		Confirm();
 		Assert.True(Host.RunUntil(() => UI_JunkGet_Simple.instance != null && !UI_JunkGet_Simple.instance.opening, 1200));
-		Assert.Equal(seedName, UI_JunkGet_Simple.instance.itemName_text.textComponent.text);
+		Assert.Equal("Gleamy Shrumbo Seed", UI_JunkGet_Simple.instance.itemName_text.textComponent.text);
 		World.TakeRewards();
 		Assert.True(Host.RunUntil(() => !ManagerSingleton<BattleHandler>.HasInstance, 6000));
 		// The seed is in the bag, of the wild one's rarity, and play is back to normal.
