@@ -51,9 +51,9 @@ public class CreatureTests
 		return OobletLibrary.Get().GetOobletType(OobletSpecies.shrumbo).defaultStats[0];
 	}
 
-	static PlayerOoblet Own(OobletStats.Status status)
+	static PlayerOoblet Own(OobletStats.Status status, OobletSpeciesData.SpeciesVariation.Rarity rarity = OobletSpeciesData.SpeciesVariation.Rarity.common)
 	{
-		PlayerOoblet po = OobletManager.I().MakePlayerOoblet(ShrumboTemplate(), true);
+		PlayerOoblet po = OobletManager.I().MakePlayerOoblet(ShrumboTemplate(), true, false, rarity);
 		po.stats.status = status;
 		return po;
 	}
@@ -126,8 +126,7 @@ public class CreatureTests
 	public void J31_GleamyFollowerWalksIntoTheLevelWithItsGleam()
 	{
 		NewGame();
-		PlayerOoblet po = OobletManager.I().MakePlayerOoblet(ShrumboTemplate(), true, false, OobletSpeciesData.SpeciesVariation.Rarity.gleamy);
-		po.stats.status = OobletStats.Status.following;
+		PlayerOoblet po = Own(OobletStats.Status.following, OobletSpeciesData.SpeciesVariation.Rarity.gleamy);
 		EnterLevel(SceneTag.playerFarm, scene => new GameObject("tiles").AddComponent<TileInteractor>());
 		Assert.True(FadeInFadeOut.TotallyNotBlack()); // the load completed: the screen faded back in
 		Assert.Equal(1, OobletManager.I().NumberOfFollowBabies());
@@ -308,8 +307,7 @@ public class CreatureTests
 	{
 		NewGame();
 		PlayerOoblet keep = Own(OobletStats.Status.following);
-		PlayerOoblet unusual = OobletManager.I().MakePlayerOoblet(ShrumboTemplate(), true, false, OobletSpeciesData.SpeciesVariation.Rarity.unusual);
-		unusual.stats.status = OobletStats.Status.following;
+		PlayerOoblet unusual = Own(OobletStats.Status.following, OobletSpeciesData.SpeciesVariation.Rarity.unusual);
 		WildlandsPanels();
 		World.RegisterDaySummaryPanels(); // the level-up popup
 		// The challenge BeginNew picks for the day.
@@ -393,8 +391,7 @@ public class CreatureTests
 	public void J34_ScannerResearchesTheFollowerOnce()
 	{
 		NewGame();
-		PlayerOoblet po = OobletManager.I().MakePlayerOoblet(ShrumboTemplate(), true, false, OobletSpeciesData.SpeciesVariation.Rarity.unusual);
-		po.stats.status = OobletStats.Status.following;
+		PlayerOoblet po = Own(OobletStats.Status.following, OobletSpeciesData.SpeciesVariation.Rarity.unusual);
 		World.RegisterItemAlert();
 		World.RegisterPanel<UI_GenericModal>((root, modal) => modal.randomizedColors = new[] { Color.white });
 		World.RegisterRewardPanel();
