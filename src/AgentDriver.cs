@@ -227,7 +227,10 @@ public class AgentDriver : MonoBehaviour
 		// Off the navmesh no route is requested, yet dest is still stored so Update keeps steering
 		// by velocity.
 		if (agent.isOnNavMesh)
-		agent.SetDestination(hook.position);
+		{
+			agent.isStopped = false;
+			agent.SetDestination(hook.position);
+		}
 
 		dest = hook;
 		currentRotationMode = mode;
