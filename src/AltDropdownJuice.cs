@@ -472,8 +472,10 @@ public class AltDropdownJuice : MonoBehaviour
         }
         Image childImage = backing.gameObject.GetComponentInChildren<Image>();
         RectTransform childRectTransform = childImage.rectTransform;
-        // Uses the first legacy Text found in the children, not TMP text.
-        float add = GetComponentInChildren<Text>().text.Length * DataLibrary.Get().textLengthButtonWidthMultiplier / originalWidth;
+        // Uses the first legacy Text found in the children, or the first TMP text if there is none.
+        Text legacyText = GetComponentInChildren<Text>();
+        string label = legacyText != null ? legacyText.text : GetComponentInChildren<TMPro.TMP_Text>().text;
+        float add = label.Length * DataLibrary.Get().textLengthButtonWidthMultiplier / originalWidth;
         Vector2 vector2 = ((RectTransform)transform).sizeDelta;
         vector2.x = originalWidth * add;
         ((RectTransform)transform).sizeDelta = vector2;
