@@ -15,6 +15,8 @@ public class AudioLoopHelper : MonoBehaviour
 	public bool testing;
 	public int testingTimeEitherSide = 1000;
 	string state = "";
+	bool wasPlaying;
+	float lastTime;
 
 
 	public float loopPointInSeconds;
@@ -35,13 +37,18 @@ public class AudioLoopHelper : MonoBehaviour
 		}
 		else
 		{
-			// Also restarts when playback has stopped, so a clip that reaches its real end is
-			// restarted from loopPoint.
-			if (src.timeSamples >= src.clip.samples - samplesChoppedOffEnd || !src.isPlaying)
+			// Also restarts when playback has stopped and the last time read while playing was
+			// within two frames of the clip's real end, so a clip that reaches its real end is
+			// restarted from loopPoint; a source stopped earlier by a caller, or still waiting on a
+			// delayed play, is left alone.
+			bool reachedRealEnd = wasPlaying && !src.isPlaying && src.clip.length - lastTime <= 2f * Mathf.Abs(src.pitch) * Time.unscaledDeltaTime;
+			if ((src.isPlaying && src.timeSamples >= src.clip.samples - samplesChoppedOffEnd) || reachedRealEnd)
 			{
 				src.timeSamples = loopPoint;
 				src.Play();
 			}
+			wasPlaying = src.isPlaying;
+			lastTime = src.time;
 		}
 	}
 
