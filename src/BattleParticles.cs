@@ -145,7 +145,11 @@ public class BattleParticles : ScriptableObject
 			{
 				return Quaternion.LookRotation(-source.forward) * Quaternion.Euler(rotationOffset);
 			}
-			// Both random and identity end here, and rotationOffset is not applied.
+			if (rotation == ParticleRotation.random)
+			{
+				return Random.rotation * Quaternion.Euler(rotationOffset);
+			}
+			// Identity ends here, and rotationOffset is not applied.
 			return Quaternion.identity;
 		}
 
