@@ -293,8 +293,8 @@ public class BattlePlan
 	
 
 	/// <summary>
-	/// spawnJustForBattle is not allocated here. Methods that read it, such as Cancel, GetCenter
-	/// and CreateArrows, see either null or the array left by an earlier plan.
+	/// spawnJustForBattle is allocated here. Only the engaged ooblet (entry 0) already exists in the
+	/// herd; the teammates the herd log adds are spawned just for the battle.
 	/// </summary>
 	public void CreateBattlePlan (OobletStats srcOoblet, HerdLog herd)
 	{
@@ -305,9 +305,11 @@ public class BattlePlan
         battleType = BattleType.voluntaryWild;
         OobletStats[] deck = herd.GetBattleOpponents(srcOoblet);
         plannedOpponents = new BattleableOoblet[deck.Length];
+        spawnJustForBattle = new bool[plannedOpponents.Length];
         for (int i = 0; i < deck.Length; i++)
         {
             plannedOpponents[i] = new BattleableOoblet(deck[i], 1, i == 0 ? BattleableOoblet.BattleOobletType.primaryAgressor : BattleableOoblet.BattleOobletType.wildFriend);
+            spawnJustForBattle[i] = i > 0;
         }
 	}
 
@@ -496,8 +498,8 @@ public class BattlePlan
 
 	public void CreateArrows()
 	{
-		// There are only 3 arrow slots, so more than 3 opponents would overflow this array.
-		sfs = new SimpleFollow[3];
+		// One arrow slot per opponent.
+		sfs = new SimpleFollow[spawnJustForBattle.Length];
 		
 		for (int i = 0; i < spawnJustForBattle.Length; i++)
 		{			
