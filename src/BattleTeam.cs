@@ -299,9 +299,9 @@ public class BattleTeam
         List<MoveInBattle> newDeck = new List<MoveInBattle>();
         foreach (MoveInBattle b in deck)
         {
-            // Every deck entry is read through owner here, so an entry with a null owner (shared
-            // or extra moves) throws.
-            if (b.owner.Stats().dead) { continue; }
+            // Entries with a null owner (shared or extra moves) are kept; only moves of dead
+            // ooblets are dropped.
+            if (b.owner != null && b.owner.Stats().dead) { continue; }
             newDeck.Add(b);
         }
         deck = newDeck;
@@ -381,8 +381,14 @@ public class BattleTeam
         }
         if (sigCount == 1) { forceOneSignature = false; return; }
 
-        // This redeals recursively until the hand has exactly one signature. If the deck can never
-        // give that, it does not end. The hand size passed back in becomes the new base, so turn
+        List<MoveInBattle> deckFiltered = GetFilteredDeck();
+        int deckSigCount = 0;
+        for (int i = 0; i < deckFiltered.Count; i++) { if (deckFiltered[i].move.IsSignature()) { deckSigCount++; } }
+        int nextHandSize = GetHandSize(_handSize, deckFiltered.Count);
+        if (deckSigCount == 0 || nextHandSize == 0 || deckFiltered.Count - deckSigCount < nextHandSize - 1) { return; }
+
+        // This redeals recursively until the hand has exactly one signature. It stops when the
+        // next deal could not give that. The hand size passed back in becomes the new base, so turn
         // bonuses are added again on each retry.
         DealHand(_beats, _handSize);
     }
@@ -487,6 +493,7 @@ public class BattleTeam
     {
         while (ManagerSingleton<BattleHandler>.I().doingSomething) { yield return null; }
         ManagerSingleton<BattleHandler>.I().doingSomething = true;
+        num = Mathf.Clamp(num, 0, teamPoints);
         teamPoints -= num;
         lastTimePointsChanged = Time.time;
 
@@ -575,15 +582,15 @@ public class BattleTeam
 
         foreach (MoveInBattle move in deck)
         {
-            // Only cards not already in hand can be drawn. Asking for more than remain indexes
-            // past the end.
+            // Only cards not already in hand can be drawn. Asking for more than remain draws only
+            // what remains.
             if (hand.Contains(move)) { continue; }
             deckCopy.Add(move);
         }
 
         HelperMonkey.RandomizeList(deckCopy);
 
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < num && i < deckCopy.Count; i++)
         {
             //calculate what type of move it would have been had it been in your hand
             MoveInBattle localMove = deckCopy[i];
