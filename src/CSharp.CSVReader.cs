@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using UnityEngine;
 
@@ -51,7 +52,7 @@ public class CSVReader
 				// convert back.
 				if(int.TryParse(value, out n)) {
 					finalvalue = n;
-				} else if (float.TryParse (value, out f)) {
+				} else if (float.TryParse (value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out f)) {
 					finalvalue = f;
 				}
 				entry[header[j]] = finalvalue;
