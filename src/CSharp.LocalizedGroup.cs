@@ -487,7 +487,8 @@ public class LocalizedGroup : ScriptableObject
                     // Drops the first 8 characters, which is the length of "[useAlt" plus one
                     // separator, and the last character. So "[useAlt:grp/id]" gives "grp/id".
                     result = result.Substring(8, result.Length - 1 - 8);
-                    result = LocalizedGroup.LocalizedElement.Get_FullPath(result).GetLang(l);
+                    LocalizedElement altElement = LocalizedGroup.LocalizedElement.Get_FullPath(result);
+                    result = altElement != null ? altElement.GetLang(l) : "";
                 }
             }
             // This uses the emptiness checked before directives were resolved. A directive that
