@@ -63,7 +63,7 @@ public class ControlSchemeAssetToggler : MonoBehaviour
                 {
                     // Destroying cannot be undone, so a later switch back will not restore these
                     // components.
-                    Destroy(c);
+                    if (enable) { Destroy(c); }
                 }
             }
         }
