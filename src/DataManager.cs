@@ -70,9 +70,7 @@ public class DataManager : ServiceSingleton<DataManager>, IService
         base.OnDestroy();
         if(IsExitingApplication == false && preLoadAssetHandles != null) {
             // Release preloaded assets 
-            foreach(var asset in preLoadAssetHandles) {
-                Addressables.Release(asset);
-            }
+            Addressables.Release(preLoadAssetHandles);
         }
     }
 
