@@ -263,9 +263,13 @@ public class DialogueHelper : MonoBehaviour
             }
 
             voice = data.voiceTag;
-            // Uses the head hook as the sound position; this relies on GetHeadHelper not returning
-            // null for this speaker.
-            soundPos = NPCHeadPosition(node).position;
+            // Uses the head hook as the sound position when the speaker has one; otherwise keeps
+            // the default position.
+            Transform head = NPCHeadPosition(node);
+            if (head != null)
+            {
+                soundPos = head.position;
+            }
             if (node.secondaryNPC != NPCName.nobody)
             {
                 voice = StaticNPCData.Get(node.secondaryNPC).voiceTag;
