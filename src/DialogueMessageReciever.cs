@@ -170,8 +170,8 @@ public class DialogueMessageReciever : MonoBehaviour
 
         switch (which)
         {
-            case "giftA": tagOfAssociatedExportCrate = TownProjectTag.giftBasketA; break;
-            case "giftB": tagOfAssociatedExportCrate = TownProjectTag.giftBasketB; break;
+            case "giftA": tagOfAssociatedExportCrate = TownProjectTag.giftBasketA; isGiftBasket = true; break;
+            case "giftB": tagOfAssociatedExportCrate = TownProjectTag.giftBasketB; isGiftBasket = true; break;
             default:        
                 int exportIndex = int.Parse(which);
                 tagOfAssociatedExportCrate = new TownProjectTag[]
@@ -180,9 +180,6 @@ public class DialogueMessageReciever : MonoBehaviour
                     TownProjectTag.legacy_exportCrateB,
                     TownProjectTag.legacy_exportCrateC
                 }[exportIndex];
-                // The flag is set only on the numeric legacy crate branch, so only those get the
-                // extra token reward. The giftA and giftB branches leave it false.
-                isGiftBasket = true;
                 break;
         }
 
