@@ -53,6 +53,7 @@ public class Door : MonoBehaviour
     void Awake()
     {
         obstacle = GetComponent<NavMeshObstacle>();
+        startPosition_forSlide = transform.localPosition;
         if (obstacle != null)
         {
             obstacle.enabled = true;
@@ -103,9 +104,9 @@ public class Door : MonoBehaviour
         }
         else
         {
-            // Slide mode always tweens to the offset position and ignores rotation, and
-            // startPosition_forSlide is never assigned here.
-            tween = transform.ZKlocalPositionTo(startPosition_forSlide + offset_forSlide, 0.5f).setEaseType(GraphicsLibrary.Get().doorSlideEase);
+            // Slide mode ignores rotation and tweens to the offset position when open, or back to
+            // startPosition_forSlide (captured in Awake) when closed.
+            tween = transform.ZKlocalPositionTo(isOpen ? startPosition_forSlide + offset_forSlide : startPosition_forSlide, 0.5f).setEaseType(GraphicsLibrary.Get().doorSlideEase);
         }
         tween.start();
 
