@@ -78,6 +78,7 @@ public class EventTemplate : ScriptableObject
         for (int i = 0; i < npcSchedules.Length; i++)
         {
             NPCStatus ns = NPCStatus.Get(npcSchedules[i].whom);
+            if (ns == null) { Debug.LogError("Could not get npc status for " + npcSchedules[i].whom.ToString()); continue; }
             overrdNpcStatuses.Add(ns);
             ns.currentSchedule = null;
         }
