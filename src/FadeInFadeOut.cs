@@ -165,11 +165,18 @@ public class FadeInFadeOut : MonoBehaviour
         // lock.
         yield return new WaitForSecondsRealtime(0.125f);
 
-        if (completeDelegate != null)
+        try
         {
-            completeDelegate.Invoke();
-            // Clears the one-shot event so its handlers run only once.
-            completeDelegate = null;
+            if (completeDelegate != null)
+            {
+                completeDelegate.Invoke();
+                // Clears the one-shot event so its handlers run only once.
+                completeDelegate = null;
+            }
+        }
+        catch (Exception e)
+        {
+            DebugGUI.OobletsException("couldn't trigger complete delegate in FadeInFadeOut _ FadeToBlack",e);
         }
         
         if (del != null)
