@@ -50,12 +50,14 @@ public class FindOobletLibrary : ScriptableObject
     public string GetAvailableSpotAndMarkIt(string spotOwner)
     {
         string[] availableSpots = GetSpotsForOwner(spotOwner);
+        if (availableSpots == null || availableSpots.Length == 0)
+            return null;
         if (ManagerSingleton<QuestManager>.I().usedFindSpots == null)
             ManagerSingleton<QuestManager>.I().usedFindSpots = new List<string>();
         string result;
-        // The count covers used spots of every owner. Once it reaches this owner's spot count, a
+        // The count covers used spots of this owner. Once it reaches this owner's spot count, a
         // spot is picked that may repeat and is not recorded.
-        if (ManagerSingleton<QuestManager>.I().usedFindSpots.Count >= availableSpots.Length)
+        if (availableSpots.Count(s => ManagerSingleton<QuestManager>.I().usedFindSpots.Contains(s)) >= availableSpots.Length)
         {
             result = availableSpots[Random.Range(0, availableSpots.Length)];
         }
@@ -68,8 +70,7 @@ public class FindOobletLibrary : ScriptableObject
                 spotsToSelectFromForQuest.Remove(spot);
             }
 
-            // If every spot of this owner is already used while the total count is still lower,
-            // this list is empty and the pick fails.
+            // Only this owner's unused spots remain in this list.
             result = spotsToSelectFromForQuest[Random.Range(0, spotsToSelectFromForQuest.Count)];
 
             ManagerSingleton<QuestManager>.I().usedFindSpots.Add(result);
