@@ -91,8 +91,8 @@ public class FullItemLibrary : ScriptableObject
         List<CollectableItem> itemsList = new List<CollectableItem>();
         for (int i = 0; i < items.Length; i++)
         {
-            // Unlike the furniture scan, this one does not skip null entries.
-            if (items[i].GetType() == typeof(OobletAccessory))
+            // Like the furniture scan, this one skips null entries.
+            if (items[i] != null && items[i].GetType() == typeof(OobletAccessory))
             {
                 itemsList.Add(items[i]);
             }
@@ -214,7 +214,7 @@ public class FullItemLibrary : ScriptableObject
     }
 
     /// <summary>
-    /// The isHair argument is not read; the pick comes from all hair meshes, including facial hair.
+    /// The isHair argument picks head hair when true and facial hair when false.
     /// </summary>
     public HairMeshItem GetRandomHairItem(bool isHair)
     {
@@ -231,7 +231,8 @@ public class FullItemLibrary : ScriptableObject
             hairItems = opts;
         }
         // With no hair items the list is empty and indexing throws.
-        return hairItems[Random.Range(0, hairItems.Count)];
+        var hairOptions = hairItems.Where(x => isHair ? IsHair(x) : IsFacialHair(x)).ToList();
+        return hairOptions[Random.Range(0, hairOptions.Count)];
     }
 
     bool IsHair(HairMeshItem itm)
