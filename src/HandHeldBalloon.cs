@@ -17,7 +17,7 @@ public class HandHeldBalloon : MonoBehaviour
         // The existing first and last transforms are kept as the string's ends; all points between
         // are new objects.
         var upperTransform = lr.lines[0].transforms[0];
-        var lowerTransform = lr.lines[0].transforms[1];
+        var lowerTransform = lr.lines[0].transforms[lr.lines[0].transforms.Length - 1];
 
         lr.lines[0].transforms = new Transform[stringPieces];
 
