@@ -1060,10 +1060,10 @@ public class HelperMonkey : MonoBehaviour
         // With two elements the loop runs once with j forced to 0, so it always swaps. The coin
         // flip beforehand gives each order half the chance.
         if(arr.Length == 2) if(PercentBasedChance(50, 100)) return;
-        // Random.Range with ints excludes its maximum, so j is in 0..i-1 and slot i is always
-        // swapped with an earlier slot.
+        // Random.Range with ints excludes its maximum, so j is in 0..i and slot i may stay in
+        // place. With two elements j is kept at 0 so the coin flip above decides the order.
         for(var i = arr.Length - 1; i > 0; i--) {
-            var j = UnityEngine.Random.Range(0, i);
+            var j = UnityEngine.Random.Range(0, arr.Length == 2 ? i : i + 1);
             var tmp = arr[i];
             arr[i] = arr[j];
             arr[j] = tmp;
@@ -1075,7 +1075,7 @@ public class HelperMonkey : MonoBehaviour
         // Same two-element coin flip as RandomizeBuiltinArray; the list is shuffled in place.
         if(list.Count == 2) if(PercentBasedChance(50, 100)) return;
         for(var i = list.Count - 1; i > 0; i--) {
-            var j = UnityEngine.Random.Range(0, i);
+            var j = UnityEngine.Random.Range(0, list.Count == 2 ? i : i + 1);
             var tmp = list[i];
             list[i] = list[j];
             list[j] = tmp;
@@ -1389,6 +1389,7 @@ public class HelperMonkey : MonoBehaviour
 
     public static Vector2 SreenPointToScaledScreenPoint(Vector3 screenPosition, CanvasScaler canvasScaler)
     {
+        if(canvasScaler == null) return screenPosition;
  
         float resX = canvasScaler.referenceResolution.x;
         float resY = canvasScaler.referenceResolution.y;
@@ -1402,6 +1403,7 @@ public class HelperMonkey : MonoBehaviour
     }
     public static Vector2 ScaledScreenPointToScreenPoint(Vector3 screenPosition, CanvasScaler canvasScaler)
     {
+        if(canvasScaler == null) return screenPosition;
         float resX = canvasScaler.referenceResolution.x;
         float resY = canvasScaler.referenceResolution.y;
         float canvasMatch = canvasScaler.matchWidthOrHeight;
