@@ -59,6 +59,7 @@ public class HerdLog : SaveableClass
         }
         else
         {
+            defeated = false;
             this.Spawn(ohd);
         }
             
@@ -74,7 +75,10 @@ public class HerdLog : SaveableClass
             ooblet.level = 3;
 
             if (ooblet.oobletInWorld != null)
+            {
                 GameObject.Destroy(ooblet.oobletInWorld);
+                ooblet.oobletInWorld = null;
+            }
         }
     }
     public void ForceSpawn(OobletHerdData srcHerd)
