@@ -1272,7 +1272,7 @@ public class InputController : ManagerSingleton<InputController>
         int cachedPrefControllerId = MetaManager.I().GetControllerId();
         // With other controllers ignored, every joystick is disabled and then only the saved id is
         // re-enabled; if that id no longer matches a connected joystick, GetController returns
-        // null and the enable throws.
+        // null and no joystick is enabled.
         if (MetaManager.I().IgnoringOtherControllers())
         {
             // Disable all Joysticks
@@ -1283,7 +1283,11 @@ public class InputController : ManagerSingleton<InputController>
 
             if (ReInput.controllers.Joysticks.Count > 0)
             { // check to make sure the actual controller still exists
-                player.controllers.GetController(ControllerType.Joystick, cachedPrefControllerId).enabled = true;
+                Controller prefController = player.controllers.GetController(ControllerType.Joystick, cachedPrefControllerId);
+                if (prefController != null)
+                {
+                    prefController.enabled = true;
+                }
                 MetaManager.I().RefreshRemappedIcons();
             }
         }
@@ -1845,9 +1849,8 @@ public class InputController : ManagerSingleton<InputController>
                         // with a generator seeded by the element name's first character, so a
                         // given key always gets the same placeholder across frames and sessions.
                         string keyboardName = InputSpritesLibrary.GetActionGlyphEntry(ctr, action, axisRange)?.elementName;
-                        // An empty or missing element name throws here, since the first character
-                        // is read before any check.
-                        System.Random rnd = new System.Random((int)keyboardName[0]);
+                        // An empty or missing element name uses a seed of zero.
+                        System.Random rnd = new System.Random(string.IsNullOrEmpty(keyboardName) ? 0 : (int)keyboardName[0]);
 
                         return InputSpritesLibrary.Get().emptyKeySprites[rnd.Next(0, InputSpritesLibrary.Get().emptyKeySprites.Length)];
                     }
@@ -2051,9 +2054,9 @@ public class InputController : ManagerSingleton<InputController>
 
     public void SetControllerLightColor(Color colorToSet)
     {
-        // The light calls only apply to a DualShock 4; a missing controller throws before the null
-        // check.
-        DualShock4Extension ds4 = Controller().controllers.GetController(ControllerType.Joystick, MetaManager.I().ControllerId()).GetExtension<DualShock4Extension>();
+        // The light calls only apply to a DualShock 4; a missing controller is treated like any
+        // other controller without the extension.
+        DualShock4Extension ds4 = Controller().controllers.GetController(ControllerType.Joystick, MetaManager.I().ControllerId())?.GetExtension<DualShock4Extension>();
         if (ds4 == null)
         {
             return;
@@ -2064,7 +2067,7 @@ public class InputController : ManagerSingleton<InputController>
 
     public void SetControllerFlash(float flashOnTime, float flashOffTime, float flashTime)
     {
-        DualShock4Extension ds4 = Controller().controllers.GetController(ControllerType.Joystick, MetaManager.I().ControllerId()).GetExtension<DualShock4Extension>();
+        DualShock4Extension ds4 = Controller().controllers.GetController(ControllerType.Joystick, MetaManager.I().ControllerId())?.GetExtension<DualShock4Extension>();
         if (ds4 == null)
         {
             return;
