@@ -33,6 +33,10 @@ public class InventoryIconShooter : MonoBehaviour
         endPosition = toPos;
 
         HelperMonkey.I().SpriteSizeClamped(icn, 80);
+
+        speed = globalVel / Vector3.Distance(startPosition, endPosition);
+
+        StartCoroutine(DestroyWhenDone());
     }
 	void Update()
 	{
@@ -70,6 +74,13 @@ public class InventoryIconShooter : MonoBehaviour
         Image root_image = root.GetComponentInChildren<Image>();
         root_image.sprite = image;
         HelperMonkey.I().SpriteSizeClamped(root_image, 80);
+
+        if(reverse)
+        {
+            var temp = startPosition;
+            startPosition = endPosition;
+            endPosition = temp;
+        }
 
         // Start and end must be set first and must differ. Travel takes distance / globalVel
         // seconds, so a distance of 3.4 at 1.7 takes 2 s.
