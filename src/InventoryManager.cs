@@ -839,6 +839,11 @@ public class InventoryManager : ManagerSingleton<InventoryManager>, SaveableClas
                 Player.instance.SetHeightOffsetForWornItem(0);
             }
             PlayerCreator.RemoveWearableMeshes(oldItm);
+            oldItm.wearableProperties.OnUnWear();
+            if (OnItemUnwear != null)
+            {
+                OnItemUnwear(oldItm);
+            }
         }
         wornItems.Add(itm);
         // Size is refreshed after the worn list changes, so the size includes the new item.
@@ -962,8 +967,9 @@ public class InventoryManager : ManagerSingleton<InventoryManager>, SaveableClas
     }
 
     /// <summary>
-    /// This compares empty cells with the largest owned backpack, which GetInventorySize counts
-    /// while any backpack is worn. If that size is unknown (-1), the check always passes.
+    /// For a backpack this compares empty cells with the largest owned backpack, which GetInventorySize counts
+    /// while any backpack is worn. If that size is unknown (-1), the check always passes. Other
+    /// wearables are compared with their own increase.
     /// </summary>
     public bool CanRemoveBackpack(WearableItem itm)
     {
@@ -975,7 +981,7 @@ public class InventoryManager : ManagerSingleton<InventoryManager>, SaveableClas
         else
         {
             //removing it, will it overcap?
-            if (PlayerInv().NumberOfEmptyCells() >= GetLargestBackpackSize())
+            if (PlayerInv().NumberOfEmptyCells() >= (itm.IsBackpack() ? GetLargestBackpackSize() : itm.wearableProperties.increasesInventorySize))
             {
                 return true;
             }
