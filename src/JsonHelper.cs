@@ -23,10 +23,10 @@ public static class JsonHelper
         string tmp = UnityEngine.JsonUtility.ToJson(wrapper, prettyPrint);
         if (removeWrapperJson)
         {
-            // Cuts the 9-character {"Items": prefix and the closing brace; with pretty printing
-            // the leading whitespace and newlines make these offsets cut the text in a different
-            // place.
-            return tmp.Substring(9, tmp.Length - 10);
+            // Cuts everything up to the colon after "Items" and from the closing brace on,
+            // then trims the whitespace that pretty printing leaves around the array.
+            int start = tmp.IndexOf(':') + 1;
+            return tmp.Substring(start, tmp.LastIndexOf('}') - start).Trim();
         }
         return tmp;
     }
