@@ -267,15 +267,14 @@ public class MetaManager : MonoBehaviour, SaveableClass
                 break;
             }
         }
-        // If the stored id is gone, the first connected joystick is adopted and saved, then the
-        // lookup runs again; that second pass always matches, so the recursion ends after one
-        // step.
+        // If the stored id is gone, the first connected joystick is adopted and saved, and its
+        // index in the list, 0, is returned.
         if (indxOfDesiredController == -1)
         {
             if (ReInput.controllers.Joysticks.Count > 0)
             {
                 SetControllerIdTo(ReInput.controllers.Joysticks[0].id);
-                return ControllerIndex();
+                return 0;
             }
             // With no joysticks connected this returns 0 and leaves the stored id unchanged.
             return 0;
@@ -383,8 +382,8 @@ public class MetaManager : MonoBehaviour, SaveableClass
                 switch (success)
                 {
                     case LaundryBear.PlatformServices.StorageResult.Success:
-                        // An empty or unparsable file leaves userPreferences_preLoaded null,
-                        // unlike a missing file, so callers waiting on UserPrefsAreLoaded keep
+                        // An empty file leaves userPreferences_preLoaded null, unlike a missing
+                        // or unparsable file, so callers waiting on UserPrefsAreLoaded keep
                         // waiting.
                         if (json != null && json != "")
                         {
@@ -395,6 +394,7 @@ public class MetaManager : MonoBehaviour, SaveableClass
                             catch
                             {
                                 Debug.LogError("could not parse json");
+                                MakeFreshUserPrefs();
                             }
                         }
                         else
