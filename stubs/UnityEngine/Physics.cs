@@ -42,13 +42,15 @@ namespace UnityEngine
 
 		public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
 
-		// Impulses and velocity changes alter the velocity at once; continuous forces need a
-		// physics step, which does not run here.
+		// Impulses and velocity changes alter the velocity at once; an acceleration is taken as
+		// applied for one physics step (it is added from FixedUpdate). Other forces need a physics
+		// step, which does not run here.
 		public void AddForce(Vector3 force, ForceMode mode)
 		{
 			if (isKinematic) return;
 			if (mode == ForceMode.Impulse) velocity += force / (mass > 0f ? mass : 1f);
 			else if (mode == ForceMode.VelocityChange) velocity += force;
+			else if (mode == ForceMode.Acceleration) velocity += force * Time.fixedDeltaTime;
 		}
 
 		public void AddTorque(Vector3 torque, ForceMode mode)

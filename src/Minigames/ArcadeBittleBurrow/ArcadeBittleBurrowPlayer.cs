@@ -77,9 +77,9 @@ namespace Minigames.ArcadeBittleBurrow
         {
             //// Roll and push sideways from input
             mRigidbody.AddTorque(transform.forward * -moveDirection.x * rollTorque, ForceMode.Acceleration);
-            // VelocityChange applies a per-step impulse that ignores mass, so sideways steering
+            // Acceleration applies a continuous push that ignores mass, so sideways steering
             // responds the same whatever the rigidbody's mass.
-            mRigidbody.AddForce(Vector3.right * moveDirection.x * moveForce, ForceMode.VelocityChange);
+            mRigidbody.AddForce(Vector3.right * moveDirection.x * moveForce, ForceMode.Acceleration);
 
             // Once the player is more than 15 units below the camera, it falls at game speed.
             // Above that line it falls 1.5 times faster so it catches up to the usual screen
