@@ -532,7 +532,8 @@ namespace Minigames.ArcadeGleamyGlider
                 float angle1 = spinner.rotation.eulerAngles.y % 360f;
                 float target1 = target.rotation.eulerAngles.y;
                 float halfLightAngle = GetLightAngle * .5f;
-                return angle1 > target1 - halfLightAngle && angle1 <= target1 + halfLightAngle;
+                float delta = Mathf.DeltaAngle(target1, angle1);
+                return delta > -halfLightAngle && delta <= halfLightAngle;
             }
             else {
                 float angle1 = spinner.position.x;
