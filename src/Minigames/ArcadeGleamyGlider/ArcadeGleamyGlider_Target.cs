@@ -88,6 +88,7 @@ namespace Minigames.ArcadeGleamyGlider
             {
                 StopCoroutine(mIEChangeObjectiveType);
                 mIEChangeObjectiveType = null;
+                mCanChangeObjectiveType = true;
             }
         }
         public void OnPlayerStart()
@@ -115,6 +116,8 @@ namespace Minigames.ArcadeGleamyGlider
             if (mIEChangeObjectiveType != null)
             {
                 StopCoroutine(mIEChangeObjectiveType);
+                mIEChangeObjectiveType = null;
+                mCanChangeObjectiveType = true;
             }
             if (immediately)
             {
