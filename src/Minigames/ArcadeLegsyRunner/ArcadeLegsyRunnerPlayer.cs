@@ -256,7 +256,7 @@ namespace Minigames.ArcadeLegsyRunner
             float laneX = transform.position.x;                      
 
             // No dash when already at an outer lane edge; the loop waits until x exactly equals an
-            // edge, which the clamp in Update can produce.
+            // edge or the target lane, which the clamp and snap in Update can produce.
             if (laneX != ArcadeLegsyRunnerManager.LANE_OFFSET && laneX != -ArcadeLegsyRunnerManager.LANE_OFFSET)
             {
                 if (mLastInputXDir > 0)
@@ -273,10 +273,12 @@ namespace Minigames.ArcadeLegsyRunner
 
                 ServiceSingleton<AudioManager>.I().Play2D(dashSound);
 
+                // Update takes the new lane first, so a dash from rest is not ended at once.
+                yield return mWait;
                 while (true)
                 {
                     laneX = transform.position.x;
-                    if (laneX == ArcadeLegsyRunnerManager.LANE_OFFSET || laneX == -ArcadeLegsyRunnerManager.LANE_OFFSET)
+                    if (laneX == ArcadeLegsyRunnerManager.LANE_OFFSET || laneX == -ArcadeLegsyRunnerManager.LANE_OFFSET || laneX == mLane * ArcadeLegsyRunnerManager.LANE_OFFSET)
                     {
                         break;
                     }
