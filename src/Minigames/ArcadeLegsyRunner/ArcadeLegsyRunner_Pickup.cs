@@ -36,8 +36,8 @@ namespace Minigames.ArcadeLegsyRunner
       private void OnTriggerEnter(Collider other)
       {
          // Its colliders stay on while it waits to be destroyed, so a second touch within
-         // destroyDelay would apply the rewards again.
-         if (other.gameObject.GetComponent<ArcadeLegsyRunnerPlayerCollider>() != null)
+         // destroyDelay is ignored.
+         if (!mIsDestroying && other.gameObject.GetComponent<ArcadeLegsyRunnerPlayerCollider>() != null)
          {
             ServiceSingleton<AudioManager>.I().Play2D(pickupSound, 1f, 1f);
             
