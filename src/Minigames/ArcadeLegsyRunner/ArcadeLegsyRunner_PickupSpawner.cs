@@ -36,7 +36,7 @@ namespace Minigames.ArcadeLegsyRunner
          if (Random.Range(0f, 1f) <= activationChance)
          {
             int chosenIndex = HelperMonkey.RandomIndexFromArray(all.ToArray());
-            GameObject newPickup = Instantiate(all[chosenIndex]);
+            GameObject newPickup = Instantiate(all[chosenIndex], transform);
             newPickup.transform.parent = transform;
          }
       }
