@@ -21,6 +21,7 @@ namespace Minigames.ArcadeWeave
 
         private Collider[] mColliders;
         private IArcadeWeavePickup[] mPickups;
+        private bool mActivated;
 
         void Awake()
         {
@@ -35,12 +36,13 @@ namespace Minigames.ArcadeWeave
 
         private void OnTriggerEnter(Collider other)
         {
-            if (other.gameObject.GetComponent<ArcadeWeavePlayer>() != null)
+            if (!mActivated && other.gameObject.GetComponent<ArcadeWeavePlayer>() != null)
                 OnActivate();
         }
 
         void OnActivate()
         {
+            mActivated = true;
             for (int i = 0; i < disableOnPickup.Length; ++i)
                 disableOnPickup[i].SetActive(false);
 
