@@ -127,6 +127,7 @@ namespace Minigames.MinigameTypesetting
 
 			puzzle.Configure(puzzle.puzzleData);
 			// OnSolve clears puzzle, so OnDestroy only unsubscribes from a puzzle left unsolved.
+			puzzle.OnSolved -= OnSolve;
 			puzzle.OnSolved += OnSolve;
 			ManagerSingleton<UIManager>.I().GetPanel<UI_MinigameTypesetting>().Init(puzzle);
 		}
