@@ -89,8 +89,7 @@ public class ModifiedScrollRect : ScrollRect
          float horizBuffer = horizontalSelectionBuffer / transform.GetComponentInParent<Canvas>().GetComponent<RectTransform>().rect.width;// this is a translation of the map buffer
          float vertBuffer = verticalSelectionBuffer / transform.GetComponentInParent<Canvas>().GetComponent<RectTransform>().rect.height;// this is a translation of the map buffer
 
-         // delta is built here, but the content is positioned from the viewport's screen point
-         // below.
+         // delta is built here and applied to the content's anchored position below.
          if (selectedTop + vertBuffer > viewportTop) // if the ui element is too high above the viewport IN WORLD SPACE
          {
              delta += new Vector3(0, -(selectedTop + vertBuffer - viewportTop), 0);
@@ -100,7 +99,7 @@ public class ModifiedScrollRect : ScrollRect
              delta += new Vector3(0, (viewportBottom - (selectedBottom - vertBuffer)), 0);
          }
 
-         Vector2 pc = RectTransformUtility.WorldToScreenPoint(Camera.main, viewport.localPosition);
+         Vector2 pc = content.anchoredPosition + (Vector2)content.parent.InverseTransformVector(delta);
 
         offsetDisplay = pc;
         Debug.Log(viewport.anchoredPosition);

@@ -318,6 +318,12 @@ namespace UnityEngine
 
 		public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 
+		public Vector3 InverseTransformVector(Vector3 vector)
+		{
+			Vector3 v = m_Parent != null ? m_Parent.InverseTransformVector(vector) : vector;
+			return ParentToLocal(v, false);
+		}
+
 		private Vector3 LocalToParent(Vector3 p, bool translate)
 		{
 			Vector3 s = new Vector3(p.x * m_LocalScale.x, p.y * m_LocalScale.y, p.z * m_LocalScale.z);
