@@ -82,7 +82,7 @@ public class MovingMeshesController : MonoBehaviour {
 
         for (int _i = 0; _i < foundTrees.Length; _i++)
         {
-            // Each tree keeps the world rotation captured at scan time, multiplied into
+            // Each tree keeps the local rotation captured at scan time, multiplied into
             // localRotation; foundRotations must stay index-aligned with foundTrees.
             foundTrees[_i].localRotation = treeRot * foundRotations[_i];
         }
@@ -132,7 +132,7 @@ public class MovingMeshesController : MonoBehaviour {
                 if (_m == _filters[_i].sharedMesh)
                 {
                     _rotors.Add(_filters[_i].transform);
-                    _rots.Add(_filters[_i].transform.rotation);
+                    _rots.Add(_filters[_i].transform.localRotation);
                     // Stops at the first matching mesh so that a tree listed twice in treeMeshes
                     // is added only once.
                     break;
