@@ -563,6 +563,10 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 
 	private void StartWander(bool run)
 	{
+		if (wanderHelper != null)
+		{
+			wanderHelper.End();
+		}
 		GetInteractionHook(out var hk);
 		wanderHelper = new GameObject("wanderHelper").AddComponent<WanderHelper>();
 		wanderHelper.Go(hk, this);
