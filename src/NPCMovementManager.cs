@@ -60,8 +60,8 @@ public class NPCMovementManager : MonoBehaviour
         // Clearing the logged stand point first stops the NPC from being pulled back to its
         // previous spot while it walks.
         NPCStatus.Get(npc).standPoint = null;
-        npcc.WalkToHere(hk.transform, run);
-        while (!npcc.ReachedTarget()) { yield return null; }
+        if (npcc != null) npcc.WalkToHere(hk.transform, run);
+        while (npcc != null && !npcc.ReachedTarget()) { yield return null; }
 
         // The NPC has already walked there, so the hook is applied without snapping or a second
         // walk.
