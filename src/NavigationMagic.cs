@@ -20,6 +20,7 @@ public class NavigationMagic : MonoBehaviour
         if (target == t) return;
         target = t;
         path = new NavMeshPath();
+        StopAllCoroutines();
         StartCoroutine(PulseRoutine());
     }
     /// <summary>
