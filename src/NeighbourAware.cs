@@ -213,7 +213,7 @@ public class NeighbourAware : MonoBehaviour
         // transform and components.
         MeshFilter mf = Instantiate(updateMeshes[0].gameObject).GetComponent<MeshFilter>();
         mf.GetComponent<MeshRenderer>().sharedMaterial = GraphicsLibrary.Get().standardSwatch;
-        mf.transform.SetParent(transform, false);
+        mf.transform.SetParent(transform, true);
         updateMeshes = HelperMonkey.NewPushToArray(updateMeshes, mf);
 
         //Push index
