@@ -155,7 +155,7 @@ public class NewFreeCam : MonoBehaviour
             else {
                 var pos = activeCamera.position;
                 setting.offset = new Vector3((pos - CameraLerp.instance.cameraTarget.position).x, 0, 0);
-                setting.offset.y = pos.y - (pos.y - CameraLerp.instance.cameraTarget.position.y) + setting.height;
+                setting.offset.y = (pos.y - CameraLerp.instance.cameraTarget.position.y) + setting.height;
                 setting.height = 0;
                 // Zoom is stored as a negative distance to the target.
                 setting.zoom = -Vector3.Distance(pos, CameraLerp.instance.cameraTarget.position);
