@@ -23,6 +23,7 @@ public class NewVerticalLerper : MonoBehaviour
     void Start()
     {
         test = new GameObject().transform;
+        lerpedVerticalPosition = _transform.position.y;
     }
 
     private void LateUpdate()
