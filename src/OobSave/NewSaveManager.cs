@@ -338,7 +338,17 @@ namespace OobSave
                 return;
             }
             // This uses compact JSON, unlike the TOC, which is written pretty-printed.
-            string str = JsonUtility.ToJson(asd);
+            string str;
+            try
+            {
+                str = JsonUtility.ToJson(asd);
+            }
+            catch
+            {
+                val.saveIndex--;
+                ClearSavedFiles();
+                throw;
+            }
             try
             {
                 // The TOC entry is updated in memory before the game file is written. The TOC file
