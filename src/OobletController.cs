@@ -831,7 +831,10 @@ public class OobletController : MonoBehaviour
 		{
 			//don't Run HOme
 			DestroyOobletBehavioursExcept(typeof(HomeBuddy));
-			gameObject.AddComponent<HomeBuddy>().Init();
+			var homeBuddy = GetComponent<HomeBuddy>();
+			if (homeBuddy == null)
+				homeBuddy = gameObject.AddComponent<HomeBuddy>();
+			homeBuddy.Init();
 		}
 		OnRunHome?.Invoke();
 
@@ -1019,6 +1022,9 @@ public class OobletController : MonoBehaviour
 		if (reset)
 			if (NavAgent().isOnNavMesh)
 				NavAgent().ResetPath();
+
+		if (NavAgent().isOnNavMesh)
+			NavAgent().isStopped = false;
 
 		NavAgent().SetDestination(pos);
 	}
