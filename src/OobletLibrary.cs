@@ -348,8 +348,9 @@ public class OobletLibrary : ScriptableObject
 			{
 				options.Remove(notThese[i]);
 			}
-			// If notThese removes every option, s is empty and the index below is out of range.
+			// If notThese removes every option, s is empty and none is returned.
 			s = options.ToArray();
+			if (s.Length == 0) return OobletSpecies.none;
 		}
 
 		return s[Random.Range(0, s.Length)];
