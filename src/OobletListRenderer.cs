@@ -23,6 +23,7 @@ public class OobletListRenderer : MonoBehaviour
     public SimpleScroller2 scroller;
     bool useStencilShader = false;
     bool sortByStatus = false;
+    bool pendingFill = false;
     public const float scrollMask_upperPadding = 50f;
     public const float scrollMask_lowerPadding = 0f;
 
@@ -152,9 +153,23 @@ public class OobletListRenderer : MonoBehaviour
             ooblets = ooblets.OrderBy(x => x.status).ToList();
         }
         // Refilling is skipped while this object is inactive; the list keeps showing the old rows
-        // until the next Refresh while active.
+        // until the object is enabled again.
         if (gameObject.activeSelf)
+        {
+            pendingFill = false;
             list.FillList(ooblets.Count);
+        }
+        else
+            pendingFill = true;
+    }
+
+    void OnEnable()
+    {
+        if (pendingFill && ooblets != null)
+        {
+            pendingFill = false;
+            list.FillList(ooblets.Count);
+        }
     }
 
     void SelectOoblet_Index(int index, Transform root) {
@@ -192,7 +207,7 @@ public class OobletListRenderer : MonoBehaviour
         if (gameObject.activeInHierarchy)
         {
             // Assumes uiList.items has at least as many entries as ooblets; a Refresh while
-            // inactive can leave them out of step.
+            // inactive is filled in when the object is enabled.
             for (int i = 0; i < (ooblets == null ? 0 : ooblets.Count); i++)
             {
                 var oob = ooblets[i];
