@@ -674,6 +674,10 @@ public class OobletStats : ScriptableObject, SaveableClass
             if (type == OobletAccessory.AccessoryType.shoes)
             {
                 amt += 1;
+                if (GetRigType() == OobletSpeciesData.RigType.quadStack)
+                {
+                    amt = 4;
+                }
                 if(ooblet.TryGetComponent<OobletController>(out var controller))
                 {
                     controller.SetHeightOffset(0);
@@ -700,12 +704,13 @@ public class OobletStats : ScriptableObject, SaveableClass
                 }
             }
 
-            // p == 0 is the left hook. Clearing never touches back-leg shoe hooks, while placing
-            // uses them for quadStack rigs.
+            // An even p is the left hook. Back-leg shoe hooks are cleared for quadStack rigs, as
+            // placing uses them there.
             for (int p = 0; p < amt; p++)
             {
-                bool isLeftHook = p == 0;
-                Transform hook = GetAccessoryHook(ooblet, type, isLeftHook);
+                bool isLeftHook = p % 2 == 0;
+                bool useBackLeg = p > 1;
+                Transform hook = GetAccessoryHook(ooblet, type, isLeftHook, useBackLeg);
                 if (hook != null)
                 {
                     int childCount = hook.childCount;
