@@ -542,7 +542,7 @@ public class Oobmobile : MonoBehaviour, ICollisionReciever
             }
         }
 
-        if(path.status == NavMeshPathStatus.PathComplete)
+        if(path != null && path.status == NavMeshPathStatus.PathComplete)
         {
             for (int i = 0; i < path.corners.Length; i++)
             {
