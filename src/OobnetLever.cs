@@ -77,7 +77,7 @@ public class OobnetLever : MonoBehaviour, IInteractable
     /// </summary>
     internal bool isFlipped()
     {
-        return handle.localEulerAngles.x > 0;
+        return Mathf.DeltaAngle(0f, handle.localEulerAngles.x) > 0;
     }
 
     public void AnimateOn()
