@@ -7,10 +7,13 @@ public class ParticleQuality : MonoBehaviour
 
     void OnEnable()
     {
-        pc = GetComponent<ParticleSystem>();
-        // The prefab's own limit is captured on each enable, so the ratio is applied to the
-        // current value rather than stacked.
-        startMaxParticles = pc.maxParticles;
+        // The prefab's own limit is captured on the first enable, so the ratio is applied to
+        // that value rather than stacked.
+        if (pc == null)
+        {
+            pc = GetComponent<ParticleSystem>();
+            startMaxParticles = pc.maxParticles;
+        }
 
         SetParticleQuality();
 
