@@ -393,9 +393,10 @@ namespace Patoots
                 if(item.doable)
                 {
                     var currDifficulty = item.difficultyTier;
+                    if (currDifficulty != tier) continue;
 
                     // Weight is copied 20 times per 1.0, so 0.5 gives 10 entries and anything
-                    // below 0.025 gives none. Tier and currDifficulty do not filter the list.
+                    // below 0.025 gives none. Only quests of the requested tier are included.
                     var rounded = Mathf.RoundToInt(item.likelyhoodweight * 20);
                     for (int i = 0; i < rounded; i++)
                     {
