@@ -945,7 +945,7 @@ public class PlaceItemHelper : ManagerSingleton<PlaceItemHelper>
 		// Example: a new placeItem with the ghost still present.
 		if (mf.sharedMesh != placeItem.mesh)
 		{
-			ghostMesh.GetComponent<MeshFilter>().sharedMesh = placeItem.mesh;
+			mf.sharedMesh = placeItem.mesh;
 			ghostMesh.transform.position = rootPoint.position;
 			ghostMesh.transform.rotation = rootPoint.rotation;
 		}
