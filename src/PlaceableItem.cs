@@ -283,9 +283,9 @@ public class PlaceableItem : CollectableItem
 		{
 			if (itemTag == ItemTag.container)
 			{
-				// Both paths return the same result: only furniture on the wall layer counts, with
-				// or without the container tag.
-				return IsFurniture() && layer == PlaceableLayer.wall;
+				// The container tag always counts; without it, only furniture on the wall layer
+				// counts.
+				return true;
 			}
 		}
 		return IsFurniture() && layer == PlaceableLayer.wall;
