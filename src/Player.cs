@@ -1033,7 +1033,8 @@ public class Player : MonoBehaviour, IFollowee
             velo = Vector3.Slerp(mLastVel, velo, desiredDirectionInterpRate * Time.deltaTime);
             
             //the speed
-            slopMod = Mathf.SmoothDamp(slopMod, mTargetSlopeMod, ref curSlopVel, workingSlopeSpeedInc);
+            mSlopeMod = Mathf.SmoothDamp(mSlopeMod, mTargetSlopeMod, ref curSlopVel, workingSlopeSpeedInc);
+            slopMod = mSlopeMod;
             
         }
         
@@ -1617,6 +1618,7 @@ public class Player : MonoBehaviour, IFollowee
 
     float mTargetSlopeMod = 1f;
     float curSlopVel = 0f;
+    float mSlopeMod = 1f;
 
     #endregion
 
