@@ -614,13 +614,17 @@ public class PlayerAnimator : MonoBehaviour, IMoveMode
     public AnimatorOverrideController OverrideController()
     {
         // Built once and wraps the current controller. If the animator's controller is later
-        // replaced, this cached copy still points at the old one.
-        if (overrideController == null)
+        // replaced, a new override controller is built around the replacement and the current
+        // clips are put on it again.
+        if (overrideController == null || animator.runtimeAnimatorController != overrideController)
         {
             overrideController = new AnimatorOverrideController();
             overrideController.runtimeAnimatorController = animator.runtimeAnimatorController;
             overrideController.name = animator.runtimeAnimatorController.name;
             animator.runtimeAnimatorController = overrideController;
+            overrideController[STUB_IDLE] = curIdleClip;
+            overrideController[STUB_ACTION] = curActionClip;
+            overrideController[STUB_LOOPED_ACTION] = curLoopedActionClip;
         }
 
         return overrideController;
