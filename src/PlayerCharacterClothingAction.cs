@@ -129,8 +129,8 @@ public class PlayerCharacterClothingAction : MonoBehaviour
     }
 
     /// <summary>
-    /// Disables every offset joint, including those on inactive children. One failure is logged
-    /// without stopping the rest.
+    /// Disables every offset joint, including those on inactive children, and the arm wiggles. One
+    /// failure is logged without stopping the rest.
     /// </summary>
     public static void RemoveAllJointOffsets(PlayerCreator playerCreator)
     {
@@ -140,6 +140,21 @@ public class PlayerCharacterClothingAction : MonoBehaviour
             try
             {
                 child.enabled = false;
+            }
+            catch(Exception e)
+            {
+                Debug.LogError(e);
+            }
+        }
+        // The arm wiggles are the ones sillyArms adds through ApplyJointWiggly.
+        foreach(var joint in new string[] { "RightForeArm", "LeftForeArm", "RightArm", "LeftArm" })
+        {
+            try
+            {
+                Transform bone = playerCreator.GetBone(joint);
+                NewNewTest wiggle = bone == null ? null : bone.GetComponent<NewNewTest>();
+                if (wiggle != null)
+                    wiggle.enabled = false;
             }
             catch(Exception e)
             {
