@@ -151,7 +151,7 @@ public class PlayerInteraction
             //insert hotbar item name
             InventoryCell hotbar = InventoryManager.I().SelectedHotbarItem();
             // Reads the current hotbar selection, not the cell stored on this interaction.
-            string cellname = hotbar.IsEmpty() ? "" : hotbar.template.DisplayName(false);
+            string cellname = (hotbar == null || hotbar.IsEmpty()) ? "" : hotbar.template.DisplayName(false);
             s = s.Replace("[HOTBAR]", cellname);
         }
         else
@@ -246,7 +246,7 @@ public class PlayerInteraction
             return StandRequirement.none;
         }
 
-        if (hotbarItem.IsPlaceable())
+        if (hotbarItem != null && hotbarItem.IsPlaceable())
         {
             return StandRequirement.none;
         }
