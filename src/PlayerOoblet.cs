@@ -68,6 +68,7 @@ public class PlayerOoblet : SaveableClass
 
     public void BePet(bool animate = false, UIOoblet uiOoblet=null)
     {
+        petToday = true;
         // A UI ooblet must be supplied whenever animate is true, since it is used without a null
         // check.
         if (animate)
