@@ -1263,6 +1263,7 @@ public class PlayerShopManager : ManagerSingleton<PlayerShopManager>, SaveableCl
             return;
         }
 
+        bool turnedAwayBuyer = false;
         foreach (CustomerState customer in peopleInShop)
         {
             if (!customer.IsLeavingOrBuying())
@@ -1282,11 +1283,16 @@ public class PlayerShopManager : ManagerSingleton<PlayerShopManager>, SaveableCl
                     StopCoroutine(customer.currentCoroutine);
                 }
 
+                turnedAwayBuyer = true;
                 CustomerImpatientLeave(customer);
             }
         }
 
-        TryClosingFadeout();
+        // CustomerImpatientLeave already tries the fadeout once the last buyer is turned away.
+        if (!turnedAwayBuyer)
+        {
+            TryClosingFadeout();
+        }
     }
 
     public void TryClosingFadeout()
@@ -2005,8 +2011,8 @@ public class PlayerShopManager : ManagerSingleton<PlayerShopManager>, SaveableCl
         {
             checkoutQueue.Add(customer);
             // The new customer walks to the register point matching their queue position;
-            // registerPoints has three, so a fourth queued customer would index past the end.
-            customer.currentCoroutine = StartCoroutine(GrabItemAndMove(customer, registerPoints[checkoutQueue.Count - 1], furnitureData));
+            // customers beyond the last point share the last one.
+            customer.currentCoroutine = StartCoroutine(GrabItemAndMove(customer, registerPoints[Mathf.Clamp(checkoutQueue.Count - 1, 0, registerPoints.Length - 1)], furnitureData));
         }
         else
         {
@@ -2014,7 +2020,7 @@ public class PlayerShopManager : ManagerSingleton<PlayerShopManager>, SaveableCl
             {
                 checkoutQueue.Add(customer);
             }
-            MoveRightToRegister(customer, registerPoints[checkoutQueue.Count - 1]);
+            MoveRightToRegister(customer, registerPoints[Mathf.Clamp(checkoutQueue.IndexOf(customer), 0, registerPoints.Length - 1)]);
         }
     }
 
