@@ -175,6 +175,7 @@ public class PlayerTriggerMeshToggle : MonoBehaviour
             }
         }
 
+        var enableKeys = new HashSet<string>();
         for (int i = 0; i < enableOnTrigger.Length; i++)
         {
             var mesh = enableOnTrigger[i];
@@ -182,6 +183,7 @@ public class PlayerTriggerMeshToggle : MonoBehaviour
             for (int j = 0; j < mats.Length; j++)
             {
                 var key = $"{mesh.GetInstanceID()}_{j}";
+                enableKeys.Add(key);
                 mats[j] = mFadeMats[key];
             }
             mesh.materials = mats;
@@ -214,10 +216,10 @@ public class PlayerTriggerMeshToggle : MonoBehaviour
             {
                 var mat = kvp.Value;
                 var curColor = mat.GetColor(colorPropId);
-                // Fades toward 0 when entering and back to the stored alpha when leaving; every
-                // material shares one start value.
-                curAlpha = Mathf.Lerp(start, defaultAlphaValues[kvp.Key] * target, comp);
-                curColor.a = curAlpha;
+                // curAlpha is how far disableOnTrigger is shown, so enableOnTrigger takes the rest:
+                // the group being hidden fades toward 0 and the one being shown to its stored alpha.
+                curAlpha = Mathf.Lerp(start, target, comp);
+                curColor.a = defaultAlphaValues[kvp.Key] * (enableKeys.Contains(kvp.Key) ? 1f - curAlpha : curAlpha);
                 mat.SetColor(colorPropId, curColor);
             }
 
