@@ -963,14 +963,15 @@ public class QuestManager : ManagerSingleton<QuestManager>, SaveableClass
         }
 
         List<DailyChallengeTemplate> selected = new List<DailyChallengeTemplate>();
+        List<int> selectedDifficulty = new List<int>();
 
         HelperMonkey.RandomizeList(possible);
 
         for (int i = 0; i < maxPoss; i++)
         {
             // Slot i wants a template that supports difficulty i+1, and the same template is never
-            // picked twice. The loops below read selected[i] for all three slots, so a slot with
-            // no match leaves selected too short.
+            // picked twice. A slot with no match is skipped, and only the filled slots become
+            // challenges.
             int number = i + 1;
 
             for (int j = 0; j < possible.Count; j++)
@@ -980,18 +981,19 @@ public class QuestManager : ManagerSingleton<QuestManager>, SaveableClass
                 {
                     Debug.Log("found");
                     selected.Add(possible[j]);
+                    selectedDifficulty.Add(number);
                     break;
                 }
             }
         }
 
-        var newArr = new DailyChallenge[maxPoss];
+        var newArr = new DailyChallenge[selected.Count];
 
         for (int i = 0; i < newArr.Length; i ++)
         {
             newArr[i] = new DailyChallenge();
             newArr[i].template = selected[i];
-            newArr[i].difficulty = i + 1;
+            newArr[i].difficulty = selectedDifficulty[i];
 
             // The target is the template's count for this difficulty, or -1 when that difficulty
             // is not listed.
