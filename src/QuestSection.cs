@@ -222,7 +222,7 @@ public class QuestSection : MonoBehaviour
             }
 
             SubQuest firstIncompleteSubQuest = firstIncompleteSubQuestIndex == -1 ? null : quest.SubQuests()[firstIncompleteSubQuestIndex];
-            string concatenatedString = firstIncompleteSubQuest.SubQuestDescription(quest, quest.subquestStatuses[firstIncompleteSubQuestIndex], false);
+            string concatenatedString = firstIncompleteSubQuest == null ? "err" : firstIncompleteSubQuest.SubQuestDescription(quest, quest.subquestStatuses[firstIncompleteSubQuestIndex], false);
 
             if (quest.findOobSpecies != OobletSpecies.none)
             {
