@@ -291,6 +291,7 @@ public class RegionLog : ScriptableObject,SaveableClass
                         nonTimidOnes.Add(herdLogs[i]); }
                 // Random.Range with ints excludes the upper bound, so idx is always a valid index
                 // when the list has entries.
+                if (nonTimidOnes.Count == 0) return;
                 var idx = Random.Range(0, nonTimidOnes.Count);
                 var herdLog = nonTimidOnes[idx];
                 //i already narrowed down the list so i know this isnt a timid herd, now go ahead
