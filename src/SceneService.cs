@@ -72,6 +72,18 @@ public class SceneService : MonoBehaviour, IService
 	private void SceneManager_sceneUnloaded(Scene scene)
 	{
 		m_sceneInstances.Remove(scene.name);
+		List<string> staleKeys = new List<string>();
+		foreach (KeyValuePair<string, SceneInstance> entry in m_sceneInstances)
+		{
+			if (entry.Value.Scene == scene)
+			{
+				staleKeys.Add(entry.Key);
+			}
+		}
+		foreach (string key in staleKeys)
+		{
+			m_sceneInstances.Remove(key);
+		}
 	}
 
 	public void LoadScene(string path, LoadSceneMode mode)
