@@ -26,6 +26,7 @@ public class ScurryHelper : MonoBehaviour
 	public const float minSpeed = 5;
 	public const float maxSpeed = 10;
 	Transform scurrySpot;
+	Transform pathTarget;
 	public void Go(InteractionHook hk, NPCController n)
 	{
 		// Rotation mode is set to none so the driver doesn't turn the critter while this script
@@ -192,10 +193,11 @@ public class ScurryHelper : MonoBehaviour
 		}
 		else
 		{
-			if (!Agent().hasPath)
+			if (!Agent().hasPath || pathTarget != target)
 			{
-				// A path is set only when none exists, so the destination isn't recomputed every
-				// frame.
+				// A path is set only when none exists or the target changed, so the destination
+				// isn't recomputed every frame.
+				pathTarget = target;
 				Agent().SetDestination(target.position);
 			}
 		}
