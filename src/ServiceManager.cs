@@ -564,8 +564,7 @@ public class ServiceManager : MonoBehaviour, IService
             return;
         }
 
-        // Only Success and NotFound are handled here; any other result never invokes
-        // existsCallback, so the save waiting on it never completes.
+        // Any result other than found or not found ends the check as a failure.
         m_storage.DirectoryExists(folder, (result) =>
         {
             switch (result)
@@ -575,6 +574,9 @@ public class ServiceManager : MonoBehaviour, IService
                     break;
                 case StorageResult.NotFound:
                     EnsureDirectoryExists(folder, folder, existsCallback);
+                    break;
+                default:
+                    existsCallback?.Invoke(false);
                     break;
             }
         });
