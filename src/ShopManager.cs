@@ -262,6 +262,7 @@ public class ShopManager : ManagerSingleton<ShopManager>, SaveableClass
             nullwhereShop,
             wilbaShop,
             halloweenEventShop,
+            festiveEventShop,
             bunglecorpShop,
             arcadeTokenShop,
             portforwardPrizesShop,
@@ -329,7 +330,7 @@ public class ShopManager : ManagerSingleton<ShopManager>, SaveableClass
         Debug.Log("loading " + shop.name);
         ShopInventory.ShopItem[] items = shop.GetTodaysItems();
         Debug.Log((items == null) ? "todays items null" : "todays items length = " + items.Length);
-        for (int i = 0; i < items.Length; i++)
+        for (int i = 0; items != null && i < items.Length; i++)
         {
             if (items[i] == null) { Debug.Log("color=red>item is null</color>"); continue; }
             // The item's index in today's list picks the matching purchase hook, so item order
@@ -502,7 +503,7 @@ public class ShopManager : ManagerSingleton<ShopManager>, SaveableClass
             case PurchaseDisplayType.potion:
                 toSell = CreateSimple(item.item, hk.transform);
                 // Potions reuse the simple mesh but always swap in the shared potion material.
-                toSell.GetComponent<Renderer>().sharedMaterial = GraphicsLibrary.Get().potionMaterial;
+                if (toSell != null) { toSell.GetComponent<Renderer>().sharedMaterial = GraphicsLibrary.Get().potionMaterial; }
                 break;
 
             case PurchaseDisplayType.otug:
