@@ -98,6 +98,11 @@ public class ShopRegisterInteractor : MonoBehaviour, IInteractable
     public void CheckoutCustomer(PlayerInteraction i)
     {
         CustomerState customer = GetWaitingCustomer();
+        if (customer == null)
+        {
+            NoCustomer(i);
+            return;
+        }
 
         Player.instance.SetPathTargetWithFixedOrientation(goIntoHere.position, goIntoHere.position + goIntoHere.forward);
 
