@@ -354,6 +354,7 @@ public class SimpleHerder : OobletBehaviour, IDynamicInteractable
         }
         else
         {
+            OC().NavAgent().isStopped = false;
             if (!OC().NavAgent().hasPath)
             {
                 OC().NavAgent().destination = targ;
