@@ -296,12 +296,12 @@ public class SleeperBed : MonoBehaviour, IInteractable
             }
         }
 
-        // Without hooks it falls back to the bed's own transform; sleepHook stays null in that
+        // Without hooks it falls back to the bed's own transform for every hook in that
         // fallback.
         if (hooks.Length == 0)
         {
             DebugGUI.OobletsException($"Sleep hooks not configured for prefab: {name}", new System.Exception(), true);
-            result = new SleepHook(){finalPositionHook = transform, wakeupHook = transform};
+            result = new SleepHook(){finalPositionHook = transform, wakeupHook = transform, sleepHook = transform};
         }
         else if(result == null)
         {
