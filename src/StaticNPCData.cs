@@ -176,7 +176,7 @@ public class StaticNPCData : ScriptableObject
     /// <summary>
     /// Reads index 1, the no message.
     /// </summary>
-    public string hankerMessage_no { get { if (hankerMessages == null || hankerMessages.Length ==0) return ""; return TextObject.Create("staticNPCData/hankerMessage_no_" + npc.ToString(), hankerMessages[1]).ToString(); } }
+    public string hankerMessage_no { get { if (hankerMessages == null || hankerMessages.Length < 2) return ""; return TextObject.Create("staticNPCData/hankerMessage_no_" + npc.ToString(), hankerMessages[1]).ToString(); } }
     public string stickerMessage;
     public string stickerMessage_obj {
         get {
@@ -190,13 +190,13 @@ public class StaticNPCData : ScriptableObject
 
     /// <summary>
     /// Picking a reward also logs it as given, so a second call for the same NPC skips it unless it
-    /// is evergreen. Returns null from the library when nothing is left, and the log call would
-    /// then throw.
+    /// is evergreen. Returns null when the library has nothing left.
     /// </summary>
     public static StickerRewardLibrary.StickerReward GetFriendshipReward(NPCName whose)
     {
         StickerRewardLibrary.StickerReward r = StickerRewardLibrary.Get().GetStickerReward(whose);
-        r.IsBeingGiven_LogPlease();
+        if (r != null)
+            r.IsBeingGiven_LogPlease();
         return r;
     }
     
