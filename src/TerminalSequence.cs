@@ -149,7 +149,7 @@ public class TerminalSequence : MonoBehaviour
         }
         // If there are no entries the text components are still null and this loop throws on its
         // first blink.
-        bool endBlink = true;
+        bool endBlink = textComponent == null || textComponent.text.Contains(whiteDash);
         while (true)
         {
             yield return new WaitForSecondsRealtime(blinkSpeed);
