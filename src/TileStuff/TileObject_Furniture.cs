@@ -176,7 +176,10 @@ namespace TileStuff
         /// </summary>
         void DirectDeposit(PlayerInteraction i)
         {
-            if (contents != null && !contents.CanAcceptItem(i.hotbarItem.template, 1))
+            // Contents are created lazily, on the first deposit into a fresh container.
+            if (contents == null)
+                InitContents();
+            if (!contents.CanAcceptItem(i.hotbarItem.template, 1))
             {
                 if(i.hotbarItem.template.canBeTransferedToOtherInventory == false)
                     ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init_CenterOfScreen("Item cannot be moved!");
@@ -185,9 +188,6 @@ namespace TileStuff
 
                 return;
             }
-            // Contents are created lazily, on the first deposit into a fresh container.
-            if (contents == null)
-                InitContents();
                 
             // The template is read before ConsumeOne, because consuming the last one may empty the
             // hotbar slot.
@@ -296,6 +296,12 @@ namespace TileStuff
         public UnityEngine.GameObject renderedObject;
         public void RemoveInteraction(PlayerInteraction i)
         {
+            if (HasContents())
+            {
+                ServiceSingleton<AudioManager>.I().PlaySequence(AudioLibrary.Get().cannotRemoveItemSound);
+                ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init(UI_ErrorTip.removeItemsFirst.ToString(), -1, false, true, true);
+                return;
+            }
             this.Remove(true);
         }
         /// <summary>
@@ -392,14 +398,14 @@ namespace TileStuff
 
         /// <summary>
         /// Returns false if any footprint cell has no tile or is already occupied. On an occupied
-        /// cell it releases the cells on tile t and returns at once; it does not mark any tile as
-        /// furniture for that attempt.
+        /// cell it releases the cells taken earlier, restores their tile status, and returns at once.
         /// </summary>
         public bool OccupyAppropriateTiles()
         {
             Quaternion q = Quaternion.Euler(0, 90 * rot, 0);
             var info = ItemLibrary.Get().GetFootprint(item.size_n);
             Vector3[] arr = new Vector3[info.relativeTilePositions.Length];
+            TileStatus[] prevStatus = new TileStatus[arr.Length];
             for (int i = 0; i < arr.Length; i++)
             {
                 arr[i] = q * new Vector3(info.relativeTilePositions[i].x, 0, info.relativeTilePositions[i].y);
@@ -414,13 +420,16 @@ namespace TileStuff
                 }
                 if (!t.OccSubTile(arr[i], this, item.layer))
                 {
-                    // The rollback uses tile t for every cell position in the footprint.
-                    for (int j = 0; j < arr.Length; j++)
+                    // The rollback releases each earlier cell on its own tile, newest first.
+                    for (int j = i - 1; j >= 0; j--)
                     {
-                        t.DeOccSubTile(arr[j], item.layer);
+                        TileData prev = ManagerSingleton<TileManager>.I().FindTile(scene, arr[j]);
+                        prev.DeOccSubTile(arr[j], item.layer);
+                        prev.status = prevStatus[j];
                     }
                     return false;
                 }
+                prevStatus[i] = t.status;
                 t.status = TileStatus.furniture;
             }
             return true;
