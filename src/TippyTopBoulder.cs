@@ -276,6 +276,7 @@ public class TippyTopBoulder : MonoBehaviour, IInteractable, IRepeatActionHelper
         // The result is saved before spawning, so a reload spawns the same reward again.
         mSaveContext.lastUsedDay = ServiceSingleton<GameManager>.I().day;
         mSaveContext.spawnedID = (int)res;
+        mSaveContext.herdDefeated = false;
 
         switch (res)
         {
