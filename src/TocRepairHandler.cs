@@ -66,7 +66,10 @@ public class TocRepairHandler : MonoBehaviour
 	    for (int i = 0; i < tocRepairer.saveFiles.Count; i++)
 	    {
 		    tocRepairer.saveFiles[i].GetNewest();
-		    newToc.saveGames.Add(tocRepairer.saveFiles[i].GenerateTocEntry());
+		    if (tocRepairer.saveFiles[i].newestData != null)
+		    {
+			    newToc.saveGames.Add(tocRepairer.saveFiles[i].GenerateTocEntry());
+		    }
 	    }
 
 	    OobletsTOCHolder.I().toc = newToc;
@@ -80,11 +83,13 @@ public class TocRepairHandler : MonoBehaviour
 		for (int i = 0; i < directories.Length; i++)
 		{
 			string directory = directories[i];
+			int dirIndex = i;
 			Services.ServiceManager.GetFiles(directory, pathsToIndividualAutoSaves =>
 				{
 					for (int j = 0; j < pathsToIndividualAutoSaves.Length; j++)
 					{
 						string pathToIndividualAutoSave = pathsToIndividualAutoSaves[j];
+						int fileIndex = j;
 						Services.ServiceManager.LoadFileAsync(pathToIndividualAutoSave, (result, content) =>
 							{
 								if (result == StorageResult.Success)
@@ -99,9 +104,9 @@ public class TocRepairHandler : MonoBehaviour
 								}
 
 								// Completion is marked by the callback for the last file of the
-								// last directory, so it assumes callbacks run in order; i and j
-								// are the loop variables as captured by the lambda.
-								if (i == directories.Length - 1 && j == pathsToIndividualAutoSaves.Length - 1)
+								// last directory, so it assumes callbacks run in order; dirIndex and
+								// fileIndex are per-iteration copies of the loop variables.
+								if (dirIndex == directories.Length - 1 && fileIndex == pathsToIndividualAutoSaves.Length - 1)
 								{
 									repairToc_collectionDone = true;
 								}
@@ -274,7 +279,7 @@ public class TocRepairHandler : MonoBehaviour
 		public void GetNewest()
 		{
 			// Picks the data with the highest saveIndex; if no data has a readable meta save,
-			// selectedIndex stays -1 and the lookup below throws.
+			// selectedIndex stays -1 and newestData is left null.
 			int selectedIndex = -1;
 			int newestSaveIndex = -1;
 			for (int i = 0; i < datas.Count; i++)
@@ -290,7 +295,7 @@ public class TocRepairHandler : MonoBehaviour
 			// saveIndex counts up without wrapping; modulo gives the slot, e.g. 17 with 5 saves
 			// per slot is slot 2.
 			newest = newestSaveIndex % Services.ServiceManager.GetNumberOfSavesPerSlot();
-			newestData = datas[selectedIndex];
+			newestData = selectedIndex >= 0 ? datas[selectedIndex] : null;
 		}
 	}
 }
