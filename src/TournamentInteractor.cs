@@ -94,11 +94,16 @@ public class TournamentInteractor : MonoBehaviour, IInteractable
         // Built while the screen is black, so the preview scene and camera switch are not seen as
         // they happen.
         CreateBattlePlan();
+        if (battlePlan == null)
+        {
+            NormalView();
+            yield return StartCoroutine(FadeIn(0f));
+            yield break;
+        }
         yield return StartCoroutine(FadeIn(1f));
 
         UI_ConfirmationDialog confirmation = ManagerSingleton<UIManager>.I().GetPanel<UI_ConfirmationDialog>();
-        // The confirmation reads battlePlan; if NextBattle returned -1, this is whatever plan was
-        // built last, or null.
+        // The confirmation reads battlePlan, which is the plan just built above.
         confirmation.Init(battlePlan.GetMsg(), -300f);
         UI_ConfirmationDialog.instance.action += LaunchBattlePlanner;
         UI_ConfirmationDialog.instance.cancelAction += CancelTournamentBattle;
@@ -132,6 +137,7 @@ public class TournamentInteractor : MonoBehaviour, IInteractable
 
     private void CreateBattlePlan()
     {
+        battlePlan = null;
         int b = Tournament.Get().NextBattle();
         // -1 from NextBattle means no battle is due, so no plan is built and the camera stays put.
         if (b == -1) return;
