@@ -91,7 +91,7 @@ namespace TownProjects
             if (useConditions)
             {
                 // Conditions replace the default rule of showing only while active or activeSeen.
-                return conditions.Contains(status);
+                return conditions.Contains(status) != inverseConditions;
             }
             return status == TownProjectStatus.active || status == TownProjectStatus.activeSeen;
         }
