@@ -305,9 +305,9 @@ public class UIManager : ManagerSingleton<UIManager>
 
 	public Camera UICam()
 	{
-		// Once the camera is instanced, a destroyed camera is returned as null here instead of
-		// being recreated.
-		if (camInstanced == true) { return uiCam; }
+		// Once the camera is instanced it is returned as is, unless it was destroyed, in which
+		// case it is recreated.
+		if (camInstanced == true && uiCam != null) { return uiCam; }
 
 		if (uiCam == null)
 		{
