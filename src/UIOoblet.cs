@@ -155,7 +155,7 @@ public class UIOoblet : MonoBehaviour
     public void ParticleEffect(GameObject effect)
 	{
         GameObject g = Instantiate(effect, uiOoblet.transform.position, uiOoblet.transform.rotation);
-        Transform[] k = GetComponentsInChildren<Transform>();
+        Transform[] k = g.GetComponentsInChildren<Transform>();
         g.layer = 5;
         for (int i = 0; i < k.Length; i++)
         {
