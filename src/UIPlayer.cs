@@ -90,8 +90,8 @@ public class UIPlayer : MonoBehaviour
     public void ParticleEffect(GameObject effect)
     {
         GameObject ep = Instantiate(effect, playerCreator.spine2Hook.position, playerCreator.transform.rotation) as GameObject;
-        var transforms = GetComponentsInChildren<Transform>();
-        // Only the effect root is set to layer 5; the loop relayers this object's own children.
+        var transforms = ep.GetComponentsInChildren<Transform>();
+        // The effect root and its children are set to layer 5.
         ep.layer = 5;
         for (int i = 0; i < transforms.Length; i++)
         {
