@@ -30,9 +30,8 @@ public class UI_AlmanacMain : UI_Panel, IRecordInstance
 	public void Init()
 	{
 		StartCoroutine(MakePortrait());
-		quests = QuestManager.I().quests;
-		// The placeholder is turned on for no quests but never turned off here, and FillList below
-		// still reads quests.Count.
+		quests = QuestManager.I().quests ?? new List<QuestStatus>();
+		// The placeholder is turned on for no quests but never turned off here.
 		if (quests == null || quests.Count == 0) noQuests.SetActive(true);
 		foreach (TMPro.TMP_Text txt in playerName)
 		{
