@@ -409,7 +409,7 @@ public class UI_BattleOobletSelector : UI_Panel, IRecordInstance
         {
             yield return null;
         }
-        if(!on)
+        if(!on && !cg.interactable)
         {
 
             cg.gameObject.SetActive(false);
