@@ -61,6 +61,7 @@ public class UI_DecorModeTooltips : UI_Panel, IRecordInstance
 		storeTooltip.SetActive(false);
 		rotateTooltip.SetActive(false);
 		placeTooltip.SetActive(false);
+		if (!PlaceItemHelper.HasInstance) return;
 		switch (PlaceItemHelper.I().mode) {
 			case PlaceItemHelper.EditMode.select:
 				if (PlaceItemHelper.I().selectionCandidate != null) {
