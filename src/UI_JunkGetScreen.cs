@@ -179,6 +179,7 @@ public class UI_JunkGetScreen : UI_Panel, IRecordInstance
 
 	public void GetItems()
 	{
+		gimmeButton.gameObject.SetActive(false);
 		StartCoroutine(GetItemsRoutine());
 	}
 		
