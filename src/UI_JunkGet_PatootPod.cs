@@ -35,6 +35,8 @@ public class UI_JunkGet_PatootPod : UI_Panel, IRecordInstance
 
 	public TMP_Text[] headerTexts;
 
+	bool gettingItems;
+
 	public ContainedText itemName_text;
 
 	public void RecordInstance ()
@@ -144,10 +146,11 @@ public class UI_JunkGet_PatootPod : UI_Panel, IRecordInstance
 
 	public void GetItems ()
 	{
-		if (opening || closing) {
+		if (opening || closing || gettingItems) {
 			return;
 		}
 
+		gettingItems = true;
 		StartCoroutine (GetItemsRoutine ());
 	}
 
