@@ -27,6 +27,7 @@ public class UI_JunkGet_Simple : UI_Panel, IRecordInstance {
     public Action onClose;
     public TMP_Text[] headerTexts;
     bool spin = false;
+    bool gettingItem = false;
     List<Reward> customUnlocks;
     bool addToInventory;
     public GameObject recipePrefab;
@@ -563,7 +564,7 @@ public class UI_JunkGet_Simple : UI_Panel, IRecordInstance {
     /// twice mid-transition.
     /// </summary>
     public void GetItems() {
-        if (opening || closing) {
+        if (opening || closing || gettingItem) {
             return;
         }
         StartCoroutine(GetItemsRoutine());
@@ -607,11 +608,13 @@ public class UI_JunkGet_Simple : UI_Panel, IRecordInstance {
             yield break;
         } else {
         
+            gettingItem = true;
             GetItem(items[showingIndex]);
             showingIndex++;
             // The 0.3 s real-time pause paces the change to the next reward, and it keeps working
             // while the game is paused.
             yield return new WaitForSecondsRealtime(0.3f);
+            gettingItem = false;
             if (showingIndex >= numberOfItems) {
                 CloseJunkGet();
             } else {
