@@ -160,7 +160,7 @@ public class UI_LinearMeter : MonoBehaviour
         // At full value p equals the last index, so it stays on the last pair with t 1.
         if (a > colors.Length - 2)
         {
-            a = colors.Length - 2;
+            a = Mathf.Max(colors.Length - 2, 0);
             lerpT = 1;
         }
         else
@@ -168,7 +168,7 @@ public class UI_LinearMeter : MonoBehaviour
             lerpT = p % 1;
         }
 
-        int b = a + 1;
+        int b = Mathf.Min(a + 1, colors.Length - 1);
 
         Color chosen = Color.Lerp(colors[a], colors[b], lerpT);
         meterImg.color = Color.Lerp(chosen, Color.white, overlayWhite);
