@@ -73,19 +73,27 @@ public class UI_NewReconstitooter : UI_Panel, IRecordInstance
         r = RegionData.ReconstitooterData.Get(rec.identifier);
 
         // The submit delegate is added before invRend.Init and the others after it; every Init
-        // adds each delegate again without removing it.
+        // removes each delegate before adding it again.
+        invRend.lbh.submitDelegate -= this.ClickedOnInventoryCell;
         invRend.lbh.submitDelegate += this.ClickedOnInventoryCell;
         invRend.Init();
+        invRend.lbh.selectDelegate -= SelectCell_Inventory;
         invRend.lbh.selectDelegate += SelectCell_Inventory;
+        invRend.lbh.renderDelegate -= this.SecondaryRenderCell;
         invRend.lbh.renderDelegate += this.SecondaryRenderCell;
 
+        processingLbh.renderDelegate -= this.RenderProcessingItems;
         processingLbh.renderDelegate += this.RenderProcessingItems;
 
         slurryCount.text = r.slurry.ToString();
 
+        baitsLbh.renderDelegate -= RenderBait;
         baitsLbh.renderDelegate += RenderBait;
+        baitsLbh.submitDelegate -= SubmitBait;
         baitsLbh.submitDelegate += SubmitBait;
+        baitsLbh.selectDelegate -= SelectBait;
         baitsLbh.selectDelegate += SelectBait;
+        baitsLbh.deselectDelegate -= DeselectBait;
         baitsLbh.deselectDelegate += DeselectBait;
 
         this.Refresh();
