@@ -249,7 +249,10 @@ public class UI_OobCoopUI : UI_Panel, IRecordInstance {
 		}
 	}
 	public override void OnPanelIsDestroyed () {
-        FindObjectOfType<OobCoopInteriorSystem>().EndOobCoop();
+        OobCoopInteriorSystem interiorSys = FindObjectOfType<OobCoopInteriorSystem>();
+        if(interiorSys != null){
+            interiorSys.EndOobCoop();
+        }
 	}
 	void UpgradeCoop () {
 		// The level number is used as the index of the next level, e.g. level 2 selects
@@ -390,7 +393,10 @@ public class UI_OobCoopUI : UI_Panel, IRecordInstance {
 		oob.status = OobletStats.Status.oobcoop_new;
 		// Writing into ooblets also updates the building, since both refer to the same array.
 		ooblets[selectedOobletSlot] = oob;
-		FindObjectOfType<OobCoopInteriorSystem>().Refresh();
+		OobCoopInteriorSystem interiorSys = FindObjectOfType<OobCoopInteriorSystem>();
+		if(interiorSys != null){
+			interiorSys.Refresh();
+		}
 		Refresh();
 		UI_GenericOobletList.instance.BeginClose();
 	}
