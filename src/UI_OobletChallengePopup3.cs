@@ -68,8 +68,10 @@ public class UI_OobletChallengePopup3 : UI_Panel, IRecordInstance
     public static void RenderFavItem_S(int index, Transform root, List<CollectableItem> items)
     {
         root.Find("icon").GetComponent<UnityEngine.UI.Image>().sprite = items[index].Sprite;
-        // Entry i needs i+1 copies of its item, as the flat list repeats items per unit.
-        bool has = InventoryManager.PlayerInv().HasItem(items[index], index + 1);
+        // Entry i needs as many copies of its item as it occurs up to i, as the flat list repeats items per unit.
+        int needed = 0;
+        for (int i = 0; i <= index; i++) if (Equals(items[i], items[index])) needed++;
+        bool has = InventoryManager.PlayerInv().HasItem(items[index], needed);
         GraphicsLibrary.GreyOut(root.Find("icon").gameObject, !has);
         root.Find("check").gameObject.SetActive(has);
     }
