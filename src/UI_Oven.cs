@@ -370,9 +370,10 @@ public class UI_Oven : UI_Panel, IRecordInstance
             
         // Output is given one item at a time, 0.25 s apart in real time, refreshing the describer
         // after each.
-        for (int i = 0; i < currentlyCrafting.outItem.amt; i++)
+        CraftingRecipe rec = currentlyCrafting;
+        for (int i = 0; i < rec.outItem.amt; i++)
         {
-            InventoryManager.PlayerInventoryGetItem(currentlyCrafting.outItem.itm);
+            InventoryManager.PlayerInventoryGetItem(rec.outItem.itm);
             inventories_cached = null;
             RefreshDescriber();
             yield return new WaitForSecondsRealtime(0.25f);
