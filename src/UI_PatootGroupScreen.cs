@@ -135,8 +135,8 @@ public class UI_PatootGroupScreen : UI_Panel, IRecordInstance
         fg.sprite = pt.sprite;
         fg.SetNativeSize();
         fg.transform.localScale = Vector3.one * scale;
-        fg.color = Color.white;
-        fg.material = null;
+        fg.color = ge ? Color.white : Color.black;
+        fg.material = ge ? null : solidShader;
         bg.gameObject.SetActive( false);
     }
 	public void Update()
