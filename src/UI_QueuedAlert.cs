@@ -92,11 +92,12 @@ public class UI_QueuedAlert : UI_Panel, IRecordInstance
             return;
         }
 
-        // Closing doesn't return here. An alert already running keeps its coroutine and pauses its
+        // Closing returns here. An alert already running keeps its coroutine and pauses its
         // timer.
         if (!ShouldAlert())
         {
             BeginClose();
+            return;
         }
 
         if (alerting)
