@@ -150,6 +150,8 @@ public class UI_Remapping : UI_Panel
 		}
 		else
 		{
+			category.gameObject.SetActive(false);
+			binding.gameObject.SetActive(true);
 			ActionBinderObject newBinderObject = binding.GetComponent<ActionBinderObject>();
 
 			newBinderObject.SetupButton(data.inputAction, data.elementMap1, data.elementMap2, data.categoryMap, data.isAxis, data.rangeType, data.altName);
@@ -259,7 +261,12 @@ public class UI_Remapping : UI_Panel
 	{
 		if (categoryName == rewiredActionCategory_swapOverlap)
 		{
-			swapOverlapButtons.Add(binderObject);
+			if (!swapOverlapButtons.Contains(binderObject))
+				swapOverlapButtons.Add(binderObject);
+		}
+		else
+		{
+			swapOverlapButtons.Remove(binderObject);
 		}
 	}
 
@@ -660,8 +667,8 @@ public class UI_Remapping : UI_Panel
 					//do the swap
 					if (elementMap != null)
 					{
-						//if controller the element we found matched the element index of the swap original, then we have a conflict.
-						if (elementMap.elementIndex == pollInfo.elementIdentifierId)
+						//if controller the element we found matched the element of the swap original, then we have a conflict.
+						if (elementMap.elementIdentifierId == pollInfo.elementIdentifierId)
 						{
 							binder.SwapWithOtherBinderElement(selectedRebindObject, binderIndex, buttonIndex);
 						}
@@ -678,7 +685,7 @@ public class UI_Remapping : UI_Panel
 						if (elementMap != null)
 						{
 							//if controller we found a conflict
-							if (elementMap.elementIndex == pollInfo.elementIdentifierId)
+							if (elementMap.elementIdentifierId == pollInfo.elementIdentifierId)
 							{
 								if (elementMap.elementType == ControllerElementType.Button)
 								{
@@ -728,7 +735,7 @@ public class UI_Remapping : UI_Panel
 
 			// Only acts on the frame an element changed, so holding a key does not fire again
 			// every frame.
-			if (controller.GetLastTimeAnyElementChanged() == ReInput.time.unscaledTime)
+			if (controller != null && controller.GetLastTimeAnyElementChanged() == ReInput.time.unscaledTime)
 			{
 				Debug.Log("Controller Element Changed");
 
