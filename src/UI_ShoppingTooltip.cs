@@ -39,6 +39,7 @@ public class UI_ShoppingTooltip : UI_Panel, IRecordInstance
 		customer = gottenCustomer;
 		checkoutLength = checkoutTime;
 		checkoutProgress = 0f;
+		checkoutDone = false;
 		// The handle is kept so that Close can destroy the sound if checkout ends.
 		checkoutAudioSource = ServiceSingleton<AudioManager>.I().Play2D(checkoutSequence.chain[0], 1f, 1f);
 	}
