@@ -110,6 +110,7 @@ public class UI_TinstleTaskInitiate : UI_Panel, IRecordInstance
         // Clears subscribers from any earlier use of this instance before callers add a new
         // action.
         action = null;
+        didYes = false;
         RenderTownProject(tag, tpRoot);
         if (isLocked)
         {
