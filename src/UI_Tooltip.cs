@@ -69,7 +69,7 @@ public class UI_Tooltip : UI_Panel, IRecordInstance
     public Image mainSprite;
     public void ShowTooltip(Vector3 position, ToolTippableUI src)
     {
-        if (src == lastSrc && !Empty(src.tooltipMessage, src.aButton, src.xButton, src.yButton))
+        if (src == lastSrc && src.panelType == version && !Empty(src.tooltipMessage, src.aButton, src.xButton, src.yButton))
         {
             lastCall = Time.frameCount;
             return;
