@@ -88,7 +88,7 @@ public class UI_Tooltip_New : UI_Panel, IRecordInstance
 			BeHidden();
 			return;
 		}
-		UpdateText(box, text, src.aButton);
+		UpdateText(box, text, src.tooltipMessage);
 		Pos();
 		lastCall = Time.frameCount;
 	}
