@@ -157,7 +157,7 @@ public class UI_TutorializedText : UI_Panel, IRecordInstance
         }
 
         // Passive types never respond to input; they only display and are ended from outside.
-        if (CurrentTut().type == TutorializedTextType.passiveNPC || CurrentTut().type == TutorializedTextType.passive) return;
+        if (CurrentTut() != null && (CurrentTut().type == TutorializedTextType.passiveNPC || CurrentTut().type == TutorializedTextType.passive)) return;
         
         InputController.GetInputObjects(out var ic, out var pl);
 
