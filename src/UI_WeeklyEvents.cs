@@ -81,7 +81,7 @@ public class UI_WeeklyEvents : UI_Panel, IRecordInstance
         int itemIndex = index;
         if (selectedDayEvent.eventClassType != null && selectedDayEvent.eventClassType != "")
         {
-            itemIndex++;
+            itemIndex--;
             if (index == 0)
             {
                 // Only the latest coroutine is kept. A refill before deselecting would leave an
