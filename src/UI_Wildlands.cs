@@ -80,8 +80,10 @@ public class UI_Wildlands : UI_Panel, IRecordInstance
 		oobletList.Refresh(deposited);
 		oobletList.transform.parent.GetComponent<MyContentSizeFitter>().Resize(true);
 
-		// These use +=, so each call to Init adds another handler to the same list behaviour.
+		// Each handler is removed before it is added, so repeated calls to Init keep one of each.
+		deposit_lbh.renderDelegate -= RenderSlot;
 		deposit_lbh.renderDelegate += RenderSlot;
+		deposit_lbh.submitDelegate -= ConfirmSlot;
 		deposit_lbh.submitDelegate += ConfirmSlot;
 		Refresh();
 	}
