@@ -63,8 +63,8 @@ public class UnParent : MonoBehaviour
 
         bool targetEnabled = target.gameObject.activeInHierarchy;
 
-        // Only toggles on change; with disableGameObject this object stops updating while hidden,
-        // and activeToggle starts false.
+        // Only toggles on change; this object keeps updating while hidden, and activeToggle
+        // starts false.
         if (targetEnabled != activeToggle)
         {
             ToggleActiveState(targetEnabled);
@@ -126,7 +126,7 @@ public class UnParent : MonoBehaviour
         switch (activeType)
         {
             case ActiveType.disableGameObject:
-                gameObject.SetActive(toggle);
+                foreach (Renderer r in GetComponentsInChildren<Renderer>(true)) r.enabled = toggle;
                 activeToggle = toggle;
                 break;
             case ActiveType.disableRenderer:
