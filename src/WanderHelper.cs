@@ -83,6 +83,10 @@ public class WanderHelper : MonoBehaviour
                 Agent().isStopped = true;
                 // Waits with the agent stopped; the next leg only sets velocity.
                 yield return new WaitForSeconds(5);
+                if (Agent() != null)
+                {
+                    Agent().isStopped = false;
+                }
             }
         }
         yield break;
