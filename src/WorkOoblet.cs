@@ -186,10 +186,10 @@ public class WorkOoblet : OobletBehaviour
 		hasPath = OC().NavAgent().hasPath;
 		reachedPath = hasPath ? OC().ReachedTarget() : false;
 		// Anything but a complete path, including a partial one, cancels the job instead of
-		// leaving the helper stuck.
+		// leaving the helper stuck, unless the helper is already within the arrival radius.
 		cantReach = OC().NavAgent().pathStatus != NavMeshPathStatus.PathComplete;
 
-        if (cantReach)
+        if (cantReach && !reachedDist)
         {
             OC().stats.job.jobState = PlayerOoblet.OobletJobState.cancel;
             OC().NavAgent().ResetPath();
