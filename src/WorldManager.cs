@@ -285,12 +285,12 @@ public class WorldManager : ManagerSingleton<WorldManager>, SaveableClass
 	{
 		var intendedLength = Enum.GetNames(typeof(SceneTag)).Length;
 		// The arrays are rebuilt when no region has been set up yet, or when the SceneTag enum has
-		// grown since the save. regionLogExists is reallocated here with every flag false, so logs
-		// that already existed lose their flags until OnLoad or SceneWasLoaded sets them again.
+		// grown since the save. regionLogExists is resized alongside, so logs that already existed
+		// keep their flags.
 		if( (!regionExists)|| regionLogs.Length != intendedLength ){
 			// first make sure the array is in correct size
 			regionLogs = HelperMonkey.ResizeArray(regionLogs, intendedLength);
-			regionLogExists = new bool[regionLogs.Length];
+			regionLogExists = HelperMonkey.ResizeArray(regionLogExists, regionLogs.Length);
 			regionExists = true;
 		}
 		var i = (int)s;
@@ -1107,7 +1107,7 @@ public class WorldManager : ManagerSingleton<WorldManager>, SaveableClass
 		// instance, so it comes back on the next load.
 		if (status.disabledFollowBabies !=null
 			&& status.disabledFollowBabies.Length != 0 
-			&& index != -1 )
+			&& index != -1 && index < status.disabledFollowBabies.Length )
 		{
 			status.disabledFollowBabies[index] = false;
 		}
@@ -1374,10 +1374,9 @@ public class WorldManager : ManagerSingleton<WorldManager>, SaveableClass
 	{
 		//last region? let's create a new empty one
 		CreateLegionLogIfApplicable(s);
-        // Without any event chains, this returns before the town project notifications and before
-        // BeenInHere, so scene visits are not recorded.
-        if(!currentEventChainsExist)
-	        return;
+        // Event chains are notified only when any exist. The town project notifications and
+        // BeenInHere run either way.
+        if(currentEventChainsExist)
 		foreach(WorldEventChain wec in currentEventChains)
 		{
 			wec.SceneBeganLoad(s);
