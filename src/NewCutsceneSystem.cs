@@ -577,14 +577,14 @@ public class NewCutsceneSystem : MonoBehaviour
         }
         NPCController npcc = NPCController.Get(npc);
         NPCStatus.Get(npc).standPoint = null;
-        npcc.WalkToHere(hk.transform, run);
-        npcc.busy = true;
+        if (npcc != null) npcc.WalkToHere(hk.transform, run);
+        if (npcc != null) npcc.busy = true;
         // No timeout here, so an NPC that never reaches the hook keeps this coroutine waiting.
-        while (npcc.ReachedTarget() == false)
+        while (npcc != null && npcc.ReachedTarget() == false)
         {
             yield return null;
         }
-        npcc.busy = false;
+        if (npcc != null) npcc.busy = false;
         NPCMovementManager.HookUsingJustInteractionHook(hk, npc, false, false);
     }
 
