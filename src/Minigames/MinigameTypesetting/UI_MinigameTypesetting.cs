@@ -76,5 +76,10 @@ namespace Minigames.MinigameTypesetting
 			// Exit puzzle
 			BeginClose();
 		}
+
+		void OnDestroy()
+		{
+			if (puzzle != null) { puzzle.OnSolved -= OnSolved; }
+		}
 	}
 }
