@@ -8,12 +8,16 @@ public class LightQuality : MonoBehaviour
     private Texture cookie;
 
     /// <summary>
-    /// Keeps the authored cookie so it can be put back when quality rises again.
+    /// Keeps the authored cookie, captured on the first enable, so it can be put back when
+    /// quality rises again.
     /// </summary>
     private void OnEnable()
     {
-        light = GetComponent<Light>();
-        cookie = light.cookie;
+        if (light == null)
+        {
+            light = GetComponent<Light>();
+            cookie = light.cookie;
+        }
         SetParticleQuality();
         UI_Settings.QualityLevelChanged += SetParticleQuality;
     }
