@@ -9,7 +9,7 @@ public class VerticalLerper : MonoBehaviour
 
 	void Start ()
 	{
-		
+		lerpedVerticalPosition = transform.parent.position.y;
 	}
 
 	/// <summary>
