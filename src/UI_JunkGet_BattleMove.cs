@@ -33,6 +33,8 @@ public class UI_JunkGet_BattleMove : UI_Panel, IRecordInstance
 
 	int numberOfItems;
 
+	bool gettingItems;
+
 	public Image modalTexture;
 	public Color[] modalColors;
 
@@ -149,11 +151,12 @@ public class UI_JunkGet_BattleMove : UI_Panel, IRecordInstance
 	public void GetItems()
 	{
 		// Presses during the open or close animation are ignored so the index can't skip ahead.
-		if(opening || closing)
+		if(opening || closing || gettingItems)
 		{
 			return;
 		}
 
+		gettingItems = true;
 		StartCoroutine(GetItemsRoutine());
 	}
 		
@@ -165,6 +168,7 @@ public class UI_JunkGet_BattleMove : UI_Panel, IRecordInstance
 		showingIndex++;
 
 		yield return new WaitForSecondsRealtime(0.3f);
+		gettingItems = false;
 
 		if(showingIndex >= numberOfItems)
 		{
