@@ -116,7 +116,7 @@ public class OobletListRenderer : MonoBehaviour
     }
 
     /// <summary>
-    /// Call once; the delegates are added with +=, so a second Init would fire every handler twice.
+    /// Each delegate is removed before it is added, so a second Init keeps one of each handler.
     /// </summary>
     internal void Init(List<OobletStats> oobs, string tooltipA, string tooltipB, bool useStencilShader = false, bool sortByStatus = false)
     {
@@ -138,10 +138,15 @@ public class OobletListRenderer : MonoBehaviour
             // OrderBy is stable, so ooblets with equal status keep their incoming order.
             ooblets = ooblets.OrderBy(x => x.status).ToList();
         }
+        this.list.renderDelegate -= RenderOoblet;
         this.list.renderDelegate += RenderOoblet;
+        this.list.submitDelegate -= SubmitOoblet;
         this.list.submitDelegate += SubmitOoblet;
+        this.list.rightClickDelegate -= AltSubmitOoblet;
         this.list.rightClickDelegate += AltSubmitOoblet;
+        this.list.xButtonDelegate -= AltSubmitOoblet;
         this.list.xButtonDelegate += AltSubmitOoblet;
+        this.list.selectDelegate -= SelectOoblet_Index;
         this.list.selectDelegate += SelectOoblet_Index;
     }
 
