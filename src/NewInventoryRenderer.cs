@@ -27,6 +27,7 @@ public class NewInventoryRenderer : MonoBehaviour {
     public void Init() {
         // just set inventory at start only! obviously changed
         inventory = InventoryManager.PlayerInv();
+        lbh.renderDelegate -= RenderCell;
         lbh.renderDelegate += RenderCell;
         // Cells sit in rows of five, 100 units each, plus 25 of padding. A hotbar of 10 gives
         // ceil(10/5) = 2 rows, so 225 high.
