@@ -555,6 +555,8 @@ public class ArcadeTests
 		Rigidbody body = bittle.GetComponent<Rigidbody>();
 		Host.RunUntil(() => { Step(body); return false; }, 120);
 		Assert.True(body.velocity.x < 0f);
+		// Steering accelerates it by 10 units/s each second: about 20 units/s sideways after the two seconds held.
+		Assert.True(body.velocity.x > -25f);
 		Assert.True(manager.GetScore() > 5);
 		Assert.Equal(manager.GetScore(), -(int)bittle.transform.position.y);
 
@@ -878,6 +880,26 @@ public class ArcadeTests
 		Host.Frame();
 		rewired.SetAxis(RewiredConsts.Action.UIHorizontal, 0f);
 		Host.RunFrames(40);
+		Assert.Equal(Minigames.ArcadeLegsyRunner.ArcadeLegsyRunnerManager.LANE_OFFSET, legsy.transform.position.x);
+
+		// A double tap left dashes; turning back right before the far lane ends the dash in the
+		// middle lane, and the next single tap moves at the normal lane-change speed again.
+		Action<float> tap = dir =>
+		{
+			rewired.SetAxis(RewiredConsts.Action.UIHorizontal, dir);
+			Host.Frame();
+			rewired.SetAxis(RewiredConsts.Action.UIHorizontal, 0f);
+			Host.Frame();
+		};
+		tap(-1f);
+		tap(-1f);
+		tap(1f);
+		Host.RunFrames(40);
+		Assert.Equal(0f, legsy.transform.position.x);
+		tap(1f);
+		Host.RunFrames(6);
+		Assert.True(legsy.transform.position.x < Minigames.ArcadeLegsyRunner.ArcadeLegsyRunnerManager.LANE_OFFSET / 2f);
+		Host.RunFrames(30);
 		Assert.Equal(Minigames.ArcadeLegsyRunner.ArcadeLegsyRunnerManager.LANE_OFFSET, legsy.transform.position.x);
 
 		// Holding up (Rewired) dashes: Legsy runs faster; the score is the distance run.
