@@ -504,6 +504,19 @@ public class ActivityTests
 		WorldManager.I().typeSettingMinigameLastPlayedDay = GameManager.I().day;
 		CollectableItem teacup = Known("7eacc0f0000000000000000000000001");
 
+		// The player looks at the saved board twice, backing out each time, and leaves: the press
+		// unloads with the room. Back in the room, the same board opens.
+		for (int look = 0; look < 2; look++)
+		{
+			Act(press, 0);
+			World.Press(RewiredConsts.Action.Cancel);
+			Assert.True(Host.RunUntil(() => UIManager.I().GetOpenPanel<UI_MinigameTypesetting>() == null, 120));
+		}
+		UnityEngine.Object.DestroyImmediate(press.gameObject);
+		press = new GameObject("typesetting").AddComponent<PuzzleTypesettingInteractable>();
+		World.Fill(press, "puzzleID", "press");
+		World.Fill(press, "puzzleDefinitions", new[] { data });
+
 		Act(press, 0);
 		UI_MinigameTypesetting panel = UIManager.I().GetOpenPanel<UI_MinigameTypesetting>();
 		Assert.NotNull(panel);
