@@ -253,6 +253,16 @@ public class FarmTests
 		Assert.Equal(5, chest.contents.itms[3].amt);
 		Assert.Same(seed, chest.contents.itms[3].template);
 
+		// In farming (precision) mode the filled chest is not picked up, so its seeds stay in it.
+		InputController.I().inPrecisionMode = true;
+		var pickUp = new PlayerInteraction(chest.interactor.GetComponent<Interactable>(), InventoryManager.I().SelectedHotbarItem(), 0);
+		TileManager.I().FindTile(SceneTag.playerFarm, new Vector3(8, 0, 8)).DetermineAction(pickUp);
+		pickUp.TryToTriggerActionMethod();
+		InputController.I().inPrecisionMode = false;
+		Assert.Contains(chest, TileManager.I().furniture);
+		Assert.Equal(0, inv.NumberOfThisItem(chestItem));
+		Assert.Equal(5, chest.contents.itms[3].amt);
+
 		panel.TransferAllToPlayerInventory();
 		Assert.Equal(5, inv.NumberOfThisItem(seed));
 		Assert.False(chest.contents.HasStuffInside());
@@ -355,6 +365,15 @@ public class FarmTests
 		Assert.Equal(1, inv.NumberOfThisItem(seed));
 		Assert.True(Host.RunUntil(() => inv.NumberOfThisItem(seed) == 4, 300));
 		Assert.True(Time.time >= 1f);
+
+		// A second recipe begun as the last seed is handed out (fertilized seeds, four) leaves the
+		// first craft at its three.
+		InventoryManager.PlayerInventoryGetItem(Item<RecipeItem>("item-recipe-fertilizedseeds"), false);
+		inv.Add(Item<CollectableItem>("item-fertilizer"), 1);
+		panel.craftableItems_lbh.uiList.items[1].GetComponent<ListBehaviourHandler_Element>().Click();
+		Assert.True(Host.RunUntil(() => inv.NumberOfThisItem(seed) >= 8, 300));
+		Host.RunFrames(60);
+		Assert.Equal(8, inv.NumberOfThisItem(seed));
 	}
 
 	[Fact]
