@@ -805,6 +805,14 @@ public class QuestTests
 		letter.Done();
 		Assert.True(Host.RunUntil(() => letter.canClose, 300));
 		letter.Done();
+		// Confirm pressed twice at once on the badge: the wishies still show, and are paid only
+		// when confirmed.
+		Assert.True(Host.RunUntil(() => UI_JunkGet_Simple.instance != null && !UI_JunkGet_Simple.instance.opening, 600));
+		UI_JunkGet_Simple.instance.GetItems();
+		UI_JunkGet_Simple.instance.GetItems();
+		Host.RunFrames(30);
+		Assert.False(UI_JunkGet_Simple.ClosedOrClosing());
+		Assert.Equal(0, InventoryManager.I().sparklePoints.amt);
 		World.TakeRewards(600);
 		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState(), 600));
 		Assert.True(BadgeManager.I().BadgeIsGot(BadgeTag.farmingIII));
