@@ -1118,6 +1118,25 @@ public class CreatureTests
 		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState(), 300));
 	}
 
+	// J32: with two followers the herd's team gets a second dancer, made for the battle; backing
+	// out of the battle planner still closes it and gives the player back normal play.
+	[Fact]
+	public void J32_HerdChallengeBackedOutOfWithTwoFollowers()
+	{
+		PlayerOoblet po;
+		SimpleHerder herder = HerdBattleLevel(out po);
+		Own(OobletStats.Status.following);
+		Assert.True(Host.RunUntil(() => herder.CanBeInteractedWith(), 120));
+		ItemLibrary.ItemAndAmountGroup food = herder.herd.ooblets[0].oobletType.FavouriteFoods();
+		InventoryManager.PlayerInv().Add(food.items[0].itm, food.items[0].amount);
+		World.Press(herder);
+		Confirm();
+		Assert.NotNull(UI_BattlePlanner.instance);
+		World.Press(RewiredConsts.Action.Cancel);
+		Assert.True(Host.RunUntil(() => UI_BattlePlanner.instance == null && GameManager.I().InNormalState(), 600));
+		Assert.False(BattleHandler.currentlyInBattle);
+	}
+
 	// J32: a herd battle the player only skips through is lost once the wild creature's points
 	// reach the target: no XP without a move played, no seed offered, the loss not counted as a
 	// win; the wild creature leaves with the battle.
