@@ -184,8 +184,7 @@ namespace LaundryBear.PlatformServices.Steam
 
         string Relative(string full)
         {
-            string rel = full.Substring(root.Length).Replace('\\', '/').TrimStart('/');
-            return rel;
+            return full.Substring(root.Length).Replace('\\', '/').TrimStart('/');
         }
 
         static StorageResult FromException(Exception e)

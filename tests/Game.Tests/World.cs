@@ -807,7 +807,7 @@ public static class World
 	}
 
 	/// <summary>
-	/// Boots, then starts a new game through the game's own new-game seeding (jobs.md 0.3.5): the
+	/// Boots, then starts a new game through the game's own new-game seeding: the
 	/// scenario the menu's "New game" launches (DataLibrary.cola) becomes MetaManager's current
 	/// scenario and StartingScenario.Initialize seeds day one (clock, event chains, save name,
 	/// FirstEverDay). No scene is loaded: the game stands in the scenario's default scene in its
