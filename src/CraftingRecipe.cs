@@ -26,7 +26,7 @@ public class CraftingRecipe : OobletsItem {
             string numbah = amt.ToString();
             if (richText) {
                 numbah = "<color=[color]>" + numbah + "</color>";
-                numbah = numbah.Replace("[color]", IsMet(InventoryManager.PlayerInv()) ? "#38c19f" : "#ff4343");
+                numbah = numbah.Replace("[color]", IsMet(InventoryManager.PlayerInv()) ? NumberLibrary.greenColor : NumberLibrary.redColor);
             }
             if (amt == 1) {
 				return TextObject.Create("UI_GlimmyGlobe/quantifiedAmt_singular", "{1} x {0}", "").ToString(new string[] { VisualName(), numbah });
@@ -164,9 +164,9 @@ public class CraftingRecipe : OobletsItem {
         for (int i = 0; i < inItems.Length; i++) {
             if (inItems[i].type == ProcessorRecipeItem.ItemType.item) {
                 for (int j = 0; j < inItems[i].amt; j++) {
-                    InventoryCell ryan = c.GetCellContainingItem(inItems[i].itm);
-                    if(ryan != null) {
-                        ryan.ConsumeAmt(1);
+                    InventoryCell cell = c.GetCellContainingItem(inItems[i].itm);
+                    if(cell != null) {
+                        cell.ConsumeAmt(1);
                     }
                 }
             }
