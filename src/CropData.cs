@@ -54,7 +54,7 @@ public class CropData : ReferenceableObject
 		if (cropTag == WorldItemManager.CropTag.oobletBulb)
 		{
 			// Gleamy bulbs take 4320 extra minutes, which is 3 more days.
-			int num = ((rarityIfApplicable == OobletSpeciesData.SpeciesVariation.Rarity.gleamy) ? 4320 : 0);
+			int extraMinutes = ((rarityIfApplicable == OobletSpeciesData.SpeciesVariation.Rarity.gleamy) ? 4320 : 0);
 			switch (associatedOoblet)
 			{
 			case OobletSpecies.clickyclaws:
@@ -81,13 +81,13 @@ public class CropData : ReferenceableObject
 			case OobletSpecies.nuppo:
 			case OobletSpecies.shrumbo:
 				// 1440 minutes is 1 day; 2160 is 1.5; 2880 is 2; 4320 is 3.
-				return 1440 + num;
+				return 1440 + extraMinutes;
 			case OobletSpecies.derble:
 			case OobletSpecies.firmo:
 			case OobletSpecies.hermble:
 			case OobletSpecies.bristlebud:
 			case OobletSpecies.fripp:
-				return 2160 + num;
+				return 2160 + extraMinutes;
 			case OobletSpecies.chickadingding:
 			case OobletSpecies.skuffalo:
 			case OobletSpecies.namnam:
@@ -96,28 +96,28 @@ public class CropData : ReferenceableObject
 			case OobletSpecies.glanter:
 			case OobletSpecies.marshling:
 			case OobletSpecies.snurfler:
-				return 2880 + num;
+				return 2880 + extraMinutes;
 			case OobletSpecies.angkze:
 			case OobletSpecies.legsy:
 			case OobletSpecies.quabbo:
 			case OobletSpecies.gubwee:
 			case OobletSpecies.gullysplot:
-				return 2880 + num;
+				return 2880 + extraMinutes;
 			case OobletSpecies.pantsabear:
-				return 4320 + num;
+				return 4320 + extraMinutes;
 			case OobletSpecies.gopslop:
 			case OobletSpecies.rockstack:
 			case OobletSpecies.wuddlin:
 			case OobletSpecies.jama:
-				return 4320 + num;
+				return 4320 + extraMinutes;
 			case OobletSpecies.kingwa:
 			case OobletSpecies.gumple:
 			case OobletSpecies.grebun:
 			case OobletSpecies.tamlin:
 			case OobletSpecies.dooziedug:
-				return 4320 + num;
+				return 4320 + extraMinutes;
 			case OobletSpecies.bee:
-				return 4320 + num;
+				return 4320 + extraMinutes;
 			}
 		}
 		return growTime;
