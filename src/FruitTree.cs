@@ -58,17 +58,17 @@ public class FruitTree : MonoBehaviour, IInteractable, IStandHelper, IRepeatActi
 	}
 
 	/// <summary>
-	/// Only hides foliage children at index num and above, never re-enables, so a tree can visibly
-	/// lose fruit but not regain it here. Example: 5 children, num 2 hides children 2, 3 and 4.
+	/// Only hides foliage children at index fruits and above, never re-enables, so a tree can visibly
+	/// lose fruit but not regain it here. Example: 5 children, fruits 2 hides children 2, 3 and 4.
 	/// </summary>
-	public void RenderFruits(int num)
+	public void RenderFruits(int fruits)
 	{
-		Transform transform = _transform.Find("foliage");
-		for (int i = 0; i < transform.childCount; i++)
+		Transform foliage = _transform.Find("foliage");
+		for (int i = 0; i < foliage.childCount; i++)
 		{
-			if (i >= num)
+			if (i >= fruits)
 			{
-				transform.GetChild(i).gameObject.SetActive(false);
+				foliage.GetChild(i).gameObject.SetActive(false);
 			}
 		}
 	}
@@ -97,10 +97,10 @@ public class FruitTree : MonoBehaviour, IInteractable, IStandHelper, IRepeatActi
 
 	public void ShakeTree_Tap(PlayerInteraction i, bool finalTap)
 	{
-		Transform transform = _transform.Find("foliage");
-		UnityEngine.Object newParticlePoof = UnityEngine.Object.Instantiate(GraphicsLibrary.Get().getPoof2, transform.position + Vector3.up, Quaternion.identity);
-		GameObject gameObject = UnityEngine.Object.Instantiate(GraphicsLibrary.Get().treeLeaves, transform.position + Vector3.up, Quaternion.identity);
-		Transform transform2 = gameObject.transform;
+		Transform foliage = _transform.Find("foliage");
+		UnityEngine.Object newParticlePoof = UnityEngine.Object.Instantiate(GraphicsLibrary.Get().getPoof2, foliage.position + Vector3.up, Quaternion.identity);
+		GameObject leaves = UnityEngine.Object.Instantiate(GraphicsLibrary.Get().treeLeaves, foliage.position + Vector3.up, Quaternion.identity);
+		Transform leavesTransform = leaves.transform;
 		ServiceSingleton<AudioManager>.I().PlaySequence(finalTap ? AudioLibrary.Get().treeShakeB : AudioLibrary.Get().treeShakeA);
 		ServiceSingleton<AudioManager>.I().PlaySequence(AudioLibrary.Get().repeatActionSound);
 		Color tint = Color.black;
@@ -113,7 +113,7 @@ public class FruitTree : MonoBehaviour, IInteractable, IStandHelper, IRepeatActi
 			tint = GraphicsLibrary.Get().testColor2;
 			break;
 		}
-		GraphicsLibrary.RecolourParticles(transform2, tint, true, true);
+		GraphicsLibrary.RecolourParticles(leavesTransform, tint, true, true);
 		StartCoroutine(ShakeTree_Routine(i));
 		if (finalTap)
 		{
