@@ -91,38 +91,38 @@ public class HarvestedItem : CollectableItem
 
 	public override string GetDescription(bool appendDetails = true)
 	{
-		string text = base.GetDescription();
-		string text2 = "";
+		string description = base.GetDescription();
+		string details = "";
 		if (appendDetails)
 		{
 			if (IsTaggedAs(ItemTag.playerEat))
 			{
-				string str = PlayerEnergyInc.ToString();
+				string energyText = PlayerEnergyInc.ToString();
 				// Values are highlighted in rich text, so the description must be shown in a
 				// rich-text-capable field.
-				str = GraphicsLibrary.Get().HighlightRichText(str, "#27A9CF");
-				text2 += TextObject.Create("UI_General/energyDesc", "Contains {0} energy.").ToString(str);
+				energyText = GraphicsLibrary.Get().HighlightRichText(energyText, "#27A9CF");
+				details += TextObject.Create("UI_General/energyDesc", "Contains {0} energy.").ToString(energyText);
 				// Only the run-speed effect adds a line; every other consume effect adds nothing
 				// to the description.
 				if (additionalConsumeEffect == ItemConsumeEffect.incRunSpeed)
 				{
-					string str2 = additionalConsumeValue.ToString();
-					str2 = GraphicsLibrary.Get().HighlightRichText(str2, "#27A9CF");
-					if (text2 != "")
+					string speedText = additionalConsumeValue.ToString();
+					speedText = GraphicsLibrary.Get().HighlightRichText(speedText, "#27A9CF");
+					if (details != "")
 					{
-						text2 += " ";
+						details += " ";
 					}
-					text2 += runDesc.ToString(str2);
+					details += runDesc.ToString(speedText);
 				}
 			}
 			// Details go on a new line below the base description, and only when there is
 			// something to add.
-			if (!string.IsNullOrEmpty(text2))
+			if (!string.IsNullOrEmpty(details))
 			{
-				text = text + "\n" + text2;
+				description = description + "\n" + details;
 			}
 		}
-		return text;
+		return description;
 	}
 
 	public bool HasEffectOnOobletOtherThanEgoInc()
@@ -162,23 +162,23 @@ public class HarvestedItem : CollectableItem
 		// strength are cleared where those effects exist.
 		foreach (ManMadeEntity manMadeEntity in FindObjectsOfType<ManMadeEntity>())
 		{
-			Effect orRefreshEffect = manMadeEntity.effectManager.GetOrRefreshEffect(EffectType.HaveToSleepInBed);
-			orRefreshEffect.UpdateTimeToLive(1);
-			orRefreshEffect.UpdateStrength(1f);
-			orRefreshEffect = manMadeEntity.effectManager.GetOrRefreshEffect(EffectType.InflictedStamina);
-			if (!orRefreshEffect.isNull)
+			Effect effect = manMadeEntity.effectManager.GetOrRefreshEffect(EffectType.HaveToSleepInBed);
+			effect.UpdateTimeToLive(1);
+			effect.UpdateStrength(1f);
+			effect = manMadeEntity.effectManager.GetOrRefreshEffect(EffectType.InflictedStamina);
+			if (!effect.isNull)
 			{
-				orRefreshEffect.UpdateStrength(1f);
+				effect.UpdateStrength(1f);
 			}
-			orRefreshEffect = manMadeEntity.effectManager.GetOrRefreshEffect(EffectType.MusicPlaying);
-			if (!orRefreshEffect.isNull)
+			effect = manMadeEntity.effectManager.GetOrRefreshEffect(EffectType.MusicPlaying);
+			if (!effect.isNull)
 			{
-				orRefreshEffect.UpdateStrength(0f);
+				effect.UpdateStrength(0f);
 			}
-			orRefreshEffect = manMadeEntity.effectManager.GetOrRefreshEffect(EffectType.OobAFK);
-			if (!orRefreshEffect.isNull)
+			effect = manMadeEntity.effectManager.GetOrRefreshEffect(EffectType.OobAFK);
+			if (!effect.isNull)
 			{
-				orRefreshEffect.UpdateStrength(0f);
+				effect.UpdateStrength(0f);
 			}
 		}
 	}
