@@ -35,7 +35,7 @@ public class InventoryCell : SaveableClass
 		{
 			return false;
 		}
-		if (!(bool)(UnityEngine.Object)template)
+		if (!template)
 		{
 			return false;
 		}
@@ -53,7 +53,7 @@ public class InventoryCell : SaveableClass
 			ServiceSingleton<AudioManager>.I().PlaySequence(AudioLibrary.Get().eatItem);
 		}
 		// The template is cast straight to HarvestedItem, so this suits only harvested items.
-		ManagerSingleton<InventoryManager>.I().EatThis((HarvestedItem)(object)template);
+		ManagerSingleton<InventoryManager>.I().EatThis((HarvestedItem)template);
 		ConsumeOne();
 	}
 
@@ -63,7 +63,7 @@ public class InventoryCell : SaveableClass
 		{
 			return false;
 		}
-		if (!(bool)(UnityEngine.Object)template)
+		if (!template)
 		{
 			return false;
 		}
@@ -76,7 +76,7 @@ public class InventoryCell : SaveableClass
 		{
 			return false;
 		}
-		if (!(bool)(UnityEngine.Object)template)
+		if (!template)
 		{
 			return false;
 		}
@@ -89,7 +89,7 @@ public class InventoryCell : SaveableClass
 		{
 			return false;
 		}
-		return ((UnityEngine.Object)template).name.ToLower() == n.ToLower();
+		return template.name.ToLower() == n.ToLower();
 	}
 
 	public bool ItemTagged(ItemTag tag)
@@ -140,13 +140,13 @@ public class InventoryCell : SaveableClass
 		{
 			return this;
 		}
-		int num = (int)Mathf.Ceil((float)amt / 2f);
-		InventoryCell inventoryCell = new InventoryCell();
-		inventoryCell.amt = num;
-		inventoryCell.template = template;
-		amt -= num;
+		int half = (int)Mathf.Ceil((float)amt / 2f);
+		InventoryCell newCell = new InventoryCell();
+		newCell.amt = half;
+		newCell.template = template;
+		amt -= half;
 		ManagerSingleton<InventoryManager>.I().Refresh();
-		return inventoryCell;
+		return newCell;
 	}
 
 	public void FullyDeplete()
