@@ -59,12 +59,12 @@ public class PurchaseableItem : MonoBehaviour, IInteractable
 		{
 			// The sign is turned 180 degrees about Y so it faces the other way from the item, and
 			// it spawns at the item's own position unless the hook supplies a placement.
-			GameObject gameObject = Object.Instantiate(GraphicsLibrary.Get().discountSign, base.transform.position, base.transform.rotation * Quaternion.Euler(0f, 180f, 0f));
-			gameObject.transform.parent = base.transform;
+			GameObject sign = Object.Instantiate(GraphicsLibrary.Get().discountSign, base.transform.position, base.transform.rotation * Quaternion.Euler(0f, 180f, 0f));
+			sign.transform.parent = base.transform;
 			if (hook.discountSignTransform != null)
 			{
-				gameObject.transform.position = hook.discountSignTransform.position;
-				gameObject.transform.rotation = hook.discountSignTransform.rotation;
+				sign.transform.position = hook.discountSignTransform.position;
+				sign.transform.rotation = hook.discountSignTransform.rotation;
 			}
 		}
 	}
