@@ -22,28 +22,28 @@ public class RuntimeItem : CollectableItem
 
 	internal static RuntimeItem Generate_Basic(string template, int[] variationData)
 	{
-		RuntimeItem obj = ScriptableObject.CreateInstance<RuntimeItem>();
-		obj.holdableItemProperties = new HoldableItemProperties();
+		RuntimeItem runtimeItem = ScriptableObject.CreateInstance<RuntimeItem>();
+		runtimeItem.holdableItemProperties = new HoldableItemProperties();
 		// The item is built by hand with empty tags, meshes and sell types, so code reading these
 		// finds empty collections rather than null.
-		obj.holdableItemProperties.holdPoseIndex = -1;
-		obj.tags = new ItemTag[0];
-		obj.wildMeshes = new Mesh[0];
-		obj.handyProperties = new HandyProperties();
-		obj.sellTypes = new List<MerchantData.MerchantSellType>();
-		obj.runtimeTemplate = template;
-		obj.variationData = variationData;
+		runtimeItem.holdableItemProperties.holdPoseIndex = -1;
+		runtimeItem.tags = new ItemTag[0];
+		runtimeItem.wildMeshes = new Mesh[0];
+		runtimeItem.handyProperties = new HandyProperties();
+		runtimeItem.sellTypes = new List<MerchantData.MerchantSellType>();
+		runtimeItem.runtimeTemplate = template;
+		runtimeItem.variationData = variationData;
 		// The ID is built from the data, e.g. template "gg" with 2, 5, 1 gives "runtime_gg_2_5_1",
 		// which Generate parses back.
-		obj.referenceUUID = DataToID(template, variationData);
-		obj.name = obj.referenceUUID;
-		return obj;
+		runtimeItem.referenceUUID = DataToID(template, variationData);
+		runtimeItem.name = runtimeItem.referenceUUID;
+		return runtimeItem;
 	}
 
 	public override GameObject GetSurfaceObject()
 	{
-		string text = runtimeTemplate;
-		if (text == "gg")
+		string template = runtimeTemplate;
+		if (template == "gg")
 		{
 			return Snowglobe.GenerateFromRuntimeItem(this).gameObject;
 		}
@@ -52,23 +52,23 @@ public class RuntimeItem : CollectableItem
 
 	public override Transform DrawOnSurface(bool inUI, int rot, int index, float overrideScale = 0f, bool findBase = true)
 	{
-		float num = 1f;
+		float scale = 1f;
 		// If no preset is found the scale falls back to 1.
 		try
 		{
-			num = GlimmyGlobeLibrary.GetPreset(Glimmy_Ooblet(), variationData[0]).scaleOnSurface;
+			scale = GlimmyGlobeLibrary.GetPreset(Glimmy_Ooblet(), variationData[0]).scaleOnSurface;
 		}
 		catch
 		{
-			num = 1f;
+			scale = 1f;
 		}
-		Transform transform = base.DrawOnSurface(inUI, rot, index, num, findBase: false);
+		Transform drawn = base.DrawOnSurface(inUI, rot, index, scale, findBase: false);
 		if (inUI)
 		{
 			// Layer 5 is Unity's built-in UI layer.
-			HelperMonkey.SetLayer(transform.gameObject, 5);
+			HelperMonkey.SetLayer(drawn.gameObject, 5);
 		}
-		return transform;
+		return drawn;
 	}
 
 	internal static RuntimeItem Generate(string id)
@@ -77,21 +77,21 @@ public class RuntimeItem : CollectableItem
 		// stay the same length.
 		if (existingRuntimeItems != null && existingRuntimeItems_IDs != null && existingRuntimeItems.Count == existingRuntimeItems_IDs.Count)
 		{
-			int num = existingRuntimeItems_IDs.IndexOf(id);
-			if (num != -1)
+			int index = existingRuntimeItems_IDs.IndexOf(id);
+			if (index != -1)
 			{
-				return existingRuntimeItems[num];
+				return existingRuntimeItems[index];
 			}
 		}
 		// Splitting at '_' makes index 1 the template and 2 to 4 the data; malformed text for "gg"
 		// reports an error and returns null, and other templates return null.
-		string[] array = id.Split('_');
-		string text = array[1];
-		if (text == "gg")
+		string[] parts = id.Split('_');
+		string template = parts[1];
+		if (template == "gg")
 		{
 			try
 			{
-				return Generate_Glimmmy(text, int.Parse(array[2]), int.Parse(array[3]), int.Parse(array[4]));
+				return Generate_Glimmmy(template, int.Parse(parts[2]), int.Parse(parts[3]), int.Parse(parts[4]));
 			}
 			catch
 			{
@@ -104,19 +104,19 @@ public class RuntimeItem : CollectableItem
 
 	public static string DataToID(string template, int[] varDat)
 	{
-		string text = "runtime_" + template;
+		string id = "runtime_" + template;
 		for (int i = 0; i < varDat.Length; i++)
 		{
-			text += "_";
-			text += varDat[i];
+			id += "_";
+			id += varDat[i];
 		}
-		return text;
+		return id;
 	}
 
 	public void Init()
 	{
-		string text = runtimeTemplate;
-		if (text == "gg")
+		string template = runtimeTemplate;
+		if (template == "gg")
 		{
 			tags = new ItemTag[2]
 			{
