@@ -93,23 +93,23 @@ public class Reward : SaveableClass
 	/// </summary>
 	public static Reward[] Convert(OobletsItem[] itms)
 	{
-		Reward[] array = new Reward[itms.Length];
-		for (int i = 0; i < array.Length; i++)
+		Reward[] rewards = new Reward[itms.Length];
+		for (int i = 0; i < rewards.Length; i++)
 		{
-			array[i] = new Reward();
-			array[i].rewardType = RewardType.item;
-			array[i].quantity = 1;
-			array[i].item = itms[i];
+			rewards[i] = new Reward();
+			rewards[i].rewardType = RewardType.item;
+			rewards[i].quantity = 1;
+			rewards[i].item = itms[i];
 		}
-		return array;
+		return rewards;
 	}
 
 	public string Description_Item()
 	{
-		string text = "[n] [itemName]";
+		string template = "[n] [itemName]";
 		// The plural name form is used only when quantity is above 1.
-		string text2 = item.DisplayName(quantity > 1);
-		return text.Replace("[n]", quantity.ToString()).Replace("[itemName]", text2);
+		string itemName = item.DisplayName(quantity > 1);
+		return template.Replace("[n]", quantity.ToString()).Replace("[itemName]", itemName);
 	}
 
     public int savedIndex
@@ -145,7 +145,7 @@ public class Reward : SaveableClass
 	{
 		if (rewardType == RewardType.recipe)
 		{
-			return ((CraftingRecipe)(object)item).DisplayName(false);
+			return ((CraftingRecipe)item).DisplayName(false);
 		}
 		if (item != null)
 		{
@@ -161,7 +161,7 @@ public class Reward : SaveableClass
 	{
 		if (rewardType == RewardType.recipe)
 		{
-			((CraftingRecipe)(object)item).outItem.itm.DrawSprite(img);
+			((CraftingRecipe)item).outItem.itm.DrawSprite(img);
 		}
 		else if ((Object)(object)item == (Object)null)
 		{
@@ -194,7 +194,7 @@ public class Reward : SaveableClass
 				InventoryManager.PlayerInventoryGetItem(item as CollectableItem, false, quantity, 1);
 				break;
 			case RewardType.recipe:
-				((CraftingRecipe)(object)item).Unlock(false);
+				((CraftingRecipe)item).Unlock(false);
 				break;
 			default:
 				Debug.LogError("No handler for this type of reward yet!");
@@ -210,7 +210,7 @@ public class Reward : SaveableClass
 	{
 		if (rewardType == RewardType.recipe)
 		{
-			if (((CraftingRecipe)(object)item).IsUnlocked())
+			if (((CraftingRecipe)item).IsUnlocked())
 			{
 				return HelperMonkey.GreyBool.True;
 			}
