@@ -146,8 +146,8 @@ public class PlaceableItem : CollectableItem
 		{
 			return 0;
 		}
-		string[] array = containerSize_str.Split('x');
-		return int.Parse(array[0]) * int.Parse(array[1]);
+		string[] dimensions = containerSize_str.Split('x');
+		return int.Parse(dimensions[0]) * int.Parse(dimensions[1]);
 	}
 
 	/// <summary>
@@ -168,8 +168,8 @@ public class PlaceableItem : CollectableItem
 		{
 			if (IsTaggedAs(ItemTag.container))
 			{
-				string str = "<color=#76b532>" + ContainerSize().ToString() + "</color>";
-				return TextObject.Create("UI_General/containerDesc", "A container for {0} items.").ToString(str);
+				string sizeText = "<color=#76b532>" + ContainerSize().ToString() + "</color>";
+				return TextObject.Create("UI_General/containerDesc", "A container for {0} items.").ToString(sizeText);
 			}
 			// Furniture that is not a container has an empty description.
 			return "";
@@ -186,22 +186,22 @@ public class PlaceableItem : CollectableItem
 		// The rotation counts quarter turns, e.g. 3 gives 270 degrees around the vertical axis.
 		Quaternion rotation = Quaternion.Euler(0f, rot * 90, 0f);
 		Material material = ((!enviromentalMat) ? GraphicsLibrary.Get().biggerSwatch : GraphicsLibrary.Get().environmentSwatch);
-		GameObject gameObject = (usesPrefab ? UnityEngine.Object.Instantiate(prefab) : (useReplacementTexture ? HelperMonkey.MakeMesh(mesh, replacementTexture, material) : HelperMonkey.MakeMesh(mesh, material)));
+		GameObject placedObject = (usesPrefab ? UnityEngine.Object.Instantiate(prefab) : (useReplacementTexture ? HelperMonkey.MakeMesh(mesh, replacementTexture, material) : HelperMonkey.MakeMesh(mesh, material)));
 		ItemLibrary.ItemFootprintData footprint = ItemLibrary.Get().GetFootprint(size_n);
-		gameObject.transform.localScale = Vector3.one * placeable_scaleMultiplier;
-		gameObject.transform.position = pos;
-		gameObject.transform.rotation = rotation;
+		placedObject.transform.localScale = Vector3.one * placeable_scaleMultiplier;
+		placedObject.transform.position = pos;
+		placedObject.transform.rotation = rotation;
 		if (isObstacle)
 		{
-			NavMeshObstacle navMeshObstacle = gameObject.AddComponent<NavMeshObstacle>();
+			NavMeshObstacle navMeshObstacle = placedObject.AddComponent<NavMeshObstacle>();
 			navMeshObstacle.size = Vector3.Scale(footprint.GetWorldSize(), obstacleScaler);
 			// Carving removes the obstacle's footprint from the navigation mesh so agents path
 			// around it.
 			navMeshObstacle.carving = true;
 			navMeshObstacle.center = Vector3.zero;
 		}
-		Interactable interactable = gameObject.AddComponent<Interactable>();
-		PlacedItemInteractor placedItemInteractor = gameObject.AddComponent<PlacedItemInteractor>();
+		Interactable interactable = placedObject.AddComponent<Interactable>();
+		PlacedItemInteractor placedItemInteractor = placedObject.AddComponent<PlacedItemInteractor>();
 		// The furniture data and the interactable point to the same interactor, which must be set
 		// before Init and before the surface or lamp refresh that read it.
 		furnData.interactor = placedItemInteractor;
@@ -224,11 +224,11 @@ public class PlaceableItem : CollectableItem
 		{
 			PlacedItemInteractor.RefreshLamp(furnData.interactor.gameObject, furnData.lampTurnedOn);
 			interactable.tooltipHook = new GameObject().transform;
-			interactable.tooltipHook.SetParent(gameObject.transform, worldPositionStays: false);
+			interactable.tooltipHook.SetParent(placedObject.transform, worldPositionStays: false);
 			// The tooltip anchor sits 1.8 units above the lamp.
 			interactable.tooltipHook.localPosition = new Vector3(0f, 1.8f, 0f);
 		}
-		return gameObject;
+		return placedObject;
 	}
 
 	/// <summary>
