@@ -24,7 +24,7 @@ public class InventoryContainer : SaveableClass
 		{
 			if (isPlayerInv_int == 0 && ManagerSingleton<InventoryManager>.HasInstance)
 			{
-				if ((object)ManagerSingleton<InventoryManager>.I().playerInventory == this)
+				if (ManagerSingleton<InventoryManager>.I().playerInventory == this)
 				{
 					isPlayerInv_int = 1;
 				}
@@ -39,7 +39,7 @@ public class InventoryContainer : SaveableClass
 
 	public int GetSize()
 	{
-		if ((object)itms != null)
+		if (itms != null)
 		{
 			return itms.Count;
 		}
@@ -49,16 +49,16 @@ public class InventoryContainer : SaveableClass
 	public void SetSizeTo(int amt)
 	{
 		int size = GetSize();
-		int num = amt - size;
-		if (num != 0)
+		int difference = amt - size;
+		if (difference != 0)
 		{
-			if (num >= 1)
+			if (difference >= 1)
 			{
-				IncreaseInventorySizeBy(num);
+				IncreaseInventorySizeBy(difference);
 			}
 			else
 			{
-				TryToReduceInventorySizeBy(num);
+				TryToReduceInventorySizeBy(difference);
 			}
 
 			if (isPlayerInventory)
@@ -144,16 +144,16 @@ public class InventoryContainer : SaveableClass
 	/// </summary>
 	private void TryToReduceInventorySizeBy(int excess)
 	{
-		int num = Math.Abs(excess);
+		int toRemove = Math.Abs(excess);
 		if (UI_DepositTest.heldCell != null && !UI_DepositTest.heldCell.IsEmpty())
 		{
 			if (EmptyCellCount() <= 1)
 			{
 				return;
 			}
-			num--;
+			toRemove--;
 		}
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < toRemove; i++)
 		{
 			InventoryCell emptyCell = GetEmptyCell();
 			if (emptyCell != null)
@@ -224,15 +224,15 @@ public class InventoryContainer : SaveableClass
 
 	public int EmptyCellCount()
 	{
-		int num = 0;
+		int count = 0;
 		for (int i = 0; i < itms.Count; i++)
 		{
 			if (itms[i].IsEmpty())
 			{
-				num++;
+				count++;
 			}
 		}
-		return num;
+		return count;
 	}
 
 	public void AddEmpty()
@@ -246,7 +246,7 @@ public class InventoryContainer : SaveableClass
 
 	private void CreateIfNull()
 	{
-		if ((object)itms == null)
+		if (itms == null)
 		{
 			itms = new List<InventoryCell>();
 		}
@@ -345,7 +345,7 @@ public class InventoryContainer : SaveableClass
 				{
 					// The bundle's contents are added in its place, so that recursion runs the
 					// full routing again.
-					Add(((BundleItem)(object)item).bundleOf, ((BundleItem)(object)item).bundleSize);
+					Add(((BundleItem)item).bundleOf, ((BundleItem)item).bundleSize);
 					return;
 				}
 				else if (item.IsTaggedAs(ItemTag.houseUpgrade))
@@ -359,7 +359,7 @@ public class InventoryContainer : SaveableClass
 					WorldItemManager.PlayerBuildingTemplate.UpgradeHouse(item);
 				}
 
-				if (((UnityEngine.Object)item).name == "GummiesItem")
+				if (item.name == "GummiesItem")
 				{
 					// Gummies add to money rather than taking a cell.
 					ManagerSingleton<InventoryManager>.I().money += amt;
@@ -395,8 +395,8 @@ public class InventoryContainer : SaveableClass
 				}
 				if (item.referenceUUID == "0ba5e3573810df24785e4881162e4412")
 				{
-					CollectableItem itemByUUID2 = FullItemLibrary.Get().GetItemByUUID("a1468c1067c244b28bec4b0fa30d52a8");
-					InventoryManager.PlayerInv().Add(itemByUUID2, 1, showAlert);
+					CollectableItem itemByUUID = FullItemLibrary.Get().GetItemByUUID("a1468c1067c244b28bec4b0fa30d52a8");
+					InventoryManager.PlayerInv().Add(itemByUUID, 1, showAlert);
 					return;
 				}
 				return;
@@ -404,29 +404,29 @@ public class InventoryContainer : SaveableClass
 		}
 		CreateIfNull();
 		
-		InventoryCell inventoryCell = GetCellContainingItem(item);
+		InventoryCell existingCell = GetCellContainingItem(item);
 		InventoryCell row;
-		if (inventoryCell != null)
+		if (existingCell != null)
 		{
-			inventoryCell.amt += amt;
-			row = inventoryCell;
+			existingCell.amt += amt;
+			row = existingCell;
 		}
 		else
 		{
-			InventoryCell inventoryCell2 = GetEmptyCell();
-			if (inventoryCell2 != null)
+			InventoryCell emptyCell = GetEmptyCell();
+			if (emptyCell != null)
 			{
-				inventoryCell2.template = item;
-				inventoryCell2.amt = amt;
-				row = inventoryCell2;
+				emptyCell.template = item;
+				emptyCell.amt = amt;
+				row = emptyCell;
 			}
 			else
 			{
-				InventoryCell inventoryCell3 = new InventoryCell();
-				inventoryCell3.template = item;
-				inventoryCell3.amt = amt;
-				itms.Add(inventoryCell3);
-				row = inventoryCell3;
+				InventoryCell newCell = new InventoryCell();
+				newCell.template = item;
+				newCell.amt = amt;
+				itms.Add(newCell);
+				row = newCell;
 			}
 		}
 
@@ -489,7 +489,7 @@ public class InventoryContainer : SaveableClass
 
 	public bool HasStuffInside()
 	{
-		if ((object)itms == null)
+		if (itms == null)
 		{
 			return false;
 		}
@@ -514,7 +514,7 @@ public class InventoryContainer : SaveableClass
 
 	public int GetCellIndexContainingItem(string itemUUID)
 	{
-		if ((object)itms == null)
+		if (itms == null)
 		{
 			return -1;
 		}
@@ -536,7 +536,7 @@ public class InventoryContainer : SaveableClass
 		{
 			return null;
 		}
-		if ((object)itms == null)
+		if (itms == null)
 		{
 			return null;
 		}
@@ -552,30 +552,30 @@ public class InventoryContainer : SaveableClass
 
 	public int NumberOfThisItem(CollectableItem item)
 	{
-		int num = 0;
-		if ((object)itms == null)
+		int count = 0;
+		if (itms == null)
 		{
-			return num;
+			return count;
 		}
 		if (item == null)
 		{
-			return num;
+			return count;
 		}
 		for (int i = 0; i < itms.Count; i++)
 		{
 			if (!itms[i].IsEmpty() && !(itms[i].template.referenceUUID != item.referenceUUID))
 			{
-				num += itms[i].amt;
+				count += itms[i].amt;
 			}
 		}
 
-		return num;
+		return count;
 	}
 
 	public bool HasItem(CollectableItem item, int amt = 1)
 	{
 		// For the player, gummies are checked against money, not cells.
-		if (((UnityEngine.Object)item).name == "GummiesItem" && isPlayerInventory)
+		if (item.name == "GummiesItem" && isPlayerInventory)
 		{
 			return ManagerSingleton<InventoryManager>.I().money >= amt;
 		}
@@ -653,28 +653,28 @@ public class InventoryContainer : SaveableClass
 
 	public int NumberOfOccupiedCells()
 	{
-		int num = 0;
+		int count = 0;
 		for (int i = 0; i < itms.Count; i++)
 		{
 			if (!itms[i].IsEmpty())
 			{
-				num++;
+				count++;
 			}
 		}
-		return num;
+		return count;
 	}
 
 	public int NumberOfEmptyCells()
 	{
-		int num = 0;
+		int count = 0;
 		for (int i = 0; i < itms.Count; i++)
 		{
 			if (itms[i].IsEmpty())
 			{
-				num++;
+				count++;
 			}
 		}
-		return num;
+		return count;
 	}
 
 	public int savedIndex { get; set; }
