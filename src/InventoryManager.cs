@@ -256,9 +256,9 @@ public class InventoryManager : ManagerSingleton<InventoryManager>, SaveableClas
     {
         int newAmt = itm.Capacity;
         ManagerSingleton<Statistics>.I().LogAction(ActionType.wateringCanFilled, 1);
-        int wolfgang = water_fillLevel;
+        int oldWaterLevel = water_fillLevel;
         water_fillLevel =  Mathf.RoundToInt(newAmt);
-        UIManager.I().GetPanel<UI_FarmingIndicators>().ShowWaterLevelOnWateringCan(water_fillLevel, 2.5f, wolfgang, newAmt);
+        UIManager.I().GetPanel<UI_FarmingIndicators>().ShowWaterLevelOnWateringCan(water_fillLevel, 2.5f, oldWaterLevel, newAmt);
     }
     /// <summary>
     /// The level is not clamped here, so depleting by more than remains leaves a negative
@@ -267,9 +267,9 @@ public class InventoryManager : ManagerSingleton<InventoryManager>, SaveableClas
     public void DepleteCan(WateringCanItem itm, int amount)
     {
         int max = itm.Capacity;
-        int wolfgang = water_fillLevel;
+        int oldWaterLevel = water_fillLevel;
         water_fillLevel -= amount;
-        UIManager.I().GetPanel<UI_FarmingIndicators>().ShowWaterLevelOnWateringCan(water_fillLevel, 1.5f, wolfgang, max);
+        UIManager.I().GetPanel<UI_FarmingIndicators>().ShowWaterLevelOnWateringCan(water_fillLevel, 1.5f, oldWaterLevel, max);
     }
     public void EatThis(HarvestedItem itm)
     {
@@ -545,11 +545,11 @@ public class InventoryManager : ManagerSingleton<InventoryManager>, SaveableClas
     {
         // items must hold at least one entry. Only the first is given on the direct path, and only
         // once, whatever the array length.
-        OobletsItem item1 = items[0];
+        OobletsItem firstItem = items[0];
         if (!junkGet)
         {
-            HelperMonkey.I().NewItemGet_Player(item1, 0);
-            if(item1 is CollectableItem coll)
+            HelperMonkey.I().NewItemGet_Player(firstItem, 0);
+            if(firstItem is CollectableItem coll)
                 PlayerInv().Add(coll, 1, true);
         } else
         {
@@ -1215,11 +1215,10 @@ public class InventoryManager : ManagerSingleton<InventoryManager>, SaveableClas
 
 
         InputController ic;
-        Rewired.Player obj;
-        InputController.GetInputObjects(out ic, out obj);
-        // 87 is the Rewired action ID read here for scrolling. Only full-step input of +1 or -1
-        // moves the list.
-        float scrollInput = obj.GetAxisRaw(87);
+        Rewired.Player player;
+        InputController.GetInputObjects(out ic, out player);
+        // Only full-step input of +1 or -1 moves the list.
+        float scrollInput = player.GetAxisRaw(RewiredConsts.Action.Scroll);
         if (scrollInput == 1)
         {
             scroll++;
@@ -1233,36 +1232,36 @@ public class InventoryManager : ManagerSingleton<InventoryManager>, SaveableClas
 
         for (int i = 0; i < cachedDisplayNames.Count; i++)
         {
-            bool listenIDoCount = false;
+            bool matchesFilter = false;
             if (!filterByTag)
             {
                 if (filter == "")
                 {
-                    listenIDoCount = true;
+                    matchesFilter = true;
                 }
 
                 // The filter is matched against lower-cased names but is not lowered itself, so a
                 // filter with capitals never matches.
                 if (cachedDisplayNames[i].ToLower().Contains(filter))
                 {
-                    listenIDoCount = true;
+                    matchesFilter = true;
                 }
             }
             else
             {
                 if (filter == "")
                 {
-                    listenIDoCount = true;
+                    matchesFilter = true;
                 }
                 for (int t = 0; t < FullItemLibrary.Get().items[i].tags.Length; t++)
                 {
                     if (FullItemLibrary.Get().items[i].tags[t].ToString().ToLower().Contains(filter))
                     {
-                        listenIDoCount = true;
+                        matchesFilter = true;
                     }
                 }
             }
-            if (listenIDoCount)
+            if (matchesFilter)
             {
 
                 // Rows start at y = 270 and are 20 px apart, moved by scroll. For example, j = 3
@@ -1760,8 +1759,8 @@ public class InventoryManager : ManagerSingleton<InventoryManager>, SaveableClas
             }
             else
             {
-                string majt = MetaManager.I().gameName;
-                return NewSaveManager.FOLDER_SAVEDATA + "/" + majt + "/p/" + uuid + suffix + "." + fileFrmt;
+                string gameName = MetaManager.I().gameName;
+                return NewSaveManager.FOLDER_SAVEDATA + "/" + gameName + "/p/" + uuid + suffix + "." + fileFrmt;
             }
         }
         /// <summary>
@@ -1829,23 +1828,23 @@ public class InventoryManager : ManagerSingleton<InventoryManager>, SaveableClas
         /// </summary>
         internal static List<PhotoLibraryPhoto> GetAll(bool includingPhotosOnWall)
         {
-            var mum = ManagerSingleton<InventoryManager>.I().photoLibrary;
+            var library = ManagerSingleton<InventoryManager>.I().photoLibrary;
             if (includingPhotosOnWall)
             {
-                return mum;
+                return library;
             }
 
             var wall = ManagerSingleton<InventoryManager>.I().photoWall;
-            List<PhotoLibraryPhoto> hmPak = new List<PhotoLibraryPhoto>();
-            if (mum != null)
+            List<PhotoLibraryPhoto> notOnWall = new List<PhotoLibraryPhoto>();
+            if (library != null)
             {
-                for (int i = 0; i < mum.Count; i++)
+                for (int i = 0; i < library.Count; i++)
                 {
-                    if (wall == null || !wall.Contains(mum[i]))
-                        hmPak.Add(mum[i]);
+                    if (wall == null || !wall.Contains(library[i]))
+                        notOnWall.Add(library[i]);
                 }
             }
-            return hmPak;
+            return notOnWall;
         }
 
         internal void LoadDownloadableImage(Action<Texture2D> onImageLoad)
