@@ -608,11 +608,11 @@ public class ItemLibrary : ScriptableObject
 
                 if (inv.HasItem(itm,amount))
                 {
-                    toReturn = toReturn.Replace("[color]", "#38c19f");
+                    toReturn = toReturn.Replace("[color]", NumberLibrary.greenColor);
                 }
                 else
                 {
-                    toReturn = toReturn.Replace("[color]", "#ff4343");
+                    toReturn = toReturn.Replace("[color]", NumberLibrary.redColor);
                 }
             }
 
