@@ -188,8 +188,8 @@ public class PlayerBuildingLibrary : ScriptableObject
         if (decor.texture != null)
         {
             var mr = building.transform.Find("walls").GetComponent<MeshRenderer>();
-            var pogMaterial = GraphicsLibrary.Get().GenerateMat(decor.texture, decor.textureOffset, decor.overrideMaterial);
-            mr.sharedMaterial = pogMaterial;
+            var wallMaterial = GraphicsLibrary.Get().GenerateMat(decor.texture, decor.textureOffset, decor.overrideMaterial);
+            mr.sharedMaterial = wallMaterial;
         }
     }
     /// <summary>
@@ -230,10 +230,10 @@ public class PlayerBuildingLibrary : ScriptableObject
             assetToRead[i] = Get().GetInteriorGrp(template.buildingSize, wallList[i].usesPrefabTaggedWith,buildingType);
         }
 
-        var goTwo = Instantiate(assetToRead[0].basePrefab);
-        goTwo.transform.SetParent(hook, false);
-        goTwo.transform.Find("shadowCaster").GetComponent<MeshRenderer>().shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.ShadowsOnly;
-        goTwo.transform.Find("swatch").GetComponent<MeshRenderer>().sharedMaterial = GraphicsLibrary.Get().biggerSwatch;
+        var interior = Instantiate(assetToRead[0].basePrefab);
+        interior.transform.SetParent(hook, false);
+        interior.transform.Find("shadowCaster").GetComponent<MeshRenderer>().shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.ShadowsOnly;
+        interior.transform.Find("swatch").GetComponent<MeshRenderer>().sharedMaterial = GraphicsLibrary.Get().biggerSwatch;
 
 
 
@@ -263,12 +263,12 @@ public class PlayerBuildingLibrary : ScriptableObject
 
     }
 
-    public static void DestroyAnyOfType<T>(GameObject obj)
+    public static void DestroyAnyOfType<T>(GameObject root)
     {
-        var typecoll = obj.GetComponentsInChildren<T>();
+        var typecoll = root.GetComponentsInChildren<T>();
         foreach (var item in typecoll)
         {
-            Destroy((object)item as Object);
+            Destroy(item as Object);
         }
     }
 
