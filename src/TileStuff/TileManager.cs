@@ -49,7 +49,7 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 
 	public void Instance_DebugGUI()
 	{
-		if ((bool)ManagerSingleton<InputController>.I().lookingAt && ManagerSingleton<InputController>.I().lookingAt.interactor != null && ManagerSingleton<InputController>.I().lookingAt.interactor.GetType() == typeof(TileInteractor))
+		if (ManagerSingleton<InputController>.I().lookingAt && ManagerSingleton<InputController>.I().lookingAt.interactor != null && ManagerSingleton<InputController>.I().lookingAt.interactor.GetType() == typeof(TileInteractor))
 		{
 			((TileInteractor)ManagerSingleton<InputController>.I().lookingAt.interactor).DebugGUI();
 		}
@@ -94,21 +94,21 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 		{
 			for (int k = 0; k < tiles.Count; k++)
 			{
-				TileData tileData2 = tiles[k];
-				if (tileData2.IsWeedy())
+				TileData tile = tiles[k];
+				if (tile.IsWeedy())
 				{
-					tileData2.weediness = -1;
+					tile.weediness = -1;
 				}
 			}
 		}
 		if (GUILayout.Button("remove all crops"))
 		{
-			int num = 0;
-			while (num < ((tiles == null) ? 0 : tiles.Count))
+			int i = 0;
+			while (i < ((tiles == null) ? 0 : tiles.Count))
 			{
-				if (tiles[num] != null && tiles[num].scene == SceneTag.playerFarm)
+				if (tiles[i] != null && tiles[i].scene == SceneTag.playerFarm)
 				{
-					TileObject_Farm tileObject_Farm = tiles[num].FarmData();
+					TileObject_Farm tileObject_Farm = tiles[i].FarmData();
 					if (tileObject_Farm != null && tileObject_Farm.tilled && tileObject_Farm.cropPlanted)
 					{
 						tileObject_Farm.crop = null;
@@ -116,7 +116,7 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 						tileObject_Farm.cropPlanted = false;
 					}
 				}
-				num++;
+				i++;
 			}
 		}
 		if (GUILayout.Button("dry farm"))
@@ -133,7 +133,7 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 				TileObject_Furniture tileObject_Furniture = furniture[m];
 				if (tileObject_Furniture.scene == SceneTag.playerHouse && tileObject_Furniture.interactor == null)
 				{
-					Debug.Log((object)("Index: " + m));
+					Debug.Log("Index: " + m);
 				}
 			}
 		}
@@ -143,45 +143,45 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 		}
 		for (int n = 0; n < tiles.Count; n++)
 		{
-			TileData tileData3 = tiles[n];
-			if (tileData3.status == TileStatus.furniture)
+			TileData tile = tiles[n];
+			if (tile.status == TileStatus.furniture)
 			{
-				PlaceableItem item2 = tileData3.FurnitureData().item;
-				if (!(item2 == null) && item2.IsTaggedAs(ItemTag.playerShopDisplay))
+				PlaceableItem item = tile.FurnitureData().item;
+				if (!(item == null) && item.IsTaggedAs(ItemTag.playerShopDisplay))
 				{
-					tileData3.FurnitureData().Remove(false);
+					tile.FurnitureData().Remove(false);
 				}
 			}
 		}
-		for (int num2 = 0; num2 < furniture.Count; num2++)
+		for (int i = 0; i < furniture.Count; i++)
 		{
-			TileObject_Furniture tileObject_Furniture2 = furniture[num2];
-			if ((bool)tileObject_Furniture2.item && tileObject_Furniture2.item.IsTaggedAs(ItemTag.playerShopDisplay))
+			TileObject_Furniture piece = furniture[i];
+			if (piece.item && piece.item.IsTaggedAs(ItemTag.playerShopDisplay))
 			{
-				tileObject_Furniture2.Remove(true);
+				piece.Remove(true);
 			}
 		}
 	}
 
 	public bool TilesContainThis(CollectableItem itm)
 	{
-		int num = 0;
-		while (num < ((tiles == null) ? 0 : tiles.Count))
+		int i = 0;
+		while (i < ((tiles == null) ? 0 : tiles.Count))
 		{
-			TileData tileData = tiles[num];
+			TileData tileData = tiles[i];
 			if (tileData != null)
 			{
-				int num2 = 0;
-				while (num2 < ((tileData.furnitureOnMe == null) ? 0 : tileData.furnitureOnMe.Length))
+				int j = 0;
+				while (j < ((tileData.furnitureOnMe == null) ? 0 : tileData.furnitureOnMe.Length))
 				{
-					if (tileData.furnitureOnMe[num2] != null && tileData.furnitureOnMe[num2].item == itm)
+					if (tileData.furnitureOnMe[j] != null && tileData.furnitureOnMe[j].item == itm)
 					{
 						return true;
 					}
-					num2++;
+					j++;
 				}
 			}
-			num++;
+			i++;
 		}
 		return false;
 	}
@@ -236,21 +236,21 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 		{
 			return;
 		}
-		int num = UnityEngine.Random.Range(0, 4);
-		Vector3 vector = Vector3.forward;
-		if (num == 0)
+		int direction = UnityEngine.Random.Range(0, 4);
+		Vector3 neighbourOffset = Vector3.forward;
+		if (direction == 0)
 		{
-			vector = Vector3.right;
+			neighbourOffset = Vector3.right;
 		}
-		if (num == 1)
+		if (direction == 1)
 		{
-			vector = Vector3.left;
+			neighbourOffset = Vector3.left;
 		}
-		if (num == 2)
+		if (direction == 2)
 		{
-			vector = Vector3.back;
+			neighbourOffset = Vector3.back;
 		}
-		TileData tileData = FindTile(s, pos + vector);
+		TileData tileData = FindTile(s, pos + neighbourOffset);
 		if (tileData != null && tileData.status != TileStatus.furniture)
 		{
 			tileData.BecomeWeedy(false);
@@ -278,24 +278,24 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 	{
 		SceneTag sceneTag = ServiceSingleton<GameManager>.I().WhatSceneAreWeIn();
 		List<TileObject_Furniture> list = new List<TileObject_Furniture>();
-		int num = 0;
-		while (num < ((tiles == null) ? 0 : tiles.Count))
+		int tileIndex = 0;
+		while (tileIndex < ((tiles == null) ? 0 : tiles.Count))
 		{
-			TileData tileData = tiles[num];
+			TileData tileData = tiles[tileIndex];
 			if (tileData != null && tileData.scene == sceneTag)
 			{
-				int num2 = 0;
-				while (num2 < ((tileData.furnitureOnMe == null) ? 0 : tileData.furnitureOnMe.Length))
+				int j = 0;
+				while (j < ((tileData.furnitureOnMe == null) ? 0 : tileData.furnitureOnMe.Length))
 				{
-					TileObject_Furniture tileObject_Furniture = tileData.furnitureOnMe[num2];
+					TileObject_Furniture tileObject_Furniture = tileData.furnitureOnMe[j];
 					if (tileObject_Furniture != null && !list.Contains(tileObject_Furniture))
 					{
 						list.Add(tileObject_Furniture);
 					}
-					num2++;
+					j++;
 				}
 			}
-			num++;
+			tileIndex++;
 		}
 		for (int i = 0; i < list.Count; i++)
 		{
@@ -308,32 +308,32 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 		// broken. Beds found in the shop scene are destroyed and their tiles freed. Both kinds are
 		// collected first and removed after the loop, because furniture cannot change while it is
 		// being iterated.
-		List<TileObject_Furniture> list2 = new List<TileObject_Furniture>();
+		List<TileObject_Furniture> brokenFurniture = new List<TileObject_Furniture>();
 		if (furniture != null)
 		{
-			for (int num3 = 0; num3 < furniture.Count; num3++)
+			for (int i = 0; i < furniture.Count; i++)
 			{
-				TileObject_Furniture tileObject_Furniture2 = furniture[num3];
-				if (tileObject_Furniture2 == null)
+				TileObject_Furniture piece = furniture[i];
+				if (piece == null)
 				{
 					continue;
 				}
-				if (tileObject_Furniture2.scene == sceneTag && tileObject_Furniture2.interactor == null)
+				if (piece.scene == sceneTag && piece.interactor == null)
 				{
-					list2.Add(tileObject_Furniture2);
+					brokenFurniture.Add(piece);
 				}
-				else if (tileObject_Furniture2.scene == sceneTag && sceneTag == SceneTag.playerShop && tileObject_Furniture2.item.IsTaggedAs(ItemTag.bed))
+				else if (piece.scene == sceneTag && sceneTag == SceneTag.playerShop && piece.item.IsTaggedAs(ItemTag.bed))
 				{
-					list2.Add(tileObject_Furniture2);
-					tileObject_Furniture2.interactor.DestroySelf();
-					tileObject_Furniture2.DeOccupyTiles();
+					brokenFurniture.Add(piece);
+					piece.interactor.DestroySelf();
+					piece.DeOccupyTiles();
 				}
 			}
 			// Each removed piece goes back to the furniture inventory as one item, and any
 			// non-empty cells of its contents are dropped.
-			foreach (TileObject_Furniture item in list2)
+			foreach (TileObject_Furniture item in brokenFurniture)
 			{
-				Debug.Log((object)("Returning broken furniture: " + item.item.dispName));
+				Debug.Log("Returning broken furniture: " + item.item.dispName);
 				furniture.Remove(item);
 				ManagerSingleton<InventoryManager>.I().SendToFurnitureInventory(item.item, 1);
 				if (item.contents == null || item.contents.itms == null)
@@ -356,30 +356,30 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 		{
 			return;
 		}
-		bool flag = false;
+		bool anyDisplayBroken = false;
 		foreach (ShopDisplayPoints validShopDisplay in ManagerSingleton<PlayerShopManager>.I().validShopDisplays)
 		{
 			if (validShopDisplay.furnitureObject == null || validShopDisplay.furnitureObject.interactor == null)
 			{
-				flag = true;
+				anyDisplayBroken = true;
 				break;
 			}
 		}
-		if (flag)
+		if (anyDisplayBroken)
 		{
-			Debug.Log((object)"ERROR WITH PLAYER SHOP VALID DISPLAYS! Resetting them");
+			Debug.Log("ERROR WITH PLAYER SHOP VALID DISPLAYS! Resetting them");
 			ManagerSingleton<PlayerShopManager>.I().ValidateShopFurniture();
 			if (ManagerSingleton<PlayerShopManager>.I().validShopDisplays == null || ManagerSingleton<PlayerShopManager>.I().validShopDisplays.Count <= 0)
 			{
 				return;
 			}
 			{
-				foreach (ShopDisplayPoints validShopDisplay2 in ManagerSingleton<PlayerShopManager>.I().validShopDisplays)
+				foreach (ShopDisplayPoints validShopDisplay in ManagerSingleton<PlayerShopManager>.I().validShopDisplays)
 				{
-					if (validShopDisplay2.furnitureObject != null)
+					if (validShopDisplay.furnitureObject != null)
 					{
-						validShopDisplay2.furnitureObject.itemsUsed = new bool[0];
-						validShopDisplay2.furnitureObject.interactor.RefreshSurface();
+						validShopDisplay.furnitureObject.itemsUsed = new bool[0];
+						validShopDisplay.furnitureObject.interactor.RefreshSurface();
 					}
 				}
 				return;
@@ -389,14 +389,14 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 
 	public void DryOutFarm()
 	{
-		int num = 0;
-		while (num < ((farm == null) ? 0 : farm.Count))
+		int i = 0;
+		while (i < ((farm == null) ? 0 : farm.Count))
 		{
-			if (farm[num] != null)
+			if (farm[i] != null)
 			{
-				farm[num].wetness = 0;
+				farm[i].wetness = 0;
 			}
-			num++;
+			i++;
 		}
 	}
 
@@ -438,14 +438,14 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 			if (!tileObject_Furniture.OccupyAppropriateTiles())
 			{
 				furniture.Remove(tileObject_Furniture);
-				Debug.Log((object)(((UnityEngine.Object)itm).name + " " + position.ToString("F2") + " " + rotation + " " + s));
+				Debug.Log(itm.name + " " + position.ToString("F2") + " " + rotation + " " + s);
 				return false;
 			}
 		}
 		catch (Exception ex)
 		{
 			DebugGUI.OobletsException("TileManager | OccupyAppropraiteTile", ex);
-			Debug.Log((object)(((UnityEngine.Object)itm).name + " " + position.ToString("F2") + " " + rotation + " " + s));
+			Debug.Log(itm.name + " " + position.ToString("F2") + " " + rotation + " " + s);
 			return false;
 		}
 		// The piece is rendered only when its scene is the current one. Otherwise it is rendered
@@ -479,18 +479,18 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 
 	public TileData FindTile(TileFilter filter)
 	{
-		int num = 0;
-		while (num < ((tiles == null) ? 0 : tiles.Count))
+		int i = 0;
+		while (i < ((tiles == null) ? 0 : tiles.Count))
 		{
-			if (tiles[num] != null)
+			if (tiles[i] != null)
 			{
-				TileData tileData = tiles[num];
+				TileData tileData = tiles[i];
 				if (filter(tileData))
 				{
 					return tileData;
 				}
 			}
-			num++;
+			i++;
 		}
 		return null;
 	}
@@ -508,14 +508,14 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 
 	public TileData FindTile(SceneTag s, int x, int z)
 	{
-		int num = 0;
-		while (num < ((tiles == null) ? 0 : tiles.Count))
+		int i = 0;
+		while (i < ((tiles == null) ? 0 : tiles.Count))
 		{
-			if (tiles[num] != null && tiles[num].scene == s && tiles[num].X() == x && tiles[num].Z() == z)
+			if (tiles[i] != null && tiles[i].scene == s && tiles[i].X() == x && tiles[i].Z() == z)
 			{
-				return tiles[num];
+				return tiles[i];
 			}
-			num++;
+			i++;
 		}
 		return null;
 	}
@@ -526,20 +526,20 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 	/// </summary>
 	public TileData FindTile_Random(TileFilter filter)
 	{
-		TileData[] array = tiles.ToArray();
-		HelperMonkey.RandomizeBuiltinArray(array);
-		int num = 0;
-		while (num < ((array == null) ? 0 : array.Length))
+		TileData[] shuffled = tiles.ToArray();
+		HelperMonkey.RandomizeBuiltinArray(shuffled);
+		int i = 0;
+		while (i < ((shuffled == null) ? 0 : shuffled.Length))
 		{
-			if (array[num] != null)
+			if (shuffled[i] != null)
 			{
-				TileData tileData = array[num];
+				TileData tileData = shuffled[i];
 				if (filter(tileData))
 				{
 					return tileData;
 				}
 			}
-			num++;
+			i++;
 		}
 		return null;
 	}
@@ -550,18 +550,18 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 	public TileData FindTile_FromThese(TileFilter filter, TileData[] fromThese)
 	{
 		HelperMonkey.RandomizeBuiltinArray(fromThese);
-		int num = 0;
-		while (num < ((fromThese == null) ? 0 : fromThese.Length))
+		int i = 0;
+		while (i < ((fromThese == null) ? 0 : fromThese.Length))
 		{
-			if (fromThese[num] != null)
+			if (fromThese[i] != null)
 			{
-				TileData tileData = fromThese[num];
+				TileData tileData = fromThese[i];
 				if (filter(tileData))
 				{
 					return tileData;
 				}
 			}
-			num++;
+			i++;
 		}
 		return null;
 	}
@@ -642,21 +642,21 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 	{
 		for (int i = 0; i < tilesToHarvest.Length; i++)
 		{
-			Vector3 vector = tilesToHarvest[i];
+			Vector3 position = tilesToHarvest[i];
 			if (direction == 1)
 			{
-				vector = RotateDirection(switchAxis: true, flipx: false, flipz: true, vector);
+				position = RotateDirection(switchAxis: true, flipx: false, flipz: true, position);
 			}
 			if (direction == 2)
 			{
-				vector = RotateDirection(switchAxis: false, flipx: true, flipz: true, vector);
+				position = RotateDirection(switchAxis: false, flipx: true, flipz: true, position);
 			}
 			if (direction == 3)
 			{
-				vector = RotateDirection(switchAxis: true, flipx: true, flipz: false, vector);
+				position = RotateDirection(switchAxis: true, flipx: true, flipz: false, position);
 			}
-			vector += pos;
-			TileData tileData = FindTile(s, vector);
+			position += pos;
+			TileData tileData = FindTile(s, position);
 			if (tileData != null && tileData.FarmData().CropIsGrown())
 			{
 				tileData.FarmData().HarvestToContainer(harvester.contents);
@@ -670,27 +670,27 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 	/// </summary>
 	public TileData[] GetTilesAround(SceneTag s, Vector3 pos, Vector3[] positions, int direction)
 	{
-		TileData[] array = new TileData[positions.Length];
+		TileData[] result = new TileData[positions.Length];
 		for (int i = 0; i < positions.Length; i++)
 		{
-			Vector3 vector = positions[i];
+			Vector3 position = positions[i];
 			if (direction == 1)
 			{
-				vector = RotateDirection(switchAxis: true, flipx: false, flipz: true, vector);
+				position = RotateDirection(switchAxis: true, flipx: false, flipz: true, position);
 			}
 			if (direction == 2)
 			{
-				vector = RotateDirection(switchAxis: false, flipx: true, flipz: true, vector);
+				position = RotateDirection(switchAxis: false, flipx: true, flipz: true, position);
 			}
 			if (direction == 3)
 			{
-				vector = RotateDirection(switchAxis: true, flipx: true, flipz: false, vector);
+				position = RotateDirection(switchAxis: true, flipx: true, flipz: false, position);
 			}
-			vector += pos;
-			TileData tileData = FindTile(s, vector);
-			array[i] = tileData;
+			position += pos;
+			TileData tileData = FindTile(s, position);
+			result[i] = tileData;
 		}
-		return array;
+		return result;
 	}
 
 	/// <summary>
@@ -699,13 +699,13 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 	/// </summary>
 	public void WaterOrWarmTiles(TileData[] tiles, bool water = false, bool warm = false)
 	{
-		bool flag = ServiceSingleton<GameManager>.I().todayTag == GameManager.DayTag.snowy;
-		bool flag2 = warm && flag;
+		bool snowy = ServiceSingleton<GameManager>.I().todayTag == GameManager.DayTag.snowy;
+		bool warmingWaters = warm && snowy;
 		for (int i = 0; i < tiles.Length; i++)
 		{
 			if (tiles[i] != null)
 			{
-				if (water || flag2)
+				if (water || warmingWaters)
 				{
 					tiles[i].FarmData().Water();
 				}
@@ -724,14 +724,14 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 	/// </summary>
 	public void Tick(int tick)
 	{
-		int num = 0;
-		while (num < ((tiles == null) ? 0 : tiles.Count))
+		int tileIndex = 0;
+		while (tileIndex < ((tiles == null) ? 0 : tiles.Count))
 		{
-			if (tiles[num] != null)
+			if (tiles[tileIndex] != null)
 			{
-				tiles[num].Tick();
+				tiles[tileIndex].Tick();
 			}
-			num++;
+			tileIndex++;
 		}
 		// Once every 30 ticks (ticks 10, 40, 70, …) the farm list is rebuilt. Plots flagged
 		// outOfSync are reported and dropped, and null entries are dropped too, because only
@@ -739,52 +739,52 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 		if (tick % 30 == 10)
 		{
 			List<TileObject_Farm> list = new List<TileObject_Farm>();
-			int num2 = 0;
-			while (num2 < ((farm == null) ? 0 : farm.Count))
+			int i = 0;
+			while (i < ((farm == null) ? 0 : farm.Count))
 			{
-				if (farm[num2] != null)
+				if (farm[i] != null)
 				{
-					if (farm[num2].outOfSync)
+					if (farm[i].outOfSync)
 					{
 						OobletsExceptionDisplayer.OobletsException("repairing out-of-sync farm tile", null, false, false, "farm tile", false, false);
 					}
 					else
 					{
-						list.Add(farm[num2]);
+						list.Add(farm[i]);
 					}
 				}
-				num2++;
+				i++;
 			}
 			farm = list;
 		}
-		int num3 = 0;
-		while (num3 < ((farm == null) ? 0 : farm.Count))
+		int plotIndex = 0;
+		while (plotIndex < ((farm == null) ? 0 : farm.Count))
 		{
-			if (farm[num3] != null)
+			if (farm[plotIndex] != null)
 			{
-				farm[num3].Tick(doTickBonusTicks: false, isABonusTick: false);
+				farm[plotIndex].Tick(doTickBonusTicks: false, isABonusTick: false);
 				// Every 20 ticks a plot gets bonus / 5 extra ticks, using integer division, on top
 				// of its normal tick. For example, bonus 12 gives 2 extra ticks and bonus 4 gives
 				// none. The extra ticks run with isABonusTick true.
 				if (tick % 20 == 0)
 				{
-					int num4 = farm[num3].bonus / 5;
-					for (int i = 0; i < num4; i++)
+					int bonusTicks = farm[plotIndex].bonus / 5;
+					for (int i = 0; i < bonusTicks; i++)
 					{
-						farm[num3].Tick(doTickBonusTicks: false, isABonusTick: true);
+						farm[plotIndex].Tick(doTickBonusTicks: false, isABonusTick: true);
 					}
 				}
 			}
-			num3++;
+			plotIndex++;
 		}
-		int num5 = 0;
-		while (num5 < ((furniture == null) ? 0 : furniture.Count))
+		int furnitureIndex = 0;
+		while (furnitureIndex < ((furniture == null) ? 0 : furniture.Count))
 		{
-			if (furniture[num5] != null)
+			if (furniture[furnitureIndex] != null)
 			{
-				furniture[num5].Tick();
+				furniture[furnitureIndex].Tick();
 			}
-			num5++;
+			furnitureIndex++;
 		}
 		// The async op is created lazily. It is handed the current tile count every tick, so tiles
 		// added since the last tick are included.
@@ -819,14 +819,14 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 		{
 			return;
 		}
-		bool flag = ServiceSingleton<GameManager>.I().day > 3;
-		bool flag2 = ServiceSingleton<GameManager>.I().day > 10;
-		float num = (flag ? (flag2 ? 0.5f : 0.2f) : 0.07f);
+		bool afterDay3 = ServiceSingleton<GameManager>.I().day > 3;
+		bool afterDay10 = ServiceSingleton<GameManager>.I().day > 10;
+		float chance = (afterDay3 ? (afterDay10 ? 0.5f : 0.2f) : 0.07f);
 		if (DebugGUI.debugHigherChance)
 		{
-			num = 100f;
+			chance = 100f;
 		}
-		if (HelperMonkey.PercentBasedChance(num, 100f))
+		if (HelperMonkey.PercentBasedChance(chance, 100f))
 		{
 			TileData tileData = FindRandomEmptyTile();
 			// If no empty tile is found, the method returns here, so the branch roll below is
@@ -846,19 +846,19 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 			TryToSpawnItemOnTile(tileData, ItemLibrary.Get().rocks[UnityEngine.Random.Range(0, ItemLibrary.Get().rocks.Length)], UnityEngine.Random.Range(0, 4));
 			PlaceItemHelper.placingRocksAndStuff = false;
 		}
-		if (HelperMonkey.PercentBasedChance(num, 100f))
+		if (HelperMonkey.PercentBasedChance(chance, 100f))
 		{
-			TileData tileData2 = FindRandomEmptyTile();
-			if (tileData2 == null)
+			TileData tileData = FindRandomEmptyTile();
+			if (tileData == null)
 			{
 				return;
 			}
-			if (tileData2.status == TileStatus.farm && tileData2.FarmData().tilled)
+			if (tileData.status == TileStatus.farm && tileData.FarmData().tilled)
 			{
-				tileData2.FarmData().UnTill();
+				tileData.FarmData().UnTill();
 			}
 			PlaceItemHelper.placingRocksAndStuff = true;
-			TryToSpawnItemOnTile(tileData2, ItemLibrary.Get().branches[UnityEngine.Random.Range(0, ItemLibrary.Get().branches.Length)], UnityEngine.Random.Range(0, 4));
+			TryToSpawnItemOnTile(tileData, ItemLibrary.Get().branches[UnityEngine.Random.Range(0, ItemLibrary.Get().branches.Length)], UnityEngine.Random.Range(0, 4));
 			PlaceItemHelper.placingRocksAndStuff = false;
 		}
 	}
@@ -882,8 +882,8 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 
 	public void TryToSpawnItemOnTile(Vector3 tile, PlaceableItem itm, int rot, SceneTag scene)
 	{
-		TileData tile2 = FindTile(scene, tile);
-		TryToSpawnItemOnTile(tile2, itm, rot);
+		TileData tileData = FindTile(scene, tile);
+		TryToSpawnItemOnTile(tileData, itm, rot);
 	}
 
 	/// <summary>
@@ -896,13 +896,13 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 	{
 		bool allowNonFarmScenes = true;
 		bool allowWeedy = true;
-		TileData[] array = tiles.ToArray();
-		HelperMonkey.RandomizeBuiltinArray(array);
-		for (int i = 0; i < array.Length; i++)
+		TileData[] shuffled = tiles.ToArray();
+		HelperMonkey.RandomizeBuiltinArray(shuffled);
+		for (int i = 0; i < shuffled.Length; i++)
 		{
-			if (array[i] != null && array[i].scene != ServiceSingleton<GameManager>.I().WhatSceneAreWeIn() && !OobletJobHandler.TileHasJob(array[i]) && (!allowNonFarmScenes || SceneInfo.IsFarmableScene(array[i].scene)) && (!allowWeedy || array[i].status != TileStatus.farm || !array[i].FarmData().cropPlanted) && (array[i].status == TileStatus.empty || (allowWeedy && array[i].status == TileStatus.farm)) && !array[i].IsWeedy())
+			if (shuffled[i] != null && shuffled[i].scene != ServiceSingleton<GameManager>.I().WhatSceneAreWeIn() && !OobletJobHandler.TileHasJob(shuffled[i]) && (!allowNonFarmScenes || SceneInfo.IsFarmableScene(shuffled[i].scene)) && (!allowWeedy || shuffled[i].status != TileStatus.farm || !shuffled[i].FarmData().cropPlanted) && (shuffled[i].status == TileStatus.empty || (allowWeedy && shuffled[i].status == TileStatus.farm)) && !shuffled[i].IsWeedy())
 			{
-				return array[i];
+				return shuffled[i];
 			}
 		}
 		return null;
@@ -917,14 +917,14 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 		{
 			return;
 		}
-		int num = 0;
-		while (num < ((farm == null) ? 0 : farm.Count))
+		int i = 0;
+		while (i < ((farm == null) ? 0 : farm.Count))
 		{
-			if (farm[num] != null)
+			if (farm[i] != null)
 			{
-				farm[num].antiFreeze = false;
+				farm[i].antiFreeze = false;
 			}
-			num++;
+			i++;
 		}
 	}
 
@@ -970,13 +970,13 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 	/// </summary>
 	public int NumberOfCoopSlots()
 	{
-		int num = 0;
+		int slots = 0;
 		List<TileObject_Furniture> list = AllCoops();
 		for (int i = 0; i < list.Count; i++)
 		{
-			num += list[i].item.oobcoopLevel;
+			slots += list[i].item.oobcoopLevel;
 		}
-		return num;
+		return slots;
 	}
 
 	public List<TileObject_Furniture> AllCoops()
@@ -998,32 +998,32 @@ public class TileManager : ManagerSingleton<TileManager>, SaveableClass
 	/// </summary>
 	public void PrewarmTiles(SceneTag scene)
 	{
-		Vector3[] array = null;
+		Vector3[] tilePositions = null;
 		switch (scene)
 		{
 		case SceneTag.playerFarm:
 		{
-			int num = ManagerSingleton<WorldItemManager>.I().farmSize;
-			if (num == 0)
+			int farmSize = ManagerSingleton<WorldItemManager>.I().farmSize;
+			if (farmSize == 0)
 			{
-				array = SceneDataLibrary.Get().farmTiles_0;
+				tilePositions = SceneDataLibrary.Get().farmTiles_0;
 			}
-			if (num == 1)
+			if (farmSize == 1)
 			{
-				array = SceneDataLibrary.Get().farmTiles_1;
+				tilePositions = SceneDataLibrary.Get().farmTiles_1;
 			}
 			break;
 		}
 		case SceneTag.playerHouse:
-			array = SceneDataLibrary.Get().houseTiles_0;
+			tilePositions = SceneDataLibrary.Get().houseTiles_0;
 			break;
 		case SceneTag.playerShop:
-			array = SceneDataLibrary.Get().shopTiles_0;
+			tilePositions = SceneDataLibrary.Get().shopTiles_0;
 			break;
 		}
-		for (int i = 0; i < ((array == null) ? 0 : array.Length); i++)
+		for (int i = 0; i < ((tilePositions == null) ? 0 : tilePositions.Length); i++)
 		{
-			FindOrCreateTile(scene, array[i]);
+			FindOrCreateTile(scene, tilePositions[i]);
 		}
 	}
 }
