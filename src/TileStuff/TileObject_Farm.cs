@@ -153,26 +153,26 @@ namespace TileStuff
         /// </summary>
         public void GetAllConnectedTiles(List<IntVector3> tilesLookedAt, List<IntVector3> tilesTilled)
         {
-            TileData[] relevant_1 = new TileData[] { LeftNeighbour(), RightNeighbour(), ForwardNeighbour(), BackNeighbour() };
+            TileData[] orthogonalNeighbours = new TileData[] { LeftNeighbour(), RightNeighbour(), ForwardNeighbour(), BackNeighbour() };
 
-            for (int i = 0; i < relevant_1.Length; i++)
+            for (int i = 0; i < orthogonalNeighbours.Length; i++)
             {
-                if (relevant_1[i] == null)
+                if (orthogonalNeighbours[i] == null)
                     continue;
 
-                IntVector3 intVector = new IntVector3(relevant_1[i].position);
+                IntVector3 intVector = new IntVector3(orthogonalNeighbours[i].position);
 
                 if (tilesLookedAt.Contains(intVector))
                     continue;
 
                 tilesLookedAt.Add(intVector);
 
-                if (!tilesTilled.Contains(intVector) && NeighbourTilled(relevant_1[i]))
+                if (!tilesTilled.Contains(intVector) && NeighbourTilled(orthogonalNeighbours[i]))
                 {
                     tilesTilled.Add(intVector);
                     // The recursion runs from the neighbour's own farm data, so the walk continues
                     // from that tile's neighbours.
-                    relevant_1[i].FarmData(true).GetAllConnectedTiles(tilesLookedAt, tilesTilled);
+                    orthogonalNeighbours[i].FarmData(true).GetAllConnectedTiles(tilesLookedAt, tilesTilled);
                 }
             }
         }
@@ -283,42 +283,42 @@ namespace TileStuff
         {
             if (this.cropPlanted)
             {
-                string text = "";
+                string cropName = "";
                 if (this.crop.cropTag == WorldItemManager.CropTag.oobletBulb)
                 {
-                    text = OobletLibrary.Get().GetOobletType(this.crop.associatedOoblet).visualName_obj;
+                    cropName = OobletLibrary.Get().GetOobletType(this.crop.associatedOoblet).visualName_obj;
                 }
                 else
                 {
-                    text = FullItemLibrary.Get().GetCropItem(this.crop.cropTag).DisplayName(false);
+                    cropName = FullItemLibrary.Get().GetCropItem(this.crop.cropTag).DisplayName(false);
                 }
                 if (this.IsWet() && !this.WiltedOrFrozen())
                 {
                     // Remaining days are the total days times the unfinished fraction, then cut by
                     // bonus percent. For example, 4 days at progress 0.25 with bonus 20 gives 3 ×
                     // 0.8 = 2.4.
-                    float num = Mathf.Clamp(this.crop.GrowTimeInDays(this.rarityIfOoblet) * (1f - this.GetProgress()), 0f, 10000f);
-                    float num2 = (float)this.bonus * 0.01f;
-                    num2 = 1f - num2;
-                    string text2 = NumberLibrary.PrettyFloat(num * num2, true);
-                    return new string[] { "progressMeter_wet", text, text2 };
+                    float daysLeft = Mathf.Clamp(this.crop.GrowTimeInDays(this.rarityIfOoblet) * (1f - this.GetProgress()), 0f, 10000f);
+                    float bonusFactor = (float)this.bonus * 0.01f;
+                    bonusFactor = 1f - bonusFactor;
+                    string daysText = NumberLibrary.PrettyFloat(daysLeft * bonusFactor, true);
+                    return new string[] { "progressMeter_wet", cropName, daysText };
                 }
                 if (this.WiltedOrFrozen())
                 {
                     if (this.Recovering())
                     {
-                        return new string[] { "progressMeter_dry", text, this.cropFrozen ? TileData.meltingLabel.ToString() : TileData.recoveringLabel.ToString() };
+                        return new string[] { "progressMeter_dry", cropName, this.cropFrozen ? TileData.meltingLabel.ToString() : TileData.recoveringLabel.ToString() };
                     }
                     if (this.cropWilted)
                     {
-                        return new string[] { "progressMeter_dry", text, TileData.wiltedLabel.ToString() };
+                        return new string[] { "progressMeter_dry", cropName, TileData.wiltedLabel.ToString() };
                     }
                     if (this.cropFrozen)
                     {
-                        return new string[] { "progressMeter_dry", text, TileData.frozenLabel.ToString() };
+                        return new string[] { "progressMeter_dry", cropName, TileData.frozenLabel.ToString() };
                     }
                 }
-                return new string[] { "progressMeter_dry", text, TileData.dryLabel.ToString() };
+                return new string[] { "progressMeter_dry", cropName, TileData.dryLabel.ToString() };
             }
             return new string[0];
         }
@@ -509,14 +509,14 @@ namespace TileStuff
 
         private void HarvestCreature(int level)
         {
-            Vector3 vector = this.tile.position + Vector3.up * this.crop.vOffset;
+            Vector3 spawnPosition = this.tile.position + Vector3.up * this.crop.vOffset;
             OobletSpecies associatedOoblet = this.crop.associatedOoblet;
             // The creature is built from the species' first default stats, with the planted rarity
             // passed through, and its level is then forced to the given value.
             OobletStats oobletStats = OobletLibrary.Get().GetOobletType(associatedOoblet).defaultStats[0];
             PlayerOoblet oobStats = ManagerSingleton<OobletManager>.I().MakePlayerOoblet(oobletStats, true, false, this.rarityIfOoblet);
             oobStats.stats.level = level;
-            HomeBuddy homeBuddy = oobStats.stats.oobletType.SpawnOoblet(oobStats.stats, vector, Quaternion.identity, null).AddComponent<HomeBuddy>();
+            HomeBuddy homeBuddy = oobStats.stats.oobletType.SpawnOoblet(oobStats.stats, spawnPosition, Quaternion.identity, null).AddComponent<HomeBuddy>();
             // A failure here is logged and ignored so that the harvest and its statistics still
             // complete.
             try
@@ -527,7 +527,7 @@ namespace TileStuff
             {
                 Debug.LogError(ex);
             }
-            ManagerSingleton<WorldItemManager>.I().HarvestCreature(homeBuddy, this.crop.cropHarvestReplacementPrefab, vector);
+            ManagerSingleton<WorldItemManager>.I().HarvestCreature(homeBuddy, this.crop.cropHarvestReplacementPrefab, spawnPosition);
             ManagerSingleton<Stats.Statistics>.I().LogAction(Stats.ActionType.raiseOoblet, 1);
             ManagerSingleton<Stats.Statistics>.I().LogAction_SpecificDetails(Stats.ActionType.raiseOoblet_specific, (int)associatedOoblet, 1);
             if (oobletStats.rarity == OobletSpeciesData.SpeciesVariation.Rarity.gleamy)
@@ -605,9 +605,9 @@ namespace TileStuff
                 this.RemoveCrop(null);
                 return;
             }
-            float num = (float)this.crop.GetGrowTime(this.rarityIfOoblet);
-            float num2 = this.crop.recurringReturnToValue;
-            this.cropGrowthProgress = Mathf.RoundToInt(num * num2);
+            float growTime = (float)this.crop.GetGrowTime(this.rarityIfOoblet);
+            float returnTo = this.crop.recurringReturnToValue;
+            this.cropGrowthProgress = Mathf.RoundToInt(growTime * returnTo);
         }
 
         private void HarvestCrop(InventoryContainer c = null, bool justDrop = false)
@@ -704,14 +704,14 @@ namespace TileStuff
                 hotbarItem.ConsumeOne();
             }
             TileData[] neighbours = GetNeighbours();
-            for (int i2 = 0; i2 < neighbours.Length; i2++)
+            for (int j = 0; j < neighbours.Length; j++)
             {
-                TileData tileData = neighbours[i2];
+                TileData tileData = neighbours[j];
                 if (tileData != null && tileData.furnitureOnMe != null)
                 {
-                    for (int j = 0; j < tileData.furnitureOnMe.Length; j++)
+                    for (int k = 0; k < tileData.furnitureOnMe.Length; k++)
                     {
-                        TileObject_Furniture tileObject_Furniture = tileData.furnitureOnMe[j];
+                        TileObject_Furniture tileObject_Furniture = tileData.furnitureOnMe[k];
                         if (tileObject_Furniture != null)
                         {
                             tileObject_Furniture.RefreshOobcoopBonus(false);
@@ -738,8 +738,8 @@ namespace TileStuff
 
         public void Water(bool fromSprinkler = false, bool fromOoblet = false, bool waterAction = false)
         {
-            bool flag = this.IsWet();
-            if (fromSprinkler && flag)
+            bool wasWet = this.IsWet();
+            if (fromSprinkler && wasWet)
             {
                 return;
             }
@@ -749,7 +749,7 @@ namespace TileStuff
             this.wetness = (fromSprinkler ? 5 : 1440);
             // The statistic counts a watering only when it turns dry soil wet, so re-watering wet
             // soil is not logged twice.
-            if (!flag && waterAction)
+            if (!wasWet && waterAction)
             {
                 ManagerSingleton<Stats.Statistics>.I().LogAction(Stats.ActionType.wateredTile, 1);
             }
@@ -779,8 +779,8 @@ namespace TileStuff
             }
             // Progress is clamped so that overgrowth still maps to the last mesh. With 5 meshes
             // and half the grow time done, floor(4 × 0.5) gives index 2.
-            float num = (float)Mathf.Clamp(this.cropGrowthProgress, 0, this.crop.GetGrowTime(this.rarityIfOoblet));
-            return Mathf.FloorToInt((float)(this.crop.meshes.Length - 1) * (num / (float)this.crop.GetGrowTime(this.rarityIfOoblet)));
+            float progress = (float)Mathf.Clamp(this.cropGrowthProgress, 0, this.crop.GetGrowTime(this.rarityIfOoblet));
+            return Mathf.FloorToInt((float)(this.crop.meshes.Length - 1) * (progress / (float)this.crop.GetGrowTime(this.rarityIfOoblet)));
         }
 
         public bool LivingCrop()
@@ -883,15 +883,15 @@ namespace TileStuff
             int integerProperty = hotbarItem.template.handyProperties.integerProperty;
             // The item's integer property counts days, at 1440 ticks each. For example, a value of
             // 2 adds 2880 ticks of growth, or raises wetness to at least 2880.
-            int num = 1440 * integerProperty;
+            int ticks = 1440 * integerProperty;
             if (template.IsTaggedAs(ItemTag.fertilizer))
             {
-                this.cropGrowthProgress += num;
+                this.cropGrowthProgress += ticks;
             }
             // Wetness fertilizer only raises wetness and never cuts a longer soak short.
-            if (template.IsTaggedAs(ItemTag.wetnessFertilizer) && this.wetness < num)
+            if (template.IsTaggedAs(ItemTag.wetnessFertilizer) && this.wetness < ticks)
             {
-                this.wetness = num;
+                this.wetness = ticks;
             }
             if (template.IsTaggedAs(ItemTag.antiFreeze))
             {
