@@ -223,11 +223,11 @@ public class BattleMove_New : ReferenceableObject
 		}
 		for (int i = 0; i < lvl.actions.Length; i++)
 		{
-			int @power = lvl.actions[i].GetPower(team);
-			string text2 = @power.ToString();
-			string text3 = "+" + @power.ToString();
-			string text4 = "-" + @power.ToString();
-			string text5 = @power.ToString() + "%";
+			int power = lvl.actions[i].GetPower(team);
+			string text2 = power.ToString();
+			string text3 = "+" + power.ToString();
+			string text4 = "-" + power.ToString();
+			string text5 = power.ToString() + "%";
 			text2 = this.RichTextForAction(i).Replace("!", text2);
 			text3 = this.RichTextForAction(i).Replace("!", text3);
 			text4 = this.RichTextForAction(i).Replace("!", text4);
@@ -467,7 +467,7 @@ public class BattleMove_New : ReferenceableObject
 		// Power is read from the stats team when given; the two UsingEffects targets pass the
 		// other side so its hype is used.
 		BattleTeam battleTeam = (teamToUseForStats != null) ? teamToUseForStats : move.GetBattleTeam(false);
-		int @power = action.GetPower(battleTeam);
+		int power = action.GetPower(battleTeam);
 		int amount = 0;
 		bool result = true;
 		// True when the action lands on the other team. Next-turn modifications use it, probably
@@ -490,7 +490,7 @@ public class BattleMove_New : ReferenceableObject
 			team.instantWin = true;
 			break;
 		case BattleMoveDo.earnPoints:
-			team.AddPointNow(@power, true);
+			team.AddPointNow(power, true);
 			break;
 		case BattleMoveDo.resetPointsToZero:
 			amount = team.teamPoints;
@@ -501,13 +501,13 @@ public class BattleMove_New : ReferenceableObject
 			team.AddPointNow(amount, true);
 			break;
 		case BattleMoveDo.losePoints:
-			team.DepletePointsNow(@power, true);
+			team.DepletePointsNow(power, true);
 			break;
 		case BattleMoveDo.stealPoints:
 		{
 			// Stealing is capped at what the other team holds, so no more points are created than
 			// taken. Example: power 5 against 3 points moves 3.
-			int num = Mathf.Clamp(@power, 0, battleTeam2.teamPoints);
+			int num = Mathf.Clamp(power, 0, battleTeam2.teamPoints);
 			team.AddPointNow(num, true);
 			battleTeam2.DepletePointsNow(num, true);
 			break;
@@ -515,7 +515,7 @@ public class BattleMove_New : ReferenceableObject
 		case BattleMoveDo.earnPointsPerParticipant:
 			for (int i = 0; i < move.participants.Count; i++)
 			{
-				team.AddPointNow(@power, true);
+				team.AddPointNow(power, true);
 			}
 			break;
 		case BattleMoveDo.earnPointsPerMoveInHand:
@@ -524,7 +524,7 @@ public class BattleMove_New : ReferenceableObject
 			amount = team.hand.Count + 1;
 			for (int j = 0; j < amount; j++)
 			{
-				team.AddPointNow(@power, true);
+				team.AddPointNow(power, true);
 			}
 			break;
 		case BattleMoveDo.earnPointsPerStunnedParticipant:
@@ -540,7 +540,7 @@ public class BattleMove_New : ReferenceableObject
 			}
 			for (int l = 0; l < amount; l++)
 			{
-				team.AddPointNow(@power, true);
+				team.AddPointNow(power, true);
 			}
 			break;
 		}
@@ -568,7 +568,7 @@ public class BattleMove_New : ReferenceableObject
 			}
 			break;
 		case BattleMoveDo.removeFluster:
-			team.RemoveEffectsOfType(BattleMoveDo.fluster, @power);
+			team.RemoveEffectsOfType(BattleMoveDo.fluster, power);
 			break;
 		case BattleMoveDo.transferFluster:
 		{
@@ -630,9 +630,9 @@ public class BattleMove_New : ReferenceableObject
 			amount = team.CountEffectsOfType(BattleMoveDo.hype);
 			Debug.Log(amount);
 			// Moves at most power stacks of hype, and never more than the team holds.
-			if (amount >= @power)
+			if (amount >= power)
 			{
-				amount = @power;
+				amount = power;
 			}
 			Debug.Log(amount);
 			Debug.Log(team.RemoveEffectsOfType(BattleMoveDo.hype, amount));
@@ -661,15 +661,15 @@ public class BattleMove_New : ReferenceableObject
 		case BattleMoveDo.convertFlusterToPoints:
 			amount = team.RemoveEffectsOfType(BattleMoveDo.fluster, 10000);
 			// Each removed fluster stack is worth power points; with no fluster, nothing is added.
-			team.AddPointNow(amount * @power, true);
+			team.AddPointNow(amount * power, true);
 			break;
 		case BattleMoveDo.convertTrepidationToPoints:
 			amount = team.ClearTrepidation(team.amPlayerTeam);
-			team.AddPointNow(amount * @power, true);
+			team.AddPointNow(amount * power, true);
 			break;
 		case BattleMoveDo.convertHypeToPoints:
 			amount = team.RemoveEffectsOfType(BattleMoveDo.hype, 10000);
-			team.AddPointNow(amount * @power, true);
+			team.AddPointNow(amount * power, true);
 			break;
 		case BattleMoveDo.removeHype:
 			team.RemoveEffectsOfType(BattleMoveDo.hype, 10000);
@@ -678,15 +678,15 @@ public class BattleMove_New : ReferenceableObject
 			Debug.LogError("stun is not applied to team, it is applied to the individual. If you are trying to remove stun from every individual in the team you should use 'allies individually' instead of 'own team' as target");
 			break;
 		case BattleMoveDo.gainBeats:
-			team.AddBeatNow(@power);
+			team.AddBeatNow(power);
 			break;
 		case BattleMoveDo.randomizeBeats:
 			// Range with ints excludes the upper bound, so the +1 allows beats from 0 to power
 			// inclusive.
-			team.SetBeatsNow(UnityEngine.Random.Range(0, @power + 1));
+			team.SetBeatsNow(UnityEngine.Random.Range(0, power + 1));
 			break;
 		case BattleMoveDo.addToHand:
-			team.AddToHand(@power, false);
+			team.AddToHand(power, false);
 			break;
 		case BattleMoveDo.replaceAllCardsInHand:
 			amount = team.hand.Count;
@@ -699,31 +699,31 @@ public class BattleMove_New : ReferenceableObject
 			team.StealSignatureMove(battleTeam2, move.owner);
 			break;
 		case BattleMoveDo.extraPointPerMovePlayed:
-			team.AddModification_ThisTurn(BattleTeam.Modification.additionalPointsPerMovePlayed, @power);
+			team.AddModification_ThisTurn(BattleTeam.Modification.additionalPointsPerMovePlayed, power);
 			break;
 		case BattleMoveDo.flipPointsNextTurn:
 			team.AddModification_NextTurn(BattleTeam.Modification.flipPoints, 1, flag);
 			break;
 		case BattleMoveDo.nextMovePlayedTwice:
-			team.AddModification_NextMove(BattleTeam.Modification.movePlayedTwice, @power);
+			team.AddModification_NextMove(BattleTeam.Modification.movePlayedTwice, power);
 			break;
 		case BattleMoveDo.increaseBeatCost_permanent:
-			team.additionalBeatCost += @power;
+			team.additionalBeatCost += power;
 			break;
 		case BattleMoveDo.decreaseBeatCost_permanent:
-			team.additionalBeatCost -= @power;
+			team.additionalBeatCost -= power;
 			break;
 		case BattleMoveDo.decreaseBeatCost_thisTurn:
-			team.AllMovesCostAdditionalXThisTurn(-@power);
+			team.AllMovesCostAdditionalXThisTurn(-power);
 			break;
 		case BattleMoveDo.increaseBeatCost_nextTurn:
-			team.AllMovesCostAdditionalXNextTurn(@power);
+			team.AllMovesCostAdditionalXNextTurn(power);
 			break;
 		case BattleMoveDo.allMovesCostMaxXThisTurn:
-			team.AllMovesCostMaxXThisTurn(@power);
+			team.AllMovesCostMaxXThisTurn(power);
 			break;
 		case BattleMoveDo.addTrepidation:
-			for (int num11 = 0; num11 < @power; num11++)
+			for (int num11 = 0; num11 < power; num11++)
 			{
 				team.AddToDeck(BattleLibrary.Get().trepidationMove);
 			}
@@ -744,16 +744,16 @@ public class BattleMove_New : ReferenceableObject
 			break;
 		}
 		case BattleMoveDo.discardRandomMove:
-			ManagerSingleton<BattleHandler>.I().DiscardRandomCard((team == BattleTeam.Get(0)) ? 0 : 1, @power);
+			ManagerSingleton<BattleHandler>.I().DiscardRandomCard((team == BattleTeam.Get(0)) ? 0 : 1, power);
 			break;
 		case BattleMoveDo.getExtraBeatsNextTurn:
-			team.AddModification_NextTurn(BattleTeam.Modification.additionalBeats, @power, flag);
+			team.AddModification_NextTurn(BattleTeam.Modification.additionalBeats, power, flag);
 			break;
 		case BattleMoveDo.getFewerCardsNextTurn:
-			team.AddModification_NextTurn(BattleTeam.Modification.additionalCards, -@power, flag);
+			team.AddModification_NextTurn(BattleTeam.Modification.additionalCards, -power, flag);
 			break;
 		case BattleMoveDo.setHandSizeNextTurn:
-			team.AddModification_NextTurn(BattleTeam.Modification.handSizeOverride, @power, flag);
+			team.AddModification_NextTurn(BattleTeam.Modification.handSizeOverride, power, flag);
 			break;
 		case BattleMoveDo.discardAllMovesAndGetEqualNumberOfExtraBeatsNextTurn:
 		{
@@ -763,25 +763,25 @@ public class BattleMove_New : ReferenceableObject
 			break;
 		}
 		case BattleMoveDo.getFewerBeatsNextTurn:
-			team.AddModification_NextTurn(BattleTeam.Modification.additionalBeats, -@power, flag);
+			team.AddModification_NextTurn(BattleTeam.Modification.additionalBeats, -power, flag);
 			break;
 		case BattleMoveDo.decreaseHandSize_permanently:
-			team.additionalHandSize -= @power;
+			team.additionalHandSize -= power;
 			break;
 		case BattleMoveDo.increaseHandSize_permanent:
-			team.additionalHandSize += @power;
+			team.additionalHandSize += power;
 			break;
 		case BattleMoveDo.fewerBeats_permanent:
-			team.additionalBeats -= @power;
+			team.additionalBeats -= power;
 			break;
 		case BattleMoveDo.extraBeats_permanent:
-			team.additionalBeats += @power;
+			team.additionalBeats += power;
 			break;
 		case BattleMoveDo.decreaseTurnCount_permanently:
-			team.additionalTurnCount -= @power;
+			team.additionalTurnCount -= power;
 			break;
 		case BattleMoveDo.increaseTurnCount_permanently:
-			team.additionalTurnCount += @power;
+			team.additionalTurnCount += power;
 			break;
 		case BattleMoveDo.itemGet_basicItem:
 		case BattleMoveDo.itemGet_cropSeed:
@@ -793,7 +793,7 @@ public class BattleMove_New : ReferenceableObject
 			team.ItemGet(move.owner, action.moveAction, 100f);
 			break;
 		case BattleMoveDo.itemGet_gember:
-			team.ItemGet(move.owner, action.moveAction, (float)@power);
+			team.ItemGet(move.owner, action.moveAction, (float)power);
 			break;
 		case BattleMoveDo.attractGleamyOobletToCurrentRegion:
 			// Region changes are wrapped so that a failure in a scene without a region log only
@@ -1009,7 +1009,7 @@ public class BattleMove_New : ReferenceableObject
 			return;
 		}
 		BattleTeam.Get(target.team);
-		int @power = moveAction.GetPower(src.GetBattleTeam(false));
+		int power = moveAction.GetPower(src.GetBattleTeam(false));
 		BattleMoveDo moveAction2 = moveAction.moveAction;
 		switch (moveAction2)
 		{
@@ -1040,7 +1040,7 @@ public class BattleMove_New : ReferenceableObject
 		{
 			// The power is a percent bonus on top of 100. Example: power 50 gives a multiplier of
 			// 1.5, power -50 gives 0.5.
-			float num = (float)(@power * 1);
+			float num = (float)(power * 1);
 			num += 100f;
 			num /= 100f;
 			// Throws if the target has no busy effect, since the lookup result is not checked.
@@ -1050,12 +1050,12 @@ public class BattleMove_New : ReferenceableObject
 		case BattleMoveDo.speedBusy:
 			// Speeding and slowing change the remaining turns of the target's busy effect, and
 			// both the target and the performer refresh so their displays stay in step.
-			target.GetEffectOfType(BattleMoveDo.busy).OffsetTurns(-@power);
+			target.GetEffectOfType(BattleMoveDo.busy).OffsetTurns(-power);
 			target.RefreshEffects();
 			src.owner.RefreshEffects();
 			return;
 		case BattleMoveDo.slowBusy:
-			target.GetEffectOfType(BattleMoveDo.busy).OffsetTurns(@power);
+			target.GetEffectOfType(BattleMoveDo.busy).OffsetTurns(power);
 			target.RefreshEffects();
 			src.owner.RefreshEffects();
 			return;
