@@ -138,15 +138,15 @@ public class BattleMove_New : ReferenceableObject
 	}
 	public int PepAmount(BattleMoveLevel lvl)
 	{
-		int num = 0;
+		int total = 0;
 		for (int i = 0; i < lvl.actions.Length; i++)
 		{
 			if (lvl.actions[i].moveAction == BattleMoveDo.earnPoints)
 			{
-				num += lvl.actions[i].value;
+				total += lvl.actions[i].value;
 			}
 		}
-		return num;
+		return total;
 	}
 	public BattleMoveLevel GetLvl(int lvl)
 	{
@@ -201,16 +201,16 @@ public class BattleMove_New : ReferenceableObject
 		for (int i = 0; i < lvl.actions.Length; i++)
 		{
 			Color turnsColor = BattleLibrary.Get().turnsColor;
-			string text2 = this.GetRichTextForTurns(turnsColor);
+			string turnsText = this.GetRichTextForTurns(turnsColor);
 			// "!" in the rich text template is where the number goes; "*i*" in the description
 			// stands for action i's duration.
-			text2 = text2.Replace("!", lvl.actions[i].duration.ToString());
+			turnsText = turnsText.Replace("!", lvl.actions[i].duration.ToString());
 			text = text.Replace(string.Concat(new object[]
 			{
 				"*",
 				i,
 				"*"
-			}), text2);
+			}), turnsText);
 		}
 		return text;
 	}
@@ -224,23 +224,23 @@ public class BattleMove_New : ReferenceableObject
 		for (int i = 0; i < lvl.actions.Length; i++)
 		{
 			int power = lvl.actions[i].GetPower(team);
-			string text2 = power.ToString();
-			string text3 = "+" + power.ToString();
-			string text4 = "-" + power.ToString();
-			string text5 = power.ToString() + "%";
-			text2 = this.RichTextForAction(i).Replace("!", text2);
-			text3 = this.RichTextForAction(i).Replace("!", text3);
-			text4 = this.RichTextForAction(i).Replace("!", text4);
-			text5 = this.RichTextForAction(i).Replace("!", text5);
+			string plainText = power.ToString();
+			string plusText = "+" + power.ToString();
+			string minusText = "-" + power.ToString();
+			string percentText = power.ToString() + "%";
+			plainText = this.RichTextForAction(i).Replace("!", plainText);
+			plusText = this.RichTextForAction(i).Replace("!", plusText);
+			minusText = this.RichTextForAction(i).Replace("!", minusText);
+			percentText = this.RichTextForAction(i).Replace("!", percentText);
 			// Placeholders: [i] plain power, [-i] and [+i] signed, [i%] percent, [conVal_i] the
 			// condition value.
-			text = text.Replace("[" + i.ToString() + "]", text2);
-			text = text.Replace("[-" + i.ToString() + "]", text4);
-			text = text.Replace("[+" + i.ToString() + "]", text3);
-			text = text.Replace("[" + i.ToString() + "%]", text5);
-			string text6 = lvl.actions[i].conditionValue.ToString();
-			text6 = this.RichTextForAction(i).Replace("!", text6);
-			text = text.Replace("[conVal_" + i.ToString() + "]", text6);
+			text = text.Replace("[" + i.ToString() + "]", plainText);
+			text = text.Replace("[-" + i.ToString() + "]", minusText);
+			text = text.Replace("[+" + i.ToString() + "]", plusText);
+			text = text.Replace("[" + i.ToString() + "%]", percentText);
+			string conditionText = lvl.actions[i].conditionValue.ToString();
+			conditionText = this.RichTextForAction(i).Replace("!", conditionText);
+			text = text.Replace("[conVal_" + i.ToString() + "]", conditionText);
 		}
 		return text;
 	}
@@ -261,12 +261,12 @@ public class BattleMove_New : ReferenceableObject
 	public string ReplaceDuration(string src, MoveInBattle mv)
 	{
 		string text = src;
-		int num = this.OccupiesOobletForTurns(mv);
-		string text2 = num.ToString();
+		int busyTurns = this.OccupiesOobletForTurns(mv);
+		string durationText = busyTurns.ToString();
 		Color occupiesColor = BattleLibrary.Get().occupiesColor;
-		text2 = this.RichTextForDuration(occupiesColor).Replace("!", text2);
+		durationText = this.RichTextForDuration(occupiesColor).Replace("!", durationText);
 		// "**" in descriptions is replaced with the total busy turns.
-		return text.Replace("**", text2);
+		return text.Replace("**", durationText);
 	}
 	public string RichTextForAction(int index)
 	{
@@ -332,8 +332,8 @@ public class BattleMove_New : ReferenceableObject
 		{
 			// PercentBasedChance at 50 of 100 picks action 0 or 1, so a fiftyfifty move needs at
 			// least two actions at this level.
-			int num = HelperMonkey.PercentBasedChance(50f, 100f) ? 0 : 1;
-			BattleMove_New.ApplyMoveDoToTargets(lvl.actions[num], src, null);
+			int actionIndex = HelperMonkey.PercentBasedChance(50f, 100f) ? 0 : 1;
+			BattleMove_New.ApplyMoveDoToTargets(lvl.actions[actionIndex], src, null);
 		}
 		if (this.actionMode == BattleMoveActionMode.doActionsAfter)
 		{
@@ -344,8 +344,8 @@ public class BattleMove_New : ReferenceableObject
 			};
 			// Busy length is the move's base turns plus the team's additionalTurnCount, the same
 			// total OccupiesOobletForTurns gives for the description text.
-			int num2 = src.move.occupiesOobletForTurns + src.GetBattleTeam(false).additionalTurnCount;
-			battleMoveAction.duration = num2;
+			int busyTurns = src.move.occupiesOobletForTurns + src.GetBattleTeam(false).additionalTurnCount;
+			battleMoveAction.duration = busyTurns;
 			BattleMove_New.ApplyMoveDoToTargets(battleMoveAction, src, null);
 		}
 		// Extra points per move are read before the actions run, so a move that grants this
@@ -399,8 +399,8 @@ public class BattleMove_New : ReferenceableObject
 			{
 				while (enumerator.MoveNext())
 				{
-					BattleOoblet target2 = enumerator.Current;
-					BattleMove_New.ApplyMoveDo_Ooblet(action, target2, src);
+					BattleOoblet target = enumerator.Current;
+					BattleMove_New.ApplyMoveDo_Ooblet(action, target, src);
 				}
 				return;
 			}
@@ -420,15 +420,15 @@ public class BattleMove_New : ReferenceableObject
 		{
 			list = src.GetBattleTeam(true).LivingMembers(false, false);
 			HelperMonkey.RandomizeList<BattleOoblet>(list);
-			BattleOoblet battleOoblet = HelperMonkey.SafeFetch_List<BattleOoblet>(0, list);
-			BattleOoblet battleOoblet2 = HelperMonkey.SafeFetch_List<BattleOoblet>(1, list);
-			if (battleOoblet != null)
+			BattleOoblet firstTarget = HelperMonkey.SafeFetch_List<BattleOoblet>(0, list);
+			BattleOoblet secondTarget = HelperMonkey.SafeFetch_List<BattleOoblet>(1, list);
+			if (firstTarget != null)
 			{
-				BattleMove_New.ApplyMoveDo_Ooblet(action, battleOoblet, src);
+				BattleMove_New.ApplyMoveDo_Ooblet(action, firstTarget, src);
 			}
-			if (battleOoblet2 != null)
+			if (secondTarget != null)
 			{
-				BattleMove_New.ApplyMoveDo_Ooblet(action, battleOoblet2, src);
+				BattleMove_New.ApplyMoveDo_Ooblet(action, secondTarget, src);
 				return;
 			}
 			return;
@@ -466,13 +466,13 @@ public class BattleMove_New : ReferenceableObject
 		}
 		// Power is read from the stats team when given; the two UsingEffects targets pass the
 		// other side so its hype is used.
-		BattleTeam battleTeam = (teamToUseForStats != null) ? teamToUseForStats : move.GetBattleTeam(false);
-		int power = action.GetPower(battleTeam);
+		BattleTeam statsTeam = (teamToUseForStats != null) ? teamToUseForStats : move.GetBattleTeam(false);
+		int power = action.GetPower(statsTeam);
 		int amount = 0;
 		bool result = true;
 		// True when the action lands on the other team. Next-turn modifications use it, probably
 		// to count the turn from the receiving side.
-		bool flag = move.GetBattleTeam(false) != team;
+		bool onOtherTeam = move.GetBattleTeam(false) != team;
 		if (team == BattleTeam.Get(0))
 		{
 			BattleTeam.Get(1);
@@ -481,9 +481,9 @@ public class BattleMove_New : ReferenceableObject
 		{
 			BattleTeam.Get(0);
 		}
-		// battleTeam2 is always the team opposite the one being affected, not necessarily the
+		// otherTeam is always the team opposite the one being affected, not necessarily the
 		// performer's opponent.
-		BattleTeam battleTeam2 = (team == BattleTeam.Get(0)) ? BattleTeam.Get(1) : BattleTeam.Get(0);
+		BattleTeam otherTeam = (team == BattleTeam.Get(0)) ? BattleTeam.Get(1) : BattleTeam.Get(0);
 		switch (action.moveAction)
 		{
 		case BattleMoveDo.winMatchInstantly:
@@ -507,9 +507,9 @@ public class BattleMove_New : ReferenceableObject
 		{
 			// Stealing is capped at what the other team holds, so no more points are created than
 			// taken. Example: power 5 against 3 points moves 3.
-			int num = Mathf.Clamp(power, 0, battleTeam2.teamPoints);
-			team.AddPointNow(num, true);
-			battleTeam2.DepletePointsNow(num, true);
+			int stolen = Mathf.Clamp(power, 0, otherTeam.teamPoints);
+			team.AddPointNow(stolen, true);
+			otherTeam.DepletePointsNow(stolen, true);
 			break;
 		}
 		case BattleMoveDo.earnPointsPerParticipant:
@@ -576,7 +576,7 @@ public class BattleMove_New : ReferenceableObject
 			amount = team.RemoveEffectsOfType(BattleMoveDo.fluster, 10000);
 			for (int n = 0; n < amount; n++)
 			{
-				if (!BattleMove_New.TryToAddEffect_ToTeam(action.duration, BattleMoveDo.fluster, battleTeam2, move))
+				if (!BattleMove_New.TryToAddEffect_ToTeam(action.duration, BattleMoveDo.fluster, otherTeam, move))
 				{
 					result = false;
 				}
@@ -587,16 +587,16 @@ public class BattleMove_New : ReferenceableObject
 		{
 			// Both sides are emptied before either is refilled, so stacks swap instead of
 			// returning to where they started.
-			int num2 = team.RemoveEffectsOfType(BattleMoveDo.fluster, 10000);
-			int num3 = battleTeam2.RemoveEffectsOfType(BattleMoveDo.fluster, 10000);
-			for (int num4 = 0; num4 < num2; num4++)
+			int teamFluster = team.RemoveEffectsOfType(BattleMoveDo.fluster, 10000);
+			int otherFluster = otherTeam.RemoveEffectsOfType(BattleMoveDo.fluster, 10000);
+			for (int i = 0; i < teamFluster; i++)
 			{
-				if (!BattleMove_New.TryToAddEffect_ToTeam(action.duration, BattleMoveDo.fluster, battleTeam2, move))
+				if (!BattleMove_New.TryToAddEffect_ToTeam(action.duration, BattleMoveDo.fluster, otherTeam, move))
 				{
 					result = false;
 				}
 			}
-			for (int num5 = 0; num5 < num3; num5++)
+			for (int i = 0; i < otherFluster; i++)
 			{
 				if (!BattleMove_New.TryToAddEffect_ToTeam(action.duration, BattleMoveDo.fluster, team, move))
 				{
@@ -607,16 +607,16 @@ public class BattleMove_New : ReferenceableObject
 		}
 		case BattleMoveDo.transferHype_bothWays:
 		{
-			int num6 = team.RemoveEffectsOfType(BattleMoveDo.hype, 10000);
-			int num7 = battleTeam2.RemoveEffectsOfType(BattleMoveDo.hype, 10000);
-			for (int num8 = 0; num8 < num6; num8++)
+			int teamHype = team.RemoveEffectsOfType(BattleMoveDo.hype, 10000);
+			int otherHype = otherTeam.RemoveEffectsOfType(BattleMoveDo.hype, 10000);
+			for (int i = 0; i < teamHype; i++)
 			{
-				if (!BattleMove_New.TryToAddEffect_ToTeam(action.duration, BattleMoveDo.hype, battleTeam2, move))
+				if (!BattleMove_New.TryToAddEffect_ToTeam(action.duration, BattleMoveDo.hype, otherTeam, move))
 				{
 					result = false;
 				}
 			}
-			for (int num9 = 0; num9 < num7; num9++)
+			for (int i = 0; i < otherHype; i++)
 			{
 				if (!BattleMove_New.TryToAddEffect_ToTeam(action.duration, BattleMoveDo.hype, team, move))
 				{
@@ -637,9 +637,9 @@ public class BattleMove_New : ReferenceableObject
 			Debug.Log(amount);
 			Debug.Log(team.RemoveEffectsOfType(BattleMoveDo.hype, amount));
 			Debug.Log(team.CountEffectsOfType(BattleMoveDo.hype));
-			for (int num10 = 0; num10 < amount; num10++)
+			for (int i = 0; i < amount; i++)
 			{
-				if (!BattleMove_New.TryToAddEffect_ToTeam(action.duration, BattleMoveDo.hype, battleTeam2, move))
+				if (!BattleMove_New.TryToAddEffect_ToTeam(action.duration, BattleMoveDo.hype, otherTeam, move))
 				{
 					result = false;
 				}
@@ -648,13 +648,13 @@ public class BattleMove_New : ReferenceableObject
 		}
 		case BattleMoveDo.convertOpponentFlusterToPoints:
 		{
-			amount = battleTeam2.RemoveEffectsOfType(BattleMoveDo.fluster, 10000);
+			amount = otherTeam.RemoveEffectsOfType(BattleMoveDo.fluster, 10000);
 			team.AddPointNow(amount, true);
 			break;
 		}
 		case BattleMoveDo.convertOpponentHypeToPoints:
 		{
-			amount = battleTeam2.RemoveEffectsOfType(BattleMoveDo.hype, 10000);
+			amount = otherTeam.RemoveEffectsOfType(BattleMoveDo.hype, 10000);
 			team.AddPointNow(amount, true);
 			break;
 		}
@@ -696,13 +696,13 @@ public class BattleMove_New : ReferenceableObject
 			team.AddToHand(amount, false);
 			break;
 		case BattleMoveDo.stealSignatureMove:
-			team.StealSignatureMove(battleTeam2, move.owner);
+			team.StealSignatureMove(otherTeam, move.owner);
 			break;
 		case BattleMoveDo.extraPointPerMovePlayed:
 			team.AddModification_ThisTurn(BattleTeam.Modification.additionalPointsPerMovePlayed, power);
 			break;
 		case BattleMoveDo.flipPointsNextTurn:
-			team.AddModification_NextTurn(BattleTeam.Modification.flipPoints, 1, flag);
+			team.AddModification_NextTurn(BattleTeam.Modification.flipPoints, 1, onOtherTeam);
 			break;
 		case BattleMoveDo.nextMovePlayedTwice:
 			team.AddModification_NextMove(BattleTeam.Modification.movePlayedTwice, power);
@@ -723,7 +723,7 @@ public class BattleMove_New : ReferenceableObject
 			team.AllMovesCostMaxXThisTurn(power);
 			break;
 		case BattleMoveDo.addTrepidation:
-			for (int num11 = 0; num11 < power; num11++)
+			for (int i = 0; i < power; i++)
 			{
 				team.AddToDeck(BattleLibrary.Get().trepidationMove);
 			}
@@ -736,34 +736,34 @@ public class BattleMove_New : ReferenceableObject
 		case BattleMoveDo.transferTrepidation:
 		{
 			amount = team.ClearTrepidation(team.amPlayerTeam);
-			for (int num12 = 0; num12 < amount; num12++)
+			for (int i = 0; i < amount; i++)
 			{
-				battleTeam2.AddToDeck(BattleLibrary.Get().trepidationMove);
+				otherTeam.AddToDeck(BattleLibrary.Get().trepidationMove);
 			}
-			battleTeam2.RefreshEffects();
+			otherTeam.RefreshEffects();
 			break;
 		}
 		case BattleMoveDo.discardRandomMove:
 			ManagerSingleton<BattleHandler>.I().DiscardRandomCard((team == BattleTeam.Get(0)) ? 0 : 1, power);
 			break;
 		case BattleMoveDo.getExtraBeatsNextTurn:
-			team.AddModification_NextTurn(BattleTeam.Modification.additionalBeats, power, flag);
+			team.AddModification_NextTurn(BattleTeam.Modification.additionalBeats, power, onOtherTeam);
 			break;
 		case BattleMoveDo.getFewerCardsNextTurn:
-			team.AddModification_NextTurn(BattleTeam.Modification.additionalCards, -power, flag);
+			team.AddModification_NextTurn(BattleTeam.Modification.additionalCards, -power, onOtherTeam);
 			break;
 		case BattleMoveDo.setHandSizeNextTurn:
-			team.AddModification_NextTurn(BattleTeam.Modification.handSizeOverride, power, flag);
+			team.AddModification_NextTurn(BattleTeam.Modification.handSizeOverride, power, onOtherTeam);
 			break;
 		case BattleMoveDo.discardAllMovesAndGetEqualNumberOfExtraBeatsNextTurn:
 		{
 			amount = team.hand.Count;
 			ManagerSingleton<BattleHandler>.I().DiscardRandomCard((team == BattleTeam.Get(0)) ? 0 : 1, amount);
-			team.AddModification_NextTurn(BattleTeam.Modification.additionalBeats, amount, flag);
+			team.AddModification_NextTurn(BattleTeam.Modification.additionalBeats, amount, onOtherTeam);
 			break;
 		}
 		case BattleMoveDo.getFewerBeatsNextTurn:
-			team.AddModification_NextTurn(BattleTeam.Modification.additionalBeats, -power, flag);
+			team.AddModification_NextTurn(BattleTeam.Modification.additionalBeats, -power, onOtherTeam);
 			break;
 		case BattleMoveDo.decreaseHandSize_permanently:
 			team.additionalHandSize -= power;
@@ -837,18 +837,18 @@ public class BattleMove_New : ReferenceableObject
 		}
 		case BattleMoveDo.cloneRandomOpponentAccessory:
 		{
-			List<OobletAccessory> list2 = new List<OobletAccessory>();
-			for (int num13 = 0; num13 < battleTeam2.ooblets.Length; num13++)
+			List<OobletAccessory> otherAccessories = new List<OobletAccessory>();
+			for (int i = 0; i < otherTeam.ooblets.Length; i++)
 			{
-				List<OobletAccessory> accessories = battleTeam2.ooblets[num13].Stats().accessories;
-				for (int num14 = 0; num14 < accessories.Count; num14++)
+				List<OobletAccessory> accessories = otherTeam.ooblets[i].Stats().accessories;
+				for (int j = 0; j < accessories.Count; j++)
 				{
-					list2.Add(accessories[num14]);
+					otherAccessories.Add(accessories[j]);
 				}
 			}
-			if (list2.Count > 0)
+			if (otherAccessories.Count > 0)
 			{
-				OobletAccessory oobletAccessory = list2[UnityEngine.Random.Range(0, list2.Count)];
+				OobletAccessory oobletAccessory = otherAccessories[UnityEngine.Random.Range(0, otherAccessories.Count)];
 				if (team == BattleTeam.Get(0))
 				{
 					// The player team gets the accessory in its inventory; the other side puts it
@@ -876,9 +876,9 @@ public class BattleMove_New : ReferenceableObject
 			break;
 		}
 		case BattleMoveDo.stun:
-			for (int num15 = 0; num15 < team.ooblets.Length; num15++)
+			for (int i = 0; i < team.ooblets.Length; i++)
 			{
-				BattleOoblet battleOoblet = team.ooblets[num15];
+				BattleOoblet battleOoblet = team.ooblets[i];
 				// Stun is applied to every creature in the team, fallen ones included, unlike the
 				// bigger and smaller moves, which use living members only.
 				BattleMove_New.TryToAddEffect(action.duration * 2, action.moveAction, battleOoblet, move);
@@ -922,30 +922,30 @@ public class BattleMove_New : ReferenceableObject
 			// action.value is the percent chance for the shrink to happen.
 			if (HelperMonkey.PercentBasedChance(action.value, 100f))
 			{
-				Transform target2 = null;
+				Transform target = null;
 				if (!team.amPlayerTeam)
 				{
 					if (ManagerSingleton<BattleHandler>.instance.BD().plan.battleType == BattlePlan.BattleType.npc || ManagerSingleton<BattleHandler>.instance.BD().plan.battleType == BattlePlan.BattleType.tournament)
 					{
-						NPCController npcController2 = NPCStatus.Get(ManagerSingleton<BattleHandler>.instance.BD().enemyNPC_whom).npcInScene;
-						if (npcController2 != null)
+						NPCController npcController = NPCStatus.Get(ManagerSingleton<BattleHandler>.instance.BD().enemyNPC_whom).npcInScene;
+						if (npcController != null)
 						{
-							npcController2.ChangeHeadSwell(0.5f, true, 0.5f);
-							target2 = npcController2.transform;
+							npcController.ChangeHeadSwell(0.5f, true, 0.5f);
+							target = npcController.transform;
 						}
-						npcController2 = NPCStatus.Get(ManagerSingleton<BattleHandler>.instance.BD().enemyNPC_whom).duplicateNpcInScene;
-						if (npcController2 != null)
+						npcController = NPCStatus.Get(ManagerSingleton<BattleHandler>.instance.BD().enemyNPC_whom).duplicateNpcInScene;
+						if (npcController != null)
 						{
-							npcController2.ChangeHeadSwell(0.5f, true, 0.5f);
+							npcController.ChangeHeadSwell(0.5f, true, 0.5f);
 						}
 					}
 				}
 				else
 				{
 					Player.instance.ChangeHeadSwell(0.5f, true, 0.5f);
-					target2 = Player.instance.transform;
+					target = Player.instance.transform;
 				}
-				CameraLerp.instance.ChangeTarget(target2, false);
+				CameraLerp.instance.ChangeTarget(target, false);
 				CameraLerp.instance.SwitchState("Battle_LookAtTarget");
 				CameraLerp.instance.InstantSnapToState();
 			}
@@ -1010,23 +1010,23 @@ public class BattleMove_New : ReferenceableObject
 		}
 		BattleTeam.Get(target.team);
 		int power = moveAction.GetPower(src.GetBattleTeam(false));
-		BattleMoveDo moveAction2 = moveAction.moveAction;
-		switch (moveAction2)
+		BattleMoveDo moveDo = moveAction.moveAction;
+		switch (moveDo)
 		{
 		case BattleMoveDo.stun:
 			// Stun durations are doubled here and in the team stun case, so a duration of 1 adds
 			// an effect of 2 turns.
-			BattleMove_New.TryToAddEffect(moveAction.duration * 2, moveAction2, target, src);
+			BattleMove_New.TryToAddEffect(moveAction.duration * 2, moveDo, target, src);
 			return;
 		case BattleMoveDo.busy:
 			if (target.team == src.team)
 			{
-				BattleMove_New.TryToAddEffect(moveAction.duration, moveAction2, target, src);
+				BattleMove_New.TryToAddEffect(moveAction.duration, moveDo, target, src);
 				return;
 			}
 			// Busy placed on an opponent lasts one turn longer than on an ally, likely because the
 			// opponent's turn has to pass too.
-			BattleMove_New.TryToAddEffect(moveAction.duration + 1, moveAction2, target, src);
+			BattleMove_New.TryToAddEffect(moveAction.duration + 1, moveDo, target, src);
 			return;
 		case BattleMoveDo.removeStun:
 			BattleMove_New.RemoveEffectsOfType(target, BattleMoveDo.stun);
@@ -1040,11 +1040,11 @@ public class BattleMove_New : ReferenceableObject
 		{
 			// The power is a percent bonus on top of 100. Example: power 50 gives a multiplier of
 			// 1.5, power -50 gives 0.5.
-			float num = (float)(power * 1);
-			num += 100f;
-			num /= 100f;
+			float multiplier = (float)(power * 1);
+			multiplier += 100f;
+			multiplier /= 100f;
 			// Throws if the target has no busy effect, since the lookup result is not checked.
-			target.GetEffectOfType(BattleMoveDo.busy).multiplier = num;
+			target.GetEffectOfType(BattleMoveDo.busy).multiplier = multiplier;
 			return;
 		}
 		case BattleMoveDo.speedBusy:
@@ -1106,18 +1106,18 @@ public class BattleMove_New : ReferenceableObject
 	}
 	public static bool TryToAddEffect_ToTeam(int turns, BattleMoveDo type, BattleTeam team, MoveInBattle src)
 	{
-		bool flag = false;
+		bool shielded = false;
 		// A team shield blocks matching fluster or hype. It returns false so callers can mark the
 		// action as only partly applied.
 		if (type == BattleMoveDo.fluster && team.GetEffectOfType(BattleMoveDo.shieldFromFluster) != null)
 		{
-			flag = true;
+			shielded = true;
 		}
 		if (type == BattleMoveDo.hype && team.GetEffectOfType(BattleMoveDo.shieldFromHype) != null)
 		{
-			flag = true;
+			shielded = true;
 		}
-		if (flag)
+		if (shielded)
 		{
 			return false;
 		}
@@ -1127,13 +1127,13 @@ public class BattleMove_New : ReferenceableObject
 	}
 	public static void TryToAddEffect(int turns, BattleMoveDo type, BattleOoblet target, MoveInBattle src)
 	{
-		bool flag = false;
+		bool shielded = false;
 		// A stun shield is checked on the target's team, not on the single creature.
 		if (type == BattleMoveDo.stun && BattleTeam.Get(target.team).GetEffectOfType(BattleMoveDo.shieldFromStun) != null)
 		{
-			flag = true;
+			shielded = true;
 		}
-		if (flag)
+		if (shielded)
 		{
 			return;
 		}
@@ -1240,9 +1240,9 @@ public class BattleMove_New : ReferenceableObject
 		}
 		public int GetPower(BattleTeam fromTeam)
 		{
-			// fromTeam2 is the team opposite fromTeam. toTeam decides whose hype shield is
+			// otherTeam is the team opposite fromTeam. toTeam decides whose hype shield is
 			// checked; targets that can land on either side get no shield check.
-			BattleTeam fromTeam2 = (fromTeam == BattleTeam.Get(0)) ? BattleTeam.Get(1) : BattleTeam.Get(0);
+			BattleTeam otherTeam = (fromTeam == BattleTeam.Get(0)) ? BattleTeam.Get(1) : BattleTeam.Get(0);
 			BattleTeam toTeam = null;
 			switch (this.applyTo)
 			{
@@ -1256,7 +1256,7 @@ public class BattleMove_New : ReferenceableObject
 			case ApplyTo.opponentsIndividually:
 			case ApplyTo.twoRandomOpponents:
 			case ApplyTo.opponentTeamUsingOurEffects:
-				toTeam = fromTeam2;
+				toTeam = otherTeam;
 				break;
 			default:
 				toTeam = fromTeam;
@@ -1266,7 +1266,7 @@ public class BattleMove_New : ReferenceableObject
 		}
 		public static int GetMoveActionPower(BattleMoveDo action, ApplyTo applyTo, BattleTeam team, int baseVal, BattleTeam toTeam)
 		{
-			bool flag = false;
+			bool boostedByHype = false;
 			// A hype action aimed at a team with a hype shield shows and applies a power of zero.
 			if (action == BattleMoveDo.hype && toTeam != null && toTeam.GetEffectOfType(BattleMoveDo.shieldFromHype) != null)
 			{
@@ -1279,7 +1279,7 @@ public class BattleMove_New : ReferenceableObject
 			case BattleMoveDo.stealPoints:
 			case BattleMoveDo.earnPointsPerMoveInHand:
 			case BattleMoveDo.earnPointsPerStunnedParticipant:
-				flag = true;
+				boostedByHype = true;
 				break;
 			case BattleMoveDo.losePoints:
 				// Losing points is only boosted by hype when aimed at the opponent or a single
@@ -1288,25 +1288,25 @@ public class BattleMove_New : ReferenceableObject
 				{
 					break;
 				}
-				flag = true;
+				boostedByHype = true;
 				break;
 			}
-			if (!flag || team == null)
+			if (!boostedByHype || team == null)
 			{
 				return baseVal;
 			}
 			int hypeAmount = team.GetHypeAmount();
 			// Hype is added before the multiplier and a negative sum is floored at zero. Example:
 			// base 3, hype -5 gives 0; base 4, hype 2, multiplier 1.5 gives RoundToInt(9) = 9.
-			int num = (baseVal + hypeAmount < 0) ? 0 : (baseVal + hypeAmount);
+			int hypedValue = (baseVal + hypeAmount < 0) ? 0 : (baseVal + hypeAmount);
 			// Applies when no multi-turn effect is active or its multiplier is exactly 1.
 			if (BattleMove_New.currentMultiTurnMoveBeingApplied == null || BattleMove_New.currentMultiTurnMoveBeingApplied.multiplier == 1f)
 			{
-				return num;
+				return hypedValue;
 			}
 			// Only reached when a multi-turn effect with a multiplier other than 1 is being
 			// applied.
-			return Mathf.RoundToInt((float)num * BattleMove_New.currentMultiTurnMoveBeingApplied.multiplier);
+			return Mathf.RoundToInt((float)hypedValue * BattleMove_New.currentMultiTurnMoveBeingApplied.multiplier);
 		}
 	}
 	public enum BattleMoveActionMode
