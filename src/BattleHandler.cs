@@ -347,18 +347,18 @@ public class BattleHandler : ManagerSingleton<BattleHandler>
         var lifeforms = BD().GetEnemyOoblets();
         for (int i = 0; i < lifeforms.Count; i++)
         {
-            var transform = BD().StandHook(i, lifeforms.Count, 1);
+            var standHook = BD().StandHook(i, lifeforms.Count, 1);
             if (lifeforms[i].battleOobletType == BattleableOoblet.BattleOobletType.npcOoblet && lifeforms[i].oob.oobletInWorld == null)
             {
-                lifeforms[i].oob.oobletType.SpawnOoblet(lifeforms[i].oob, transform.position, transform.rotation);
+                lifeforms[i].oob.oobletType.SpawnOoblet(lifeforms[i].oob, standHook.position, standHook.rotation);
             }
             else if (lifeforms[i].battleOobletType == BattleableOoblet.BattleOobletType.wildFriend && lifeforms[i].oob.oobletInWorld == null)
             {
-                lifeforms[i].oob.oobletType.SpawnOoblet(lifeforms[i].oob, transform.position, transform.rotation);
+                lifeforms[i].oob.oobletType.SpawnOoblet(lifeforms[i].oob, standHook.position, standHook.rotation);
             }
             else if (lifeforms[i].oob.OC() != null)
             {
-                lifeforms[i].oob.OC().Teleport(transform.position, transform.rotation, false);
+                lifeforms[i].oob.OC().Teleport(standHook.position, standHook.rotation, false);
             }
         }
     }
@@ -1027,9 +1027,9 @@ public class BattleHandler : ManagerSingleton<BattleHandler>
     /// </summary>
     void DestroyDuplicateNPCs()
     {
-        int num = System.Enum.GetNames(typeof(NPCName)).Length;
+        int npcCount = System.Enum.GetNames(typeof(NPCName)).Length;
         int i = 0;
-        while (i < num)
+        while (i < npcCount)
         {
             NPCName n = (NPCName)i;
             if (!(NPCStatus.Get(n) == null))
@@ -1039,8 +1039,8 @@ public class BattleHandler : ManagerSingleton<BattleHandler>
                     Destroy(NPCStatus.Get(n).duplicateNpcInScene.gameObject);
                 }
             }
-            int num2 = i;
-            i = num2 + 1;
+            int current = i;
+            i = current + 1;
         }
     }
 
