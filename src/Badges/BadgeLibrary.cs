@@ -128,14 +128,14 @@ namespace Badges
         /// </summary>
         public static void LocalizeEverything() {
             for (int a=0; a<Get().Badges().Length; a++) {
-                string obj = BadgeObject.Get(Get().Badges()[a]).badgeName_obj;
+                string badgeName = BadgeObject.Get(Get().Badges()[a]).badgeName_obj;
             }
 
             for (int a=0; a<Get().wishiesStore.wishies.Length; a++) {
-                string obj = Get().wishiesStore.wishies[a].description_obj;
+                string description = Get().wishiesStore.wishies[a].description_obj;
                 if (Get().wishiesStore.wishies[a].reward.rewardType == Reward.RewardType.customUnlock) {
-                    string obj2 = Get().wishiesStore.wishies[a].reward.customUnlock_desc_obj;
-                    string obj3 = Get().wishiesStore.wishies[a].reward.customUnlock_title_obj;
+                    string unlockDescription = Get().wishiesStore.wishies[a].reward.customUnlock_desc_obj;
+                    string unlockTitle = Get().wishiesStore.wishies[a].reward.customUnlock_title_obj;
                 }
             }
         }
