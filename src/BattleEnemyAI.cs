@@ -57,14 +57,14 @@ public class BattleEnemyAI : MonoBehaviour
 	/// </summary>
 	public static MoveInBattle GetMostPowerfulPep(List<MoveInBattle> moves)
 	{
-		int num = 0;
+		int mostPep = 0;
 		MoveInBattle result = null;
 		foreach (MoveInBattle moveInBattle in moves)
 		{
-			if (moveInBattle.move.PepAmount(0) > num)
+			if (moveInBattle.move.PepAmount(0) > mostPep)
 			{
 				result = moveInBattle;
-				num = moveInBattle.move.PepAmount(0);
+				mostPep = moveInBattle.move.PepAmount(0);
 			}
 		}
 		return result;
@@ -96,10 +96,10 @@ public class BattleEnemyAI : MonoBehaviour
 		BattleMove_New.TargetType targetType = move.move.targetType;
 		if (targetType == BattleMove_New.TargetType.anyOpponent || targetType == BattleMove_New.TargetType.anyAlly)
 		{
-			bool flag = target != null && appropriateTargets.Contains(target);
+			bool targetIsValid = target != null && appropriateTargets.Contains(target);
 			return new BattleOoblet[]
 			{
-				flag ? target : appropriateTargets[UnityEngine.Random.Range(0, appropriateTargets.Count)]
+				targetIsValid ? target : appropriateTargets[UnityEngine.Random.Range(0, appropriateTargets.Count)]
 			};
 		}
 		return appropriateTargets.ToArray();
