@@ -75,12 +75,12 @@ public class BattleParticles : ScriptableObject
 
 		public void Play(Transform source, Transform target, BattleEffect pbe = null)
 		{
-			GameObject gameObject = Play_CalculatePosAndOr(source, target);
+			GameObject vfx = Play_CalculatePosAndOr(source, target);
 			// The effect is registered only when a battle effect is passed and the spawn returned
 			// an object.
-			if (pbe != null && gameObject != null)
+			if (pbe != null && vfx != null)
 			{
-				pbe.RegisterVfx(gameObject, target);
+				pbe.RegisterVfx(vfx, target);
 			}
 		}
 
@@ -90,13 +90,13 @@ public class BattleParticles : ScriptableObject
 			Quaternion rotation = GetRotation(source, target);
 			// The instance's scale is multiplied, so a prefab scale of 2 with a multiplier of 1.5
 			// gives 3.
-			GameObject obj = Object.Instantiate(getPrefab, position, rotation);
-			obj.transform.localScale *= scaleMultiplier;
+			GameObject spawned = Object.Instantiate(getPrefab, position, rotation);
+			spawned.transform.localScale *= scaleMultiplier;
 			if (doRecolor)
 			{
-				GraphicsLibrary.RecolourParticles(obj.transform, recolor);
+				GraphicsLibrary.RecolourParticles(spawned.transform, recolor);
 			}
-			return obj;
+			return spawned;
 		}
 
 		private Vector3 GetPosition(Transform source, Transform target)
@@ -105,9 +105,9 @@ public class BattleParticles : ScriptableObject
 			{
 				// Negating forward and then subtracting yields position + forward * multiplier, so
 				// the effect sits that far along the target's facing.
-				Vector3 vector = target.forward * -1f;
-				vector *= positionMultiplier;
-				return target.position - vector;
+				Vector3 backOffset = target.forward * -1f;
+				backOffset *= positionMultiplier;
+				return target.position - backOffset;
 			}
 			if (position == ParticlePosition.aboveTargetFeet)
 			{
@@ -119,9 +119,9 @@ public class BattleParticles : ScriptableObject
 			}
 			if (position == ParticlePosition.inFrontOfSource)
 			{
-				Vector3 vector2 = source.forward * -1f;
-				vector2 *= positionMultiplier;
-				return source.position - vector2;
+				Vector3 backOffset = source.forward * -1f;
+				backOffset *= positionMultiplier;
+				return source.position - backOffset;
 			}
 			// fromSourceInFrontOfTarget has no branch of its own and lands here, on the source
 			// position.
@@ -158,13 +158,13 @@ public class BattleParticles : ScriptableObject
 		/// </summary>
 		public Transform FindCenter(Transform of)
 		{
-			Transform transform = of.Find("root/myCenter");
-			if (transform == null)
+			Transform center = of.Find("root/myCenter");
+			if (center == null)
 			{
 				Debug.LogWarning(of.gameObject.name + " has no center point defined!");
 				return of;
 			}
-			return transform;
+			return center;
 		}
 	}
 
