@@ -78,7 +78,7 @@ public class BattlePlan
         {
             playStyle = ManagerSingleton<WorldManager>.I().tournamentPlayStyles[0];
 
-            StaticNPCData data2 = StaticNPCData.Get(npcN);
+            StaticNPCData npcData = StaticNPCData.Get(npcN);
         }
         catch (Exception e)
 	    {
@@ -482,16 +482,16 @@ public class BattlePlan
 		}
 		else
 		{
-			int er = ManagerSingleton<OobletManager>.I().playerOoblets == null ? 0 : ManagerSingleton<OobletManager>.I().playerOoblets.Count;
+			int playerOobletCount = ManagerSingleton<OobletManager>.I().playerOoblets == null ? 0 : ManagerSingleton<OobletManager>.I().playerOoblets.Count;
 			
-			int num = (herd == null ? 6 : herd.battleSize);
+			int participants = (herd == null ? 6 : herd.battleSize);
 			
-			if (num >= er)
+			if (participants >= playerOobletCount)
 			{
-				num = er;
+				participants = playerOobletCount;
 			}
 			
-			return num;
+			return participants;
 		}
 
 	}
@@ -630,14 +630,14 @@ public class BattlePlan
 
         Vector3[] positions = FindPosition(hook);
 
-        bool poop = (positions != null);
+        bool foundPositions = (positions != null);
 
         // Keeps retrying random spots until all three markers land on a path. If none ever do,
         // this loop never ends.
-        while (poop == false)
+        while (foundPositions == false)
         {
             positions = FindPosition(hook);
-            poop = (positions != null);
+            foundPositions = (positions != null);
         }
 
 
