@@ -91,16 +91,16 @@ public class OobWander : MonoBehaviour
 				// banned types are removed.
 				for (int l = 0; l < forcedAccessoryTypes.Length; l++)
 				{
-					bool flag = false;
+					bool hasForcedType = false;
 					for (int m = 0; m < stats.accessories.Count; m++)
 					{
 						if (stats.accessories[m].type == forcedAccessoryTypes[l])
 						{
-							flag = true;
+							hasForcedType = true;
 							break;
 						}
 					}
-					if (!flag)
+					if (!hasForcedType)
 					{
 						stats.accessories.Add(OobletLibrary.Get().RandomAccessoryOfType(forcedAccessoryTypes[l]));
 					}
@@ -116,11 +116,11 @@ public class OobWander : MonoBehaviour
                         ctrl = go.AddComponent<OobWanderController>();
                     }
 				};
-				GameObject gameObject = stats.oobletType.SpawnOoblet(stats, Vector3.zero, Quaternion.identity, callback);
+				GameObject wanderer = stats.oobletType.SpawnOoblet(stats, Vector3.zero, Quaternion.identity, callback);
 				// Relies on the callback having run synchronously within SpawnOoblet.
 				ctrl.Init(this, idleMin, idleMax);
-				gameObject.name = "wandering_" + gameObject.name;
-				allWanderers.Add(gameObject.transform);
+				wanderer.name = "wandering_" + wanderer.name;
+				allWanderers.Add(wanderer.transform);
 			}
 		}
 	}
