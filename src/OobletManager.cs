@@ -244,16 +244,16 @@ public class OobletManager : ManagerSingleton<OobletManager>, SaveableClass
     public delegate bool OobletFilterDelegate(OobletStats oob);
     public int CountOobletsInList(List<OobletStats> list, OobletFilterDelegate filter)
     {
-        int num = 0;
+        int count = 0;
         // A null list counts as zero, and null entries are skipped before the filter is called.
         for (int i = 0; i < (list == null ? 0 : list.Count); i++)
         {
             if (list[i] != null && filter(list[i]))
             {
-                num++;
+                count++;
             }
         }
-        return num;
+        return count;
     }
     public Transform OobExit()
     {
