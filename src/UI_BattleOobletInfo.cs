@@ -118,8 +118,8 @@ public class UI_BattleOobletInfo : MonoBehaviour
     public void RefreshEffects_I()
     {
         var img = hpRoot.Find("effect").GetComponent<Image>();
-        var num = NumEffects();
-        var exists = num >= 1;
+        var effectCount = NumEffects();
+        var exists = effectCount >= 1;
         // Scales the whole HP root to zero when there are no effects, so a null or empty effects
         // array hides the badge and bar together.
         hpRoot.ZKlocalScaleTo(Vector3.one*(exists?1:0),dur).setEaseType(easeTypeA).start();
@@ -243,11 +243,11 @@ public class UI_BattleOobletInfo : MonoBehaviour
             
             // A negative z from WorldToScreenPoint means the point is behind the camera, so the
             // bubble fades out there, during cutscenes and when the creature is dead.
-            var bool0 = offsetScreenPos.z<0;
-            var bool1 = UI_BattleOobletButtons.instance.hideAll_cuzCutscene;
-            var bool2 = oob.Stats().dead;
+            var behindCamera = offsetScreenPos.z<0;
+            var inCutscene = UI_BattleOobletButtons.instance.hideAll_cuzCutscene;
+            var dead = oob.Stats().dead;
             // Uses unscaled time so the fade still runs when the game's time scale is changed.
-            cg.alpha = Mathf.Lerp(cg.alpha,(bool0||bool1||bool2)?0:1,Time.unscaledDeltaTime*10);
+            cg.alpha = Mathf.Lerp(cg.alpha,(behindCamera||inCutscene||dead)?0:1,Time.unscaledDeltaTime*10);
 
         }
     #endregion  Update
