@@ -307,12 +307,12 @@ public class UI_BattleShowHand : UI_Panel, IRecordInstance
 	/// </summary>
 	public void OrderHand()
     {
-		BattleCardInHand[] array = cards.ToArray();
-		Array.Sort(array, delegate (BattleCardInHand x, BattleCardInHand y)
+		BattleCardInHand[] sorted = cards.ToArray();
+		Array.Sort(sorted, delegate (BattleCardInHand x, BattleCardInHand y)
 		{
 			return x.move.sortingHelper.CompareTo(y.move.sortingHelper);
 		});
-		cards = HelperMonkey.ArrayToList(array);
+		cards = HelperMonkey.ArrayToList(sorted);
 		for (int i = 0; i < cards.Count; i++)
 		{
 			cards[i].transform.SetAsLastSibling();
