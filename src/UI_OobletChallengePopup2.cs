@@ -86,9 +86,9 @@ public class UI_OobletChallengePopup2 : UI_Panel, IRecordInstance
         // Enters cutscene state; cancelling returns to normal, while confirming leaves the state
         // for the challenge to manage.
         ServiceSingleton<GameManager>.I().TransitionState(GameManager.GameState.cutscene);
-        string name = GraphicsLibrary.Get().HighlightRichText_Yellow(_herd.ooblets[0].oobletType.visualName_obj);
-        string b = danceWithQuery.ToString(name);
-        msg.BeginWrite(b, false);
+        string oobletName = GraphicsLibrary.Get().HighlightRichText_Yellow(_herd.ooblets[0].oobletType.visualName_obj);
+        string query = danceWithQuery.ToString(oobletName);
+        msg.BeginWrite(query, false);
 
         CameraLerp.instance.ChangeTarget(_herd.ooblets[0].oobletInWorld.transform);
 
@@ -96,12 +96,12 @@ public class UI_OobletChallengePopup2 : UI_Panel, IRecordInstance
         // Green when the player has the items, red otherwise, for both the needed and owned
         // amounts.
         string col = playerHas ? "#38c19f" : "#ff4343";
-        string v = GraphicsLibrary.Get().HighlightRichText(amt_need.ToString(), col);
-        string g = itemCost.items[0].itm.QuantifiedName(amt_need);
+        string needAmt = GraphicsLibrary.Get().HighlightRichText(amt_need.ToString(), col);
+        string itemName = itemCost.items[0].itm.QuantifiedName(amt_need);
         string amt_have = InventoryManager.PlayerInv().NumberOfThisItem(itemCost.items[0].itm).ToString();
         amt_have = GraphicsLibrary.Get().HighlightRichText(amt_have, col);
 
-        itemNeedDesc.text = itemNeed.ToString().Replace("[needAmt]", v).Replace("[item]", g);
+        itemNeedDesc.text = itemNeed.ToString().Replace("[needAmt]", needAmt).Replace("[item]", itemName);
         itemHaveDesc.text = itemHave.ToString().Replace("[haveAmt]", amt_have);
     }
 
