@@ -238,12 +238,12 @@ public class UnlockLibrary : ScriptableObject {
 	/// Returns null instead of throwing when the tag has no entry in townProjects.
 	/// </summary>
 	public TownProject GetTownProject(TownProjectTag tag) {
-		int num = (int)tag;
-		if(HelperMonkey.OutOfRange(num, townProjects.Length)) {
+		int index = (int)tag;
+		if(HelperMonkey.OutOfRange(index, townProjects.Length)) {
 			return null;
 		}
 
-		return townProjects[num];
+		return townProjects[index];
 	}
 
 	[Serializable]
