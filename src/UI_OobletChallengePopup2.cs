@@ -95,7 +95,7 @@ public class UI_OobletChallengePopup2 : UI_Panel, IRecordInstance
         int amt_need = itemCost.items[0].amount;
         // Green when the player has the items, red otherwise, for both the needed and owned
         // amounts.
-        string col = playerHas ? "#38c19f" : "#ff4343";
+        string col = playerHas ? NumberLibrary.greenColor : NumberLibrary.redColor;
         string needAmt = GraphicsLibrary.Get().HighlightRichText(amt_need.ToString(), col);
         string itemName = itemCost.items[0].itm.QuantifiedName(amt_need);
         string amt_have = InventoryManager.PlayerInv().NumberOfThisItem(itemCost.items[0].itm).ToString();
