@@ -9,7 +9,7 @@ public class NPCMovementManager : MonoBehaviour
     private static NPCMovementManager instance;
     public static NPCMovementManager I()
     {
-        if ((Object)instance == (Object)null)
+        if (instance == null)
         {
             // If no instance exists, a bare GameObject is created with this component, so callers
             // never get null.
