@@ -54,13 +54,13 @@ public class QuestRenderer : MonoBehaviour
 	{
 		// All reward sections share one visibility, and the reward list is filled only when a
 		// reward exists.
-		bool flag = questToRender.HasReward();
-		GameObject[] array = rewardSection;
-		foreach (GameObject obj in array)
+		bool hasReward = questToRender.HasReward();
+		GameObject[] sections = rewardSection;
+		foreach (GameObject section in sections)
 		{
-			obj.SetActive(flag);
+			section.SetActive(hasReward);
 		}
-		if (flag)
+		if (hasReward)
 		{
 			rewards_lbh.renderDelegate += RenderRewardItem;
 			rewards_lbh.FillList(questToRender.GetReward().Length);
@@ -70,22 +70,22 @@ public class QuestRenderer : MonoBehaviour
 	private void RenderRewardItem(int index, Transform root)
 	{
 		Reward reward = questToRender.GetReward()[index];
-		Image component = root.Find("sprite").GetComponent<Image>();
-		TMP_Text component2 = root.Find("desc").GetComponent<TMP_Text>();
+		Image icon = root.Find("sprite").GetComponent<Image>();
+		TMP_Text desc = root.Find("desc").GetComponent<TMP_Text>();
 		// Reward types not listed leave the row's sprite and text as they were.
 		switch (reward.rewardType)
 		{
 		case Reward.RewardType.item:
-			component.sprite = reward.item.Sprite;
-			component2.text = reward.Description_Item();
+			icon.sprite = reward.item.Sprite;
+			desc.text = reward.Description_Item();
 			break;
 		case Reward.RewardType.money:
-			component.sprite = UILibrary.Get().gummiesSprite;
-			component2.text = reward.quantity + " gummies";
+			icon.sprite = UILibrary.Get().gummiesSprite;
+			desc.text = reward.quantity + " gummies";
 			break;
 		case Reward.RewardType.sticker:
-			component.sprite = UILibrary.Get().stickiesSprite;
-			component2.text = reward.quantity + " stickies";
+			icon.sprite = UILibrary.Get().stickiesSprite;
+			desc.text = reward.quantity + " stickies";
 			break;
 		}
 	}
@@ -93,11 +93,11 @@ public class QuestRenderer : MonoBehaviour
 	public void RenderRequirement(int index, Transform root)
 	{
 		CollectableItem item = questToRender.SubQuests()[index].item;
-		TMP_Text component = root.Find("desc").GetComponent<TMP_Text>();
+		TMP_Text desc = root.Find("desc").GetComponent<TMP_Text>();
 		// A left margin of 40 leaves room for the item icon. Without an item, the text starts at
 		// the edge.
-		component.margin = new Vector4(item == null ? 0 : 40, 0f, 0f, 0f);
-		component.text = questToRender.SubQuests()[index].SubQuestDescription(questToRender, questToRender.subquestStatuses[index], false);
+		desc.margin = new Vector4(item == null ? 0 : 40, 0f, 0f, 0f);
+		desc.text = questToRender.SubQuests()[index].SubQuestDescription(questToRender, questToRender.subquestStatuses[index], false);
 		if (item != null)
 		{
 			root.Find("sprite").GetComponent<Image>().sprite = item.Sprite;
