@@ -376,7 +376,7 @@ public class EventChain_PortForward : WorldEventChain
     /// </summary>
     int GetNumberOfHighScores()
     {
-        int num = 0;
+        int count = 0;
         var highScores = UI_PortforwardHighScoreBoard.GetAllHighScores();
         if (highScores == null)
         {
@@ -387,11 +387,11 @@ public class EventChain_PortForward : WorldEventChain
         {
             if (highScores[i] != null && highScores[i].isPlayerScore)
             {
-                num++;
+                count++;
             }
         }
 
-        return num;
+        return count;
     }
 
     /// <summary>
@@ -457,16 +457,16 @@ public class EventChain_PortForward : WorldEventChain
             SceneTag.portForwardSeedShop
         };
         
-        bool lol = false;
-        foreach (var VARIABLE in scenesThisAppliesTo)
+        bool inListedScene = false;
+        foreach (var scene in scenesThisAppliesTo)
         {
-            if (VARIABLE == ServiceSingleton<GameManager>.I().WhatSceneAreWeIn())
+            if (scene == ServiceSingleton<GameManager>.I().WhatSceneAreWeIn())
             {
-                lol = true;
+                inListedScene = true;
             }
         }
 
-        if (!lol)
+        if (!inListedScene)
         {
             return null;
         }
