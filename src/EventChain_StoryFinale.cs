@@ -31,7 +31,7 @@ public class EventChain_StoryFinale : WorldEventChain
     {
         instance = this;
         
-        NPCName[] nai = new[]
+        NPCName[] npcs = new[]
         {
             NPCName.finale_demolition1,
             NPCName.finale_demolition2,
@@ -40,9 +40,9 @@ public class EventChain_StoryFinale : WorldEventChain
             NPCName.finale_gewne,
         };
 
-        foreach (var VARIABLE in nai)
+        foreach (var npc in npcs)
         {
-            NPCStatus.Get(VARIABLE).currentSchedule = null;
+            NPCStatus.Get(npc).currentSchedule = null;
         }
     }
 
