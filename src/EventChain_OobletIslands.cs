@@ -34,23 +34,23 @@ public class EventChain_OobletIslands : WorldEventChain
 	{
 		if (s == SceneTag.newBadgetown_whitebox)
 		{
-			OobletIslandsBottleMessage[] array = global::UnityEngine.Object.FindObjectsOfType<OobletIslandsBottleMessage>();
+			OobletIslandsBottleMessage[] bottles = global::UnityEngine.Object.FindObjectsOfType<OobletIslandsBottleMessage>();
 			if (ServiceSingleton<GameManager>.I().day < ManagerSingleton<WorldManager>.I().nextOobletIslandBottleDay || TownProjectState.Get(TownProjects.TownProjectTag.balloon, true).Status != TownProjects.TownProjectStatus.done || !WildlandsChallenge.Visited(SceneTag.nullwhereTrail))
 			{
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < bottles.Length; i++)
 				{
-					global::UnityEngine.Object.Destroy(array[i].gameObject);
+					global::UnityEngine.Object.Destroy(bottles[i].gameObject);
 				}
 			}
 			else
 			{
-				int num = global::UnityEngine.Random.Range(0, array.Length);
-				this.activeBottle = array[num];
-				for (int j = 0; j < array.Length; j++)
+				int keptIndex = global::UnityEngine.Random.Range(0, bottles.Length);
+				this.activeBottle = bottles[keptIndex];
+				for (int j = 0; j < bottles.Length; j++)
 				{
-					if (j != num)
+					if (j != keptIndex)
 					{
-						global::UnityEngine.Object.Destroy(array[j].gameObject);
+						global::UnityEngine.Object.Destroy(bottles[j].gameObject);
 					}
 				}
 			}
@@ -121,11 +121,11 @@ public class EventChain_OobletIslands : WorldEventChain
 	{
 		OobletSpecies activeOobletSpecies = this.GetActiveOobletSpecies();
 		Debug.Log("Island species: " + activeOobletSpecies.ToString());
-		JustAnOoblet[] array = global::UnityEngine.Object.FindObjectsOfType<JustAnOoblet>();
-		for (int i = 0; i < array.Length; i++)
+		JustAnOoblet[] ooblets = global::UnityEngine.Object.FindObjectsOfType<JustAnOoblet>();
+		for (int i = 0; i < ooblets.Length; i++)
 		{
-			array[i].oob.species = activeOobletSpecies;
-			array[i].Go();
+			ooblets[i].oob.species = activeOobletSpecies;
+			ooblets[i].Go();
 		}
 	}
 
@@ -161,7 +161,7 @@ public class EventChain_OobletIslands : WorldEventChain
 		ManagerSingleton<WorldManager>.I().nextOobletIslandBottleDay = ServiceSingleton<GameManager>.I().day + UnityEngine.Random.Range(3, 6);
 		ManagerSingleton<UIManager>.I().GetPanel<UI_JunkGet_Simple>(null, 0, -1).Go(oobletIslandMap, false);
 		ManagerSingleton<QuestManager>.I().InitiateQuest(NPCName.nobody, EventChain_OobletIslands.GetQuestData(), true);
-		ManagerSingleton<WorldManager>.I().oobletIslandAvailableTillDay = ServiceSingleton<GameManager>.I().day + 2;
+		ManagerSingleton<WorldManager>.I().oobletIslandAvailableTillDay = ServiceSingleton<GameManager>.I().day + ISLAND_ACTIVE_DAYS;
 	}
 
 	/// <summary>
