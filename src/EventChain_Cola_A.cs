@@ -93,9 +93,9 @@ public class EventChain_Cola_A : WorldEventChain {
 	/// stays put until the routine releases it.
 	/// </summary>
 	private FollowBaby NewFollowBaby(OobletStats template, string positionTag) {
-		Transform transform = FindTransform(positionTag);
+		Transform spawnPoint = FindTransform(positionTag);
 		FollowBaby followBaby =
-			ManagerSingleton < OobletManager > .I().MakePlayerOoblet(template, true, false, OobletSpeciesData.SpeciesVariation.Rarity.common).InstanceAsFollowBaby(transform);
+			ManagerSingleton < OobletManager > .I().MakePlayerOoblet(template, true, false, OobletSpeciesData.SpeciesVariation.Rarity.common).InstanceAsFollowBaby(spawnPoint);
 		followBaby.doFollow = false;
 		followBaby.OC().GoHere(followBaby.transform.position + followBaby.transform.forward, true);
 		return followBaby;
