@@ -97,10 +97,10 @@ public class EventChain_Cola_B : WorldEventChain {
 			return;
 		}
 
-		bool flag = questByData.SubQuestIsComplete(2);
+		bool landTilled = questByData.SubQuestIsComplete(2);
 		// Subquest 1 counts as met while in precision mode, or for good once subquest 2 is
 		// complete.
-		questByData.SetManualNum(1, ManagerSingleton<InputController>.I().inPrecisionMode || flag ? 1 : 0);
+		questByData.SetManualNum(1, ManagerSingleton<InputController>.I().inPrecisionMode || landTilled ? 1 : 0);
 		// -1 means every subquest is done.
 		switch (questByData.IndexOfFirstIncompleteSubQuest()) {
 			case -1: NextState(); UI_TutorializedText.End(); break;
@@ -117,7 +117,7 @@ public class EventChain_Cola_B : WorldEventChain {
 	/// Any failure returns (2000, 2000), which lands the arrow off-screen. The position is divided
 	/// by the hotbar scale to undo its scaling.
 	/// </summary>
-	public static Vector2 HotbarPositionOf(string uuid) { if (UI_HotBar.instance == null) { return Vector2.one * 2000f; } int num = InventoryManager.PlayerInv().GetCellIndexContainingItem(uuid); if (num == -1) { return Vector2.one * 2000f; } GameObject gameObject = HelperMonkey.SafeFetch(num, UI_HotBar.instance.cellsList.items); if (!(gameObject == null)) { return gameObject.transform.position / UI_HotBar.instance.transform.localScale.x; } return Vector2.one * 2000f; }
+	public static Vector2 HotbarPositionOf(string uuid) { if (UI_HotBar.instance == null) { return Vector2.one * 2000f; } int cellIndex = InventoryManager.PlayerInv().GetCellIndexContainingItem(uuid); if (cellIndex == -1) { return Vector2.one * 2000f; } GameObject cell = HelperMonkey.SafeFetch(cellIndex, UI_HotBar.instance.cellsList.items); if (!(cell == null)) { return cell.transform.position / UI_HotBar.instance.transform.localScale.x; } return Vector2.one * 2000f; }
 
 	private bool HotbarIsHoe() {
 		InventoryCell inventoryCell = ManagerSingleton<InventoryManager>.I().SelectedHotbarItem();
@@ -134,11 +134,11 @@ public class EventChain_Cola_B : WorldEventChain {
 			return;
 		}
 
-		int num = questByData.IndexOfFirstIncompleteSubQuest();
+		int firstIncomplete = questByData.IndexOfFirstIncompleteSubQuest();
 		// The hint shows only while watering is the current step and precision mode is off.
-		if (num == 1 && !ManagerSingleton<InputController>.I().inPrecisionMode) { TTL().farmMode_water.ShowIfNotShowing(); } else { UI_TutorializedText.End(); }
+		if (firstIncomplete == 1 && !ManagerSingleton<InputController>.I().inPrecisionMode) { TTL().farmMode_water.ShowIfNotShowing(); } else { UI_TutorializedText.End(); }
 
-		switch (num) {
+		switch (firstIncomplete) {
 			case 1: questByData.SetManualNum(1, ManagerSingleton<Stats.Statistics>.I().CountTilesWateredWithCrop()); break;
 			case -1: NextState(); UI_TutorializedText.End(); break;
 		}
