@@ -46,7 +46,7 @@ public class EventChain_NullwhereTrail3 : WorldEventChain
 	public override void InitializeEventChain(bool firstTime)
 	{
 		EventChain_NullwhereTrail3.instance = this;
-		NPCName[] array = new NPCName[]
+		NPCName[] trailNpcs = new NPCName[]
 		{
 			NPCName.nullwhere_nibby,
 			NPCName.howlingHowurb,
@@ -61,9 +61,9 @@ public class EventChain_NullwhereTrail3 : WorldEventChain
 			NPCName.nullwhere_boss,
 			NPCName.nullwhere_scalissa
 		};
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < trailNpcs.Length; i++)
 		{
-			NPCStatus.Get(array[i]).currentSchedule = null;
+			NPCStatus.Get(trailNpcs[i]).currentSchedule = null;
 		}
 		// Battle dialogue is repaired only for trainers not yet beaten, because a beaten trainer's
 		// dialogue may rightly rest on a later node.
@@ -122,10 +122,10 @@ public class EventChain_NullwhereTrail3 : WorldEventChain
 	public void SpawnOogum()
 	{
 		OobletStats randomStarterMobletStats = OobletLibrary.Get().GetRandomStarterMobletStats(OobletSpecies.oogum, false, false);
-		Transform transform = GameObject.Find("oogumSpot").transform;
-		GameObject gameObject = OobletSpeciesData.Get(OobletSpecies.oogum).SpawnOoblet(randomStarterMobletStats, transform.position, transform.rotation, null);
-		gameObject.transform.localScale = Vector3.one * 2f;
-		gameObject.name = "nullwhereOogum";
+		Transform spot = GameObject.Find("oogumSpot").transform;
+		GameObject oogum = OobletSpeciesData.Get(OobletSpecies.oogum).SpawnOoblet(randomStarterMobletStats, spot.position, spot.rotation, null);
+		oogum.transform.localScale = Vector3.one * 2f;
+		oogum.name = "nullwhereOogum";
 	}
 
 	/// <summary>
@@ -133,17 +133,17 @@ public class EventChain_NullwhereTrail3 : WorldEventChain
 	/// </summary>
 	public void ReleaseOogum()
 	{
-		GameObject gameObject = GameObject.Find("nullwhereOogum");
-		if (gameObject == null)
+		GameObject oogum = GameObject.Find("nullwhereOogum");
+		if (oogum == null)
 		{
 			return;
 		}
-		FollowBaby component = gameObject.GetComponent<FollowBaby>();
-		if (component == null)
+		FollowBaby followBaby = oogum.GetComponent<FollowBaby>();
+		if (followBaby == null)
 		{
 			return;
 		}
-		component.Init(true, NPCController.Get(NPCName.nullwhere_nibby));
+		followBaby.Init(true, NPCController.Get(NPCName.nullwhere_nibby));
 	}
 
 	private void FoundOogum()
@@ -159,14 +159,14 @@ public class EventChain_NullwhereTrail3 : WorldEventChain
 	/// </summary>
 	private void OogumFollow(bool effect = false)
 	{
-		GameObject gameObject = GameObject.Find("nullwhereOogum");
-		if (gameObject == null)
+		GameObject oogum = GameObject.Find("nullwhereOogum");
+		if (oogum == null)
 		{
 			this.SpawnOogum();
 			this.OogumFollow(false);
 			return;
 		}
-		FollowBaby followBaby = gameObject.AddComponent<FollowBaby>();
+		FollowBaby followBaby = oogum.AddComponent<FollowBaby>();
 		followBaby.Init(true, Player.instance);
 		if (effect)
 		{
@@ -228,7 +228,7 @@ public class EventChain_NullwhereTrail3 : WorldEventChain
 			if (EventChain_NullwhereTrail3.GetES() == EventChain_NullwhereTrail3.EventState.meetNilda)
 			{
 				this.SetES(EventChain_NullwhereTrail3.EventState.howurb);
-				NPCName[] array = new NPCName[]
+				NPCName[] trailNpcs = new NPCName[]
 				{
 					NPCName.howlingHowurb,
 					NPCName.nullwhere_glarence,
@@ -241,9 +241,9 @@ public class EventChain_NullwhereTrail3 : WorldEventChain
 				};
 				// NPCs already in the scene are destroyed, then refreshed after the meetNilda
 				// cutscene fades, so they respawn for the howurb state.
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < trailNpcs.Length; i++)
 				{
-					NPCStatus.Get(array[i]).npcInScene.DestroySelfAndOoblets();
+					NPCStatus.Get(trailNpcs[i]).npcInScene.DestroySelfAndOoblets();
 				}
 				NewCutsceneSystem.StaticGO(CutsceneLibrary.Get().meetNilda);
 				NewCutsceneSystem.instance.endAction_afterFade += delegate()
@@ -768,10 +768,10 @@ public class EventChain_NullwhereTrail3 : WorldEventChain
 
 	internal static bool CreepCultMoved()
 	{
-		// True once the tower is entered, when in portForward, or when scene 40 of the
-		// visited-scenes list is set.
-		bool flag = ServiceSingleton<GameManager>.I().WhatSceneAreWeIn() == SceneTag.portForward || HelperMonkey.SafeFetch<bool>(40, ManagerSingleton<WorldManager>.I().scenesWeveBeenIn);
-		return EventChain_NullwhereTrail3.GetES() >= EventChain_NullwhereTrail3.EventState.insideBadgetownTower || flag;
+		// True once the tower is entered, when in portForward, or when portForward is set in the
+		// visited-scenes list.
+		bool portForwardReached = ServiceSingleton<GameManager>.I().WhatSceneAreWeIn() == SceneTag.portForward || HelperMonkey.SafeFetch<bool>((int)SceneTag.portForward, ManagerSingleton<WorldManager>.I().scenesWeveBeenIn);
+		return EventChain_NullwhereTrail3.GetES() >= EventChain_NullwhereTrail3.EventState.insideBadgetownTower || portForwardReached;
 	}
 
 	public EventTemplate ET()
