@@ -38,8 +38,7 @@ public class SleeperBed : MonoBehaviour, IInteractable
     private static TextObject cantSleep, notSleepy, overSlept, takeANap, sleepTilMorning;
 
     /// <summary>
-    /// Hour boundaries; the window checks below repeat these numbers as literals rather than using
-    /// these constants.
+    /// Hour boundaries of the sleep windows below.
     /// </summary>
     public const int sleepWindow_bad = 6;
     public const int sleepWindow_good = 20;
@@ -135,14 +134,14 @@ public class SleeperBed : MonoBehaviour, IInteractable
 
     public static bool SleepWindow_LateNight()
     {
-        // Time is in minutes from midnight, so 6*60 is 06:00.
-        if (GameManager.I().timeOfDayInTicks < 6*60) return true;
+        // Time is in minutes from midnight, so sleepWindow_bad*60 is 06:00.
+        if (GameManager.I().timeOfDayInTicks < sleepWindow_bad*60) return true;
         return false;
     }
     
     public static bool SleepSoon()
     {
-        if (GameManager.I().timeOfDayInTicks > 23*60) return true;
+        if (GameManager.I().timeOfDayInTicks > sleepWindow_soon*60) return true;
         return false;
     }
 
@@ -153,7 +152,7 @@ public class SleeperBed : MonoBehaviour, IInteractable
     
     public static bool SleepWindow_EarlyNight()
     {
-        if (GameManager.I().timeOfDayInTicks > 20*60) return true;
+        if (GameManager.I().timeOfDayInTicks > sleepWindow_good*60) return true;
         return false;
     }
 
@@ -178,9 +177,8 @@ public class SleeperBed : MonoBehaviour, IInteractable
     
     bool SleepyTeaEffect()
     {
-        // Slot 12 of the effect slots holds the sleepy-tea effect; an empty or null entry means no
-        // tea.
-        HarvestedItem.PlayerEffect eff = HelperMonkey.SafeFetch<HarvestedItem.PlayerEffect>(12, InventoryManager.I().playerEffectSlots);
+        // An empty or null entry in the sleepy-tea effect slot means no tea.
+        HarvestedItem.PlayerEffect eff = HelperMonkey.SafeFetch<HarvestedItem.PlayerEffect>((int)HarvestedItem.ItemConsumeEffect.sleepyTea, InventoryManager.I().playerEffectSlots);
         return !(eff == null || eff.IsNull());
     }
 
@@ -400,7 +398,7 @@ public class SleeperBed : MonoBehaviour, IInteractable
             energy = NumberLibrary.PlayerCharacterProperties.EnergyCap();
         }
         
-        yield return StartCoroutine(DoSleepRoutine((int) until, Mathf.FloorToInt(energy)));
+        yield return StartCoroutine(DoSleepRoutine(until, Mathf.FloorToInt(energy)));
         Stats.Statistics.I().LogAction(Stats.ActionType.tookNap);
     }
 
