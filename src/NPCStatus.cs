@@ -95,15 +95,15 @@ public class NPCStatus : ScriptableObject, SaveableClass
 
 	public CollectableItem RandomHanker()
 	{
-		int num = stickers.Length;
+		int tier = stickers.Length;
 		// The hanker tier follows how many stickers were earned; past the last tier it stays on
 		// the final group, so a high count never indexes out of range.
-		if (HelperMonkey.OutOfRange(num, NPCLibrary.Get().hankers.Length))
+		if (HelperMonkey.OutOfRange(tier, NPCLibrary.Get().hankers.Length))
 		{
-			num = NPCLibrary.Get().hankers.Length - 1;
+			tier = NPCLibrary.Get().hankers.Length - 1;
 		}
-		ItemLibrary.ItemAndAmountGroup obj = NPCLibrary.Get().hankers[num];
-		ItemLibrary.ItemAndAmount[] items = obj.items;
+		ItemLibrary.ItemAndAmountGroup group = NPCLibrary.Get().hankers[tier];
+		ItemLibrary.ItemAndAmount[] items = group.items;
 		return items[Random.Range(0, items.Length)].itm;
 	}
 
@@ -172,7 +172,7 @@ public class NPCStatus : ScriptableObject, SaveableClass
 			hankerRecieved = true;
 			i.hotbarItem.ConsumeOne();
 			HelperMonkey.I().NewItemGet_NPC(template, npcInScene);
-			FriendshipEarn(30);
+			FriendshipEarn(NumberLibrary.friendshipEarn_gift);
 			return true;
 		}
 		return false;
@@ -217,16 +217,16 @@ public class NPCStatus : ScriptableObject, SaveableClass
 			Stats.Statistics statistics = ManagerSingleton<Stats.Statistics>.I();
 			statistics.LogAction(Stats.ActionType.friendshipPointsEarned, earn);
 			statistics.LogAction_SpecificDetails(Stats.ActionType.friendshipPointsEarned_specific, (int)npc, earn);
-			int a = friendshipPoints;
+			int pointsBefore = friendshipPoints;
 			friendshipPoints += earn;
-			bool b = false;
+			bool gotSticker = false;
 			// Every 80 points wraps into a sticker and keeps the remainder, e.g. 70 + 30 gives 20
 			// and one sticker. A single earn of 160 or more still yields only one sticker and
 			// leaves 80 or more.
-			if (friendshipPoints >= 80)
+			if (friendshipPoints >= NumberLibrary.pointsPerSticker)
 			{
-				friendshipPoints -= 80;
-				b = true;
+				friendshipPoints -= NumberLibrary.pointsPerSticker;
+				gotSticker = true;
 				DialogueHandler.I().AddStringReplacer("[stickertalk]", StaticNPCData.Get(npc).stickerMessage_obj);
 				DialogueHandler.I().lateTalky = NPCLibrary.Get().hereSticker;
 				statistics.LogAction(Stats.ActionType.friendStickerGot);
@@ -234,7 +234,7 @@ public class NPCStatus : ScriptableObject, SaveableClass
 			ServiceSingleton<AudioManager>.I().PlaySequence(AudioLibrary.Get().friendshipPoints);
 			// The HUD gets the pre-wrap start and end, e.g. 70 to 100, plus the leftover only when
 			// a sticker was earned.
-			ManagerSingleton<UIManager>.I().GetPanel<UI_FriendshipHUD>().Init(a, a + earn, b ? friendshipPoints : 0, npc);
+			ManagerSingleton<UIManager>.I().GetPanel<UI_FriendshipHUD>().Init(pointsBefore, pointsBefore + earn, gotSticker ? friendshipPoints : 0, npc);
 		}
 	}
 
@@ -242,12 +242,12 @@ public class NPCStatus : ScriptableObject, SaveableClass
 	{
 		// The array is rebuilt to match the NPC's ooblet count, keeping earlier flags, so an index
 		// below that count can always be set.
-		bool[] array = new bool[StaticNPCData.Get(npc).ooblets.Length];
+		bool[] resized = new bool[StaticNPCData.Get(npc).ooblets.Length];
 		if (disabledFollowBabies != null)
 		{
-			disabledFollowBabies.CopyTo(array, 0);
+			disabledFollowBabies.CopyTo(resized, 0);
 		}
-		disabledFollowBabies = array;
+		disabledFollowBabies = resized;
 		for (int i = 0; i < disabledFollowBabies.Length; i++)
 		{
 			if (i == babyIndex)
@@ -310,8 +310,8 @@ public class NPCStatus : ScriptableObject, SaveableClass
 		}
 		// Talks are counted in stats at most once per 180 time units; lastTimeSpokenTo still
 		// updates on every call.
-		OobletsTime obj = OobletsTime.OffsetFromNow(-180);
-		if (lastTimeSpokenTo_logged.IsBefore(obj))
+		OobletsTime cutoff = OobletsTime.OffsetFromNow(-180);
+		if (lastTimeSpokenTo_logged.IsBefore(cutoff))
 		{
 			if (StaticNPCData.Get(npc).livesInBadgetownByDefault)
 			{
@@ -357,11 +357,11 @@ public class NPCStatus : ScriptableObject, SaveableClass
 		{
 			return null;
 		}
-		for (int num = ManagerSingleton<QuestManager>.I().quests.Count - 1; num >= 0; num--)
+		for (int i = ManagerSingleton<QuestManager>.I().quests.Count - 1; i >= 0; i--)
 		{
-			if (quests[num].npc == npc)
+			if (quests[i].npc == npc)
 			{
-				return quests[num];
+				return quests[i];
 			}
 		}
 		return null;
@@ -383,10 +383,10 @@ public class NPCStatus : ScriptableObject, SaveableClass
 		{
 			return new DialogueGroup[1] { overridenPrimaryDialogue };
 		}
-		DialogueGroup[] array = SpecialTalkyOrder();
-		if (array != null)
+		DialogueGroup[] specialOrder = SpecialTalkyOrder();
+		if (specialOrder != null)
 		{
-			return array;
+			return specialOrder;
 		}
 		// The latest quest for this NPC is found by scanning the list backwards.
 		if (MostRecentQuest() != null && MostRecentQuest().questData.dialogue_ifApplicable != null)
@@ -398,8 +398,8 @@ public class NPCStatus : ScriptableObject, SaveableClass
 		{
 			// The NPC's enum value picks a dance barn line, e.g. value 7 with 3 dialogues gives
 			// index 1.
-			int num = (int)npc % NPCLibrary.Get().dancebarnDialogues.Length;
-			return new DialogueGroup[1] { NPCLibrary.Get().dancebarnDialogues[num] };
+			int index = (int)npc % NPCLibrary.Get().dancebarnDialogues.Length;
+			return new DialogueGroup[1] { NPCLibrary.Get().dancebarnDialogues[index] };
 		}
 		if (dialogueRunningMode == DialogueRunningMode.fallback)
 		{
@@ -438,8 +438,8 @@ public class NPCStatus : ScriptableObject, SaveableClass
 	public int NextSticker()
 	{
 		// Liked stickers cycle: with 3 liked and 4 earned, the next one is index 1.
-		int num = stickers.Length % StaticNPCData.Get(npc).stickersILike.Length;
-		return StaticNPCData.Get(npc).stickersILike[num];
+		int index = stickers.Length % StaticNPCData.Get(npc).stickersILike.Length;
+		return StaticNPCData.Get(npc).stickersILike[index];
 	}
 
 	public void EarnSticker(int sticker)
@@ -531,8 +531,8 @@ public class NPCStatus : ScriptableObject, SaveableClass
 		}
 		// x is scaled by 60, e.g. x = 3 checks the last 180 time units. An unset time never counts
 		// as recent.
-		OobletsTime obj = OobletsTime.OffsetFromNow(-(x * 60));
-		if (lastTimeSpokenTo.IsBefore(obj))
+		OobletsTime cutoff = OobletsTime.OffsetFromNow(-(x * 60));
+		if (lastTimeSpokenTo.IsBefore(cutoff))
 		{
 			return false;
 		}
@@ -627,18 +627,18 @@ public class NPCStatus : ScriptableObject, SaveableClass
 
 	public void Tick()
 	{
-		NPCSchedule npCSchedule = Sched();
+		NPCSchedule schedule = Sched();
 		// When the schedule changes, for example after an override, the location is refreshed
 		// before the new schedule ticks.
-		if (npCSchedule != lastScheduleTicked)
+		if (schedule != lastScheduleTicked)
 		{
 			ResetNPCLocation();
 		}
-		if (npCSchedule != null)
+		if (schedule != null)
 		{
-			npCSchedule.TickSchedule(ServiceSingleton<GameManager>.I().timeOfDayInTicks, npc, this);
+			schedule.TickSchedule(ServiceSingleton<GameManager>.I().timeOfDayInTicks, npc, this);
 		}
-		lastScheduleTicked = npCSchedule;
+		lastScheduleTicked = schedule;
 		if (currentJourney != null)
 		{
 			currentJourney.Tick(npcInScene);
@@ -703,24 +703,24 @@ public class NPCStatus : ScriptableObject, SaveableClass
 		{
 			return false;
 		}
-		NPCJourney nPCJourney = SceneDataLibrary.Get().FindJourney(from, to);
-		bool flag = false;
+		NPCJourney journey = SceneDataLibrary.Get().FindJourney(from, to);
+		bool reversed = false;
 		// A journey may be stored in only one direction; the reverse route is found and flipped
 		// instead.
-		if (nPCJourney == null)
+		if (journey == null)
 		{
-			nPCJourney = SceneDataLibrary.Get().FindJourney(to, from);
-			flag = true;
+			journey = SceneDataLibrary.Get().FindJourney(to, from);
+			reversed = true;
 		}
-		if (nPCJourney == null)
+		if (journey == null)
 		{
 			Debug.LogWarning("no journey found to " + to.ToString() + " from " + from.ToString() + "(" + npc.ToString() + ")");
 			return false;
 		}
 		// The journey asset is cloned so per-NPC hooks and reversal do not change the shared
 		// library entry.
-		currentJourney = nPCJourney.Clone();
-		if (flag)
+		currentJourney = journey.Clone();
+		if (reversed)
 		{
 			currentJourney.Reverse();
 		}
@@ -738,11 +738,11 @@ public class NPCStatus : ScriptableObject, SaveableClass
 	public void DebugGUI()
 	{
 		// The hue is spread evenly over all NPCName values, so each NPC gets its own debug colour.
-		string text = RainbowText.ColorToHex(Color.HSVToRGB((int)npc * 1f / ((float)System.Enum.GetNames(typeof(NPCName)).Length * 1f), 1f, 0.55f));
-		string text2 = "<color=hex>text</color>".Replace("hex", text);
+		string hex = RainbowText.ColorToHex(Color.HSVToRGB((int)npc * 1f / ((float)System.Enum.GetNames(typeof(NPCName)).Length * 1f), 1f, 0.55f));
+		string colorTag = "<color=hex>text</color>".Replace("hex", hex);
 		GUILayout.BeginVertical();
-		GUILayout.Box(text2.Replace("text", npc.ToString()));
-		GUILayout.Box(text2.Replace("text", currentScene.ToString()));
+		GUILayout.Box(colorTag.Replace("text", npc.ToString()));
+		GUILayout.Box(colorTag.Replace("text", currentScene.ToString()));
 		GUILayout.EndVertical();
 	}
 }
