@@ -185,8 +185,8 @@ public class UI_AlmanacFriends : UI_Panel, IRecordInstance, IGrumboirePage {
 			if (length == index)
 			{
 				empty.color = colorA;
-				// Friendship points are shown against a fixed maximum of 80.
-				meter.HardSet(NPCStatus.Get(curNPC).friendshipPoints, 80);
+				// Friendship points are shown against the points one sticker takes.
+				meter.HardSet(NPCStatus.Get(curNPC).friendshipPoints, NumberLibrary.pointsPerSticker);
 				meter.meterImg.sprite = empty.sprite;
 			}
 			else
