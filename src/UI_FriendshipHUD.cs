@@ -51,8 +51,8 @@ public class UI_FriendshipHUD : UI_Panel, IRecordInstance {
 	public void Meter (int initialPoints,int totalPoints) {
 		// The fast meter jumps straight to the target while the slow meter starts at the old value
 		// and is later animated to catch up.
-		fastMeter.HardSet(totalPoints,80);
-		slowMeter.HardSet(initialPoints,80);
+		fastMeter.HardSet(totalPoints,NumberLibrary.pointsPerSticker);
+		slowMeter.HardSet(initialPoints,NumberLibrary.pointsPerSticker);
 	}
 	IEnumerator IncFX() {
 		yield return new WaitForSeconds(0.5f);
@@ -67,7 +67,7 @@ public class UI_FriendshipHUD : UI_Panel, IRecordInstance {
 		StartCoroutine(IncFX());
 		Meter(meter_from,meter_to);
 		yield return new WaitForSeconds(0.5f);
-		slowMeter.SetValues(meter_to,80);
+		slowMeter.SetValues(meter_to,NumberLibrary.pointsPerSticker);
 
 		yield return new WaitForSeconds(1);
 		tooltip.ZKalphaTo(0f,0.5f).start();
@@ -78,7 +78,7 @@ public class UI_FriendshipHUD : UI_Panel, IRecordInstance {
 			StartCoroutine(IncFX());
 			Meter(0,meter_to_andThenSome);
 			yield return new WaitForSeconds(0.5f);
-			slowMeter.SetValues(meter_to_andThenSome,80);
+			slowMeter.SetValues(meter_to_andThenSome,NumberLibrary.pointsPerSticker);
 		}
 
 		yield return new WaitForSeconds(1);
