@@ -254,7 +254,7 @@ public class WorldManager : ManagerSingleton<WorldManager>, SaveableClass
 	public void DailyoDone(NPCStatus npc)
 	{
 		npc.dailyoDoneToday = true;
-		npc.FriendshipEarn(10);
+		npc.FriendshipEarn(NumberLibrary.friendshipEarn_dailyo);
 	}
 
 	public void AddNewQuestBoardQuest(QuestBoardQuest q, bool isPlus=false)
