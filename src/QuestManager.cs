@@ -417,7 +417,7 @@ public class QuestManager : ManagerSingleton<QuestManager>, SaveableClass
         while (UIManager.I().modalOpen)
             yield return null;
 
-        NPCStatus.Get(npc).FriendshipEarn(40);
+        NPCStatus.Get(npc).FriendshipEarn(NumberLibrary.friendshipEarn_quest);
         NPCStatus.Get(npc).dailyoDoneToday = true; //enable complete
     }
 
