@@ -84,14 +84,14 @@ public class QuestStatus : ScriptableObject, SaveableClass
 	{
 		// Same source choice as SubQuests(); only the first fetchNew or fetchRandomItem sub-quest
 		// with useDeposit counts.
-		SubQuest[] array = this.questData.useRuntimeSubquests ? this.runtime_subQuests : this.questData.subQuests;
-		for (int i = 0; i < array.Length; i++)
+		SubQuest[] subQuests = this.questData.useRuntimeSubquests ? this.runtime_subQuests : this.questData.subQuests;
+		for (int i = 0; i < subQuests.Length; i++)
 		{
-			if (array[i].type == SubQuest.SubQuestType.fetchNew || array[i].type == SubQuest.SubQuestType.fetchRandomItem)
+			if (subQuests[i].type == SubQuest.SubQuestType.fetchNew || subQuests[i].type == SubQuest.SubQuestType.fetchRandomItem)
 			{
-				if (array[i].useDeposit)
+				if (subQuests[i].useDeposit)
 				{
-					return array[i].depositID;
+					return subQuests[i].depositID;
 				}
 			}
 		}
@@ -117,14 +117,14 @@ public class QuestStatus : ScriptableObject, SaveableClass
 	/// </summary>
 	public bool SubQuestIsComplete(int index, bool doDebug = false)
 	{
-		SubQuest[] array = this.SubQuests();
-		QuestStatus.SubQuestStatus[] array2 = this.subquestStatuses;
-		bool flag = array[index].Fulfilled(array2[index]);
+		SubQuest[] subQuests = this.SubQuests();
+		QuestStatus.SubQuestStatus[] statuses = this.subquestStatuses;
+		bool complete = subQuests[index].Fulfilled(statuses[index]);
 		if (doDebug)
 		{
-			Debug.Log(index.ToString() + flag.ToString());
+			Debug.Log(index.ToString() + complete.ToString());
 		}
-		return flag;
+		return complete;
 	}
 
 	/// <summary>
@@ -274,9 +274,9 @@ public class QuestStatus : ScriptableObject, SaveableClass
 				{
 					// The spot is stored so the same spot can be referred to after the hunt
 					// begins.
-					string text = FindOobletLibrary.Get().GetAvailableSpotAndMarkIt(subQuest.npcTag.ToString());
-					this.findOobSpot = text;
-					ManagerSingleton<QuestManager>.I().BroadcastString("findOob_" + text);
+					string spot = FindOobletLibrary.Get().GetAvailableSpotAndMarkIt(subQuest.npcTag.ToString());
+					this.findOobSpot = spot;
+					ManagerSingleton<QuestManager>.I().BroadcastString("findOob_" + spot);
 				}
 			}
 		}
@@ -347,17 +347,17 @@ public class QuestStatus : ScriptableObject, SaveableClass
 	/// </summary>
 	public void CalculateReward(float valueMultiplier, Reward reward)
 	{
-		float num = 0f;
+		float total = 0f;
 		for (int i = 0; i < this.SubQuests().Length; i++)
 		{
 			int desiredNumber = this.SubQuests()[i].desiredNumber;
 			CollectableItem item = this.SubQuests()[i].item;
 			// Every sub-quest must have an item; a null item throws here.
-			num += desiredNumber * item.Price(100, PurchaseHook.Currency.gummies);
+			total += desiredNumber * item.Price(100, PurchaseHook.Currency.gummies);
 		}
-		num *= valueMultiplier;
-		num = Mathf.Round(num / 10f) * 10f;
-		reward.quantity = Mathf.RoundToInt(num);
+		total *= valueMultiplier;
+		total = Mathf.Round(total / 10f) * 10f;
+		reward.quantity = Mathf.RoundToInt(total);
 	}
 
 	public void GiveRewards()
@@ -425,8 +425,8 @@ public class QuestStatus : ScriptableObject, SaveableClass
 		{
 			// SafeFetch is given null as its fallback, so a missing status is passed through as
 			// null.
-			string item = this.runtime_subQuests[i].SubQuestDescription(this, HelperMonkey.SafeFetch<QuestStatus.SubQuestStatus>(i, this.subquestStatuses, null), true);
-			list.Add(item);
+			string description = this.runtime_subQuests[i].SubQuestDescription(this, HelperMonkey.SafeFetch<QuestStatus.SubQuestStatus>(i, this.subquestStatuses, null), true);
+			list.Add(description);
 		}
 		switch (list.Count)
 		{
@@ -457,9 +457,9 @@ public class QuestStatus : ScriptableObject, SaveableClass
 			// Sub-quests with no status yet are skipped rather than treated as incomplete.
 			if (HelperMonkey.SafeFetch<QuestStatus.SubQuestStatus>(i, this.subquestStatuses) != null)
 			{
-				SubQuest[] array = this.SubQuests();
-				QuestStatus.SubQuestStatus[] array2 = this.subquestStatuses;
-				if (!array[i].Completed(array2[i]))
+				SubQuest[] subQuests = this.SubQuests();
+				QuestStatus.SubQuestStatus[] statuses = this.subquestStatuses;
+				if (!subQuests[i].Completed(statuses[i]))
 				{
 					return i;
 				}
@@ -477,12 +477,12 @@ public class QuestStatus : ScriptableObject, SaveableClass
 
 	public string DescriptionOfCurrentSubQuest()
 	{
-		int num = this.IndexOfFirstIncompleteSubQuest();
-		if (num == -1)
+		int index = this.IndexOfFirstIncompleteSubQuest();
+		if (index == -1)
 		{
 			return "";
 		}
-		return this.SubQuests()[num].SubQuestDescription(this, this.subquestStatuses[num], false);
+		return this.SubQuests()[index].SubQuestDescription(this, this.subquestStatuses[index], false);
 	}
 
 	public string DescriptionOfFirstSubQuest()
@@ -493,10 +493,10 @@ public class QuestStatus : ScriptableObject, SaveableClass
 
 	public SubQuest FirstIncompleteSubQuest()
 	{
-		int num = this.IndexOfFirstIncompleteSubQuest();
-		if (num != -1)
+		int index = this.IndexOfFirstIncompleteSubQuest();
+		if (index != -1)
 		{
-			return this.SubQuests()[num];
+			return this.SubQuests()[index];
 		}
 		return null;
 	}
@@ -602,7 +602,7 @@ public class QuestStatus : ScriptableObject, SaveableClass
 
 	/// <summary>
 	/// method has the form "Manager.Method". A manager name other than shopmanager, questmanager or
-	/// worldmanager leaves the target null, and a name with no dot throws on array[1].
+	/// worldmanager leaves the target null, and a name with no dot throws on parts[1].
 	/// </summary>
 	public void DoBroadcastMethod(string method, string parameter)
 	{
@@ -610,24 +610,24 @@ public class QuestStatus : ScriptableObject, SaveableClass
 		{
 			return;
 		}
-		string[] array = method.Split(new char[]
+		string[] parts = method.Split(new char[]
 		{
 			"."[0]
 		});
 		GameObject broadcastObj = null;
-		if (array[0].ToLower() == "shopmanager")
+		if (parts[0].ToLower() == "shopmanager")
 		{
 			broadcastObj = ManagerSingleton<ShopManager>.I().gameObject;
 		}
-		if (array[0].ToLower() == "questmanager")
+		if (parts[0].ToLower() == "questmanager")
 		{
 			broadcastObj = ManagerSingleton<QuestManager>.I().gameObject;
 		}
-		if (array[0].ToLower() == "worldmanager")
+		if (parts[0].ToLower() == "worldmanager")
 		{
 			broadcastObj = ManagerSingleton<WorldManager>.I().gameObject;
 		}
-		ManagerSingleton<QuestManager>.I().SendMessageFromQuest(broadcastObj, array[1], parameter);
+		ManagerSingleton<QuestManager>.I().SendMessageFromQuest(broadcastObj, parts[1], parameter);
 	}
 
 	internal void PlayerManuallyCancel()
