@@ -91,7 +91,7 @@ public class GameManager : ServiceSingleton<GameManager>, IService, SaveableClas
           case 1:
             // Winter dates are December and January days 1 to 10 only; November counts only for
             // one specific year.
-            if(Date().Day <= 10)
+            if(Date().Day <= janEndWinter)
                 return true;
             else
                 return false;
@@ -735,13 +735,13 @@ public class GameManager : ServiceSingleton<GameManager>, IService, SaveableClas
     }
     bool SnowChain()
     {
-        var howManyRain = HowManyRecentConsecutiveSnowDays();
+        var snowDays = HowManyRecentConsecutiveSnowDays();
 
         // One snowy day in a row always extends to a second; after two in a row, extension is a
         // coin flip; three or more never extend through this path.
-        if( howManyRain == 1)
+        if( snowDays == 1)
             return true;
-        if( howManyRain == 2)
+        if( snowDays == 2)
         if(HelperMonkey.PercentBasedChance(50, 100))
             return true;
         
@@ -1661,10 +1661,10 @@ public class GameManager : ServiceSingleton<GameManager>, IService, SaveableClas
         // The literal text "null" counts as no custom entrance, same as an empty string.
         if (!string.IsNullOrEmpty(sceneTransition.customEntrance) && sceneTransition.customEntrance != "null")
         {
-            GameObject gm = GameObject.Find(sceneTransition.customEntrance);
-            if (gm != null)
+            GameObject entranceObject = GameObject.Find(sceneTransition.customEntrance);
+            if (entranceObject != null)
             {
-                customEntrance = gm.transform;
+                customEntrance = entranceObject.transform;
                 // A custom entrance overrides the connection's walk distance with 1.
                 walkDist = 1f;
             }
@@ -1689,9 +1689,9 @@ public class GameManager : ServiceSingleton<GameManager>, IService, SaveableClas
         Transform customEntrance = null;
         if (!string.IsNullOrEmpty(sceneTransition.customEntrance) && sceneTransition.customEntrance != "null")
         {
-            GameObject gm = GameObject.Find(sceneTransition.customEntrance);
-            if (gm != null)
-                customEntrance = gm.transform;
+            GameObject entranceObject = GameObject.Find(sceneTransition.customEntrance);
+            if (entranceObject != null)
+                customEntrance = entranceObject.transform;
         }
 
         MakePlayer(customEntrance == null ? source.Player().position : customEntrance.position, source.Player().rotation);
