@@ -341,10 +341,10 @@ public class WorldManager : ManagerSingleton<WorldManager>, SaveableClass
 		townProjects = new TownProjectState[Enum.GetNames(typeof(TownProjects.TownProjectTag)).Length];
 		for(int i=0; i < townProjects.Length; i++)
 		{
-			var fc = ((TownProjects.TownProjectTag)i);
+			var projectTag = ((TownProjects.TownProjectTag)i);
 			townProjects[i] = new TownProjectState();
 			townProjects[i].Status = TownProjects.TownProjectStatus.hidden;
-			townProjects[i].id = fc;
+			townProjects[i].id = projectTag;
 
 			// autoCompleteAllProjects overrides everything else. The continue skips the
 			// MakeAvailable below, so a done project is never reopened.
@@ -634,21 +634,21 @@ public class WorldManager : ManagerSingleton<WorldManager>, SaveableClass
 
 	public void SetupNPCStatus(NPCName who)
 	{
-		int v = (int) who;
+		int index = (int) who;
 		// The array is grown on demand so that NPC names added after a save can still get a
 		// status.
-		if (HelperMonkey.OutOfRange(v, npcStatuses.Length))
+		if (HelperMonkey.OutOfRange(index, npcStatuses.Length))
 		{
-		    npcStatuses = HelperMonkey.ResizeArray(npcStatuses, v + 1);
+		    npcStatuses = HelperMonkey.ResizeArray(npcStatuses, index + 1);
 		}
-		if( npcStatuses[v] == null )
+		if( npcStatuses[index] == null )
 		{
 			var data = NPCLibrary.Get().GetNPCStatusTemplate(who);
 			// A name with no status template is left null. Callers that iterate over statuses skip
 			// null entries.
 			if( data == null ){ return; }
-			npcStatuses[v] = Instantiate( data );
-			npcStatuses[v].dialogueRunningMode = StaticNPCData.Get( who ).defaultRunningMode;
+			npcStatuses[index] = Instantiate( data );
+			npcStatuses[index].dialogueRunningMode = StaticNPCData.Get( who ).defaultRunningMode;
 		}
 	}
 
