@@ -208,20 +208,20 @@ public class WorldEventChain : MonoBehaviour
 	{
 		// These broadcasts reach every WorldEventChain object in the scene, registered or not; the
 		// query methods below only ask the registered list.
-		WorldEventChain[] array = UnityEngine.Object.FindObjectsOfType<WorldEventChain>();
-		for (int i = 0; i < array.Length; i++)
+		WorldEventChain[] chains = UnityEngine.Object.FindObjectsOfType<WorldEventChain>();
+		for (int i = 0; i < chains.Length; i++)
 		{
-			if (array[i] != null)
+			if (chains[i] != null)
 			{
-				array[i].ReturnedFromBattle_Instance(won);
+				chains[i].ReturnedFromBattle_Instance(won);
 			}
 		}
 	}
 
 	public static bool ImStuckAllowed()
 	{
-		WorldEventChain[] array = UnityEngine.Object.FindObjectsOfType<WorldEventChain>();
-		foreach (WorldEventChain worldEventChain in array)
+		WorldEventChain[] chains = UnityEngine.Object.FindObjectsOfType<WorldEventChain>();
+		foreach (WorldEventChain worldEventChain in chains)
 		{
 			// Any single chain can refuse; with no chains it is allowed.
 			if (!worldEventChain.ImStuckAllowed_Instance())
@@ -258,8 +258,8 @@ public class WorldEventChain : MonoBehaviour
 
 	public static void QuestCompleted(QuestStatus qs)
 	{
-		WorldEventChain[] array = UnityEngine.Object.FindObjectsOfType<WorldEventChain>();
-		foreach (WorldEventChain worldEventChain in array)
+		WorldEventChain[] chains = UnityEngine.Object.FindObjectsOfType<WorldEventChain>();
+		foreach (WorldEventChain worldEventChain in chains)
 		{
 			worldEventChain.QuestCompleted_Instance(qs);
 		}
@@ -267,8 +267,8 @@ public class WorldEventChain : MonoBehaviour
 
 	public static void DialogueEnded(NPCName withWhom)
 	{
-		WorldEventChain[] array = UnityEngine.Object.FindObjectsOfType<WorldEventChain>();
-		foreach (WorldEventChain worldEventChain in array)
+		WorldEventChain[] chains = UnityEngine.Object.FindObjectsOfType<WorldEventChain>();
+		foreach (WorldEventChain worldEventChain in chains)
 		{
 			worldEventChain.DialogueEnded_Instance(withWhom);
 		}
@@ -276,8 +276,8 @@ public class WorldEventChain : MonoBehaviour
 
 	public static void ItemPurchased(CollectableItem item)
 	{
-		WorldEventChain[] array = UnityEngine.Object.FindObjectsOfType<WorldEventChain>();
-		foreach (WorldEventChain worldEventChain in array)
+		WorldEventChain[] chains = UnityEngine.Object.FindObjectsOfType<WorldEventChain>();
+		foreach (WorldEventChain worldEventChain in chains)
 		{
 			worldEventChain.OnPurchaseItem(item);
 		}
@@ -301,8 +301,8 @@ public class WorldEventChain : MonoBehaviour
 
 	public static void WokeUp()
 	{
-		WorldEventChain[] array = UnityEngine.Object.FindObjectsOfType<WorldEventChain>();
-		foreach (WorldEventChain worldEventChain in array)
+		WorldEventChain[] chains = UnityEngine.Object.FindObjectsOfType<WorldEventChain>();
+		foreach (WorldEventChain worldEventChain in chains)
 		{
 			worldEventChain.WokeUp_Instance();
 		}
@@ -357,7 +357,7 @@ public class WorldEventChain : MonoBehaviour
 	public void TriggerIfNot(bool triggerSwitch, string triggerName, NPCName npc, TriggerList triggerList)
 	{
 		NPCController npcController = NPCController.Get(npc);
-		if ((bool)npcController)
+		if (npcController)
 		{
 			DingDingShouldDing(npc, npcController.neck, triggerSwitch);
 		}
@@ -419,7 +419,7 @@ public class WorldEventChain : MonoBehaviour
 	public void SceneTriggerIfNot(bool triggerSwitch, SceneTag scene, NPCName npc)
 	{
 		NPCController npcController = NPCController.Get(npc);
-		if ((bool)npcController)
+		if (npcController)
 		{
 			// Passes the inverse of the switch, unlike the TriggerIfNot form.
 			DingDingShouldDing(npc, npcController.neck, !triggerSwitch);
@@ -441,9 +441,9 @@ public class WorldEventChain : MonoBehaviour
 			if (instanceNPCIfMissing)
 			{
 				// A new empty object one unit to the player's right serves as the spawn point.
-				Transform transform = new GameObject().transform;
-				transform.position = Player.instance.transform.position + Player.instance.transform.right;
-				WorldManager.I().InstanceNPC(npc, transform);
+				Transform spawnPoint = new GameObject().transform;
+				spawnPoint.position = Player.instance.transform.position + Player.instance.transform.right;
+				WorldManager.I().InstanceNPC(npc, spawnPoint);
 			}
 			else
 			{
@@ -492,8 +492,8 @@ public class WorldEventChain : MonoBehaviour
 
 	public static void NewDay(int day, GameManager.DayTag newDayTag = GameManager.DayTag.unknown)
 	{
-		WorldEventChain[] array = UnityEngine.Object.FindObjectsOfType<WorldEventChain>();
-		foreach (WorldEventChain worldEventChain in array)
+		WorldEventChain[] chains = UnityEngine.Object.FindObjectsOfType<WorldEventChain>();
+		foreach (WorldEventChain worldEventChain in chains)
 		{
 			worldEventChain.NewDay_Instance(day, newDayTag);
 		}
