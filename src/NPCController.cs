@@ -184,12 +184,12 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 		{
 			return null;
 		}
-		NPCController nPCController = NPCStatus.Get(whose).npcInScene;
-		if (nPCController == null)
+		NPCController npcController = NPCStatus.Get(whose).npcInScene;
+		if (npcController == null)
 		{
-			nPCController = NPCStatus.Get(whose).shopNpcInScene;
+			npcController = NPCStatus.Get(whose).shopNpcInScene;
 		}
-		return nPCController;
+		return npcController;
 	}
 
 	public static NPCController GetShopVersion(NPCName whose)
@@ -234,12 +234,12 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 		{
 			return;
 		}
-		IKPoint iKPoint = base.gameObject.GetComponent<IKPoint>();
-		if (iKPoint == null)
+		IKPoint ikPoint = base.gameObject.GetComponent<IKPoint>();
+		if (ikPoint == null)
 		{
-			iKPoint = base.gameObject.AddComponent<IKPoint>();
+			ikPoint = base.gameObject.AddComponent<IKPoint>();
 		}
-		iKPoint.pointAt = hk;
+		ikPoint.pointAt = hk;
 	}
 
 	public Transform GetHeadHookForDialogue()
@@ -256,13 +256,13 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 
 	public void MaskModeRefresh()
 	{
-		// The mask flag is fixed at false, so this only ever removes a worn mask.
-		bool flag = false;
-		if (wearingMask == flag)
+		// wearMask is fixed at false, so this only ever removes a worn mask.
+		bool wearMask = false;
+		if (wearingMask == wearMask)
 		{
 			return;
 		}
-		if (!flag)
+		if (!wearMask)
 		{
 			if (wornMask != null)
 			{
@@ -288,7 +288,7 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 			GameObject go = HelperMonkey.MakeMesh(((WearableItem)FullItemLibrary.Get().GetItemByUUID("c7953805c0d509e48b85ac0ff300ea2f")).GetWearableMeshes()[0].Attachable() as Mesh);
 			wornMask = AttachSpecialAccessory(go, pos, rot, scale);
 		}
-		wearingMask = flag;
+		wearingMask = wearMask;
 	}
 
 	public void ColdBreathRefresh(bool should)
@@ -311,18 +311,18 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 
 	public GameObject AttachSpecialAccessory(GameObject acc, Vector3 pos, Vector3 rot, float scale, bool worldScale = false, Transform joint = null)
 	{
-		Transform transform = neck;
+		Transform attachPoint = neck;
 		if (joint == null)
 		{
 			// Accessories go on the first child whose name contains "head" when the neck bone is
 			// named as a neck. Otherwise they go on the neck itself.
-			if (transform.gameObject.name.ToLower().Contains("neck"))
+			if (attachPoint.gameObject.name.ToLower().Contains("neck"))
 			{
-				for (int i = 0; i < transform.childCount; i++)
+				for (int i = 0; i < attachPoint.childCount; i++)
 				{
-					if (transform.GetChild(i).gameObject.name.ToLower().Contains("head"))
+					if (attachPoint.GetChild(i).gameObject.name.ToLower().Contains("head"))
 					{
-						transform = transform.GetChild(i);
+						attachPoint = attachPoint.GetChild(i);
 						break;
 					}
 				}
@@ -330,9 +330,9 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 		}
 		else
 		{
-			transform = joint;
+			attachPoint = joint;
 		}
-		acc.transform.parent = transform;
+		acc.transform.parent = attachPoint;
 		acc.transform.localPosition = pos;
 		acc.transform.localEulerAngles = rot;
 		// World scale is applied while unparented, so the scale value is in world units and is not
@@ -341,7 +341,7 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 		{
 			acc.transform.parent = null;
 			acc.transform.localScale = Vector3.one * scale;
-			acc.transform.parent = transform;
+			acc.transform.parent = attachPoint;
 		}
 		else
 		{
@@ -485,7 +485,7 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 	public void RefreshDailyoIndicator()
 	{
 		// Only one indicator is created. Clearing the beckon does not remove an existing one here.
-		if ((beckon != BeckonType.dailyo && beckon != BeckonType.new_questUpdate) || (bool)dailyoIndicator)
+		if ((beckon != BeckonType.dailyo && beckon != BeckonType.new_questUpdate) || dailyoIndicator)
 		{
 			return;
 		}
@@ -594,12 +594,12 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 
 	public void SetFaceToInteractionHook()
 	{
-		FaceAnimator componentInChildren = GetComponentInChildren<FaceAnimator>();
-		if ((bool)componentInChildren && GetInteractionHook(out var hook))
+		FaceAnimator faceAnimator = GetComponentInChildren<FaceAnimator>();
+		if (faceAnimator && GetInteractionHook(out var hook))
 		{
 			try
 			{
-				componentInChildren.PlayEmotion(hook.spotFaceRoutine);
+				faceAnimator.PlayEmotion(hook.spotFaceRoutine);
 			}
 			catch (Exception exception)
 			{
@@ -645,9 +645,9 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 		}
 		if (followBabyHooker == null)
 		{
-			GameObject gameObject = new GameObject("fb_hook");
-			gameObject.transform.SetParent(base.transform, worldPositionStays: false);
-			followBabyHooker = gameObject.AddComponent<NewFollowbabyTest>();
+			GameObject hookObject = new GameObject("fb_hook");
+			hookObject.transform.SetParent(base.transform, worldPositionStays: false);
+			followBabyHooker = hookObject.AddComponent<NewFollowbabyTest>();
 		}
 		followBabyHooker.FetchTarget(f);
 	}
@@ -755,7 +755,7 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 			{
 				return;
 			}
-			bool flag = SystemToggle.HankerbotIsRunning();
+			bool hankerbotRunning = SystemToggle.HankerbotIsRunning();
 			if (!canDialogue || !canRedialogue)
 			{
 				return;
@@ -788,7 +788,7 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 					break;
 				}
 				CollectableItem template = i.hotbarItem.template;
-				if (flag && !template.IsTaggedAs(ItemTag.giftNonDailyo) && template.IsGiftable() && StaticNPCData.Get(whom).IsDailyoNPC())
+				if (hankerbotRunning && !template.IsTaggedAs(ItemTag.giftNonDailyo) && template.IsGiftable() && StaticNPCData.Get(whom).IsDailyoNPC())
 				{
 					i.completeAction += GiftItem_DailyoType;
 				}
@@ -807,7 +807,7 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 		CollectableItem template = i.hotbarItem.template;
 		NPCStatus.Get(whom).HeldItemGot(template);
 		i.hotbarItem.ConsumeOne();
-		if ((bool)template)
+		if (template)
 		{
 			template.Gifted(1, whom);
 		}
@@ -851,13 +851,13 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 
 	public void LaunchTalkDialogue(DialogueGroup dg)
 	{
-		bool flag = true;
+		bool npcCanSwivel = true;
 		// Dialogue still starts when off mesh or at a locked hook; the flag only tells the handler
 		// whether the NPC may be moved for it.
 		if (agentDriver.isOffMesh)
 		{
 			UnityEngine.Debug.Log("because off mesh");
-			flag = false;
+			npcCanSwivel = false;
 		}
 		InteractionHook hk;
 		bool hook = GetInteractionHook(out hk);
@@ -866,13 +866,13 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 		if (!Journeying() && (!hook || hk.Locked()))
 		{
 			UnityEngine.Debug.Log("because locked");
-			flag = false;
+			npcCanSwivel = false;
 		}
 		if (dg != null)
 		{
 			DialogueHandler.HijackTalkyOrder(dg);
 		}
-		DialogueHandler.I().BeginVoluntaryDialogue(this, flag);
+		DialogueHandler.I().BeginVoluntaryDialogue(this, npcCanSwivel);
 		agentDriver.SetAgentAvoidance(Agent(), DataLibrary.AvoidanceLevel.staticNPC);
 	}
 
@@ -891,9 +891,9 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 			heldItem_itm = null;
 		}
 		// A null item keeps whatever is already held.
-		GameObject gameObject = UnityEngine.Object.Instantiate(item.holdableItemProperties.prefab, HandPosition().position, Quaternion.identity);
-		gameObject.transform.parent = HandPosition();
-		heldItem = gameObject;
+		GameObject heldObject = UnityEngine.Object.Instantiate(item.holdableItemProperties.prefab, HandPosition().position, Quaternion.identity);
+		heldObject.transform.parent = HandPosition();
+		heldItem = heldObject;
 		heldItem_itm = item;
 	}
 
@@ -1056,11 +1056,11 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 
 	private void QuestDingDingDing()
 	{
-		bool flag = NPCStatus.Get(whom).HasInitQuest();
-		bool flag2 = questDingDing != null;
-		if (flag != flag2)
+		bool hasInitQuest = NPCStatus.Get(whom).HasInitQuest();
+		bool dingShowing = questDingDing != null;
+		if (hasInitQuest != dingShowing)
 		{
-			if (flag)
+			if (hasInitQuest)
 			{
 				// A single particle effect marks an initial quest. It is made or ended only when
 				// the quest state and the particle's presence disagree.
@@ -1193,7 +1193,7 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 		}
 		// Revert only when a later day has also passed the stored time of day. The next day before
 		// that tick keeps the swell.
-		if ((bool)head && npcStatus.headSwellFactor != defaultHeadScale && ServiceSingleton<GameManager>.I().day > npcStatus.headSwellDay && ServiceSingleton<GameManager>.I().timeOfDayInTicks > npcStatus.headSwellTime)
+		if (head && npcStatus.headSwellFactor != defaultHeadScale && ServiceSingleton<GameManager>.I().day > npcStatus.headSwellDay && ServiceSingleton<GameManager>.I().timeOfDayInTicks > npcStatus.headSwellTime)
 		{
 			ChangeHeadSwell(defaultHeadScale);
 		}
@@ -1209,12 +1209,12 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 		}
 		if (!manuallyControlHead && !amShopInstance)
 		{
-			Vector3 vector = HeadTarget().position - neck.position;
-			Quaternion quaternion = Quaternion.LookRotation(vector);
-			float num = Quaternion.Angle(spine.rotation, quaternion);
+			Vector3 toTarget = HeadTarget().position - neck.position;
+			Quaternion lookRotation = Quaternion.LookRotation(toTarget);
+			float angleFromSpine = Quaternion.Angle(spine.rotation, lookRotation);
 			// Past 80 degrees from the spine's facing, or more than 5 units away, the neck eases
 			// back to the spine's rotation instead of twisting toward the target.
-			if (num > 80f || vector.magnitude > 5f)
+			if (angleFromSpine > 80f || toTarget.magnitude > 5f)
 			{
 				// The lerp factor of deltaTime times 7 is frame-rate dependent smoothing, not a
 				// fixed duration.
@@ -1222,12 +1222,12 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 			}
 			else
 			{
-				lerpedLookRotation = Quaternion.Lerp(lerpedLookRotation, quaternion, Time.deltaTime * 7f);
+				lerpedLookRotation = Quaternion.Lerp(lerpedLookRotation, lookRotation, Time.deltaTime * 7f);
 			}
 			neck.rotation = lerpedLookRotation;
 			// Waving is rate-limited to once every 6 seconds, and only within 100 degrees and 4
 			// units of the player. Wave() itself can still skip the wave.
-			if (num < 100f && Time.time - timeReacted > 6f && Vector3.Distance(Player.instance.transform.position, base.transform.position) < 4f)
+			if (angleFromSpine < 100f && Time.time - timeReacted > 6f && Vector3.Distance(Player.instance.transform.position, base.transform.position) < 4f)
 			{
 				Wave();
 				timeReacted = Time.time;
@@ -1235,21 +1235,21 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 		}
 		else if (amShopInstance)
 		{
-			Vector3 vector2 = manualHeadLookPosition - neck.position;
-			Quaternion quaternion2 = Quaternion.LookRotation(vector2);
+			Vector3 toManualTarget = manualHeadLookPosition - neck.position;
+			Quaternion manualLookRotation = Quaternion.LookRotation(toManualTarget);
 			// A shop instance not under manual control aims its look at the spine rotation, so the
 			// neck relaxes to neutral.
 			if (!manuallyControlHead)
 			{
-				quaternion2 = spine.rotation;
+				manualLookRotation = spine.rotation;
 			}
-			if (Quaternion.Angle(spine.rotation, quaternion2) > 80f || vector2.magnitude > 5f)
+			if (Quaternion.Angle(spine.rotation, manualLookRotation) > 80f || toManualTarget.magnitude > 5f)
 			{
 				lerpedLookRotation = Quaternion.Lerp(lerpedLookRotation, spine.rotation, Time.deltaTime * 5f);
 			}
 			else
 			{
-				lerpedLookRotation = Quaternion.Lerp(lerpedLookRotation, quaternion2, Time.deltaTime * 5f);
+				lerpedLookRotation = Quaternion.Lerp(lerpedLookRotation, manualLookRotation, Time.deltaTime * 5f);
 			}
 			neck.rotation = lerpedLookRotation;
 		}
@@ -1268,7 +1268,7 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 
 	private Transform HeadTarget()
 	{
-		if ((bool)overrideHeadTarget)
+		if (overrideHeadTarget)
 		{
 			return overrideHeadTarget;
 		}
@@ -1326,10 +1326,10 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 		{
 			// Gesture enum values index the gesture library directly, so the two orders must
 			// match.
-			DialogueGestureLibrary.Gesture gesture2 = DialogueGestureLibrary.Get().gestures[(int)gesture];
-			disallowHeadLook = gesture2.disallowHeadLook;
-			OverrideGesture(gesture2.clip);
-			StartCoroutine(PlayGesture(gesture2.upperBodyOnly));
+			DialogueGestureLibrary.Gesture gestureData = DialogueGestureLibrary.Get().gestures[(int)gesture];
+			disallowHeadLook = gestureData.disallowHeadLook;
+			OverrideGesture(gestureData.clip);
+			StartCoroutine(PlayGesture(gestureData.upperBodyOnly));
 		}
 		InstanceFX(fx);
 	}
@@ -1342,10 +1342,10 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 			// assigning into the override controller resets the animator; the loop below replays
 			// each layer at its saved normalized time so idle and walk cycles do not visibly
 			// restart.
-			AnimatorStateInfo[] array = new AnimatorStateInfo[animator.layerCount];
+			AnimatorStateInfo[] layerStates = new AnimatorStateInfo[animator.layerCount];
 			for (int i = 0; i < animator.layerCount; i++)
 			{
-				array[i] = animator.GetCurrentAnimatorStateInfo(i);
+				layerStates[i] = animator.GetCurrentAnimatorStateInfo(i);
 			}
 			overrideController["stubClip_gesture"] = clip;
 			// A zero-length update applies the new override before the saved states are replayed;
@@ -1353,7 +1353,7 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 			animator.Update(0f);
 			for (int j = 0; j < animator.layerCount; j++)
 			{
-				animator.Play(array[j].nameHash, j, array[j].normalizedTime);
+				animator.Play(layerStates[j].nameHash, j, layerStates[j].normalizedTime);
 			}
 			overridenGesture = clip;
 		}
@@ -1384,8 +1384,8 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 		if (fx != DialogueGroup.DialogueFX.none)
 		{
 			// FX enum values index dialogueFX directly, so the two orders must match.
-			GameObject obj = DataLibrary.Get().dialogueFX[(int)fx];
-			UnityEngine.Object.Instantiate(obj, neck.transform.position + Vector3.up * 0.4f, obj.transform.rotation);
+			GameObject fxPrefab = DataLibrary.Get().dialogueFX[(int)fx];
+			UnityEngine.Object.Instantiate(fxPrefab, neck.transform.position + Vector3.up * 0.4f, fxPrefab.transform.rotation);
 		}
 	}
 
@@ -1396,34 +1396,34 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 			OverrideIdleAnimation(NPCLibrary.Get().npcBattleClip);
 			return;
 		}
-		bool flag = false;
+		bool usingHook = false;
 		InteractionHook hk;
 		bool hook = GetInteractionHook(out hk);
-		bool flag3 = hook && hk.Locked();
-		float b = agentDriver.GetCurrentFlattenedSpeed();
+		bool pinnedAtHook = hook && hk.Locked();
+		float speed = agentDriver.GetCurrentFlattenedSpeed();
 		// While standing at a locked hook and not journeying, the NPC is pinned in place, so any
 		// residual agent speed is ignored to stop walk animations.
-		if (!Journeying() && flag3)
+		if (!Journeying() && pinnedAtHook)
 		{
-			b = 0f;
+			speed = 0f;
 		}
 		animatorState = "standing";
 		if (state == BehaviourType.talkingToPlayer)
 		{
-			if (Journeying() || !flag3)
+			if (Journeying() || !pinnedAtHook)
 			{
 				animatorState = "talking";
 			}
-			if (flag3)
+			if (pinnedAtHook)
 			{
 				animatorState = "talkingLocked";
 			}
 		}
 		// Walking overrides any talking state set above: a moving NPC always shows walk or jog.
-		if (agentDriver.IsMoving() || b > 0.5f)
+		if (agentDriver.IsMoving() || speed > 0.5f)
 		{
 			animatorState = "walking";
-			if (b > NumberLibrary.Get().npc_joggingThreshold)
+			if (speed > NumberLibrary.Get().npc_joggingThreshold)
 			{
 				animatorState = "jogging";
 			}
@@ -1432,18 +1432,18 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 		// reaches the ends fully. At 2.5 per second a full swing takes about 0.44 seconds.
 		movingValue = Mathf.MoveTowards(movingValue, (animatorState == "jogging") ? 1.05f : (-0.05f), Time.deltaTime * 2.5f);
 		waitingOrDancing = Mathf.MoveTowards(waitingOrDancing, (animatorState == "standing") ? 1 : 0, Time.deltaTime * 2.5f);
-		float num = 1f;
+		float playbackSpeed = 1f;
 		switch (animatorState)
 		{
 		// Moving states scale playback speed by the real flattened speed so feet match ground
 		// speed. Standing and talking play at normal speed.
 		default:
-			num = b * animatorMultiplier;
+			playbackSpeed = speed * animatorMultiplier;
 			break;
 		case "standing":
 		case "talking":
 		case "talkingLocked":
-			num = 1f;
+			playbackSpeed = 1f;
 			break;
 		}
 		if (animator.isInitialized)
@@ -1451,10 +1451,10 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 			animator.SetBool("moving", animatorState == "walking" || animatorState == "jogging");
 			animator.SetFloat("movingValue", movingValue);
 			animator.SetBool("talking", animatorState == "talking");
-			animator.speed = num;
+			animator.speed = playbackSpeed;
 		}
 		AnimationClip clip = null;
-		AnimationClip clip3 = null;
+		AnimationClip walkOrRunClip = null;
 		if (state == BehaviourType.inBattle)
 		{
 			clip = NPCLibrary.Get().npcBattleClip;
@@ -1465,14 +1465,14 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 		}
 		else
 		{
-			flag = true;
+			usingHook = true;
 			UsingHk(hk);
 			clip = hk.clip;
-			clip3 = hk.walkOrRunClip;
+			walkOrRunClip = hk.walkOrRunClip;
 		}
 		// Releases the previously used hook whenever this frame does not use one, so NPCEndHk
 		// fires once on leaving.
-		if (!flag)
+		if (!usingHook)
 		{
 			NotUsingHk();
 		}
@@ -1484,7 +1484,7 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 			}
 		}
 		OverrideIdleAnimation(clip);
-		OverrideWalkAndRunClip(clip3);
+		OverrideWalkAndRunClip(walkOrRunClip);
 	}
 
 	private void NotUsingHk()
@@ -1563,12 +1563,12 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 			{
 				return;
 			}
-			GameObject[] array = instancedFollowBabies;
-			foreach (GameObject gameObject in array)
+			GameObject[] babies = instancedFollowBabies;
+			foreach (GameObject followBaby in babies)
 			{
-				if (gameObject != null)
+				if (followBaby != null)
 				{
-					UnityEngine.Object.Destroy(gameObject.gameObject);
+					UnityEngine.Object.Destroy(followBaby.gameObject);
 				}
 			}
 		}
@@ -1605,12 +1605,12 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 		LightingSystem.instance.npcs--;
 		if (instancedFollowBabies != null)
 		{
-			GameObject[] array = instancedFollowBabies;
-			foreach (GameObject gameObject in array)
+			GameObject[] babies = instancedFollowBabies;
+			foreach (GameObject followBaby in babies)
 			{
-				if (gameObject != null)
+				if (followBaby != null)
 				{
-					UnityEngine.Object.Destroy(gameObject.gameObject);
+					UnityEngine.Object.Destroy(followBaby.gameObject);
 				}
 			}
 		}
@@ -1669,12 +1669,12 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 
 	public void AttachRightHandProp(CollectableItem item)
 	{
-		Transform transform = CreateProp(item).transform;
-		transform.SetParent(RightHand(), worldPositionStays: false);
-		transform.name = "interactionHook_rightHandProp";
-		transform.localPosition = item.holdableItemProperties.defaultPos;
-		transform.localRotation = Quaternion.Euler(item.holdableItemProperties.defaultRot);
-		transform.localScale = Vector3.one * item.holdableItemProperties.meshScale;
+		Transform prop = CreateProp(item).transform;
+		prop.SetParent(RightHand(), worldPositionStays: false);
+		prop.name = "interactionHook_rightHandProp";
+		prop.localPosition = item.holdableItemProperties.defaultPos;
+		prop.localRotation = Quaternion.Euler(item.holdableItemProperties.defaultRot);
+		prop.localScale = Vector3.one * item.holdableItemProperties.meshScale;
 		OverrideHoldingAnimation(item.holdableItemProperties.clip);
 		// Layer 4 weights the right-hand holding pose and layer 3 the left. Removing a prop resets
 		// that layer.
@@ -1683,36 +1683,36 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 
 	public void AttachRightHandProp(HoldableItemProperties holdableItemProperties, Mesh objectMesh)
 	{
-		Transform transform = HelperMonkey.MakeMesh(objectMesh).transform;
-		transform.SetParent(RightHand(), worldPositionStays: false);
-		transform.name = "interactionHook_rightHandProp";
-		transform.localPosition = holdableItemProperties.defaultPos;
-		transform.localRotation = Quaternion.Euler(holdableItemProperties.defaultRot);
-		transform.localScale = Vector3.one * holdableItemProperties.meshScale;
+		Transform prop = HelperMonkey.MakeMesh(objectMesh).transform;
+		prop.SetParent(RightHand(), worldPositionStays: false);
+		prop.name = "interactionHook_rightHandProp";
+		prop.localPosition = holdableItemProperties.defaultPos;
+		prop.localRotation = Quaternion.Euler(holdableItemProperties.defaultRot);
+		prop.localScale = Vector3.one * holdableItemProperties.meshScale;
 		OverrideHoldingAnimation(holdableItemProperties.clip);
 		npcLayerController.SetWeights(4, holdableItemProperties.targetLayerWeight);
 	}
 
 	public void AttachLeftHandProp(CollectableItem item)
 	{
-		Transform transform = CreateProp(item).transform;
-		transform.SetParent(LeftHand(), worldPositionStays: false);
-		transform.name = "interactionHook_leftHandProp";
-		transform.localPosition = item.holdableItemProperties.defaultPos;
-		transform.localRotation = Quaternion.Euler(item.holdableItemProperties.defaultRot);
-		transform.localScale = Vector3.one * item.holdableItemProperties.meshScale;
+		Transform prop = CreateProp(item).transform;
+		prop.SetParent(LeftHand(), worldPositionStays: false);
+		prop.name = "interactionHook_leftHandProp";
+		prop.localPosition = item.holdableItemProperties.defaultPos;
+		prop.localRotation = Quaternion.Euler(item.holdableItemProperties.defaultRot);
+		prop.localScale = Vector3.one * item.holdableItemProperties.meshScale;
 		OverrideHoldingAnimation(item.holdableItemProperties.clip);
 		npcLayerController.SetWeights(3, item.holdableItemProperties.targetLayerWeight);
 	}
 
 	public void AttachLeftHandProp(HoldableItemProperties holdableItemProperties, Mesh objectMesh)
 	{
-		Transform transform = HelperMonkey.MakeMesh(objectMesh).transform;
-		transform.SetParent(LeftHand(), worldPositionStays: false);
-		transform.name = "interactionHook_leftHandProp";
-		transform.localPosition = holdableItemProperties.defaultPos;
-		transform.localRotation = Quaternion.Euler(holdableItemProperties.defaultRot);
-		transform.localScale = Vector3.one * holdableItemProperties.meshScale;
+		Transform prop = HelperMonkey.MakeMesh(objectMesh).transform;
+		prop.SetParent(LeftHand(), worldPositionStays: false);
+		prop.name = "interactionHook_leftHandProp";
+		prop.localPosition = holdableItemProperties.defaultPos;
+		prop.localRotation = Quaternion.Euler(holdableItemProperties.defaultRot);
+		prop.localScale = Vector3.one * holdableItemProperties.meshScale;
 		OverrideHoldingAnimation(holdableItemProperties.clip);
 		npcLayerController.SetWeights(3, holdableItemProperties.targetLayerWeight);
 	}
@@ -1734,13 +1734,13 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 
 	public void RemoveRightHandProp()
 	{
-		Transform transform = RightHand().transform.Find("interactionHook_rightHandProp");
-		if (transform != null)
+		Transform prop = RightHand().transform.Find("interactionHook_rightHandProp");
+		if (prop != null)
 		{
-			GameObject gameObject = transform.gameObject;
-			if (gameObject != null)
+			GameObject propObject = prop.gameObject;
+			if (propObject != null)
 			{
-				UnityEngine.Object.Destroy(gameObject);
+				UnityEngine.Object.Destroy(propObject);
 			}
 		}
 		npcLayerController.SetWeights(4, 0f);
@@ -1748,13 +1748,13 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 
 	public void RemoveLeftHandProp()
 	{
-		Transform transform = LeftHand().transform.Find("interactionHook_leftHandProp");
-		if (transform != null)
+		Transform prop = LeftHand().transform.Find("interactionHook_leftHandProp");
+		if (prop != null)
 		{
-			GameObject gameObject = transform.gameObject;
-			if (gameObject != null)
+			GameObject propObject = prop.gameObject;
+			if (propObject != null)
 			{
-				UnityEngine.Object.Destroy(gameObject);
+				UnityEngine.Object.Destroy(propObject);
 			}
 		}
 		npcLayerController.SetWeights(3, 0f);
@@ -1768,14 +1768,14 @@ public class NPCController : MonoBehaviour, IDynamicInteractable, IInteractable,
 		{
 			return cached;
 		}
-		Transform[] componentsInChildren = GetComponentsInChildren<Transform>();
-		foreach (Transform transform in componentsInChildren)
+		Transform[] children = GetComponentsInChildren<Transform>();
+		foreach (Transform child in children)
 		{
 			// Case-insensitive substring match on every transform under this NPC, including
 			// itself, in hierarchy order.
-			if (transform.gameObject.name.ToLower().Contains(name.ToLower()))
+			if (child.gameObject.name.ToLower().Contains(name.ToLower()))
 			{
-				return transform;
+				return child;
 			}
 		}
 		return null;
