@@ -12,10 +12,10 @@ public class FPS : MonoBehaviour
 
 	public string GetFPS()
 	{
-		float num = unscaledDeltaTime * 1000f;
+		float ms = unscaledDeltaTime * 1000f;
 		// Reports 16.7 ms as 60 fps; before the first Update the value is 0, which gives an
 		// infinite fps.
-		float num2 = 1f / unscaledDeltaTime;
-		return string.Format("{0:0.0} ms ({1:0.} fps)", num, num2);
+		float fps = 1f / unscaledDeltaTime;
+		return string.Format("{0:0.0} ms ({1:0.} fps)", ms, fps);
 	}
 }
