@@ -12,9 +12,9 @@ public class AudioTrack
 	{
 		this.name = c.name;
 		this.samples = c.samples;
-		float num = (float)this.samples;
-		num /= (float)masterSamples;
-		this.loops = Mathf.RoundToInt(num);
+		float ratio = (float)this.samples;
+		ratio /= (float)masterSamples;
+		this.loops = Mathf.RoundToInt(ratio);
 	}
 
 	public string name;
