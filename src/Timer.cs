@@ -65,9 +65,9 @@ public class Timer
     public void OnTick()
     {
         float now = (respectPause ? UnityEngine.Time.time : UnityEngine.Time.unscaledTime);
-        float num = now - lastTime;
+        float elapsed = now - lastTime;
         lastTime = now;
-        OnTick(num);
+        OnTick(elapsed);
     }
 
     public bool IsFinished(bool tick = false)
