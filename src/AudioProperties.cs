@@ -85,40 +85,40 @@ public class AudioProperties
 	/// </summary>
 	public float GetPitch()
 	{
-		float num;
+		float pitch;
 		if (this.randomizePitch)
 		{
-			num = UnityEngine.Random.Range(this.pitchMin, this.pitchMax);
+			pitch = UnityEngine.Random.Range(this.pitchMin, this.pitchMax);
 		}
 		else
 		{
-			num = 1f;
+			pitch = 1f;
 		}
 		if (this.lastPitch == -999f)
 		{
-			this.lastPitch = num;
+			this.lastPitch = pitch;
 		}
 		if (this.stepPitchEachPlay)
 		{
-			float num2 = 0f;
+			float lastPlayed = 0f;
 			if (AudioManager.LastTimeAudioPlayed.ContainsKey(this.GetID()))
 			{
-				num2 = AudioManager.LastTimeAudioPlayed[this.GetID()];
+				lastPlayed = AudioManager.LastTimeAudioPlayed[this.GetID()];
 			}
-			if (Time.time - num2 <= this.stepPitchReset)
+			if (Time.time - lastPlayed <= this.stepPitchReset)
 			{
-				float num3 = this.lastPitch + this.pitchStepDelta;
+				float stepped = this.lastPitch + this.pitchStepDelta;
 				// A negative delta steps downward, so the wrap test flips to falling below
 				// pitchRepeat.
-				bool flag = this.pitchStepDelta > 0f;
-				if ((flag && num3 > this.pitchRepeat) || (!flag && num3 < this.pitchRepeat))
+				bool stepsUp = this.pitchStepDelta > 0f;
+				if ((stepsUp && stepped > this.pitchRepeat) || (!stepsUp && stepped < this.pitchRepeat))
 				{
-					num3 = num;
+					stepped = pitch;
 				}
-				num = num3;
+				pitch = stepped;
 			}
 		}
-		this.lastPitch = num;
-		return num;
+		this.lastPitch = pitch;
+		return pitch;
 	}
 }
