@@ -20,17 +20,17 @@ public class HighlightNearestFace : MonoBehaviour
 		target.transform.position = new Vector3(travel * 0.5f, 0f, travel * 0.5f);
 		target.ToMesh();
 		target.Refresh();
-		Camera component = Camera.main;
-		component.transform.position = new Vector3(25f, 40f, 0f);
-		component.transform.localRotation = Quaternion.Euler(new Vector3(65f, 0f, 0f));
+		Camera mainCamera = Camera.main;
+		mainCamera.transform.position = new Vector3(25f, 40f, 0f);
+		mainCamera.transform.localRotation = Quaternion.Euler(new Vector3(65f, 0f, 0f));
 	}
 
 	private void Update()
 	{
-		float num = Time.time * speed;
+		float t = Time.time * speed;
 		// Perlin noise gives roughly 0 to 1, so scaling by travel keeps the marker over the plane
 		// at height 2.
-		Vector3 position = new Vector3(Mathf.PerlinNoise(num, num) * travel, 2f, Mathf.PerlinNoise(num + 1f, num + 1f) * travel);
+		Vector3 position = new Vector3(Mathf.PerlinNoise(t, t) * travel, 2f, Mathf.PerlinNoise(t + 1f, t + 1f) * travel);
 		base.transform.position = position;
 		if (target == null)
 		{
@@ -44,15 +44,15 @@ public class HighlightNearestFace : MonoBehaviour
 			// Resets the previous face before searching so only one face stays blue.
 			target.SetFaceColor(nearest, Color.white);
 		}
-		int num2 = target.faces.Length;
-		float num3 = float.PositiveInfinity;
+		int faceCount = target.faces.Length;
+		float nearestDistance = float.PositiveInfinity;
 		nearest = target.faces[0];
-		for (int i = 0; i < num2; i++)
+		for (int i = 0; i < faceCount; i++)
 		{
-			float num4 = Vector3.Distance(point, FaceCenter(target, target.faces[i]));
-			if (num4 < num3)
+			float distance = Vector3.Distance(point, FaceCenter(target, target.faces[i]));
+			if (distance < nearestDistance)
 			{
-				num3 = num4;
+				nearestDistance = distance;
 				nearest = target.faces[i];
 			}
 		}
@@ -63,18 +63,18 @@ public class HighlightNearestFace : MonoBehaviour
 	private Vector3 FaceCenter(pb_Object pb, pb_Face face)
 	{
 		Vector3[] vertices = pb.vertices;
-		Vector3 zero = Vector3.zero;
+		Vector3 center = Vector3.zero;
 		int[] distinctIndices = face.distinctIndices;
-		foreach (int num in distinctIndices)
+		foreach (int index in distinctIndices)
 		{
-			zero.x += vertices[num].x;
-			zero.y += vertices[num].y;
-			zero.z += vertices[num].z;
+			center.x += vertices[index].x;
+			center.y += vertices[index].y;
+			center.z += vertices[index].z;
 		}
-		float num2 = face.distinctIndices.Length;
-		zero.x /= num2;
-		zero.y /= num2;
-		zero.z /= num2;
-		return zero;
+		float count = face.distinctIndices.Length;
+		center.x /= count;
+		center.y /= count;
+		center.z /= count;
+		return center;
 	}
 }
