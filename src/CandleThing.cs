@@ -32,22 +32,22 @@ public class CandleThing : MonoBehaviour
 	private void Tick()
 	{
 		DateTime currentDate = GameManager.Date(false);
-		bool flag = CandleDate(currentDate);
-		if (flag)
+		bool candleSeason = CandleDate(currentDate);
+		if (candleSeason)
 		{
-			int num = this.Num(currentDate);
+			int day = this.Num(currentDate);
 			// Outside a valid day 1 to 8, or during the day, -1 puts out every candle while the
 			// candlestick stays visible.
-			if (num <= 0 || num > 8 || !this.IsNight())
+			if (day <= 0 || day > 8 || !this.IsNight())
 			{
-				num = -1;
+				day = -1;
 			}
-			this.Apply(num);
+			this.Apply(day);
 		}
-		s.SetActive(flag);
-		foreach (GameObject obj in c)
+		s.SetActive(candleSeason);
+		foreach (GameObject candle in c)
 		{
-			obj.SetActive(flag);
+			candle.SetActive(candleSeason);
 		}
 	}
 
@@ -57,14 +57,14 @@ public class CandleThing : MonoBehaviour
 		return ServiceSingleton<GameManager>.I().timeOfDayInTicks > 1230f || ServiceSingleton<GameManager>.I().timeOfDayInTicks < 300f;
 	}
 
-	private void Apply(int num)
+	private void Apply(int litCount)
 	{
 		// Slots 0 to 7 are the candles and slot 8 is s. c must hold no more than eight items.
 		if (cToggle == null || cToggle.Length != 9)
 		{
 			cToggle = new bool[9];
 		}
-		if (num == -1)
+		if (litCount == -1)
 		{
 			cToggle[8] = false;
 			for (int i = 0; i < c.Length; i++)
@@ -79,7 +79,7 @@ public class CandleThing : MonoBehaviour
 			{
 				cToggle[j] = false;
 			}
-			for (int k = 0; k < num; k++)
+			for (int k = 0; k < litCount; k++)
 			{
 				cToggle[k] = true;
 			}
@@ -98,12 +98,12 @@ public class CandleThing : MonoBehaviour
 
 	private bool CandleDate(DateTime d)
 	{
-		DateTime[] array = this.BEDates(d);
-		if (array.Length != 2)
+		DateTime[] span = this.BEDates(d);
+		if (span.Length != 2)
 		{
 			return false;
 		}
-		return d >= array[0] && d < array[1];
+		return d >= span[0] && d < span[1];
 	}
 
 	private int Num(DateTime d)
@@ -120,16 +120,16 @@ public class CandleThing : MonoBehaviour
 		{
 			year--;
 		}
-		int[] array = this.CandleInit(year);
-		if (array.Length != 2)
+		int[] start = this.CandleInit(year);
+		if (start.Length != 2)
 		{
 			return new DateTime[0];
 		}
 		// Each span runs from 17:00 on the start date until 17:00 eight days later, exclusive.
 		return new DateTime[]
 		{
-			new DateTime(year, array[0], array[1], 17, 0, 0),
-			new DateTime(year, array[0], array[1], 17, 0, 0).AddDays(8.0)
+			new DateTime(year, start[0], start[1], 17, 0, 0),
+			new DateTime(year, start[0], start[1], 17, 0, 0).AddDays(8.0)
 		};
 	}
 
