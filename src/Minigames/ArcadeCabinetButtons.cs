@@ -38,14 +38,14 @@ namespace Minigames
             }
 
             InputController.GetInputObjects(out var inputController, out var player);
-            bool value = inputController.Arcade1Btn(player);
-            bool value2 = inputController.Arcade2Btn(player);
-            bool value3 = inputController.Arcade3Btn(player);
-            bool value4 = inputController.Arcade4Btn(player);
-            aButton.SetBool("Pressed", value);
-            bButton.SetBool("Pressed", value2);
-            xButton.SetBool("Pressed", value3);
-            yButton.SetBool("Pressed", value4);
+            bool aPressed = inputController.Arcade1Btn(player);
+            bool bPressed = inputController.Arcade2Btn(player);
+            bool xPressed = inputController.Arcade3Btn(player);
+            bool yPressed = inputController.Arcade4Btn(player);
+            aButton.SetBool("Pressed", aPressed);
+            bButton.SetBool("Pressed", bPressed);
+            xButton.SetBool("Pressed", xPressed);
+            yButton.SetBool("Pressed", yPressed);
             Vector2 miniGameMoveInput = MiniGameManager.GetMiniGameMoveInput();
             // Cabinets with a stick get analog X/Y values; others get d-pad bools from the sign of
             // each axis, so diagonals press two buttons.
