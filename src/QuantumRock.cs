@@ -36,12 +36,12 @@ public class QuantumRock : MonoBehaviour
 		else if (rockSeen)
 		{
 			// Moves only after being seen and then leaving view, so it never jumps on screen.
-			if (!HelperMonkey.PositionIsOnScreenWithRadius(rockPositions[quantumIndex].position, 0.5f))
+			if (!HelperMonkey.PositionIsOnScreenWithRadius(rockPositions[quantumIndex].position, offsetSize))
 			{
 				MoveRock();
 			}
 		}
-		else if (HelperMonkey.PositionIsOnScreenWithRadius(rockPositions[quantumIndex].position, 0.5f))
+		else if (HelperMonkey.PositionIsOnScreenWithRadius(rockPositions[quantumIndex].position, offsetSize))
 		{
 			rockSeen = true;
 		}
@@ -49,27 +49,27 @@ public class QuantumRock : MonoBehaviour
 
 	public bool MoveRock()
 	{
-		List<Transform> list = new List<Transform>();
+		List<Transform> candidates = new List<Transform>();
 		for (int i = 0; i < rockPositions.Length; i++)
 		{
 			// Candidates exclude the current spot and any spot on screen within a 0.5 radius.
-			if (i != quantumIndex && !HelperMonkey.PositionIsOnScreenWithRadius(rockPositions[i].position, 0.5f))
+			if (i != quantumIndex && !HelperMonkey.PositionIsOnScreenWithRadius(rockPositions[i].position, offsetSize))
 			{
-				list.Add(rockPositions[i]);
+				candidates.Add(rockPositions[i]);
 			}
 		}
 		quantumIndex = -1;
 		rockSeen = false;
 		// With no candidate, the rock keeps its old transform and the index stays -1.
-		if (list.Count == 0)
+		if (candidates.Count == 0)
 		{
 			return false;
 		}
-		Transform transform = list[UnityEngine.Random.Range(0, list.Count)];
+		Transform spot = candidates[UnityEngine.Random.Range(0, candidates.Count)];
 		// IndexOf returns the first match, so a duplicated transform maps to its first entry.
-		quantumIndex = Array.IndexOf(rockPositions, transform);
-		rockObj.transform.position = transform.transform.position;
-		rockObj.transform.rotation = transform.transform.rotation;
+		quantumIndex = Array.IndexOf(rockPositions, spot);
+		rockObj.transform.position = spot.transform.position;
+		rockObj.transform.rotation = spot.transform.rotation;
 		return true;
 	}
 }
