@@ -89,8 +89,8 @@ namespace Minigames.ArcadeHerder
 			Vector3 direction = Vector3.Reflect(base.transform.forward, colNrm);
 			Vector3 eulerAngles = Quaternion.LookRotation(direction).eulerAngles;
 			eulerAngles.y = Mathf.Round(eulerAngles.y / 45f) * 45f;
-			float num = eulerAngles.y % 90f;
-			if (num == 0f || num == 90f)
+			float remainder = eulerAngles.y % 90f;
+			if (remainder == 0f || remainder == 90f)
 			{
 				eulerAngles.y -= 45f;
 			}
@@ -100,18 +100,18 @@ namespace Minigames.ArcadeHerder
 
 		private Vector3 SnapTo(Vector3 v3, float snapAngle)
 		{
-			float num = Vector3.Angle(v3, Vector3.up);
-			if (num < snapAngle / 2f)
+			float angle = Vector3.Angle(v3, Vector3.up);
+			if (angle < snapAngle / 2f)
 			{
 				return Vector3.up * v3.magnitude;
 			}
-			if (num > 180f - snapAngle / 2f)
+			if (angle > 180f - snapAngle / 2f)
 			{
 				return Vector3.down * v3.magnitude;
 			}
-			float num2 = Mathf.Round(num / snapAngle) * snapAngle - num;
+			float correction = Mathf.Round(angle / snapAngle) * snapAngle - angle;
 			Vector3 axis = Vector3.Cross(Vector3.up, v3);
-			return Quaternion.AngleAxis(num2, axis) * v3;
+			return Quaternion.AngleAxis(correction, axis) * v3;
 		}
 	}
 }
