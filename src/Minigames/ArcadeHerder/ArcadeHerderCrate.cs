@@ -70,8 +70,8 @@ namespace Minigames.ArcadeHerder
 			{
 				return;
 			}
-			bool flag = ValidPosition();
-			SetColor(mIsPreview ? (flag ? validColor : invalidColor) : mDefaultColor);
+			bool valid = ValidPosition();
+			SetColor(mIsPreview ? (valid ? validColor : invalidColor) : mDefaultColor);
 			if (!mIsPreview)
 			{
 				return;
@@ -132,11 +132,11 @@ namespace Minigames.ArcadeHerder
 			}
 			// Balls are tested on their own after the move. Touching a ball makes the spot
 			// invalid, but the crate is not nudged away from it.
-			Collider[] array = Physics.OverlapBox(base.transform.position, Collider.size * 0.5f, base.transform.rotation);
+			Collider[] overlaps = Physics.OverlapBox(base.transform.position, Collider.size * 0.5f, base.transform.rotation);
 			mCollidingWithBall = false;
-			for (int j = 0; j < array.Length; j++)
+			for (int j = 0; j < overlaps.Length; j++)
 			{
-				if ((bool)array[j].gameObject.GetComponent<ArcadeHerderBall>())
+				if (overlaps[j].gameObject.GetComponent<ArcadeHerderBall>())
 				{
 					mCollidingWithBall = true;
 				}
@@ -145,20 +145,20 @@ namespace Minigames.ArcadeHerder
 
 		private void TestPositionCollision(Vector3 pos)
 		{
-			Collider[] array = Physics.OverlapBox(pos, Collider.size * 0.5f, base.transform.rotation);
+			Collider[] overlaps = Physics.OverlapBox(pos, Collider.size * 0.5f, base.transform.rotation);
 			mCollidingWith.Clear();
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < overlaps.Length; i++)
 			{
-				GameObject gameObject = array[i].gameObject;
-				ArcadeHerderWall component = gameObject.GetComponent<ArcadeHerderWall>();
-				ArcadeHerderEdge component2 = gameObject.GetComponent<ArcadeHerderEdge>();
-				ArcadeHerderCrate component3 = gameObject.GetComponent<ArcadeHerderCrate>();
-				ArcadeHerderBouncyCollider component4 = gameObject.GetComponent<ArcadeHerderBouncyCollider>();
+				GameObject hitObject = overlaps[i].gameObject;
+				ArcadeHerderWall wall = hitObject.GetComponent<ArcadeHerderWall>();
+				ArcadeHerderEdge edge = hitObject.GetComponent<ArcadeHerderEdge>();
+				ArcadeHerderCrate crate = hitObject.GetComponent<ArcadeHerderCrate>();
+				ArcadeHerderBouncyCollider bouncyCollider = hitObject.GetComponent<ArcadeHerderBouncyCollider>();
 				// Only walls, edges, crates and bouncy colliders count as blockers. Tiles and
 				// other colliders are ignored.
-				if ((bool)component || (bool)component2 || (bool)component3 || (bool)component4)
+				if (wall || edge || crate || bouncyCollider)
 				{
-					mCollidingWith.Add(array[i]);
+					mCollidingWith.Add(overlaps[i]);
 				}
 			}
 		}
@@ -175,15 +175,15 @@ namespace Minigames.ArcadeHerder
 		{
 			if (ValidPosition())
 			{
-				List<Vector2> list = new List<Vector2>();
+				List<Vector2> cells = new List<Vector2>();
 				for (int i = 0; i < relativeSize.Length; i++)
 				{
 					// Each relativeSize entry is an offset in grid units from the crate's snapped
 					// cell. The resulting cells are what FindClearedTiles counts as filled.
 					Vector3 v = ArcadeHerderManager.SnapToGrid(base.transform.position);
-					list.Add(new Vector2(v.x + relativeSize[i].x * 1f, v.z + relativeSize[i].y * 1f));
+					cells.Add(new Vector2(v.x + relativeSize[i].x * 1f, v.z + relativeSize[i].y * 1f));
 				}
-				mOccupier.SetOccupiedGrid(list.ToArray());
+				mOccupier.SetOccupiedGrid(cells.ToArray());
 				SetColor(mDefaultColor);
 				Collider.enabled = true;
 				mIsPreview = false;
