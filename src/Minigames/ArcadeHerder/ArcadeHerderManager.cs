@@ -104,8 +104,8 @@ namespace Minigames.ArcadeHerder
 		{
 			// This reduces to cleared / total, so it can exceed 1 if cleared positions include
 			// cells outside the board. For example, 450 cleared of 600 gives 0.75.
-			float num = mCachedAllGridPositions.Length - clearedPositions.Count;
-			return (float)(mCachedAllGridPositions.Length - num) / (float)mCachedAllGridPositions.Length;
+			float unclearedCount = mCachedAllGridPositions.Length - clearedPositions.Count;
+			return (float)(mCachedAllGridPositions.Length - unclearedCount) / (float)mCachedAllGridPositions.Length;
 		}
 
 		public int CurrentLevel()
@@ -159,23 +159,23 @@ namespace Minigames.ArcadeHerder
 
 		private void Update()
 		{
-			InputController item;
-			Rewired.Player item2;
-			InputController.GetInputObjects(out item, out item2);
+			InputController inputController;
+			Rewired.Player player;
+			InputController.GetInputObjects(out inputController, out player);
 			// Cancel opens the quit menu only between games, while Pause opens it at any time. The
 			// game over screen always blocks the quit menu.
-			if (item.PauseBtn(item2) || (!mIsPlaying && item.CancelBtn(item2)))
+			if (inputController.PauseBtn(player) || (!mIsPlaying && inputController.CancelBtn(player)))
 			{
-				bool flag = true;
+				bool canOpenQuitMenu = true;
 				if (UI_ArcadeHerder_StartScreen.instance != null)
 				{
-					flag = UI_ArcadeHerder_StartScreen.instance.CanOpenQuitMenu();
+					canOpenQuitMenu = UI_ArcadeHerder_StartScreen.instance.CanOpenQuitMenu();
 				}
 				if (UI_ArcadeHerderGameOver.instance != null)
 				{
-					flag = false;
+					canOpenQuitMenu = false;
 				}
-				if (flag)
+				if (canOpenQuitMenu)
 				{
 					ManagerSingleton<UIManager>.I().GetPanel<UI_QuitMinigame>();
 				}
@@ -301,16 +301,16 @@ namespace Minigames.ArcadeHerder
 
 		private void CleanUpBoard()
 		{
-			List<Transform> list = new List<Transform>();
+			List<Transform> children = new List<Transform>();
 			// Children are gathered into a list first, so the loop does not walk a collection that
 			// changes under it.
 			for (int i = 0; i < base.transform.childCount; i++)
 			{
-				list.Add(base.transform.GetChild(i));
+				children.Add(base.transform.GetChild(i));
 			}
-			for (int j = 0; j < list.Count; j++)
+			for (int j = 0; j < children.Count; j++)
 			{
-				Object.Destroy(list[j].gameObject);
+				Object.Destroy(children[j].gameObject);
 			}
 			boardTr = base.transform.Find("board");
 			if (boardTr != null)
@@ -436,18 +436,18 @@ namespace Minigames.ArcadeHerder
 		public void FindClearedTiles()
 		{
 			List<Vector2> possPositions = new List<Vector2>(mCachedAllGridPositions);
-			ArcadeHerderTileOccupier[] array = Object.FindObjectsOfType<ArcadeHerderTileOccupier>();
-			for (int i = 0; i < array.Length; i++)
+			ArcadeHerderTileOccupier[] occupiers = Object.FindObjectsOfType<ArcadeHerderTileOccupier>();
+			for (int i = 0; i < occupiers.Length; i++)
 			{
-				Vector2[] gridPositions = array[i].GetGridPositions();
+				Vector2[] gridPositions = occupiers[i].GetGridPositions();
 				if (gridPositions != null)
 				{
 					for (int j = 0; j < gridPositions.Length; j++)
 					{
-						Vector2 vector = gridPositions[j];
-						if (!IsPositionCleared(vector))
+						Vector2 cell = gridPositions[j];
+						if (!IsPositionCleared(cell))
 						{
-							clearedPositions.Add(vector);
+							clearedPositions.Add(cell);
 						}
 					}
 				}
@@ -514,10 +514,10 @@ namespace Minigames.ArcadeHerder
 				tileGridLookup[possPositions[n]].OnTileCleared();
 				clearedPositions.Add(possPositions[n]);
 			}
-			float num = CurrentClearedPercent();
-			UI_ArcadeHerder_Game.instance.UpdateClearedPercent(num, false);
+			float clearedPercent = CurrentClearedPercent();
+			UI_ArcadeHerder_Game.instance.UpdateClearedPercent(clearedPercent, false);
 			// The level ends once at least 75% of the board is cleared.
-			if (num >= 0.75f)
+			if (clearedPercent >= 0.75f)
 			{
 				LevelComplete();
 			}
