@@ -55,7 +55,7 @@ namespace Minigames.ArcadeHerder
 			ArcadeHerderPlayer arcadeHerderPlayer = ArcadeHerderPlayer.instance;
 			// The preview sits 2 grid units in front of the player and is snapped to the nearest
 			// cell.
-			Vector3 position = ArcadeHerderManager.SnapToGrid(arcadeHerderPlayer.transform.position + arcadeHerderPlayer.Facing * 1f * 2f);
+			Vector3 position = ArcadeHerderManager.SnapToGrid(arcadeHerderPlayer.transform.position + arcadeHerderPlayer.Facing * ArcadeHerderManager.GRIDSCALE * 2f);
 			base.transform.position = position;
 		}
 
@@ -181,7 +181,7 @@ namespace Minigames.ArcadeHerder
 					// Each relativeSize entry is an offset in grid units from the crate's snapped
 					// cell. The resulting cells are what FindClearedTiles counts as filled.
 					Vector3 v = ArcadeHerderManager.SnapToGrid(base.transform.position);
-					cells.Add(new Vector2(v.x + relativeSize[i].x * 1f, v.z + relativeSize[i].y * 1f));
+					cells.Add(new Vector2(v.x + relativeSize[i].x * ArcadeHerderManager.GRIDSCALE, v.z + relativeSize[i].y * ArcadeHerderManager.GRIDSCALE));
 				}
 				mOccupier.SetOccupiedGrid(cells.ToArray());
 				SetColor(mDefaultColor);
