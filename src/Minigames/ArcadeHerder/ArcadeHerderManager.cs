@@ -338,7 +338,7 @@ namespace Minigames.ArcadeHerder
 					// from -15 to 14 and z from -10 to 9.
 					offset.x = boardSizeX / 2;
 					offset.z = boardSizeY / 2;
-					gameObject.transform.localPosition = (pos - offset) * 1f;
+					gameObject.transform.localPosition = (pos - offset) * GRIDSCALE;
 					gameObject.SetActive(value: true);
 					ArcadeHerderTile component = gameObject.GetComponent<ArcadeHerderTile>();
 					mTiles.Add(component);
@@ -417,9 +417,9 @@ namespace Minigames.ArcadeHerder
 
 		public static Vector3 SnapToGrid(Vector3 v)
 		{
-			v.x = Mathf.Round(v.x / 1f) * 1f;
-			v.y = Mathf.Round(v.y / 1f) * 1f;
-			v.z = Mathf.Round(v.z / 1f) * 1f;
+			v.x = Mathf.Round(v.x / GRIDSCALE) * GRIDSCALE;
+			v.y = Mathf.Round(v.y / GRIDSCALE) * GRIDSCALE;
+			v.z = Mathf.Round(v.z / GRIDSCALE) * GRIDSCALE;
 			return v;
 		}
 
@@ -517,7 +517,7 @@ namespace Minigames.ArcadeHerder
 			float clearedPercent = CurrentClearedPercent();
 			UI_ArcadeHerder_Game.instance.UpdateClearedPercent(clearedPercent, false);
 			// The level ends once at least 75% of the board is cleared.
-			if (clearedPercent >= 0.75f)
+			if (clearedPercent >= WIN_PERCENT)
 			{
 				LevelComplete();
 			}
