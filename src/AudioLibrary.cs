@@ -110,20 +110,20 @@ public class AudioLibrary : ScriptableObject
 		FootStepSoundContext footStepSoundContext = null;
 		for (int i = 0; i < footStepData.footstepContexts.Length; i++)
 		{
-			FootStepSoundContext footStepSoundContext2 = footStepData.footstepContexts[i];
+			FootStepSoundContext context = footStepData.footstepContexts[i];
 			// Only contexts whose id equals the given id count; the default empty id matches only
 			// contexts with an empty id.
-			if (!(footStepSoundContext2.id != id))
+			if (!(context.id != id))
 			{
 				// The first context with a matching id is kept as a fallback when no context has
 				// the requested foot tag.
 				if (footStepSoundContext == null)
 				{
-					footStepSoundContext = footStepSoundContext2;
+					footStepSoundContext = context;
 				}
-				if (footStepSoundContext2.footTag == tag)
+				if (context.footTag == tag)
 				{
-					footStepSoundContext = footStepSoundContext2;
+					footStepSoundContext = context;
 					break;
 				}
 			}
@@ -461,10 +461,10 @@ public class AudioLibrary : ScriptableObject
 		/// </summary>
 		public AudioLibrary.AmbienceTag GetAmbienceNow_Tag(GameManager.DayTag dayType, bool isNight)
 		{
-			bool flag = dayType != GameManager.DayTag.sunny;
+			bool rainy = dayType != GameManager.DayTag.sunny;
 			if (isNight)
 			{
-				if (!flag)
+				if (!rainy)
 				{
 					return this.nighttimeAmbience;
 				}
@@ -472,7 +472,7 @@ public class AudioLibrary : ScriptableObject
 			}
 			else
 			{
-				if (!flag)
+				if (!rainy)
 				{
 					return this.dayAmbience;
 				}
@@ -500,16 +500,16 @@ public class AudioLibrary : ScriptableObject
 		/// </summary>
 		private MusicTag[] GetMusics()
 		{
-			bool flag = false;
+			bool inDanceBarn = false;
 			for (int i = 0; i < this.scenes.Length; i++)
 			{
 				if (this.scenes[i] == SceneTag.danceBarn)
 				{
-					flag = true;
+					inDanceBarn = true;
 					break;
 				}
 			}
-			if (flag)
+			if (inDanceBarn)
 			{
 				return BattleLibrary.Get().PossibleBattleMusics(SceneTag.danceBarn);
 			}
@@ -532,16 +532,16 @@ public class AudioLibrary : ScriptableObject
 				return MusicTag.cuteBadgetown;
 			}
 			MusicTag currentMusic = ManagerSingleton<MusicManager>.I().currentMusic;
-			bool flag = false;
+			bool currentFits = false;
 			for (int i = 0; i < musics.Length; i++)
 			{
 				if (musics[i] == currentMusic)
 				{
-					flag = true;
+					currentFits = true;
 					break;
 				}
 			}
-			if (flag && HelperMonkey.PercentBasedChance(75f, 100f))
+			if (currentFits && HelperMonkey.PercentBasedChance(75f, 100f))
 			{
 				return currentMusic;
 			}
@@ -558,12 +558,12 @@ public class AudioLibrary : ScriptableObject
 			{
 				if (AudioLibrary.Get().musicGroups[i].id == id)
 				{
-					MusicTag[] array = ServiceSingleton<GameManager>.I().IsNight(false) ? AudioLibrary.Get().musicGroups[i].appropriateMusics_night : AudioLibrary.Get().musicGroups[i].appropriateMusics;
-					if (array == null || array.Length == 0)
+					MusicTag[] musics = ServiceSingleton<GameManager>.I().IsNight(false) ? AudioLibrary.Get().musicGroups[i].appropriateMusics_night : AudioLibrary.Get().musicGroups[i].appropriateMusics;
+					if (musics == null || musics.Length == 0)
 					{
-						array = AudioLibrary.Get().musicGroups[i].appropriateMusics;
+						musics = AudioLibrary.Get().musicGroups[i].appropriateMusics;
 					}
-					return array;
+					return musics;
 				}
 			}
 			return null;
@@ -586,13 +586,13 @@ public class AudioLibrary : ScriptableObject
 				return currentMusic;
 			}
 			// Copied before shuffling so the stored music arrays keep their order.
-			MusicTag[] array = HelperMonkey.ArrayToList<MusicTag>(musics).ToArray();
-			HelperMonkey.RandomizeBuiltinArray<MusicTag>(array);
-			for (int i = 0; i < array.Length; i++)
+			MusicTag[] shuffled = HelperMonkey.ArrayToList<MusicTag>(musics).ToArray();
+			HelperMonkey.RandomizeBuiltinArray<MusicTag>(shuffled);
+			for (int i = 0; i < shuffled.Length; i++)
 			{
-				if (array[i] != currentMusic)
+				if (shuffled[i] != currentMusic)
 				{
-					return array[i];
+					return shuffled[i];
 				}
 			}
 			return currentMusic;
