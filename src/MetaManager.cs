@@ -850,7 +850,7 @@ public class MetaManager : MonoBehaviour, SaveableClass
                 {
                     // Every behaviour in the scene is scanned; a throwing refresh is swallowed so
                     // one object cannot stop the rest or the level change.
-                    IQualityObject qo = (object)allMBs[a] as IQualityObject;
+                    IQualityObject qo = allMBs[a] as IQualityObject;
                     if (qo == null) continue;
                     qo.RefreshQualitySettings();
                 }
