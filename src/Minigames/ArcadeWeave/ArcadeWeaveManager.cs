@@ -434,17 +434,17 @@ namespace Minigames.ArcadeWeave
             if (restricted.Length >= length)
                 return -1;
 
-            var num = -1;
+            var pick = -1;
             var tries = 0;
             do
             {
 
-                num = UnityEngine.Random.Range(0, length);
+                pick = UnityEngine.Random.Range(0, length);
 
                 var found = false;
                 for (int i = 0; i < restricted.Length; ++i)
                 {
-                    if(restricted[i] == num)
+                    if(restricted[i] == pick)
                     {
                         found = true;
                         break;
@@ -459,9 +459,9 @@ namespace Minigames.ArcadeWeave
             while (tries <= 10);
 
             if (tries > 10)
-                num = 0;
+                pick = 0;
 
-            return num;
+            return pick;
         }
 
         public void RemoveLevelSection(ArcadeWeave_LevelSection section)
