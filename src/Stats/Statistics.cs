@@ -108,7 +108,7 @@ namespace Stats
 
 		public int CountTilesTilled()
 		{
-			int num = 0;
+			int count = 0;
 			List<TileObject_Farm> farm = ManagerSingleton<TileManager>.I().farm;
 			if (farm == null)
 			{
@@ -118,10 +118,10 @@ namespace Stats
 			{
 				if (farm[i] != null && farm[i].tilled)
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 
 		/// <summary>
@@ -175,22 +175,22 @@ namespace Stats
 		/// </summary>
 		public int NumberOfRegionsCollectedForageablesFrom()
 		{
-			int num = 0;
-			Stats.ActionType[] array = new Stats.ActionType[]
+			int count = 0;
+			Stats.ActionType[] regionActions = new Stats.ActionType[]
 			{
 				Stats.ActionType.forageableCollected_badgetown,
 				Stats.ActionType.forageableCollected_mamoonia,
 				Stats.ActionType.forageableCollected_nullwhere,
 				Stats.ActionType.forageableCollected_portForward
 			};
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < regionActions.Length; i++)
 			{
-				if (this.GetCountOfAction(array[i], -1, null) > 0)
+				if (this.GetCountOfAction(regionActions[i], -1, null) > 0)
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 
 		/// <summary>
@@ -441,7 +441,7 @@ namespace Stats
 
 		public int CountTilesPlantedWithOoblet(OobletSpecies species, OobletSpeciesData.SpeciesVariation.Rarity rarity)
 		{
-			int num = 0;
+			int count = 0;
 			List<TileObject_Farm> farm = ManagerSingleton<TileManager>.I().farm;
 			if (farm == null)
 			{
@@ -451,34 +451,34 @@ namespace Stats
 			{
 				if (farm[i] != null && farm[i].cropPlanted && farm[i].crop.cropTag == WorldItemManager.CropTag.oobletBulb && farm[i].rarityIfOoblet == rarity && farm[i].crop.associatedOoblet == species)
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 
 		/// <summary>
 		/// Logs three counters: the total, the per-item count, and the per-region count. Biomes
 		/// outside the four listed regions add no region count.
 		/// </summary>
-		public void LogForageable_CurRegion(int num, CollectableItem itm)
+		public void LogForageable_CurRegion(int amount, CollectableItem itm)
 		{
 			Biome biome = SceneInfo.Get(ServiceSingleton<GameManager>.I().WhatSceneAreWeIn()).biome;
-			this.LogAction(ActionType.forageableCollected, num);
-			this.LogAction_SpecificItem(ActionType.forageableCollected_specific, itm, num);
+			this.LogAction(ActionType.forageableCollected, amount);
+			this.LogAction_SpecificItem(ActionType.forageableCollected_specific, itm, amount);
 			switch (biome)
 			{
 			case Biome.badgetown:
-				this.LogAction(ActionType.forageableCollected_badgetown, num);
+				this.LogAction(ActionType.forageableCollected_badgetown, amount);
 				return;
 			case Biome.mamoonia:
-				this.LogAction(ActionType.forageableCollected_mamoonia, num);
+				this.LogAction(ActionType.forageableCollected_mamoonia, amount);
 				return;
 			case Biome.portForward:
-				this.LogAction(ActionType.forageableCollected_portForward, num);
+				this.LogAction(ActionType.forageableCollected_portForward, amount);
 				return;
 			case Biome.nullwhere:
-				this.LogAction(ActionType.forageableCollected_nullwhere, num);
+				this.LogAction(ActionType.forageableCollected_nullwhere, amount);
 				return;
 			default:
 				return;
@@ -487,7 +487,7 @@ namespace Stats
 
 		public int CountTilesPlantedWith(WorldItemManager.CropTag tag)
 		{
-			int num = 0;
+			int count = 0;
 			List<TileObject_Farm> farm = ManagerSingleton<TileManager>.I().farm;
 			if (farm == null)
 			{
@@ -497,10 +497,10 @@ namespace Stats
 			{
 				if (farm[i] != null && farm[i].cropPlanted && farm[i].crop.cropTag == tag)
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 
 		/// <summary>
@@ -513,7 +513,7 @@ namespace Stats
 			int result;
 			try
 			{
-				int num = 0;
+				int count = 0;
 				if (regionLog != null && regionLog.mysteryCanGroups != null)
 				{
 					if (EventChain_StoryFinale.GetES() >= EventChain_StoryFinale.EventState.celebration)
@@ -522,10 +522,10 @@ namespace Stats
 					}
 					for (int i = 0; i < regionLog.mysteryCanGroups.Count; i++)
 					{
-						num += regionLog.mysteryCanGroups[i].NumPresent();
+						count += regionLog.mysteryCanGroups[i].NumPresent();
 					}
 				}
-				result = num;
+				result = count;
 			}
 			catch
 			{
@@ -540,7 +540,7 @@ namespace Stats
 		/// </summary>
 		public int NumberOfFollowBabiesAtLevel(int level)
 		{
-			int num = 0;
+			int count = 0;
 			List<PlayerOoblet> playerOoblets = ManagerSingleton<OobletManager>.I().playerOoblets;
 			if (playerOoblets == null)
 			{
@@ -550,10 +550,10 @@ namespace Stats
 			{
 				if (playerOoblets[i].stats.level >= level)
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 
 		internal static void BattleMoveUsed(BattleMove_New move)
@@ -575,19 +575,19 @@ namespace Stats
 			{
 				return false;
 			}
-			int num = 0;
+			int count = 0;
 			for (int i = 0; i < ManagerSingleton<Statistics>.I().battleMovesUsedToday.Count; i++)
 			{
 				if (ManagerSingleton<Statistics>.I().battleMovesUsedToday[i] == move)
 				{
-					num++;
+					count++;
 				}
 			}
-			if (num == 0)
+			if (count == 0)
 			{
 				return false;
 			}
-			if (num < numberOfTimes)
+			if (count < numberOfTimes)
 			{
 				return false;
 			}
@@ -596,7 +596,7 @@ namespace Stats
 
 		public int CountTilesWateredWithCrop()
 		{
-			int num = 0;
+			int count = 0;
 			List<TileObject_Farm> farm = ManagerSingleton<TileManager>.I().farm;
 			if (farm == null)
 			{
@@ -606,10 +606,10 @@ namespace Stats
 			{
 				if (farm[i] != null && farm[i].IsWet() && farm[i].cropPlanted)
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 
 		public int savedIndex { get; set; }
