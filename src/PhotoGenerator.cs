@@ -58,14 +58,14 @@ public class PhotoGenerator : MonoBehaviour {
     public static void DownloadPhoto(string uuid, Texture2D texture) {
         string savePath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop).Replace("\\", "/");
         savePath += "/OobletsPhotos";
-        string savePath2 = savePath;
-        savePath2 += "/" + uuid + ".png";
+        string filePath = savePath;
+        filePath += "/" + uuid + ".png";
 
-        if (!System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(savePath2))) {
-            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(savePath2));
+        if (!System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(filePath))) {
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(filePath));
         }
         byte[] bytes = texture.EncodeToPNG();
-        System.IO.File.WriteAllBytes(savePath2, bytes);
+        System.IO.File.WriteAllBytes(filePath, bytes);
         Application.OpenURL("file://" + savePath);
     }
 
