@@ -292,8 +292,8 @@ public class PhotoGenerator : MonoBehaviour {
 
         // The downloadable is rendered at twice the in-game size and later halved, so saved files
         // end up 720x800.
-        int width = saveableVersion ? 1440 : 720;
-        int height = saveableVersion ? 1600 : 800;
+        int width = saveableVersion ? 1440 : PhotoBooth.photoWidth;
+        int height = saveableVersion ? 1600 : PhotoBooth.photoHeight;
 
         RenderTexture renderTexture = RenderTexture.GetTemporary(width, height, 24);
         cam.targetTexture = renderTexture;
