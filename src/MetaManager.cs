@@ -150,8 +150,8 @@ public class MetaManager : MonoBehaviour, SaveableClass
     {
         try
         {
-            AudioSource[] b = FindObjectsOfType<AudioSource>();
-            foreach (AudioSource a in b) a.Stop();
+            AudioSource[] sources = FindObjectsOfType<AudioSource>();
+            foreach (AudioSource source in sources) source.Stop();
             return true;
         }
         catch
@@ -961,9 +961,9 @@ public class MetaManager : MonoBehaviour, SaveableClass
             // The first element is the width and the second the height, so division is width over
             // height; 1920x1080 gives about 1.778, which falls in the 16:9 band.
             int[] wHArray = ResolutionToVector(r);
-            float heightFloat = 1 * wHArray[0];
-            float widthFloat = 1 * wHArray[1];
-            float division = (heightFloat / widthFloat);
+            float widthFloat = 1 * wHArray[0];
+            float heightFloat = 1 * wHArray[1];
+            float division = (widthFloat / heightFloat);
 
             if (division >= 1.77f && division < 1.79f) return "16:9";
             if (division >= 1.59f && division < 1.61f) return "16:10";
