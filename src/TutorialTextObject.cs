@@ -36,9 +36,9 @@ public class TutorialTextObject : ScriptableObject
         get {
             // Texts go through the localisation lookup keyed by this asset's name, so renaming the
             // asset changes the key.
-            var o = TextObject.CreateArray("UI_TutorialTexts/" + this.name, texts, null);
-            var a = o.ToStrings();
-            return a;
+            var textArray = TextObject.CreateArray("UI_TutorialTexts/" + this.name, texts, null);
+            var strings = textArray.ToStrings();
+            return strings;
         }
     }
 
@@ -72,8 +72,8 @@ public class TutorialTextObject : ScriptableObject
         {
             // The panel is fetched first so that its static instance exists before it is used.
             ManagerSingleton<UIManager>.I().GetPanel<UI_DialogueBubble_WithinModal>();
-            var fp = UI_DialogueBubble_WithinModal.instance.transform.Find("bottomLeft").transform;
-            UINPC.Get(npcSayingIt, fp);
+            var hook = UI_DialogueBubble_WithinModal.instance.transform.Find("bottomLeft").transform;
+            UINPC.Get(npcSayingIt, hook);
             ManagerSingleton<UIManager>.I().GetPanel<UI_DialogueBubble_WithinModal>().Write_NPC(tutorialTexts[0], npcSayingIt);
             UI_DialogueBubble_WithinModal.instance.customHk = UINPC.Gat(npcSayingIt).mouth;
             UI_DialogueBubble_WithinModal.instance.offset.x = -131.5f;
