@@ -308,12 +308,12 @@ public class UI_DaySummary : UI_Panel, IRecordInstance
 	/// </summary>
 	private int TotalCount(List<Stats.LoggedAction> list)
 	{
-		int num = 0;
+		int total = 0;
 		for (int i = 0; i < list.Count; i++)
 		{
-			num += list[i].number;
+			total += list[i].number;
 		}
-		return num;
+		return total;
 	}
 
 	private List<Stats.LoggedAction> FindAllActionsOfType(Stats.ActionType action)
