@@ -115,17 +115,17 @@ public class UI_EnclosureDesignB : UI_Panel, IRecordInstance
         }
 
     }
-    void SlideSection(bool toggle, Transform transform, bool instant)
+    void SlideSection(bool toggle, Transform section, bool instant)
     {
         if (!instant)
         {
             // The override ease is set right before the call so it applies to this slide only.
             UIManager.overrideSlideEase = toggle ? (int)Prime31.ZestKit.EaseType.BackInOut : (int)Prime31.ZestKit.EaseType.CubicInOut;
-            ManagerSingleton<UIManager>.I().SlideSection(transform, toggle ? offscreen : onscreen, toggle ? onscreen : offscreen, toggle, 1f, true);
+            ManagerSingleton<UIManager>.I().SlideSection(section, toggle ? offscreen : onscreen, toggle ? onscreen : offscreen, toggle, 1f, true);
         }
         else
         {
-            ManagerSingleton<UIManager>.I().SlideSection_Instant(transform, toggle ? onscreen : offscreen, toggle);
+            ManagerSingleton<UIManager>.I().SlideSection_Instant(section, toggle ? onscreen : offscreen, toggle);
         }
     }
 
@@ -211,7 +211,7 @@ public class UI_EnclosureDesignB : UI_Panel, IRecordInstance
         int max = GlimmyGlobeLibrary.Get().glimmyGlobeRewards.Length;
         string msg = r + "/";
         msg += max;
-        msg = GraphicsLibrary.Get().HighlightRichText(msg, "#38c19f");
+        msg = GraphicsLibrary.Get().HighlightRichText(msg, NumberLibrary.greenColor);
         TextObject to = null;
         if (r != max)
         {
