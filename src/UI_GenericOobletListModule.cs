@@ -101,14 +101,14 @@ public class UI_GenericOobletListModule : MonoBehaviour
 		HookToBase_Arr (new Transform[]{followBabiesHeader, followBabyList2.transform, homebuddiesHeader, homebuddyList2.transform}, true);
 
 		if (followBabiesHeader != null) {
-			// The follow-baby cap is fixed at 8 here, so with 3 followers and counters on the
+			// The follow-baby cap is standardEntSize (8), so with 3 followers and counters on the
 			// suffix reads ": 3/8".
-			string counter = displayOobletCounters ? ": " + OobletManager.I().NumberOfFollowBabies(false) +"/"+8 : "";
+			string counter = displayOobletCounters ? ": " + OobletManager.I().NumberOfFollowBabies(false) +"/"+OobletManager.standardEntSize : "";
 			followBabiesHeader.GetComponent<ContainedText>().SetText(TextObject.Create ("UI_General/FollowBabiesHeader", "followbabies", "").ToString() + counter);
 		}
 
 		if (followBabiesOnlyHeader != null) {
-			string counter = displayOobletCounters ? ": " + OobletManager.I().NumberOfFollowBabies(false) +"/"+8 : "";
+			string counter = displayOobletCounters ? ": " + OobletManager.I().NumberOfFollowBabies(false) +"/"+OobletManager.standardEntSize : "";
 			followBabiesOnlyHeader.GetComponent<ContainedText>().SetText(TextObject.Create ("UI_General/FollowBabiesHeader", "followbabies", "").ToString()+counter);
 		}
 
@@ -137,13 +137,13 @@ public class UI_GenericOobletListModule : MonoBehaviour
 		list = HelperMonkey.ClearNulls (list);
 
 		if (discountInactive) {
-			List<Transform> list2 = new List<Transform> ();
+			List<Transform> activeSections = new List<Transform> ();
 			for (int i = 0; i < list.Count; i++) {
 				if (list[i].gameObject.activeSelf) {
-					list2.Add (list [i]);
+					activeSections.Add (list [i]);
 				}
 			}
-			list = list2;
+			list = activeSections;
 		}
 
 		for (int i = 0; i < list.Count; i++) {
