@@ -62,9 +62,9 @@ public class UI_Gotsapon_New : UI_Panel, IRecordInstance
 
 		gummiesIcon.Render(bauble.GetUIMesh(true), GraphicsLibrary.Get().biggerSwatch);
 
-		int num = InventoryManager.PlayerInv().HowManyOfThis(bauble);
+		int baubleCount = InventoryManager.PlayerInv().HowManyOfThis(bauble);
 
-		playerMoney.text = string.Format("{0} {1}", num.ToString(), bauble.DisplayName(true));
+		playerMoney.text = string.Format("{0} {1}", baubleCount.ToString(), bauble.DisplayName(true));
 	}
 	
 	private void RenderCell(int index, Transform root)
