@@ -86,9 +86,9 @@ public class UI_HairChooser_New : UI_Panel, IRecordInstance
         hairList.FillList(hairsToUse.Length);
         
         gummiesIcon.Render(GraphicsLibrary.Get().gummiesMesh, GraphicsLibrary.Get().justForGummies);
-        int num = ManagerSingleton<InventoryManager>.I().money;
+        int money = ManagerSingleton<InventoryManager>.I().money;
 
-        playerMoney.text = string.Format("{0} {1}", num, ItemLibrary.Get().gummy.QuantifiedName(num));
+        playerMoney.text = string.Format("{0} {1}", money, ItemLibrary.Get().gummy.QuantifiedName(money));
     }
 
     public override void OnPanelIsClosing()
@@ -240,7 +240,7 @@ public class UI_HairChooser_New : UI_Panel, IRecordInstance
     {
         HairMeshItem item = hairsToUse[index];
 
-        string sss = item.DisplayName(false);
+        string displayName = item.DisplayName(false);
 
         bool owned = ManagerSingleton<Stats.Statistics>.I().PlayerHasOwnedThis(hairsToUse[index]);
 
