@@ -47,12 +47,12 @@ public class UI_HairColourChooser : UI_Panel, IRecordInstance {
  
     	originalHairColour = ManagerSingleton<InventoryManager>.I().hairColor;
     	originalFacialHairColour = ManagerSingleton<InventoryManager>.I().facialHairColour;
-    	CollectableItem cI = FullItemLibrary.Get().GetItem("Colour" + originalHairColour.ToString());
-    	if (cI != null)
-        ManagerSingleton<Statistics>.I().LogCollectionOfItem(cI, 1);
-    	CollectableItem cI2 = FullItemLibrary.Get().GetItem("Colour" + originalFacialHairColour.ToString());
-    	if (cI2 != null)
-        ManagerSingleton<Statistics>.I().LogCollectionOfItem(cI2, 1);
+    	CollectableItem hairColourItem = FullItemLibrary.Get().GetItem("Colour" + originalHairColour.ToString());
+    	if (hairColourItem != null)
+        ManagerSingleton<Statistics>.I().LogCollectionOfItem(hairColourItem, 1);
+    	CollectableItem facialHairColourItem = FullItemLibrary.Get().GetItem("Colour" + originalFacialHairColour.ToString());
+    	if (facialHairColourItem != null)
+        ManagerSingleton<Statistics>.I().LogCollectionOfItem(facialHairColourItem, 1);
 
     	changingFacialHair = false;
 
@@ -72,11 +72,11 @@ public class UI_HairColourChooser : UI_Panel, IRecordInstance {
     }
     public override void OnPanelIsClosing(){
 
-	    RenderUIMesh[] switches = GetComponentsInChildren<RenderUIMesh>();
+	    RenderUIMesh[] meshes = GetComponentsInChildren<RenderUIMesh>();
 
-	    foreach (RenderUIMesh f in switches)
+	    foreach (RenderUIMesh mesh in meshes)
 	    {
-	    	f.End(0.05f);
+	    	mesh.End(0.05f);
 	    }
 	}
 	public float unselectedScale = 0.18f;
@@ -117,7 +117,7 @@ public class UI_HairColourChooser : UI_Panel, IRecordInstance {
 		}
 		else
 		{
-			int cost = 20;
+			int cost = NumberLibrary.priceOfHairColour;
 			if (ManagerSingleton<InventoryManager>.I().money >= cost)
 			{
 				string priceString = string.Format("{0} {1}",cost, ItemLibrary.Get().gummy.QuantifiedName(cost));
@@ -137,7 +137,7 @@ public class UI_HairColourChooser : UI_Panel, IRecordInstance {
 		HairLauncher.didChangeHair = true;
 		BeginClose();
 
-		ManagerSingleton<InventoryManager>.I().DepleteMoney(20, PurchaseHook.Currency.gummies);
+		ManagerSingleton<InventoryManager>.I().DepleteMoney(NumberLibrary.priceOfHairColour, PurchaseHook.Currency.gummies);
 
 		int newColour = changingFacialHair ? ManagerSingleton<InventoryManager>.I().facialHairColour : ManagerSingleton<InventoryManager>.I().hairColor;
                 ManagerSingleton<Statistics>.I().LogCollectionOfItem(FullItemLibrary.Get().GetItem("Colour" + newColour.ToString()), 1);
@@ -214,11 +214,11 @@ public class UI_HairColourChooser : UI_Panel, IRecordInstance {
 
 
 
-		InputController INPUT;
-		Rewired.Player PLAYER;
-		InputController.GetInputObjects(out INPUT, out PLAYER);
+		InputController input;
+		Rewired.Player player;
+		InputController.GetInputObjects(out input, out player);
 
-		if (INPUT.HotItemUp(PLAYER) || INPUT.HotItemDown(PLAYER))
+		if (input.HotItemUp(player) || input.HotItemDown(player))
 		{
 			{
 				changingFacialHair = !changingFacialHair;
@@ -227,7 +227,7 @@ public class UI_HairColourChooser : UI_Panel, IRecordInstance {
 			}
 		}
 
-	    if (INPUT.CancelBtn(PLAYER))
+	    if (input.CancelBtn(player))
         {
 	        ManagerSingleton<InventoryManager>.I().hairColor = originalHairColour;
 	        ManagerSingleton<InventoryManager>.I().facialHairColour = originalFacialHairColour;
@@ -256,7 +256,7 @@ public class UI_HairColourChooser : UI_Panel, IRecordInstance {
     	    root.Find("btn").GetComponent<Image>().sprite = current ? currentSprite : notCurrentSprite;
     	    root.Find("btn/owned").gameObject.SetActive(owned);
     	    root.Find("btn/price").gameObject.SetActive(!owned);
-    	    root.Find("btn/price/priceText").GetComponent<TMP_Text>().text = 20.ToString();
+    	    root.Find("btn/price/priceText").GetComponent<TMP_Text>().text = NumberLibrary.priceOfHairColour.ToString();
 			string submit0 = current ? "" : (string)(owned ? UI_HairChooser_New.wearTooltip : UI_HairChooser_New.buyTooltip);
     	    root.Find("btn").GetComponent<ToolTipper>().submit0 = submit0;
 
