@@ -178,12 +178,12 @@ public class UI_ItemDescriber : MonoBehaviour
     void RenderIngredient (int index, Transform root) {
         CollectableItem itm = recipe.inItems[index].itm;
         // Shows how many the player owns against how many the recipe needs.
-        int num = InventoryManager.I().playerInventory.NumberOfThisItem (itm);
+        int owned = InventoryManager.I().playerInventory.NumberOfThisItem (itm);
         int needed = recipe.inItems[index].amt;
 
         root.Find("name").GetComponent<TMP_Text> ().text = itm.DisplayName();
         root.Find("sprite").GetComponent<Image> ().sprite = itm.Sprite;
-        root.Find("amt").GetComponent<TMP_Text> ().text = NumberLibrary.FractionStr (num,needed);
+        root.Find("amt").GetComponent<TMP_Text> ().text = NumberLibrary.FractionStr (owned,needed);
     }
 
 
