@@ -105,12 +105,12 @@ public class UI_NewFurnitureEditor : UI_Panel, IRecordInstance
     {
         ManagerSingleton<InventoryManager>.I().SendToFurnitureInventory(null, 0);
         ManagerSingleton<InventoryManager>.I().SendToDecorInventory(null, 0);
-        // Makes sure the camper stove (camperStoveUUID) is either placed or held before the lists
+        // Makes sure the camper stove is either placed or held before the lists
         // are built. It adds one only when the item is neither placed in the tiles nor already in
         // the furniture inventory, so opening the panel again never adds a duplicate.
-        AddItemIfMIssingFromWorldAndInventory("949872f2b118b8c479ef80d5b81be28d");
-        // Same rule for the camper bed (camperBedUUID).
-        AddItemIfMIssingFromWorldAndInventory("05fc7f481d666da41b9fe9c95014db33");
+        AddItemIfMIssingFromWorldAndInventory(camperStoveUUID);
+        // Same rule for the camper bed.
+        AddItemIfMIssingFromWorldAndInventory(camperBedUUID);
         openedViaGrumboire = viaGrumboire;
 
         if (InCustomizableBuilding())
@@ -119,7 +119,7 @@ public class UI_NewFurnitureEditor : UI_Panel, IRecordInstance
         }
         // The furniture tab is usable inside the house or shop, or whenever the panel was opened
         // via Grumboire, even from another scene.
-        bool flag = InCustomizableBuilding() | viaGrumboire;
+        bool furnitureTabUsable = InCustomizableBuilding() | viaGrumboire;
         furniture = ManagerSingleton<InventoryManager>.I().furnitureInventory.GetFilteredCells(new ItemFilterDelegate(ItemLibrary.ItemIsFurniture));
         wallpapers = ManagerSingleton<InventoryManager>.I().decorInventory.GetFilteredCells(new ItemFilterDelegate(ItemLibrary.ItemIsWallpaper));
         floors = ManagerSingleton<InventoryManager>.I().decorInventory.GetFilteredCells(new ItemFilterDelegate(ItemLibrary.ItemIsFlooring));
@@ -145,7 +145,7 @@ public class UI_NewFurnitureEditor : UI_Panel, IRecordInstance
         // Restores the tab that was last open. When the furniture tab is unavailable, the block
         // below overrides this with tab 1.
         tabs.SelectTab(last);
-        if (!flag)
+        if (!furnitureTabUsable)
         {
             tabs.DisableTab(0);
             tabs.SelectTab(1);
@@ -205,9 +205,9 @@ public class UI_NewFurnitureEditor : UI_Panel, IRecordInstance
     private void AddItemIfMIssingFromWorldAndInventory(string uuid)
     {
         CollectableItem itemByUUID = FullItemLibrary.Get().GetItemByUUID(uuid);
-        bool flag = ManagerSingleton<TileManager>.I().TilesContainThis(itemByUUID);
-        bool flag2 = ManagerSingleton<InventoryManager>.I().furnitureInventory.HasItem(itemByUUID);
-        if (!flag && !flag2)
+        bool placed = ManagerSingleton<TileManager>.I().TilesContainThis(itemByUUID);
+        bool held = ManagerSingleton<InventoryManager>.I().furnitureInventory.HasItem(itemByUUID);
+        if (!placed && !held)
         {
             ManagerSingleton<InventoryManager>.I().furnitureInventory.Add(itemByUUID);
         }
@@ -368,18 +368,18 @@ public class UI_NewFurnitureEditor : UI_Panel, IRecordInstance
     /// </summary>
     private int WhichRoom()
     {
-        GameObject gameObject = GameObject.Find("roomBounds");
+        GameObject roomBounds = GameObject.Find("roomBounds");
         if (!Player.HasInstance)
         {
             return -1;
         }
-        if (gameObject == null)
+        if (roomBounds == null)
         {
             return 0;
         }
-        for (int i = 0; i < gameObject.transform.childCount; i++)
+        for (int i = 0; i < roomBounds.transform.childCount; i++)
         {
-            if (gameObject.transform.GetChild(i).GetComponent<MeshRenderer>().bounds.Contains(Player.instance.transform.position))
+            if (roomBounds.transform.GetChild(i).GetComponent<MeshRenderer>().bounds.Contains(Player.instance.transform.position))
             {
                 return i;
             }
@@ -443,17 +443,17 @@ public class UI_NewFurnitureEditor : UI_Panel, IRecordInstance
 
         if (sceneTag == SceneTag.playerShop)
         {
-            // FindIndex returns -1 when nothing matches, so num + 1 is 0 and the section shows its
+            // FindIndex returns -1 when nothing matches, so the index + 1 is 0 and the section shows its
             // empty message. Any match gives at least 1. For example, a first match at index 3
             // gives 4. Only whether the value is below 1 matters.
-            int num = furniture.FindIndex((InventoryCell item) => {
+            int firstFurniture = furniture.FindIndex((InventoryCell item) => {
                 return item.template != null && !item.template.tags.Contains(ItemTag.playerShopDisplay);
             });
-            int num2 = furniture.FindIndex((InventoryCell item) => {
+            int firstShopDisplay = furniture.FindIndex((InventoryCell item) => {
                 return item.ItemTagged(ItemTag.playerShopDisplay);
             });
-            ToggleComponents(furnitureHeader, furnitureList, noFurnitureMessage, num + 1, furnitureUsable);
-            ToggleComponents(shopFurnitureHeader, shopFurnitureList, noShopFurnitureMessage, num2 + 1, furnitureUsable);
+            ToggleComponents(furnitureHeader, furnitureList, noFurnitureMessage, firstFurniture + 1, furnitureUsable);
+            ToggleComponents(shopFurnitureHeader, shopFurnitureList, noShopFurnitureMessage, firstShopDisplay + 1, furnitureUsable);
             // The shop list is filled with every furniture cell. RenderShopFurniture hides the
             // rows that are not shop displays, so indexes stay aligned with the furniture list.
             shopFurnitureList.FillList(furniture.Count);
@@ -581,15 +581,15 @@ public class UI_NewFurnitureEditor : UI_Panel, IRecordInstance
         }
         // Rows must have btn/amt_bg/amt, btn/icon and check children. The check mark is always
         // hidden here.
-        TMP_Text component = root.Find("btn/amt_bg/amt").GetComponent<TMP_Text>();
+        TMP_Text amountText = root.Find("btn/amt_bg/amt").GetComponent<TMP_Text>();
         root.Find("btn/icon").GetComponent<Image>().sprite = this.furniture[index].template.Sprite;
-        component.text = this.furniture[index].amt.ToString();
+        amountText.text = this.furniture[index].amt.ToString();
         if (!furnitureUsable)
         {
             SetButtonBlocked(root.Find("btn").GetComponent<Button>());
         }
-        Transform child = root.Find("check");
-        child.gameObject.SetActive(false);
+        Transform check = root.Find("check");
+        check.gameObject.SetActive(false);
     }
 
     /// <summary>
@@ -612,11 +612,11 @@ public class UI_NewFurnitureEditor : UI_Panel, IRecordInstance
         {
             root.gameObject.SetActive(false);
         }
-        TMP_Text component = root.Find("btn/amt_bg/amt").GetComponent<TMP_Text>();
+        TMP_Text amountText = root.Find("btn/amt_bg/amt").GetComponent<TMP_Text>();
         root.Find("btn/icon").GetComponent<Image>().sprite = this.furniture[index].template.Sprite;
-        component.text = this.furniture[index].amt.ToString();
-        Transform child = root.Find("check");
-        child.gameObject.SetActive(false);
+        amountText.text = this.furniture[index].amt.ToString();
+        Transform check = root.Find("check");
+        check.gameObject.SetActive(false);
     }
 
 
@@ -663,13 +663,13 @@ public class UI_NewFurnitureEditor : UI_Panel, IRecordInstance
             return false;
         }
         SceneTag sceneTag = ServiceSingleton<GameManager>.I().WhatSceneAreWeIn();
-        bool flag = sceneTag == SceneTag.playerFarm || sceneTag == SceneTag.playerHouse || sceneTag == SceneTag.playerShop;
+        bool allowedHere = sceneTag == SceneTag.playerFarm || sceneTag == SceneTag.playerHouse || sceneTag == SceneTag.playerShop;
         if (viaGrumboire)
         {
-            flag = true;
+            allowedHere = true;
         }
         SystemToggle.CanDecorate();
-        if (!flag)
+        if (!allowedHere)
         {
             return false;
         }
