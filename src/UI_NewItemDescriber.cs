@@ -66,11 +66,11 @@ public class UI_NewItemDescriber : MonoBehaviour {
 		// inventories; otherwise only the player's pockets count.
 		InventoryContainer invy = allowIncludeContainers && ManagerSingleton<InventoryManager>.I().includeContainers ? UI_Oven.instance.InventoriesCombined() : InventoryManager.PlayerInv();
 		CollectableItem itm = rec.inItems[index].itm;
-		int num = invy.NumberOfThisItem(itm);
-		int num2 = rec.inItems[index].amt;
+		int owned = invy.NumberOfThisItem(itm);
+		int needed = rec.inItems[index].amt;
 		root.Find("name").GetComponent<TMP_Text>().text = itm.DisplayName(false);
 		root.Find("sprite").GetComponent<Image>().sprite = itm.Sprite;
 		// Shown as owned over needed, e.g. owning 2 of 5 gives a "2/5" style fraction.
-		root.Find("amt").GetComponent<TMP_Text>().text = NumberLibrary.FractionStr(num, num2, true);
+		root.Find("amt").GetComponent<TMP_Text>().text = NumberLibrary.FractionStr(owned, needed, true);
 	}
 }
