@@ -60,8 +60,8 @@ public class UI_PatootGroupScreen : UI_Panel, IRecordInstance
         // of the unlockable type that are still locked.
         buyGrp.SetActive(grp.IsUnlocked());
         unlockGrp.SetActive(grp.unlockType == PatootGroup.UnlockType.unlockable && !grp.IsUnlocked());
-        int num = InventoryManager.PlayerInv().NumberOfThisItem(patootToken);
-        tokenCount.text = string.Format("{0} {1}", num, patootToken.QuantifiedName(num));
+        int tokens = InventoryManager.PlayerInv().NumberOfThisItem(patootToken);
+        tokenCount.text = string.Format("{0} {1}", tokens, patootToken.QuantifiedName(tokens));
         groupName.text = grp.grpName;
         packGottenNum.text = string.Format("{0}/{1}",grp.numberIOwn,grp.patoots.Length);
     }
@@ -157,14 +157,14 @@ public class UI_PatootGroupScreen : UI_Panel, IRecordInstance
 		{
 			return;
 		}
-		bool flag = false;
+		bool unlockSelected = false;
 		// The unlock tooltip is shown only while the controller or keyboard selection sits inside
 		// the unlock group.
 		if (EventSystem.current.currentSelectedGameObject != null && EventSystem.current.currentSelectedGameObject.transform.IsChildOf(this.unlockGrp.transform))
 		{
-			flag = true;
+			unlockSelected = true;
 		}
-		if (flag)
+		if (unlockSelected)
 		{
 			ManagerSingleton<UIManager>.I().GetPanel<UI_FloatingGenericDescriber>().Position(this.unlockGrp.transform.Find("btn/btn/hkForDesc"), this.positionForDescriber);
 			UI_FloatingGenericDescriber.instance.SetText("Unlock!", this.grp.unlockRequirement.UnlockReqAsString(), true);
