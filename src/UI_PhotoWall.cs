@@ -42,10 +42,10 @@ public class UI_PhotoWall : UI_Panel, IRecordInstance
         // The slot is remembered so ChoosePhoto, which runs later as a callback, knows where to
         // place the result.
         selectedPhotoBox = index;
-        var photo1 = HelperMonkey.SafeFetch_List<PhotoLibraryPhoto>(index, ManagerSingleton<InventoryManager>.I().photoWall);
-        if (photo1 is not null && photo1.IsNull() is false)
+        var photo = HelperMonkey.SafeFetch_List<PhotoLibraryPhoto>(index, ManagerSingleton<InventoryManager>.I().photoWall);
+        if (photo is not null && photo.IsNull() is false)
         {
-            ManagerSingleton<UIManager>.I().GetPanel<UI_ShowPhoto>().Init_Photo(photo1, 0);
+            ManagerSingleton<UIManager>.I().GetPanel<UI_ShowPhoto>().Init_Photo(photo, 0);
         }
         else
         {
@@ -73,9 +73,9 @@ public class UI_PhotoWall : UI_Panel, IRecordInstance
         }
         if (ManagerSingleton<InventoryManager>.I().photoWall.Count != numberOfPhotos)
         {
-            var array1 = ManagerSingleton<InventoryManager>.I().photoWall.ToArray();
-            array1 = HelperMonkey.ResizeArray(array1, numberOfPhotos);
-            ManagerSingleton<InventoryManager>.I().photoWall = HelperMonkey.ArrayToList(array1);
+            var photos = ManagerSingleton<InventoryManager>.I().photoWall.ToArray();
+            photos = HelperMonkey.ResizeArray(photos, numberOfPhotos);
+            ManagerSingleton<InventoryManager>.I().photoWall = HelperMonkey.ArrayToList(photos);
         }
         ManagerSingleton<InventoryManager>.I().photoWall[selectedPhotoBox] = photo;
         FillList();
@@ -88,8 +88,8 @@ public class UI_PhotoWall : UI_Panel, IRecordInstance
     /// </summary>
     void RenderPhoto(int index, Transform root)
     {
-        var photo1 = HelperMonkey.SafeFetch_List<PhotoLibraryPhoto>(index, ManagerSingleton<InventoryManager>.I().photoWall);
-        var photoExists = photo1 is not null && photo1.IsNull() is false;
+        var photo = HelperMonkey.SafeFetch_List<PhotoLibraryPhoto>(index, ManagerSingleton<InventoryManager>.I().photoWall);
+        var photoExists = photo is not null && photo.IsNull() is false;
         root.Find("empty").GetComponentInChildren<ToolTipper>().submit0 = TextObject.Create("UI_General/addtt", "add");
         root.Find("notEmpty").GetComponentInChildren<ToolTipper>().submit0 = TextObject.Create("UI_General/viewtt", "view");
         root.Find("notEmpty").GetComponentInChildren<ToolTipper>().submit1 = TextObject.Create("UI_General/optionstt", "options");
@@ -98,10 +98,10 @@ public class UI_PhotoWall : UI_Panel, IRecordInstance
         if (photoExists)
         {
             var rawImage = root.Find("notEmpty/btn/photo").GetComponent<RawImage>();
-            rawImage.texture = photo1.Thumb();
+            rawImage.texture = photo.Thumb();
             // Full images load in a staggered way, slot 0 after .1 s and slot 11 after 1.2 s, so
             // they don't all load in the same frame; the thumbnail shows until then.
-            StartCoroutine(LoadThisFullPhoto(photo1, rawImage, (index + 1) * .1f));
+            StartCoroutine(LoadThisFullPhoto(photo, rawImage, (index + 1) * .1f));
         }
         root.transform.position = photoPositions.GetChild(index).position;
         root.transform.rotation = photoPositions.GetChild(index).rotation;
@@ -119,8 +119,8 @@ public class UI_PhotoWall : UI_Panel, IRecordInstance
     /// </summary>
     void AltSubmitPhoto(int index, Transform root)
     {
-        var photo1 = HelperMonkey.SafeFetch_List<PhotoLibraryPhoto>(index, ManagerSingleton<InventoryManager>.I().photoWall);
-        if (photo1 is null || photo1.IsNull())
+        var photo = HelperMonkey.SafeFetch_List<PhotoLibraryPhoto>(index, ManagerSingleton<InventoryManager>.I().photoWall);
+        if (photo is null || photo.IsNull())
             return;
         selectedPhotoBox = index;
         var actions = new List<System.Action>();
@@ -144,8 +144,8 @@ public class UI_PhotoWall : UI_Panel, IRecordInstance
     }
     void SwapPhoto()
     {
-        var photo1 = HelperMonkey.SafeFetch_List<PhotoLibraryPhoto>(selectedPhotoBox, ManagerSingleton<InventoryManager>.I().photoWall);
-        var photoExists = photo1 is not null && photo1.IsNull() is false;
+        var photo = HelperMonkey.SafeFetch_List<PhotoLibraryPhoto>(selectedPhotoBox, ManagerSingleton<InventoryManager>.I().photoWall);
+        var photoExists = photo is not null && photo.IsNull() is false;
         if (PhotoLibraryPhoto.GetAll(false).Count is 0)
         {
             var p = ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>();
