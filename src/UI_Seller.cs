@@ -97,10 +97,10 @@ public class UI_Seller : UI_Panel, IRecordInstance
 
 	public override void OnPanelIsClosing()
 	{
-		RenderUIMesh[] componentsInChildren = GetComponentsInChildren<RenderUIMesh>();
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		RenderUIMesh[] rums = GetComponentsInChildren<RenderUIMesh>();
+		for (int i = 0; i < rums.Length; i++)
 		{
-			componentsInChildren[i].End(0.05f);
+			rums[i].End(0.05f);
 		}
 	}
 
@@ -120,10 +120,10 @@ public class UI_Seller : UI_Panel, IRecordInstance
 	private void VisNPCStuff()
 	{
 		StaticNPCData staticNPCData = StaticNPCData.Get(MerchantNPC());
-		TMPro.TMP_Text[] array = npcNames;
-		for (int i = 0; i < array.Length; i++)
+		TMPro.TMP_Text[] nameTexts = npcNames;
+		for (int i = 0; i < nameTexts.Length; i++)
 		{
-			array[i].text = staticNPCData.npcName_obj;
+			nameTexts[i].text = staticNPCData.npcName_obj;
 		}
 		portrait.sprite = staticNPCData.portrait;
 	}
@@ -190,10 +190,10 @@ public class UI_Seller : UI_Panel, IRecordInstance
 	{
 		itemsLbh.Reset();
 		Init(SceneInfo.Get(ServiceSingleton<GameManager>.I().WhatSceneAreWeIn()).merchant);
-		SimpleScroller2 componentInChildren = GetComponentInChildren<SimpleScroller2>();
-		if ((bool)componentInChildren)
+		SimpleScroller2 scroller = GetComponentInChildren<SimpleScroller2>();
+		if (scroller)
 		{
-			componentInChildren.FetchButtons();
+			scroller.FetchButtons();
 		}
 	}
 
@@ -268,10 +268,10 @@ public class UI_Seller : UI_Panel, IRecordInstance
 		{
 			sellSection.gameObject.SetActive(value: true);
 			InventoryCell inventoryCell = itemsWhichCanBeSold[index];
-			TMPro.TMP_Text[] array = selectedItem_nameB;
-			for (int i = 0; i < array.Length; i++)
+			TMPro.TMP_Text[] nameTexts = selectedItem_nameB;
+			for (int i = 0; i < nameTexts.Length; i++)
 			{
-				array[i].text = inventoryCell.template.DisplayName();
+				nameTexts[i].text = inventoryCell.template.DisplayName();
 			}
 			selectedItem_mesh2.Render(inventoryCell.template.GetUIMesh(), GraphicsLibrary.Get().biggerSwatch);
 			TextObject textObject = TextObject.Create("UI_General/merchant_youHave", "You have {0}");
@@ -299,10 +299,10 @@ public class UI_Seller : UI_Panel, IRecordInstance
 			CollectableItem template = itemsWhichCanBeSold[index].template;
 			int sellPrice = merchant.GetSellPrice(template, MerchantNPC());
 			TextObject textObject = TextObject.Create("MiscDialogue/merchantOooh", "Ooohh a {0}, I can give you {1} for each of these.");
-			string text = $"{sellPrice} {ItemLibrary.Get().gummy.QuantifiedName(sellPrice)}";
-			text = "<color=#BF318C>" + text + "</color>";
-			string text2 = textObject.ToString(new string[] { template.DisplayName(), text });
-			StartCoroutine(MerchantTalk(text2));
+			string priceText = $"{sellPrice} {ItemLibrary.Get().gummy.QuantifiedName(sellPrice)}";
+			priceText = "<color=#BF318C>" + priceText + "</color>";
+			string line = textObject.ToString(new string[] { template.DisplayName(), priceText });
+			StartCoroutine(MerchantTalk(line));
 		}
 	}
 
@@ -316,10 +316,10 @@ public class UI_Seller : UI_Panel, IRecordInstance
 		{
 			InventoryCell inventoryCell = itemsWhichCanBeSold[selectedIndex];
 			inventoryCell.ConsumeAmt(sellQuantity);
-			int num = merchant.GetSellPrice(inventoryCell.template, MerchantNPC());
+			int price = merchant.GetSellPrice(inventoryCell.template, MerchantNPC());
 			// Total = unit price × quantity. Example: 12 each × 5 = 60.
-			num *= sellQuantity;
-			ManagerSingleton<InventoryManager>.I().RecieveMoney(num);
+			price *= sellQuantity;
+			ManagerSingleton<InventoryManager>.I().RecieveMoney(price);
 			SectionBack();
 			// Thanks waits in real time, so the follow-up line still shows when the time scale is
 			// zero.
@@ -370,7 +370,7 @@ public class UI_Seller : UI_Panel, IRecordInstance
 			}
 		}
 		Transform transform = rt.Find("dimmer");
-		if ((bool)transform)
+		if (transform)
 		{
 			transform.GetComponent<Image>().ZKalphaTo(0.8f, 0.3f).setIsTimeScaleIndependent().start();
 		}
@@ -392,7 +392,7 @@ public class UI_Seller : UI_Panel, IRecordInstance
 		// input straight away.
 		rt.GetComponent<CanvasGroup>().interactable = true;
 		Transform transform = rt.Find("dimmer");
-		if ((bool)transform)
+		if (transform)
 		{
 			transform.GetComponent<Image>().ZKalphaTo(0f, 0.3f).setIsTimeScaleIndependent().start();
 		}
@@ -404,10 +404,10 @@ public class UI_Seller : UI_Panel, IRecordInstance
 	{
 		InventoryCell inventoryCell = itemsWhichCanBeSold[selectedIndex];
 		selectedItem_mesh2.Render(inventoryCell.template.GetUIMesh(), GraphicsLibrary.Get().biggerSwatch);
-		TMPro.TMP_Text[] array = selectedItem_nameB;
-		for (int i = 0; i < array.Length; i++)
+		TMPro.TMP_Text[] nameTexts = selectedItem_nameB;
+		for (int i = 0; i < nameTexts.Length; i++)
 		{
-			array[i].text = inventoryCell.template.DisplayName();
+			nameTexts[i].text = inventoryCell.template.DisplayName();
 		}
 		priceEach.text = merchant.GetSellPrice(inventoryCell.template, MerchantNPC()).ToString();
 		QuantityUpdated();
@@ -416,9 +416,9 @@ public class UI_Seller : UI_Panel, IRecordInstance
 	public void QuantityUpdated()
 	{
 		quantity.text = "x " + sellQuantity;
-		int num = merchant.GetSellPrice(itemsWhichCanBeSold[selectedIndex].template, MerchantNPC());
-		num *= sellQuantity;
-		priceTotal.text = num.ToString();
+		int price = merchant.GetSellPrice(itemsWhichCanBeSold[selectedIndex].template, MerchantNPC());
+		price *= sellQuantity;
+		priceTotal.text = price.ToString();
 		if (sellQuantity <= 1)
 		{
 			lessButton.Disable(greyout: false);
