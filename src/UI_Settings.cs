@@ -158,34 +158,34 @@ public class UI_Settings : UI_Panel, IRecordInstance
 	/// </summary>
 	public void ControlSchemeInc(int amt)
 	{
-		bool flag = ReInput.players.GetPlayer(0).controllers.joystickCount == 0;
-		bool flag2 = !ReInput.players.GetPlayer(0).controllers.hasMouse;
-		bool flag3 = !ReInput.players.GetPlayer(0).controllers.hasKeyboard;
-		if (flag && (flag2 || flag3))
+		bool noPads = ReInput.players.GetPlayer(0).controllers.joystickCount == 0;
+		bool noMouse = !ReInput.players.GetPlayer(0).controllers.hasMouse;
+		bool noKeyboard = !ReInput.players.GetPlayer(0).controllers.hasKeyboard;
+		if (noPads && (noMouse || noKeyboard))
 		{
 			return;
 		}
-		int num = (int)this.desiredCS;
-		num = UI_Settings.CycleEnum(num + amt, typeof(DeveloperSettings.ControlScheme));
-		this.desiredCS = (DeveloperSettings.ControlScheme)num;
+		int index = (int)this.desiredCS;
+		index = UI_Settings.CycleEnum(index + amt, typeof(DeveloperSettings.ControlScheme));
+		this.desiredCS = (DeveloperSettings.ControlScheme)index;
 		if (this.desiredCS == DeveloperSettings.ControlScheme.justKeyboard)
 		{
 			this.ControlSchemeInc(amt);
 			return;
 		}
-		if (this.desiredCS == DeveloperSettings.ControlScheme.controller && flag)
+		if (this.desiredCS == DeveloperSettings.ControlScheme.controller && noPads)
 		{
 			this.ControlSchemeInc(-amt);
 			ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>(null, 0, -1).Init("No controllers connected!", -1, false, true, true);
 			return;
 		}
-		if (this.desiredCS == DeveloperSettings.ControlScheme.keyboardAndMouse && flag2)
+		if (this.desiredCS == DeveloperSettings.ControlScheme.keyboardAndMouse && noMouse)
 		{
 			this.ControlSchemeInc(-amt);
 			ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>(null, 0, -1).Init("No mouse connected!", -1, false, true, true);
 			return;
 		}
-		if (this.desiredCS == DeveloperSettings.ControlScheme.keyboardAndMouse && flag3)
+		if (this.desiredCS == DeveloperSettings.ControlScheme.keyboardAndMouse && noKeyboard)
 		{
 			this.ControlSchemeInc(-amt);
 			ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>(null, 0, -1).Init("No keyboard connected!", -1, false, true, true);
@@ -226,9 +226,9 @@ public class UI_Settings : UI_Panel, IRecordInstance
 		}
 		// If desiredLanguage is not in the list, IndexOf gives -1. Stepping +1 then selects
 		// systemDefault.
-		int num = HelperMonkey.ArrayToList<LocalizedGroup.Language>(a).IndexOf(this.desiredLanguage);
-		num = UI_Settings.CycleNumber(num + amt, a.Length);
-		this.desiredLanguage = a[num];
+		int index = HelperMonkey.ArrayToList<LocalizedGroup.Language>(a).IndexOf(this.desiredLanguage);
+		index = UI_Settings.CycleNumber(index + amt, a.Length);
+		this.desiredLanguage = a[index];
 		this.Refresh(true);
 	}
 
@@ -239,16 +239,16 @@ public class UI_Settings : UI_Panel, IRecordInstance
 	/// </summary>
 	private void TabChanged(int index, Transform root)
 	{
-		Transform transform = base.transform.Find("panel/groups");
-		for (int i = 0; i < transform.childCount; i++)
+		Transform groups = base.transform.Find("panel/groups");
+		for (int i = 0; i < groups.childCount; i++)
 		{
-			transform.GetChild(i).gameObject.SetActive(false);
+			groups.GetChild(i).gameObject.SetActive(false);
 		}
 		UI_Settings.SettingsSection settingsSection = this.SectionsForThisPlatform()[index];
-		transform.Find(settingsSection.ToString()).gameObject.SetActive(true);
+		groups.Find(settingsSection.ToString()).gameObject.SetActive(true);
 		// Resizes twice, with false and then true. The order is kept as written.
-		transform.Find(settingsSection.ToString()).gameObject.GetComponent<MyContentSizeFitter>().Resize(false);
-		transform.Find(settingsSection.ToString()).gameObject.GetComponent<MyContentSizeFitter>().Resize(true);
+		groups.Find(settingsSection.ToString()).gameObject.GetComponent<MyContentSizeFitter>().Resize(false);
+		groups.Find(settingsSection.ToString()).gameObject.GetComponent<MyContentSizeFitter>().Resize(true);
 	}
 
 	/// <summary>
@@ -273,16 +273,16 @@ public class UI_Settings : UI_Panel, IRecordInstance
 			SceneEntrance sceneConnection = SceneData.instance.GetSceneConnection(SceneTag.notApplicable);
 			if (sceneConnection != null)
 			{
-				Transform transform = sceneConnection.Player();
-				if (transform != null)
+				Transform playerSpot = sceneConnection.Player();
+				if (playerSpot != null)
 				{
 					// The teleport target is given as a Transform, so a temporary GameObject
 					// carries the position and rotation.
-					GameObject gameObject = new GameObject();
-					Transform transform2 = gameObject.transform;
-					transform2.position = transform.position + transform.forward;
-					transform2.rotation = transform.rotation;
-					Player.instance.Teleport(transform2);
+					GameObject targetObject = new GameObject();
+					Transform teleportTarget = targetObject.transform;
+					teleportTarget.position = playerSpot.position + playerSpot.forward;
+					teleportTarget.rotation = playerSpot.rotation;
+					Player.instance.Teleport(teleportTarget);
 					this.BeginClose();
 					if (UI_PauseMenu.instance != null)
 					{
@@ -305,9 +305,9 @@ public class UI_Settings : UI_Panel, IRecordInstance
 	/// </summary>
 	public void DisplayVol(float volume, TMP_Text text)
 	{
-		float num = (0f - volume) / -1f;
-		num *= 100f;
-		text.text = Mathf.Round(num).ToString() + "%";
+		float percent = (0f - volume) / -1f;
+		percent *= 100f;
+		text.text = Mathf.Round(percent).ToString() + "%";
 	}
 
 	public void Refresh(bool change = true)
@@ -465,9 +465,9 @@ public class UI_Settings : UI_Panel, IRecordInstance
 
 	public void ResolutionInc(int amt)
 	{
-		int num = (int)this.desiredResolution;
-		num = UI_Settings.CycleEnum(num + amt, typeof(MetaManager.UserPreferences.Resolution));
-		this.desiredResolution = (MetaManager.UserPreferences.Resolution)num;
+		int index = (int)this.desiredResolution;
+		index = UI_Settings.CycleEnum(index + amt, typeof(MetaManager.UserPreferences.Resolution));
+		this.desiredResolution = (MetaManager.UserPreferences.Resolution)index;
 		this.Refresh(true);
 	}
 
@@ -476,28 +476,28 @@ public class UI_Settings : UI_Panel, IRecordInstance
 	/// </summary>
 	public void QualitySettingsInc(int amt)
 	{
-		int num = this.desiredGraphicsQuality;
-		num = UI_Settings.CycleNumber(num + amt, QualitySettings.names.Length);
-		this.desiredGraphicsQuality = num;
+		int quality = this.desiredGraphicsQuality;
+		quality = UI_Settings.CycleNumber(quality + amt, QualitySettings.names.Length);
+		this.desiredGraphicsQuality = quality;
 		this.Refresh(true);
 	}
 
 	/// <summary>
 	/// Builds the label from the enum name: underscores are removed and the rest is split on 'x'. A
 	/// name of the form _1920x1080 becomes "1920 x 1080 (aspect)". Every Resolution name must
-	/// contain exactly one 'x' with digits on both sides, or array[1] is missing.
+	/// contain exactly one 'x' with digits on both sides, or parts[1] is missing.
 	/// </summary>
 	public string ResolutionString()
 	{
-		string[] array = this.desiredResolution.ToString().Replace("_", "").Split(new char[]
+		string[] parts = this.desiredResolution.ToString().Replace("_", "").Split(new char[]
 		{
 			"x"[0]
 		});
 		return string.Concat(new string[]
 		{
-			array[0],
+			parts[0],
 			" x ",
-			array[1],
+			parts[1],
 			" (",
 			MetaManager.UserPreferences.ResolutionToAspectRatio(this.desiredResolution),
 			")"
@@ -577,12 +577,12 @@ public class UI_Settings : UI_Panel, IRecordInstance
 	/// </summary>
 	public static int CycleNumber(int i, int length)
 	{
-		int num = i % length;
-		if (num < 0)
+		int wrapped = i % length;
+		if (wrapped < 0)
 		{
-			num += length;
+			wrapped += length;
 		}
-		return num;
+		return wrapped;
 	}
 
 	public void OpenControls()
@@ -661,12 +661,12 @@ public class UI_Settings : UI_Panel, IRecordInstance
 		{
 			return;
 		}
-		InputController i;
+		InputController input;
 		Rewired.Player player;
-		InputController.GetInputObjects(out i, out player);
+		InputController.GetInputObjects(out input, out player);
 		// Cancel goes through TryBeginClose so pending changes are confirmed or discarded, never
 		// silently dropped.
-		if (i.CancelBtn(player))
+		if (input.CancelBtn(player))
 		{
 			this.TryBeginClose();
 			return;
@@ -692,7 +692,7 @@ public class UI_Settings : UI_Panel, IRecordInstance
 				// firing at the lower bound. Holding "up" is not stopped here.
 				case UI_Settings.VolumeState.sfxDown:
 					this.SFXInc(this.volDirection);
-					if (MetaManager.I().UserPrefs().sfxVolume == 0f)
+					if (MetaManager.I().UserPrefs().sfxVolume == minVol)
 					{
 						this.volStateTracker = UI_Settings.VolumeState.noneDown;
 						return;
@@ -700,7 +700,7 @@ public class UI_Settings : UI_Panel, IRecordInstance
 					break;
 				case UI_Settings.VolumeState.musicDown:
 					this.MusicInc(this.volDirection);
-					if (MetaManager.I().UserPrefs().musicVolume == 0f)
+					if (MetaManager.I().UserPrefs().musicVolume == minVol)
 					{
 						this.volStateTracker = UI_Settings.VolumeState.noneDown;
 						return;
@@ -708,7 +708,7 @@ public class UI_Settings : UI_Panel, IRecordInstance
 					break;
 				case UI_Settings.VolumeState.OMDown:
 					this.OMSFXInc(this.volDirection);
-					if (MetaManager.I().UserPrefs().OMVol == 0f)
+					if (MetaManager.I().UserPrefs().OMVol == minVol)
 					{
 						this.volStateTracker = UI_Settings.VolumeState.noneDown;
 					}
