@@ -38,9 +38,9 @@ public class UI_DecorModeTooltips : UI_Panel, IRecordInstance
 		// pressing it again mid-edit does nothing here.
 		if (!PlaceItemHelper.HasInstance) {
 			InputController ic;
-			Rewired.Player qqq;
-			InputController.GetInputObjects(out ic, out qqq);
-			if (ic.DecorateBtn(qqq)) {
+			Rewired.Player player;
+			InputController.GetInputObjects(out ic, out player);
+			if (ic.DecorateBtn(player)) {
 				PlaceItemHelper.I().EnterSelectMode();
 			}
 		}
