@@ -94,11 +94,11 @@ public class UI_MailMessage : UI_Panel, IRecordInstance
 
         var endOfLetter = main.transform.Find("end").GetComponent<TMP_Text>();
         message = main;
-        var xxx = StandardReplacer(mail.mailTemplate.Message);
+        var messageText = StandardReplacer(mail.mailTemplate.Message);
         // The height is set from the fully replaced text before typing starts, so the scroll area
         // is sized for the whole letter up front.
-        message.GetComponent<RectTransform>().sizeDelta = message.CalculateHeight(xxx);
-        message.BeginWrite(xxx);
+        message.GetComponent<RectTransform>().sizeDelta = message.CalculateHeight(messageText);
+        message.BeginWrite(messageText);
         endOfLetter.text = "";
         btnText.text = thanksBtn.ToString(name);
 
