@@ -202,10 +202,10 @@ public class UI_PlacerDoodad : UI_Panel, IRecordInstance{
             itemModels[i].localPosition = itm.surfaceProperties.hooks[i];
 
             // delete the display dot if there's an item there
-            bool hasItem = itmToDraw == null;
+            bool isEmpty = itmToDraw == null;
             Transform display = surface.transform.Find("surface ([i])".Replace("[i]", i.ToString()));
             if (display != null) {
-                display.gameObject.SetActive(hasItem);
+                display.gameObject.SetActive(isEmpty);
             }
 
             // grey out if the item is in use
@@ -252,19 +252,19 @@ public class UI_PlacerDoodad : UI_Panel, IRecordInstance{
 
     public void RenderSlot(int index, Transform root){
         // Rotates the slot's line to face its hook: Up 0, Right -90, Down 180, Left 90 degrees.
-        float aaa = 0;
+        float lineAngle = 0;
         switch (HookUIDirection(index)){
             case PlaceableItem.SurfaceUIDirections.Right:
-                aaa = -90;
+                lineAngle = -90;
                 break;
             case PlaceableItem.SurfaceUIDirections.Down:
-                aaa = 180;
+                lineAngle = 180;
                 break;
             case PlaceableItem.SurfaceUIDirections.Left:
-                aaa = 90;
+                lineAngle = 90;
                 break;
         }
-        root.Find("line").localEulerAngles = new Vector3(0, 0, aaa);
+        root.Find("line").localEulerAngles = new Vector3(0, 0, lineAngle);
         bool isEmpty = _pwi.contents.itms[index].IsEmpty();
         root.Find("btn/sprite").gameObject.SetActive(!isEmpty);
         root.Find("btn/circle").gameObject.SetActive(isEmpty);
