@@ -128,17 +128,17 @@ public class UI_NewMainMenu : UI_Panel, IRecordInstance
     public void DrawScenarioBtn(int index, Transform root)
     {
         ToolTippableUI t = root.GetComponentInChildren<ToolTippableUI>();
-        string ttt = DataLibrary.Get().debugScenarios[index].GetType().ToString();
+        string scenarioTypeName = DataLibrary.Get().debugScenarios[index].GetType().ToString();
         
 
         // Only a TextAsset counts as a baked save; any other entry is cast to StartingScenario,
         // and anything else throws at the cast.
-        switch(ttt)
+        switch(scenarioTypeName)
         {
             case "UnityEngine.TextAsset":
                 {
                     t.tooltipMessage = "baked save file";
-                    TextAsset ta = (TextAsset)(UnityEngine.Object)DataLibrary.Get().debugScenarios[index];
+                    TextAsset ta = (TextAsset)DataLibrary.Get().debugScenarios[index];
 
                     SetText("text", root, ta.name);
 
@@ -146,7 +146,7 @@ public class UI_NewMainMenu : UI_Panel, IRecordInstance
                 }
             default:
                 {
-                    StartingScenario ss = (StartingScenario)(UnityEngine.Object)DataLibrary.Get().debugScenarios[index];
+                    StartingScenario ss = (StartingScenario)DataLibrary.Get().debugScenarios[index];
 
                     t.tooltipMessage = ss.description;
                     SetText("text", root, ss.visualName);
