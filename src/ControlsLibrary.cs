@@ -166,19 +166,19 @@ public class ControlsLibrary : ScriptableObject
 
 	public static string SpriteToRichText(Sprite sprite, bool dark = false)
 	{
-		Sprite sprite2 = sprite;
+		Sprite shownSprite = sprite;
 		if (dark)
 		{
-			sprite2 = FindDarkAlt(sprite);
+			shownSprite = FindDarkAlt(sprite);
 		}
 		// Builds a TextMeshPro sprite tag such as <sprite name="btnA">.
-		return "<sprite name=\"[spritename]\">".Replace("[spritename]", sprite2.name);
+		return "<sprite name=\"[spritename]\">".Replace("[spritename]", shownSprite.name);
 	}
 
 	public static string SpriteToRichText_New(Sprite sprite)
 	{
-		Sprite sprite2 = sprite;
-		return "<sprite name=\"[spritename]\">".Replace("[spritename]", sprite2.name);
+		Sprite shownSprite = sprite;
+		return "<sprite name=\"[spritename]\">".Replace("[spritename]", shownSprite.name);
 	}
 
 	public static Sprite FindDarkAlt(Sprite sprite)
@@ -206,21 +206,21 @@ public class ControlsLibrary : ScriptableObject
 	{
 		// Forces a mesh build so textInfo and the sprite submesh child exist before they are read.
 		textComponent.ForceMeshUpdate();
-		Transform transform = null;
-		foreach (Transform item in textComponent.transform)
+		Transform spriteSubmesh = null;
+		foreach (Transform child in textComponent.transform)
 		{
-			if (item.name == "TMP SubMeshUI [TextMeshPro/Sprite]")
+			if (child.name == "TMP SubMeshUI [TextMeshPro/Sprite]")
 			{
-				transform = item;
+				spriteSubmesh = child;
 				break;
 			}
 		}
-		if (transform != null)
+		if (spriteSubmesh != null)
 		{
-			foreach (Transform item2 in transform)
+			foreach (Transform child in spriteSubmesh)
 			{
 				// Clears labels from an earlier pass. Destroy is deferred to the end of the frame.
-				Object.Destroy(item2.gameObject);
+				Object.Destroy(child.gameObject);
 			}
 		}
 		else
@@ -231,34 +231,34 @@ public class ControlsLibrary : ScriptableObject
 		TMP_TextInfo textInfo = textComponent.textInfo;
 		for (int i = 0; i < textInfo.characterCount; i++)
 		{
-			TMP_CharacterInfo tMP_CharacterInfo = textInfo.characterInfo[i];
-			if (tMP_CharacterInfo.elementType != TMP_TextElementType.Sprite)
+			TMP_CharacterInfo charInfo = textInfo.characterInfo[i];
+			if (charInfo.elementType != TMP_TextElementType.Sprite)
 			{
 				continue;
 			}
-			Sprite sprite = tMP_CharacterInfo.spriteAsset.spriteGlyphTable[tMP_CharacterInfo.spriteIndex].sprite;
+			Sprite sprite = charInfo.spriteAsset.spriteGlyphTable[charInfo.spriteIndex].sprite;
 			if (Enumerable.Contains(InputSpritesLibrary.Get().emptyKeySprites, sprite))
 			{
 				string text = "";
-				bool flag = false;
+				bool inMarker = false;
 				for (int j = i + 1; j < textInfo.characterCount; j++)
 				{
 					char character = textInfo.characterInfo[j].character;
 					// The marker must come immediately after the sprite. Any other character stops
 					// the whole pass with an error.
-					if (character != '*' && !flag)
+					if (character != '*' && !inMarker)
 					{
 						Debug.LogError("There's no sprite visual name hidden in this string to update the controls sprite!");
 						return;
 					}
-					if (character == '*' && !flag)
+					if (character == '*' && !inMarker)
 					{
-						flag = true;
+						inMarker = true;
 						continue;
 					}
-					if (character == '*' && flag)
+					if (character == '*' && inMarker)
 					{
-						flag = false;
+						inMarker = false;
 						break;
 					}
 					text += character;
@@ -267,16 +267,16 @@ public class ControlsLibrary : ScriptableObject
 				// Only the first occurrence of the hidden marker is removed from the text.
 				int startIndex = textComponent.text.IndexOf(value);
 				textComponent.text = textComponent.text.Remove(startIndex, value.Length);
-				GameObject obj = Object.Instantiate(InputSpritesLibrary.Get().textPrefab, transform);
-				obj.GetComponent<TMP_Text>().text = text;
+				GameObject label = Object.Instantiate(InputSpritesLibrary.Get().textPrefab, spriteSubmesh);
+				label.GetComponent<TMP_Text>().text = text;
 				// The label takes the size and centre of the sprite glyph's quad.
-				Vector3 vector = tMP_CharacterInfo.topRight - tMP_CharacterInfo.bottomLeft;
-				Vector3 vector2 = (tMP_CharacterInfo.topRight + tMP_CharacterInfo.bottomLeft) / 2f;
-				RectTransform component = obj.GetComponent<RectTransform>();
-				component.anchorMax = new Vector2(0.5f, 0.5f);
-				component.anchorMin = new Vector2(0.5f, 0.5f);
-				component.sizeDelta = new Vector2(vector.x, vector.y);
-				component.anchoredPosition3D = vector2;
+				Vector3 size = charInfo.topRight - charInfo.bottomLeft;
+				Vector3 centre = (charInfo.topRight + charInfo.bottomLeft) / 2f;
+				RectTransform labelRect = label.GetComponent<RectTransform>();
+				labelRect.anchorMax = new Vector2(0.5f, 0.5f);
+				labelRect.anchorMin = new Vector2(0.5f, 0.5f);
+				labelRect.sizeDelta = new Vector2(size.x, size.y);
+				labelRect.anchoredPosition3D = centre;
 			}
 		}
 		// Rebuilds the mesh, because the text changed when markers were removed.
