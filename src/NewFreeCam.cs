@@ -166,8 +166,8 @@ public class NewFreeCam : MonoBehaviour
 
 
         bool mouseLook = !usingController && (mode & Mode.MOUSE_LOOK) == Mode.MOUSE_LOOK;
-        // Reads raw mouse axes 128 and 129 from Rewired directly.
-        Vector3 mouseDelta = new Vector3(-player.GetAxis(128), -player.GetAxis(129), 0f);
+        // Reads the raw mouse axes from Rewired directly.
+        Vector3 mouseDelta = new Vector3(-player.GetAxis(RewiredConsts.Action.MouseHorizontal), -player.GetAxis(RewiredConsts.Action.MouseVertical), 0f);
 
         debug_orientation = inputController.FreeCamOrientation(player);
 
@@ -185,10 +185,10 @@ public class NewFreeCam : MonoBehaviour
 
         setting.twist += inputController.FreeCamRoll(player) * UnscaledDeltaTime() * freeCamSpeed;
 
-        Vector3 vector = activeCamera.right;
+        Vector3 panDirection = activeCamera.right;
         // Flattened so panning stays horizontal when the camera is pitched.
-        vector.y = 0f;
-        setting.offset -= vector * inputController.FreeCamPan(player) * UnscaledDeltaTime() * freeCamSpeed * 0.25f;
+        panDirection.y = 0f;
+        setting.offset -= panDirection * inputController.FreeCamPan(player) * UnscaledDeltaTime() * freeCamSpeed * 0.25f;
 
         if (inputController.HotItemUp_Held(player))
         {
