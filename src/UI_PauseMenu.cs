@@ -34,8 +34,8 @@ public class UI_PauseMenu : UI_Panel, IRecordInstance
         if (!CanDoAction())
             return;
 
-        if (InputController.I().Controller().GetButtonDown(67) ||
-            InputController.I().Controller().GetButtonDown(83))
+        if (InputController.I().Controller().GetButtonDown(RewiredConsts.Action.Pause) ||
+            InputController.I().Controller().GetButtonDown(RewiredConsts.Action.Cancel))
         {
             BeginClose();
         }
