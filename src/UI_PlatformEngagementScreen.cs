@@ -137,7 +137,7 @@ public class UI_PlatformEngagementScreen : UI_Panel, IRecordInstance
 
                 Rewired.Player player = serviceManager.GetRewiredPlayer();
 
-                if (player.GetButtonDown(72))
+                if (player.GetButtonDown(RewiredConsts.Action.Select))
                 {
                     m_signingIn = true;
                     serviceManager.ShowSignInModelAndSetupUser(true, (result, user) =>
