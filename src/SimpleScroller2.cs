@@ -93,7 +93,7 @@ public class SimpleScroller2 : MonoBehaviour
 
     public void KBMouse_Update()
     {
-        NonInteractable_Scroll(-ManagerSingleton<InputController>.I().Controller().GetAxis(87), NumberLibrary.Get().scrollspeed);
+        NonInteractable_Scroll(-ManagerSingleton<InputController>.I().Controller().GetAxis(RewiredConsts.Action.Scroll), NumberLibrary.Get().scrollspeed);
     }
 
     public void Controller_Update()
