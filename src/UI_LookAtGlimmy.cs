@@ -156,9 +156,9 @@ public class UI_LookAtGlimmy : UI_Panel, IRecordInstance
     }
     public void LeftStick_Update(Rewired.Player controller)
     {
-        float hori = controller.GetAxis(114);
-        float vert = controller.GetAxis(115);
-        float forward = controller.GetAxis(121);
+        float hori = controller.GetAxis(RewiredConsts.Action.freeCam_pitch);
+        float vert = controller.GetAxis(RewiredConsts.Action.freeCam_orientation);
+        float forward = controller.GetAxis(RewiredConsts.Action.freeCam_zoom);
 
         // Whichever of the three axes is biggest drives the spin, so any stick direction turns the
         // globe.
@@ -168,7 +168,7 @@ public class UI_LookAtGlimmy : UI_Panel, IRecordInstance
     }
     public void KBMouse_Update(Rewired.Player controller)
     {
-        Scroll(controller.GetAxis(87) * 2);
+        Scroll(controller.GetAxis(RewiredConsts.Action.Scroll) * 2);
     }
     public void Scroll(float amt)
     {
