@@ -746,7 +746,7 @@ public class UI_Remapping : UI_Panel
 					//attempt to find the mouse cancel button on the controller if we want to allow clicking (for touchscreens!),
 					//however in the case of us registering a cancel button press while trying to rebind a menu button,
 					//ignore our cancel button so we can actually fk it up and rebind instead of canceling
-					if (player.GetButtonDown(72)
+					if (player.GetButtonDown(RewiredConsts.Action.Select)
 						&& waitForInputBind)
 						return;
 
@@ -769,7 +769,7 @@ public class UI_Remapping : UI_Panel
 					//attempt to find the mouse cancel button on the controller if we want to allow clicking (for touchscreens!),
 					//however in the case of us registering a cancel button press while trying to rebind a menu button,
 					//ignore our cancel button so we can actually fk it up and rebind instead of canceling
-					if (player.GetButtonDown(72)
+					if (player.GetButtonDown(RewiredConsts.Action.Select)
 						&& waitForInputBind)
 						return;
 
@@ -790,13 +790,13 @@ public class UI_Remapping : UI_Panel
 		if (closing)
 			return;
 
-		InputController I;
+		InputController inputController;
 
-		Rewired.Player Player;
+		Rewired.Player playerInput;
 
-		InputController.GetInputObjects(out I, out Player);
+		InputController.GetInputObjects(out inputController, out playerInput);
 
-		if (I.CancelBtn(Player))
+		if (inputController.CancelBtn(playerInput))
 		{
 			if (!disableRemapDelayed)
 			{
@@ -807,10 +807,10 @@ public class UI_Remapping : UI_Panel
 				ReInput.userDataStore.LoadControllerData(ControllerType.Keyboard, player.controllers.Keyboard.id);
 
 				// Update Joystick list
-				I.UpdateAvailableControllers();
+				inputController.UpdateAvailableControllers();
 
 				// Prevents keyboard input from being locked
-				I.AllowMouseForController(false);
+				inputController.AllowMouseForController(false);
 
 				MetaManager.I().SetControllerIgnoreTo(initialIgnoreSettings);
 
