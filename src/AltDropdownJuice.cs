@@ -476,12 +476,12 @@ public class AltDropdownJuice : MonoBehaviour
         Text legacyText = GetComponentInChildren<Text>();
         string label = legacyText != null ? legacyText.text : GetComponentInChildren<TMPro.TMP_Text>().text;
         float add = label.Length * DataLibrary.Get().textLengthButtonWidthMultiplier / originalWidth;
-        Vector2 vector2 = ((RectTransform)transform).sizeDelta;
-        vector2.x = originalWidth * add;
-        ((RectTransform)transform).sizeDelta = vector2;
-        vector2 = childRectTransform.sizeDelta;
-        vector2.x = originalBackingWidth * add;
-        childRectTransform.sizeDelta = vector2;
+        Vector2 size = ((RectTransform)transform).sizeDelta;
+        size.x = originalWidth * add;
+        ((RectTransform)transform).sizeDelta = size;
+        size = childRectTransform.sizeDelta;
+        size.x = originalBackingWidth * add;
+        childRectTransform.sizeDelta = size;
     }
 
     /// <summary>
