@@ -145,7 +145,7 @@ public class FactoryMachineInteraction : MonoBehaviour, IInteractable
     internal static int NumberCompletedInThisScene()
     {
         if (inThisScene == null || inThisScene.Length == 0) inThisScene = FindObjectsOfType<FactoryMachineInteraction>() ;
-        int num = 0;
+        int completed = 0;
         for (int i = 0; i < inThisScene.Length; i++)
         {
             if(inThisScene[i] == null)
@@ -153,10 +153,10 @@ public class FactoryMachineInteraction : MonoBehaviour, IInteractable
                 inThisScene = null;
                 return NumberCompletedInThisScene();
             }
-            if(inThisScene[i].activated) num++;
+            if(inThisScene[i].activated) completed++;
         }
 
-        return num;
+        return completed;
     }
 
     /// <summary>
