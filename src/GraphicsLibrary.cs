@@ -818,20 +818,20 @@ public class GraphicsLibrary : ScriptableObject
         switch (command)
         {
             case "spinningOoblet":
-                OobletController[] array = GameObject.FindObjectsOfType<OobletController>();
-                foreach (var item in array)
+                OobletController[] ooblets = GameObject.FindObjectsOfType<OobletController>();
+                foreach (var ooblet in ooblets)
                 {
-                    if (item.stats.oobletType.species == OobletSpecies.quabbo)
+                    if (ooblet.stats.oobletType.species == OobletSpecies.quabbo)
                     {
-                        if (item.stats.rarity == OobletSpeciesData.SpeciesVariation.Rarity.common)
+                        if (ooblet.stats.rarity == OobletSpeciesData.SpeciesVariation.Rarity.common)
                         {
                             var dude = GameObject.Find("fibbiusPos");
                             Vector3 targetPosition = dude.transform.position;
 
-                            if ((Vector3.Distance(item.transform.position, targetPosition) <= 5))
+                            if ((Vector3.Distance(ooblet.transform.position, targetPosition) <= 5))
                             {
                                 //check for good position
-                                HelperMonkey.I().StartCoroutine(SpinningOobletRoutine(item));
+                                HelperMonkey.I().StartCoroutine(SpinningOobletRoutine(ooblet));
                             }
 
                         }
