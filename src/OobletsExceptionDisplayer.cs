@@ -139,17 +139,17 @@ public class OobletsExceptionDisplayer : MonoBehaviour
             instance.oobletsExceptions = new List<OobletsErrorLog>();
         }
 
-        string str2 = "error: " + text + ": ";
+        string message = "error: " + text + ": ";
 
         //because we can put different sorts of text in editor
         if(!isError)
         {
-            str2 = text;
+            message = text;
         }
 
         if (e != null & logException)
         {
-            str2 = str2 + e.ToString();
+            message = message + e.ToString();
         }
 
         // Matches on the whole final text, so the same message with a different exception appended
@@ -158,13 +158,13 @@ public class OobletsExceptionDisplayer : MonoBehaviour
         {
             for (int i = 0; i < instance.oobletsExceptions.Count; i++)
             {
-                if (instance.oobletsExceptions[i].exception == str2)
+                if (instance.oobletsExceptions[i].exception == message)
                 {
                     return;
                 }
             }
         }
 
-        instance.oobletsExceptions.Add(new OobletsErrorLog(str2, Time.unscaledTime));
+        instance.oobletsExceptions.Add(new OobletsErrorLog(message, Time.unscaledTime));
     }
 }
