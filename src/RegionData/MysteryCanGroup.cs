@@ -49,14 +49,14 @@ namespace RegionData
 				// Turns the template into the prefab's child names: index 3 becomes "cans/can
 				// (3)".
 				string path = "cans/can (0)".Replace("0", i.ToString());
-				Transform transform = hatPrefab.transform.Find(path);
-				if (!(transform == null))
+				Transform can = hatPrefab.transform.Find(path);
+				if (!(can == null))
 				{
-					GameObject gameObject = transform.gameObject;
-					gameObject.SetActive(this.present[i]);
-					if (gameObject.activeSelf)
+					GameObject canObject = can.gameObject;
+					canObject.SetActive(this.present[i]);
+					if (canObject.activeSelf)
 					{
-						gameObject.GetComponent<MysteryCanInWorld>().Init(this, i);
+						canObject.GetComponent<MysteryCanInWorld>().Init(this, i);
 					}
 				}
 			}
@@ -67,14 +67,14 @@ namespace RegionData
 		/// the "splodge" child live. Collecting the last can stops the particles and shrinks
 		/// splodge to zero.
 		/// </summary>
-		public void CanCollected(Transform transform, int canIndex)
+		public void CanCollected(Transform can, int canIndex)
 		{
 			this.present[canIndex] = false;
 			if (this.NumPresent() == 0)
 			{
-				transform.parent.parent.GetComponentInChildren<ParticleSystem>().Stop();
-				Transform transform2 = transform.parent.parent.Find("splodge");
-				transform2.ZKlocalScaleTo(Vector3.zero, 1f).start();
+				can.parent.parent.GetComponentInChildren<ParticleSystem>().Stop();
+				Transform splodge = can.parent.parent.Find("splodge");
+				splodge.ZKlocalScaleTo(Vector3.zero, 1f).start();
 			}
 		}
 
@@ -110,15 +110,15 @@ namespace RegionData
 			{
 				return 0;
 			}
-			int num = 0;
+			int count = 0;
 			for (int i = 0; i < this.present.Length; i++)
 			{
 				if (this.present[i])
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 
 		public int savedIndex { get; set; }
