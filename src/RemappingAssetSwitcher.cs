@@ -53,7 +53,7 @@ public class RemappingAssetSwitcher : MonoBehaviour
 
 			var entry = ManagerSingleton<InputController>.I().GetGlyphEntryForAction(actionName, axisRange, useMouseVersion);
 
-			if (entry != null && (bool)keyboardText)
+			if (entry != null && keyboardText)
 			{
 				keyboardText.text = entry.visualName != "" ? entry.visualName : entry.elementName;
 				return;
