@@ -8,7 +8,7 @@ public class UI_FurniturePlacementMode : UI_Panel
 	/// </summary>
 	public static void CloseLatest() {
 		UI_FurniturePlacementMode hud = ManagerSingleton<UIManager>.I().GetOpenPanel<UI_FurniturePlacementMode>();
-		if (!(bool)hud) return;
+		if (!hud) return;
 		if (hud.closing) return;
 		hud.BeginClose();
 	}
