@@ -74,14 +74,14 @@ namespace TownProjects
         /// </summary>
         public int NumReq()
         {
-            int num = 0;
+            int count = 0;
             if (gummiesCost > 0)
             {
-                num++;
+                count++;
             }
             ItemLibrary.ItemAndAmountGroup itemAndAmountGroup = ItemCost();
-            num += ((itemAndAmountGroup == null) ? 0 : itemAndAmountGroup.items.Length);
-            return num;
+            count += ((itemAndAmountGroup == null) ? 0 : itemAndAmountGroup.items.Length);
+            return count;
         }
 
         /// <summary>
@@ -275,8 +275,8 @@ namespace TownProjects
 
         public static TownProject Get(TownProjectTag tag)
         {
-            var guh = UnlockLibrary.Get();
-            guh.GetTownProject(tag);
+            var unlockLibrary = UnlockLibrary.Get();
+            unlockLibrary.GetTownProject(tag);
             return UnlockLibrary.Get().GetTownProject(tag);
         }
     }
