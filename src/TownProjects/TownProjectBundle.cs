@@ -12,14 +12,14 @@ namespace TownProjects
 
         public TownProject[] GetProjects()
         {
-            TownProject[] array = new TownProject[projects.Length];
-            for (int i = 0; i < array.Length; i++)
+            TownProject[] result = new TownProject[projects.Length];
+            for (int i = 0; i < result.Length; i++)
             {
                 // Order follows the projects array.
-                array[i] = TownProject.Get(projects[i]);
+                result[i] = TownProject.Get(projects[i]);
             }
 
-            return array;
+            return result;
         }
 
         private bool ProjectIsPlaceholder(TownProjectTag tp)
