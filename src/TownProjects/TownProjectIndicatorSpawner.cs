@@ -47,11 +47,11 @@ namespace TownProjects
         {
             // Spawns the marker when it should show and is missing, destroys it when it is shown
             // and should not be, and respawns it when the prefab for the current state changes.
-            bool flag = ShouldIndicate(townProject);
-            bool flag2 = spawnedIndicator != null;
-            if (flag != flag2)
+            bool shouldShow = ShouldIndicate(townProject);
+            bool isShown = spawnedIndicator != null;
+            if (shouldShow != isShown)
             {
-                if (flag)
+                if (shouldShow)
                 {
                     // A marker respawned here anchors to this transform, not the NPC neck used in
                     // Start.
@@ -64,13 +64,13 @@ namespace TownProjects
             }
             else
             {
-                if (!flag)
+                if (!shouldShow)
                 {
                     return;
                 }
 
-                GameObject obj = Indicator(townProject);
-                if (lastSpawnedPrefab != obj)
+                GameObject prefab = Indicator(townProject);
+                if (lastSpawnedPrefab != prefab)
                 {
                     Object.Destroy(spawnedIndicator);
                     Go(base.transform, townProject);
@@ -103,12 +103,12 @@ namespace TownProjects
 
         public void Go(Transform target, TownProjectTag townProjectTag)
         {
-            GameObject gameObject = Indicator(townProjectTag);
+            GameObject prefab = Indicator(townProjectTag);
             // The prefab is remembered so Update can tell when the state asks for a different
             // marker.
-            spawnedIndicator = Object.Instantiate(gameObject);
+            spawnedIndicator = Object.Instantiate(prefab);
             spawnedIndicator.GetComponent<TownProjectIndicator>().Init(target, townProjectTag, dist);
-            lastSpawnedPrefab = gameObject;
+            lastSpawnedPrefab = prefab;
         }
 
         public GameObject Indicator(TownProjectTag tp)
