@@ -87,13 +87,13 @@ public class UI_FigurineGroup : UI_Panel, IRecordInstance
 
         if (isFilled)
         {
-            var j = root.Find("removeBtn").GetComponentInChildren<ToolTipper>();
-            j.submit1 = ((TextObject)TextObject.Create("UI_General/FigurineGroup_infoTooltip", "info", "")).ToString();
-            j.submit0 = ((TextObject)TextObject.Create("UI_General/FigurineGroup_removeTooltip", "remove", "")).ToString();
+            var tooltipper = root.Find("removeBtn").GetComponentInChildren<ToolTipper>();
+            tooltipper.submit1 = TextObject.Create("UI_General/FigurineGroup_infoTooltip", "info", "").ToString();
+            tooltipper.submit0 = TextObject.Create("UI_General/FigurineGroup_removeTooltip", "remove", "").ToString();
         }
 
         else
-            root.Find("addBtn").GetComponentInChildren<ToolTipper>().submit0 = ((TextObject)TextObject.Create("UI_General/FigurineGroup_addTooltip", "add", "")).ToString();
+            root.Find("addBtn").GetComponentInChildren<ToolTipper>().submit0 = TextObject.Create("UI_General/FigurineGroup_addTooltip", "add", "").ToString();
     }
 
     /// <summary>
@@ -147,8 +147,8 @@ public class UI_FigurineGroup : UI_Panel, IRecordInstance
 
     private bool FigurineDoesntMatchHook(CollectableItem itm)
     {
-        FigurineItem i = itm as FigurineItem;
-        return !groupList.FigurineMatchesHook(i, selectedHook);
+        FigurineItem figurine = itm as FigurineItem;
+        return !groupList.FigurineMatchesHook(figurine, selectedHook);
     }
 
     /// <summary>
@@ -162,10 +162,10 @@ public class UI_FigurineGroup : UI_Panel, IRecordInstance
         if (closing || opening) return;
         if (UI_FilteredInventoryList.instance != null) return;
         if (UI_OobletInfo.instance != null) return;
-        InputController g;
+        InputController inputController;
         Rewired.Player player;
-        InputController.GetInputObjects(out g, out player);
-        if (g.CancelBtn(player))
+        InputController.GetInputObjects(out inputController, out player);
+        if (inputController.CancelBtn(player))
         {
             BeginClose();
         }
@@ -178,7 +178,7 @@ public class UI_FigurineGroup : UI_Panel, IRecordInstance
             RectTransform rT = hooks.uiList.items[i].transform as RectTransform;
             // Each label is anchored to its world slot, plus an offset rotated by the group's
             // rotation, then kept onscreen. Requires at least as many slots as hooks.
-            Vector3 screenPos = (figurineGroup.slots.GetChild(i).position + ((Component)figurineGroup).transform.rotation * offset);
+            Vector3 screenPos = (figurineGroup.slots.GetChild(i).position + figurineGroup.transform.rotation * offset);
 
             Vector3 viewPos = ManagerSingleton<UIManager>.I().mainCamera.WorldToScreenPoint(screenPos);
 
