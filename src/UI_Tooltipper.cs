@@ -71,9 +71,9 @@ public class UI_Tooltipper : UI_Panel, IRecordInstance
 		{
 			GetCanvasGroup().alpha = 1f;
 			ContainedText[] componentsInChildren = GetComponentsInChildren<ContainedText>();
-			foreach (ContainedText obj in componentsInChildren)
+			foreach (ContainedText containedText in componentsInChildren)
 			{
-				obj.refreshNow = true;
+				containedText.refreshNow = true;
 			}
 		}
 	}
@@ -85,9 +85,9 @@ public class UI_Tooltipper : UI_Panel, IRecordInstance
 			return;
 		}
 		ContainedText[] componentsInChildren = instance.GetComponentsInChildren<ContainedText>();
-		foreach (ContainedText obj in componentsInChildren)
+		foreach (ContainedText containedText in componentsInChildren)
 		{
-			obj.refreshNow = true;
+			containedText.refreshNow = true;
 		}
 	}
 
@@ -151,20 +151,20 @@ public class UI_Tooltipper : UI_Panel, IRecordInstance
 		{
 			return;
 		}
-		ContainedText componentInChildren = container.GetComponentInChildren<ContainedText>();
-		if (componentInChildren != null)
+		ContainedText containedText = container.GetComponentInChildren<ContainedText>();
+		if (containedText != null)
 		{
 			// Font size is reapplied on every show, so a change to the enlarged-UI preference
 			// applies the next time a row is filled.
 			if (MetaManager.I().UserPrefs().EnlargedUIToggled())
 			{
-				componentInChildren.textComponent.fontSize = 32f;
+				containedText.textComponent.fontSize = 32f;
 			}
 			else
 			{
-				componentInChildren.textComponent.fontSize = 22f;
+				containedText.textComponent.fontSize = 22f;
 			}
-			componentInChildren.text = message;
+			containedText.text = message;
 		}
 	}
 
