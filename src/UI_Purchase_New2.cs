@@ -239,9 +239,9 @@ public class UI_Purchase_New2 : UI_Panel, IRecordInstance
         {
             // Allows a buy only while fewer than 3 are held. CanIncreaseQuantity also counts the
             // quantity being bought.
-            if (CurrentOtugQuantity() >= 3)
+            if (CurrentOtugQuantity() >= maxOtugs)
             {
-                cantBuyReason = tooManyOtugs.ToString(3.ToString());
+                cantBuyReason = tooManyOtugs.ToString(maxOtugs.ToString());
                 return false;
             }
 
