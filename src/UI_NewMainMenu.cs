@@ -273,12 +273,12 @@ public class UI_NewMainMenu : UI_Panel, IRecordInstance
 
     public void LaunchViaScenarioButton(GameObject btn)
     {
-        var x = DataLibrary.Get().debugScenarios[debugScenarioButtons.uiList.GetIndex(btn)];
+        var entry = DataLibrary.Get().debugScenarios[debugScenarioButtons.uiList.GetIndex(btn)];
 
         // An entry that is neither type leaves both null; it takes the baked-save branch with a
         // null asset.
-        StartingScenario ss = x as StartingScenario;
-        TextAsset bakedSave = x as TextAsset;
+        StartingScenario ss = entry as StartingScenario;
+        TextAsset bakedSave = entry as TextAsset;
 
         //did this so I can quickly load into a scene, and get into game with the scenario
         if(ss)
