@@ -110,16 +110,10 @@ public class UI_OobletChallengePopup2 : UI_Panel, IRecordInstance
         RenderFavItem_S(index, root, favItems);
     }
 
+    // Draws the row as the newer popup does; the almanac's likes are drawn through here too.
     public static void RenderFavItem_S(int index, Transform root, List<CollectableItem> items)
     {
-        root.Find("icon").GetComponent<UnityEngine.UI.Image>().sprite = items[index].Sprite;
-        // Entry i is checked against as many copies as its item occurs up to i, since the flat list
-        // repeats an item once per required unit: with 3 of one item, entries 0,1,2 need 1,2,3.
-        int needed = 0;
-        for (int i = 0; i <= index; i++) if (Equals(items[i], items[index])) needed++;
-        bool has = InventoryManager.PlayerInv().HasItem(items[index], needed);
-        GraphicsLibrary.GreyOut(root.Find("icon").gameObject, !has);
-        root.Find("check").gameObject.SetActive(has);
+        UI_OobletChallengePopup3.RenderFavItem_S(index, root, items);
     }
 
     public static bool ClosingOrClosed()
