@@ -376,8 +376,7 @@ public CollectableItem[] GetItemsTaggedWith(ItemTag[] tags)
 
 
 /// <summary>
-/// Despite the name, it removes items missing any of the tags, so only items with all of them stay.
-/// Null entries are kept.
+/// Removes items that carry any of the tags, so untagged items stay. Null entries are kept.
 /// </summary>
 public CollectableItem[] GetItemsNotTaggedWith(CollectableItem[] itms, ItemTag[] tags)
 {
@@ -388,7 +387,7 @@ public CollectableItem[] GetItemsNotTaggedWith(CollectableItem[] itms, ItemTag[]
         {
             for(int b = 0; b < tags.Length; b++)
             {
-                if(!result[i].IsTaggedAs(tags[b]))
+                if(result[i].IsTaggedAs(tags[b]))
                 {
                     result.RemoveAt(i);
                     // Steps back so the element moved into slot i after RemoveAt is not skipped.
