@@ -55,7 +55,7 @@ public class DailyChallengeTemplate : QuestLibrary.ConditionalUnlockableTemplate
     internal static void CustomizeSubquest_AnyBefriendableNPC(SubQuest subq)
     {
         // Picks a random befriendable NPC whose enum value sits below newChum1. If none qualify
-        // the error is only logged, and the indexing after it still runs on an empty list.
+        // the error is logged and the subquest is left as it is.
         List<int> npcs = new List<int>();
         for (int i = 0; i < WorldManager.I().npcStatuses.Length; i++)
         {
@@ -63,14 +63,17 @@ public class DailyChallengeTemplate : QuestLibrary.ConditionalUnlockableTemplate
                 npcs.Add(i);
         }
         if (npcs.Count == 0)
+        {
             Debug.LogError("npcs doesn't contain anyone!");
+            return;
+        }
         subq.npcTag = WorldManager.I().npcStatuses[npcs[Random.Range(0, npcs.Count)]].npc;
     }
 
     internal static void CustomizeSubquest_AnyPlantableSeed(SubQuest subq)
     {
         // Only crops that are already unlocked can be asked for. With none unlocked, the error is
-        // logged and the pick that follows has nothing to choose from.
+        // logged and the subquest is left as it is.
         List<int> allowed = new List<int>();
         var crops = QuestLibrary.Get().cropsYouCanAsk;
         for (int i = 0; i < crops.Length; i++)
@@ -82,7 +85,10 @@ public class DailyChallengeTemplate : QuestLibrary.ConditionalUnlockableTemplate
         }
 
         if (allowed.Count == 0)
+        {
             Debug.LogError("state of game is too early maybe");
+            return;
+        }
 
         subq.cropTag = crops[allowed[Random.Range(0, allowed.Count)]];
     }
@@ -103,7 +109,10 @@ public class DailyChallengeTemplate : QuestLibrary.ConditionalUnlockableTemplate
         }
 
         if (items.Count == 0)
+        {
             Debug.LogError("state of the save file is too early?");
+            return;
+        }
 
         subq.item = CraftingLibrary.Get().table[items[Random.Range(0, items.Count)]].itm;
     }
