@@ -215,6 +215,31 @@ namespace TownProjects
                         }
 
                         break;
+
+                    case TownProjectUnlockRequirement.custom_pantsabearHillTower:
+                        if (!TownProjectState.Get(TownProjectTag.badgetownOobnetTower, true).IsDone()
+                            || !TownProjectState.Get(TownProjectTag.balloon, true).IsDone()
+                            || !TownProjectState.Get(TownProjectTag.mamooniaTower, true).IsDone()
+                            || !TownProjectState.Get(TownProjectTag.nullwhereTower, true).IsDone()
+                            || !TownProjectState.Get(TownProjectTag.portforwardTower, true).IsDone())
+                        {
+                            return true;
+                        }
+
+                        break;
+
+                    case TownProjectUnlockRequirement.custom_tippyTopTower:
+                        if (!TownProjectState.Get(TownProjectTag.badgetownOobnetTower, true).IsDone()
+                            || !TownProjectState.Get(TownProjectTag.balloon, true).IsDone()
+                            || !TownProjectState.Get(TownProjectTag.mamooniaTower, true).IsDone()
+                            || !TownProjectState.Get(TownProjectTag.nullwhereTower, true).IsDone()
+                            || !TownProjectState.Get(TownProjectTag.portforwardTower, true).IsDone()
+                            || !TownProjectState.Get(TownProjectTag.pantsabearHillTower, true).IsDone())
+                        {
+                            return true;
+                        }
+
+                        break;
                 }
             }
 
