@@ -463,13 +463,12 @@ public class UI_Processor : UI_Panel , IRecordInstance
         if (processor.InputEmpty())
         {
             processor.processor_inputItems = new ItemLibrary.ItemAndAmount(cell.template, amount);
+            cell.ConsumeAmt(amount);
         } 
         else 
         {
             ManagerSingleton<UIManager>.I().GetPanel<UI_ErrorTip>().Init("<color=red>error??</color>", -1, false, true, true);
         }
-        // The cell is consumed even when the input was already full and nothing was loaded.
-        cell.ConsumeAmt(amount);
         Refresh();
     }
 }
