@@ -76,13 +76,11 @@ public class Timer
         {
             return false;
         }
+        // Ticks only when asked; callers passing false tick the timer themselves.
         if (tick)
         {
             OnTick();
         }
-        // Always ticks; with tick true it ticks twice, but the second tick adds almost nothing
-        // since lastTime was just reset.
-        OnTick();
 
         active = (timeLeft > 0f);
         return !active;

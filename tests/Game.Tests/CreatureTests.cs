@@ -696,6 +696,14 @@ public class CreatureTests
 		UI_GenericPlayerAcknowledge.instance.Acknowledge();
 		Assert.True(Host.RunUntil(() => GameManager.I().InNormalState() && NewCutsceneSystem.instance == null, 1500));
 		Assert.Same(AssetRegistry.Load<OobletAccessory>("Assets/Data/Items/Oobmobile.asset"), po.stats.WornAccessoryOfType(OobletAccessory.AccessoryType.car));
+		// Bumping a wall spins the car out for its 0.3 s stun, with no angular drag until the stun ends.
+		Rigidbody body = po.stats.OC().GetComponent<Rigidbody>();
+		Host.RunFrames(70); // a bump within a second of getting in is ignored
+		po.stats.OC().gameObject.SendMessage("OnCollisionEnter", Host.Collision(new GameObject("wall").AddComponent<BoxCollider>()));
+		Assert.Equal(0f, body.angularDrag);
+		Host.RunFrames(15);
+		Assert.Equal(0f, body.angularDrag);
+		Assert.True(Host.RunUntil(() => body.angularDrag > 0f, 10));
 
 		// The 200 left is short of the fee for the next creature: the ticket's cutscene ends on
 		// the player's line, with no creature list, no permit and no charge.
