@@ -50,13 +50,13 @@ public class HotAirBalloonCaller : MonoBehaviour, IInteractable
         try
         {
             List<PlayerOoblet> playerOoblets = ManagerSingleton<OobletManager>.I().GetCurrentFollowBabies();
-            GameObject[] gimbles = NPCStatus.Get(NPCName.gimble).npcInScene.instancedFollowBabies;
 
             for (int i = 0; i < playerOoblets.Count; i++)
             {
                 temp.Add(playerOoblets[i].FollowBaby);
             }
 
+            GameObject[] gimbles = NPCStatus.Get(NPCName.gimble).npcInScene.instancedFollowBabies;
             for (int i = 0; i < gimbles.Length; i++)
             {
                 temp.Add(gimbles[i].GetComponent<OobletController>().stats.GetOobOfType<FollowBaby>());

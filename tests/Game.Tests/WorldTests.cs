@@ -313,6 +313,12 @@ public class WorldTests
 		Assert.Null(landed.transform.parent);
 		Assert.True(landed.doFollow);
 		Assert.InRange(Vector3.Distance(landed.transform.position, new Vector3(30, 0, -4)), 0f, 3f);
+
+		// With the pilot away from the station, the follower still walks aboard with the player.
+		NPCStatus.Get(NPCName.gimble).DestroyNPCInScene();
+		Object.FindObjectOfType<LanderBalloon>().UseBalloon(null);
+		Assert.True(Host.RunUntil(() => UI_WorldMap.instance != null && !UI_WorldMap.instance.opening, 1200));
+		Assert.Same(Object.FindObjectOfType<HotAirBalloonCaller>().Balloon().transform.Find("oobletStand/hk"), landed.transform.parent);
 	}
 
 	/// <summary>
