@@ -129,8 +129,8 @@ public class PlayerCharacterClothingAction : MonoBehaviour
     }
 
     /// <summary>
-    /// Disables every offset joint, including those on inactive children, and the arm wiggles. One
-    /// failure is logged without stopping the rest.
+    /// Disables every offset joint, including those on inactive children, and the arm wiggles, and
+    /// puts back what babbify scaled. One joint failure is logged without stopping the rest.
     /// </summary>
     public static void RemoveAllJointOffsets(PlayerCreator playerCreator)
     {
@@ -160,6 +160,16 @@ public class PlayerCharacterClothingAction : MonoBehaviour
             {
                 Debug.LogError(e);
             }
+        }
+        if (playerCreator.unbabbified != null)
+        {
+            playerCreator.transform.parent.localScale = playerCreator.unbabbified[0];
+            var fa = playerCreator.GetComponentInChildren<FaceAnimator>();
+            fa.transform.localPosition = playerCreator.unbabbified[1];
+            fa.transform.localScale = playerCreator.unbabbified[2];
+            playerCreator.GetBone("Neck").localScale = playerCreator.unbabbified[3];
+            fa.eyeScaleOffset = 0f;
+            playerCreator.unbabbified = null;
         }
     }
 
@@ -293,8 +303,14 @@ public class PlayerCharacterClothingAction : MonoBehaviour
             case CollectableItem.WearableProperties.CustomWearableBehaviourTag.babbify:
                 // Scales the character's parent. It is unparented while being scaled and then
                 // reattached to the same parent, so the new localScale is set with no parent
-                // present.
+                // present. What it changes is kept first, for RemoveAllJointOffsets to put back.
                 var pc = playerCreator.transform.parent;
+                // Assumes a FaceAnimator exists under the character.
+                var fa = playerCreator.GetComponentInChildren<FaceAnimator>();
+                if (playerCreator.unbabbified == null)
+                {
+                    playerCreator.unbabbified = new Vector3[] { pc.localScale, fa.transform.localPosition, fa.transform.localScale, playerCreator.GetBone("Neck").localScale };
+                }
                 var p = pc.parent;
                 if(p != null)
                 {
@@ -306,9 +322,6 @@ public class PlayerCharacterClothingAction : MonoBehaviour
                 {
                     pc.localScale =  Vector3.one * 0.672945f;
                 }
-                // Assumes a FaceAnimator exists under the character. The Neck scale set below is
-                // not reset by RemoveAllJointOffsets.
-                var fa = playerCreator.GetComponentInChildren<FaceAnimator>();
                 fa.transform.localPosition = new Vector3(0, 0.022f, -0.078f);
                 fa.transform.localScale = new Vector3(0.849968f, 0.744375f, 1.282992f);
                 playerCreator.GetBone("Neck").localScale = Vector3.one * 1.4f;

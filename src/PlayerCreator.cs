@@ -41,6 +41,11 @@ public class PlayerCreator : MonoBehaviour
     //if we're in the inventory
     public bool inUI = false;
 
+    // The parent scale, face position and scale and neck scale from before babbify changed them;
+    // null while babbify is not on this character.
+    [System.NonSerialized]
+    public Vector3[] unbabbified;
+
     /// <summary>
     /// Returns the first worn item's non-None full-body override; a null list counts as empty and
     /// null slots are skipped. Any exception is logged and treated as None.

@@ -580,8 +580,24 @@ public class ShopTests
 		Assert.True(list.uiList.items[0].transform.Find("check").gameObject.activeSelf);
 		Host.RunFrames(30);
 
+		// A babbify dance move on the player's team babbifies the player for a day (BattleMove_New);
+		// two days on, the next outfit change ends it and the wardrobe's player is back to size.
+		Transform neck = UIPlayer.playerCreator.GetBone("Neck");
+		FaceAnimator face = UIPlayer.playerCreator.GetComponentInChildren<FaceAnimator>();
+		Vector3 facePosition = face.transform.localPosition, faceScale = face.transform.localScale;
+		InventoryManager.I().babbify = true;
+		InventoryManager.I().babbifyUntil = OobletsTime.OffsetFromNow(1440);
+		PlayerCharacterClothingAction.RefreshJointModifiers();
+		Assert.Equal(Vector3.one * 1.4f, neck.localScale);
+		GameManager.I().day += 2;
+
 		list.Submit(list.uiList.items[1]);
 		Assert.Same(bowtie, InventoryManager.I().GetWornItemInSlot(WearableType.accessory));
+		Assert.False(InventoryManager.I().babbify);
+		Assert.Equal(Vector3.one, neck.localScale);
+		Assert.Equal(facePosition, face.transform.localPosition);
+		Assert.Equal(faceScale, face.transform.localScale);
+		Assert.Equal(0f, face.eyeScaleOffset);
 		Assert.DoesNotContain(scarf, InventoryManager.I().wornItems);
 		Assert.Contains(scarf, InventoryManager.I().clothingInventory);
 		Assert.Equal(0, InventoryManager.PlayerInv().NumberOfThisItem(scarf));
@@ -590,9 +606,9 @@ public class ShopTests
 
 	/// <summary>
 	/// The player prefab (World.RegisterPlayer) with the PlayerCreator its model carries: the spine
-	/// and head hooks (wear effects, hair) and the face beside the head (World.PlayerFace), and the
-	/// player made from it, and the skinned meshes its body skins come from. UIPlayer copies this for
-	/// the UI.
+	/// and head hooks (wear effects, hair), the face beside the head (World.PlayerFace) and the rig's
+	/// bones down to the neck (GetBone), and the player made from it, and the skinned meshes its body
+	/// skins come from. UIPlayer copies this for the UI.
 	/// </summary>
 	static void PlayerWithCreator()
 	{
@@ -604,6 +620,11 @@ public class ShopTests
 		creator.headHook = World.Child<Transform>(head.gameObject, "headHook");
 		creator.spine2Hook = head.parent;
 		World.PlayerFace(head);
+		Transform bone = creator.transform;
+		foreach (string name in new[] { "Hips", "Spine", "Spine1", "Spine2", "Neck" })
+		{
+			bone = World.Child<Transform>(bone.gameObject, name);
+		}
 		Player.instance = UnityEngine.Object.Instantiate(prefab).GetComponent<Player>();
 	}
 
